@@ -1,0 +1,11 @@
+namespace IwSdk.Common.Constant
+{
+	/// <summary>ギミック内で使用するUIの識別子</summary>
+	public enum GimmickUI
+	{
+		///<summary>ライブ配信オペレータUI</summary>
+		LiveOperatorUI = 0,
+		///<summary>最大値</summary>
+		Max,
+	}
+}

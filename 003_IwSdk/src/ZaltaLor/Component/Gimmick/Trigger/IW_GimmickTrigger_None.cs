@@ -1,0 +1,16 @@
+using ZaltaLor.Common.Constant;
+
+namespace ZaltaLor.Component.Gimmick.Trigger
+{
+    /// <summary>
+    /// ギミックの起点　トリガー無し
+    /// </summary>
+    public class IW_GimmickTrigger_None : IW_GimmickTriggerCluster
+    {
+
+        //------------------------------------------------------------------
+        // public: 
+        //------------------------------------------------------------------
+
+    }
+}

@@ -1,0 +1,22 @@
+using ZaltaLor.Common.Constant;
+using UnityEngine;
+
+namespace ZaltaLor.Component.Gimmick.World.Housing
+{
+    /// <summary>
+    /// ギミック　立体に配置
+    /// </summary>
+    public class IW_HousingInterior_Standard : IW_HousingInteriorBase
+    {
+
+        //------------------------------------------------------------------
+        // public: 
+        //------------------------------------------------------------------
+
+
+        //------------------------------------------------------------------
+        // private: 
+        //------------------------------------------------------------------
+
+    }
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+using IwSdk.Component;
+using Delta.Core.Utility;
+
+namespace Delta.Network.Container
+{
+    public class FriendRequestContainer : MonoBehaviour
+    {
+        public const string URL = "friend/request";
+
+        public static BaseResponse GetResponse(string json)
+        {
+            return JsonUtility.FromJson<BaseResponse>(json);
+        }
+
+        /// <summary>
+        /// The response carries only base fields.
+        /// </summary>
+        public static BaseRequestData GetRequestData(string friend_character_uuid)
+        {
+            BaseRequestData requestData = new BaseRequestData();
+            requestData.AddField("friend_character_uuid", friend_character_uuid);
+            return requestData;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using NORMEREL.ReuseScroll;
+
+namespace Delta.Ui.GameMenu
+{
+    /// <summary>
+    /// ダイレクトメッセージスクロールのビュー.
+    /// </summary>
+    public class DMLogGridScrollView : GridScrollView<DMLogGridScrollCell, DMLogGridScrollData> { }
+}

@@ -1,0 +1,9 @@
+namespace Delta.Utility
+{
+	/// <summary>
+	/// Holds no members; nothing in these files uses it.
+	/// </summary>
+	public class DefineSymbolManager
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace ImaginationOverflow.UniversalDeepLinking
+{
+    /// <summary>
+    /// Callback signature for code that handles one LinkActivation.
+    /// </summary>
+    public delegate void LinkActivationHandler(LinkActivation s);
+}
