@@ -1,0 +1,6 @@
+using MrsFoundationLibrary.Serialize;
+using Xunit;
+
+public class PackTests
+{
+}
