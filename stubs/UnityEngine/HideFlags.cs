@@ -1,0 +1,8 @@
+// Stand-in for UnityEngine.HideFlags (Unity engine object visibility flags; kept, not acted on).
+using System;
+
+namespace UnityEngine
+{
+    [Flags]
+    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
+}

@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.HideInInspectorAttribute (Unity engine inspector/editor attribute: a field hidden from the inspector).
+using System;
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class HideInInspectorAttribute : Attribute
+    { }
+}

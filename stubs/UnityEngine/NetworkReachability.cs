@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.NetworkReachability (Unity engine network state).
+namespace UnityEngine
+{
+    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+}

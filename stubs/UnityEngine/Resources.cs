@@ -1,0 +1,129 @@
+// Stand-in for UnityEngine.Resources (Unity engine asset loading) from the Resources folders the repo ships.
+// A path loads, without extension: NAME.txt/.json/.bytes/.csv/.xml → TextAsset; NAME.prefab.json → GameObject
+// ({"name", "active", "components": [{"type", "fields": {...}}], "children": [...]}); NAME.asset.json → ScriptableObject
+// ({"type", "fields": {...}}). A field given a string where it wants a UnityEngine.Object loads that path. Missing → null.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+    public static class Resources
+    {
+        /// <summary>Folders searched in order; default: every Resources folder under 004_Delta/ and 003_IwSdk/ found from the current directory upward.</summary>
+        public static readonly List<string> Roots = DefaultRoots();
+        internal static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
+        static readonly string[] textExts = { ".txt", ".json", ".bytes", ".csv", ".xml", ".html", ".htm", ".yaml", ".fnt" };
+
+        static List<string> DefaultRoots()
+        {
+            for (var d = new DirectoryInfo(Directory.GetCurrentDirectory()); d is not null; d = d.Parent)
+            {
+                var parts = new[] { "004_Delta", "003_IwSdk" }.Select(p => Path.Combine(d.FullName, p)).Where(Directory.Exists).ToList();
+                if (parts.Count > 0) return parts.SelectMany(p => Directory.EnumerateDirectories(p, "Resources", SearchOption.AllDirectories)).ToList();
+            }
+            return new List<string>();
+        }
+
+        public static Object Load(string path) => Load(path, typeof(Object));
+        public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
+        public static Object Load(string path, Type systemTypeInstance)
+        {
+            foreach (var root in Roots)
+            {
+                var full = Path.Combine(root, path);
+                var dir = Path.GetDirectoryName(full);
+                if (!Directory.Exists(dir)) continue;
+                foreach (var file in Directory.GetFiles(dir, Path.GetFileName(full) + ".*").OrderBy(f => f))
+                    if (Stem(file) == Path.GetFileName(full) && FromFile(file, systemTypeInstance) is Object o) return o;
+            }
+            return null;
+        }
+        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
+        public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
+        public static ResourceRequest LoadAsync(string path, Type type) => new ResourceRequest(() => Load(path, type));
+        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
+        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
+        public static Object[] LoadAll(string path, Type systemTypeInstance) =>
+            Roots.Select(r => Path.Combine(r, path)).Where(Directory.Exists).SelectMany(d => Directory.GetFiles(d, "*", SearchOption.AllDirectories).OrderBy(f => f))
+                .Select(f => FromFile(f, systemTypeInstance)).Where(o => o is not null).ToArray();
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray();
+        public static Object[] FindObjectsOfTypeAll(Type type) => EngineLoop.FindAll(type, true).Concat(cache.Values.Where(type.IsInstanceOfType)).ToArray();
+        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation(() => cache.Clear());
+        public static void UnloadAsset(Object assetToUnload) { foreach (var k in cache.Where(p => p.Value == assetToUnload).Select(p => p.Key).ToList()) cache.Remove(k); }
+
+        static string Stem(string file)
+        {
+            var n = Path.GetFileName(file);
+            foreach (var s in new[] { ".prefab.json", ".asset.json" }) if (n.EndsWith(s)) return n[..^s.Length];
+            return Path.GetFileNameWithoutExtension(n);
+        }
+
+        static Object FromFile(string file, Type type)
+        {
+            if (!cache.TryGetValue(file, out var asset))
+            {
+                string name = Stem(file);
+                if (file.EndsWith(".prefab.json")) asset = Prefab(JsonDocument.Parse(File.ReadAllText(file)).RootElement, null);
+                else if (file.EndsWith(".asset.json")) asset = Asset(JsonDocument.Parse(File.ReadAllText(file)).RootElement);
+                else if (textExts.Contains(Path.GetExtension(file).ToLowerInvariant())) asset = new TextAsset(File.ReadAllBytes(file));
+                else return null;
+                if (asset is null) return null;
+                asset.name = name;
+                cache[file] = asset;
+            }
+            if (type.IsInstanceOfType(asset)) return asset;
+            return typeof(Component).IsAssignableFrom(type) && asset is GameObject g ? g.GetComponent(type) : null;
+        }
+
+        static GameObject Prefab(JsonElement e, Transform parent)
+        {
+            bool was = EngineLoop.buildingAsset;
+            EngineLoop.buildingAsset = true;
+            try
+            {
+                var g = new GameObject(e.TryGetProperty("name", out var n) ? n.GetString() : "GameObject");
+                if (e.TryGetProperty("active", out var a)) g.SetActiveSilently(a.GetBoolean());
+                g.transform.SetParent(parent, false);
+                if (e.TryGetProperty("components", out var cs))
+                    foreach (var c in cs.EnumerateArray())
+                    {
+                        var t = EngineLoop.FindType(c.GetProperty("type").GetString());
+                        var comp = t is null ? null : t == typeof(Transform) ? g.transform : g.AddComponent(t);
+                        if (comp is null) { Debug.LogWarning($"The referenced script on this Behaviour ({c.GetProperty("type")}) is missing!"); continue; }
+                        SetFields(comp, c);
+                    }
+                if (e.TryGetProperty("children", out var ch)) foreach (var c in ch.EnumerateArray()) Prefab(c, g.transform);
+                return g;
+            }
+            finally { EngineLoop.buildingAsset = was; }
+        }
+
+        static Object Asset(JsonElement e)
+        {
+            var t = EngineLoop.FindType(e.GetProperty("type").GetString());
+            if (t is null || !typeof(ScriptableObject).IsAssignableFrom(t)) return null;
+            var o = (ScriptableObject)Activator.CreateInstance(t, true);
+            SetFields(o, e);
+            o.Awaken();
+            return o;
+        }
+
+        static readonly JsonSerializerOptions json = new JsonSerializerOptions { IncludeFields = true };
+        static void SetFields(object target, JsonElement e)
+        {
+            if (!e.TryGetProperty("fields", out var fs)) return;
+            foreach (var p in fs.EnumerateObject())
+            {
+                FieldInfo f = null;
+                for (var t = target.GetType(); t is not null && f is null; t = t.BaseType) f = t.GetField(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                if (f is null) continue;
+                f.SetValue(target, typeof(Object).IsAssignableFrom(f.FieldType) && p.Value.ValueKind == JsonValueKind.String
+                    ? Load(p.Value.GetString(), f.FieldType) : p.Value.Deserialize(f.FieldType, json));
+            }
+        }
+    }
+}

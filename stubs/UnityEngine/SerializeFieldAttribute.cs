@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.SerializeFieldAttribute (Unity engine inspector/editor attribute: a field the inspector serializes).
+using System;
+
+namespace UnityEngine
+{
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class SerializeFieldAttribute : Attribute
+    { }
+}

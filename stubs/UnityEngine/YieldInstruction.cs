@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.YieldInstruction (Unity engine base of coroutine waits).
+namespace UnityEngine
+{
+    public class YieldInstruction { }
+}
