@@ -152,6 +152,20 @@ namespace MrsFoundationLibrary.Serialize {
 
 		#endregion
 
+		public int Serialize(IMrsTypeProvider provider, ref byte[] buffer, int offset, T value) {
+			if (value == null) {
+				return MrsNullFactory.Factory.Serialize(provider, ref buffer, offset, Null.Self);
+			}
+			var original_offset = offset;
+			MrsBufferCheck.CheckWriteBuffer(ref buffer, offset, 5);
+			offset += MrsMapHelper.SetMapHeaderInfo(ref buffer, offset, (uint)value.Count);
+			foreach (DictionaryEntry entry in value) {
+				offset += MrsObjectPortalFactory.InternalObjectFactory.Factory.Serialize(provider, ref buffer, offset, entry.Key);
+				offset += MrsObjectPortalFactory.InternalObjectFactory.Factory.Serialize(provider, ref buffer, offset, entry.Value);
+			}
+			return offset - original_offset;
+		}
+
 		public T Deserialize(IMrsTypeProvider provider, byte[] buffer, int offset, out int size) {
 			var original_offset = offset;
 			var read_count = MrsMapHelper.GetMapHeaderInfo(buffer, offset, out size);
@@ -200,6 +214,22 @@ namespace MrsFoundationLibrary.Serialize {
 		public static readonly Func<T> CreateInstance = () => { return (T)Activator.CreateInstance(typeof(T)); };
 
 		#endregion
+
+		public int Serialize(IMrsTypeProvider provider, ref byte[] buffer, int offset, T value) {
+			if (value == null) {
+				return MrsNullFactory.Factory.Serialize(provider, ref buffer, offset, Null.Self);
+			}
+			var original_offset = offset;
+			MrsBufferCheck.CheckWriteBuffer(ref buffer, offset, 5);
+			offset += MrsMapHelper.SetMapHeaderInfo(ref buffer, offset, (uint)value.Count);
+			var key_factory = provider.GetFactory<TKey>();
+			var value_factory = provider.GetFactory<TValue>();
+			foreach (var pair in value) {
+				offset += key_factory.Serialize(provider, ref buffer, offset, pair.Key);
+				offset += value_factory.Serialize(provider, ref buffer, offset, pair.Value);
+			}
+			return offset - original_offset;
+		}
 
 		public T Deserialize(IMrsTypeProvider provider, byte[] buffer, int offset, out int size) {
 			var original_offset = offset;

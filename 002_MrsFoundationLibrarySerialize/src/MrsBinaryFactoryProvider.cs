@@ -2,6 +2,10 @@ using System;
 
 namespace MrsFoundationLibrary.Serialize
 {
+    public interface IMrsBinaryFactory { }
+
+    public interface IMrsCacheMemory { }
+
     /// <summary>
     /// Serialize returns bytes written and may replace buffer through ref; Deserialize reports
     /// bytes consumed through size.

@@ -65,41 +65,12 @@ namespace MrsFoundationLibrary.Serialize
 
         private TEnumType ConvertToEnum(TEnumBaseType value)
         {
-            EnumConvert convert = new EnumConvert(value);
-            return convert.EnumField;
+            return System.Runtime.CompilerServices.Unsafe.As<TEnumBaseType, TEnumType>(ref value);
         }
 
         private TEnumBaseType ConvertToEnumBase(TEnumType value)
         {
-            EnumConvert convert = new EnumConvert(value);
-            return convert.EnumBaseField;
-        }
-
-        /// <summary>
-        /// Both fields overlap at offset 0, so writing one and reading the other reinterprets the
-        /// bits without boxing. This is valid only because TEnumBaseType is the enum's own
-        /// underlying type, which gives both the same size.
-        /// </summary>
-        [StructLayout(LayoutKind.Explicit)]
-        private struct EnumConvert
-        {
-            [FieldOffset(0)] public TEnumType EnumField;
-
-            [FieldOffset(0)] public TEnumBaseType EnumBaseField;
-
-            public EnumConvert(TEnumType value)
-            {
-                // The struct must be fully assigned before a field is written, so it is zeroed
-                // first.
-                this = default(EnumConvert);
-                EnumField = value;
-            }
-
-            public EnumConvert(TEnumBaseType value)
-            {
-                this = default(EnumConvert);
-                EnumBaseField = value;
-            }
+            return System.Runtime.CompilerServices.Unsafe.As<TEnumType, TEnumBaseType>(ref value);
         }
     }
 }

@@ -494,8 +494,29 @@ namespace MrsFoundationLibrary.Serialize
 
 			public object[] Deserialize(IMrsTypeProvider provider, byte[] buffer, int offset, out int size)
 			{
-				size = 0;
-				return null;	//dummy
+				if( Null.IsNullType( buffer, offset ) )
+				{
+					size = 1;
+					return null;
+				}
+
+				var org_offset = offset;
+				var factory = (IMrsBinaryFactory<object>)provider.GetTypeFactory(typeof(object));
+				var count = GetObjArrayHeaderInfo( buffer, offset, out size );
+				offset += size;
+
+				// 各要素は最低 1 バイトを占めるため、残りのバッファ長を超える要素数は不正
+				if( count > (long)buffer.Length - offset ){
+					throw new System.InvalidProgramException(string.Format("Error: Invalid array length ({0})", count));
+				}
+
+				var value = new object[ count ];
+				for( int i = 0 ; i < value.Length ; ++i ){
+					value[ i ] = factory.Deserialize( provider, buffer, offset, out size );
+					offset += size;
+				}
+				size = offset - org_offset;
+				return value;
 			}
 		
 			public static int SetObjArrayHeaderInfo( ref byte[] buffer, int offset, uint write_count )

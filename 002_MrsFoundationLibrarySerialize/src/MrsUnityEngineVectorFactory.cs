@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using MrsFoundationLibrary.RPC;
 
 namespace MrsFoundationLibrary.Serialize
 {
@@ -24,7 +25,7 @@ namespace MrsFoundationLibrary.Serialize
 
             // buffer is passed by ref, so the header and float writers may replace it with a
             // larger array; always use the returned reference afterwards.
-            offset += MrsFactoryHelper.SetTypeHeaderInfo(ref buffer, offset, MrsSerializeTypeCode.Vector2);
+            offset += MrsFactoryHelper.SetTypeHeaderInfo(ref buffer, offset, MrsRpcTypeCode.Vector2);
             offset += MrsSingleFactory.Factory.Serialize(provider, ref buffer, offset, value.x);
             offset += MrsSingleFactory.Factory.Serialize(provider, ref buffer, offset, value.y);
 
@@ -43,7 +44,7 @@ namespace MrsFoundationLibrary.Serialize
             // Rejects data written for another kind, so a Vector3 stream is never silently read as
             // a Vector2. The message shows only the first header byte, which may not be the whole
             // header.
-            if (header != (uint)MrsSerializeTypeCode.Vector2)
+            if (header != (uint)MrsRpcTypeCode.Vector2)
                 throw new InvalidOperationException(string.Format("Error: miss match type code({0})", buffer[offset]));
 
             // size here still holds the header length from GetTypeHeaderInfo; it is reused as
@@ -75,7 +76,7 @@ namespace MrsFoundationLibrary.Serialize
         {
             int adjustMent = offset;
 
-            offset += MrsFactoryHelper.SetTypeHeaderInfo(ref buffer, offset, MrsSerializeTypeCode.Vector3);
+            offset += MrsFactoryHelper.SetTypeHeaderInfo(ref buffer, offset, MrsRpcTypeCode.Vector3);
             offset += MrsSingleFactory.Factory.Serialize(provider, ref buffer, offset, value.x);
             offset += MrsSingleFactory.Factory.Serialize(provider, ref buffer, offset, value.y);
             offset += MrsSingleFactory.Factory.Serialize(provider, ref buffer, offset, value.z);
@@ -92,7 +93,7 @@ namespace MrsFoundationLibrary.Serialize
             int adjustMent = offset;
             uint header = MrsFactoryHelper.GetTypeHeaderInfo(buffer, offset, out size);
 
-            if (header != (uint)MrsSerializeTypeCode.Vector3)
+            if (header != (uint)MrsRpcTypeCode.Vector3)
                 throw new InvalidOperationException(string.Format("Error: miss match type code({0})", buffer[offset]));
 
             offset += size;
@@ -121,7 +122,7 @@ namespace MrsFoundationLibrary.Serialize
         {
             int adjustMent = offset;
 
-            offset += MrsFactoryHelper.SetTypeHeaderInfo(ref buffer, offset, MrsSerializeTypeCode.Vector4);
+            offset += MrsFactoryHelper.SetTypeHeaderInfo(ref buffer, offset, MrsRpcTypeCode.Vector4);
             offset += MrsSingleFactory.Factory.Serialize(provider, ref buffer, offset, value.x);
             offset += MrsSingleFactory.Factory.Serialize(provider, ref buffer, offset, value.y);
             offset += MrsSingleFactory.Factory.Serialize(provider, ref buffer, offset, value.z);
@@ -135,7 +136,7 @@ namespace MrsFoundationLibrary.Serialize
             int adjustMent = offset;
             uint header = MrsFactoryHelper.GetTypeHeaderInfo(buffer, offset, out size);
 
-            if (header != (uint)MrsSerializeTypeCode.Vector4)
+            if (header != (uint)MrsRpcTypeCode.Vector4)
                 throw new InvalidOperationException(string.Format("Error: miss match type code({0})", buffer[offset]));
 
             offset += size;
@@ -167,7 +168,7 @@ namespace MrsFoundationLibrary.Serialize
         {
             int adjustMent = offset;
 
-            offset += MrsFactoryHelper.SetTypeHeaderInfo(ref buffer, offset, MrsSerializeTypeCode.Quaternion);
+            offset += MrsFactoryHelper.SetTypeHeaderInfo(ref buffer, offset, MrsRpcTypeCode.Quaternion);
             offset += MrsSingleFactory.Factory.Serialize(provider, ref buffer, offset, value.x);
             offset += MrsSingleFactory.Factory.Serialize(provider, ref buffer, offset, value.y);
             offset += MrsSingleFactory.Factory.Serialize(provider, ref buffer, offset, value.z);
@@ -181,7 +182,7 @@ namespace MrsFoundationLibrary.Serialize
             int adjustMent = offset;
             uint header = MrsFactoryHelper.GetTypeHeaderInfo(buffer, offset, out size);
 
-            if (header != (uint)MrsSerializeTypeCode.Quaternion)
+            if (header != (uint)MrsRpcTypeCode.Quaternion)
                 throw new InvalidOperationException(string.Format("Error: miss match type code({0})", buffer[offset]));
 
             offset += size;

@@ -21,6 +21,7 @@ namespace UnityEngine
         static readonly List<(MonoBehaviour m, string name, float at, float rate)> invokes = new List<(MonoBehaviour, string, float, float)>();
         static readonly List<(Object o, float at)> doomed = new List<(Object, float)>();
         static readonly ConcurrentDictionary<(Type, string), MethodInfo> methods = new ConcurrentDictionary<(Type, string), MethodInfo>();
+        static readonly ConcurrentDictionary<Type, int> orders = new ConcurrentDictionary<Type, int>();
         static readonly MainThreadContext context = new MainThreadContext();
         [ThreadStatic] internal static bool buildingAsset;
         static bool cloning;
@@ -41,7 +42,7 @@ namespace UnityEngine
                 Time.Advance(TimeStep);
                 context.RunPending();
                 var a = afterFrame; afterFrame = null; a?.Invoke();
-                var list = behaviours.ToArray();
+                var list = behaviours.OrderBy(m => orders.GetOrAdd(m.GetType(), t => t.GetCustomAttribute<DefaultExecutionOrderAttribute>(true)?.order ?? 0)).ToArray();
                 foreach (var m in list) if (m.onEnabled && !m.started && !m.dead) { m.started = true; if (Send(m, "Start", null, true) is IEnumerator e) m.StartCoroutine(e); }
                 while (Time.fixedTime + Time.fixedDeltaTime <= Time.time)
                 {
@@ -307,7 +308,7 @@ namespace UnityEngine
             {
                 bool stub = all || t.Assembly == typeof(Object).Assembly;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (stub || (f.IsPublic && !f.IsNotSerialized) || f.IsDefined(typeof(SerializeFieldAttribute)))
+                    if (stub || (f.IsPublic && !f.IsDefined(typeof(NonSerializedAttribute))) || f.IsDefined(typeof(SerializeFieldAttribute)))
                         f.SetValue(dst, CopyValue(f.GetValue(src), map, depth));
             }
         }
@@ -329,7 +330,7 @@ namespace UnityEngine
                     return nl;
             }
             var type = v.GetType();
-            if (depth >= 10 || type.IsValueType || !type.IsSerializable || type.Namespace?.StartsWith("System") == true || typeof(Delegate).IsAssignableFrom(type)) return v;
+            if (depth >= 10 || type.IsValueType || !type.IsDefined(typeof(SerializableAttribute), false) || type.Namespace?.StartsWith("System") == true || typeof(Delegate).IsAssignableFrom(type)) return v;
             var copy = New(type);
             CopyFields(v, copy, map, false, depth + 1);
             return copy;
