@@ -1,4 +1,5 @@
 using UnityEngine;
+using Delta.Core.Utility;
 
 /// <summary>
 ///   製品の外部へのリンク先

@@ -154,7 +154,7 @@ namespace Delta.Core.Utility
             SingletonMonoBehaviour<DeviceTypeManager>.Instance.accountRegistrationMode = (DeviceTypeManager.AccountRegistrationMode)SaveDataManager.GetInt_Environment("DeltaAccountRegistrationMode", 1);
             // Restores saved environment settings before the frame rate is applied from them.
             AppConfig.Instance.RestoreEnvSetting();
-            AppConfig.Instance.UpdateFrameRate(frame: true);
+            AppConfig.Instance.UpdateFrameRate(fix: true);
             // Reset after the URL type and SSL flag are set, so product URLs are built from them.
             Singleton<ProductURL>.Instance.Reset();
             gameObject = Resources.Load("Prefab/Menu/PopUp/PopupManager") as GameObject;
@@ -313,7 +313,7 @@ namespace Delta.Core.Utility
                             SingletonMonoBehaviour<MMVVServiceManager>.Instance.UpdateServerIp();
                         }
                         AppConfig.Instance.RestoreEnvSetting();
-                        AppConfig.Instance.UpdateFrameRate(frame: true);
+                        AppConfig.Instance.UpdateFrameRate(fix: true);
                         AppConfig.Instance.Reflect();
                         ActionLogger.Message("AppStarter:VersionCheck() : 1-1-2-2");
                     }

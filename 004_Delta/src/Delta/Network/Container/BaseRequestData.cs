@@ -24,7 +24,7 @@ namespace Delta.Network.Container
             //アプリID
             AddField("app_id", Core.Utility.AppConfig.appId.ToString());
             //アプリ言語
-            AddField("language", ApplicationLanguageCore.getInstance.Language);
+            AddField("language", ApplicationLanguageCore.Instance.Language);
             //VRモードか PC=false, VR=true　サーバー側でboolにすると0と1が返ってくるのでintで代入
             AddField("isVR", Core.Utility.SingletonMonoBehaviour<Device.DeviceTypeManager>.Instance.device == Core.Utility.DeviceTypeUtility.DeviceType.DESKTOP ? 0 : 1);
         }
@@ -47,7 +47,7 @@ namespace Delta.Network.Container
             //アプリID
             AddField("app_id", Core.Utility.AppConfig.appId.ToString());
             //アプリ言語
-            AddField("language", ApplicationLanguageCore.getInstance.Language);
+            AddField("language", ApplicationLanguageCore.Instance.Language);
             //VRモードか PC=false, VR=true サーバー側でboolにすると0と1が返ってくるのでintで代入
             AddField("isVR", Core.Utility.SingletonMonoBehaviour<Device.DeviceTypeManager>.Instance.device == Core.Utility.DeviceTypeUtility.DeviceType.DESKTOP ? 0 : 1);
         }

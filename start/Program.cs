@@ -1,0 +1,87 @@
+// The program's start: does the engine's part. It starts the game web API stand-in on 127.0.0.1, points the
+// client's HTTP at it (the proxy setting the stand-in engine's HttpClient honours, so no address the code names is
+// called), registers the scenes, loads the first one (Normerel_StartScene: the AppStarter object with its scene
+// values) and runs the frame loop until the program quits, the next scene has loaded, or FRAMES frames have run.
+// dotnet run --project start [-- FRAMES]
+using System;
+using System.Net;
+using System.Net.Http;
+using Delta.Core.Utility;
+using Delta.Device;
+using Delta.Network.WebRequest;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Start
+{
+    public static class Program
+    {
+        public const string FirstScene = "Normerel_StartScene";
+
+        /// <summary>The proxy every HTTP call of the client goes through; its address is the web API stand-in.</summary>
+        public static readonly WebProxy Proxy = new WebProxy();
+
+        /// <summary>Starts the web API stand-in on a free port and sends the client's HTTP to it; returns the port.</summary>
+        public static int StartWebApi()
+        {
+            int port = Servers.WebApiServer.Start(0);
+            Proxy.Address = new Uri(Servers.WebApiServer.BaseUrl);
+            HttpClient.DefaultProxy = Proxy;
+            return port;
+        }
+
+        /// <summary>Puts the scenes in the build: the first scene's objects, and the scenes it moves on to (their objects are theirs).</summary>
+        public static void RegisterScenes()
+        {
+            SceneManager.Scenes[FirstScene] = () => BuildStartScene();
+            foreach (var name in Enum.GetNames(typeof(Delta.Core.Utility.SceneManager.SceneName)))
+            {
+                SceneManager.Scenes.TryAdd(name, () => { });
+            }
+        }
+
+        /// <summary>The first scene: the AppStarter object with the values the scene sets on it.</summary>
+        public static AppStarter BuildStartScene()
+        {
+            var starter = new GameObject("AppStarter").AddComponent<AppStarter>();
+            starter.ConnectURLtype = WebRequestManager.ConnectURLtype.Dev;
+            // Plain HTTP, which the proxy carries to the stand-in.
+            starter.SSLEnabled = false;
+            starter.createDeviceType = DeviceTypeManager.Device.Pc;
+            starter.projectId = AppConfig.ProjectId.Delta;
+            starter.flowType = AppConfig.FlowType.Default;
+            starter.VoiceChatEnabled = true;
+            starter.DefaultAvatarEnabled = true;
+            return starter;
+        }
+
+        public static int Main(string[] args)
+        {
+            int frames = args.Length > 0 ? int.Parse(args[0]) : 2000;
+            Console.WriteLine("[start] web API stand-in on 127.0.0.1:" + StartWebApi());
+            RegisterScenes();
+            string loaded = null;
+            bool quit = false;
+            SceneManager.sceneLoaded += (scene, mode) =>
+            {
+                Console.WriteLine("[start] scene loaded: " + scene.name);
+                loaded = scene.name;
+            };
+            Application.quitting += () => quit = true;
+            SceneManager.LoadScene(FirstScene);
+            int frame = 0;
+            for (; frame < frames && !quit && (loaded == null || loaded == FirstScene); frame++)
+            {
+                EngineLoop.Tick();
+                System.Threading.Thread.Sleep(1);
+            }
+            foreach (var call in Servers.WebApiServer.Received)
+            {
+                Console.WriteLine("[start] web API call: " + call.Api + " (app_version " + call["app_version"] + ")");
+            }
+            Console.WriteLine("[start] stopped after " + frame + " frames: " + (quit ? "the program quit" : loaded != FirstScene && loaded != null ? "next scene " + loaded : "frame limit"));
+            Servers.WebApiServer.Stop();
+            return loaded != null && loaded != FirstScene ? 0 : 1;
+        }
+    }
+}
