@@ -34,7 +34,7 @@ namespace PelnoTia.VoiceChat {
 	/// <summary>
 	/// ターゲット識別子を決定する方法
 	/// </summary>
-	public enum NormerelTargets { All, Others, LimitedPlayer }
+	public enum NormerelTargets { All, Others, LimitedPlayer, AllInSession = All, OthersInSession = Others, LimitedNormerelPlayer = LimitedPlayer }
 
 	/// <summary>
 	/// ストリーム種別

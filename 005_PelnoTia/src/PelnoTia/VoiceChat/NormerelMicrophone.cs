@@ -361,7 +361,7 @@ namespace PelnoTia.VoiceChat
             {
                 if (this.SamplingRate != this.m_captureSamplingRate)
                 {
-                    float[] buffer = this.m_ConvertRingBuf.A();
+                    float[] buffer = this.m_ConvertRingBuf.WriteStart();
                     float[] array = NormerelAudioConverter.Resample(voice, this.m_captureSamplingRate, buffer, this.SamplingRate);
                     if (array != null)
                     {
@@ -471,7 +471,7 @@ namespace PelnoTia.VoiceChat
             {
                 while (position >= this.m_oldOffsetPos + this.m_frameSize)
                 {
-                    float[] value = this.m_RingBuf.A();
+                    float[] value = this.m_RingBuf.WriteStart();
                     if (this.m_audioClip.ReadData(value, this.m_oldOffsetPos))
                     {
                         if (this.VoiceActivityDetectorProp)
@@ -508,7 +508,7 @@ namespace PelnoTia.VoiceChat
                 int num2 = samples - this.m_oldOffsetPos + position;
                 while (num2 >= this.m_frameSize)
                 {
-                    float[] value2 = this.m_RingBuf.A();
+                    float[] value2 = this.m_RingBuf.WriteStart();
                     if (this.m_audioClip.ReadData(value2, this.m_oldOffsetPos))
                     {
                         // The next offset wraps by the clip length so that it stays within the

@@ -512,7 +512,7 @@ namespace PelnoTia.VoiceChat
 
 			// The player is reconfigured only when a packet's rate or channel count differs from
 			// the current setup, so a stream that changes format costs one reset per change.
-			if(m_player.PlaybackSamplingRate != samplingRate ||
+			if(m_player.DecodeSamplingRate != samplingRate ||
 				m_player.DecodeChannels != channels){
 				bool iResult = m_player.SetPlaybackSettings(channels, samplingRate);
 				if(!iResult){

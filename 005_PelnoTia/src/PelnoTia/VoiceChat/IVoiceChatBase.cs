@@ -1,0 +1,9 @@
+namespace PelnoTia.VoiceChat
+{
+	/// <summary>
+	/// Marks a voice chat component.
+	/// </summary>
+	public interface IVoiceChatBase
+	{
+	}
+}
