@@ -97,11 +97,13 @@ namespace MrsFoundationLibrary.Serialize
             }
 
             size = offset - originalOffset;
-            return result;
+            return Complete(result);
         }
 
         protected abstract int GetArrayLength(TCollection value);
 
         protected abstract void AddValue(TCollection collection, TArgType arg);
+
+        protected virtual TCollection Complete(TCollection collection) => collection;
     }
 }

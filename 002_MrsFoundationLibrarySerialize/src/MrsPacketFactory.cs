@@ -77,7 +77,7 @@ namespace MrsFoundationLibrary.Serialize
 
         /// <summary>
         /// When the stream is null, a new stream is created over a fixed array of exactly the
-        /// written size, and the write then fills it. The method returns true even when nothing was
+        /// written size (exposable, so Unpack can read it back), and the write then fills it. The method returns true even when nothing was
         /// written.
         /// </summary>
         public static bool Pack<T>(IMrsTypeProvider provider, T value, ref MemoryStream buffer)
@@ -95,7 +95,7 @@ namespace MrsFoundationLibrary.Serialize
                 {
                     var newBufferBytes = new byte[writeSize];
 
-                    buffer = new MemoryStream(newBufferBytes);
+                    buffer = new MemoryStream(newBufferBytes, 0, writeSize, true, true);
                 }
 
                 buffer.Write(byteBuffer, 0, writeSize);

@@ -4,7 +4,7 @@ namespace MrsFoundationLibrary.Serialize
 {
     /// <summary>
     /// Enumeration runs from top to bottom and the reader pushes in that order, so the decoded
-    /// stack comes back with its order reversed.
+    /// stack is turned over once more at the end to keep its order.
     /// </summary>
     internal sealed class MrsStatckFactory<T> : MrsGenericCollectionFactory<Stack<T>, T>
     {
@@ -19,5 +19,7 @@ namespace MrsFoundationLibrary.Serialize
         {
             collection.Push(arg);
         }
+
+        protected override Stack<T> Complete(Stack<T> collection) => new Stack<T>(collection);
     }
 }

@@ -99,12 +99,17 @@ namespace MrsFoundationLibrary.Serialize
         }
 
         /// <summary>
-        /// This rejects the Null tag, so a string written from null cannot be read back through
-        /// this method.
+        /// The Null tag reads back as null, the twin of how Serialize writes a null string.
         /// </summary>
         public string Deserialize(IMrsTypeProvider provider, byte[] buffer, int offset, out int size)
         {
             var typeCode = buffer[offset];
+
+            if (Null.IsNullType(buffer, offset))
+            {
+                size = 1;
+                return null;
+            }
 
             if (!StringCode.Contains(typeCode))
             {
