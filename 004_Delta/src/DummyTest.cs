@@ -8,7 +8,7 @@ using Delta.DummyClient;
 using iw;
 using PelnoTia;
 using PelnoTia.VoiceChat;
-using Mrs;
+using static Mrs;
 using UnityEngine;
 
 using System;

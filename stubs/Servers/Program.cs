@@ -9,6 +9,7 @@ namespace Servers
         // Each stand-in registers here: name -> start on a port (0 picks a free one), returns the port.
         static readonly Dictionary<string, Func<int, int>> starters = new Dictionary<string, Func<int, int>>
         {
+            { "room", RoomServer.Start },
         };
 
         public static int Main(string[] args)

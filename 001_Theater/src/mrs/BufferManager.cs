@@ -48,6 +48,11 @@ namespace mrs
             while (retLen < size);
             return retLen;
         }
+        public static byte[] New()
+        {
+            return New(0);
+        }
+
         public static byte[] New(uint size)
         {
             uint allocSize = GetAllocSize(size);

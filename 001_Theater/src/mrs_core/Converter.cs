@@ -2,7 +2,6 @@ using Theater;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using mrs_logic;
 using mrs;
 
 namespace mrs_core

@@ -5,7 +5,6 @@ using mrs;
 using mrs.STREAM;
 using mrs_core;
 using MrsFoundationLibrary.Serialize;
-using MrsFoundationLibrary.Cryptography;
 
 /// @file
 /// @brief @~english Mrs Component  @~japanese MRSコンポーネント
@@ -805,7 +804,7 @@ namespace Theater.Networking.Internal
 			}
 
 			// Not In Room
-			MrsIdentityAccessor.OnInRoomFail(result);
+			MrsIdentityAccessor.OnInRoomFail((RoomErrorCode)result);
 		}
 
 		public void Recv_JoinOtherPlayer(ulong roomId, uint playerId, uint ownerPlayerId, MrsRoom.MrsRoomResult result, ref JoinRoomResultRequest request)

@@ -53,7 +53,7 @@ namespace Theater.Networking.Internal {
                 var ellapsedMsec = (System.DateTime.Now - m_startTime).TotalMilliseconds;
                 // For example, after 3001 ms with no object the state becomes FAILD and the log
                 // message is "Timeout".
-                m_state = ellapsedMsec > TIME_OUT_INTERVAL ? State.FAILD : State.INPROGRESS;
+                m_state = ellapsedMsec > TIME_OUT_INTERVAL ? State.FAILD : State.WAIT_INSTATIATED;
                 if (m_state == State.FAILD) {
                     // エラーログ
                     message = "Timeout";

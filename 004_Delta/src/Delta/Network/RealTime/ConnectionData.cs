@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Mrs;
+using static Mrs;
 using Delta.Core.Utility;
 
 namespace Delta.Network.RealTime {

@@ -3,7 +3,7 @@ using UnityEngine;
 
 
 using iw;
-using Mrs;
+using static Mrs;
 using System.Collections;
 using Delta.VtClient;
 using Delta.Core.Language;

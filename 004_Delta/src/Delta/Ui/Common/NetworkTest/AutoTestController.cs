@@ -10,7 +10,7 @@ using UnityEngine.Networking;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using Delta.Dialog;
-using Mrs;
+using static Mrs;
 using Delta.Network.Protocol.Common;
 using System.Linq;
 using Delta.Network.Protocol.Response.Common;
