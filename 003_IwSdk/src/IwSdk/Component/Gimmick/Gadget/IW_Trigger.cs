@@ -1,4 +1,3 @@
-using IwSdk.Component.Material;
 using UnityEngine;
 using IwSdk.Common;
 using IwSdk.Common.Constant;
