@@ -31,5 +31,10 @@ namespace IwSdk.Common.Constant
 
 		// 展示権限
 		Exhibitor = 1 << 3,
+
+		// The same authorities under the names the app uses, then the app's own roles as further bits.
+		NONE = Nothing, INVISIBLE = Nothing, PLAYER = General, GENERAL = General, GUEST = Guest, AUTHORITY_TYPE_GUEST = Guest,
+		OWNER = Host, IW_ROOM_OWNER = Host, AUTHORITY_TYPE_HOST = Host, STAFF = Exhibitor, Cast = Exhibitor,
+		MANAGER = 1 << 4, SUMMERFES_ADMIN = 1 << 5, MODERATOR = 1 << 6, Delta_Delegator = 1 << 7, Speaker = 1 << 8, Observer = 1 << 9, Root = 1 << 10,
 	}
 }

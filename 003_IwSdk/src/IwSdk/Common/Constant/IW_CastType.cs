@@ -20,5 +20,9 @@ namespace IwSdk.Common.Constant
 
 		// 全員
 		BroadCast,
+
+		// The same casts under the names the app uses.
+		LOCAL = Local, OTHER = Local, Private = Local, Broadcast = BroadCast, BROADCAST = BroadCast, CAST_BROADCAST = BroadCast, DEFAULT = BroadCast,
+		MASTER_ONLY = BroadCast, Only = BroadCast, WorldRent = BroadCast, CLUSTER = BroadCast,
 	}
 }

@@ -225,5 +225,33 @@ namespace IwSdk.Common.Constant
 
 		// アクションタイプの最大値
 		Max,
+
+		// The same actions under the names the app uses; the app's own extra kinds follow from 1000.
+		SET_COLOR_ACT = SetColor, Color = SetColor, SET_ROTATE_ACT = SetRotate, Rotation = SetRotate, SET_POS_ACT = SetPos, Position = SetPos,
+		SET_SLIDE_ACT = SetSlide, Slide = SetSlide, SET_SOUND_ACT = ChangeSound, SOUND = ChangeSound, SyncSound = ChangeSound, CHAIR_ACT = ChairSit, ChangeSit = ChairSit,
+		SET_WORLD_ACT = WorldChange, PICKUP_ACT = Pickup, TRYON_ACT = TryOnAvatar, CREATE_OBJECT_ACT = CreateObject, ObjectCreate = CreateObject,
+		DESTROY_OBJECT_ACT = DestroyObject, OBJECT_DESTROY = DestroyObject, ADD_POS_ACT = AddPos, AddPosition = AddPos, ADD_ROTATION_ACT = AddRotation,
+		TELEPORT_ACT = TeleportPlayer, SET_ACTIVE_ACT = SetActive, VIDEO_CONTROL_ACT = VideoPlayer, VIDEOPLAYER = VideoPlayer, VideoPlayerControl = VideoPlayer,
+		SET_ANIMATOR_SPEED_SET_ACT = SetAnimatorSpeed, AnimatorSpeed = SetAnimatorSpeed, SET_ANIMATOR_PARAM_INT = SetAnimatorParameterInt, AnimatorParamInt = SetAnimatorParameterInt, SetAnimatorParamInt = SetAnimatorParameterInt,
+		SET_ANIMATOR_PARAM_FLOAT = SetAnimatorParameterFloat, AnimatorParamFloat = SetAnimatorParameterFloat, SetAnimatorParamFloat = SetAnimatorParameterFloat,
+		SET_ANIMATOR_PARAM_BOOL = SetAnimatorParameterBool, AnimatorParamBool = SetAnimatorParameterBool, SetAnimatorParamBool = SetAnimatorParameterBool,
+		SET_ANIMATOR_PARAM_TRIGGER = SetAnimatorParameterTrigger, AnimatorParamTrigger = SetAnimatorParameterTrigger, SetAnimatorParamTrigger = SetAnimatorParameterTrigger,
+		SyncHolder = SyncHolderInfo, AttachHolder = SyncHolderInfo, TransformByCenter = SyncTransform, TransformAngleVelocity = SyncTransformVelocity, SetPositionRotation = SyncTransformVelocity,
+		SET_VELOCITY = SetVelocity, VelocityData = SetVelocity, Add = SetVelocity, SET_FORCE = SetForce, ForceData = SetForce, SET_PARTICLE_PLAY = SetParticlePlay,
+		SET_COMPONENT_ACTIVE = SetComponentActive, ComponentActive = SetComponentActive, SET_TEXT = SetText, SET_LIGHT = SetLight, SET_ANGULARVELOCITY = SetAngularVelocity, AngularVelocityData = SetAngularVelocity,
+		SET_PROCEDURE_CALL = ProcedureCall, SET_MATERIAL = SetMaterial, SetMat = SetMaterial, TIMELINE = Timeline, SOUND_CONTENT = SetSound, TimerEffectData = SetSound,
+		POST_PROCESS = PostProcess, SWITCH_CAMERA = SwitchCamera, TARGET_TEXTURE_CAMERA = TargetTextureCameraActive, TARGETTEXTURECAMERAACTIVE = TargetTextureCameraActive, TargetTextureCamera = TargetTextureCameraActive,
+		SELFIE_CAMERA = SelfieCamera, SetSelfieCamera = SelfieCamera, SelfieCameraControl = SelfieCamera, SET_URL = SetURL, WorldVideoURL = SetURL,
+		SET_CHAT_PICKUP_INFO = ChatPickupInfo, PickupChatInfo = ChatPickupInfo, PickupRequest = ChatPickupInfo, SET_TOUCHPLAYER = TouchPlayer, TOUCHPLAYER = TouchPlayer,
+		SET_TIMER = OnTimer, ONTIMER = OnTimer, Timer = OnTimer, SET_AMBIENTLIGHT = AmbientLight, SetAmbientLightAction = AmbientLight, SET_DIRECTIONALLIGHT = DirectionalLight, SetDirectionalLight = DirectionalLight,
+		LOCAL_NOTIFY = LocalNotify, LOCAL_NOTIFY_MSG = LocalNotify, LOCAL_NOTIFY_PERMISSION = LocalNotify, GimmickAction_LocalNotify = LocalNotify,
+		SCHEDULE_OFFSET_ACT = ScheduleOffset, SetScheduleOffset = ScheduleOffset, SET_ROOM_DOOR = RoomDoor, SET_ROOM_PRESENT = RoomPresent, ROOM_PRESENT = RoomPresent, PresentOpen = RoomPresent,
+		VALUE_STORAGE_ACT = ValueStore, VALUESTORE = ValueStore, FADE_COLOR_ACT = FadeColor, FadeColorAction = FadeColor, PDF_DISPLAY = PDFDisplay, PdfDisplay = PDFDisplay,
+		SET_TEXTURE_ACT = SetTexture, SET_TEXTURE = SetTexture, TextureIndex = SetTexture, FLAG_STORAGE_ACT = FlagStore, WEB_PAGE_DISPLAY = WebPageDisplay, WEBPAGE_DISPLAY = WebPageDisplay, WebViewDisplay = WebPageDisplay,
+		SET_RENDERER_VISIBILITY = RendererVisibility, RENDERER_VISIBILITY = RendererVisibility, SET_WEB_VIDEO_PLAYER = WebVideoPlayer, SET_LIVE_VIDEO_PLAYER = LiveVideoPlayer, SEND_LOG_KEY = SendLogKey,
+		SET_IMAGE_FULLSCREEN = ImageFullScreenView, SET_PDF_FULLSCREEN = PDFFullScreenView, SET_PAYMENT_ACTION = Payment, SET_SAVE_DATA_UPDATE = SaveDataUpdate, SET_SAVE_DATA_RANKING = SaveDataRanking,
+		INQUIRY_SERVER_ACTION = InquiryServer, SET_ACTIVATE_OBJECT_BUNDLE = ActivateObjectBundle, SET_PLAYER = PlayerAction, OPERATE_PARTICLE = OperateParticle, OPARATE_PARTICLE = OperateParticle, WEB_REQUEST = WebRequest,
+		SE_CONTROL_ACT = 1000, SE_INTERRUPTION_ACT, SE_STOP, SE_PLATEAU, SE_SPECIAL_MIX, AUDIO_MIXER_SNAP_SHOT, AUDIO_MIXER_VALUE_RESET, Quest, AREnable, ARRequired, ScoreCount, ScoreReset,
+		SessionScoreReset, StateStore, QRCodeRelay, RoundIndex, SmartphoneSaveIndex, TouchRequest, OperateDevice, TargetTextureCameraControl, SpatialTracking,
 	}
 }

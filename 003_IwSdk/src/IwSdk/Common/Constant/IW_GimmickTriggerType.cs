@@ -30,6 +30,10 @@ namespace IwSdk.Common.Constant
 		OnAuto,    // トリガー：自動的に起こる
 		OnCameraFrustum,    // トリガー：CameraのFrustumに存在するか？
 		OnCreate,    // トリガー；生成情報で発生する
-		Dummy
+		Dummy,
+
+		// The same triggers under the names the app uses.
+		INTERACT_TRG = OnInteract, AVATAR_HIT = OnInteract, manualOrScript = OnInteract, INTERVAL = OnTimer, Grab = OnPickUp, Release = OnDropOff, BehaviorOnKeyUp = OnKeyUp, BehaviorOnKeyDown = OnKeyDown,
+		ON_VALUE_ENTER = OnEnterColliderAvatar, ON_VALUE_EXIT = OnExitColliderAvatar, Raycast_Off = OnExitColliderAvatar, ON_START = OnGimmickEnable, TRIGGER_ACTION = None, TRIGGER_CONNECTION = None,
 	}
 }

@@ -18,6 +18,7 @@ namespace IwSdk.Common.Constant
 		///<summary>WebGL</summary>
 		WebGL = 6,
 		///<summary>プラットフォーム識別子最大</summary>
-		Max = 7
+		Max = 7,
+		PlatformBegin = None, Last = Max,
 	}
 }

@@ -956,7 +956,7 @@ namespace IwSdk.Component.Gimmick
         /// IW_GimmickTrigger_None, but trigger_ still holds the requested type. In editor mode a
         /// missing resource is not caught here.
         /// </summary>
-        public GameObject MakeTriggerCluster(IW_GimmickTriggerType makeType, bool isEditor)
+        public GameObject MakeTriggerCluster(IW_GimmickTriggerType makeType, bool isEditor = false)
         {
             GameObject gimmick_obj = isEditor ? Instantiate(Resources.Load<GameObject>("IW_EmptyGameObject")) :
                 (new GameObject("IW_GimmickTriggerCluster"));

@@ -220,7 +220,7 @@ namespace IwSdk.Component.Gimmick
 			action_.Add(add_);
 		}
 
-		public IW_GimmickActionCluster MakeActionCluster(IW_GimmickActionType makeType, bool isEditor)
+		public IW_GimmickActionCluster MakeActionCluster(IW_GimmickActionType makeType, bool isEditor = false)
 		{
 			GameObject obj = null;
 			//テンプレートの作成

@@ -16,7 +16,8 @@ namespace IwSdk.Component.Gimmick.Action
     public enum FieldValueType
     {
       Int,
-      String
+      String,
+      INTEGER = Int, STRING = String,
     }
 
     //! APIパラメータのデータフィールドのクラス

@@ -46,6 +46,7 @@ namespace IwSdk.Component.Gimmick.Action
 			Int,
 			String,
 			EventID,
+			INTEGER = Int, STRING = String, CURRENT_EVENT_ID = EventID,
 		}
 
 		/// <summary>

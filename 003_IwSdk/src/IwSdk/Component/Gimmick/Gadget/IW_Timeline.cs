@@ -1,4 +1,5 @@
 using UnityEngine;
+using IwSdk.Common.Constant;
 
 namespace IwSdk.Component.Gimmick.Gadget
 {

@@ -9,6 +9,7 @@ using UnityEngine.Rendering;
 
 namespace IwSdk.Component.Gimmick.Gadget 
 {
+    using Component = UnityEngine.Component;
     [ExecuteInEditMode]
     public class IW_WorldParameter : MonoBehaviour
     {

@@ -68,7 +68,7 @@ namespace IwSdk.Component.Gimmick.Trigger
             base.OnReset();
 
             // Reset also creates the OnTimer action cluster that CallOnTimer feeds.
-            MakeActionCluster<IW_GimmickActionType>(IW_GimmickActionType.OnTimer, true);
+            MakeActionCluster(IW_GimmickActionType.OnTimer, true);
         }
 
         private void Awake()
