@@ -26,6 +26,14 @@ namespace IwSdk.Common
             DEVELOP = 1ul << 32,
             USER0 = 1ul << 33
         };
+
+        /// <summary>
+        /// Levels for the SDK's own debug messages.
+        /// </summary>
+        public static class Level
+        {
+            public const ulong DebugLog = (ulong)Access.DEVELOP;
+        }
         /// <summary>
         /// DEVELOP is on at start, so the default level of Log, Warning and Error prints until the
         /// mask changes.

@@ -7,5 +7,7 @@ namespace IwSdk.Common.Constant
 		LiveOperatorUI = 0,
 		///<summary>最大値</summary>
 		Max,
+		// The same UI under the names the app uses.
+		LiveFloor = LiveOperatorUI, OperationOBS = LiveOperatorUI,
 	}
 }
