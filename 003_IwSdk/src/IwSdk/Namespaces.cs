@@ -4,7 +4,7 @@ namespace IwSdk.WebAPI { }
 namespace IwSdk.Provider { }
 namespace IwSdk.Common.Class { }
 namespace IwSdk.Common.Utils { }
-namespace IwSdk.Component.Character { }
+namespace IwSdk.Component.Character.Event { }
 namespace IwSdk.Component.SpeakTextBubble { }
 namespace IwSdk.Component.StoredInfo { }
 namespace IwSdk.Component.Gimmick.Base { }

@@ -182,7 +182,7 @@ namespace IwSdk.Common
                         {
                             // The number of bytes actually read is not kept, so the caller cannot
                             // see where the plaintext ends.
-                            csDecrypt.Read(returnBytes, 0, toRead.Length);
+                            csDecrypt.ReadAtLeast(returnBytes, toRead.Length, false);
                         }
                     }
 
