@@ -10,6 +10,7 @@ namespace Servers
         static readonly Dictionary<string, Func<int, int>> starters = new Dictionary<string, Func<int, int>>
         {
             { "room", RoomServer.Start },
+            { "webapi", WebApiServer.Start },
         };
 
         public static int Main(string[] args)
