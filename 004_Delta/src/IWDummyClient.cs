@@ -305,7 +305,7 @@ public class IWDummyClient : Mrs
         var unit = connections[co];
 
         // Only a successful join marks the unit in room, and every send method checks that flag.
-        if (result_code == ResultCode.SUCCESS)
+        if (result_code == ResultCode.RESULTCODE_SUCCESS)
         {
             unit.inRoom = true;
             unit.PlayerEntityID = entity_id;

@@ -826,7 +826,7 @@ namespace Delta.Network.RealTime
             MrsGen.set_str(createData, ofs, syncparam, (uint)syncparamLen);
             ofs += (uint)syncparamLen;
 
-            OnNearcast(this, ClientCode.IWC_MR_WW_CHECK_SYNC_PARAM, 0.0f, createData, false);
+            OnNearcast(this, (ushort)NearcastType.WAITING_LINE_HOST_SYNC, 0.0f, createData, false, false);
         }
 
         private void RpcReceive_SyncHost(byte[] _data, uint _ofs)
@@ -894,7 +894,7 @@ namespace Delta.Network.RealTime
             MrsGen.set_str(createData, ofs, referenceid.ToString(), (uint)MrsGen.STR_LEN);
             ofs += MrsGen.STR_LEN;
 
-            OnNearcast(this, ClientCode.IWC_MR_WW_JOIN_WAITINGLINE_RQ, 0.0f, createData, false);
+            OnNearcast(this, (ushort)NearcastType.WAITING_LINE_JOIN_GUEST, 0.0f, createData, false, false);
         }
 
         private void RpcReceive_JoinWaitingLine(byte[] _data, uint _ofs)
@@ -952,7 +952,7 @@ namespace Delta.Network.RealTime
             MrsGen.set_u32(createData, ofs, waitobjid);
             ofs += MrsGen.U32_LEN;
 
-            OnNearcast(this, ClientCode.IWC_MR_WW_WAITINGLINE_EXIT, 0.0f, createData, false);
+            OnNearcast(this, (ushort)NearcastType.WAITING_LINE_EXIT, 0.0f, createData, false, false);
         }
 
         private void RpcReceive_WaitingLineExit(byte[] _data, uint _ofs)
@@ -1012,7 +1012,7 @@ namespace Delta.Network.RealTime
             MrsGen.set_bool(createData, ofs, rearrange);
             ofs += MrsGen.I16_LEN;
 
-            OnNearcast(this, ClientCode.IWC_MR_WW_WAITINGLINE_GUEST_REMOVE, 0.0f, createData, false);
+            OnNearcast(this, (ushort)NearcastType.WAITING_LINE_GUEST_REMOVE, 0.0f, createData, false, false);
         }
 
         private void RpcReceive_WaitingLineGuestRemove(byte[] _data, uint _ofs)

@@ -666,7 +666,7 @@ namespace Delta.Ui.Common.NetworkTest
 
             // Waits until the connection leaves IDLE; the result is then read as FAILED or
             // SUCCEEDED, and any other state changes neither flag.
-            yield return new WaitUntil(() => conInfo.state != RealtimeConst.CONNECTION_STATE.IDLE);
+            yield return new WaitUntil(() => conInfo.state != RealtimeConst.CONNECTION_STATE.CONNECTING);
 
             if (conInfo.state == RealtimeConst.CONNECTION_STATE.FAILED)
             {

@@ -182,7 +182,7 @@ namespace Delta.Ui.Common.NetworkTest
 
             //接続後の終了だったらDisconnectを呼ぶ
             if (IWClient.Instance.connectionList.Count != 0
-                && IWClient.Instance.connectionList[0].state == IWConnection.STATE_READY)
+                && IWClient.Instance.connectionList[0].state == Delta.Network.RealTime.RealtimeConst.CONNECTION_STATE.SUCCEEDED)
             {
                 IWClient.Instance.Disconnect();
             }

@@ -670,7 +670,7 @@ namespace Delta.Ui.Common.NetworkTest
             // expected to update while the connection is in progress.
             IWClient.ConnectionState iwClientConnectState = IWClient.Instance.connectionList[0]; // 接続ステート参照用
 
-            yield return new WaitUntil(() => (iwClientConnectState.state != Network.RealTime.RealtimeConst.CONNECTION_STATE.PROGRESS));
+            yield return new WaitUntil(() => (iwClientConnectState.state != Network.RealTime.RealtimeConst.CONNECTION_STATE.CONNECTING));
 
             if (iwClientConnectState.state == Network.RealTime.RealtimeConst.CONNECTION_STATE.FAILED)
             {
