@@ -294,4 +294,9 @@ public class MrsGen
 
     public delegate bool WriteRecordDelegate(IntPtr connection,
 		UInt16 options, UInt16 payload_type, Byte[] payload, UInt32 payload_len);
+
+    /// <summary>
+    /// The voice engine's record writer (cyvevik.Client.send_func), on Mrs3's numbered connections.
+    /// </summary>
+    public delegate bool SendRecordDelegate(long connection, byte options, UInt16 payload_type, Byte[] payload, UInt32 payload_len);
 }

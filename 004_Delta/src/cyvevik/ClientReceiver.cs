@@ -225,7 +225,7 @@ namespace cyvevik {
 			
 			ActionLogger.DebugLogFormat ("recv_join_result() conn={0} : userId={1} : result={2}", conn, userId, result);
 			
-			if(result == ResultCode.OK){
+			if(result == ResultCode.RESULTCODE_OK){
 				
 				// MIC保持者リスト
 				engine.OnJoin(conn, userId);

@@ -1,7 +1,5 @@
 using Delta.Core.Utility;
 using UnityEngine;
-using Mrs3;
-using CYVEVIKEngine;
 
 namespace cyvevik
 {
