@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using jp.co.welbelia.mmvv_sdk;
-using jp.co.welbelia.esm2_sdk;
 using Delta.Core;
-using Delta.Core.Network;
-using Delta.Core.GameMaster;
 using Delta.Core.Utility;
 
 namespace cyvevik {

@@ -1,6 +1,5 @@
 namespace Delta.Network.Container
 {
-    using Context;
     using Delta.Avatar;
     using Delta.Core.Utility;
     using Delta.Device;

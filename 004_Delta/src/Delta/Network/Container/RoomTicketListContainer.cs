@@ -1,6 +1,4 @@
-using Delta.Core.Network;
 using Delta.Core.Utility;
-using Delta.Map;
 using Delta.Network.WebRequest;
 using UnityEngine;
 

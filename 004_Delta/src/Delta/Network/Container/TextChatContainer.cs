@@ -1,4 +1,3 @@
-using Delta.Core.Network;
 using Delta.Core.Utility;
 using Delta.Network.WebRequest;
 using UnityEngine;

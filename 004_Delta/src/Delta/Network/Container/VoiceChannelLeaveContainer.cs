@@ -1,5 +1,4 @@
 using Delta.Network.WebRequest;
-using Delta.Voice;
 using System;
 using Delta.Core.Utility;
 

@@ -5,7 +5,7 @@ using System.Linq;
 using UnityObject = UnityEngine.Object;
 
 using Delta.Core.Utility;
-using Delta.Network.Container.InventoryContainer;
+using static Delta.Network.Container.InventoryContainer;
 using Delta.Network.Master;
 
 namespace Delta.Network.Inventory

@@ -1,10 +1,8 @@
-using IwSdk.Avatar.Behavior.Sitting;
 using UnityEngine;
 using UnityEngine.Animations;
 using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.Device;
-using Avatar.Common.Constant;
 using Delta.VtClient.Gimmick.Chair;
 
 namespace Delta.Network.RealTime

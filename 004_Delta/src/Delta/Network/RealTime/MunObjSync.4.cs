@@ -5,25 +5,18 @@ using Delta.Core.GameTime;
 using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Device;
-using Delta.Gameplay.Minigame.Nafuda;
 using Delta.Network;
 using Delta.Network.Container;
-using Delta.Network.RequestAPI;
-using Delta.Network.RequestAPI.Common;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
 using Delta.Ui.World;
 using Delta.VtClient.Gimmick;
 using Delta.WaitingLine;
-using MiviVik.Gimmick;
 using IwSdk.Component.Gimmick.Gadget;
-using MEC;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Timeline;
-using Delta.Player;
-using Delta.Player.Ui;
 using Delta.VtClient;
 
 

@@ -1,30 +1,16 @@
 using IwSdk.Common.Constant;
-using IwSdk.Core;
-using IwSdk.MetaverseCommon.Unity;
-using IwSdk.UnityEngine.Entity;
 using UnityEngine;
 using Delta;
 using Delta.Avatar;
 using Delta.Avatar.Animation;
-using Delta.Avatar.Communicator;
-using Delta.Objects;
-using Delta.Core.Security;
 using Delta.Core.Utility;
-using Delta.Core.Utility.MetaspaceEvents;
-using Delta.Core.Common;
 using Delta.Core.Language;
-using Delta.Core.Sns.Twitter;
 using Delta.Network.Container;
-using Delta.Network.NetworkServiceAdapter;
 using Delta.Network.RealTime;
-using Delta.StampChat;
 using Delta.Ui;
 using Delta.Ui.Common;
 using Delta.Ui.World;
-using Delta.Unity.Rendering;
 using ImageDistribution;
-using Mev;
-using Twity.DataModels.Core;
 using UnityEngine.Events;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
@@ -32,17 +18,12 @@ using Rect = UnityEngine.Rect;
 using Delta.Ui.GameMenu;
 using static Delta.Ui.GameMenu.JoinRequestDecideDialog;
 using Newtonsoft.Json.Linq;
-using Firebase.Storage;
 using Delta.Ui.GameMenu.VoiceChat;
-using VoiceChat;
-using VoiceChat.Vivox;
 using RoomSceneCharaInfo = Delta.Network.Container.RoomUserinfo;
-using Delta.Ui.GameMenu.Manga2;
 using System.Linq;
 using Valve.VR;
 using static MMVVConnectionState;
 using Transform = UnityEngine.Transform;
-using Delta.EventLog;
 
 
 namespace Delta.Network.RealTime

@@ -6,7 +6,6 @@ using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Network.Container;
 using Delta.Network.WebRequest;
-using Delta.Scene;
 using Delta.Ui.World;
 using Delta.Avatar;
 

@@ -1,6 +1,5 @@
 using System;
 using IwSdk.Common.Constant;
-using IwSdk.Core.Protocol;
 
 using UnityEngine;
 using UnityEngine.Networking;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 
 using UnityEngine;
 using UnityEngine.Networking;
-using IwSdk.Core.Protocol;
 using UniRx.Async;
 
 
