@@ -6,8 +6,7 @@ using UnityEngine;
 using Delta.Network.RealTime;
 using Delta.Ui.GameMenu;
 using iw;
-using Mrs;
-using static Mrs.Mrs;
+using static Mrs;
 
 /// <summary>
 /// The real-time world client: one connection to the world server (the first port of a list that
