@@ -7,7 +7,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 
-public class Mrs
+public class Mrs : UnityEngine.MonoBehaviour
 {
     public enum MrsConnectionType { INVALID, MRS_CONNECTION_TYPE_TCP, MRS_CONNECTION_MRU, WS, WSS, PUN }
     public enum MrsConnectionError { CONNECTION_TIMEOUT = 1, CONNECT_ERROR = 2, CONNECTION_LIMIT_OVER = 3 }

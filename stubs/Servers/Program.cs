@@ -9,8 +9,9 @@ namespace Servers
         // Each stand-in registers here: name -> start on a port (0 picks a free one), returns the port.
         static readonly Dictionary<string, Func<int, int>> starters = new Dictionary<string, Func<int, int>>
         {
-            { "room", RoomServer.Start },
+            ["room"] = RoomServer.Start,
             ["webapi"] = WebApiServer.Start,
+            ["world"] = WorldServer.Start,
         };
 
         public static int Main(string[] args)

@@ -1,0 +1,327 @@
+// Stands in for the game web API's account, login, profile, option, master data, room, thumbnail and
+// direct message endpoints the 004 client's networking calls. State lives in memory for the run.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Servers
+{
+    public static partial class WebApiServer
+    {
+        /// <summary>Error code of a refused login or an unknown account token.</summary>
+        public const int ErrorAuth = 1001;
+        /// <summary>Error code of an unknown room.</summary>
+        public const int ErrorNoRoom = 2001;
+
+        public class Account
+        {
+            public int characterId;
+            public string characterUuid, accountToken, deviceUuid, devicePassword, mail, password, name = "";
+            public ulong accessKey;
+            public bool mailValidated;
+        }
+
+        public class Room
+        {
+            public ulong roomId;
+            public string roomUuid, roomName, binaryCode = "", roomPassword;
+            public int binarySize, binaryVersion = 1, nearDistance = 30, farDistance = 200;
+            public bool needPassword;
+        }
+
+        class DirectMessageData
+        {
+            public int id, sendTimestamp, status = 1;
+            public string from, to, text;
+        }
+
+        static readonly object netGate = new object();
+        public static readonly List<Account> Accounts = new List<Account>();
+        public static readonly List<Room> Rooms = new List<Room> { new Room { roomId = 1, roomUuid = "room_0001", roomName = "Lobby" } };
+        /// <summary>Master name -> (version, .db bytes as served).</summary>
+        public static readonly Dictionary<string, Tuple<int, byte[]>> Masters = new Dictionary<string, Tuple<int, byte[]>>();
+        static readonly List<DirectMessageData> directMessages = new List<DirectMessageData>();
+        static readonly Random random = new Random();
+
+        /// <summary>Adds a master served at master_data/download/NAME.db and listed by check_download.</summary>
+        public static void AddMaster(string name, int version, byte[] db)
+        {
+            lock (netGate) Masters[name] = Tuple.Create(version, db);
+            Handlers["master_data/download/" + name + ".db"] = req => { Auth(req); return db; };
+        }
+
+        /// <summary>Adds an image served at thumbnail/download/CATEGORY/CODE.</summary>
+        public static void AddThumbnail(int category, string code, byte[] png)
+        {
+            Handlers["thumbnail/download/" + category + "/" + code] = req => png;
+        }
+
+        static Account NewAccount()
+        {
+            var a = new Account
+            {
+                characterId = Accounts.Count + 1,
+                characterUuid = "usr_" + Guid.NewGuid(),
+                accountToken = Guid.NewGuid().ToString("N"),
+                accessKey = (ulong)random.NextInt64(1, long.MaxValue),
+            };
+            a.name = "user" + a.characterId;
+            Accounts.Add(a);
+            return a;
+        }
+
+        static Account Auth(WebApiRequest req)
+        {
+            lock (netGate)
+            {
+                var a = Accounts.FirstOrDefault(o => o.characterUuid == req["character_uuid"] && o.accountToken == req["account_token"]);
+                if (a == null) throw new WebApiError(ErrorAuth, "not logged in");
+                return a;
+            }
+        }
+
+        static Room FindRoom(WebApiRequest req)
+        {
+            lock (netGate)
+            {
+                var r = Rooms.FirstOrDefault(o => o.roomUuid == req["room_uuid"] || (req["room_key"] ?? "") != "" && o.roomName == req["room_key"]);
+                if (r == null) throw new WebApiError(ErrorNoRoom, "no such room");
+                return r;
+            }
+        }
+
+        static object RoomInfo(Room r)
+        {
+            return new
+            {
+                r.roomId, r.roomName, r.roomUuid, r.binaryCode, r.binarySize, r.binaryVersion, r.needPassword, r.nearDistance, r.farDistance,
+                isOpen = true, subBinaryInfo = new object[0], nearCastRanges = new object[0], staffCharacters = new object[0],
+                parallelCharacters = new string[0], ownerCharacterIds = new int[0],
+            };
+        }
+
+        static object LoginData(Account a)
+        {
+            return new
+            {
+                a.characterId, a.characterUuid, a.accessKey, a.accountToken, accountMail = a.mail ?? "", accountGrade = 0,
+                isMaintenanceAccount = false, nearDistance = 30, farDistance = 200, defaultAvatarSlotNo = 0, defaultRoom = RoomInfo(Rooms[0]),
+            };
+        }
+
+        [WebApi("account/create")]
+        static object AccountCreate(WebApiRequest req)
+        {
+            lock (netGate)
+            {
+                var a = NewAccount();
+                a.deviceUuid = req["device_uuid"];
+                a.devicePassword = req["device_password"];
+                return new { a.characterUuid, accessToken = a.accountToken, characterId = a.characterId.ToString(), accessKey = a.accessKey.ToString() };
+            }
+        }
+
+        [WebApi("login")]
+        static object Login(WebApiRequest req)
+        {
+            lock (netGate)
+            {
+                var a = Accounts.FirstOrDefault(o => o.deviceUuid != null && o.deviceUuid == req["device_uuid"]);
+                if (a == null || a.devicePassword != req["device_password"]) throw new WebApiError(ErrorAuth, "login refused");
+                return LoginData(a);
+            }
+        }
+
+        /// <summary>
+        /// The first login with a new mail address registers it and answers a validation URL in
+        /// place of the account; once account/validate is called with that address, logins pass.
+        /// </summary>
+        [WebApi("login_pc")]
+        static object LoginPc(WebApiRequest req)
+        {
+            lock (netGate)
+            {
+                string mail = req["account_name"];
+                var a = Accounts.FirstOrDefault(o => o.mail == mail);
+                if (a == null)
+                {
+                    a = NewAccount();
+                    a.mail = mail;
+                    a.password = req["account_password"];
+                }
+                if (a.password != req["account_password"]) throw new WebApiError(ErrorAuth, "login refused");
+                if (!a.mailValidated)
+                    return new { characterUuid = "", validateUrl = BaseUrl + "account/validate?account_name=" + Uri.EscapeDataString(mail) };
+                a.deviceUuid = req["device_uuid"];
+                a.devicePassword = req["device_password"];
+                return LoginData(a);
+            }
+        }
+
+        [WebApi("account/validate")]
+        static object AccountValidate(WebApiRequest req)
+        {
+            lock (netGate)
+            {
+                var a = Accounts.FirstOrDefault(o => o.mail == req["account_name"]);
+                if (a == null) throw new WebApiError(ErrorAuth, "unknown address");
+                a.mailValidated = true;
+                return new { };
+            }
+        }
+
+        [WebApi("my/profile")]
+        static object MyProfile(WebApiRequest req)
+        {
+            var a = Auth(req);
+            return new { accountName = a.name, accountProfile = "", accountComment = "", defaultAvatarCode = "", faceIconVersion = "0", payPoint = 0, freePoint = 0 };
+        }
+
+        [WebApi("option/load")]
+        static object OptionLoad(WebApiRequest req)
+        {
+            Auth(req);
+            return new
+            {
+                onlinePublicStatus = 1, friendPublicStatus = 1, enableReceiveToAll = 1, enableReceiveOpenRoom = 1, enableReceiveOpenTicketRoom = 1,
+                enableReceiveDirectMessage = 0, enableReceiveFriendRequest = 0, enableReceiveInviteRoom = 0, enableReceiveTicketLottery = 1,
+                enableReceiveInviteCircle = 1, enableReceiveCircleRequest = 1,
+            };
+        }
+
+        [WebApi("check_download")]
+        static object CheckDownload(WebApiRequest req)
+        {
+            Auth(req);
+            lock (netGate)
+                return new
+                {
+                    masterVersionList = Masters.Select(m => new { name = m.Key, size = m.Value.Item2.Length, modified = m.Value.Item1 }).ToArray(),
+                    assetBundleVersionList = new object[0],
+                };
+        }
+
+        [WebApi("room/list")]
+        static object RoomList(WebApiRequest req)
+        {
+            Auth(req);
+            lock (netGate)
+            {
+                var rooms = Rooms.Select(RoomInfo).ToArray();
+                return new { roomList = rooms, worldRoomList = rooms };
+            }
+        }
+
+        [WebApi("room/info")]
+        static object RoomInfoApi(WebApiRequest req)
+        {
+            Auth(req);
+            return new { room = RoomInfo(FindRoom(req)), invitedMember = new object[0], requests = new object[0] };
+        }
+
+        /// <summary>
+        /// Lets the account into the room's world on the world server stand-in, which it names
+        /// as 127.0.0.1 and its own port.
+        /// </summary>
+        [WebApi("room/allow")]
+        static object RoomAllow(WebApiRequest req)
+        {
+            var a = Auth(req);
+            var r = FindRoom(req);
+            bool allow = !r.needPassword || req["room_password"] == r.roomPassword;
+            if (allow) WorldServer.Allow(r.roomId, (ulong)a.characterId, a.accessKey);
+            return new
+            {
+                allowJoin = allow ? "true" : "false", host = "127.0.0.1", port = WorldServer.Port.ToString(), wsHost = "127.0.0.1",
+                tipEquipmentList = new object[0], mstTipEquipmentList = new object[0], mstTipEquipmentLevelList = new object[0],
+            };
+        }
+
+        static object DirectMessageInfo(DirectMessageData m, Account me)
+        {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            return new
+            {
+                dataDirectMessageId = m.id, directMessageText = m.text, isMyMessage = m.from == me.characterUuid, m.status, m.sendTimestamp,
+                elapsedTimestamp = (int)(now - m.sendTimestamp),
+            };
+        }
+
+        static IEnumerable<DirectMessageData> Conversation(Account me, string other)
+        {
+            return directMessages.Where(m => m.from == me.characterUuid && m.to == other || m.to == me.characterUuid && m.from == other);
+        }
+
+        [WebApi("direct_message/send")]
+        static object DirectMessageSend(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate)
+            {
+                if (!Accounts.Any(o => o.characterUuid == req["target_character_uuid"])) throw new WebApiError(ErrorAuth, "no such user");
+                directMessages.Add(new DirectMessageData
+                {
+                    id = directMessages.Count + 1, from = a.characterUuid, to = req["target_character_uuid"], text = req["direct_message_text"],
+                    sendTimestamp = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+                });
+            }
+            return new { };
+        }
+
+        [WebApi("direct_message/list")]
+        static object DirectMessageList(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate)
+                return new { directMassageList = Conversation(a, req["target_character_uuid"]).Select(m => DirectMessageInfo(m, a)).ToArray() };
+        }
+
+        /// <summary>Marks the given messages sent to the caller as read (status 2).</summary>
+        [WebApi("direct_message/read")]
+        static object DirectMessageRead(WebApiRequest req)
+        {
+            var a = Auth(req);
+            var ids = (req["direct_message_ids"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToList();
+            lock (netGate)
+                foreach (var m in Conversation(a, req["target_character_uuid"]).Where(m => m.to == a.characterUuid && ids.Contains(m.id)))
+                    m.status = 2;
+            return new { };
+        }
+
+        /// <summary>delete_type 1 removes the whole conversation, 2 the one message.</summary>
+        [WebApi("direct_message/delete")]
+        static object DirectMessageDelete(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate)
+            {
+                var conv = Conversation(a, req["target_character_uuid"]).ToList();
+                directMessages.RemoveAll(m => conv.Contains(m) && (req["delete_type"] == "1" || m.id.ToString() == req["direct_message_id"]));
+            }
+            return new { };
+        }
+
+        [WebApi("direct_message/user_list")]
+        static object DirectMessageUserList(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate)
+            {
+                var sessions = Accounts.Where(o => o != a && Conversation(a, o.characterUuid).Any()).Select(o => new
+                {
+                    sessionUser = new { o.characterUuid, o.characterId, o.name, gender = 0, profile = "", avatarBinaryCode = "", friendStatus = 9 },
+                    lastMessage = DirectMessageInfo(Conversation(a, o.characterUuid).Last(), a),
+                });
+                return new { sessionList = sessions.ToArray() };
+            }
+        }
+
+        [WebApi("direct_message/user_message_log")]
+        static object DirectMessageUserMessageLog(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate)
+                return new { directMassageList = directMessages.Where(m => m.to == a.characterUuid).Select(m => DirectMessageInfo(m, a)).ToArray() };
+        }
+    }
+}
