@@ -46,7 +46,9 @@ namespace Delta.Device
             Smartphone,
             OculusRift, //Mirror用
 
-            None
+            None,
+            PC = Pc, DESKTOP = Pc, Desktop_Standard = Pc, WebBrowser = Pc, iOS = Smartphone, AppMobile_Portrait = Smartphone, AppMobile_Landscape = Daydream, Cardboard = Daydream, PRI_HTC = Vive, RIFT = OculusRift, PSVR = OculusRift,
+            VR = OculusQuest, Vr = OculusQuest, VRHeadset = OculusQuest, VR_MODE = OculusQuest, VR_CONTROLLER = OculusQuest, Oculus = OculusQuest, QUEST = OculusQuest, MIDDLE = OculusQuest,
         }
 
         /// <summary>

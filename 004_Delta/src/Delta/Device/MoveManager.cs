@@ -2076,7 +2076,7 @@ namespace Delta.Device
                 return;
             }
             // デスクトップアバターのしゃべり状態
-            if (Core.Utility.AppStarter.device == Core.Utility.AppStarter.Device.DESKTOP) Core.Utility.SingletonMonoBehaviour<Avatar.UserInfoManager>.Instance.SetAnimationParameterSync(vrVoice, IsSpeak);
+            if (Core.Utility.AppStarter.device == DeviceTypeManager.Device.DESKTOP) Core.Utility.SingletonMonoBehaviour<Avatar.UserInfoManager>.Instance.SetAnimationParameterSync(vrVoice, IsSpeak);
 
             // しゃべってる処理
             float value = Core.Utility.SingletonMonoBehaviour<Core.Utility.MMVVServiceManager>.Instance.IsSpeaking() ? 1.0f : 0.0f;

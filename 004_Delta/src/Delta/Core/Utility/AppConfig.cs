@@ -51,6 +51,7 @@ namespace Delta.Core.Utility
         public enum ProjectId // project 番号
         {
             Delta,
+            AppBuild,
         }
 
         public enum AppId //項目識別 番号
@@ -66,6 +67,7 @@ namespace Delta.Core.Utility
         {
             Basic,
             Ticket,
+            API, Event, Free, FullID, Text_Only, Default = Basic, Normal = Basic,
         }
         // メッセージ送信可能者
         public enum MessageUsageEnabledId // project 内での

@@ -26,7 +26,7 @@ namespace Delta.Network.Container
             //アプリ言語
             AddField("language", ApplicationLanguageCore.Instance.Language);
             //VRモードか PC=false, VR=true　サーバー側でboolにすると0と1が返ってくるのでintで代入
-            AddField("isVR", Core.Utility.SingletonMonoBehaviour<Device.DeviceTypeManager>.Instance.device == Core.Utility.DeviceTypeUtility.DeviceType.DESKTOP ? 0 : 1);
+            AddField("isVR", Core.Utility.SingletonMonoBehaviour<Device.DeviceTypeManager>.Instance.device == Device.DeviceTypeManager.Device.DESKTOP ? 0 : 1);
         }
         /// <summary>
         /// アバターバイナリー用の簡略版コンストラクタ
@@ -49,7 +49,7 @@ namespace Delta.Network.Container
             //アプリ言語
             AddField("language", ApplicationLanguageCore.Instance.Language);
             //VRモードか PC=false, VR=true サーバー側でboolにすると0と1が返ってくるのでintで代入
-            AddField("isVR", Core.Utility.SingletonMonoBehaviour<Device.DeviceTypeManager>.Instance.device == Core.Utility.DeviceTypeUtility.DeviceType.DESKTOP ? 0 : 1);
+            AddField("isVR", Core.Utility.SingletonMonoBehaviour<Device.DeviceTypeManager>.Instance.device == Device.DeviceTypeManager.Device.DESKTOP ? 0 : 1);
         }
     }
 }

@@ -8,6 +8,13 @@ namespace Delta.Network.Container
         /// </summary>
         public const string URL = "check_version";
 
+        /// <summary>Values of __bas.isMaintenance.</summary>
+        public enum Maintenance
+        {
+            None,
+            NowMaintenance,
+        }
+
         /// <summary>
         /// レスポンスをパース
         /// </summary>

@@ -108,7 +108,7 @@ namespace Delta.Ui.Common
             // UI, the bridge gimmick and both menus are locked as well, so nothing else can open
             // over the error.
             SingletonMonoBehaviour<MoveController>.Instance.EnableControlStacker.Add("ErrorPopupCreate");
-            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < DeviceTypeManager.eDevice.VR || SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
+            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < DeviceTypeManager.Device.VR || SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
             {
                 SingletonMonoBehaviour<MoveController>.Instance.EnableBridgeGimmickStacker.Add("ErrorPopupCreate");
                 if (MenuSingleton<CommonMenu>.Instance)
@@ -180,7 +180,7 @@ namespace Delta.Ui.Common
             }
 
             SingletonMonoBehaviour<MoveController>.Instance.EnableControlStacker.Add("ErrorPopupCreate");
-            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < DeviceTypeManager.eDevice.VR || SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
+            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < DeviceTypeManager.Device.VR || SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
             {
                 SingletonMonoBehaviour<MoveController>.Instance.EnableBridgeGimmickStacker.Add("ErrorPopupCreate");
                 if (MenuSingleton<CommonMenu>.Instance)

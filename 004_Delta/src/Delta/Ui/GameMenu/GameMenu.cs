@@ -264,7 +264,7 @@ namespace Delta.Ui.GameMenu
             MoveController.Instance.EnableControlStacker.Clear();
             // Device types ordered below PC, and any device using 3D UI, also get the bridge
             // gimmick stack cleared. The same test in Open keeps movement on for them.
-            if (DeviceTypeManager.Instance.device < DeviceTypeManager.DeviceType.PC
+            if (DeviceTypeManager.Instance.device < DeviceTypeManager.Device.PC
                 || DeviceTypeManager.Instance.ui3D)
             {
                 MoveController.Instance.EnableBridgeGimmickStacker.Clear();
@@ -770,7 +770,7 @@ namespace Delta.Ui.GameMenu
             // Movement is off while the menu is open. Devices ordered below PC, or using 3D UI,
             // turn it back on at once.
             MoveController.Instance.EnableControl = false;
-            if (DeviceTypeManager.Instance.device < DeviceTypeManager.DeviceType.PC
+            if (DeviceTypeManager.Instance.device < DeviceTypeManager.Device.PC
                 || DeviceTypeManager.Instance.ui3D)
             {
                 MoveController.Instance.EnableControl = true;

@@ -47,7 +47,7 @@ namespace Delta.Ui.GameMenu
             mButtonParam2 = btn2;
             // On VR or a later device type in the enum order, and only when the UI is not 3D, a
             // cancel screen is added that closes the popup when used.
-            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device >= Device.DeviceType.VR)
+            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device >= DeviceTypeManager.Device.VR)
             {
                 if (!SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
                 {

@@ -115,7 +115,7 @@ namespace Delta.Ui.Login
             // the one used when the popup was created.
             Delta.Core.Utility.SingletonMonoBehaviour<Delta.Device.MoveController>.Instance.EnableControlStacker.Remove("ErrorPopupCreate");
             // The gimmick lock is only released on devices below Desktop_Standard or in 3D UI.
-            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < DeviceTypeManager.DeviceType.Desktop_Standard ||
+            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < DeviceTypeManager.Device.Desktop_Standard ||
                     SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
             {
                 SingletonMonoBehaviour<MoveController>.Instance.EnableBridgeGimmickStacker.Remove("ErrorPopupCreate");
