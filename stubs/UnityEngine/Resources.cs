@@ -79,10 +79,26 @@ namespace UnityEngine
             return typeof(Component).IsAssignableFrom(type) && asset is GameObject g ? g.GetComponent(type) : null;
         }
 
+        // A reference inside a prefab: "./" and a child path from the prefab's root ("./" alone: the root); set once the
+        // whole prefab is built. Fields of Object arrays take a JSON array of such strings or Resources paths.
+        [ThreadStatic] static List<Action<GameObject>> pendingRefs;
+        static object Ref(string path, Type type, GameObject root)
+        {
+            if (!path.StartsWith("./") || root is null)
+            {
+                var outer = pendingRefs;
+                pendingRefs = null;
+                try { return Load(path, type); } finally { pendingRefs = outer; }
+            }
+            var t = path == "./" ? root.transform : root.transform.Find(path.Substring(2));
+            return t is null ? null : type == typeof(GameObject) ? t.gameObject : type == typeof(Transform) ? t : t.GetComponent(type);
+        }
+
         static GameObject Prefab(JsonElement e, Transform parent)
         {
-            bool was = EngineLoop.buildingAsset;
+            bool was = EngineLoop.buildingAsset, root = pendingRefs is null;
             EngineLoop.buildingAsset = true;
+            if (root) pendingRefs = new List<Action<GameObject>>();
             try
             {
                 var g = new GameObject(e.TryGetProperty("name", out var n) ? n.GetString() : "GameObject");
@@ -97,9 +113,10 @@ namespace UnityEngine
                         SetFields(comp, c);
                     }
                 if (e.TryGetProperty("children", out var ch)) foreach (var c in ch.EnumerateArray()) Prefab(c, g.transform);
+                if (root) foreach (var r in pendingRefs) r(g);
                 return g;
             }
-            finally { EngineLoop.buildingAsset = was; }
+            finally { EngineLoop.buildingAsset = was; if (root) pendingRefs = null; }
         }
 
         static Object Asset(JsonElement e)
@@ -121,8 +138,22 @@ namespace UnityEngine
                 FieldInfo f = null;
                 for (var t = target.GetType(); t is not null && f is null; t = t.BaseType) f = t.GetField(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
                 if (f is null) continue;
-                f.SetValue(target, typeof(Object).IsAssignableFrom(f.FieldType) && p.Value.ValueKind == JsonValueKind.String
-                    ? Load(p.Value.GetString(), f.FieldType) : p.Value.Deserialize(f.FieldType, json));
+                var v = p.Value;
+                var et = f.FieldType.IsArray ? f.FieldType.GetElementType() : null;
+                Action<GameObject> set = null;
+                if (typeof(Object).IsAssignableFrom(f.FieldType) && v.ValueKind == JsonValueKind.String)
+                    set = root => f.SetValue(target, Ref(v.GetString(), f.FieldType, root));
+                else if (et is not null && typeof(Object).IsAssignableFrom(et) && v.ValueKind == JsonValueKind.Array)
+                    set = root =>
+                    {
+                        var items = v.EnumerateArray().Select(i => i.ValueKind == JsonValueKind.String ? Ref(i.GetString(), et, root) : null).ToArray();
+                        var arr = Array.CreateInstance(et, items.Length);
+                        for (int i = 0; i < items.Length; i++) arr.SetValue(items[i], i);
+                        f.SetValue(target, arr);
+                    };
+                else f.SetValue(target, v.Deserialize(f.FieldType, json));
+                if (set is null) continue;
+                if (pendingRefs is not null) pendingRefs.Add(set); else set(null);
             }
         }
     }

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using DeviceType = Delta.Device.DeviceType;
+using DeviceType = Delta.Device.DeviceTypeManager.Device;
 
 namespace Delta.Ui.Common
 {
