@@ -62,7 +62,7 @@ namespace UnityEngine
             return Path.GetFileNameWithoutExtension(n);
         }
 
-        static Object FromFile(string file, Type type)
+        internal static Object FromFile(string file, Type type)
         {
             if (!cache.TryGetValue(file, out var asset))
             {

@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.BoxCollider: keeps its box.
+namespace UnityEngine
+{
+    public class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+        public override Bounds bounds { get { return new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale)); } }
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for UnityEngine.Cursor: keeps its state.
+namespace UnityEngine
+{
+    public static class Cursor
+    {
+        public static bool visible { get; set; } = true;
+        public static CursorLockMode lockState { get; set; }
+        public static Texture2D texture { get; private set; }
+        public static void SetCursor(Texture2D tex, Vector2 hotspot, CursorMode cursorMode) { texture = tex; }
+    }
+
+    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorMode { Auto, ForceSoftware }
+}

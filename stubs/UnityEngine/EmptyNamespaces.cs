@@ -1,0 +1,3 @@
+// Stands in for UnityEngine namespaces that the code imports while using nothing of theirs. A namespace is seen
+// from another assembly only through a type, hence one each.
+namespace UnityEngine.UIElements { internal static class Namespace { } }

@@ -1,0 +1,61 @@
+// Stand-in for UnityEngine.Input: a device with nothing pressed until a driver (the start console, a test) feeds it
+// through the Set* members; presses count as "down"/"up" for the frame they happen in.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public static class Input
+    {
+        private static readonly Dictionary<KeyCode, bool> held = new Dictionary<KeyCode, bool>();
+        private static readonly Dictionary<KeyCode, int> downFrame = new Dictionary<KeyCode, int>();
+        private static readonly Dictionary<KeyCode, int> upFrame = new Dictionary<KeyCode, int>();
+        private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+        private static readonly Dictionary<string, KeyCode> buttons = new Dictionary<string, KeyCode>();
+        private static Touch[] touchList = new Touch[0];
+
+        public static Vector3 mousePosition { get; set; }
+        public static Vector2 mouseScrollDelta { get; set; }
+        public static bool mousePresent { get { return true; } }
+        public static bool touchSupported { get; set; }
+        public static bool multiTouchEnabled { get; set; } = true;
+        public static string compositionString { get; set; } = "";
+        public static string inputString { get; set; } = "";
+        public static IMECompositionMode imeCompositionMode { get; set; }
+        public static Vector2 compositionCursorPos { get; set; }
+        public static bool anyKey { get { foreach (var v in held.Values) if (v) return true; return false; } }
+        public static bool anyKeyDown { get { foreach (var f in downFrame.Values) if (f == Time.frameCount) return true; return false; } }
+        public static Vector3 acceleration { get; set; }
+        public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
+        public static int touchCount { get { return touchList.Length; } }
+        public static Touch GetTouch(int index) { return touchList[index]; }
+
+        public static void SetKey(KeyCode key, bool down)
+        {
+            bool was = GetKey(key);
+            held[key] = down;
+            if (down && !was) downFrame[key] = Time.frameCount;
+            if (!down && was) upFrame[key] = Time.frameCount;
+        }
+        public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
+        public static void SetButton(string buttonName, KeyCode key) { buttons[buttonName] = key; }
+        public static void SetTouches(params Touch[] list) { touchList = list ?? new Touch[0]; }
+
+        public static bool GetKey(KeyCode key) { return held.TryGetValue(key, out bool v) && v; }
+        public static bool GetKeyDown(KeyCode key) { return downFrame.TryGetValue(key, out int f) && f == Time.frameCount; }
+        public static bool GetKeyUp(KeyCode key) { return upFrame.TryGetValue(key, out int f) && f == Time.frameCount; }
+        public static bool GetKey(string name) { return System.Enum.TryParse(name, true, out KeyCode k) && GetKey(k); }
+        public static bool GetKeyDown(string name) { return System.Enum.TryParse(name, true, out KeyCode k) && GetKeyDown(k); }
+        public static bool GetKeyUp(string name) { return System.Enum.TryParse(name, true, out KeyCode k) && GetKeyUp(k); }
+        public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
+        public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
+        public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
+        public static bool GetButton(string buttonName) { return buttons.TryGetValue(buttonName, out KeyCode k) && GetKey(k); }
+        public static bool GetButtonDown(string buttonName) { return buttons.TryGetValue(buttonName, out KeyCode k) && GetKeyDown(k); }
+        public static bool GetButtonUp(string buttonName) { return buttons.TryGetValue(buttonName, out KeyCode k) && GetKeyUp(k); }
+        public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out float v) ? v : 0f; }
+        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
+        public static void ResetInputAxes() { axes.Clear(); held.Clear(); }
+    }
+
+    public enum IMECompositionMode { Auto, On, Off }
+}

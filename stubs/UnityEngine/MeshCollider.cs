@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.MeshCollider: keeps its mesh.
+namespace UnityEngine
+{
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+        public bool convex { get; set; }
+    }
+}

@@ -1,0 +1,102 @@
+// Stand-in for UnityEngine.Physics: queries test rays and boxes against the colliders' bounds; nothing simulates.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public static class Physics
+    {
+        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        public const int DefaultRaycastLayers = -5;
+        public const int AllLayers = -1;
+        private static readonly HashSet<int> ignored = new HashSet<int>();
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            int key = System.Math.Min(layer1, layer2) * 32 + System.Math.Max(layer1, layer2);
+            if (ignore) ignored.Add(key); else ignored.Remove(key);
+        }
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2)
+        {
+            return ignored.Contains(System.Math.Min(layer1, layer2) * 32 + System.Math.Max(layer1, layer2));
+        }
+
+        private static IEnumerable<Collider> Colliders(int mask, QueryTriggerInteraction q)
+        {
+            return Object.FindObjectsOfType<Collider>().Where(c => c.enabled && c.gameObject.activeInHierarchy
+                && (mask & (1 << c.gameObject.layer)) != 0 && !(c.isTrigger && q == QueryTriggerInteraction.Ignore));
+        }
+
+        private static bool Hit(Collider c, Bounds b, Ray ray, float max, out RaycastHit hit)
+        {
+            hit = default;
+            float tmin = 0f, tmax = max;
+            int axis = -1;
+            float sign = 0f;
+            for (int i = 0; i < 3; i++)
+            {
+                float o = ray.origin[i], d = ray.direction[i], lo = b.min[i], hi = b.max[i];
+                if (System.Math.Abs(d) < 1e-8f) { if (o < lo || o > hi) return false; continue; }
+                float t1 = (lo - o) / d, t2 = (hi - o) / d, s = -1f;
+                if (t1 > t2) { float t = t1; t1 = t2; t2 = t; s = 1f; }
+                if (t1 > tmin) { tmin = t1; axis = i; sign = s; }
+                if (t2 < tmax) tmax = t2;
+                if (tmin > tmax) return false;
+            }
+            Vector3 n = Vector3.zero;
+            if (axis >= 0) n[axis] = sign;
+            hit = new RaycastHit { collider = c, distance = tmin, point = ray.GetPoint(tmin), normal = n };
+            return true;
+        }
+
+        public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            var list = new List<RaycastHit>();
+            foreach (var c in Colliders(layerMask, q)) if (Hit(c, c.bounds, ray, maxDistance, out RaycastHit h)) list.Add(h);
+            return list.ToArray();
+        }
+        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            return RaycastAll(new Ray(origin, direction), maxDistance, layerMask, q);
+        }
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            var hits = RaycastAll(ray, maxDistance, layerMask, q);
+            hitInfo = hits.OrderBy(h => h.distance).FirstOrDefault();
+            return hits.Length > 0;
+        }
+        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            return RaycastAll(ray, maxDistance, layerMask, q).Length > 0;
+        }
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, q);
+        }
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            return Raycast(new Ray(origin, direction), maxDistance, layerMask, q);
+        }
+        public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            var ray = new Ray(origin, direction);
+            var list = new List<RaycastHit>();
+            foreach (var c in Colliders(layerMask, q))
+            {
+                var b = c.bounds;
+                b.Expand(radius * 2f);
+                if (Hit(c, b, ray, maxDistance, out RaycastHit h)) list.Add(h);
+            }
+            return list.ToArray();
+        }
+        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation = default, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            var box = new Bounds(center, halfExtents * 2f);
+            return Colliders(layerMask, q).Where(c => c.bounds.Intersects(box)).ToArray();
+        }
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            return Colliders(layerMask, q).Where(c => (c.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
+        }
+    }
+}

@@ -1,0 +1,23 @@
+// Stand-in for UnityEngine.SpriteRenderer: keeps its sprite and tint.
+namespace UnityEngine
+{
+    public class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+        public Color color { get; set; } = Color.white;
+        public bool flipX { get; set; }
+        public bool flipY { get; set; }
+        public Vector2 size { get; set; } = Vector2.one;
+        public SpriteDrawMode drawMode { get; set; }
+        public override Bounds bounds
+        {
+            get
+            {
+                Vector3 s = sprite != null ? (Vector3)(sprite.bounds.size) : Vector3.zero;
+                return new Bounds(transform.position, Vector3.Scale(s, transform.lossyScale));
+            }
+        }
+    }
+
+    public enum SpriteDrawMode { Simple, Sliced, Tiled }
+}
