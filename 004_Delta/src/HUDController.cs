@@ -1,3 +1,4 @@
+using Delta.Core.Utility;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 
-using Delta.Ui.Sound;
 using Delta.Sound;
 
 using IwSdk.Component;

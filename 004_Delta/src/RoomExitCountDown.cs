@@ -7,20 +7,17 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Delta.Avatar;
-using Delta.Cast;
 using Delta.Core.GameTime;
 using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Network;
 using Delta.Network.Container;
-using Delta.Network.Event;
 using Delta.Network.FailureLog;
 using Delta.Network.WebRequest;
 using Delta.Sound;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
-using Delta.Ui.GameMenu.Circle;
 using Delta.Ui.Popup;
 
 /// <summary>

@@ -10,7 +10,6 @@ using Delta.Core.Language;
 using Delta.Ui.GameMenu;
 using Delta.Ui.GameMenu.ShareContent;
 using Delta.Avatar;
-using Delta.Core.Utility.Log;
 using Delta.Ui.Common;
 using Newtonsoft.Json.Linq;
 using ImageDistribution;

@@ -3,7 +3,6 @@ using Delta.Network.Container;
 using Delta.Core.Utility;
 using Delta.SaveData;
 using IwSdk.Component.Gimmick.Avatar;
-using Avatar.Management;
 
 namespace Delta.Avatar
 {

@@ -1,12 +1,9 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Delta.Data;
 using Delta.Core.Utility;
 using Delta.Core;
-using Delta.Json;
 using Delta.Network.RealTime;
 using Delta.VtClient;
-using Delta.String;
 using Delta.Network.RealTime.Event;
 using System;
 using MEC;

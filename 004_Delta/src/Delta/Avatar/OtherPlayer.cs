@@ -3,7 +3,6 @@ using Delta.Sound;
 using Delta.Ui;
 using Delta.Core.Utility;
 using Delta.Device;
-using Delta.Device.Move;
 using Delta.VtClient;
 using IwSdk.Common.Constant;
 using IwSdk.Component.Gimmick.Avatar;

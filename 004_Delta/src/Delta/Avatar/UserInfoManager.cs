@@ -1,11 +1,9 @@
 using AOT;
 using UnityEngine;
 using UnityEngine.Events;
-using Delta.Network.Avatar;
 using Delta.OtherThan;
 using Delta.Core.Utility;
 using Delta.Device;
-using Delta.Device.Move.Stand;
 using Delta.Avatar.Animation;
 using Delta.Device.Pointer;
 using Delta.Avatar.Expression;

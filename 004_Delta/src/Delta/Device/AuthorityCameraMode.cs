@@ -1,7 +1,6 @@
 using Cinemachine;
 using Delta.Avatar;
 using Delta.Core.Utility;
-using Delta.PostProcess;
 using UnityEngine;
 using UnityEngine.Events;
 

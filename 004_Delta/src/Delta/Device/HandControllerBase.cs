@@ -8,7 +8,6 @@ using Frontier.VtClient.Cinematography;
 using Delta.Avatar;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu.Jukebox;
-using Delta.Ui.Menu;
 using Delta.VtClient;
 using Delta.VtClient.Gimmick;
 using Delta.VtClient.Teleporter;

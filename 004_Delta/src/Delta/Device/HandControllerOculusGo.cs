@@ -5,7 +5,6 @@ using Frontier.VtClient.Gimmick;
 using Frontier.VtClient.Cinematography;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu.Jukebox;
-using Delta.Ui.Menu;
 using Delta.VtClient;
 using Delta.VtClient.Teleporter;
 using Delta.Device;

@@ -1,6 +1,5 @@
 using Delta;
 using Delta.Avatar;
-using Delta.Character;
 using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Device;

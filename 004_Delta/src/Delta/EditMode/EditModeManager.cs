@@ -10,7 +10,6 @@ using IwSdk.Component.Area;
 using System;
 using Delta.Avatar;
 using Delta.VtClient;
-using Delta.ColliderVisualize;
 using Delta.Core.Language;
 
 namespace Delta.EditMode

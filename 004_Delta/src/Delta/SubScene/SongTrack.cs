@@ -10,7 +10,6 @@ using UnityEditor;
 #endif
 using System.Threading.Tasks;
 using System.Collections.Generic;
-using Delta.Screen;
 using Delta.VtClient;
 using Delta.VtClient.LIve;
 namespace Delta.SubScene

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Delta.Avatar.Emote.Enum;
 using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Network.RealTime;

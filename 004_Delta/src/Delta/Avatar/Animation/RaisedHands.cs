@@ -1,4 +1,3 @@
-using Delta.Avatar.Emote.Enum;
 using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Network.Controller;

@@ -8,8 +8,6 @@ using Delta.Ui;
 using Delta.Core.Utility;
 using Delta.Network.Container;
 using Delta.Network.Master;
-using Delta.Network.Core;
-using Delta.Network.Core.Header;
 using Delta.Misc;
 using Delta.Model.Avatar;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 using Delta.Core.GameTime;
-using Delta.Core.Network;
 using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Network;

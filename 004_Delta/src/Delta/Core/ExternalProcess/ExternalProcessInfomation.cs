@@ -1,7 +1,5 @@
 using UnityEngine;
 using Delta.Core;
-using Delta.Core.Scene;
-using Delta.Core.System;
 using Delta.Core.Utility;
 using Delta.Core.Internet;
 

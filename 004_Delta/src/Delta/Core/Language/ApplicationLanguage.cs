@@ -1,8 +1,6 @@
 using UnityEngine;
 
-using Delta.Core.Common;
 using Delta.Core.Utility;
-using Delta.Directory;
 using Delta.Core.Asset_Bundle;
 using Delta.Core.Language.Code;
 using Delta.SaveData;

@@ -2,9 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
-using Delta.Core.Common;
 using Delta.Core.Utility;
-using Delta.Directory;
 using Delta.Core.Asset_Bundle;
 
 namespace Delta.Core.Language

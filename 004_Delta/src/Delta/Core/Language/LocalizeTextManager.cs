@@ -7,8 +7,6 @@ using Delta.Core;
 using Delta.Core.Utility;
 using Delta.Core.Parse;
 using Delta.Core.Asset_Bundle;
-using Delta.Core.Event;
-using Delta.Core.Event.Params.Addressable;
 using UnityEngine.Networking;
 
 namespace Delta.Core.Language

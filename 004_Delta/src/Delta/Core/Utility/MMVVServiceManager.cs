@@ -16,7 +16,7 @@ using Delta.Ui.GameMenu.ShareContent;
 using Delta.Ui.World;
 using Delta.VtClient;
 using cyvevik;
-using Mrs3;
+using static Mrs3;
 using Delta.Webview;
 using UnityEngine;
 using UnityEngine.Events;

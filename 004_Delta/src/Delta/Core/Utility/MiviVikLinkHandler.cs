@@ -1,6 +1,6 @@
 using System;
 using Delta.Avatar;
-using Delta.Avatar.UserInfomation;
+using static Delta.Avatar.UserInfomation;
 using Delta.Core.Language;
 using Delta.Device;
 using Delta.Network;

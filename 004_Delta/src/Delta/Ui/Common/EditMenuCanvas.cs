@@ -2,7 +2,7 @@ using Cysharp.Threading.Tasks;
 using Delta.Avatar.Control;
 using Delta.Core;
 using Delta.Core.Language;
-using Delta.Core.Language.LocalizeTextLabel;
+using static Delta.Core.Language.LocalizeTextLabel;
 using Delta.Core.Utility;
 using Delta.EditMode;
 using Delta.Network.Container;

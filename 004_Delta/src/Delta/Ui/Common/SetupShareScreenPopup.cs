@@ -5,7 +5,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using Delta.Avatar;
 using Delta.Core.Language;
-using Delta.Core.Network.Model;
 using Delta.Core.Utility;
 using Delta.Device;
 using Delta.PrivateSpeakArea;

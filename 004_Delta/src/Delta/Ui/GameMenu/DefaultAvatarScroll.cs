@@ -2,7 +2,6 @@ using NORMEREL.ReuseScroll;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using ReuseScroll;
 using Delta.Sound;
 using Delta.Ui.Common;
 

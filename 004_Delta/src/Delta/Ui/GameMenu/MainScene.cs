@@ -4,7 +4,7 @@ using Delta.Avatar;
 using Delta.Avatar.Benchmark;
 using Delta.Avatar.Default;
 using Delta.Avatar.Emote;
-using Delta.Avatar.UserInfomation;
+using static Delta.Avatar.UserInfomation;
 using Delta.Core.Asset_Bundle;
 using Delta.Core.Language;
 using Delta.Core.Utility;

@@ -1,4 +1,3 @@
-using Delta.Core.UI;
 using Delta.Core.Utility;
 using Delta.Sound;
 using Delta.Ui.Common;

@@ -8,7 +8,6 @@ using Delta.Network.Container;
 using UnityEngine.EventSystems;
 using Delta.Webview;
 using Delta.Network.Thumbnail;
-using Delta.Event;
 using Delta.Core.GameTime;
 
 namespace Delta.Ui.GameMenu

@@ -3,11 +3,9 @@ namespace Delta.Ui.GameMenu
     using Delta.Avatar;
     using Delta.Core.Language;
     using Delta.Core.Utility;
-    using Delta.Input;
     using Delta.Network.Container;
     using Delta.Network.RealTime;
     using Delta.Ui.Common;
-    using Delta.VR.VrUi;
     using System.Collections;
     using System.Collections.Generic;
     using System.Linq;

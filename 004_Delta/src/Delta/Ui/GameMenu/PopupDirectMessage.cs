@@ -7,7 +7,6 @@ using Delta.Core.Rendering;
 using Delta.Core.Utility;
 using Delta.Network;
 using Delta.Network.Container;
-using Delta.System.Module;
 using Delta.Ui.Common;
 
 namespace Delta.Ui.GameMenu

@@ -1,6 +1,5 @@
 using Delta.Avatar;
 using Delta.Core.Language;
-using Delta.Core.Network;
 using Delta.Core.Utility;
 using Delta.Network.Container;
 using Delta.Network.RealTime;

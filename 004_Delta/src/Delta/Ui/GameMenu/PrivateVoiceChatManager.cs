@@ -3,7 +3,6 @@ using Delta.Core.Api;
 using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Extensions;
-using Delta.Voice;
 using FirebaseStorageTools;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using Delta.Ui.Common;
 using NORMEREL.ReuseScroll;
 using Delta.Sound;
 using Delta.Core.Language;
-using ReuseScroll;
 using Delta.Core.Animation.Skeletal;
 using Delta.Core.Definition;
 using Delta.Core.Utility;

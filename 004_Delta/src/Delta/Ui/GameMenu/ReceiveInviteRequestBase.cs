@@ -11,7 +11,6 @@ using Delta.Core.MasterDB;
 using Delta.Core.Utility;
 using Delta.Network.Container;
 using Delta.Ui.Common;
-using DELTA.Main;
 
 namespace Delta.Ui.GameMenu
 {

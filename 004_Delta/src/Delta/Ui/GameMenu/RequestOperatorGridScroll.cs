@@ -7,7 +7,6 @@ using NORMEREL.ReuseScroll;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using DELTA.Main;
 
 namespace Delta.Ui.GameMenu
 {

@@ -4,7 +4,6 @@ using Delta.Ui.Common;
 using NORMEREL.ReuseScroll;
 using Delta.Sound;
 using Delta.Core.Language;
-using ReuseScroll;
 using Delta.Network.Container;
 using Delta.Core.Utility;
 using Delta.Core.Animation.Skeletal;

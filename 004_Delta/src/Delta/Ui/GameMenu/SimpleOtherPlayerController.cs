@@ -1,12 +1,8 @@
 using UnityEngine;
 using Delta.Ui.Common;
 using Delta.Core;
-using Delta.Media;
-using Delta.Avatar.Utility;
-using Delta.Core.System;
 using Delta.Core.Language;
 using Delta.Ui.World;
-using Delta.Ui.Common.Window;
 
 namespace Delta.Ui.GameMenu
 {

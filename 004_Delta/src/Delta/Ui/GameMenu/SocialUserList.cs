@@ -5,7 +5,6 @@ using Delta.Core.Utility;
 using Delta.Network;
 using Delta.Network.RealTime;
 using Delta.Ui.Common;
-using Delta.ScriptableObject;
 using Delta.Network.Container;
 using Delta.Core.FileStream;
 using Delta.Config;

@@ -1,5 +1,4 @@
 using Delta.Core.gpsinfo;
-using Delta.Core.Network;
 using Delta.Core.Utility;
 using Delta.Network;
 using Delta.Network.Api;

@@ -9,7 +9,6 @@ using Delta.Network.Master;
 using Delta.VtClient;
 using Delta.VtClient.Gimmick;
 using Delta.Webview;
-using Delta.Ui.Debug;
 
 namespace Delta.Ui.GameMenu
 {

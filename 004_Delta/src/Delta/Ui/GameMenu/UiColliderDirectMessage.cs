@@ -1,6 +1,5 @@
 using UnityEngine;
 using Delta.Network;
-using Delta.System.Module;
 using Delta.Ui.Common;
 
 namespace Delta.Ui.GameMenu

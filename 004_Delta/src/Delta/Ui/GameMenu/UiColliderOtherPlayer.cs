@@ -9,7 +9,6 @@ using Delta.Core;
 using Delta.Core.Utility;
 using Delta.Network.RealTime;
 using Delta.Avatar;
-using Delta.Core.Photo;
 
 namespace Delta.Ui.GameMenu
 {

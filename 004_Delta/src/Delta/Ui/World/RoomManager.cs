@@ -9,7 +9,6 @@ using Delta.Network.Container;
 using Delta.Network.RealTime;
 using Delta.Network.Thumbnail;
 using Delta.Network.WebRequest;
-using Delta.Scene;
 using Delta.Ui.Common;
 using Delta.Ui.Common.Loading;
 using Delta.Ui.GameMenu;

@@ -28,7 +28,6 @@ using Delta.Network.Container;
 using Delta.Network.Repository.Marker;
 using Delta.Network.Repository.Cheer;
 using Delta.Network.WebRequest;
-using Delta.VtClient.Renderer.Camera;
 using Delta.VtClient.VPet;
 
 
@@ -45,7 +44,6 @@ using Delta.Network.Repository.VideoMessage;
 using Delta.Network.Repository.ViewPage;
 using Delta.Sound;
 using Delta.Network.Repository.MediaWall;
-using Delta.Ui.Menu;
 using Delta.Network.Repository.Tetris;
 using Delta.Network.Repository.QuizBoard;
 using Delta.Network.Repository.TetrisBoard;
@@ -53,7 +51,6 @@ using Delta.Network.Repository.RouletteBoard;
 using Delta.Network.Repository.AlbumBoard;
 using Delta.Network.Repository.Shuffling;
 using IwSdk.Component.Mark.EmotionControl;
-using Delta.VtClient.Mark.EmotionControl;
 using UnityEngine.Video;
 using Delta.Network.Container.Emotion;
 

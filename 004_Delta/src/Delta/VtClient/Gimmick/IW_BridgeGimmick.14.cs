@@ -4,7 +4,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using MessagePack;
-using iw_sdk.Core.CharacterContainer;
 
 using ICSharpCode.SharpZipLib.Zip;
 
@@ -22,7 +21,6 @@ using Random = UnityEngine.Random;
 using Cinemachine;
 using Valve.Newtonsoft.Json;
 using UniRx;
-using iw_sdk.Model;
 using static IWPriorityFactor;
 using Delta.Ui.Sequence;
 

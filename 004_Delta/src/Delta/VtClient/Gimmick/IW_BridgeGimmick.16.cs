@@ -23,17 +23,13 @@ using IwSdk.Utility;
 
 using Delta.Core.Utility;
 using Delta.KanaInput;
-using MiviVik;
 using Delta.Device;
 using Delta.Apps;
-using Delta.Firebase;
 using Delta.MyCamera;
 using Delta.Ui.GameMenu;
 using Delta.Ui.World;
-using Delta.Ui.World.Gimmick;
 using Delta.Network;
 using Delta.Network.RealTime;
-using Delta.VtClient.Network.Api;
 using Delta.VtClient.Gimmick.AddOn.WebPage.WebPageDisplay;
 using Delta.VtClient.Gimmick.AddOn.KeyPad;
 using Delta.Webview;

@@ -9,7 +9,6 @@ using IwSdk.Common.Constant;
 using IwSdk.Component.Area;
 using IwSdk.Component.Gimmick.Action;
 using Delta.Core.MacroManager;
-using Delta.Core.FirebaseStorage;
 using Delta.Device;
 using Delta.Core.Utility;
 using Delta.Device.MacroAction;

@@ -10,7 +10,6 @@ using Delta.Ui.World;
 using Delta.Network.WebRequest;
 using Delta.Network.Container;
 using Delta.Torin.CollisionSensing;
-using Delta.Ui.Chat;
 using RenderHeads.Media.AVProVideo;
 using Delta.EditMode;
 using UnityEngine.Video;

@@ -15,7 +15,6 @@ using IwSdk.Common.Constant;
 using Delta.VtClient.BasicShow;
 using Delta.VtClient.Webview;
 using Delta.Core.GameTime;
-using Delta.Core.Avatar;
 using Delta.VtClient.ChatRoom;
 using Delta.Core.ArCore;
 using ChatServerAPICSharp;

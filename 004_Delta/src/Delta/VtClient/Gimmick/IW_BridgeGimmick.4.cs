@@ -10,7 +10,6 @@ using IwSdk.Common;
 using UnityEngine.Networking;
 using MEC;
 using Delta.Ui.Common;
-using Delta.Online;
 using Delta.Ui.Operator;
 using UnityEngine.Rendering;
 using Delta.Ui.DeltaVN;

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.XR;
-using Delta.XR;
 using Delta.Device;
 using Delta.Core.Utility;
 using Delta.Ui.GameMenu;

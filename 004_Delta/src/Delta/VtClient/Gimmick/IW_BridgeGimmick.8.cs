@@ -1,6 +1,4 @@
-using Delta.VtClient.Core;
 using IwSdk.Common.Constant;
-using IwSdk.Component.Collider;
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
 using IwSdk.Component.Global;

@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using Delta.Dialog;
 using static Mrs;
 using Delta.Network.Protocol.Common;
 using System.Linq;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Delta.Core.Language;
 using Delta.Core.Utility;
 using System;
-using Delta.Net.Myself.Base;
 using Delta.Avatar;
 
 namespace Delta.Ui.GameMenu.VoiceChat

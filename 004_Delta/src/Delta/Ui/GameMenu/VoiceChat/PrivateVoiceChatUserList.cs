@@ -5,7 +5,6 @@ using Delta.Core.Language;
 using Delta.Core.Utility;
 using System;
 using Delta.Avatar;
-using Delta.Net.Myself.Base;
 
 namespace Delta.Ui.GameMenu.VoiceChat
 {

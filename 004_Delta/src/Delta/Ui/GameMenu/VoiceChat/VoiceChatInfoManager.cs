@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Delta.Ui.GameMenu.ImageDistribution;
 using Delta.Core.GameTime;
 using Delta.Core.Utility;
 using Delta.Core.Language;

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using Delta.Core.Utility;
 using Delta.Core.Setting.ClientSetting;
 using mev;
-using Delta.Game.Event;
 using UniRx;
 using UnityEngine.EventSystems;
 using ImageDistribution;
@@ -12,16 +11,13 @@ using DeltaMessagingSystem;
 using System;
 
 using Mutsunokami;
-using Delta.Gadget;
 using iw;
 
 using Delta.Core;
 using Delta.Avatar;
 using Delta.Network.RealTime;
-using Delta.Room;
 using cyvevik;
 using Delta.Ui.CameraSetting;
-using Delta.Video;
 using Delta.Videoary;
 using static Delta.Room.RayTogglePrivateSetting;
 using static user_favorite_page_response;
@@ -29,7 +25,6 @@ using Delta.Ui.Common;
 using Delta.TVR;
 using static Delta.Avatar.UserInfoManager;
 using Delta.Project;
-using Delta.VideoPlayer;
 
 
 namespace Delta.Ui.GameMenu.VoiceChat

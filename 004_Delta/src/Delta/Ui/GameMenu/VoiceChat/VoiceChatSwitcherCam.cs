@@ -1,7 +1,7 @@
 using Delta.Core.Utility;
 using Delta.Network.RealTime;
 using ImageDistribution;
-using ImageDistribution.WebCameraController;
+using static ImageDistribution.WebCameraController;
 using System;
 using UnityEngine;
 using Delta.Ui.Common;

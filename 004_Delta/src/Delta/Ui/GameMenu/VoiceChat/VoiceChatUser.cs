@@ -1,6 +1,5 @@
 using Delta.Avatar;
 using Delta.Core.Utility;
-using Delta.Friend;
 using Delta.Network.Address.Script;
 using cyvevik;
 using TMPro;

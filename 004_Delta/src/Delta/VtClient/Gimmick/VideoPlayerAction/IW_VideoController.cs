@@ -6,7 +6,6 @@ namespace Delta.VtClient.Gimmick.VideoPlayerAction
     using UnityEngine;
     using UnityEngine.UI;
     using UnityEngine.Video;
-    using MiviVik;
     using IwSdk.Component.Gimmick.Gadget;
     using IwSdk.Component;
 

@@ -1,6 +1,8 @@
 using System;
 using UnityEngine;
 
+namespace Delta.Core.Utility
+{
 /// <summary>
 /// Holds the enum's member names; names stays null for a type that is not an enum.
 /// </summary>
@@ -15,4 +17,5 @@ public class EnumNamedArrayAttribute : PropertyAttribute
 			names = Enum.GetNames(type);
 		}
 	}
+}
 }
