@@ -5,8 +5,7 @@ using System;
 using System.Net.NetworkInformation;
 using System.Linq;
 using System.Collections.Generic;
-using Mrs;
-using Mrs.MrsStd;
+using static Mrs;
 using Delta.Core.Framework.Variable;
 using Delta.Core.Utility;
 using Newtonsoft.Json;
@@ -666,7 +665,7 @@ namespace Delta.Ui.Common.NetworkTest
 
             // Waits until the connection leaves IDLE; the result is then read as FAILED or
             // SUCCEEDED, and any other state changes neither flag.
-            yield return new WaitUntil(() => conInfo.state != RealtimeConst.CONNECTION_STATE.IDLE);
+            yield return new WaitUntil(() => conInfo.state != RealtimeConst.CONNECTION_STATE.CONNECTING);
 
             if (conInfo.state == RealtimeConst.CONNECTION_STATE.FAILED)
             {
