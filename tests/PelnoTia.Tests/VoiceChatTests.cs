@@ -100,6 +100,8 @@ public class VoiceChatTests
         Assert.Equal(5 * Frame, rx.TotalWriteSample);
         Assert.All(PlayerClip(rx, Frame, 3 * Frame), s => Assert.Equal(0f, s));
         Assert.Contains(PlayerClip(rx, 4 * Frame, Frame), s => Math.Abs(s) > 0.1f);
+        rx.OnRecievedVoice(frames[2].Header, frames[2].Data, frames[2].Data.Length); // late: dropped
+        Assert.Equal(5 * Frame, rx.TotalWriteSample);
     }
 
     [Fact]
