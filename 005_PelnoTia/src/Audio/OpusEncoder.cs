@@ -18,6 +18,11 @@ namespace Audio
         private readonly byte[] m_output = new byte[MaxPacketSize];
         private int m_captureFrameSize;
 
+        ~OpusEncoder()
+        {
+            this.Reset();
+        }
+
         public override ItemKind GetCodecInfo()
         {
             return ItemKind.Primary;

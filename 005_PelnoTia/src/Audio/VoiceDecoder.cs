@@ -10,6 +10,11 @@ namespace Audio
     {
         private IntPtr m_decoder = IntPtr.Zero;
 
+        ~VoiceDecoder()
+        {
+            this.Reset();
+        }
+
         public override ItemKind GetCodecInfo()
         {
             return ItemKind.Secondary;
