@@ -107,6 +107,7 @@ namespace UnityEngine
         public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
         public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name, typeof(T)) as T; }
         public Object LoadAsset(string name, Type type) { var f = Find(name); return f != null ? Load(f, type) : null; }
+        public Object[] LoadAssetWithSubAssets(string name) { return LoadAssetWithSubAssets(name, typeof(Object)); }
         public Object[] LoadAssetWithSubAssets(string name, Type type) { var o = LoadAsset(name, type); return o != null ? new[] { o } : new Object[0]; }
         public T[] LoadAssetWithSubAssets<T>(string name) where T : Object { return LoadAssetWithSubAssets(name, typeof(T)).Cast<T>().ToArray(); }
         public Object[] LoadAllAssets() { return LoadAllAssets(typeof(Object)); }
@@ -114,7 +115,7 @@ namespace UnityEngine
         public Object[] LoadAllAssets(Type type) { return files.Where(f => !f.EndsWith(".unity")).Select(f => Load(f, type)).Where(o => o != null).ToArray(); }
 
         public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
-        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return LoadAssetAsync(name, typeof(T)); }
+        public AssetBundleRequest LoadAssetAsync<T>(string name) { return LoadAssetAsync(name, typeof(T)); }
         public AssetBundleRequest LoadAssetAsync(string name, Type type)
         {
             var r = new AssetBundleRequest();

@@ -16,6 +16,10 @@ namespace UnityEngine
             : this(width, height, TextureFormat.RGBA32, (flags & Experimental.Rendering.TextureCreationFlags.MipChain) != 0) { }
 
         public TextureFormat format { get; private set; }
+        public Experimental.Rendering.GraphicsFormat graphicsFormat
+        {
+            get { return format == TextureFormat.RGB24 ? Experimental.Rendering.GraphicsFormat.R8G8B8_UNorm : format == TextureFormat.BGRA32 ? Experimental.Rendering.GraphicsFormat.B8G8R8A8_UNorm : Experimental.Rendering.GraphicsFormat.R8G8B8A8_UNorm; }
+        }
         public override int width { get { return w; } set { } }
         public override int height { get { return h; } set { } }
         private int mips;
@@ -120,6 +124,10 @@ namespace UnityEngine
             var b = new byte[size];
             System.Runtime.InteropServices.Marshal.Copy(data, b, 0, size);
             LoadRawTextureData(b);
+        }
+        public void LoadRawTextureData<T>(Unity.Collections.NativeArray<T> data) where T : struct
+        {
+            LoadRawTextureData(System.Runtime.InteropServices.MemoryMarshal.AsBytes(new System.ReadOnlySpan<T>(data.items)).ToArray());
         }
         public byte[] GetRawTextureData()
         {

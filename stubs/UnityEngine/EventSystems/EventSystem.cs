@@ -33,13 +33,13 @@ namespace UnityEngine.EventSystems
             selecting = false;
         }
 
-        // Results sorted nearest first: by the raycasters' order, then the hit's depth and distance.
+        // Results front-most first: by the raycasters' priority, then sorting order, depth and distance.
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
-            foreach (var r in BaseRaycaster.all.Where(r => r != null && r.IsActive()).OrderByDescending(r => r.sortOrderPriority).ThenByDescending(r => r.renderOrderPriority))
-                r.Raycast(eventData, raycastResults);
-            var sorted = raycastResults.OrderBy(x => x.distance).ThenByDescending(x => x.sortingOrder).ThenByDescending(x => x.depth).ToList();
+            foreach (var r in BaseRaycaster.all.ToArray()) if (r != null && r.IsActive()) r.Raycast(eventData, raycastResults);
+            var sorted = raycastResults.OrderByDescending(x => x.module.sortOrderPriority).ThenByDescending(x => x.module.renderOrderPriority)
+                .ThenByDescending(x => x.sortingOrder).ThenByDescending(x => x.depth).ThenBy(x => x.distance).ToList();
             raycastResults.Clear();
             raycastResults.AddRange(sorted);
         }

@@ -1,0 +1,60 @@
+// Stand-in for UnityEngine.Canvas: keeps its settings; a root screen-space canvas spans the screen (in its own
+// scaled units); nothing is drawn.
+namespace UnityEngine
+{
+    [RequireComponent(typeof(RectTransform))]
+    public class Canvas : Behaviour
+    {
+        public delegate void WillRenderCanvases();
+        public static event WillRenderCanvases willRenderCanvases;
+        public static event WillRenderCanvases preWillRenderCanvases;
+
+        private float scale = 1f;
+        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+        public Camera worldCamera { get; set; }
+        public float planeDistance { get; set; } = 100f;
+        public int sortingOrder { get; set; }
+        public int sortingLayerID { get; set; }
+        public string sortingLayerName { get; set; } = "Default";
+        public bool overrideSorting { get; set; }
+        public bool pixelPerfect { get; set; }
+        public int targetDisplay { get; set; }
+        public float referencePixelsPerUnit { get; set; } = 100f;
+        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
+        public int renderOrder { get { return sortingOrder; } }
+        public bool isRootCanvas { get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; } }
+        public Canvas rootCanvas
+        {
+            get
+            {
+                Canvas root = this;
+                for (var t = transform.parent; t != null; t = t.parent) { var c = t.GetComponent<Canvas>(); if (c != null) root = c; }
+                return root;
+            }
+        }
+        public float scaleFactor
+        {
+            get { return isRootCanvas ? scale : rootCanvas.scaleFactor; }
+            set { scale = value > 0f ? value : 1f; Fit(); }
+        }
+        public Rect pixelRect { get { return new Rect(0f, 0f, Screen.width, Screen.height); } }
+
+        // A root canvas in screen space covers the screen: its rect is the screen over the scale, centred on it.
+        internal void Fit()
+        {
+            if (!isRootCanvas || renderMode == RenderMode.WorldSpace || !(transform is RectTransform rt)) return;
+            rt.anchorMin = rt.anchorMax = Vector2.zero;
+            rt.pivot = new Vector2(0.5f, 0.5f);
+            rt.sizeDelta = new Vector2(Screen.width / scale, Screen.height / scale);
+            rt.localScale = new Vector3(scale, scale, scale);
+            rt.position = renderMode == RenderMode.ScreenSpaceCamera && worldCamera != null
+                ? worldCamera.transform.position + worldCamera.transform.forward * planeDistance
+                : new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+        }
+        private void OnEnable() { Fit(); }
+        public static void ForceUpdateCanvases() { preWillRenderCanvases?.Invoke(); willRenderCanvases?.Invoke(); }
+    }
+
+    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    [System.Flags] public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
+}

@@ -1,0 +1,48 @@
+// Stand-in for UnityEngine.CharacterController: Move shifts the transform; a downward move stops on the top of the
+// first collider below (by the physics stand-in's bounds), which makes it grounded.
+namespace UnityEngine
+{
+    public class CharacterController : Collider
+    {
+        public Vector3 center { get; set; }
+        public float height { get; set; } = 2f;
+        public float radius { get; set; } = 0.5f;
+        public float skinWidth { get; set; } = 0.08f;
+        public float slopeLimit { get; set; } = 45f;
+        public float stepOffset { get; set; } = 0.3f;
+        public float minMoveDistance { get; set; } = 0.001f;
+        public bool detectCollisions { get; set; } = true;
+        public bool enableOverlapRecovery { get; set; } = true;
+        public bool isGrounded { get; private set; }
+        public Vector3 velocity { get; private set; }
+        public CollisionFlags collisionFlags { get; private set; }
+        public override Bounds bounds { get { return new Bounds(transform.TransformPoint(center), new Vector3(radius * 2f, height, radius * 2f)); } }
+
+        public CollisionFlags Move(Vector3 motion)
+        {
+            Vector3 start = transform.position;
+            collisionFlags = CollisionFlags.None;
+            isGrounded = false;
+            if (motion.y <= 0f && detectCollisions)
+            {
+                Vector3 foot = transform.TransformPoint(center) + Vector3.down * (height / 2f);
+                Vector3 from = foot + new Vector3(motion.x, 0f, motion.z) + Vector3.up * stepOffset;
+                float reach = stepOffset - motion.y + skinWidth;
+                foreach (var h in System.Linq.Enumerable.OrderBy(Physics.RaycastAll(from, Vector3.down, reach, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore), x => x.distance))
+                {
+                    if (h.collider == this || h.collider.transform.IsChildOf(transform)) continue;
+                    motion.y = h.point.y - foot.y;
+                    isGrounded = true;
+                    collisionFlags = CollisionFlags.Below;
+                    break;
+                }
+            }
+            if (motion.magnitude >= minMoveDistance) transform.position = start + motion;
+            velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
+            return collisionFlags;
+        }
+        public bool SimpleMove(Vector3 speed) { Move((speed + Physics.gravity) * Time.deltaTime); return isGrounded; }
+    }
+
+    [System.Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
+}

@@ -1,0 +1,123 @@
+// Stand-in for UnityEngine.UI.ScrollRect: moves its content within the viewport; the normalized position follows
+// the content's offset and raises onValueChanged; drags and scroll wheel move the content (no inertia).
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler, ICanvasElement, ILayoutGroup
+    {
+        public enum MovementType { Unrestricted, Elastic, Clamped }
+        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
+        [System.Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
+
+        private Scrollbar hBar, vBar;
+        private RectTransform view;
+        public RectTransform content { get; set; }
+        public bool horizontal { get; set; } = true;
+        public bool vertical { get; set; } = true;
+        public MovementType movementType { get; set; } = MovementType.Elastic;
+        public float elasticity { get; set; } = 0.1f;
+        public bool inertia { get; set; } = true;
+        public float decelerationRate { get; set; } = 0.135f;
+        public float scrollSensitivity { get; set; } = 1f;
+        public RectTransform viewport { get { return view; } set { view = value; } }
+        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
+        public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
+        public float horizontalScrollbarSpacing { get; set; }
+        public float verticalScrollbarSpacing { get; set; }
+        public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
+        public Vector2 velocity { get; set; }
+        public Scrollbar horizontalScrollbar
+        {
+            get { return hBar; }
+            set { hBar?.onValueChanged.RemoveListener(SetHorizontalNormalizedPosition); hBar = value; hBar?.onValueChanged.AddListener(SetHorizontalNormalizedPosition); }
+        }
+        public Scrollbar verticalScrollbar
+        {
+            get { return vBar; }
+            set { vBar?.onValueChanged.RemoveListener(SetVerticalNormalizedPosition); vBar = value; vBar?.onValueChanged.AddListener(SetVerticalNormalizedPosition); }
+        }
+        private RectTransform View { get { return view != null ? view : transform as RectTransform; } }
+
+        // Room the content has to move along an axis, and where it is within that room (0 = left/bottom).
+        private float Room(int axis) { return content == null ? 0f : content.rect.size[axis] - View.rect.size[axis]; }
+        private float Offset(int axis)
+        {
+            if (content == null) return 0f;
+            Rect c = content.rect, v = View.rect;
+            Vector3 cmin = View.InverseTransformPoint(content.TransformPoint(new Vector3(c.xMin, c.yMin, 0f)));
+            return v.min[axis] - cmin[axis];
+        }
+        private float GetNormalized(int axis)
+        {
+            float room = Room(axis);
+            if (room <= 0f) return Offset(axis) > 0f ? 1f : 0f;
+            return Offset(axis) / room;
+        }
+        private void SetNormalized(float value, int axis)
+        {
+            if (content == null) return;
+            float room = Room(axis);
+            float delta = Offset(axis) - value * Mathf.Max(room, 0f);
+            if (Mathf.Abs(delta) < 1e-4f) return;
+            Vector3 lp = content.localPosition;
+            lp[axis] += delta;
+            content.localPosition = lp;
+            Changed();
+        }
+        private void Changed()
+        {
+            var n = normalizedPosition;
+            hBar?.SetValueWithoutNotify(n.x);
+            vBar?.SetValueWithoutNotify(n.y);
+            onValueChanged.Invoke(n);
+        }
+        public float horizontalNormalizedPosition { get { return GetNormalized(0); } set { SetNormalized(value, 0); } }
+        public float verticalNormalizedPosition { get { return GetNormalized(1); } set { SetNormalized(value, 1); } }
+        public Vector2 normalizedPosition
+        {
+            get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
+            set { SetNormalized(value.x, 0); SetNormalized(value.y, 1); }
+        }
+        private void SetHorizontalNormalizedPosition(float v) { SetNormalized(v, 0); }
+        private void SetVerticalNormalizedPosition(float v) { SetNormalized(v, 1); }
+
+        private void MoveBy(Vector2 d)
+        {
+            if (content == null) return;
+            if (!horizontal) d.x = 0f;
+            if (!vertical) d.y = 0f;
+            var lp = content.localPosition;
+            content.localPosition = new Vector3(lp.x + d.x, lp.y + d.y, lp.z);
+            if (movementType != MovementType.Unrestricted)
+                for (int axis = 0; axis < 2; axis++)
+                {
+                    float n = GetNormalized(axis);
+                    if (n < 0f || n > 1f) SetNormalized(Mathf.Clamp01(n), axis);
+                }
+            Changed();
+        }
+        public void StopMovement() { velocity = Vector2.zero; }
+        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { velocity = Vector2.zero; }
+        public virtual void OnBeginDrag(PointerEventData eventData) { }
+        public virtual void OnDrag(PointerEventData eventData) { if (IsActive() && eventData.button == PointerEventData.InputButton.Left) MoveBy(eventData.delta); }
+        public virtual void OnEndDrag(PointerEventData eventData) { }
+        public virtual void OnScroll(PointerEventData data)
+        {
+            if (!IsActive()) return;
+            Vector2 d = data.scrollDelta;
+            d.y *= -1f;
+            if (vertical && !horizontal && Mathf.Abs(d.x) > Mathf.Abs(d.y)) d.y = d.x;
+            if (horizontal && !vertical && Mathf.Abs(d.y) > Mathf.Abs(d.x)) d.x = d.y;
+            MoveBy(d * scrollSensitivity);
+        }
+        public virtual void Rebuild(CanvasUpdate executing) { }
+        public virtual void LayoutComplete() { }
+        public virtual void GraphicUpdateComplete() { }
+        public virtual void SetLayoutHorizontal() { }
+        public virtual void SetLayoutVertical() { }
+        public virtual void CalculateLayoutInputHorizontal() { }
+        public virtual void CalculateLayoutInputVertical() { }
+    }
+}

@@ -1,0 +1,49 @@
+// Stand-in for UnityEngine.WebCamTexture and WebCamDevice: no camera is attached, so the device list is empty and a
+// texture "plays" a black frame of the requested size.
+namespace UnityEngine
+{
+    public class WebCamTexture : Texture
+    {
+        private Color32[] frame;
+        public WebCamTexture() : this("", 640, 480, 30) { }
+        public WebCamTexture(string deviceName) : this(deviceName, 640, 480, 30) { }
+        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight) : this(deviceName, requestedWidth, requestedHeight, 30) { }
+        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS)
+        {
+            this.deviceName = deviceName; this.requestedWidth = requestedWidth; this.requestedHeight = requestedHeight; this.requestedFPS = requestedFPS;
+        }
+        public static WebCamDevice[] devices { get { return new WebCamDevice[0]; } }
+        public string deviceName { get; set; }
+        public int requestedWidth { get; set; }
+        public int requestedHeight { get; set; }
+        public float requestedFPS { get; set; }
+        public bool isPlaying { get; private set; }
+        public bool didUpdateThisFrame { get { return isPlaying; } }
+        public int videoRotationAngle { get { return 0; } }
+        public bool videoVerticallyMirrored { get { return false; } }
+        public override int width { get { return isPlaying ? requestedWidth : 16; } set { } }
+        public override int height { get { return isPlaying ? requestedHeight : 16; } set { } }
+        public void Play() { isPlaying = true; frame = new Color32[requestedWidth * requestedHeight]; }
+        public void Pause() { isPlaying = false; }
+        public void Stop() { isPlaying = false; }
+        public Color32[] GetPixels32(Color32[] colors = null)
+        {
+            var f = frame ?? new Color32[width * height];
+            if (colors == null || colors.Length != f.Length) return (Color32[])f.Clone();
+            System.Array.Copy(f, colors, f.Length);
+            return colors;
+        }
+        public Color[] GetPixels() { var p = GetPixels32(); var c = new Color[p.Length]; for (int i = 0; i < p.Length; i++) c[i] = p[i]; return c; }
+        public Color GetPixel(int x, int y) { return Color.black; }
+    }
+
+    public struct WebCamDevice
+    {
+        public string name { get; set; }
+        public bool isFrontFacing { get; set; }
+        public WebCamKind kind { get; set; }
+        public string depthCameraName { get; set; }
+    }
+
+    public enum WebCamKind { WideAngle = 1, Telephoto = 2, ColorAndDepth = 3, UltraWideAngle = 4 }
+}

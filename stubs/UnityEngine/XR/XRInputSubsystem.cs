@@ -1,0 +1,18 @@
+// Stand-in for UnityEngine.XR.XRInputSubsystem: a subsystem that is not running (no XR device).
+namespace UnityEngine.XR
+{
+    public class XRInputSubsystem
+    {
+        public bool running { get; private set; }
+        public void Start() { running = true; }
+        public void Stop() { running = false; }
+        public void Destroy() { running = false; }
+        public bool TryRecenter() { InputTracking.Recenter(); return true; }
+        public event System.Action<XRInputSubsystem> trackingOriginUpdated;
+        public TrackingOriginModeFlags GetTrackingOriginMode() { return mode; }
+        public bool TrySetTrackingOriginMode(TrackingOriginModeFlags origin) { mode = origin; trackingOriginUpdated?.Invoke(this); return true; }
+        private TrackingOriginModeFlags mode = TrackingOriginModeFlags.Device;
+    }
+
+    [System.Flags] public enum TrackingOriginModeFlags { Unknown = 0, Device = 1, Floor = 2, TrackingReference = 4, Unbounded = 8 }
+}
