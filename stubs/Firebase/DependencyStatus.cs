@@ -1,0 +1,9 @@
+// Stands in for Firebase's DependencyStatus.
+namespace Firebase
+{
+    public enum DependencyStatus
+    {
+        Available,
+        UnavailableOther
+    }
+}
