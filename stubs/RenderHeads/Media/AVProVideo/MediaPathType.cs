@@ -1,0 +1,8 @@
+// Stands in for AVPro Video's MediaPathType.
+namespace RenderHeads.Media.AVProVideo
+{
+    public enum MediaPathType
+    {
+        AbsolutePathOrURL
+    }
+}

@@ -1,0 +1,10 @@
+// Stands in for AR Foundation's TrackingState.
+namespace UnityEngine.XR.ARSubsystems
+{
+    public enum TrackingState
+    {
+        None,
+        Limited,
+        Tracking
+    }
+}

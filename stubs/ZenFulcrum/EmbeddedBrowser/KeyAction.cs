@@ -1,0 +1,10 @@
+// Stands in for ZenFulcrum Embedded Browser's KeyAction.
+namespace ZenFulcrum.EmbeddedBrowser
+{
+    public enum KeyAction
+    {
+        Press,
+        Release,
+        PressAndRelease
+    }
+}
