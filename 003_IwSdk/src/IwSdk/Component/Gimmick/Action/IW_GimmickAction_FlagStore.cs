@@ -11,7 +11,7 @@ namespace IwSdk.Component.Gimmick.Action
     /// Selects which of the int, float or string values below is the target; all three are
     /// serialized regardless.
     /// </summary>
-    [SerializeField] private IW_ValueCheckBase.CheckTarget targetType_ = IW_ValueCheckBase.CheckTarget.Value;
+    [SerializeField] private IW_ValueCheckBase.CheckTarget targetType_ = IW_ValueCheckBase.CheckTarget.Int;
     public IW_ValueCheckBase.CheckTarget TargetType
     {
       get { return targetType_; }
