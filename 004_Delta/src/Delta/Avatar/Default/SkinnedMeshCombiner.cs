@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.Profiling;
 using UnityEngine.Rendering;
 using System.Threading.Tasks;
-using static Delta.AssetBundle.AssetBundleManager;
+using static Delta.Core.Asset_Bundle.AssetBundleManager;
 
 namespace Delta.Avatar.Default
 {
