@@ -31,20 +31,23 @@ namespace Theater.Tests
             }
         }
 
-        static dynamic NewPeer()
+        readonly List<object> peers = new List<object>();
+
+        dynamic NewPeer()
         {
             var asm = new PeerContext().LoadFromAssemblyName(new AssemblyName("Theater.Tests"));
-            return Activator.CreateInstance(asm.GetType("Theater.Tests.Peer"));
+            peers.Add(Activator.CreateInstance(asm.GetType("Theater.Tests.Peer")));
+            return peers[peers.Count - 1];
         }
 
         /// <summary>Ticks every peer's engine until done holds; fails after 10 seconds.</summary>
-        static void Run(Func<bool> done, params dynamic[] peers)
+        void Run(Func<bool> done)
         {
             var end = DateTime.UtcNow.AddSeconds(10);
             while (!done())
             {
-                Assert.True(DateTime.UtcNow < end, "timed out");
-                foreach (var p in peers) p.Tick();
+                Assert.True(DateTime.UtcNow < end, "timed out; logs: " + string.Join(" | ", peers.Select(p => string.Join(",", ((dynamic)p).Log))));
+                foreach (dynamic p in peers) p.Tick();
                 Thread.Sleep(1);
             }
         }
@@ -53,15 +56,15 @@ namespace Theater.Tests
 
         dynamic[] Joined(int count, ulong room = 1)
         {
-            var peers = Enumerable.Range(0, count).Select(_ => NewPeer()).ToArray();
-            foreach (var p in peers)
+            var joined = Enumerable.Range(0, count).Select(_ => NewPeer()).ToArray();
+            foreach (var p in joined)
             {
                 Assert.True(p.Connect(port));
-                Run(() => Has(p, "connect"), p);
+                Run(() => Has(p, "connect"));
                 Assert.True(p.Join(room));
-                Run(() => Has(p, "joined"), peers);
+                Run(() => Has(p, "joined"));
             }
-            return peers;
+            return joined;
         }
 
         [Fact]
@@ -69,7 +72,7 @@ namespace Theater.Tests
         {
             var a = NewPeer();
             Assert.True(a.Connect(port));
-            Run(() => Has(a, "connect"), a);
+            Run(() => Has(a, "connect"));
             Assert.StartsWith("True False", a.State);
             a.Disconnect();
             Assert.Equal(new[] { "connect", "disconnect" }, a.Log);
@@ -80,7 +83,7 @@ namespace Theater.Tests
             dead.Stop();
             a.Log.Clear();
             Assert.True(a.Connect(deadPort));
-            Run(() => Has(a, "disconnect"), a);
+            Run(() => Has(a, "disconnect"));
             Assert.Equal(new[] { "error:EXCEPTION_CONNECT", "disconnect" }, a.Log);
             Assert.StartsWith("False False", a.State);
         }
@@ -88,14 +91,15 @@ namespace Theater.Tests
         [Fact]
         public void JoinAndLeaveRaiseEvents()
         {
-            var peers = Joined(2);
-            dynamic a = peers[0], b = peers[1];
-            Run(() => Has(a, "other-joined:" + b.Id), a, b);
+            var ab = Joined(2);
+            dynamic a = ab[0], b = ab[1];
+            Run(() => Has(a, "other-joined:" + b.Id));
             Assert.Equal("True True host=True:" + a.Id + " room=1 players=2", a.State);
             Assert.Equal("True True host=False:" + a.Id + " room=1 players=2", b.State);
 
+            uint bid = b.Id;
             b.Leave();
-            Run(() => Has(b, "left") && Has(a, "other-left:" + b.Id), a, b);
+            Run(() => Has(b, "left") && Has(a, "other-left:" + bid));
             Assert.Equal("True False host=False: room= players=0", b.State);
             Assert.Equal("True True host=True:" + a.Id + " room=1 players=1", a.State);
         }
@@ -107,70 +111,69 @@ namespace Theater.Tests
             foreach (var p in new[] { a, b })
             {
                 p.Connect(port);
-                Run(() => Has(p, "connect"), p);
+                Run(() => Has(p, "connect"));
                 p.Join(1, 7u);
             }
-            Run(() => Has(a, "joined") && Has(b, "join-failed:PLAYER_ALREADY_JOINED"), a, b);
+            Run(() => Has(a, "joined") && Has(b, "join-failed:PLAYER_ALREADY_JOINED"));
             Assert.StartsWith("True False", b.State);
         }
 
         [Fact]
         public void RpcReachesTargetsAndBufferedRpcReachesLateJoiner()
         {
-            var peers = Joined(2);
-            dynamic a = peers[0], b = peers[1];
+            var ab = Joined(2);
+            dynamic a = ab[0], b = ab[1];
             a.Rpc((int)RPCTarget.Others, true, "others", 1);
             a.RpcTo(b.Id, "limited", 2);
             a.Rpc((int)RPCTarget.AllBuffered, false, "buffered", 3);
-            Run(() => Has(b, "rpc:buffered3"), a, b);
+            Run(() => Has(b, "rpc:buffered3"));
             Assert.Equal(new[] { "rpc:others1", "rpc:limited2", "rpc:buffered3" }, ((List<string>)b.Log).Where(e => e.StartsWith("rpc")));
             Assert.Equal(new[] { "rpc:buffered3" }, ((List<string>)a.Log).Where(e => e.StartsWith("rpc")));
 
             dynamic c = Joined(1)[0];
-            Run(() => Has(c, "rpc:buffered3"), a, b, c);
-            Assert.Single(((List<string>)c.Log).Where(e => e.StartsWith("rpc")));
+            Run(() => Has(c, "rpc:buffered3"));
+            Assert.Single((List<string>)c.Log, e => e.StartsWith("rpc"));
         }
 
         [Fact]
         public void SpawnAndDestroyGoThroughThePool()
         {
-            var peers = Joined(2);
-            dynamic a = peers[0], b = peers[1];
+            var ab = Joined(2);
+            dynamic a = ab[0], b = ab[1];
             a.Spawn("Cube");
             string spawned = "spawned:" + a.Id + ":data:(1.00, 2.00, 3.00)";
-            Run(() => a.SpawnResult != null && Has(b, spawned), a, b);
+            Run(() => a.SpawnResult != null && Has(b, spawned));
             Assert.Equal("SUCCESS:Cube", a.SpawnResult);
             Assert.Contains(spawned, a.Log);
 
             Assert.True(a.DestroySpawn());
-            Run(() => Has(b, "destroy:" + a.Id), a, b);
+            Run(() => Has(b, "destroy:" + a.Id));
             Assert.Contains("destroy:" + a.Id, a.Log);
         }
 
         [Fact]
         public void PlayerAndRoomParametersReachTheOtherClient()
         {
-            var peers = Joined(2);
-            dynamic a = peers[0], b = peers[1];
+            var ab = Joined(2);
+            dynamic a = ab[0], b = ab[1];
             a.SetPlayer("hp", 5);
             a.SetRoom("stage", "s1");
-            Run(() => Has(b, "player:" + a.Id + ":hp=5") && Has(b, "room:stage=s1"), a, b);
+            Run(() => Has(b, "player:" + a.Id + ":hp=5") && Has(b, "room:stage=s1"));
             Assert.Contains("player:" + a.Id + ":hp=5", a.Log);
             Assert.Contains("room:stage=s1", a.Log);
 
             dynamic c = Joined(1)[0];
             c.SetRoom("stage", "s1");
-            Run(() => Has(c, "joined"), c);
-            Assert.DoesNotContain("room:stage=s1", c.Log);
+            Assert.DoesNotContain("room:stage=s1", (List<string>)c.Log);
         }
 
         [Fact]
         public void VoiceReachesTheOtherClient()
         {
-            var peers = Joined(2);
-            dynamic a = peers[0], b = peers[1];
+            var ab = Joined(2);
+            dynamic a = ab[0], b = ab[1];
             a.Voice(new byte[] { 1, 2, 9 });
-            Run(() => Has(b, "voice:v:3:9"), a, b);
+            Run(() => Has(b, "voice:v:3:9"));
             Assert.DoesNotContain(((List<string>)a.Log), e => e.StartsWith("voice"));
         }
 
@@ -189,7 +192,7 @@ namespace Theater.Tests
                 a.SetPlayer("hp", 1);
                 a.EndRecording("take1.rec");
                 a.EndRecording("take2.rec");
-                Run(() => Has(a, "health") && err.ToString().Contains("Not Start Recording"), a);
+                Run(() => Has(a, "health") && err.ToString().Contains("Not Start Recording"));
                 Assert.Contains("Start Recording.", err.ToString());
                 Assert.Contains("End Recording.", err.ToString());
                 Assert.True(new FileInfo(Path.Combine(RoomServer.RecordingFolder, "take1.rec")).Length > 0);

@@ -661,7 +661,7 @@ namespace Theater.Networking.Internal
 			// Only the first voice_size bytes are packed, so voice may be a larger reused buffer.
 			// voice_size must not exceed voice.Length or BlockCopy throws.
 			byte[] voiceData = new byte[voice_size];
-			Buffer.BlockCopy(voice, 0, voiceData, 0, voice_size);
+			System.Buffer.BlockCopy(voice, 0, voiceData, 0, voice_size);
 
 			// The payload is a two-element array of parameters and voice bytes. Recv_VoiceChatData
 			// only accepts this exact shape.

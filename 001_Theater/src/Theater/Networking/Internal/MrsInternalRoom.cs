@@ -30,6 +30,7 @@ namespace Theater.Networking.Internal
 		{
 			ID = id;
 			Name = name;
+			OwnerID = ownerId;
 			Players = new List<MrsInternalPlayer>();
 			Parameter = new Dictionary<string, object>();
 			UpdatedParameter = new Dictionary<string, object>();
