@@ -27,7 +27,7 @@ public sealed class MrsLink
     uint seq;
     int closed;
     ECDiffieHellman ecdh;
-    byte[] key;
+    volatile byte[] key;
 
     public bool IsConnected { get { return socket != null && closed == 0; } }
     public bool HasCipher { get; set; }

@@ -254,6 +254,7 @@ namespace Servers
                 Event(p, room, MrsRoom.MrsRoomEvent.JOIN_ROOM_ERROR, wanted, MrsRoom.MrsRoomResult.MRS_ROOM_RESULT_PLAYER_ALREADY_JOINED, EmptyJoinResult(p));
                 return;
             }
+            while (rooms.Values.Any(x => x.players.Any(y => y.id == nextPlayerId))) nextPlayerId++;
             p.id = wanted != 0 ? wanted : nextPlayerId++;
             p.name = r.Text();
             p.param.Clear();

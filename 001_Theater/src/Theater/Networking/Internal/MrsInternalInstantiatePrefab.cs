@@ -13,7 +13,7 @@ namespace Theater.Networking.Internal {
 
         private GameObject m_obj;
         private State m_state;
-        private System.DateTime m_startTime;
+        private DateTime m_startTime;
         private OnDoneRequest onDoneRequest;
 
         protected uint id;
