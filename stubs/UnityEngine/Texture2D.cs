@@ -151,6 +151,46 @@ namespace UnityEngine
             return d;
         }
 
+        // Packs the textures in rows (tallest first) into this texture, scaled down as a whole to fit maxSize;
+        // returns each one's rect in UV space.
+        public Rect[] PackTextures(Texture2D[] textures, int padding, int maximumAtlasSize = 2048, bool makeNoLongerReadable = false)
+        {
+            var order = new int[textures.Length];
+            for (int i = 0; i < order.Length; i++) order[i] = i;
+            System.Array.Sort(order, (a, b) => (textures[b]?.height ?? 0).CompareTo(textures[a]?.height ?? 0));
+            var pos = new (int x, int y)[textures.Length];
+            int width = 1;
+            foreach (var t in textures) width = System.Math.Max(width, (t?.width ?? 0) + padding);
+            width = System.Math.Max(width, (int)System.Math.Ceiling(System.Math.Sqrt(System.Linq.Enumerable.Sum(textures, t => (long)((t?.width ?? 0) + padding) * ((t?.height ?? 0) + padding)))));
+            int x = 0, y = 0, row = 0, used = 0;
+            foreach (int i in order)
+            {
+                var t = textures[i];
+                int tw = (t?.width ?? 0) + padding, th = (t?.height ?? 0) + padding;
+                if (x + tw > width) { x = 0; y += row; row = 0; }
+                pos[i] = (x, y);
+                x += tw; row = System.Math.Max(row, th); used = System.Math.Max(used, x);
+            }
+            int aw = System.Math.Max(1, used), ah = System.Math.Max(1, y + row);
+            float scale = System.Math.Min(1f, maximumAtlasSize / (float)System.Math.Max(aw, ah));
+            Init(System.Math.Max(1, (int)(aw * scale)), System.Math.Max(1, (int)(ah * scale)), Compressed(format) ? TextureFormat.RGBA32 : format);
+            var rects = new Rect[textures.Length];
+            for (int i = 0; i < textures.Length; i++)
+            {
+                var t = textures[i];
+                if (t == null) continue;
+                for (int py = 0; py < (int)(t.h * scale); py++)
+                    for (int px = 0; px < (int)(t.w * scale); px++)
+                    {
+                        int dx = (int)(pos[i].x * scale) + px, dy = (int)(pos[i].y * scale) + py;
+                        if (dx < w && dy < h) pixels[dy * w + dx] = t.pixels[System.Math.Min(t.h - 1, (int)(py / scale)) * t.w + System.Math.Min(t.w - 1, (int)(px / scale))];
+                    }
+                rects[i] = new Rect(pos[i].x * scale / w, pos[i].y * scale / h, t.w * scale / w, t.h * scale / h);
+            }
+            updateCount++;
+            return rects;
+        }
+
         // PNG/JPG (and the other formats stb reads) into this texture; false leaves it unchanged.
         public bool LoadImage(byte[] data, bool markNonReadable = false)
         {

@@ -26,6 +26,7 @@ namespace UnityEngine
         public override bool keepWaiting { get { return !request.isDone; } }
         public bool isDone { get { return request.isDone; } }
         public float progress { get { return request.downloadProgress; } }
+        public int bytesDownloaded { get { return (int)request.downloadedBytes; } }
         public string url { get { return request.url; } }
         public string error { get { return request.isDone ? request.error : null; } }
         public byte[] bytes { get { return request.isDone ? request.downloadHandler.data ?? new byte[0] : new byte[0]; } }

@@ -19,6 +19,7 @@ namespace UnityEngine.Video
 
         private bool preparing, prepared, playing, paused, startRaised;
         private double t;
+        private readonly System.Collections.Generic.Dictionary<ushort, AudioSource> targets = new System.Collections.Generic.Dictionary<ushort, AudioSource>();
         private readonly System.Collections.Generic.Dictionary<ushort, bool> tracks = new System.Collections.Generic.Dictionary<ushort, bool>();
 
         public VideoSource source { get; set; } = VideoSource.VideoClip;
@@ -60,6 +61,8 @@ namespace UnityEngine.Video
 
         public void EnableAudioTrack(ushort trackIndex, bool enabled) { tracks[trackIndex] = enabled; }
         public bool IsAudioTrackEnabled(ushort trackIndex) { return !tracks.TryGetValue(trackIndex, out bool e) || e; }
+        public void SetTargetAudioSource(ushort trackIndex, AudioSource source) { targets[trackIndex] = source; }
+        public AudioSource GetTargetAudioSource(ushort trackIndex) { return targets.TryGetValue(trackIndex, out var s) ? s : null; }
         public void SetDirectAudioVolume(ushort trackIndex, float volume) { }
         public void SetDirectAudioMute(ushort trackIndex, bool mute) { }
 
