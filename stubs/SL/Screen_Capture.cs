@@ -24,7 +24,7 @@ namespace SL
 
         public class Monitor
         {
-            public int Id, Width, Height, OffsetX, OffsetY;
+            public int Id, Index, Width, Height, OffsetX, OffsetY;
             public string Name;
         }
 

@@ -3,8 +3,9 @@ namespace ZenFulcrum.EmbeddedBrowser
 {
     public enum KeyAction
     {
-        Press,
-        Release,
-        PressAndRelease
+        DOWN,
+        UP,
+        PRESS,
+        PressAndRelease = PRESS
     }
 }

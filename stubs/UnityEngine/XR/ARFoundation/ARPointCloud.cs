@@ -7,5 +7,6 @@ namespace UnityEngine.XR.ARFoundation
     {
         public ReadOnlyMemory<Vector3>? positions { get; set; }
         public ReadOnlyMemory<ulong>? identifiers { get; set; }
+        public bool destroyOnRemoval { get; set; } = true;
     }
 }
