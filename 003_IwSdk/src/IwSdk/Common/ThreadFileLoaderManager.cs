@@ -313,7 +313,7 @@ namespace IwSdk.Common
         /// <param name="folderName">フォルダ名</param>
         /// <param name="save">保存バイナリ</param>
         /// <param name="doneDelegate">保存完了後のデリゲートメソッド</param>
-        public ulong StartSave(string fileName, string folderName, byte[] save, ThreadFileLoader.DoneDelegate doneDelegate, CallbackContext context = null)
+        public ulong StartSave(string fileName, string folderName, byte[] save, ThreadFileLoader.DoneDelegate doneDelegate = null, CallbackContext context = null)
         {
             if (!folderName.EndsWith("/") && !folderName.EndsWith("\\")) {
                 folderName += "/";
