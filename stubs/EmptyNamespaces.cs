@@ -1,6 +1,6 @@
 // Stands in for outside namespaces that the code imports while using nothing of theirs (DOTween, MEC,
 // UniTask, SteamVR, Ookii dialogs, I2 Localization, Animancer, Xft, FastLineRenderer, Windows Forms,
-// VR Standard Assets, UI Extensions, Twity models, Firebase storage tools, PDF Renderer internals, JetBrains annotations, Protobuf, MessagePack, SharpZipLib, LINQ to GameObject,
+// VR Standard Assets, Twity models, Firebase storage tools, PDF Renderer internals, JetBrains annotations, Protobuf, MessagePack, SharpZipLib, LINQ to GameObject,
 // the Unity editor). A namespace is seen from another assembly only through a type, hence one each.
 namespace DG.Tweening { internal static class Namespace { } }
 namespace MEC { internal static class Namespace { } }
@@ -29,7 +29,6 @@ namespace UnityEditor { internal static class Namespace { } }
 namespace Paroxe.PdfRenderer.Internal { internal static class Namespace { } }
 namespace FirebaseStorageTools { internal static class Namespace { } }
 namespace Unity.Storage.Utility { internal static class Namespace { } }
-namespace Coffee.UIExtensions { internal static class Namespace { } }
 namespace SRF.UI.Layout { internal static class Namespace { } }
 namespace Twity.DataModels.Core { internal static class Namespace { } }
 namespace Twity.Responses { internal static class Namespace { } }
