@@ -12,15 +12,6 @@ namespace cyvevik
 	}
 
 	/// <summary>
-	/// One microphone holder: the server's user number and the application's id of that user.
-	/// </summary>
-	public class MicHolder
-	{
-		public uint user_id;
-		public byte[] app_user_id;
-	}
-
-	/// <summary>
 	/// Readers of the engine records' composite fields. Each returns the bytes it read, or 0 when
 	/// the field does not fit in what is left.
 	/// </summary>

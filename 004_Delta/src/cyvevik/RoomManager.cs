@@ -1,5 +1,7 @@
 using Delta.Core.Utility;
 using UnityEngine;
+using static Mrs3;
+using static cyvevik.MMVVEngine;
 
 namespace cyvevik
 {

@@ -4,6 +4,7 @@ using UnityEngine;
 
 using iw;
 using static Mrs;
+using ResultCode = iw.ResultCode;
 using System.Collections;
 using Delta.VtClient;
 using Delta.Core.Language;

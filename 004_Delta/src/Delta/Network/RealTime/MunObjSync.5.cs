@@ -3,6 +3,7 @@ using UnityEngine;
 using Delta;
 using Delta.Avatar;
 using Delta.Avatar.Animation;
+using static Delta.Avatar.Communicator;
 using Delta.Core.Utility;
 using Delta.Core.Language;
 using Delta.Network.Container;
@@ -16,13 +17,11 @@ using System.Security.Cryptography;
 using Newtonsoft.Json;
 using Rect = UnityEngine.Rect;
 using Delta.Ui.GameMenu;
-using static Delta.Ui.GameMenu.JoinRequestDecideDialog;
 using Newtonsoft.Json.Linq;
 using Delta.Ui.GameMenu.VoiceChat;
 using RoomSceneCharaInfo = Delta.Network.Container.RoomUserinfo;
 using System.Linq;
 using Valve.VR;
-using static MMVVConnectionState;
 using Transform = UnityEngine.Transform;
 
 

@@ -17,7 +17,6 @@ using Delta.Ui.GameMenu;
 using Delta.Ui.GameMenu.ShareContent;
 using UnityEngine.Rendering;
 using UnityEngine.XR;
-using WP = IW_ColorPickerPro.WindowsPointer;
 
 namespace Delta.Network.RealTime
 {
