@@ -51,24 +51,42 @@ namespace Servers
         static ulong nextEntity = 1, serial;
 
         public static int Port { get; private set; }
+        static TcpListener listener;
 
         public static int Start(int port)
         {
-            var listener = new TcpListener(IPAddress.Loopback, port);
+            listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            var l = listener;
             new Thread(() =>
             {
                 while (true)
                 {
                     Socket s;
-                    try { s = listener.AcceptSocket(); } catch (Exception) { return; }
+                    try { s = l.AcceptSocket(); } catch (Exception) { return; }
                     var user = new User();
                     lock (gate) users.Add(user);
                     user.link = MrsLink.Accept(s, (link, kind, options, type, seq, payload) => OnLink(user, kind, options, type, payload));
                 }
             }) { IsBackground = true, Name = "WorldServer" }.Start();
             return Port;
+        }
+
+        /// <summary>
+        /// Stops listening, drops every connection and forgets the worlds.
+        /// </summary>
+        public static void Stop()
+        {
+            listener?.Stop();
+            listener = null;
+            lock (gate)
+            {
+                foreach (var u in users.ToList()) u.link?.Close();
+                users.Clear();
+                entities.Clear();
+                allowed.Clear();
+            }
         }
 
         /// <summary>
