@@ -328,8 +328,11 @@ public class IWClient : MonoBehaviour
 	[MonoPInvokeCallback(typeof(MrsErrorCallback))]
 	static void on_error(IntPtr connection, IntPtr connection_data, MrsConnectionError status)
 	{
-		if (attempts.ContainsKey(connection))
-			OnError?.Invoke(status);
+		if (!attempts.ContainsKey(connection))
+			return;
+		OnError?.Invoke(status);
+		// An error ends the connection: a failed attempt or a lost connection.
+		on_disconnect(connection, connection_data);
 	}
 
 	[MonoPInvokeCallback(typeof(MrsReadRecordCallback))]
