@@ -4,7 +4,6 @@ using System.Text;
 using AOT;
 using UnityEngine;
 using Delta.Network.RealTime;
-using Delta.Ui.GameMenu;
 using iw;
 using static Mrs;
 
@@ -12,7 +11,7 @@ using static Mrs;
 /// The real-time world client: one connection to the world server (the first port of a list that
 /// answers), join/leave, entity sync, ping and chat over the records of iw.Client.
 /// </summary>
-public class IWClient : MonoBehaviour
+public partial class IWClient : MonoBehaviour
 {
 	public enum NearcastPosition { Inside, OutsideNear, OutsideFar }
 
@@ -24,32 +23,6 @@ public class IWClient : MonoBehaviour
 		public IntPtr conn;
 		public PortData port;
 		public RealtimeConst.CONNECTION_STATE state = RealtimeConst.CONNECTION_STATE.CONNECTING;
-	}
-
-	[Serializable]
-	public class TextChatMessage
-	{
-		public string uuid;
-		public string text;
-		public string to_uuid;
-		public string send_uuid;
-		public string to_name;
-		public string my_name;
-		public bool isSystemMessage;
-		public UiRTLogNode.SystemLogtype systemLogtype;
-
-		public TextChatMessage(string uuid, string text, string to_uuid, string send_uuid, string to_name, string my_name, bool isSystemMessage,
-			UiRTLogNode.SystemLogtype systemLogtype = UiRTLogNode.SystemLogtype.None)
-		{
-			this.uuid = uuid;
-			this.text = text;
-			this.to_uuid = to_uuid;
-			this.send_uuid = send_uuid;
-			this.to_name = to_name;
-			this.my_name = my_name;
-			this.isSystemMessage = isSystemMessage;
-			this.systemLogtype = systemLogtype;
-		}
 	}
 
 	public delegate void MrsDelegate();
@@ -64,8 +37,6 @@ public class IWClient : MonoBehaviour
 	public delegate void UnicastDelegate(ulong from_user_id, ulong from_entity_id, ushort offset, byte[] data);
 	public delegate void EntityCreateDelegate(ulong server_eid, double create_time, ushort len);
 	public delegate void EntityRemoveDelegate(ulong server_eid);
-	public delegate void ChatDelegate(ulong userID, ClientReceiver.ChannelType type, string message);
-	public delegate void ChatLimitDelegate(ClientReceiver.ChannelType type, byte period, byte times);
 	public delegate void SysMsgDelegate(ushort type, byte[] data);
 
 	public static MrsDelegate OnConnect, OnDisConnect, OnJoinRoom, OnLeftRoom, OnInvalidDisconnected, OnConnectionNotFound;
@@ -80,8 +51,6 @@ public class IWClient : MonoBehaviour
 	public static UnicastDelegate OnUnicastResult;
 	public static EntityCreateDelegate OnEntityCreate;
 	public static EntityRemoveDelegate OnEntityRemove;
-	public static ChatDelegate OnChat;
-	public static ChatLimitDelegate OnChatLimit;
 	public static SysMsgDelegate OnSysMsg;
 
 	/// <summary>
@@ -104,6 +73,14 @@ public class IWClient : MonoBehaviour
 	static IWClient instance;
 	static readonly Dictionary<IntPtr, ConnectionState> attempts = new Dictionary<IntPtr, ConnectionState>();
 
+	/// <summary>
+	/// Implemented beside ClientReceiver (IWClient.Receiver.cs): the record decoder and its handlers.
+	/// </summary>
+	partial void HookReceiver();
+	partial void UnhookReceiver();
+	partial void ReadRecord(IntPtr connection, IntPtr connection_data, uint seqnum, ushort options, ushort payload_type, IntPtr payload, uint payload_len);
+	partial void EndPersonalChannel();
+
 	public static IWClient Instance
 	{
 		get
@@ -119,8 +96,6 @@ public class IWClient : MonoBehaviour
 	}
 
 	public static bool InstanceExist { get { return instance != null; } }
-
-	public static IWClientVoice Voice { get; private set; }
 
 	public List<ConnectionState> connectionList = new List<ConnectionState>();
 
@@ -151,21 +126,9 @@ public class IWClient : MonoBehaviour
 		}
 		instance = this;
 		DontDestroyOnLoad(gameObject);
-		Voice = GetComponent<IWClientVoice>();
 
 		iw.Client.write_func = write_record;
-		ClientReceiver.join_result = join_result;
-		ClientReceiver.join_notify = (co, user_id) => OnOtherJoinRoom?.Invoke(user_id);
-		ClientReceiver.leave_notify = (co, user_id) => OnOtherDisconnected?.Invoke(user_id);
-		ClientReceiver.entity_update = (co, eid, offset, data) => OnEntityUpdate?.Invoke(eid, offset, data);
-		ClientReceiver.entity_position = (co, eid, x, y, z) => OnEntityPosition?.Invoke(eid, x, y, z);
-		ClientReceiver.entity_holder = (co, eid, holder) => OnHolder?.Invoke(eid, holder);
-		ClientReceiver.entity_query = (co, eid, uuid, holder, et, data) => OnEntityQuery?.Invoke(eid, uuid, holder, et, data);
-		ClientReceiver.unicast_result = (co, user, eid, offset, data) => OnUnicastResult?.Invoke(user, eid, offset, data);
-		ClientReceiver.entity_create_result = (co, eid, time, len) => OnEntityCreate?.Invoke(eid, time, len);
-		ClientReceiver.entity_remove_notify = entity_remove_notify;
-		ClientReceiver.sys_msg = (co, type, data) => OnSysMsg?.Invoke(type, data);
-		ClientReceiver.pong = pong;
+		HookReceiver();
 
 		mrs_initialize();
 	}
@@ -185,7 +148,7 @@ public class IWClient : MonoBehaviour
 		mrs_finalize();
 		attempts.Clear();
 		instance = null;
-		Voice = null;
+		UnhookReceiver();
 	}
 
 	void OnApplicationQuit()
@@ -340,7 +303,7 @@ public class IWClient : MonoBehaviour
 	{
 		mrsReadRecordNum++;
 		mrsReadRecordSize += payload_len;
-		iw.Client.readRecordCallback(connection, connection_data, seqnum, options, payload_type, payload, payload_len);
+		instance?.ReadRecord(connection, connection_data, seqnum, options, payload_type, payload, payload_len);
 	}
 
 	static bool write_record(IntPtr connection, ushort options, ushort payload_type, byte[] payload, uint payload_len)
@@ -477,17 +440,6 @@ public class IWClient : MonoBehaviour
 	#endregion
 
 	#region CHAT
-	public void TextChat(ClientReceiver.ChannelType type, string message, byte isSendAllParallelWorld = 0, bool eventAll = false)
-	{
-		if (!inRoom)
-			return;
-		var data = new UTF8Encoding(false).GetBytes(message);
-		if (eventAll)
-			iw.Client.send_text_chat_event_all(conn, (byte)type, data);
-		else
-			iw.Client.send_text_chat(conn, (byte)type, data, isSendAllParallelWorld);
-	}
-
 	public void Whisper(ulong userID, string message)
 	{
 		if (inRoom)
@@ -523,7 +475,7 @@ public class IWClient : MonoBehaviour
 	public void OnPersonalVoiceStop()
 	{
 		CurrentChatUserID = 0;
-		Voice?.ChannelEnd(ClientReceiver.ChannelType.C_PERSONAL);
+		EndPersonalChannel();
 	}
 	#endregion
 
