@@ -193,7 +193,7 @@ namespace Delta.Network.RealTime
             MrsConnectionType protocol = serverSettings.HostProtocol;
             //接続先のアドレスとポートを代入
             string addr =
-                serverSettings.HostType == ServerSettings.HostingOption.GameServers ? 
+                serverSettings.HostType == ServerSettings.HostingOption.OfficialServer ? 
                 (connectionType != RealtimeConst.CONNECTION_TYPE.Normal && !string.IsNullOrEmpty(SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.LoginInfo.accessWsHost)) ? 
                 SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.LoginInfo.accessWsHost : SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.LoginInfo.accessHost : 
                 serverSettings.SelfServerAddress;
@@ -202,7 +202,7 @@ namespace Delta.Network.RealTime
             // coroutine would then stop before connecting and OnConnectionNotFound would not be
             // raised.
             ushort port = 
-                serverSettings.HostType == ServerSettings.HostingOption.GameServers ? 
+                serverSettings.HostType == ServerSettings.HostingOption.OfficialServer ? 
                     ushort.Parse(SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.LoginInfo.accessPort) : 
                     serverSettings.SelfServerPort;
 
