@@ -16,6 +16,7 @@ using Delta.Device;
 using Delta.Network.Container;
 using Delta.Network.WebRequest;
 using IwSdk.Common.Constant;
+using Constant = IwSdk.Common.Constant;
 using Object = UnityEngine.Object;
 
 
