@@ -7,6 +7,7 @@ using System.Collections.Generic;
 
 using POpusCodec;
 using POpusCodec.Enums;
+using Enums = POpusCodec.Enums;
 
 #if UNITY_IOS
 using UnityEngine.iOS;
