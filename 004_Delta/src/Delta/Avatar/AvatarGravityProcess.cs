@@ -38,6 +38,11 @@ namespace Delta.Avatar
             velocity.y += CalcGravity( ( bool )isFalling ) * Time.deltaTime;
         }
 
+        void IAvatarMovementProcess.Processing(ref Vector3 movePosition, object param, IKController iKController, bool isControllerHit)
+        {
+            Processing(ref movePosition, param);
+        }
+
         private float CalcGravity( bool isFalling )
         {
             float coefficient = 1.0f;

@@ -14,7 +14,6 @@ using Delta.Ui;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
 using Delta.VtClient;
-using Avatar = Delta.Network.Avatar;
 using Delta.Network.WebRequest;
 using Delta.Ui.GameMenu.Notification;
 using Delta.Network.Container;
@@ -25,7 +24,6 @@ using Delta.Analytics;
 using Delta.Analytics.CoverGlassObject;
 using IwSdk.Common.Constant;
 using IwSdk.Component.Gimmick.Avatar;
-using static Delta.Access.AccessController;
 using static Delta.Core.Utility.MMVVServiceManager;
 
 namespace Delta.Avatar

@@ -1,5 +1,6 @@
 using Cinemachine;
 using Delta.Avatar;
+using Delta.Cinemachine;
 using Delta.Core.Utility;
 using Delta.Ui;
 using Delta.Ui.GameMenu;

@@ -19,8 +19,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using static Delta.Network.Container.CheckDownloadContainer;
-using static Delta.Network.Container.ClubInfoContainer;
-using static Delta.Network.Container.ExperienceTalkEndContainer;
 
 namespace Delta.DummyClient
 {

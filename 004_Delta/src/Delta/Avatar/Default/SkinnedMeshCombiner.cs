@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.Profiling;
 using UnityEngine.Rendering;
 using System.Threading.Tasks;
-using static Delta.AssetBundle.AssetBundleManager;
 
 namespace Delta.Avatar.Default
 {

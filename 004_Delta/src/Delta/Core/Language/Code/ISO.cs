@@ -68,6 +68,13 @@ namespace Delta.Core.Language.Code
             return code;
         }
         /// <summary>
+        /// The languages GetCode has a code of their own for.
+        /// </summary>
+        public SystemLanguage[] SupportedLanguages()
+        {
+            return new[] { SystemLanguage.Japanese, SystemLanguage.English, SystemLanguage.Chinese, SystemLanguage.ChineseSimplified, SystemLanguage.ChineseTraditional };
+        }
+        /// <summary>
         /// GetLanguageCode
         /// </summary>
         /// <param name="language"></param>
