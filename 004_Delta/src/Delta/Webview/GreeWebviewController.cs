@@ -1,7 +1,6 @@
 using System;
 using Delta.Core.Utility;
 using UnityEngine;
-using Grp.POC;
 
 namespace Delta.Webview
 {
