@@ -10,7 +10,7 @@ using Delta.Ui.GameMenu;
 using UnityEngine;
 using UnityEngine.UI;
 using static Delta.Ui.GameMenu.MenuMyInfomationPage;
-using static Delta.Ui.ProfilePageDataManager;
+using static ProfilePageDataManager;
 
 namespace Delta.Ui
 {

@@ -14,7 +14,6 @@ using ImageDistribution;
 using SL;
 using UnityEngine;
 using UnityEngine.UI;
-using Avatar = Delta.Avatar.Avatar;
 using Window = SL.Screen_Capture.Window;
 using Monitor = SL.Screen_Capture.Monitor;
 using Image = SL.Screen_Capture.Image;

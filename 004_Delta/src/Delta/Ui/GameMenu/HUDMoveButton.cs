@@ -1,6 +1,7 @@
 using Delta.Core.Utility;
 using Delta.Device;
 using UnityEngine;
+using Delta.Ui.Common;
 
 namespace Delta.Ui.GameMenu
 {

@@ -12,7 +12,6 @@ using Delta.Ui.Hero;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using InventoryCategory = Delta.Network.Inventory.InventoryMasterData.InventoryCategory;
 using static Delta.Network.WebRequest.WebRequestManager;
 
 namespace Delta.Ui.GameMenu

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Logger = Delta.Core.Utility.Logger;
 
 namespace Delta.Ui.GameMenu
 {

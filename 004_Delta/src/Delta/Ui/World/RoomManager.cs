@@ -18,7 +18,6 @@ using Delta.VtClient.Gimmick.VideoPlayerAction;
 using IwSdk.Common;
 using IwSdk.Common.Constant;
 using IwSdk.Component.Gimmick;
-using Network;
 using UnityEngine;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;

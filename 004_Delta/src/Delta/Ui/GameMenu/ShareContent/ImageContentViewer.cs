@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Common = Delta.Core.Common;
-using SMV = Delta.Ui.ShareMemoryView;
 using Delta.Ui.Common;
 
 namespace Delta.Ui.GameMenu.ShareContent

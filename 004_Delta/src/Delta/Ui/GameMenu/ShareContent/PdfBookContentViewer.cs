@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Delta.VtClient.Gimmick;
 using Delta.Userdatas.ServerLib;
-using DELTACOMMON = Delta.Userdatas.ServerLib.DELTACOMMON;
 using Delta.Ui.Common;
 using Delta.Avatar;
 using Delta.Device;

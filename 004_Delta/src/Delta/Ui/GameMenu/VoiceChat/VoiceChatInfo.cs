@@ -2,7 +2,6 @@ using Delta.Core.Utility;
 using Delta.Core.Extensions;
 using cyvevik;
 using UnityEngine;
-using static user_get_response;
 using Delta.Avatar;
 using Delta.TVR;
 using static Delta.Avatar.UserInfoManager;

@@ -19,8 +19,6 @@ using Delta.Network.RealTime;
 using cyvevik;
 using Delta.Ui.CameraSetting;
 using Delta.Videoary;
-using static Delta.Room.RayTogglePrivateSetting;
-using static user_favorite_page_response;
 using Delta.Ui.Common;
 using Delta.TVR;
 using static Delta.Avatar.UserInfoManager;

@@ -8,7 +8,6 @@ using Delta.Network.RealTime;
 using ImageDistribution;
 using System.Linq;
 using System;
-using static Delta.Room.RayTogglePrivateSetting;
 using Delta.Ui.GameMenu.VoiceChat;
 
 namespace Delta.Ui.GameMenu.VoiceChat
