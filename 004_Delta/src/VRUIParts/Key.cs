@@ -6,8 +6,7 @@ using UnityEngine;
 
 namespace VRUIParts {
     /// <summary>
-    /// A key of the VR keyboard; a hand's ray releasing its trigger on the key calls
-    /// HandleTriggerEnter (UI3DColChecker.ActionUp).
+    /// A key of the VR keyboard: a hand's trigger on it calls HandleTriggerEnter.
     /// </summary>
     public abstract class Key : MonoBehaviour {
         public abstract void HandleTriggerEnter();
