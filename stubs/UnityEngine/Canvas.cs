@@ -1,9 +1,9 @@
 // Stand-in for UnityEngine.Canvas: keeps its settings; a root screen-space canvas spans the screen (in its own
-// scaled units); nothing is drawn.
+// scaled units), refitted each frame; nothing is drawn. (A MonoBehaviour here so the frame loop updates it.)
 namespace UnityEngine
 {
     [RequireComponent(typeof(RectTransform))]
-    public class Canvas : Behaviour
+    public class Canvas : MonoBehaviour
     {
         public delegate void WillRenderCanvases();
         public static event WillRenderCanvases willRenderCanvases;
@@ -52,6 +52,7 @@ namespace UnityEngine
                 : new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
         }
         private void OnEnable() { Fit(); }
+        private void LateUpdate() { Fit(); }
         public static void ForceUpdateCanvases() { preWillRenderCanvases?.Invoke(); willRenderCanvases?.Invoke(); }
     }
 

@@ -3,6 +3,7 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
+        static Collider() { EngineLoop.fixedStep += Physics.Step; }
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public PhysicsMaterial sharedMaterial { get; set; }

@@ -26,6 +26,8 @@ namespace UnityEngine
         [ThreadStatic] internal static bool buildingAsset;
         static bool cloning;
         internal static Action afterFrame;
+        // Runs after each fixed step's FixedUpdate messages (the physics stand-in's contact messages).
+        internal static Action fixedStep;
         internal static bool quitDone;
 
         /// <summary>When above 0, each frame advances game time by exactly this many seconds; else by the real time elapsed.</summary>
@@ -48,6 +50,7 @@ namespace UnityEngine
                 {
                     Time.fixedTime += Time.fixedDeltaTime;
                     foreach (var m in list) if (m.started && m.onEnabled && !m.dead) Send(m, "FixedUpdate");
+                    fixedStep?.Invoke();
                     RunCoroutines(c => c.wait is WaitForFixedUpdate);
                 }
                 foreach (var m in list) if (m.started && m.onEnabled && !m.dead) Send(m, "Update");

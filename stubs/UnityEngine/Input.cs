@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Input: a device with nothing pressed until a driver (the start console, a test) feeds it
-// through the Set* members; presses count as "down"/"up" for the frame they happen in.
+// through the Set* members; a press or release counts as "down"/"up" in the next frame, as input is read at a
+// frame's start.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -33,8 +34,8 @@ namespace UnityEngine
         {
             bool was = GetKey(key);
             held[key] = down;
-            if (down && !was) downFrame[key] = Time.frameCount;
-            if (!down && was) upFrame[key] = Time.frameCount;
+            if (down && !was) downFrame[key] = Time.frameCount + 1;
+            if (!down && was) upFrame[key] = Time.frameCount + 1;
         }
         public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
         public static void SetButton(string buttonName, KeyCode key) { buttons[buttonName] = key; }

@@ -21,6 +21,53 @@ namespace UnityEngine
             return ignored.Contains(System.Math.Min(layer1, layer2) * 32 + System.Math.Max(layer1, layer2));
         }
 
+        public static bool autoSimulation { get; set; } = true;
+        private static HashSet<(Collider, Collider, bool)> touching = new HashSet<(Collider, Collider, bool)>();
+
+        // Each fixed step: colliders whose bounds overlap get the trigger messages (one is a trigger and one has a
+        // rigidbody or character controller) or the collision messages (neither is a trigger and one has a
+        // non-kinematic rigidbody): Enter on the first step, Stay while they overlap, Exit when they part.
+        internal static void Step() { if (autoSimulation) Simulate(Time.fixedDeltaTime); }
+        public static void Simulate(float step)
+        {
+            var all = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).ToArray();
+            var now = new HashSet<(Collider, Collider, bool)>();
+            for (int i = 0; i < all.Length; i++)
+                for (int j = i + 1; j < all.Length; j++)
+                {
+                    Collider a = all[i], b = all[j];
+                    Rigidbody ra = a.attachedRigidbody, rb = b.attachedRigidbody;
+                    if (ra != null && ra == rb || GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer) || !a.bounds.Intersects(b.bounds)) continue;
+                    bool trigger = a.isTrigger || b.isTrigger;
+                    bool moving = trigger ? ra != null || rb != null || a is CharacterController || b is CharacterController
+                        : ra != null && !ra.isKinematic || rb != null && !rb.isKinematic;
+                    if (moving) now.Add((a, b, trigger));
+                }
+            foreach (var p in now) Send(p, touching.Contains(p) ? "Stay" : "Enter");
+            foreach (var p in touching) if (!now.Contains(p) && p.Item1 != null && p.Item2 != null && p.Item1.enabled && p.Item2.enabled) Send(p, "Exit");
+            touching = now;
+        }
+        private static void Send((Collider a, Collider b, bool trigger) p, string phase)
+        {
+            Deliver(p.a, p.b, p.trigger, phase);
+            Deliver(p.b, p.a, p.trigger, phase);
+        }
+        private static void Deliver(Collider self, Collider other, bool trigger, string phase)
+        {
+            if (self == null || other == null) return;
+            object arg = trigger ? (object)other : new Collision
+            {
+                collider = other, relativeVelocity = (other.attachedRigidbody?.velocity ?? Vector3.zero) - (self.attachedRigidbody?.velocity ?? Vector3.zero),
+                contacts = new[] { new ContactPoint { point = other.ClosestPoint(self.bounds.center), thisCollider = self, otherCollider = other } }
+            };
+            var targets = new List<GameObject> { self.gameObject };
+            var rb = self.attachedRigidbody;
+            if (rb != null && rb.gameObject != self.gameObject) targets.Add(rb.gameObject);
+            foreach (var g in targets)
+                foreach (var m in g.GetComponents<MonoBehaviour>())
+                    if (m != null) EngineLoop.Send(m, (trigger ? "OnTrigger" : "OnCollision") + phase, arg);
+        }
+
         private static IEnumerable<Collider> Colliders(int mask, QueryTriggerInteraction q)
         {
             return Object.FindObjectsOfType<Collider>().Where(c => c.enabled && c.gameObject.activeInHierarchy

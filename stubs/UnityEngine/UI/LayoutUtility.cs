@@ -37,13 +37,13 @@ namespace UnityEngine.UI
         public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
         {
             if (layoutRoot == null) return;
-            // Children first, so a group sees its children's final sizes.
-            foreach (var c in layoutRoot.GetComponentsInChildren<ILayoutController>().Reverse())
-            {
-                if (c is Behaviour b && !b.isActiveAndEnabled) continue;
-                c.SetLayoutHorizontal();
-                c.SetLayoutVertical();
-            }
+            // Sizes are gathered children first; then each controller places its children, parents first.
+            var elements = layoutRoot.GetComponentsInChildren<ILayoutElement>().Where(e => !(e is Behaviour b) || b.isActiveAndEnabled).Reverse().ToArray();
+            var controllers = layoutRoot.GetComponentsInChildren<ILayoutController>().Where(c => !(c is Behaviour b) || b.isActiveAndEnabled).ToArray();
+            foreach (var e in elements) e.CalculateLayoutInputHorizontal();
+            foreach (var c in controllers) c.SetLayoutHorizontal();
+            foreach (var e in elements) e.CalculateLayoutInputVertical();
+            foreach (var c in controllers) c.SetLayoutVertical();
         }
         public static void MarkLayoutForRebuild(RectTransform rect) { ForceRebuildLayoutImmediate(rect); }
     }
