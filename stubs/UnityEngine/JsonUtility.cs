@@ -44,7 +44,8 @@ namespace UnityEngine
             if (Plain(t) || typeof(Object).IsAssignableFrom(t)) return true;
             if (t.IsAbstract || t.IsInterface || t.IsGenericTypeDefinition || typeof(Delegate).IsAssignableFrom(t)) return false;
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Dictionary<,>)) return false;
-            return t.IsSerializable || t.Namespace != null && t.Namespace.StartsWith("UnityEngine");
+            if (t.Namespace != null && t.Namespace.StartsWith("UnityEngine")) return true;
+            return t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System");
         }
 
         public static string ToJson(object obj) { return ToJson(obj, false); }
