@@ -5,7 +5,7 @@ using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-    [RequireComponent(typeof(RectTransform))]
+    [RequireComponent(typeof(RectTransform), typeof(CanvasRenderer))]
     public abstract class Graphic : UIBehaviour, ICanvasElement
     {
         public static Material defaultGraphicMaterial { get; } = new Material(Shader.Find("UI/Default"));
@@ -20,7 +20,7 @@ namespace UnityEngine.UI
         public virtual Texture mainTexture { get { return null; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
-        public CanvasRenderer canvasRenderer { get { var r = GetComponent<CanvasRenderer>(); return r != null ? r : gameObject.AddComponent<CanvasRenderer>(); } }
+        public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>(); } }
         public int depth { get { return transform.GetSiblingIndex(); } }
         Transform ICanvasElement.transform { get { return transform; } }
 
