@@ -1,6 +1,5 @@
 using Delta;
 using Delta.Avatar;
-using Delta.Character;
 using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Device;
@@ -19,8 +18,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using static Delta.Network.Container.CheckDownloadContainer;
-using static Delta.Network.Container.ClubInfoContainer;
-using static Delta.Network.Container.ExperienceTalkEndContainer;
 
 namespace Delta.DummyClient
 {
