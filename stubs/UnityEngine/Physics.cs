@@ -90,9 +90,13 @@ namespace UnityEngine
                 if (t2 < tmax) tmax = t2;
                 if (tmin > tmax) return false;
             }
-            Vector3 n = Vector3.zero;
+            Vector3 n = Vector3.zero, pt = ray.GetPoint(tmin);
             if (axis >= 0) n[axis] = sign;
-            hit = new RaycastHit { collider = c, distance = tmin, point = ray.GetPoint(tmin), normal = n };
+            // UV across the face hit: x/y for a face along z, z/y along x, x/z along y.
+            int ua = axis == 0 ? 2 : 0, va = axis == 1 ? 2 : 1;
+            Vector3 size = b.size;
+            var uv = new Vector2(size[ua] > 0f ? (pt[ua] - b.min[ua]) / size[ua] : 0f, size[va] > 0f ? (pt[va] - b.min[va]) / size[va] : 0f);
+            hit = new RaycastHit { collider = c, distance = tmin, point = pt, normal = n, textureCoord = uv };
             return true;
         }
 
