@@ -46,10 +46,22 @@ namespace UnityEngine
             rt.anchorMin = rt.anchorMax = Vector2.zero;
             rt.pivot = new Vector2(0.5f, 0.5f);
             rt.sizeDelta = new Vector2(Screen.width / scale, Screen.height / scale);
-            rt.localScale = new Vector3(scale, scale, scale);
-            rt.position = renderMode == RenderMode.ScreenSpaceCamera && worldCamera != null
-                ? worldCamera.transform.position + worldCamera.transform.forward * planeDistance
-                : new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+            var cam = worldCamera;
+            if (renderMode == RenderMode.ScreenSpaceCamera && cam != null)
+            {
+                // Placed planeDistance in front of the camera, scaled to fill its view there.
+                float world = cam.orthographic ? 2f * cam.orthographicSize : 2f * planeDistance * Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
+                float s = world / Mathf.Max(1f, Screen.height / scale);
+                rt.localScale = new Vector3(s, s, s);
+                rt.rotation = cam.transform.rotation;
+                rt.position = cam.transform.position + cam.transform.forward * planeDistance;
+            }
+            else
+            {
+                rt.localScale = new Vector3(scale, scale, scale);
+                rt.rotation = Quaternion.identity;
+                rt.position = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+            }
         }
         private void OnEnable() { Fit(); }
         private void LateUpdate() { Fit(); }

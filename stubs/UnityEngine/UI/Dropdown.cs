@@ -40,8 +40,8 @@ namespace UnityEngine.UI
         public void SetValueWithoutNotify(int input) { Set(input, false); }
         private void Set(int input, bool sendCallback)
         {
-            int n = list.Count == 0 ? 0 : Mathf.Clamp(input, 0, list.Count - 1);
-            if (n == v && list.Count > 0) return;
+            if (list.Count == 0 || input == v) return;
+            int n = Mathf.Clamp(input, 0, list.Count - 1);
             v = n;
             RefreshShownValue();
             if (sendCallback) onValueChanged.Invoke(v);
