@@ -24,7 +24,7 @@ namespace Servers
         public class Room
         {
             public ulong roomId;
-            public string roomUuid, roomName, binaryCode = "", roomPassword;
+            public string roomUuid, roomName, binaryCode = "", roomPassword, ownerUuid = "", ownerName = "";
             public int binarySize, binaryVersion = 1, nearDistance = 30, farDistance = 200;
             public bool needPassword;
         }
@@ -95,7 +95,7 @@ namespace Servers
             return new
             {
                 r.roomId, r.roomName, r.roomUuid, r.binaryCode, r.binarySize, r.binaryVersion, r.needPassword, r.nearDistance, r.farDistance,
-                isOpen = true, subBinaryInfo = new object[0], nearCastRanges = new object[0], staffCharacters = new object[0],
+                isOpen = true, character = new { characterUuid = r.ownerUuid, name = r.ownerName }, subBinaryInfo = new object[0], nearCastRanges = new object[0], staffCharacters = new object[0],
                 parallelCharacters = new string[0], ownerCharacterIds = new int[0],
             };
         }
