@@ -236,10 +236,10 @@ namespace Delta.Avatar
                                     item.SyncObj.CharacterCreate();
                                 }
                             }
-                            else if (CameraModeManager.CurrentCameraMode == CameraModeManager.CameraMode.Main)
+                            else if (CameraModeManager.CurrentCameraMode == CameraMode.Normal)
                             {
                                 bool isVisibilityNamePlate = false;
-                                if (item.SyncObj.EntityType != NetworkAvatarType.XRAvatar && (bool)AppConfig.Instance.showOtherNamePlate)
+                                if (item.SyncObj.EntityType != MunObjSync.ENTITY_TYPE.MyPlayerCharacter && (bool)AppConfig.Instance.showOtherNamePlate)
                                 {
                                     if (item.munObjavatarObj != null || item.DummyAvatarActive())
                                     {
@@ -434,7 +434,7 @@ namespace Delta.Avatar
                                 var otherPlayerPos = otherPlayer.Position;
                                 otherPlayerPos.y -= otherPlayer.SyncObj.avatarHeight;
 
-                                otherPlayer.nearcastPosition = VTClient.IWClient.GetNearcastPosition(selfPos, otherPlayerPos);
+                                otherPlayer.nearcastPosition = IWClient.GetNearcastPosition(selfPos, otherPlayerPos);
 
                                 // roomInfoManager_ is dereferenced here without a null check, so a
                                 // missing RoomInfoManager throws and the catch below ends the
@@ -447,44 +447,44 @@ namespace Delta.Avatar
 
                                     registerdStaffList.Add(otherPlayer);
 
-                                    if (otherPlayer.nearcastPosition == VTClient.IWClient.NearcastPosition.OutsideNear)
+                                    if (otherPlayer.nearcastPosition == IWClient.NearcastPosition.OutsideNear)
                                     {
                                         // Outside-near loses the entity only in first-person view;
                                         // outside-far always loses it. Staff stay in the ranked
                                         // list either way.
-                                        if (AppConfig.Instance.camViewType == AppConfig.CamViewType.FPV)
+                                        if (AppConfig.Instance.camViewType == (int)CameraViewType.Fps)
                                         {
                                             otherPlayer.SyncObj.receivedInitData = false;
-                                            VTClient.IWEntity.IWEntityQuery.EntityLost(otherPlayer.SyncObj.EntityID);
+                                            IWEntityQuery.EntityLost(otherPlayer.SyncObj.EntityID);
                                         }
                                     }
-                                    else if (otherPlayer.nearcastPosition == VTClient.IWClient.NearcastPosition.OutsideFar)
+                                    else if (otherPlayer.nearcastPosition == IWClient.NearcastPosition.OutsideFar)
                                     {
                                         otherPlayer.SyncObj.receivedInitData = false;
-                                        VTClient.IWEntity.IWEntityQuery.EntityLost(otherPlayer.SyncObj.EntityID);
+                                        IWEntityQuery.EntityLost(otherPlayer.SyncObj.EntityID);
                                     }
                                 }
                                 else
                                 {
-                                    if (otherPlayer.nearcastPosition == VTClient.IWClient.NearcastPosition.OutsideNear)
+                                    if (otherPlayer.nearcastPosition == IWClient.NearcastPosition.OutsideNear)
                                     {
-                                        if (AppConfig.Instance.camViewType == AppConfig.CamViewType.FPV)
+                                        if (AppConfig.Instance.camViewType == (int)CameraViewType.Fps)
                                         {
                                             otherPlayer.SyncObj.receivedInitData = false;
-                                            VTClient.IWEntity.IWEntityQuery.EntityLost(otherPlayer.SyncObj.EntityID);
+                                            IWEntityQuery.EntityLost(otherPlayer.SyncObj.EntityID);
                                             delList_.Add(otherPlayer);
                                             continue;
                                         }
                                     }
-                                    else if (otherPlayer.nearcastPosition == VTClient.IWClient.NearcastPosition.OutsideFar)
+                                    else if (otherPlayer.nearcastPosition == IWClient.NearcastPosition.OutsideFar)
                                     {
                                         otherPlayer.SyncObj.receivedInitData = false;
-                                        VTClient.IWEntity.IWEntityQuery.EntityLost(otherPlayer.SyncObj.EntityID);
+                                        IWEntityQuery.EntityLost(otherPlayer.SyncObj.EntityID);
                                         delList_.Add(otherPlayer);
                                         continue;
                                     }
                                     // 通信タイミング外れのタイミング
-                                    if (!VTClient.IWEntity.IWEntityQuery.IsEntityLost(otherPlayer.SyncObj.EntityID))
+                                    if (!IWEntityQuery.IsEntityLost(otherPlayer.SyncObj.EntityID))
                                     {
                                         if (otherPlayer.inDisplayRange)
                                         {

@@ -106,7 +106,7 @@ namespace Delta.Avatar
                 {
                     // Plates show only for a non-default entity type and only while the config
                     // allows other players' name plates.
-                    isShow = (default(IW_EntityType) != SyncObj.EntityType) && AppConfig.Instance.showOtherNamePlate;
+                    isShow = (default(MunObjSync.ENTITY_TYPE) != SyncObj.EntityType) && AppConfig.Instance.showOtherNamePlate;
                     SyncObj.SetNamePlateActive(isShow);
                     SyncObj.SetVoiceChatIconActive(isShow);
                 }
@@ -388,14 +388,14 @@ namespace Delta.Avatar
                 // The marker sits at foot level. For example, a sync object at y=1.6 with
                 // avatarHeight 1.6 places the symbol at y=0.
                 position.y -= SyncObj.avatarHeight;
-                DistantSymbolManager.Instance.CreateSymbol(this.SyncObj.EntityID, position, Quaternion.identity);
+                DistantSymbolManager.Instance.CreateSymbol(this.SyncObj.EntityID, position, Quaternion.identity, null, DistantSymbolManager.VEC3ZERO);
             }
         }
 
         public void DestroyDistantSymbol()
         {
             // クライアント相手の場合のみシンボルを削除する
-            if (SyncObj != null && default(IW_EntityType) != SyncObj.EntityType && DistantSymbolManager.HasInstance)
+            if (SyncObj != null && default(MunObjSync.ENTITY_TYPE) != SyncObj.EntityType && DistantSymbolManager.HasInstance)
             {
                 DistantSymbolManager.Instance.DestroySymbol(SyncObj.EntityID);
             }

@@ -165,9 +165,9 @@ namespace Delta.Avatar
             // Meant to be called every frame. Ping1 is the latest sample and Ping2 is the mean
             // over roughly the last 5 seconds. For example, 300 samples summing to 15000 give
             // Ping2 = 50.
-            Ping1 = IWClient.Instance.Ping;
+            Ping1 = (float)IWClient.Instance.Ping;
 
-            pintbuf += IWClient.Instance.Ping;
+            pintbuf += (float)IWClient.Instance.Ping;
             count++;
             // 5秒経過
             pinttimer += Time.deltaTime;
@@ -592,7 +592,7 @@ namespace Delta.Avatar
             }
             else if (mode == VoiceChatMode.Normal)
             {
-                mmvv.MMVVEngine mMVVEngine = SingletonMonoBehaviour<MMVVServiceManager>.Instance.GetMMVVEngine(ConnectionType.Normal);
+                cyvevik.MMVVEngine mMVVEngine = SingletonMonoBehaviour<MMVVServiceManager>.Instance.GetMMVVEngine(ConnectionType.Normal);
 
                 if (mMVVEngine != null && mMVVEngine.IsTransmitting())
                 {

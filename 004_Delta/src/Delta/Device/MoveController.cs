@@ -529,7 +529,7 @@ namespace Delta.Device
             if (UserInfoManager.Instance.IsAvatarParam())
             {
                 UserInfoManager.Instance.AvatarInfo.AvatarParameter.IKParamNull();
-                AvatarAnimationManager animMan = UserInfoManager.Instance.AvatarInfo.AvatarParameter.AnimationManager;
+                AnimationManager animMan = UserInfoManager.Instance.AvatarInfo.AvatarParameter.AnimationManager;
                 UserInfoManager.Instance.SetAnimationParameter(moveMgr.MoveDirParam, 0);
             }
         }

@@ -315,7 +315,7 @@ public class MoveControllerPc : MoveControllerNonVR
             scrollInput = 0f;
         }
 
-        if (CameraModeManager.CurrentCameraMode == CameraMode.FirstPerson)
+        if (controllType == ControllType.Fps)
         {
             ZoomInput = scrollInput * zoomSensitivity;
         }
@@ -377,7 +377,7 @@ public class MoveControllerPc : MoveControllerNonVR
 
         float joystickPower = joystickDirection.magnitude;
         this.moveMgr.IsRun = false;
-        if (AppConfig.Instance.lrInputOperation == LrInputOperation.CustomType)
+        if (AppConfig.Instance.lrInputOperation == AppConfig.LRInputOperation.CustomType)
 		{
             // Below the run threshold, the direction is first normalised to the walk range and
             // then eased by sin(x·π/2). For example, a push of 0.475 with a threshold of 0.95

@@ -473,7 +473,7 @@ namespace Delta.Device
             float prevDis = (prevpos0 - prevpos1).magnitude;
             float nowDis = (nowpos0 - nowpos1).magnitude;
             float disDelta = nowDis - prevDis;
-            if (CameraModeManager.CurrentCameraMode == CameraMode.FPS) {
+            if (controllType == ControllType.Fps) {
                 ZoomInput = disDelta * zoomSensitivity;
                 zoomInputStart_ = ZoomInput;
                 zoomStopTimer_ = ZoomStopTimer;
@@ -510,7 +510,7 @@ namespace Delta.Device
             float mag = inputVec.magnitude;
             moveMgr.IsRun = false;
 
-            if (AppConfig.Instance.lrInputOperation == AppConfig.LrInputOperation.Off)
+            if (AppConfig.Instance.lrInputOperation == AppConfig.LRInputOperation.Off)
             {
                 if (mag <= joystickRunValue)
                 {

@@ -79,9 +79,9 @@ namespace Delta.Device
             {
                 float moveSpeed = 6.0f;
 
-                Delta.Core.Utility.AppConfig.ProjectIdType projectId = Delta.Core.Utility.AppConfig.projectId;
+                Delta.Core.Utility.AppConfig.ProjectId projectId = Delta.Core.Utility.AppConfig.projectId;
 
-                if (projectId == Delta.Core.Utility.AppConfig.ProjectIdType.WORLD)
+                if (projectId == Delta.Core.Utility.AppConfig.ProjectId.WORLD)
                 {
                     moveSpeed = 3.0f;
                 }
@@ -1411,7 +1411,7 @@ namespace Delta.Device
         // サーバから受信した際に呼び出される場所(NetworkCamera>RPCJump>DeviceAvatar)
         public void Jump()
         {
-            Delta.Core.Utility.AppConfig.ProjectIdType projectId = Delta.Core.Utility.AppConfig.projectId;
+            Delta.Core.Utility.AppConfig.ProjectId projectId = Delta.Core.Utility.AppConfig.projectId;
 
             if (!this.IsJumpable)
             {
@@ -1988,7 +1988,7 @@ namespace Delta.Device
                 return;
             }
 
-            if (Core.Utility.AppConfig.projectId == Core.Utility.AppConfig.ProjectIdType.WORLD)
+            if (Core.Utility.AppConfig.projectId == Core.Utility.AppConfig.ProjectId.WORLD)
             {
                 voiceData = Delta.Avatar.Emote.EmoteMasterData.Load(Delta.Avatar.Emote.EmoteMasterData.DataType.Voice);
             }

@@ -895,7 +895,7 @@ namespace Delta.WaitingLine
 
             //現ホストの入れ替わりが発生した場合
             MunObjSync hostObj = waitingLine?._waitPlayerList[0]?._playerSyncObj ?? null;
-            if (hostObj != null && hostObj.EntityType == EntityTypeEnum.Local)
+            if (hostObj != null && hostObj.EntityType == MunObjSync.ENTITY_TYPE.MyPlayerCharacter)
             {
                 foreach (SyncWaitLineElement sync in syncwaitlinelist._syncWaitList)
                 {

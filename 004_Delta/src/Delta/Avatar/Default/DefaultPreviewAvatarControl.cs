@@ -304,7 +304,7 @@ namespace Delta.Avatar.Default
 
 			// For this project, outside a room, the profile always shows slot 1 instead of a
 			// ready-made avatar.
-			if(AppConfig.projectId == ProjectId.Quarinex_Main 
+			if(AppConfig.projectId == AppConfig.ProjectId.Quarinex_Main 
 				&& AppConfig.DefaultAvatarEnabled
 				&& !RoomInfoManager.instance.IsEnteredRoom) {
 				//ルーム入室中はデフォルトアバター更新しない

@@ -215,7 +215,7 @@ namespace Delta.Avatar.Emote
             }
 
             // モデルの再生判定
-            bool isCheck = (SingletonMonoBehaviour<MoveManager>.Instance.LatsMoveDir != MoveManager.MoveDir.Stop);
+            bool isCheck = (SingletonMonoBehaviour<MoveManager>.Instance.LatsMoveDir != 0);
             // Movement is switched off only when the player is moving and movement is currently
             // enabled; it is not switched back on here.
             bool isStop = SingletonMonoBehaviour<MoveManager>.Instance.playerMoveEnabled;

@@ -196,7 +196,7 @@ namespace Delta.Avatar.Emote
         {
             // Outside Dialive the check type stays All and the result is always false.
             var checkType = DataType.All;
-            if (AppConfig.projectId == ProjectId.Dialive)
+            if (AppConfig.projectId == AppConfig.ProjectId.Dialive)
             {
                 checkType = DataType.Emote;
             }
@@ -242,7 +242,7 @@ namespace Delta.Avatar.Emote
 
 
             var checkType = DataType.All;
-            if(AppConfig.projectId == ProjectId.Dialive)
+            if(AppConfig.projectId == AppConfig.ProjectId.Dialive)
             {
                 checkType = DataType.Emote;
             }

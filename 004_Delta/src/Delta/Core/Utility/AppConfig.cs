@@ -50,6 +50,7 @@ namespace Delta.Core.Utility
 
         public enum ProjectId // project 番号
         {
+            Main = Delta, Default = Delta, Dialive = 100, HTC, WORLD, Quarinex_Main, WORK,
             Delta,
         }
 
@@ -98,6 +99,7 @@ namespace Delta.Core.Utility
         {
             Move,
             Roll,
+            Pivot = Move, Off = Move, CustomType = Move, TYPE_B = Roll,
         }
 
         public enum MouseMoveShowHide

@@ -42,7 +42,7 @@ namespace Delta.Core.Utility
                 ActionLogger.Message("OSVersionChecker() : 2-1-1");
                 string openURL = "";
                 string linkButtonText = "";
-                if (AppConfig.projectId == AppCode.ProjectId.WORK)
+                if (AppConfig.projectId == AppConfig.ProjectId.WORK)
                 {
                     linkButtonText = "推奨スペックはこちら";
                     openURL = "https://support.example/help/28";

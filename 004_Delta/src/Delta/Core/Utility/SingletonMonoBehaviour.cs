@@ -8,7 +8,7 @@ namespace Delta.Core.Utility
     public abstract class SingletonMonoBehaviour<T> : MonoBehaviour where T : MonoBehaviour
     {
         // 唯一のインスタンスとなる変数(スクリプト)
-        private static T instance;
+        internal static T instance;
 
         /// <summary>
         /// Looks up an existing component but never creates one, so this returns null when none is
