@@ -52,6 +52,7 @@ namespace Delta.Core.Utility
         {
             Main = Delta, Default = Delta, Dialive = 100, HTC, WORLD, Quarinex_Main, WORK,
             Delta,
+            AppBuild,
         }
 
         public enum AppId //項目識別 番号
@@ -67,6 +68,7 @@ namespace Delta.Core.Utility
         {
             Basic,
             Ticket,
+            API, Event, Free, FullID, Text_Only, Default = Basic, Normal = Basic,
         }
         // メッセージ送信可能者
         public enum MessageUsageEnabledId // project 内での
