@@ -17,7 +17,7 @@ namespace UnityEngine
         public static Rect safeArea { get { return new Rect(0f, 0f, width, height); } }
         public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
         public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+        public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; fullScreen = fullscreen; }
         public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; fullScreen = mode != FullScreenMode.Windowed; }
         public static void SetResolution(int w, int h, bool full, int preferredRefreshRate) { SetResolution(w, h, full); }
     }

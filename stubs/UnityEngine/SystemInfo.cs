@@ -20,5 +20,6 @@ namespace UnityEngine
         public static BatteryStatus batteryStatus => BatteryStatus.Unknown;
         public static float batteryLevel => -1f;
         public static string unsupportedIdentifier => "n/a";
+        public static Rendering.GraphicsDeviceType graphicsDeviceType => Rendering.GraphicsDeviceType.Null;
     }
 }

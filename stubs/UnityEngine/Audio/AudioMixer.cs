@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Audio.AudioMixer: keeps its groups by path ("Master/SE"); mixes nothing.
+// Stand-in for UnityEngine.Audio.AudioMixer: keeps its groups by path ("Master/SE") and the values set on its
+// exposed parameters; mixes nothing.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -7,6 +8,11 @@ namespace UnityEngine.Audio
     public class AudioMixer : Object
     {
         internal readonly List<AudioMixerGroup> groups = new List<AudioMixerGroup>();
+        private readonly Dictionary<string, float> exposed = new Dictionary<string, float>();
+
+        public bool SetFloat(string name, float value) { exposed[name] = value; return true; }
+
+        public bool GetFloat(string name, out float value) { return exposed.TryGetValue(name, out value); }
 
         // Groups whose path has subPath as one of its names or as its start.
         public AudioMixerGroup[] FindMatchingGroups(string subPath)

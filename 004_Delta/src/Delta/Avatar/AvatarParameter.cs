@@ -273,7 +273,7 @@ namespace Delta.Avatar
         /// </summary>
         public void PickedLeftHand()
         {
-            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device is Delta.Device.DeviceType.VIVE or Delta.Device.DeviceType.OCULUSQUEST or Delta.Device.DeviceType.OCULUSQUEST2 or Delta.Device.DeviceType.IW_VIVE_KURBS && SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.IsPicked)
+            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device is DeviceTypeManager.Device.VIVE or DeviceTypeManager.Device.OCULUSQUEST or DeviceTypeManager.Device.OCULUSQUEST2 or DeviceTypeManager.Device.IW_VIVE_KURBS && SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.IsPicked)
             {
                 if (!IsHumanoid)
                 {
@@ -300,7 +300,7 @@ namespace Delta.Avatar
         public void NonVRHandRelease()
         {
             SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.IsPicked = false;
-            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device is Delta.Device.DeviceType.VIVE or Delta.Device.DeviceType.OCULUSQUEST or Delta.Device.DeviceType.OCULUSQUEST2 or Delta.Device.DeviceType.IW_VIVE_KURBS)
+            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device is DeviceTypeManager.Device.VIVE or DeviceTypeManager.Device.OCULUSQUEST or DeviceTypeManager.Device.OCULUSQUEST2 or DeviceTypeManager.Device.IW_VIVE_KURBS)
             {
                 SingletonMonoBehaviour<MoveManager>.Instance.LHandObj = null;
                 SingletonMonoBehaviour<MoveManager>.Instance.RHandObj = null;

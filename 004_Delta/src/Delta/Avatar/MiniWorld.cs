@@ -157,7 +157,7 @@ namespace Delta.Avatar
 			}
 
 			// Returns null if Initialize has not built the pool, logged as a failure.
-			GameObject symbolObject = symbolPool?.GetObject(autoActive:true, this.transform);
+			GameObject symbolObject = symbolPool?.GetObject(true, this.transform);
 			DistantSymbol symbol = symbolObject?.GetComponent<DistantSymbol>();
 			if (symbol == null)
 			{

@@ -153,7 +153,7 @@ namespace Delta.SROptions
                 instTemp.transform.position = rContext.appear_;
                 instantiated_.Add(instTemp);
                 
-                IW_Bridge.ReplaceBaseAnimation( instTemp.GetComponent<Animator>(), IW_AvatarParameter.MotionGenderType.Male_Female );
+                IW_Bridge.ReplaceBaseAnimation( instTemp.GetComponent<Animator>(), IW_AvatarParameter.MotionGenderType.Male );
             }
 
             // Set even on failure so MakeCoroutine moves on instead of waiting forever.

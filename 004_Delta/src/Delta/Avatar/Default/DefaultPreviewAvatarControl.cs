@@ -14,6 +14,7 @@ using Delta.Ui.GameMenu;
 using Delta.VtClient;
 using Delta.VtClient.Gimmick;
 using IwSdk.Plugin.AvatarPlugin;
+using DeviceType = Delta.Device.DeviceTypeManager.Device;
 
 namespace Delta.Avatar.Default
 {
@@ -913,7 +914,7 @@ namespace Delta.Avatar.Default
 				IW_Bridge.ReplaceBaseAnimation(avatar.GetComponentInChildren<Animator>(),
 					DefaultAvatar.GetGenderByIndex(genderIndex) == DefaultAvatar.Gender.Male
 					? IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Male
-					: IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Felmale);
+					: IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Female);
 
 				avatar.transform.SetParent(previewParent, false);
 				avatar.transform.position = previewParent.position;
@@ -966,7 +967,7 @@ namespace Delta.Avatar.Default
 				IW_Bridge.ReplaceBaseAnimation(avatar.GetComponentInChildren<Animator>(),
 					DefaultAvatar.GetGenderByIndex(genderIndex) == DefaultAvatar.Gender.Male
 					? IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Male
-					: IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Felmale);
+					: IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Female);
 
 				avatar.transform.SetParent(previewParent, false);
 				avatar.transform.position = previewParent.position;

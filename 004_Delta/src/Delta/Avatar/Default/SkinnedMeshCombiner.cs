@@ -385,17 +385,17 @@ namespace Delta.Avatar.Default
                         }
 
                         // 既存マテリアルと同じ名前を持つマテリアルを検索
-                        List<Material> materials = combine_meshs.Keys.ToList();
+                        List<Material> registered_materials = combine_meshs.Keys.ToList();
                         // Materials are merged by name, not by reference. Sub-meshes whose
                         // materials share a name end up in one sub-mesh using whichever material
                         // was registered first.
-                        if(!materials.Any(mat => mat.name == current_material.name))
+                        if(!registered_materials.Any(mat => mat.name == current_material.name))
                         {
                             combine_meshs[current_material] = new List<CombineInstance>();
-                            materials.Add(current_material);
+                            registered_materials.Add(current_material);
                         }
 
-                        combine_meshs[materials.First(mat => mat.name == current_material.name)].Add(new CombineInstance()
+                        combine_meshs[registered_materials.First(mat => mat.name == current_material.name)].Add(new CombineInstance()
                         {
                             transform = skinned_mesh_render.transform.localToWorldMatrix,
                             subMeshIndex = sub_mesh_index,

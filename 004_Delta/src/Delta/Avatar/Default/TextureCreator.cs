@@ -125,7 +125,7 @@ namespace Delta.Avatar.Default
         /// Unlike LoadAndSetTexture, this always loads again, because there is no check on the
         /// name.
         /// </summary>
-        public void LoadAndSetMaskTexture(Type type, string texture_name, Action callback)
+        public void LoadAndSetMaskTexture(Type type, string texture_name, Action callback = null)
         {
             LoadTexture(texture_name, (tex) => {
                 SetMaskTexture(type, tex);

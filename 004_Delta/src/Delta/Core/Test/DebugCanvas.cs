@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Delta.Device;
 using Delta.Core.Utility;
+using DeviceType = Delta.Device.DeviceTypeManager.Device;
 
 namespace Delta.Core.Test{
     public class DebugCanvas : MonoBehaviour{

@@ -404,7 +404,7 @@ namespace Delta.Network.Container
             /// <summary>
             /// APIリクエスト
             /// </summary>
-            public static void Request(Action<SlotInfo[]> success, Action<int, ErrorContainer> failure)
+            public static void Request(Action<SlotInfo[]> success, Action<int, ErrorContainer> failure = null)
             {
                 // Unlike Save and List, the failure callback is passed straight through, so
                 // FailedNextRequest is not called here.
@@ -435,7 +435,7 @@ namespace Delta.Network.Container
             /// <summary>
             /// APIリクエスト(コルーチン)
             /// </summary>
-            public static IEnumerator RequestEnumerator(Action<SlotInfo[]> success, Action<int, ErrorContainer> failure)
+            public static IEnumerator RequestEnumerator(Action<SlotInfo[]> success, Action<int, ErrorContainer> failure = null)
             {
                 // is_wait is cleared on both success and failure, including the non-OK popup path,
                 // so the coroutine always ends once either callback runs.
@@ -689,7 +689,7 @@ namespace Delta.Network.Container
             /// <summary>
             /// APIリクエスト
             /// </summary>
-            public static void Request(Action<PartsList> success, Action<int, ErrorContainer> failure)
+            public static void Request(Action<PartsList> success, Action<int, ErrorContainer> failure = null)
             {
                 WebRequestManager.Instance
                     .StartRequest(
@@ -809,7 +809,7 @@ namespace Delta.Network.Container
             /// <summary>
             /// APIリクエスト
             /// </summary>
-            public static void Request(string binary_avatar_code, int slot_no, string binary_avatar_detail, Action success, Action<int, ErrorContainer> failure)
+            public static void Request(string binary_avatar_code, int slot_no, string binary_avatar_detail, Action success, Action<int, ErrorContainer> failure = null)
             {
                 WebRequestManager.Instance
                     .StartRequest(
