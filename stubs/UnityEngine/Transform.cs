@@ -39,6 +39,7 @@ namespace UnityEngine
 
         public void Translate(Vector3 t) => Translate(t, Space.Self);
         public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
+        public void Translate(float x, float y, float z, Space relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
         public void Translate(Vector3 t, Space space) => position += space == Space.World ? t : TransformDirection(t);
         public void Translate(Vector3 t, Transform relativeTo) => position += relativeTo is null ? t : relativeTo.TransformDirection(t);
         public void Rotate(Vector3 euler) => Rotate(euler, Space.Self);

@@ -7,6 +7,7 @@ namespace UnityEngine
         private Color32[] frame;
         public WebCamTexture() : this("", 640, 480, 30) { }
         public WebCamTexture(string deviceName) : this(deviceName, 640, 480, 30) { }
+        public WebCamTexture(int requestedWidth, int requestedHeight) : this("", requestedWidth, requestedHeight, 30) { }
         public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight) : this(deviceName, requestedWidth, requestedHeight, 30) { }
         public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS)
         {

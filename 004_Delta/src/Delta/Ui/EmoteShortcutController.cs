@@ -24,7 +24,7 @@ namespace Delta.Ui
             // saving.
             var ids = new int[] { shortcut.shortcut1Id, shortcut.shortcut2Id, shortcut.shortcut3Id };
             EmoteData[] ary = null;
-            if (AppConfig.projectId == ProjectID.VRChat)
+            if (AppConfig.projectId == AppConfig.ProjectId.VRChat)
             {
                 ary = EmoteMasterData.Load(EmoteMasterData.DataType.Emote);
             }

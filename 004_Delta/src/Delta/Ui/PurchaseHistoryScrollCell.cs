@@ -39,7 +39,7 @@ namespace Delta.Ui
 
             mCollider.Initialize();
             var world = IW_World.GetWorld();
-            adultArea = world.GetAttributeFlag(IwSdk.Common.Constant.IW_WorldAttributeFlag.Adult);
+            adultArea = world.GetAttributeFlag(IwSdk.Common.Constant.IW_WorldAttributeFlag.AgeLimit);
             // Recomputed on every bind because the world attribute can differ between visits.
             bool check = master.Adult && !adultArea;
             Mask.SetActive(check);

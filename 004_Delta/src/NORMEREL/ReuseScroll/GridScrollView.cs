@@ -20,7 +20,8 @@ namespace NORMEREL.ReuseScroll
 		{
 			FIT,
 			TOP,
-			LAST
+			LAST,
+			AUTO	// no scroll of its own: the list stays where it is
 		}
 
 		[SerializeField]

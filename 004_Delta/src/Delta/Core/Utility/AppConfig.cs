@@ -52,6 +52,7 @@ namespace Delta.Core.Utility
         {
             Delta,
             AppBuild,
+            FORUM, MyBac0, MiviVik, VTLIVE, ValmeTia, VRChat, projectdelta = Delta,
         }
 
         public enum AppId //項目識別 番号

@@ -66,7 +66,7 @@ namespace Delta.Ui.Common
 
             Camera camera = DeviceTypeManager.Instance.Camera_;
             //vrタイプはアスペクト比と座標が違うからvrのカメラを使う
-            if (DeviceTypeManager.Instance.device < Delta.Device.DeviceType.VrEdit
+            if (DeviceTypeManager.Instance.device < DeviceTypeManager.Device.VrEdit
                 || DeviceTypeManager.Instance.ui3D)
             {
                 camera = VRPhotoCamera;

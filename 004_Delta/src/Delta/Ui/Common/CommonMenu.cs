@@ -47,7 +47,7 @@ namespace Delta.Ui.Common
 			GameObject prefabAvatarMenu = Instantiate(Resources.Load("Prefab/Menu/_Main/DefaultAvatarMenuUI"), transform) as GameObject;
 
 			// ワールドスペースで使用する場合
-			if (DeviceTypeManager.Instance.device < DeviceTypeManager.DeviceType.HMDType_PC || DeviceTypeManager.Instance.ui3D)
+			if (DeviceTypeManager.Instance.device < DeviceTypeManager.Device.HMDType_PC || DeviceTypeManager.Instance.ui3D)
 			{
 				// The world-space setup applies to device types ordered before HMDType_PC, or to
 				// any device when ui3D is set. The same test gates the head-follow setup and
@@ -81,7 +81,7 @@ namespace Delta.Ui.Common
 				if (MenuSingleton<DefaultAvatarMenu>.Instance) MenuSingleton<DefaultAvatarMenu>.Instance.Initialize(null);
 			}
 			// ワールドスペースで使用する場合
-			if (DeviceTypeManager.Instance.device < DeviceTypeManager.DeviceType.HMDType_PC || DeviceTypeManager.Instance.ui3D) headFront = GetComponent<HeadFrontMove>();
+			if (DeviceTypeManager.Instance.device < DeviceTypeManager.Device.HMDType_PC || DeviceTypeManager.Instance.ui3D) headFront = GetComponent<HeadFrontMove>();
 
 			// Both menus start closed whatever path was taken above. This needs MainMenu and
 			// DefaultAvatarMenu instances, because Close does not null-check them.
@@ -94,7 +94,7 @@ namespace Delta.Ui.Common
 		private void LateUpdate()
 		{
 			// ワールドスペースで使用する場合
-			if (DeviceTypeManager.Instance.device < DeviceTypeManager.DeviceType.HMDType_PC || DeviceTypeManager.Instance.ui3D) if (headFront) headFront.UpdatePosition();
+			if (DeviceTypeManager.Instance.device < DeviceTypeManager.Device.HMDType_PC || DeviceTypeManager.Instance.ui3D) if (headFront) headFront.UpdatePosition();
 		}
 		/// <summary>
 		/// メニューボタンを押した時の処理
@@ -122,7 +122,7 @@ namespace Delta.Ui.Common
 			}
 
 			// Flat-screen path: the menu toggles on whether GameMenu is active.
-			if (DeviceTypeManager.Instance.device >= DeviceTypeManager.DeviceType.HMDType_PC && !(DeviceTypeManager.Instance.ui3D))
+			if (DeviceTypeManager.Instance.device >= DeviceTypeManager.Device.HMDType_PC && !(DeviceTypeManager.Instance.ui3D))
 			{
 				if (MainMenu.Instance.GameMenu.gameObject.activeSelf)
 					Close();

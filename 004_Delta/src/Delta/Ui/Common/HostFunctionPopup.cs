@@ -286,9 +286,8 @@ namespace Delta.Ui.Common
                     SingletonMonoBehaviour<WebRequestManager>.Instance.StartRequest("/kick_report/exec", WebRequestManager.ReceiveType.Json, requestData, () =>
                     {
                         var response = KickReportExecContainer.GetResponse(SingletonMonoBehaviour<WebRequestManager>.Instance.JsonText);
-                        // Success is detected by comparing the result string against the name of
-                        // the OK enum value.
-                        if (response.__bas.result == WebRequestManager.Result.OK.ToString())
+                        // Success is detected by comparing the result string against "OK".
+                        if (response.__bas.result == "OK")
                         {
                             // After a successful kick the target is also added to the local block
                             // list and muted locally, so this viewer stops hearing them at once.

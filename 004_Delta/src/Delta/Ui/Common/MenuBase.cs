@@ -8,6 +8,7 @@ using Delta.Ui.GameMenu;
 using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Device;
+using DeviceType = Delta.Device.DeviceTypeManager.Device;
 
 namespace Delta.Ui.Common
 {

@@ -23,6 +23,15 @@ namespace Delta.Ui.Common
         private Action onOkFunc;
         [SerializeField, EnumNamedArray(typeof(LocalizeTextLabel.TEXT_UI_POPUPCOMMONOK))] private Text[] localizeTexts;
 
+        /// <summary>What a caller gathers before opening the popup.</summary>
+        public class Param
+        {
+            public string title;
+            public string message;
+            public string imagePath;
+            public Action callback;
+        }
+
         public void Initialize(string title, string body, Action onOk = null, Action afterClose = null, bool buttonActive = true)
         {
             Singleton<LocalizeTextManager>.Instance.SetUITexts(this.transform, this.localizeTexts, Enum.GetNames(typeof(LocalizeTextLabel.TEXT_UI_POPUPCOMMONOK)));

@@ -125,6 +125,12 @@ namespace Delta.Ui.Common
         }
  
 
+        /// <summary>Opens a popup as its own type; null when the prefab's popup is of another type.</summary>
+        public T OpenPopup<T>(string pathName, bool isStack = false, bool isVRMenuMoveFront = false) where T : PopupBase
+        {
+            return OpenPopup(pathName, isStack, isVRMenuMoveFront) as T;
+        }
+
         //ポップアップを開く処理
         public PopupBase OpenPopup(string pathName, bool isStack = false, bool isVRMenuMoveFront = false)
         {
@@ -476,7 +482,7 @@ namespace Delta.Ui.Common
             if (headFront)
             {
                 // Places the popup 1.2 units ahead of the head at eye height.
-                headFront.SetMoveFront(MoveManager.Instance.HeadObj, headDistance: 1.2f, showHeight: MoveManager.Instance.HeadObj.position.y);
+                headFront.SetMoveFront(MoveManager.Instance.HeadObj, distance: 1.2f, height: MoveManager.Instance.HeadObj.position.y);
             }
         }
 

@@ -305,7 +305,7 @@ namespace Delta.Ui.Common
                     int saveDataSlot = SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.LoginInfo.saveDataSlotNum;
                     // The save request carries the chosen avatar's binary code and the login's
                     // save data slot.
-                    BaseRequestData data = LastAvatarUpdateContainer.GetRequestData(oldInfo.binaryCode, saveDataSlot);
+                    BaseRequestData data = LastAvatarUpdateContainer.GetRequestData(oldInfo.binaryCode, saveDataSlot, "");
                     WWWForm dataForm = data;
                     Debug.Log(oldInfo.binaryName + "_" + oldInfo.binaryCode);
 

@@ -140,7 +140,7 @@ namespace Delta.Ui.Common
 			DefaultAvatarContainer.List.Request(responseData => 
 			{
 				propertyParts = responseData;
-			});
+			}, null);
 
 			// スロット情報とデフォルトアバター情報を同期
 			DefaultAvatarContainer.Load.Request(loadSlots =>
@@ -164,7 +164,7 @@ namespace Delta.Ui.Common
 					// worked out again.
 					genderIndex = DefaultAvatar.GetGenderInnerIndex((DefaultAvatar.Gender)saveData.gender);
 				}
-			});
+			}, null);
 			return true;
 		}
 
@@ -421,7 +421,7 @@ namespace Delta.Ui.Common
 				// モーション設定
 				IW_Bridge.ReplaceBaseAnimation(loadObj.GetComponentInChildren<Animator>(),
 											   (DefaultAvatar.GetGenderByIndex(genderIndex) == DefaultAvatar.Gender.Male) ?
-											   IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Man : IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Woman);
+											   IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Male : IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Female);
 
 				// ロードオブジェクトの格納
 				loadObj.transform.SetParent(previewParent, false);
@@ -468,7 +468,7 @@ namespace Delta.Ui.Common
 				// モーション設定
 				IW_Bridge.ReplaceBaseAnimation(loadObj.GetComponentInChildren<Animator>(),
 											   (DefaultAvatar.GetGenderByIndex(genderIndex) == DefaultAvatar.Gender.Male) ?
-											   IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Man : IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Woman);
+											   IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Male : IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Female);
 
 				// ロードオブジェクトの格納
 				loadObj.transform.SetParent(previewParent, false);
@@ -554,7 +554,7 @@ namespace Delta.Ui.Common
 			DestroyLoadObj();
 
 			await SingletonMonoBehaviour<IW_Bridge>.Instance.GetComponent<AsyncBundleLoader>().StartBundleLoadAsync(
-											binaryCode, IwSdk.Common.Constant.CategoryId.Object, false, binaryVersion,
+											binaryCode, IwSdk.Common.Constant.CategoryId.Item, false, binaryVersion,
 											(isSuccess, requestName, assetName,
 					isInstantiated, femaleMotion, obj,
 					context, resultInfo) =>

@@ -264,7 +264,7 @@ namespace Delta.Ui.Common
                 if (NetworkPlayerManager.Instance.GetMyMunObjSync() != null)
                 {
                     int saveDataSlot = SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.LoginInfo.saveDataSlotNum;
-                    BaseRequestData data = LastAvatarUpdateContainer.GetRequestData(oldInfo.binaryCode, saveDataSlot);
+                    BaseRequestData data = LastAvatarUpdateContainer.GetRequestData(oldInfo.binaryCode, saveDataSlot, "");
                     WWWForm dataForm = data;
                     Debug.Log(oldInfo.binaryName + "_" + oldInfo.binaryCode);
 

@@ -628,7 +628,7 @@ namespace Delta.Ui.GameMenu
                             DeltaUtility.OpenUrl(data.ticketUrl);
                         }),
                     new Common2ButtonPopup.Param(ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_cancel"),
-                        null), order: 1000);
+                        null), maxWord: 1000);
 
             }
 
@@ -859,7 +859,7 @@ namespace Delta.Ui.GameMenu
                                 () =>
                                 {
                                     CheckRoomPassword();
-                                }), null, order: 1000);
+                                }), null, maxWord: 1000);
                             break;
                         }
                 }
@@ -1139,7 +1139,7 @@ namespace Delta.Ui.GameMenu
         {
             // An invalid request clears all pending web requests rather than showing the default
             // failure handling.
-            if (error == (int)ErrorCode.RequestInvalid)
+            if (error == WebRequest.RequestAbort)
             {
                 //画面遷移を検出すると、通信中処理をクリア
                 SingletonMonoBehaviour<WebRequestManager>.Instance.ClearRequests();
@@ -1170,7 +1170,7 @@ namespace Delta.Ui.GameMenu
                 return null;
             }
 
-            if (AppConfig.projectId == Constants.ProjectId.VTLIVE && AppConfig.flowType == AppConfig.FlowType.Ticket)
+            if (AppConfig.projectId == AppConfig.ProjectId.VTLIVE && AppConfig.flowType == AppConfig.FlowType.Ticket)
             {
 
 
@@ -1185,7 +1185,7 @@ namespace Delta.Ui.GameMenu
                     AvatarInfo info = new AvatarInfo();
                     info.binaryName = "デフォルトアバター";
                     info.binaryCode = "";
-                    info.avatarType = (int)PopupAvatarListView.AvatarType.DefaultAvatar;
+                    info.avatarType = (int)PopupAvatarListView.AvatarType.DefaultAvatarCustom;
 
 
                     retData.avatarInfo = info;

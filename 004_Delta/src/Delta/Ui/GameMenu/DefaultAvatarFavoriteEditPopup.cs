@@ -36,7 +36,7 @@ namespace Delta.Ui.GameMenu
         {
             // The request is not awaited. The callback receives the typed text immediately,
             // whatever the server later answers.
-            DefaultAvatarContainer.UpdateSlotName.Request(this.slotNum, uiInput.text);
+            DefaultAvatarContainer.UpdateSlotName.Request(this.slotNum, uiInput.text, null, null);
 
             MoveController.Instance.EnableControl = true;
             this.onClose?.Invoke(uiInput.text);

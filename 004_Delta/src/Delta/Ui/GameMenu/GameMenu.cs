@@ -427,11 +427,11 @@ namespace Delta.Ui.GameMenu
                 {
                     var popupIns = (PopupInputTicketCode)PopupManager.Instance.OpenPopup("Prefab/Menu/PopUp/InputTicketCodePopup");
                     popupIns.Initialize(
-                        header     : ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_register_ticket_code_1"),  //"チケットコードを入力してください",
-                        message    : ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_register_ticket_code_2"), //"イベントごとに配布される文字列のことです。",
-                        rightInfo : new Common2ButtonPopup.Param(
-                            label : ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_ok"),
-                            action: () =>
+                        title      : ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_register_ticket_code_1"),  //"チケットコードを入力してください",
+                        body       : ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_register_ticket_code_2"), //"イベントごとに配布される文字列のことです。",
+                        btn1      : new Common2ButtonPopup.Param(
+                            _title: ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_ok"),
+                            _action:() =>
                             {
                                 // The typed text is sent as it is. Any checking of its content
                                 // happens in the request container or on the server.
@@ -500,14 +500,14 @@ namespace Delta.Ui.GameMenu
                                         }
                                 );
                             },
-                            willClosePopupMyself: true,
-                            se                  : "se_common_ok"
+                            close               : true,
+                            _se                 : "se_common_ok"
                         ),
-                        leftInfo:new Common2ButtonPopup.Param(
-                            label : ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_cancel"),
-                            action: null,
-                            willClosePopupMyself: true,
-                            se                  : "se_common_cancel"
+                        btn2:new Common2ButtonPopup.Param(
+                            _title: ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_cancel"),
+                            _action:null,
+                            close               : true,
+                            _se                 : "se_common_cancel"
                         )
                     );
                 }
@@ -788,7 +788,7 @@ namespace Delta.Ui.GameMenu
                     this.currentMenuClose.gameObject.SetActive(false);
 
                     // DeviceType = VR OCULUSのみ有効
-                    if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device == DeviceTypeManager.DeviceType.VR_OCULUS)
+                    if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device == DeviceTypeManager.Device.VR_OCULUS)
                     {
                         // Only on the Oculus device, the avatar position marker is hidden while
                         // outside a room.

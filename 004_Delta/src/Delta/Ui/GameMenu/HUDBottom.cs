@@ -838,19 +838,19 @@ namespace Delta.Ui.GameMenu
 		{
 			if (!CameraModeManager.HasInstance) return;
 			//現在のViewPoint
-			var camViewtype = AppConfig.Instance.camViewType == 0 ? CameraViewType.FirstPerson : CameraViewType.ThirdPerson;
+			var camViewtype = AppConfig.Instance.camViewType == 0 ? CameraViewType.Fps : CameraViewType.Tps;
 			//切り替え先
-			CameraViewType nextViewType = camViewtype == CameraViewType.FirstPerson ? CameraViewType.ThirdPerson : CameraViewType.FirstPerson;
+			CameraViewType nextViewType = camViewtype == CameraViewType.Fps ? CameraViewType.Tps : CameraViewType.Fps;
 			//カメラビューポイント切り替え
 			ChangeViewPoint(nextViewType);
 
 			// The button's enabled state follows the view being left. Leaving first person turns
 			// it off, and leaving third person turns it on.
-			SwitchButtonEnabled(FooterType.ViewPoint, camViewtype != CameraViewType.FirstPerson);
+			SwitchButtonEnabled(FooterType.ViewPoint, camViewtype != CameraViewType.Fps);
 
 			// When switching from first to third person, the own name plate is shown again if the
 			// setting asks for it.
-			if(camViewtype == CameraViewType.FirstPerson && AppConfig.Instance.showPlayerNamePlate)
+			if(camViewtype == CameraViewType.Fps && AppConfig.Instance.showPlayerNamePlate)
 			{
 				NetworkPlayerManager.Instance.SelfAvatar.SetNamePlateActive(true, true);
 			}

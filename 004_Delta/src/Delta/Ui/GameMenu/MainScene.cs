@@ -1246,7 +1246,7 @@ namespace Delta.Ui.GameMenu
             // offers a return to the title.
             if (!assetInitialized)
             {
-                ErrorPopup popup = ErrorPopup.CreateTypeAPI("text_system_error_mainscene_1");
+                ErrorPopup popup = ErrorPopup.CreateTypeLocaliz("text_system_error_mainscene_1");
                 popup.BackToTitleButtonSetting();
 
                 Debug.Log("asset bundle initialize failed");
@@ -1314,7 +1314,7 @@ namespace Delta.Ui.GameMenu
             // and ends startup.
             if (SingletonMonoBehaviour<MasterDataManager>.Instance.IsFailed)
             {
-                ErrorPopup.CreateTypeAPI("データ読み込みに失敗しました");
+                ErrorPopup.CreateTypeLocaliz("データ読み込みに失敗しました");
                 StopStart();
                 yield break;
             }
@@ -1329,7 +1329,7 @@ namespace Delta.Ui.GameMenu
 
             if (SingletonMonoBehaviour<MasterDataManager>.Instance.IsFailed)
             {
-                ErrorPopup.CreateTypeAPI("データ読み込みに失敗しました");
+                ErrorPopup.CreateTypeLocaliz("データ読み込みに失敗しました");
                 StopStart();
                 yield break;
             }
@@ -2073,7 +2073,7 @@ namespace Delta.Ui.GameMenu
             if (SingletonMonoBehaviour<SceneManager>.Instance.CurrentScene == SceneManager.SceneName.Normerel_Main)
             {
                 SingletonMonoBehaviour<IW_Bridge>.Instance.GetLoader().RemoveAsyncAvatarList();
-                SingletonMonoBehaviour<IW_Bridge>.Instance.ClearCachedAvatar();
+                SingletonMonoBehaviour<IW_Bridge>.Instance.ClearCachedAvatar("");
                 MenuPurchaseHistory.instance?.ClearItems();
                 SingletonMonoBehaviour<MoveManager>.Instance.SetParentObject(null, 0);
                 SingletonMonoBehaviour<MMVVServiceManager>.Instance.Logout();
@@ -2199,7 +2199,7 @@ namespace Delta.Ui.GameMenu
                     SingletonMonoBehaviour<CameraModeManager>.Instance.ExitCameraMode();
                 }
 
-                SingletonMonoBehaviour<IW_Bridge>.Instance.ClearCachedAvatar();
+                SingletonMonoBehaviour<IW_Bridge>.Instance.ClearCachedAvatar("");
             }
 
             SingletonMonoBehaviour<SceneManager>.Instance.ChangeStartScene();
@@ -2468,16 +2468,16 @@ namespace Delta.Ui.GameMenu
                     {
                         ARServiceManager.Instance.requestCameraMode = ARServiceManager.CameraMode.Virtual;
                         callback?.Invoke();
-                    }, buttonSe: "se_common_ok", forceButtonHeight: 400),
+                    }, _se: "se_common_ok"),
                     new Common3ButtonPopup.Param("キャンセル", () =>
                     {
-                    }, buttonSe: "se_common_ok"),
+                    }, _se: "se_common_ok"),
                     new Common3ButtonPopup.Param("ARモードで参加", () =>
                      {
                          ARServiceManager.Instance.fromQRCode = true;
                          ARServiceManager.Instance.requestCameraMode = ARServiceManager.CameraMode.Real;
                          callback?.Invoke();
-                     }, buttonSe: "se_common_ok")
+                     }, _se: "se_common_ok")
                  );
             }
             else

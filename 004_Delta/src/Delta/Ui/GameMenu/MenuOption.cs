@@ -882,7 +882,7 @@ namespace Delta.Ui.GameMenu
 
             // Switching to third person re-enables the player's own name plate when that option is
             // on.
-            if (_cameraViewType == (int)CameraViewType.TPS)
+            if (_cameraViewType == (int)CameraViewType.Tps)
             {
                 // ネームプレートが表示のオプションならOnにする（無理くり）
                 if (AppConfig.Instance.showPlayerNamePlate == true && SingletonMonoBehaviour<NetworkPlayerManager>.Instance.SelfAvatar != null)

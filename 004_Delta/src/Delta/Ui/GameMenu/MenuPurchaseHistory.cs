@@ -176,7 +176,7 @@ namespace Delta.Ui.GameMenu
             var world = IW_World.GetWorld();
             // The adult flag is read from the world at the moment the item is added, not when it
             // is sent, and goes to the server as 1 or 0.
-            data.Adult = world.GetAttributeFlag(IW_WorldAttributeFlag.IW_WORLD_ATTRIUBUTE_FLAG_ADULT);
+            data.Adult = world.GetAttributeFlag(IW_WorldAttributeFlag.AgeLimit);
             data.item_image_id = string.Empty;
             data.gimmick = ShareContentManager.Instance.curWatchGimmickName;
             list.Add(new PurchaseHistoryScrollData(data));

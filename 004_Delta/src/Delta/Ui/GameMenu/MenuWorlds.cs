@@ -99,6 +99,7 @@ namespace Delta.Ui.GameMenu
             Event,
             World,
             Ticket,
+            All,
         }
         private enum ButtonType
         {

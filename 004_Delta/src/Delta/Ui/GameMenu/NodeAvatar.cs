@@ -235,7 +235,7 @@ namespace Delta.Ui.GameMenu
 
                     PopupCommonOk popupCommonOk;
                     popupCommonOk = (PopupCommonOk)PopupManager.Instance.OpenPopup("Prefab/Menu/_Main/PopupCommon_ok", true, false);
-                    popupCommonOk.Initialize(param.title, param.message, param.imagePath, param.callback);
+                    popupCommonOk.Initialize(param.title, param.message, param.callback);
                 }
             }
         }

@@ -625,7 +625,7 @@ namespace Delta.Ui.GameMenu
             // ネット未接続か判定
             if (Application.internetReachability == NetworkReachability.NotReachable)
             {
-                NodeTextChat.ErrorSet(NodeTextChat.TCInputErrorType.NetError, _msg);
+                NodeTextChat.ErrorSet(NodeTextChat.TCInputErrorType.NetworkError, _msg);
                 _isNotConect = true;
                 return;
             }
@@ -633,7 +633,7 @@ namespace Delta.Ui.GameMenu
             {
                 if (_isNotConect)
                 {
-                    NodeTextChat.ErrorSet(NodeTextChat.TCInputErrorType.NetError2, _msg);
+                    NodeTextChat.ErrorSet(NodeTextChat.TCInputErrorType.NawConecting, _msg);
                     return;
                 }
             }
@@ -855,13 +855,13 @@ namespace Delta.Ui.GameMenu
                 }
                 else
                 {
-                    NodeTextChat.ErrorSet(NodeTextChat.TCInputErrorType.CountOver, _msg);
+                    NodeTextChat.ErrorSet(NodeTextChat.TCInputErrorType.CharactersLimit, _msg);
                     return; // 文字数制限を超えたので送信しない
                 }
             }
             else
             {
-                NodeTextChat.ErrorSet(NodeTextChat.TCInputErrorType.StringIsNull, _msg);
+                NodeTextChat.ErrorSet(NodeTextChat.TCInputErrorType.EmptyMessage, _msg);
                 return; // _msgが空文字列なので送信しない
             }
 			#endregion ネットワーク接続は成功した処理
@@ -950,7 +950,7 @@ namespace Delta.Ui.GameMenu
             {
                 senduuid = userId;
             }
-            bool is_display = AppConfig.Instance.camViewType == CamViewType.ThirdPerson;
+            bool is_display = AppConfig.Instance.camViewType == (int)CameraViewType.Tps;
             // The channel type number is added to the JSON after serialisation, so it is not a
             // field of TextChatMessage.
             WordChecker.AddFieldString(ref json, ((int)(textChatType)).ToString());

@@ -152,7 +152,7 @@ namespace Delta.Ui.GameMenu
         protected override IEnumerator Init()
         {
             // 戻るボタンの表示
-            if (Device.DeviceType.type6DoF > SingletonMonoBehaviour<DeviceTypeManager>.Instance.device ||
+            if (DeviceTypeManager.Device.type6DoF > SingletonMonoBehaviour<DeviceTypeManager>.Instance.device ||
                 SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
             {
                 this.cancelButton.SetActive(true);

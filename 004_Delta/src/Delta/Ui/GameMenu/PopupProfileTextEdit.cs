@@ -165,11 +165,11 @@ namespace Delta.Ui.GameMenu
                     {
                         var error = (ErrorPopup)PopupManager.Instance.OpenPopup("ErrorPopup");
                         error.ContinueButtonSetting(
-                            funcTitle: delegate(UiColliderBase result) {
+                            continueFunc: delegate(UiColliderBase result) {
                                 error.Close();
                                 SingletonMonoBehaviour<WebRequestManager>.Instance.FailedNextRequest();
                             },
-                            funcMessage: delegate(UiColliderBase title) {
+                            backToTitleFunc: delegate(UiColliderBase title) {
                                 SingletonMonoBehaviour<WebRequestManager>.Instance.ClearRequests();
                             }
                         );

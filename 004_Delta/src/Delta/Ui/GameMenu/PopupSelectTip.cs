@@ -38,7 +38,7 @@ namespace Delta.Ui.GameMenu
         /// </summary>
         private void InitializeList()
         {
-            IncentoryTipAllContainer.Response response = IncentoryTipAllContainer.GetResponse();
+            InventoryTipAllResponse response = IncentoryTipAllContainer.GetResponse();
             
             SetupList();
         }

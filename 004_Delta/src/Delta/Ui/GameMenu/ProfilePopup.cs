@@ -1596,7 +1596,7 @@ namespace Delta.Ui.GameMenu
                 userObjects[4].gameObject.SetActive(userType == UserType.User);
 
                 // プロフィール画像編集と機能を有効か。
-                if (AppConfig.ProfileImage && (AppConfig.projectId == SettingAppConfigInfo.ProjectId.ValmeTia))
+                if (AppConfig.ProfileImage && (AppConfig.projectId == AppConfig.ProjectId.ValmeTia))
                 {
                     // 自ポップアップであればプロフィール画像編集表示
                     userObjects[3].SetActive(userType == UserType.User);
@@ -1606,7 +1606,7 @@ namespace Delta.Ui.GameMenu
                     userObjects[3].SetActive(false);
                 }
 
-                if (AppConfig.projectId == SettingAppConfigInfo.ProjectId.ValmeTia && AppConfig.DefaultAvatarEnabled)
+                if (AppConfig.projectId == AppConfig.ProjectId.ValmeTia && AppConfig.DefaultAvatarEnabled)
                 {
                     // ワールドに入ってくれば表示する
                     if (!SingletonMonoBehaviour<RoomInfoManager>.Instance.IsEnteredRoom)

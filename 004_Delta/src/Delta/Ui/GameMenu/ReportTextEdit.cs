@@ -325,13 +325,13 @@ namespace Delta.Ui.GameMenu
                     }
                     ,
                     true,
-                    se_common: "se_common_ok"
+                    _se: "se_common_ok"
                 ),
                 new Common2ButtonPopup.Param(
                     Delta.Core.Utility.Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel"),
                     null,
                     true,
-                    se_common: "se_common_cancel"
+                    _se: "se_common_cancel"
                 ),
                 1000
             );

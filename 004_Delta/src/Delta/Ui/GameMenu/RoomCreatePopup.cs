@@ -740,7 +740,7 @@ namespace Delta.Ui.GameMenu
         // ワールドバイナリコード取得処理_失敗処理
         private void GetWorldBinaryCodeError(int errorCode, ErrorContainer container)
         {
-            if (errorCode == WebRequestManager.CODE_UNPROCESSABLE_ENTITY)
+            if (errorCode == 422) // HTTP 422 Unprocessable Entity
             {
                 ErrorPopup.CreateTypeAPI(
                     "DBの読み込みに失敗。",

@@ -29,6 +29,7 @@ namespace Delta.Ui.GameMenu
             Contact,            //  連絡先
             MailLink,           //  メールアドレス登録
             LinkTicketCode,     //  クリエイターチケット用のリンク先
+            close,              //  閉じる (no page)
 
             MAX
         }

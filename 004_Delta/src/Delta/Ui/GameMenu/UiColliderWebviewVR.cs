@@ -22,7 +22,7 @@ namespace Delta.Ui.GameMenu
         {
             // This relies on the DeviceType order: every value from ONESTOREvr up counts as VR. On
             // those devices, if the 3D UI is off, this component is disabled.
-            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device >= DeviceTypeManager.DeviceType.ONESTOREvr
+            if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device >= DeviceTypeManager.Device.ONESTOREvr
                 && !SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
             {
                 this.enabled = false;

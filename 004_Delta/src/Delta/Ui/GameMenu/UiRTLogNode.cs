@@ -156,6 +156,9 @@ namespace Delta.Ui.GameMenu
             None,
             Behavior,   // ビヘイビア
             ItemEffect, // アイテム能力
+            // Name card trade logs, numbered as their nearcast types, which the log reads them by.
+            UI_AVATAR_PROFILETRADE_SEND = 977,
+            MUNOBJSYNC_AVATAR_PROFILETRADE_RECV = 978,
         }
 
         // コメント欄から送られて居る名前(Twitterからの名前？)とuuidとで引っ張って帰ってきた名前

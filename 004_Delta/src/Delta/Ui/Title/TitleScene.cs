@@ -15,6 +15,7 @@ using Delta.Core.Asset_Bundle;
 using Delta.Webview;
 using Delta.Core.Test;
 using Delta.Ui.Common.Loading;
+using Debug = UnityEngine.Debug;
 
 namespace Delta.Ui.Title
 {
@@ -232,7 +233,7 @@ namespace Delta.Ui.Title
                 .OpenPopup("Prefab/Menu/_Main/PopupCommon_ok");
 
             popup.Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_confirm"),
-                message, okAction: func);
+                message, onOk: func);
         }
 
         IEnumerator UpdateWindowsAPP(string downloadUrl)
@@ -247,9 +248,9 @@ namespace Delta.Ui.Title
             }
             bool cancel = false;
             var bar = (PopupCommonProgress)PopupManager.Instance
-                .OpenPopup("Prefab/Menu/_Main/PopupCommon_Progress", false, blockClose: true);
+                .OpenPopup("Prefab/Menu/_Main/PopupCommon_Progress", false);
 
-            bar.Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_titlescene_3_1"), cancelAction: () => { cancel = true; });
+            bar.Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_titlescene_3_1"), afterClose: () => { cancel = true; });
             UnityWebRequest www = UnityWebRequest.Get(downloadUrl);
             StartCoroutine(Download(www));
             while (!(www.isDone || www.isHttpError || www.isNetworkError || cancel))

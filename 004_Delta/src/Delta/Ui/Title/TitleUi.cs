@@ -462,7 +462,7 @@ namespace Delta.Ui.Title
                 return;
             }
 
-            businessData data = SingletonMonoBehaviour<UniversalDeepLinkManager>.Instance.GetDirectLinkAllowEventData;
+            DirectLinkAllowResourceData data = SingletonMonoBehaviour<UniversalDeepLinkManager>.Instance.GetDirectLinkAllowEventData;
             if (data == null)
             {
                 StartCoroutine(InitTeamsOfService());

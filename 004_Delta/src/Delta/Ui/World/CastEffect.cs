@@ -76,7 +76,7 @@ namespace Delta.Ui.World
 			}
 
 			// ROT180はランチャー到着は必ず正面 必ず正面だからAvatarの向きに関わらずに正面
-			omenEffectObj[step - 1] = Object.Instantiate(asset, pivotTransform) as GameObject;
+			omenEffectObj[step - 1] = Object.Instantiate((Object)asset, pivotTransform) as GameObject;
 			omenEffectObj[step - 1].transform.localRotation = Quaternion.Euler(new Vector3(0, 180, 0));
 		}
 
@@ -93,7 +93,7 @@ namespace Delta.Ui.World
 			// the post-levelup ratio.
 			afterLevelupPer = per;
 			// ROT180はランチャー到着は必ず正面 必ず正面だからAvatarの向きに関わらずに正面
-			levelUpEffectObj = Object.Instantiate(asset, pivotTransform) as GameObject;
+			levelUpEffectObj = Object.Instantiate((Object)asset, pivotTransform) as GameObject;
 			levelUpEffectObj.transform.localRotation = Quaternion.Euler(new Vector3(0, 180, 0));
 			// CastLevelUp drives the trigger, omen cleanup and level effect swap through these
 			// callbacks, then destroys itself when its animation ends.
@@ -135,7 +135,7 @@ namespace Delta.Ui.World
 				return;
 			}
 			// ROT180はランチャー到着は必ず正面 必ず正面だからAvatarの向きに関わらずに正面
-			levelEffectObj = Object.Instantiate(asset, pivotTransform) as GameObject;
+			levelEffectObj = Object.Instantiate((Object)asset, pivotTransform) as GameObject;
 			levelEffectObj.transform.localRotation = Quaternion.Euler(new Vector3(0, 180, 0));
 
 			levelEffectAnimator = levelEffectObj.GetComponent<Animator>();

@@ -59,7 +59,7 @@ namespace Delta.Ui.World
         /// 入室.
         /// </summary>
         /// <param name="info">Info.</param>
-        public static void Join(RoomInfo info, string event_id, Action<GameObject[]> callBack = null, string roomPassword = null, string pointName = null, bool loadView = true)
+        public static void Join(RoomInfo info, string event_id = null, Action<GameObject[]> callBack = null, string roomPassword = null, string pointName = null, bool loadView = true)
         {
             ActionLogger.Message("Join() : Start");
 
@@ -183,10 +183,10 @@ namespace Delta.Ui.World
                     SingletonMonoBehaviour<RoomInfoManager>.Instance.parallelAreaMoveFlag = false;
                 }
 
-                SingletonMonoBehaviour<WebRequestManager>.Instance.StartRequest(url: "room/allow",
-                    returnType: WebRequestManager.ReceiveType.Json,
-                    postData: postData,
-                    isSuccess: () =>
+                SingletonMonoBehaviour<WebRequestManager>.Instance.StartRequest(apiName: "room/allow",
+                    type: WebRequestManager.ReceiveType.Json,
+                    data: postData,
+                    success: () =>
                     {
                         // The guard is cleared before the response is parsed, so a new Join may
                         // start even while allowJoin is being checked or the world is loading.
@@ -379,7 +379,7 @@ namespace Delta.Ui.World
                                 // next request starts clean.
                                 if (SingletonMonoBehaviour<WebRequestManager>.Instance.isErrorLoadStop == true)
                                 {
-                                    if (SingletonMonoBehaviour<LoadManager>.HasInstance && SingletonMonoBehaviour<LoadManager>.Instance.loadState == LoadManager.LoadState.None)
+                                    if (SingletonMonoBehaviour<LoadManager>.HasInstance && SingletonMonoBehaviour<LoadManager>.Instance.loadState == LoadManager.LoadState.Ready)
                                     {
                                         SingletonMonoBehaviour<LoadManager>.Instance.LoadOn();
                                     }
@@ -450,18 +450,18 @@ namespace Delta.Ui.World
                     // sub-binary count, with 1 used if there are no sub-binaries.
                     if (!SingletonMonoBehaviour<IW_Bridge>.Instance.WorldDownloadShowProgress)
                     {
-                        SingletonMonoBehaviour<LoadManager>.Instance.LoadOn(initProgress: LoadManager.LoadState.None, progressEventDelegate: action1);
+                        SingletonMonoBehaviour<LoadManager>.Instance.LoadOn((int)AsyncBundleLoader.LoadState.None, action1);
                     }
                     else
                     {
-                        SingletonMonoBehaviour<LoadManager>.Instance.LoadOn(isNewDownloadOrUpdate ? LoadManager.LoadState.Download : LoadManager.LoadState.None, action1, info.binarySize, 0, info.subBinaryInfo?.Length ?? 1);
+                        SingletonMonoBehaviour<LoadManager>.Instance.LoadOn(isNewDownloadOrUpdate ? (int)AsyncBundleLoader.LoadState.Download : (int)AsyncBundleLoader.LoadState.None, action1, info.binarySize, 0, info.subBinaryInfo?.Length ?? 1);
                     }
                 }
                 else
                 {
                     // With loadView false, isNewDownloadOrUpdate is never set, so action1 always
                     // receives LoadState.None here.
-                    action1.Invoke(isNewDownloadOrUpdate ? (int)LoadManager.LoadState.Download : (int)LoadManager.LoadState.None);
+                    action1.Invoke(isNewDownloadOrUpdate ? (int)AsyncBundleLoader.LoadState.Download : (int)AsyncBundleLoader.LoadState.None);
                 }
 
                 ActionLogger.Message("Join() : callbackCloseAllPopup : End");

@@ -4,6 +4,7 @@ using Delta.Device;
 using Delta.VtClient;
 using UnityEngine;
 using UnityEngine.Events;
+using DeviceType = Delta.Device.DeviceTypeManager.Device;
 
 namespace Delta.Ui.Common.Loading {
     /// <summary>

@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using Delta.Core.Utility;
 using Delta.Core.Language;
 using Delta.Device;
+using DeviceType = Delta.Device.DeviceTypeManager.Device;
 
 namespace Delta.Ui.Common.Loading
 {
