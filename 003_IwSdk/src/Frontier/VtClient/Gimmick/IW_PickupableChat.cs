@@ -9,7 +9,7 @@ namespace Frontier.VtClient.Gimmick
     /// <summary>
     /// TextMeshProを使ったユーザーのチャットを、ギミックとして動かすデリゲートはこちら
     /// </summary>
-    public class IW_PickupableChat : IW_DynamicObjectBase
+    public class IW_PickupableChat : IwSdk.Component.IW_DynamicCreateObjectBase
     {
         /// <summary>
         /// 生成時に呼ばれるデリゲート

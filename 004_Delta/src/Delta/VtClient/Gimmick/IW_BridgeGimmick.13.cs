@@ -5,7 +5,7 @@ using System.Text;
 using System.Linq;
 using Delta.VtClient.VrIndex;
 using Delta.VtClient;
-using static IwSdk.Common.Constant;
+using IwSdk.Common.Constant;
 
 namespace Delta.VtClient.Gimmick
 {

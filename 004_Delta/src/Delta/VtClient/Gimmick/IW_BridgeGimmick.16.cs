@@ -36,7 +36,6 @@ using Delta.Webview;
 
 using IW_GIMMICK_ACTION = IwSdk.Common.Constant.IW_GimmickActionType;
 using Vector3 = UnityEngine.Vector3;
-using Position = Delta.Ui.World.Edit.Position;
 using ValueType = IwSdk.Component.WebRequestHelper.IW_ResponseExtractor.ValueType;
 using System.Linq;
 

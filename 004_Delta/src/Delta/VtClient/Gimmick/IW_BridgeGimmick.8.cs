@@ -3,7 +3,6 @@ using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
 using IwSdk.Component.Global;
 using IwSdk.Component.Player;
-using Network;
 using UnityEngine;
 
 namespace Delta.VtClient.Gimmick

@@ -3,12 +3,12 @@ using IwSdk.Common.Constant;
 using IwSdk.Component.Gimmick;
 using UnityEngine;
 
-namespace Frontier.VtClient.Gimmick
+namespace IwSdk.Component
 {
     /// <summary>
     /// 動的オブジェクト基底クラス (チャットは別途出力を行う)
     /// </summary>
-    public class IW_DynamicObjectBase : MonoBehaviour
+    public class IW_DynamicCreateObjectBase : MonoBehaviour
     {
         /// <summary>
         /// Parameter
@@ -25,11 +25,11 @@ namespace Frontier.VtClient.Gimmick
         /// <summary>
         /// 生成時に行われるmonobehaviourから呼出されるデリゲート
         /// </summary>
-        public delegate void EntityDelegate(IW_DynamicObjectBase rThis);
+        public delegate void EntityDelegate(IW_DynamicCreateObjectBase rThis);
         /// <summary>
         /// 削除時に呼ばれるデリゲート
         /// </summary>
-        public delegate void DeleteDelegate(IW_DynamicObjectBase rThis);
+        public delegate void DeleteDelegate(IW_DynamicCreateObjectBase rThis);
 
         /// <summary>
         /// デリゲートの識別タイプ
