@@ -72,7 +72,9 @@ namespace IwSdk.Common
             /// <summary>
             /// 使用中。
             /// </summary>
-            USING
+            USING,
+            // The same values under the names the app uses.
+            Success = NONE, SUCCESS = NONE, NotFound = NOTFOUND, NotExist = NOTFOUND,
         }
 
         public delegate void DoneDelegate(string fileName, string filePath, byte[] result, Reason reason, ulong seqId, CallbackContext context);

@@ -253,5 +253,6 @@ namespace IwSdk.Common.Constant
 		INQUIRY_SERVER_ACTION = InquiryServer, SET_ACTIVATE_OBJECT_BUNDLE = ActivateObjectBundle, SET_PLAYER = PlayerAction, OPERATE_PARTICLE = OperateParticle, OPARATE_PARTICLE = OperateParticle, WEB_REQUEST = WebRequest,
 		SE_CONTROL_ACT = 1000, SE_INTERRUPTION_ACT, SE_STOP, SE_PLATEAU, SE_SPECIAL_MIX, AUDIO_MIXER_SNAP_SHOT, AUDIO_MIXER_VALUE_RESET, Quest, AREnable, ARRequired, ScoreCount, ScoreReset,
 		SessionScoreReset, StateStore, QRCodeRelay, RoundIndex, SmartphoneSaveIndex, TouchRequest, OperateDevice, TargetTextureCameraControl, SpatialTracking,
+		Transform = MoveTransform, WEBVIDEO_PLAYER = WebVideoPlayer,
 	}
 }

@@ -50,6 +50,8 @@ namespace IwSdk.Common.Constant
 		// WildCard NFTアイテム表示
 		WildCard_OpenNftItem = 17,
 		// WildCard 低遅延配信表示
-		WildCard_OpenLowLatencyStreaming = 18
+		WildCard_OpenLowLatencyStreaming = 18,
+		// The same values under the names the app uses.
+		WildCard_OpenPdf = WildCard_OpenPDF, WildCard_ShareCamera = WildCard_OpenShareCamera, OpenBrowser = 19, OpenWebView = 20,
 	}
 }

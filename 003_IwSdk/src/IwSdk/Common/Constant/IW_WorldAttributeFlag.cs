@@ -37,5 +37,7 @@ namespace IwSdk.Common.Constant
 		* @~
 		*/
 		Max = 2,
+		// The same values under the names the app uses.
+		AGELIMIT = AgeLimit,
 	}
 }

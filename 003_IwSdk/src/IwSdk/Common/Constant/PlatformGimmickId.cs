@@ -14,5 +14,7 @@ namespace IwSdk.Common.Constant
 		Vive	 = 16,
 		Oculus	 = 32,
 		WebGL	 = 64,
+		// The same values under the names the app uses.
+		Desktop = Windows | mac, Vr = Vive | Oculus,
 	}
 }

@@ -104,7 +104,9 @@ namespace IwSdk.Component.Gimmick
             Unknown,
             Not,
             Hide,
-            Attach
+            Attach,
+            // The same values under the names the app uses.
+            PLACED = Not, PICKUP_OTHER = Attach, PICKUP_OTHER_NONRENDER = Hide, RIGOR = Attach + 1,
         }
 
 

@@ -255,7 +255,7 @@ namespace Delta.VtClient.Gimmick
 
             // GimmickBaseを探す
             var ga = go == null ? null : go.GetComponent<IW_GimmickBase>();
-            if (ga == null || !ga.GetGimmickActionListIdx(act, ref listIdx, ref actIdx))
+            if (ga == null || !ga.GetGimmickActionListIdx(act, out listIdx, out actIdx))
                 return;
 
             // 同期制御用コンポーネントを取得する

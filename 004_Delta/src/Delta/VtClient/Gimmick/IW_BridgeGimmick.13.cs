@@ -853,7 +853,7 @@ namespace Delta.VtClient.Gimmick
             }
             int layerIndex = 0;
             int actionIndex = 0;
-            if (parentGimmickBase.GetGimmickActionListIdx(act, ref layerIndex, ref actionIndex) == false)
+            if (parentGimmickBase.GetGimmickActionListIdx(act, out layerIndex, out actionIndex) == false)
             {
                 return;   // 配列に含まれていない
             }

@@ -23,6 +23,7 @@ using Valve.Newtonsoft.Json;
 using UniRx;
 using static IWPriorityFactor;
 using Delta.Ui.Sequence;
+using Delta.Network.Container;
 
 namespace Delta.VtClient.Gimmick
 {
@@ -824,7 +825,7 @@ namespace Delta.VtClient.Gimmick
 				IW_GimmickBase gimmick = (triggerObject == null) ? null : triggerObject.GetComponent<IW_GimmickBase>();
 				// The trigger and action indices are sent so that receivers can find the same
 				// action on their copy of the gimmick.
-				if (gimmick == null || gimmick.GetGimmickActionListIdx(action, ref triggerIdx, ref actionIdx) == false)
+				if (gimmick == null || gimmick.GetGimmickActionListIdx(action, out triggerIdx, out actionIdx) == false)
 				{
 					return;
 				}

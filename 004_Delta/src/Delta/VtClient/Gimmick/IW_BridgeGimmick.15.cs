@@ -442,7 +442,7 @@ namespace Delta.VtClient.Gimmick{
                             // The action is sent as a list index and count plus the owning
                             // gimmick's UUID. The receiver looks the action up again to find the
                             // clip, because a clip reference cannot go over the wire.
-                            gimmic_.GetGimmickActionListIdx(gmkAction, ref actionIdx, ref resCnt);
+                            gimmic_.GetGimmickActionListIdx(gmkAction, out actionIdx, out resCnt);
                         }
                         // Layout: flag at 0, control type i32 at 1, f64 elapsed at 5, clip index
                         // at 13, action index at 17, count at 21, UUID u64 at 25. RecievVideoData

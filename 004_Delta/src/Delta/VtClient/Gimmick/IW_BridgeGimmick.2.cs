@@ -215,7 +215,7 @@ namespace Delta.VtClient.Gimmick{
 						case IW_ValueCheckBase.CheckTarget.Int:
 							assign = flagStoreItem.GetIntFlagAssignByName(flagName, false);
 							int intTmp = 0;
-							isComapre_valid = flagStoreItem.GetInt(ref intTmp, assign);
+							isComapre_valid = flagStoreItem.GetInt(out intTmp, assign);
 							// The unboxing casts require val to be boxed with exactly the checked
 							// type; for example an int passed as Float throws.
 							isComapre_isSame = (intTmp == ((int)val));
@@ -223,13 +223,13 @@ namespace Delta.VtClient.Gimmick{
 						case IW_ValueCheckBase.CheckTarget.Float:
 							assign = flagStoreItem.GetFloatFlagAssignByName(flagName, false);
 							float floatTmp = 0.0f;
-							isComapre_valid = flagStoreItem.GetFloat(ref floatTmp, assign);
+							isComapre_valid = flagStoreItem.GetFloat(out floatTmp, assign);
 							isComapre_isSame = (floatTmp == ((float)val));
 							break;
 						case IW_ValueCheckBase.CheckTarget.String:
 							assign = flagStoreItem.GetStringFlagAssignByName(flagName, false);
 							string stringTmp = "";
-							isComapre_valid = flagStoreItem.GetString(ref stringTmp, assign);
+							isComapre_valid = flagStoreItem.GetString(out stringTmp, assign);
 							isComapre_isSame = (stringTmp == ((string)val));
 							break;
 						default:

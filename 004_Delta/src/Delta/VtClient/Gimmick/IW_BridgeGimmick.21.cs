@@ -358,7 +358,7 @@ namespace Delta.VtClient.Gimmick
                         {
                             case IW_ValueCheckBase.CheckTarget.Int:
                                 {
-                                    bGetResult = valueCheckLoadValueStore.GetInt(ref checkI
+                                    bGetResult = valueCheckLoadValueStore.GetInt(out checkI
                                   ,
                                   addValue.TargetAssign);
 
@@ -414,7 +414,7 @@ namespace Delta.VtClient.Gimmick
 
                             case IW_ValueCheckBase.CheckTarget.Float:
                                 {
-                                    bGetResult = valueCheckLoadValueStore.GetFloat(ref checkF,
+                                    bGetResult = valueCheckLoadValueStore.GetFloat(out checkF,
                                        addValue.TargetAssign);
 
                                     switch (addValue.Operate)
@@ -454,7 +454,7 @@ namespace Delta.VtClient.Gimmick
 
                             case IW_ValueCheckBase.CheckTarget.String:
                                 {
-                                    bGetResult = valueCheckLoadValueStore.GetString(ref checkS,
+                                    bGetResult = valueCheckLoadValueStore.GetString(out checkS,
                                    addValue.TargetAssign);
 
                                     switch (addValue.Operate)
@@ -511,21 +511,21 @@ namespace Delta.VtClient.Gimmick
                                                         // filled by the check above. The next lines then
                                                         // apply OR, AND NOT, add or subtract and write the
                                                         // result to the temporary array.
-                                                        valueCheckLoadValueStore.GetInt(ref checkI, addValue.TargetAssign);
+                                                        valueCheckLoadValueStore.GetInt(out checkI, addValue.TargetAssign);
                                                         checkI |= addValue.IntValue;
                                                         valueCheckLoadValueStore.SetTemporaryInt(checkI, addValue.TargetAssign);
                                                     }
                                                     break;
                                                 case IW_GimmickAction_FlagStore.OperateType.BitOFF:
                                                     {
-                                                        valueCheckLoadValueStore.GetInt(ref checkI, addValue.TargetAssign);
+                                                        valueCheckLoadValueStore.GetInt(out checkI, addValue.TargetAssign);
                                                         checkI &= ~addValue.IntValue;
                                                         valueCheckLoadValueStore.SetTemporaryInt(checkI, addValue.TargetAssign);
                                                     }
                                                     break;
                                                 case IW_GimmickAction_FlagStore.OperateType.ProcessingRate:
                                                     {
-                                                        valueCheckLoadValueStore.GetInt(ref checkI, addValue.TargetAssign);
+                                                        valueCheckLoadValueStore.GetInt(out checkI, addValue.TargetAssign);
                                                         // ProcessingRate adds and DifferenceFrom subtracts.
                                                         // For example, a stored 10 with IntValue 3 gives 13
                                                         // or 7.
@@ -535,7 +535,7 @@ namespace Delta.VtClient.Gimmick
                                                     break;
                                                 case IW_GimmickAction_FlagStore.OperateType.DifferenceFrom:
                                                     {
-                                                        valueCheckLoadValueStore.GetInt(ref checkI, addValue.TargetAssign);
+                                                        valueCheckLoadValueStore.GetInt(out checkI, addValue.TargetAssign);
                                                         checkI -= addValue.IntValue;
                                                         valueCheckLoadValueStore.SetTemporaryInt(checkI, addValue.TargetAssign);
                                                     }
@@ -555,14 +555,14 @@ namespace Delta.VtClient.Gimmick
                                                     break;
                                                 case IW_GimmickAction_FlagStore.OperateType.ProcessingRate:
                                                     {
-                                                        valueCheckLoadValueStore.GetFloat(ref checkF, addValue.TargetAssign);
+                                                        valueCheckLoadValueStore.GetFloat(out checkF, addValue.TargetAssign);
                                                         checkF += addValue.FloatValue;
                                                         valueCheckLoadValueStore.SetTemporaryFloat(checkF, addValue.TargetAssign);
                                                     }
                                                     break;
                                                 case IW_GimmickAction_FlagStore.OperateType.DifferenceFrom:
                                                     {
-                                                        valueCheckLoadValueStore.GetFloat(ref checkF, addValue.TargetAssign);
+                                                        valueCheckLoadValueStore.GetFloat(out checkF, addValue.TargetAssign);
                                                         checkF -= addValue.FloatValue;
                                                         valueCheckLoadValueStore.SetTemporaryFloat(checkF, addValue.TargetAssign);
                                                     }

@@ -4,6 +4,7 @@ using IwSdk.Component.Gimmick.Action;
 using IwSdk.Component.Global;
 using IwSdk.Component.Player;
 using UnityEngine;
+using IW_PostProcessingType = IwSdk.Component.Gimmick.Action.IW_GimmickAction_PostProcess.PostProcessTargetFlag;
 
 namespace Delta.VtClient.Gimmick
 {

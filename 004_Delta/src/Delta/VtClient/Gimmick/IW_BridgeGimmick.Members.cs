@@ -542,6 +542,30 @@ namespace Delta.VtClient.Gimmick
 
         #endregion
 
+        /// <summary>The force the action gives a receiver: along an axis of the direction object, or the set direction, times the force.</summary>
+        private Vector3 GetVelocity(IW_GimmickAction_SetForce act, GameObject target)
+        {
+            if (act == null || target == null)
+            {
+                return Vector3.zero;
+            }
+            Vector3 dir = act.setForceDir_;
+            if (act.isTransformDir_)
+            {
+                Transform t = (act.isAnyTargetDir_ && act.setDirTargetObject != null ? act.setDirTargetObject : target).transform;
+                switch (act.forceDirType_)
+                {
+                    case IW_GimmickAction_SetForce.eTransFormDir.Front: dir = t.forward; break;
+                    case IW_GimmickAction_SetForce.eTransFormDir.Back: dir = -t.forward; break;
+                    case IW_GimmickAction_SetForce.eTransFormDir.Right: dir = t.right; break;
+                    case IW_GimmickAction_SetForce.eTransFormDir.Left: dir = -t.right; break;
+                    case IW_GimmickAction_SetForce.eTransFormDir.Up: dir = t.up; break;
+                    case IW_GimmickAction_SetForce.eTransFormDir.Down: dir = -t.up; break;
+                }
+            }
+            return dir * act.setForce_;
+        }
+
         #region Timer / Live video / Chair
 
         /// <summary>

@@ -18,6 +18,8 @@ namespace Delta.VtClient.Gimmick
         // Normal is the last step: "< Synchronized" means the server time is not known yet.
         public enum ServerTimerCheckStep { Join, TimerInit, Synchronized, Normal }
         public enum AreaDelegateType { INTO, STAY, EXIT }
+        // Where the current time stands against an event ticket's period.
+        private enum EventStatus { Before, Hold, After }
         // The first byte of an object-create packet: a new object, or a child of one.
         private enum GIMMICK_CREATE_DATA_TYPE_ : byte { HOLDER, CHILD }
         public enum SYNC_TYPE : ulong { SYNCHRONIZER, SYNCHRONIZERtoHOLDER }
@@ -151,6 +153,26 @@ namespace Delta.VtClient.Gimmick
             }
         }
 
+        /// <summary>A wildcard image: shown full screen once downloaded or loaded.</summary>
+        public class ImageDownloadFinish : FinishExecute
+        {
+            public override void Exec(IW_BridgeGimmick bridge, byte[] result, string fileName)
+            {
+                var texture = new Texture2D(1, 1, TextureFormat.RGBA32, false);
+                if (ImageConversion.LoadImage(texture, result))
+                {
+                    bridge.SetSingleImageView(texture);
+                }
+            }
+        }
+
+        [Serializable]
+        private class ShutdownJSon
+        {
+            public int code;
+            public string message;
+        }
+
         public class LoadingCachedThumbnail
         {
             public string fileName_;
@@ -212,6 +234,11 @@ namespace Delta.VtClient.Gimmick
             public Vuplex.WebView.IWebView GetWebView()
             {
                 return VuplexWebviewController == null ? null : VuplexWebviewController.Webview;
+            }
+
+            public void Destroy()
+            {
+                VuplexWebviewController?.Close();
             }
         }
 

@@ -49,7 +49,6 @@ using VRStandardAssets.Menu;
 using VRStandardAssets.Utils;
 using VRStandardAssets.Windows;
 using ZXing;
-using ZXing.QrCode;
 using static IwSdk.Component.Gimmick.Action.IW_GimmickAction_ParabolaMove;
 using Valve.VR;
 using Firebase.Storage;

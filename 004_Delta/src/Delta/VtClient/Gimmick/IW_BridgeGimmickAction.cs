@@ -143,7 +143,7 @@ namespace Delta.VtClient.Gimmick
                 SendSyncSoundData(audioChangeAction._soundData.gameObject, vol, is2D, fadeTime, idx, minDistance, id, set_type, loop, gimmick.CastType == IwSdk.Common.Constant.IW_CastType.LOCAL);
                 return;
             }
-            SetSoundData(in audioChangeAction._soundData, vol, id, is2D, fadeTime, idx, minDistance, set_type, loop);
+            SetSoundData(audioChangeAction._soundData, vol, id, is2D, fadeTime, idx, minDistance, set_type, loop);
 
         }
 
@@ -188,9 +188,9 @@ namespace Delta.VtClient.Gimmick
 
             GameObject user = MoveManager.Instance.Avatar;
             Transform avatarPos = MoveManager.Instance.AvatarPosTransform;
-            GameObject headObj = MoveManager.Instance.HeadObj;
-            GameObject lHandObj = MoveManager.Instance.LHandObj;
-            GameObject rHandObj = MoveManager.Instance.RHandObj;
+            Transform headObj = MoveManager.Instance.HeadObj;
+            Transform lHandObj = MoveManager.Instance.LHandObj;
+            Transform rHandObj = MoveManager.Instance.RHandObj;
 
             // 座標系情報取得
             var posObj = targetGimmick.posGetObject_ == null ? targetGimmick.gameObject.transform : targetGimmick.posGetObject_.transform;
@@ -578,7 +578,7 @@ namespace Delta.VtClient.Gimmick
                                         GameObject targetObj = isInstantiated ? obj as GameObject : Instantiate(obj) as GameObject;
                                         if(targetObj != null)
                                         {
-                                            IW_Bridge.OriginalAvatarSetUp(femaleMotion, targetObj);
+                                            IW_Bridge.OriginalAvatarSetUp(femaleMotion, targetObj, false);
                                         }
                                         
                                         //本人だったら

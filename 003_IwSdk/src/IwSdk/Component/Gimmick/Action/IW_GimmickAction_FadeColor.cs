@@ -10,6 +10,8 @@ namespace IwSdk.Component.Gimmick.Action
     {
       FromNow_ToB,// 現在の色からB
       FromA_ToB,//a色からB
+      // The same values under the names the app uses.
+      FromNow = FromNow_ToB,
     }
 
     //! フェードタイプ

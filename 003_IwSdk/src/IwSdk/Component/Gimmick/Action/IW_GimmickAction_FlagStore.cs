@@ -52,7 +52,9 @@ namespace IwSdk.Component.Gimmick.Action
       Sub,
       Or,
       Clr,
-      LocalExec
+      LocalExec,
+      // The same values under the names the app uses.
+      Same = Assign, ProcessingRate = Add, DifferenceFrom = Sub, BitON = Or, BitOFF = Clr, Switch = LocalExec,
     }
 
     /// <summary>

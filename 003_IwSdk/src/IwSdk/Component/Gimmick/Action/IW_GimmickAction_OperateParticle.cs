@@ -9,7 +9,9 @@ namespace IwSdk.Component.Gimmick.Action
         public enum Command
         {
             Stop,
-            Play
+            Play,
+            // The same values under the names the app uses.
+            PLAY = Play, STOP = Stop,
         }
 
         /// <summary>

@@ -54,6 +54,8 @@ namespace IwSdk.Component.Gimmick.Action
             /// members: it is not their sum.
             /// </summary>
             All = -1,
+            // The same values under the names the app uses.
+            Motionblur = MotionBlur, ScreenSpaceReflectionPreset = ScreenSpaceReflections,
         }
 
         // AmbientOcclusion

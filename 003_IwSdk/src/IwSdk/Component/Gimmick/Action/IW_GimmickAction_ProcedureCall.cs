@@ -22,6 +22,8 @@ namespace IwSdk.Component.Gimmick.Action
 			Timeline_Stop,
 			Timeline_Pause,
 			Timeline_Resume,
+			// The same values under the names the app uses.
+			TRIGGER_ACTION,
 		}
 
 		/// <summary>

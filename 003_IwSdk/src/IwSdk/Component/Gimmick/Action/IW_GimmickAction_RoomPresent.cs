@@ -18,6 +18,8 @@ namespace IwSdk.Component.Gimmick.Action
 		{
 			Data,
 			Open,
+			// The same values under the names the app uses.
+			Self = Data, All = Open, ASync,
 		}
 
 		/// <summary>

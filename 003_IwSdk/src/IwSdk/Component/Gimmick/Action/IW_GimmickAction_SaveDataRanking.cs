@@ -19,6 +19,8 @@ namespace IwSdk.Component.Gimmick.Action
 			MySelf,				// 自身のランキングを表示
 			MakeRanking,		// 引数で指定されたuserのランキングを生成・取得
 			GetRanking,			// 指定メインコードのランキングデータを取得
+			// The same values under the names the app uses.
+			Myself = MySelf, Get = MakeRanking, Update = GetRanking,
 		}
 
 		//メンバ変数

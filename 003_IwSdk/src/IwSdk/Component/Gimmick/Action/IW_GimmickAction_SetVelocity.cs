@@ -20,6 +20,8 @@ namespace IwSdk.Component.Gimmick.Action
 		{
 			Set,
 			Add,
+			// The same values under the names the app uses.
+			Replace = Set,
 		}
 		public enum eTransFormDir
 		{
@@ -29,6 +31,8 @@ namespace IwSdk.Component.Gimmick.Action
 			Left,
 			Up,
 			Down,
+			// The same values under the names the app uses.
+			Forward = Front,
 		}
 
 		public class CVelocityData

@@ -14,6 +14,8 @@ namespace IwSdk.Component.Gimmick.Action
             Transform,
             DirectValue,
             TransformList,
+            // The same values under the names the app uses.
+            TRANSFORM = Transform, TRANSFORM_DIRECT = DirectValue,
         }
         /// <summary>
         /// Selects which of the fields below supplies the destination: transform_, position_ with

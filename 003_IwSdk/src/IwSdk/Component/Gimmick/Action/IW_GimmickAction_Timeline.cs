@@ -41,6 +41,8 @@ namespace IwSdk.Component.Gimmick.Action
             Pause,
             Resume,
             SetCurrent,
+            // The same values under the names the app uses.
+            PLAY = Play, STOP = Stop, PAUSE = Pause, RESUME = Resume, SETCURRENTTIME = SetCurrent, OPERATION_A,
         }
 
         public TimelineAction GetTimelineOperation()

@@ -31,6 +31,8 @@ namespace IwSdk.Component.Gimmick.Action
             ToViewer,
             ZoomInLocal,
             ZoomOutLocal,
+            // The same values under the names the app uses.
+            TOGGLE_DISPLAY = Toggle, CHANGE_PAGE_SPECIFY = On, CLOSE_PAGE = Off, CHANGE_PAGE_FORWARD = NextURL, CHANGE_PAGE_BACK = PrevURL, TOGGLE_PUSH_PRESSED = ToViewer, WebPage = ToViewer, ZOOM_IN = ZoomInLocal, ZOOM_OUT = ZoomOutLocal,
         }
 
         /// <summary>

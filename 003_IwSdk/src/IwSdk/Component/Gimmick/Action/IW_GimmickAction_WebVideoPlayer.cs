@@ -16,6 +16,8 @@ namespace IwSdk.Component.Gimmick.Action
             Stop,
             Pause,
             Reload,
+            // The same values under the names the app uses.
+            PLAY = Play, STOP = Pause, END = Stop, RELOAD = Reload, URLSet = Reload + 1,
         }
 
         [SerializeField]

@@ -9,6 +9,8 @@ namespace IwSdk.Component.Gimmick.Avatar
         {
             Male,
             Female,
+            // The same values under the names the app uses.
+            MALE = Male, FEMALE = Female,
         }
 
         /// <summary>

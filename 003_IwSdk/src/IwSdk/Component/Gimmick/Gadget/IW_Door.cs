@@ -284,6 +284,8 @@ namespace IwSdk.Component.Gimmick.Gadget
 			None,
 			Friend,
 			Staff,
+			// The same values under the names the app uses.
+			OnlyChecked = Friend, Other = Staff,
 		}
 
 		public enum eMyRoomId
@@ -297,12 +299,16 @@ namespace IwSdk.Component.Gimmick.Gadget
 			Owner,
 			Self,
 			Any,
+			// The same values under the names the app uses.
+			Set = Any, MyRoom = Self, RoomManager = Owner,
 		}
 
 		public enum eRoomType
 		{
 			World,
 			MyRoom,
+			// The same values under the names the app uses.
+			Normal = World,
 		}
 
 		public delegate void GimmickApi_Success(IW_Door gmk, string roomId);

@@ -27,6 +27,8 @@ namespace IwSdk.Component.Gimmick.Gadget
 			/// ビューワを開く
 			/// </summary>
 			ToViewer,
+			// The same values under the names the app uses.
+			ToggleHide = Toggle, Open = On, Close = Off, Next = NextPage, Prev = PrevPage, PDF = ToViewer,
 		}
 
 		private int currentPDFIndex_;

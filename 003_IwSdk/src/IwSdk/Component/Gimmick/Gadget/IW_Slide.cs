@@ -17,6 +17,8 @@ namespace IwSdk.Component.Gimmick.Gadget
 			PAUSE,
 			STOP,
 			NONE,
+			// The same values under the names the app uses.
+			FIRST = START, BACK = PREV, WAIT = STOP, STILL = NONE,
 		}
 
 		[System.Serializable]

@@ -24,6 +24,8 @@ namespace IwSdk.Component.Gimmick.Gadget
 			PREV,
 			ONESHOT,
 			NONE,
+			// The same values under the names the app uses.
+			VIDEO_PLAYER,
 		}
 
 		[SerializeField] public bool isLoopSound_;

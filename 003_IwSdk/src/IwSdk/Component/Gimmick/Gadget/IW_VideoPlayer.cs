@@ -37,6 +37,8 @@ namespace IwSdk.Component.Gimmick.Gadget
             Prev,
             Next,
             None,
+            // The same values under the names the app uses.
+            PLAY = Play, STOP = Stop, PAUSE = Pause, PREV = Prev, NEXT = Next, MAX = None,
         }
 
         /// <summary>動画再生タイプ</summary>
@@ -48,6 +50,8 @@ namespace IwSdk.Component.Gimmick.Gadget
             URL,
             /// <summary>インスペクタで設定した動画は１回目だけ再生する</summary>
             Separately,
+            // The same values under the names the app uses.
+            Url = URL, VideoContentAssetBundle = Separately,
         }
 
         [SerializeField]

@@ -157,7 +157,8 @@ namespace Delta.VtClient.Gimmick.PDF
 			public enum DeleteType
 			{
 				Immidiate,
-				Countdown
+				Countdown,
+				BankFree = Immidiate
 			};
 			public int assign_;
 			public int page_;

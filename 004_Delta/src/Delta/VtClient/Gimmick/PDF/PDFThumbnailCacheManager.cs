@@ -75,7 +75,7 @@ namespace Delta.VtClient.Gimmick.PDF
 					info.assign_ = Mathf.Clamp( tpdf.ThumbnailAssign, 0, tpdf.Index.Count );
 					info.page_ = tpdf.ThumbnailPage;
 					thumbnailPDFDisplays_.Add( tpdf, info );
-					tpdf.SetCurrentDisplay( false, info.assign_, info.page_ );
+					tpdf.SetCurrentDisplay( false, info.assign_, info.page_, tpdf.MaxPage() );
 				}
 			}
 		}
@@ -88,7 +88,7 @@ namespace Delta.VtClient.Gimmick.PDF
 			{
 				info.assign_ = assign;
 				info.page_ = thumbnail;
-				display.SetCurrentDisplay( false, info.assign_, info.page_ );
+				display.SetCurrentDisplay( false, info.assign_, info.page_, display.MaxPage() );
 			}
 		}
 
@@ -96,7 +96,7 @@ namespace Delta.VtClient.Gimmick.PDF
 		{
 			information.isDisplay_ = isOn;
 			// 文書を表示しない指定
-			bridgeInstance.SetPDFDisplay( display.gameObject, isOn, information.assign_, information.page_, IW_BridgeGimmick.ViewerType.None, firstLoad: true );
+			bridgeInstance.SetPDFDisplay( display.gameObject, isOn, information.assign_, information.page_, IW_BridgeGimmick.ViewerType.None, isLocal: true );
 		}
 	
 		private Dictionary<IW_PDFDisplay, PDFInformation> thumbnailPDFDisplays_ = new Dictionary<IW_PDFDisplay, PDFInformation>();
