@@ -50,7 +50,7 @@ namespace UnityEngine.Video
         public bool isPaused { get { return paused; } }
         public Texture texture { get; private set; }
         public double length { get { return source == VideoSource.VideoClip && clip != null ? clip.length : 0d; } }
-        public double frameRate { get { return clip != null ? clip.frameRate : 30d; } }
+        public float frameRate { get { return clip != null ? (float)clip.frameRate : 30f; } }
         public float frameRateF { get { return (float)frameRate; } }
         public ulong frameCount { get { return (ulong)(length * frameRate); } }
         public long frame { get { return (long)(t * frameRate); } set { time = value / frameRate; } }

@@ -13,6 +13,7 @@ using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
+using SceneManager = UnityEngine.SceneManagement.SceneManager;
 using UnityEngine.UI;
 using IwSdk.Common.Constant;
 using Delta.Ui.GameMenu.ShareContent;
@@ -535,7 +536,7 @@ namespace Delta.VtClient
 				}
 
 				is_request_completed = true;
-			});
+			}, (code, error) => is_request_completed = true);
 
 
 			while (!is_request_completed)
@@ -1131,7 +1132,7 @@ namespace Delta.VtClient
 					foreach (var gim in activeList)
 					{
 						gim.FirstCrawl();
-						gim.CallOnEnable(gim);
+						gim.CallOnEnable(gim, true);
 					}
 					ActionLogger.Message("AfterWorldSceneLoad : 2-2-8");
 					//! 非アクティブ状態のギミック初期化

@@ -371,7 +371,7 @@ namespace Delta.VtClient
         /// <summary>
         /// Returns localCamera_ whenever a shortcut or area id is set, even when it is null.
         /// </summary>
-        public Camera GetSelectedCamera(bool allowGimmick)
+        public Camera GetSelectedCamera(bool allowGimmick = true)
         {
             Camera nextTargetCamera = null;
 

@@ -8,6 +8,8 @@ namespace IwSdk.Common.Constant
 		///<summary>アバター</summary>
 		Avatar = 1,
 		///<summary>アイテム</summary>
-		Item = 2
+		Item = 2,
+		// The same values under the names the app uses.
+		WORLD = World, AVATAR = Avatar, ITEM = Item,
 	}
 }

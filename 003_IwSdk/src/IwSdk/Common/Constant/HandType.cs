@@ -9,5 +9,7 @@ namespace IwSdk.Common.Constant
 		Left,//左手
 		Right,//右手
 		Max,
+		// The same values under the names the app uses.
+		LEFT = Left, RIGHT = Right,
 	}
 }

@@ -19,6 +19,6 @@ namespace IwSdk.Common.Constant
 		WebGL = 6,
 		///<summary>プラットフォーム識別子最大</summary>
 		Max = 7,
-		PlatformBegin = None, Last = Max,
+		PlatformBegin = None, Last = Max, VIVEPORT = 5,
 	}
 }

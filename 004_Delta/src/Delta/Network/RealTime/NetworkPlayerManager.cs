@@ -857,7 +857,7 @@ namespace Delta.Network.RealTime
 		/// <summary>
 		/// 親のローカルモードに入った事を伝える
 		/// </summary>
-		public void SendLocalMode(Transform avatarPos, bool isRun, bool isRideOn, uint serialId, bool isBroadcast)
+		public void SendLocalMode(Transform avatarPos, bool isRun, bool isRideOn, uint serialId, bool isBroadcast = false)
 		{
 			if (!netObj)
 				return;

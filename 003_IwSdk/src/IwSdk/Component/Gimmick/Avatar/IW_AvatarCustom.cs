@@ -214,7 +214,7 @@ namespace IwSdk.Component.Gimmick.Avatar
         /// With alreadyAdjusterNoAdjust set, an existing adjuster is left alone and nothing
         /// happens.
         /// </summary>
-        public static void MakeAdjustNode(GameObject targetObject , bool alreadyAdjusterNoAdjust, bool righty = false)
+        public static void MakeAdjustNode(GameObject targetObject , bool alreadyAdjusterNoAdjust = false, bool righty = false)
         {
             GameObject adjuser = null;
 
