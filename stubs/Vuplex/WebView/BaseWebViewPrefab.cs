@@ -15,6 +15,9 @@ namespace Vuplex.WebView
         public bool ClickingEnabled { get; set; } = true;
         public bool ScrollingEnabled { get; set; } = true;
         public IWebView WebView { get; private set; }
+        // Shown or hidden: its renderers are turned on or off, the view keeps running.
+        public bool Visible { get { return visible_; } set { visible_ = value; foreach (var r in GetComponentsInChildren<Renderer>(true)) r.enabled = value; } }
+        private bool visible_ = true;
 
         protected virtual void Start()
         {

@@ -705,15 +705,14 @@ public partial class IW_BridgeGimmick : MonoBehaviour
 
 					// The indexer throws if MonitorName is not registered in
 					// VideoSelector.PlayersEx.
-					VideoSelector.VideoPlayerEx.Player orgPlayer = VideoSelector.PlayersEx[player.MonitorName];
-					VideoSelector.TimelineControlledPlayer timeLine = orgPlayer.GetComponent<VideoSelector.TimelineControlledPlayer>();
+					UMP_EX timeLine = VideoSelector.PlayersEx[player.MonitorName];
 
 					// Restarting from time 0 happens only when the player is already entered. A
 					// play request during playback starts the video over instead of resuming it.
 					if (GetPlayerEntered(timeLine))
 					{
 						// 再生中に再生指示された場合は最初に戻して再生する
-						timeLine.time = 0;
+						timeLine.LocalPosition = 0;
 					}
 
 					VideoSelector.OnPlay(

@@ -119,8 +119,8 @@ namespace Delta.VtClient.Gimmick
 			Debug.Log("Start Download document " + url );
 
 			bool cancel = false;
-			var bar = (PopupCommonProgress)PopupManager.Instance.OpenPopup( "Prefab/Menu/_Main/PopupCommon_Progress", showQueue: false, showOverlap: true );
-			bar.Initialize( "NowLoading...", null, () => cancel = true, showCancelButton: true );
+			var bar = (PopupCommonProgress)PopupManager.Instance.OpenPopup( "Prefab/Menu/_Main/PopupCommon_Progress", isStack: true );
+			bar.Initialize( "NowLoading...", null, () => cancel = true, buttonActive: true );
 
 
 			using ( PDFWebRequest www = new PDFWebRequest( url ) )

@@ -606,9 +606,10 @@ namespace Delta.VtClient.Gimmick
             }
         }
 
-        private bool GetPlayerEntered(VideoSelector.TimelineControlledPlayer timeLine)
+        /// <summary>Whether the avatar is in the monitor's play area.</summary>
+        private bool GetPlayerEntered(UMP_EX player)
         {
-            return timeLine != null && timeLine.time > 0;
+            return player != null && player.Enter;
         }
 
         /// <summary>Waits while the avatar sits on the chair; standing up (or another seat) frees it.</summary>

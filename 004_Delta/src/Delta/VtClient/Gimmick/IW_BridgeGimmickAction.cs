@@ -367,7 +367,7 @@ namespace Delta.VtClient.Gimmick
                                         {
                                             DeltaUtility.OpenUrl(eventInfo.ticketURL);
                                         },
-                                        preventFlushOnClick: false, "se_common_ok");
+                                        close: true, "se_common_ok");
                     }
 
                     ((PopupSetWorld)(PopupManager.Instance.OpenPopup("Prefab/Menu/Popup/SetWorldPopup", false, false))).Initialize
@@ -447,7 +447,7 @@ namespace Delta.VtClient.Gimmick
                                                     return;
                                                 }, null);
                                         },
-                                        preventFlushOnClick: false, "se_common_ok"),
+                                        close: true, "se_common_ok"),
                         new PopupSetWorld.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_iw_bridgegimmickaction_7_1"),//ショップチケットを確認する
                                                 () =>
                                                 {
@@ -456,13 +456,13 @@ namespace Delta.VtClient.Gimmick
                                                     SingletonMonoBehaviour<WebviewControl>.Instance.WebviewIndicate_SimpleCloseButton(SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo.ticketPreviewURL + "/simple", null, null, root, WebviewControl.HideUIType.Chat);
                                                     root.GetComponentInChildren<IndicateArea>().GetComponent<Canvas>().sortingOrder = 101;
                                                 },
-                                                preventFlushOnClick: false, "se_common_ok"),
+                                                close: true, "se_common_ok"),
                         new PopupSetWorld.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel"),//キャンセル
                                                 () =>
                                                 {
                                                     //何もしない
                                                 },
-                                                preventFlushOnClick: true, "se_common_cancel"),
+                                                close: false, "se_common_cancel"),
                         ticketCancelbtnParam);
                 }
                 else
