@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Delta.Core.Asset_Bundle;
 using UnityEngine;
 using UnityEngine.U2D;
+using Delta.Core.Utility;
 
 /// <summary>
 /// Caches sprite atlases loaded from asset bundles under "spriteatlas/", keyed by bare atlas name,

@@ -35,10 +35,10 @@ public class HUDController : MonoBehaviour
     private UiColliderCallbacker debugRoomMenu = null;
     [SerializeField]
     private UiColliderCallbacker debugDefaultAvatarMenu = null;
-    [SerializeField,  Core.Utility.EnumNamedArray(typeof(MenuControlGroup.MenuType))]
+    [SerializeField,  Delta.Core.Utility.EnumNamedArray(typeof(MenuControlGroup.MenuType))]
     private UiColliderCallbacker[] menuBtns = null;
 
-    [SerializeField, Core.Utility.EnumNamedArray(typeof(HUDViewData.HUDViewType))]
+    [SerializeField, Delta.Core.Utility.EnumNamedArray(typeof(HUDViewData.HUDViewType))]
     private GameObject[] hideSetting = null;
 
     private HUDViewData viewData = null;

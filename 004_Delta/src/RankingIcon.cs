@@ -7,6 +7,7 @@ using Delta.Sound;
 using IwSdk.Component;
 using IwSdk.Component.SaveData;
 using Delta.Core.Utility;
+using Delta.Ui.Common;
 using Delta.Core.Language;
 
 /// <summary>

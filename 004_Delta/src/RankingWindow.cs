@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Delta.Core.Utility;
+using Delta.Ui.Common;
 using Delta.Core.Language;
 
 //--------------------------------------------

@@ -1,6 +1,7 @@
 using UnityEngine;
 
 using Delta.Ui.GameMenu;
+using Delta.Ui.Common;
 
 //--------------------------------------------------
 // 入室前確認ポップアップボタンクラス

@@ -102,10 +102,14 @@ namespace UnityEngine.Playables
                 {
                     var c = o.clips[i];
                     bool on = current >= c.start && current < c.end;
-                    o.mixer.SetInputWeight(i, on ? 1f : 0f);
+                    // A clip's weight ramps up over its ease-in and down over its ease-out, as overlapping clips blend.
+                    float w = !on ? 0f : Mathf.Min(1f, c.easeInDuration > 0 ? (float)((current - c.start) / c.easeInDuration) : 1f,
+                        c.easeOutDuration > 0 ? (float)((c.end - current) / c.easeOutDuration) : 1f);
+                    o.mixer.SetInputWeight(i, w);
                     var input = o.mixer.GetInput(i);
                     if (!input.IsValid()) continue;
                     input.SetTime(current - c.start);
+                    input.SetDuration(c.duration);
                     if (on) { input.GetHandle().behaviour?.PrepareFrame(input, frame); input.GetHandle().behaviour?.ProcessFrame(input, frame, binding); }
                 }
                 o.mixer.SetTime(current);
