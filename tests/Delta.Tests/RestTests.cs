@@ -1,0 +1,86 @@
+using System;
+using System.Linq;
+using PelnoTia.VoiceChat;
+using UnityEngine;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Delta.Tests
+{
+    /// <summary>
+    /// 004's remaining jobs: timeline playables, scroll views, VR keyboard, voice wrapper, virtual human, ranking, AES.
+    /// </summary>
+    [Collection("engine")]
+    public class RestTests : IDisposable
+    {
+        public RestTests() { EngineLoop.Reset(); }
+        public void Dispose() { EngineLoop.Reset(); }
+
+        static T Clip<T>(TrackAsset track, double start, double ease = 1) where T : PlayableAsset
+        {
+            var c = track.CreateClip<T>();
+            c.start = start;
+            c.duration = 2;
+            c.easeInDuration = c.easeOutDuration = ease;
+            return (T)c.asset;
+        }
+
+        [Fact]
+        public void TimelineMixersBlendOverlappingClips()
+        {
+            var director = new GameObject("timeline").AddComponent<PlayableDirector>();
+            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+            director.playableAsset = timeline;
+            var light = new GameObject("light").AddComponent<Light>();
+            var fader = new GameObject("fader").AddComponent<Image>();
+            var text = new GameObject("text").AddComponent<Text>();
+            var mover = new GameObject("mover").transform;
+            var end = new GameObject("end").transform;
+            end.position = new Vector3(10, 0, 0);
+
+            var lights = timeline.CreateTrack<LightControlTrack>();
+            Clip<LightControlClip>(lights, 0).template.intensity = 4;
+            Clip<LightControlClip>(lights, 1).template.intensity = 8;
+            var fades = timeline.CreateTrack<ScreenFaderTrack>();
+            Clip<ScreenFaderClip>(fades, 0).template.color = Color.black;
+            Clip<ScreenFaderClip>(fades, 1).template.color = Color.white;
+            var texts = timeline.CreateTrack<TextSwitcherTrack>();
+            var a = Clip<TextSwitcherClip>(texts, 0).template;
+            var b = Clip<TextSwitcherClip>(texts, 1).template;
+            (a.text, a.fontSize, b.text, b.fontSize) = ("A", 10, "B", 30);
+            var times = timeline.CreateTrack<TimeDilationTrack>();
+            Clip<TimeDilationClip>(times, 0).template.timeScale = 0.5f;
+            Clip<TimeDilationClip>(times, 1).template.timeScale = 2f;
+            var tweens = timeline.CreateTrack<TransformTweenTrack>();
+            Clip<TransformTweenClip>(tweens, 0, 0).endLocation.exposedName = "end";
+            director.SetReferenceValue("end", end);
+            foreach (var (track, target) in new (TrackAsset, UnityEngine.Object)[] { (lights, light), (fades, fader), (texts, text), (tweens, mover) })
+                director.SetGenericBinding(track, target);
+
+            director.time = 1.75; // first clips at weight 0.25 (easing out), second at 0.75 (easing in)
+            director.Evaluate();
+            Assert.Equal(7f, light.intensity, 3);
+            Assert.Equal(0.75f, fader.color.r, 3);
+            Assert.Equal(("B", 25), (text.text, text.fontSize));
+            Assert.Equal(1.625f, Time.timeScale, 3);
+            Assert.Equal(8.75f, mover.position.x, 3);
+
+            director.time = 5; // past every clip: the bound objects' own values again
+            director.Evaluate();
+            Assert.Equal((1f, 1f), (light.intensity, Time.timeScale));
+            Assert.Equal(0f, mover.position.x);
+        }
+
+        [Fact]
+        public void AesManagerRoundTrip()
+        {
+            string secret = "{\"volume\":0.5,\"name\":\"テスト\"}";
+            string sealedText = AesManager.Encrypt(secret);
+            Assert.NotEqual(secret, sealedText);
+            Assert.Equal(secret, AesManager.Decrypt(sealedText));
+            Assert.ThrowsAny<Exception>(() => AesManager.Decrypt(Convert.ToBase64String(new byte[16])));
+        }
+    }
+}
