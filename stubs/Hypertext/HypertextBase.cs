@@ -1,6 +1,6 @@
-// Stand-in for uGUI-Hypertext's HypertextBase: a Text whose character ranges call back when clicked. Nothing is
-// drawn: the clicked character is found from the pointer's place in the rect, the text laid out from its top left
-// as the Text stand-in measures it (0.6 font size a character, 1.15 font size × line spacing a line).
+// Stands in for uGUI-Hypertext's HypertextBase: a UI text whose registered character ranges call
+// back when clicked. Nothing is drawn, so the text is taken as one line of characters half the font
+// size wide, from the left edge of its rectangle.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -11,31 +11,34 @@ namespace Hypertext
 {
     public abstract class HypertextBase : Text, IPointerClickHandler
     {
-        private readonly List<(int start, int length, Color color, Action<string> onClick)> spans = new List<(int, int, Color, Action<string>)>();
+        private readonly List<(int start, int length, Color color, Action<string> onClick)> clickables = new List<(int, int, Color, Action<string>)>();
 
         protected abstract void AddListeners();
-        public virtual void RemoveListeners() { spans.Clear(); }
+
+        public virtual void RemoveListeners()
+        {
+            clickables.Clear();
+        }
 
         protected void OnClick(int startIndex, int wordLength, Color color, Action<string> onClick)
         {
-            if (onClick == null || startIndex < 0 || wordLength <= 0 || startIndex + wordLength > text.Length) return;
-            spans.Add((startIndex, wordLength, color, onClick));
+            clickables.Add((startIndex, wordLength, color, onClick));
         }
 
         public virtual void OnPointerClick(PointerEventData eventData)
         {
-            spans.Clear();
+            clickables.Clear();
             AddListeners();
-            if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, eventData.position, eventData.pressEventCamera, out Vector2 local)) return;
-            Rect r = rectTransform.rect;
-            int line = Mathf.FloorToInt((r.yMax - local.y) / (fontSize * lineSpacing * 1.15f));
-            int column = Mathf.FloorToInt((local.x - r.xMin) / (fontSize * 0.6f));
-            string[] lines = text.Split('\n');
-            if (line < 0 || line >= lines.Length || column < 0 || column >= lines[line].Length) return;
-            int index = column;
-            for (int i = 0; i < line; i++) index += lines[i].Length + 1;
-            foreach (var s in spans.ToArray())
-                if (index >= s.start && index < s.start + s.length) s.onClick(text.Substring(s.start, s.length));
+            float x = eventData.position.x - transform.position.x - rectTransform.rect.xMin;
+            int index = (int)(x / (fontSize * 0.5f));
+            foreach (var c in clickables)
+            {
+                if (index >= c.start && index < c.start + c.length)
+                {
+                    c.onClick(text.Substring(c.start, c.length));
+                    return;
+                }
+            }
         }
     }
 }
