@@ -1,3 +1,4 @@
+using Delta.Ui;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
 

@@ -74,7 +74,7 @@ namespace IwSdk.Common
             /// </summary>
             USING,
             // The same values under the names the app uses.
-            Success = NONE, SUCCESS = NONE, NotFound = NOTFOUND, NotExist = NOTFOUND,
+            Success = NONE, SUCCESS = NONE, Complete = NONE, NotFound = NOTFOUND, NotExist = NOTFOUND, Failed = NOTFOUND,
         }
 
         public delegate void DoneDelegate(string fileName, string filePath, byte[] result, Reason reason, ulong seqId, CallbackContext context);

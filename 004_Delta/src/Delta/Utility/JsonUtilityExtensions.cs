@@ -9,9 +9,9 @@ namespace Delta.Utility
     /// JSON file helpers built on JsonUtility, which cannot serialize a Dictionary directly, hence
     /// the Serialization wrappers below.
     /// </summary>
-    public class JsonUtilityExtensions
+    public static class JsonUtilityExtensions
     {
-        public static void SaveToJson<T>(T data, string filePath, bool encrypt = false)
+        public static void SaveToJson<T>(this T data, string filePath, bool encrypt = false)
         {
             // When encrypt is set, the whole JSON text is passed through AesManager before
             // writing, so the file must be loaded with decrypt set as well.

@@ -10,6 +10,6 @@ namespace IwSdk.Common.Constant
 		///<summary>アイテム</summary>
 		Item = 2,
 		// The same values under the names the app uses.
-		WORLD = World, AVATAR = Avatar, ITEM = Item,
+		WORLD = World, AVATAR = Avatar, ITEM = Item, Character = Avatar,
 	}
 }

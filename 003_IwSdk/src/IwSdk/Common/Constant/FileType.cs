@@ -14,6 +14,8 @@ namespace IwSdk.Common.Constant
 		//! 通常VRM
 		NormalVRM,
 		//! チャンク化されたUnityバンドル
-		ChunkedUnityBundle
+		ChunkedUnityBundle,
+		// The same values under the names the app uses.
+		UNITY = UnityBundle, VIRTUALET = IWBundle, LZ4CHUNK = ChunkedUnityBundle,
 	}
 }

@@ -1186,7 +1186,7 @@ namespace Delta.Network.WebRequest
                     foreach( string scene in list)
                     {
                         sceneName = scene;
-                        AsyncOperation asyncLoad = SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Additive);
+                        AsyncOperation asyncLoad = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Additive);
                         yield return new WaitWhile(() => asyncLoad.isDone == false);
 
                         // どんな形式でもワールドの可能性はある
@@ -1805,7 +1805,7 @@ namespace Delta.Network.WebRequest
                         if (scenes != null && scenes.Length != 0)
                         {
                             Delta.Core.Utility.ActionLogger.Message("BundleInstance() : 3-1-1-1");
-                            AsyncOperation asyncLoad = SceneManager.LoadSceneAsync(scenes[0], LoadSceneMode.Additive);
+                            AsyncOperation asyncLoad = UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(scenes[0], LoadSceneMode.Additive);
                             yield return new WaitWhile(() => (asyncLoad.isDone == false));
                             includedSceneName = scenes[0];
                         }
