@@ -1,4 +1,3 @@
-using Delta.Core.Utility;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
 
