@@ -1942,7 +1942,7 @@ public class MMVVEngine
             }
             decoders[recvbufind].enableRepeatOnPacketLoss = enableRepeatOnPacketLoss;
 
-            if (afmt == AudioFormat.AUDIOFORMAT_OPUS_24KHZ_MONO)
+            if (afmt == AudioFormat.AUDIOFORMAT_OPUS_40MS_24KHZ_MONO)
             {
                 dh = decoders[recvbufind].DecodePacketFloat(encoded, seqnum);
             }
