@@ -41,7 +41,7 @@ public class SampleBuffer {
 
 	public float[] spectrum = new float[256];
 
-	public SampleBuffer( int maxlen, int frequency, int jitter ) {
+	public SampleBuffer( int maxlen, int frequency, int jitter = 0 ) {
 		data = new float[maxlen];
 		used = 0;
 		jitterLen = jitter;
@@ -54,7 +54,7 @@ public class SampleBuffer {
 		totalSilencePushed = 0;
 		needToFillJitter = true;
 	}
-	public void PushSamples( float[] to_push, int srcOfs, int num, float multiplier, UInt16 seqnum = 0 ) {
+	public void PushSamples( float[] to_push, int srcOfs, int num, float multiplier = 1f, UInt16 seqnum = 0 ) {
 		if ( num < 0 ) {
 			return;
 		}

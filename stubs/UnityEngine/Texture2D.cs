@@ -14,6 +14,8 @@ namespace UnityEngine
         public Texture2D(int width, int height, TextureFormat textureFormat, int mipCount, bool linear) : this(width, height, textureFormat, mipCount > 1) { }
         public Texture2D(int width, int height, Experimental.Rendering.GraphicsFormat format, Experimental.Rendering.TextureCreationFlags flags)
             : this(width, height, TextureFormat.RGBA32, (flags & Experimental.Rendering.TextureCreationFlags.MipChain) != 0) { }
+        public Texture2D(int width, int height, Experimental.Rendering.DefaultFormat format, Experimental.Rendering.TextureCreationFlags flags)
+            : this(width, height, format == Experimental.Rendering.DefaultFormat.HDR ? TextureFormat.RGBAHalf : TextureFormat.RGBA32, (flags & Experimental.Rendering.TextureCreationFlags.MipChain) != 0) { }
 
         public TextureFormat format { get; private set; }
         public Experimental.Rendering.GraphicsFormat graphicsFormat

@@ -106,9 +106,9 @@ namespace cyvevik {
 			// stereoモードの場合の、左右音量計算
 			float listenerLeftVolume = 0;
 			float listenerRightVolume = 0;
-			// Uni gives full volume to both ears. Stereo with no known member leaves both at 0,
+			// Monaural gives full volume to both ears. Stereo with no known member leaves both at 0,
 			// and so does any other method, which silences the packet.
-			if (engine.listenerPlaybackMethod == MMVVEngine.PlaybackMethod.Uni) {
+			if (engine.listenerPlaybackMethod == MMVVEngine.PlaybackMethod.Monaural) {
 				listenerLeftVolume = 1;
 				listenerRightVolume = 1;
 			} else if (engine.listenerPlaybackMethod == MMVVEngine.PlaybackMethod.Stereo && rm != null) {

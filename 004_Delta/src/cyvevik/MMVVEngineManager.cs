@@ -585,7 +585,7 @@ namespace cyvevik {
 
         public bool IsReceipting(MMVVEngine mmvv) {
             if (mmvv != null) {
-                if (mmvv.castMode == MMVVEngine.CastMode.BROADCAST) {
+                if (mmvv.castMode == MMVVEngine.CastMode.OTHERCAST) {
                     return true;
                 }
                 if (mmvv.castMode == MMVVEngine.CastMode.ECHOBACK) {

@@ -60,7 +60,7 @@ namespace Delta.Network
                 "direct_message/send",
                 WebRequestManager.ReceiveType.Json,
                 requestData,
-                CompleteAction: () =>
+                success: () =>
                 {
                     DirectMessageSendResponse reses = DirectMessageSendContainer.GetResponse
                     (
@@ -116,7 +116,7 @@ namespace Delta.Network
                 "direct_message/read",
                 WebRequestManager.ReceiveType.Json,
                 requestData,
-                CompleteAction: () =>
+                success: () =>
                 {
                     DirectMessageReadResponse resDat = DirectMessageReadContainer.GetResponse
                     (
@@ -173,7 +173,7 @@ namespace Delta.Network
                 "direct_message/delete",
                 WebRequestManager.ReceiveType.Json,
                 requestData,
-                CompleteAction: () =>
+                success: () =>
                 {
                     DirectMessageDeleteResponse resDat = DirectMessageDeleteContainer.GetResponse
                     (
@@ -230,7 +230,7 @@ namespace Delta.Network
                 "direct_message/delete",
                 WebRequestManager.ReceiveType.Json,
                 requestData,
-                CompleteAction: () =>
+                success: () =>
                 {
                     DirectMessageDeleteResponse resDat = DirectMessageDeleteContainer.GetResponse
                     (
@@ -274,7 +274,7 @@ namespace Delta.Network
                 "direct_message/list",
                 WebRequestManager.ReceiveType.Json,
                 requestData,
-                CompleteAction: () =>
+                success: () =>
                 {
                     DirectMessageListResponse resDat = DirectMessageListContainer.GetResponse
                     (
@@ -312,7 +312,7 @@ namespace Delta.Network
                 "direct_message/user_list",
                 WebRequestManager.ReceiveType.Json,
                 requestData,
-                CompleteAction: () =>
+                success: () =>
                 {
                     DirectMessageUserListResponse resDat = DirectMessageUserListContainer.GetResponse
                     (
@@ -350,7 +350,7 @@ namespace Delta.Network
                 "direct_message/user_message_log",
                 WebRequestManager.ReceiveType.Json,
                 requestData,
-                CompleteAction: () =>
+                success: () =>
                 {
                     DirectMessageUserMsgLogResponse resDat = DirectMessageUserMsgLogContainer.GetResponse
                     (

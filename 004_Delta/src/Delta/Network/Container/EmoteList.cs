@@ -2,6 +2,7 @@ using System;
 using IwSdk.Component;
 using UnityEngine;
 using Delta.Network.WebRequest;
+using Delta.Core.Utility;
 
 namespace Delta.Network.Container
 {

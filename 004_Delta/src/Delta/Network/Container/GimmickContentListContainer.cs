@@ -44,7 +44,7 @@ namespace Delta.Network.Container
             {
                 string url;
                 int num, num2, num3;
-                IW_Thumbnail_Notify thumbnailLocalNotify = IW_BridgeGimmick.instance.GetTargetThumbnailLocalNotify(thumbnail.GimmickName);
+                IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify thumbnailLocalNotify = IW_BridgeGimmick.instance.GetTargetThumbnailLocalNotify(thumbnail.GimmickName);
                 // Only the URL is used; the other out values are ignored.
                 thumbnailLocalNotify.GetPDFURL(out url, out num, out num2, out num3);
 
@@ -84,7 +84,7 @@ namespace Delta.Network.Container
             {
                 string url;
                 int num, num2, num3;
-                IW_Thumbnail_Notify thumbnailLocalNotify = IW_BridgeGimmick.instance.GetTargetThumbnailLocalNotify(thumbnail.GimmickName);
+                IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify thumbnailLocalNotify = IW_BridgeGimmick.instance.GetTargetThumbnailLocalNotify(thumbnail.GimmickName);
                 thumbnailLocalNotify.GetPDFURL(out url, out num, out num2, out num3);
 
                 foreach (GimmickContentListInfo gimmickContentListInfo in res.__dat.gimmickPdf)

@@ -412,7 +412,7 @@ namespace Delta.Network.RealTime
 
             // イベントワールドへ再入場
             RoomManager.Reset();
-            RoomManager.Join(SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.JoinRoomInfo, eventId, password: SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.RoomPassword);
+            RoomManager.Join(SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.JoinRoomInfo, eventId, roomPassword: SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.RoomPassword);
         }
 
         public void OnConnect()
