@@ -194,11 +194,11 @@ public class IWPriorityFactor
 		}
 	}
 
-	public void AddValueFactor<T>(ushort offset, float f)
+	public void AddValueFactor(ushort offset, float f)
 	{
 		if (factors.ContainsKey(offset))
 		{
-			FactorUnit<T> factor = factors[offset] as FactorUnit<T>;
+			FactorCheck factor = factors[offset];
 			if (factor != null)
 			{
 				factor.AddValueFactor(f);
@@ -206,11 +206,11 @@ public class IWPriorityFactor
 		}
 	}
 
-	public void SetValueFactor<T>(ushort offset, float f)
+	public void SetValueFactor(ushort offset, float f)
 	{
 		if (factors.ContainsKey(offset))
 		{
-			FactorUnit<T> factor = factors[offset] as FactorUnit<T>;
+			FactorCheck factor = factors[offset];
 			if (factor != null)
 			{
 				factor.SetValueFactor(f);
@@ -218,11 +218,11 @@ public class IWPriorityFactor
 		}
 	}
 
-	public float GetValueFactor<T>(ushort offset)
+	public float GetValueFactor(ushort offset)
 	{
 		if (factors.ContainsKey(offset))
 		{
-			FactorUnit<T> factor = factors[offset] as FactorUnit<T>;
+			FactorCheck factor = factors[offset];
 			if (factor != null)
 			{
 				return factor.GetValueFactor();
@@ -290,6 +290,21 @@ public class IWPriorityFactor
 			// Undefined
 			return null;
 		}
+
+		public void AddValueFactor(float f)
+		{
+			factor += f;
+		}
+    
+		public void SetValueFactor(float f)
+		{
+			factor = f;
+		}
+		
+		public float GetValueFactor()
+		{
+			return factor;
+		}
 	
 		/// <summary>
 		/// A send happens when it is forced, or when the score plus elapsed seconds times
@@ -335,21 +350,6 @@ public class IWPriorityFactor
 			Value = newValue;
 		}
     
-		public void AddValueFactor(float f)
-		{
-			factor += f;
-		}
-    
-		public void SetValueFactor(float f)
-		{
-			factor = f;
-		}
-		
-		public float GetValueFactor()
-		{
-			return factor;
-		}
-		
 	}
 
 	private class Vector3Factor : FactorUnit<Vector3>

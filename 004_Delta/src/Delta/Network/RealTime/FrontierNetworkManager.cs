@@ -16,6 +16,7 @@ using Delta.Core.Test;
 using System;
 using Delta.Device;
 using Delta.Ui.Common;
+using Delta.Ui;
 using Delta.Ui.World;
 using Delta.Network.WebRequest;
 using Delta.Network.Container;

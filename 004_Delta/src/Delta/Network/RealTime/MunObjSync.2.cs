@@ -86,14 +86,14 @@ namespace Delta.Network.RealTime
 
             //アバジャン or アバがその場でジャンプしたらエモート終了
             if (avatarJumpProcess.IsJumping ||
-                avatarNavigator_.moveDir != AvatarNavigator.MOVE_DIR.NONE)
+                avatarNavigator_.moveDir != 0)
             {
                 avatarParam.AnimationManager.CheckSetApplauseEmoteLoopCancelRequest();
                 DestroyOtherEffect();
             }
 
             // For the local avatar, only the jump or move cancel above applies.
-            if (EntityType == ENTITY_TYPE.MyAvatarBodyIK)
+            if (EntityType == ENTITY_TYPE.MyPlayerCharacter)
                 return;
 
             AnimationManager animManager = avatarParam?.AnimationManager;
@@ -137,7 +137,7 @@ namespace Delta.Network.RealTime
         {
             if (SingletonMonoBehaviour<Delta.Ui.GameMenu.UIViewAndHideManager>.Instance.IsHide == false)
             {
-                if (EntityType == ENTITY_TYPE.MyAvatarBodyIK)
+                if (EntityType == ENTITY_TYPE.MyPlayerCharacter)
                 {
                     UpdateBillboard();
                     SetScalingOfBillboard();
@@ -155,7 +155,7 @@ namespace Delta.Network.RealTime
 
         public void UpdateBillboard()
         {
-            if (EntityType == ENTITY_TYPE.MyAvatarBodyIK)
+            if (EntityType == ENTITY_TYPE.MyPlayerCharacter)
             {
                 // Toggles only on a mismatch, so the plate ends up active exactly when the user is
                 // not invisible.
@@ -184,7 +184,7 @@ namespace Delta.Network.RealTime
                 }
             }
 
-            if (AppConfig.projectId == ProjectID.Vtownsquare)//国内版
+            if (AppConfig.projectId == AppConfig.ProjectId.Delta)//国内版
             {
                 //キャラクター変更を従来通りIW_AvatarCustomで行うため取得
                 if (!avatarCustom && avatarObj && EntityType == ENTITY_TYPE.OtherPlayerCharacter)
@@ -196,12 +196,12 @@ namespace Delta.Network.RealTime
             float height = transform.position.y + NamePlatePos;
             if (isOnChair)
             {
-                if (EntityType == ENTITY_TYPE.MyAvatarBodyIK)
+                if (EntityType == ENTITY_TYPE.MyPlayerCharacter)
                 {
                     // While seated, the local name plate sits halfway between its normal height
                     // and the head.
                     float height_temp = height + (SingletonMonoBehaviour<MoveManager>.Instance.HeadObj.transform.position.y - height) / 2;
-                    if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device == DeviceTypeManager.DEVICE_TYPE.OCULUS)
+                    if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device == DeviceTypeManager.Device.Oculus)
                     {
                         // The plate is moved horizontally by a half unit offset taken from the
                         // camera rotation. Only the x and z parts are used, and the height stays
@@ -237,7 +237,7 @@ namespace Delta.Network.RealTime
             }
             else
             {
-                if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device == DeviceTypeManager.DEVICE_TYPE.OCULUS)
+                if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device == DeviceTypeManager.Device.Oculus)
                 {
                     Vector3 cameraForward = SingletonMonoBehaviour<DeviceTypeManager>.Instance.TargetCamera.transform.rotation * Quaternion.Euler(0, 180, 0) * Vector3.up * 0.5f;
                     billboard.transform.position = new Vector3(transform.position.x - cameraForward.x, height, transform.position.z - cameraForward.z);
@@ -248,7 +248,7 @@ namespace Delta.Network.RealTime
                 }
             }
 
-            if (EntityType == ENTITY_TYPE.MyAvatarBodyIK) //ネームプレートの大きさを変えます
+            if (EntityType == ENTITY_TYPE.MyPlayerCharacter) //ネームプレートの大きさを変えます
             {
                 SetScalingOfBillboard();
             }
@@ -396,9 +396,9 @@ namespace Delta.Network.RealTime
             // sendInfo
             int move_type;
             if (enable == true)
-                move_type = (isRun == true) ? (int)IWPriorityFactor.MoveType.ATTACH_RUN : (int)IWPriorityFactor.MoveType.ATTACH_WALK;
+                move_type = (isRun == true) ? (int)IWPriorityFactor.MoveType.LocalRun : (int)IWPriorityFactor.MoveType.LocalWalk;
             else
-                move_type = (isRun == true) ? (int)IWPriorityFactor.MoveType.GLOBAL_RUN : (int)IWPriorityFactor.MoveType.GLOBAL_WALK;
+                move_type = (isRun == true) ? (int)IWPriorityFactor.MoveType.GlobalRun : (int)IWPriorityFactor.MoveType.GlobalWalk;
             Vector3 pos = moveValue;
             Vector3 rot = rotValue.eulerAngles;
 
@@ -549,16 +549,16 @@ namespace Delta.Network.RealTime
             if (mt == MoveType.Teleport)
             {
                 if (isRideOn == true)
-                    move_type = (int)IWPriorityFactor.MoveType.TELEPORT_ATTACH;
+                    move_type = (int)IWPriorityFactor.MoveType.LocalTeleport;
                 else
-                    move_type = (int)IWPriorityFactor.MoveType.TELEPORT;
+                    move_type = (int)IWPriorityFactor.MoveType.GlobalTeleport;
             }
             else
             {
                 if (isRideOn == true)
-                    move_type = (mt == MoveType.Run) ? (int)IWPriorityFactor.MoveType.ATTACH_RUN : (int)IWPriorityFactor.MoveType.ATTACH_WALK;
+                    move_type = (mt == MoveType.Run) ? (int)IWPriorityFactor.MoveType.LocalRun : (int)IWPriorityFactor.MoveType.LocalWalk;
                 else
-                    move_type = (mt == MoveType.Run) ? (int)IWPriorityFactor.MoveType.GLOBAL_RUN : (int)IWPriorityFactor.MoveType.GLOBAL_WALK;
+                    move_type = (mt == MoveType.Run) ? (int)IWPriorityFactor.MoveType.GlobalRun : (int)IWPriorityFactor.MoveType.GlobalWalk;
             }
 
             Vector3 pos = AdjustAreaDist(t.position, true);

@@ -301,7 +301,7 @@ namespace Delta.Network.RealTime
                     CharacterID);
                 UpdateAvatarControl();
             }
-            else if(AppConfig.flowType==AppConfig.CLIENT_FLOW_TYPE.USING_DOWNLOADCARD_FIRST_LOGIN|| AppConfig.LinkClicked)
+            else if(AppConfig.flowType==AppConfig.FlowType.Ticket|| AppConfig.LinkClicked)
             {
                 defaultAvatarCreateRequest_ = true;
             }
@@ -375,7 +375,7 @@ namespace Delta.Network.RealTime
                                         // UpdateAvatarControl.
                                         defaultAvatarWrapper.transform.localPosition = -Vector3.up * avatarHeight;
 
-                                        IW_Bridge.ReplaceBaseAnimation(defaultAvatarWrapper.GetComponentInChildren<Animator>(), defaultAvatarWrapper.GetGender() == DefaultAvatar.Gender.Male ? IW_AvatarParameter.MotionGenderType.Male : IW_AvatarParameter.MotionGenderType.Famele);
+                                        IW_Bridge.ReplaceBaseAnimation(defaultAvatarWrapper.GetComponentInChildren<Animator>(), defaultAvatarWrapper.GetGender() == DefaultAvatar.Gender.Male ? IW_AvatarParameter.MotionGenderType.Male : IW_AvatarParameter.MotionGenderType.Female);
                                     }));
                             }
                         }
@@ -693,7 +693,7 @@ namespace Delta.Network.RealTime
             bool ret = false;
             // Voice emotes exist only for this project type; every other project always gets
             // false.
-            if (AppConfig.projectId ==AppConfig.CLIENT_PROJECT_TYPE.GALAXY_OF_IXVINIA)
+            if (AppConfig.projectId ==AppConfig.ProjectId.WORLD)
             {
                 ret = EmoteMasterData.DataCheck(emoteID, EmoteMasterData.DataType.Voice);
             }
@@ -842,7 +842,7 @@ namespace Delta.Network.RealTime
                         this.UserID/*Int64*/, /*DeviceID*/
                         use_character_id,/*unit_uuid*/
                         "", /*UserNickname*/
-                        (ushort)RTLogCommandId.RecvActionTip, /*rpcId*/
+                        (ushort)NearcastType.TIP_EFFECT, /*rpcId*/
                         _data,/*Data*/
                         ""/*message_key*/, ""/*message*/, 0/*message_key_i*/,
                         RTLogCommandId.None,
@@ -897,7 +897,7 @@ namespace Delta.Network.RealTime
                     UserID, /*Int64*/
                     character_uuid, /*unit_uuid*/
                     "", /*UserNickname*/
-                    (ushort)RTLogCommandId.RecvActionRPC_CastLevelUp, /*rpcId*/
+                    (ushort)NearcastType.CAST_LEVEL_UP, /*rpcId*/
                     data, /*Data*/
                     "", /*message_key*/
                     "", /*message*/

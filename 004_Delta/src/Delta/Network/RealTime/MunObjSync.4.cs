@@ -467,7 +467,7 @@ namespace Delta.Network.RealTime
                                           }, true, "se_common_ok"),
                                            new Common2ButtonPopup.Param(
                                                 Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel"),
-												() => { FrontierNetworkManager.Instance.joinSpawnObjName = ""; }, true, "se_common_cancel"), PopupManager.SortingOrder.System_2);
+												() => { FrontierNetworkManager.Instance.joinSpawnObjName = ""; }, true, "se_common_cancel"));
 					return;
 				}
 
@@ -499,7 +499,7 @@ namespace Delta.Network.RealTime
                 0, EntityID, (int)logParamEntityType,
                 logParamCharactorId, logParamCharactorUuid,
                 string.Empty,
-                (ushort)ReplyCode.CONTEXT_MESSAGE_SEND_NOTICE,
+                (ushort)NearcastType.CHAT_TEXT,
                 null,
                 msg,
                 chatMessage.uuid,

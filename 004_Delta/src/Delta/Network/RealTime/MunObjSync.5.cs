@@ -27,6 +27,7 @@ using Transform = UnityEngine.Transform;
 
 namespace Delta.Network.RealTime
 {
+    using Utility = Delta.Core.Utility;
     public partial class MunObjSync : MonoBehaviour
     {
         //-----------------------------------------------------------------
@@ -50,7 +51,7 @@ namespace Delta.Network.RealTime
             if (targetUserinfo == null)
                 return;
 
-            OnUserUnicast((ulong)targetUserinfo.characterId, (int)MunObjSync.NearcastType.PRIVATE_VOICE_CHAT_APPLY, data);
+            OnUserUnicast((ulong)targetUserinfo.characterId, (int)MunObjSync.NearcastType.PRIVATEVOICECHAT_APPLY, data);
         }
         // 個人チャット申請情報受け取り 
         private void RpcReceive_PrivateVoiceChat_Apply(byte[] _data, uint _ofs)
@@ -97,7 +98,7 @@ namespace Delta.Network.RealTime
             MrsGen.set_u16(data, ofs, 0); ofs += 2;        // packet_version[u16]
             MrsGen.set_str(data, ofs, uuid, 64); ofs += 64;// uuid[64]
             MrsGen.set_str(data, ofs, channelId, 200); ofs += 200;// channelId
-            OnNearcast(this, (int)MunObjSync.NearcastType.PRIVATE_VOICE_CHAT_LEAVE, 0, data, false, true);
+            OnNearcast(this, (int)MunObjSync.NearcastType.PRIVATEVOICECHAT_LEAVE, 0, data, false, true);
         }
 
         // 受け取りで退出する
@@ -128,7 +129,7 @@ namespace Delta.Network.RealTime
             RoomUserinfo targetUserinfo = Utility.SingletonMonoBehaviour<RoomInfoManager>.Instance.GetRoomUserinfo(to_uuid);
             if (targetUserinfo != null)
             {
-                OnUserUnicast((ulong)targetUserinfo.characterId, (int)MunObjSync.NearcastType.PRIVATE_TEXT_CHAT_REQUEST, data);
+                OnUserUnicast((ulong)targetUserinfo.characterId, (int)MunObjSync.NearcastType.PRIVATETEXTCHAT_REQUEST, data);
             }
         }
 
@@ -168,7 +169,7 @@ namespace Delta.Network.RealTime
             RoomUserinfo targetUserinfo = Utility.SingletonMonoBehaviour<RoomInfoManager>.Instance.GetRoomUserinfo(to_uuid);
             if (targetUserinfo != null)
             {
-                OnUserUnicast((ulong)targetUserinfo.characterId, (int)MunObjSync.NearcastType.PRIVATE_TEXT_CHAT_ACCEPT, data);
+                OnUserUnicast((ulong)targetUserinfo.characterId, (int)MunObjSync.NearcastType.PRIVATETEXTCHAT_ACCEPT, data);
             }
         }
 
@@ -199,7 +200,7 @@ namespace Delta.Network.RealTime
             RoomUserinfo targetUserinfo = Utility.SingletonMonoBehaviour<RoomInfoManager>.Instance.GetRoomUserinfo(to_uuid);
             if (targetUserinfo != null)
             {
-                OnUserUnicast((ulong)targetUserinfo.characterId, (int)MunObjSync.NearcastType.PRIVATE_TEXT_CHAT_REJECT, data);
+                OnUserUnicast((ulong)targetUserinfo.characterId, (int)MunObjSync.NearcastType.PRIVATETEXTCHAT_REJECT, data);
             }
         }
 
@@ -229,7 +230,7 @@ namespace Delta.Network.RealTime
             MrsGen.set_i32(data, ofs, areaId); ofs += 4; // 話者の現在位置するエリアID
             MrsGen.set_bool(data, ofs, raisedHandEnable); ofs += 2;// 挙手機能の有効状態
 
-            OnNearcast(this, (int)MunObjSync.NearcastType.LOUDSPEAKERVOICECHATGRANT, 0, data, false, true);
+            OnNearcast(this, (int)MunObjSync.NearcastType.LOUDSPEAKERVOICECHAT_GRANT, 0, data, false, true);
 
             string myName = Utility.SingletonMonoBehaviour<RoomInfoManager>.Instance?.GetRoomUserinfo(from_uuid)?.name ?? "";
             Utility.ActionLogger.MessageFormat("SendGrantLoudSpeakerMic : Grant from user name : {0} / Grant from user id : {1}", myName, from_uuid);
@@ -280,7 +281,7 @@ namespace Delta.Network.RealTime
             MrsGen.set_u16(data, ofs, 0); ofs += 2;      //formのバージョン（とりあえず0を代入しておく）
             MrsGen.set_str(data, ofs, uuid, 64); ofs += 64;
             MrsGen.set_str(data, ofs, from_uuid, 64); ofs += 64;    // 自身のuuid
-            OnNearcast(this, (int)MunObjSync.NearcastType.LOUDSPEAKERVOICECHATRELEASE, 0, data, false, true);
+            OnNearcast(this, (int)MunObjSync.NearcastType.LOUDSPEAKERVOICECHAT_RELEASE, 0, data, false, true);
 
             string myName = Utility.SingletonMonoBehaviour<RoomInfoManager>.Instance?.GetRoomUserinfo(from_uuid)?.name;
             Utility.ActionLogger.MessageFormat("SendReleaseLoudSpeakerMic : Release from user name : {0} / Release from user id : {1}", myName, from_uuid);
@@ -334,7 +335,7 @@ namespace Delta.Network.RealTime
             animationEventManager.userName = NameToUUIDConvert(uuid);
             animationEventManager.userID = uuid;
 
-            if (!Utility.SingletonMonoBehaviour<ImageDistribution.ImageDistributionServiceManager>.Instance.RemoveWebCamRelatedForChat(uuid))
+            if (!Utility.SingletonMonoBehaviour<ImageDistribution.ImageDistributionServiceManager>.Instance.RemoveWebCamRelatedForChat(uuid, true))
             {
                 WebCamImage image = Utility.SingletonMonoBehaviour<ImageDistribution.ImageDistributionServiceManager>.Instance.GetWebCamImage(uuid);
                 Utility.SingletonMonoBehaviour<VoiceChatInfoManager>.Instance.SetWebCamImage(uuid, image);
@@ -433,7 +434,7 @@ namespace Delta.Network.RealTime
             MrsGen.set_str(data, ofs, uuid, 64); ofs += 64;
             MrsGen.set_str(data, ofs, grantoruuid, 64); ofs += 64;    // 自身のuuid
 
-            OnNearcast(this, (int)MunObjSync.NearcastType.LOUDSPEAKERVOICECHATMESSAGE, 0, data, false, true);
+            OnNearcast(this, (int)MunObjSync.NearcastType.LOUDSPEAKERVOICECHAT_CHATMESSAGE, 0, data, false, true);
         }
         // LoudSpeaker挙手出した受信
         public void RpcReceive_LoudSpeakerVoiceChatMessage(byte[] _data, uint _ofs)
@@ -470,7 +471,7 @@ namespace Delta.Network.RealTime
             MrsGen.set_str(data, ofs, uuid, 64); ofs += 64;
             MrsGen.set_str(data, ofs, grantoruuid, 64); ofs += 64;    // 自身のuuid
 
-            OnNearcast(this, (int)MunObjSync.NearcastType.LOUDSPEAKERVOICECHATCANCELMAESSAGE, 0, data, false, true);
+            OnNearcast(this, (int)MunObjSync.NearcastType.LOUDSPEAKERVOICECHAT_CHATCANCELMESSAGE, 0, data, false, true);
         }
         // LoudSpeaker挙手取り消し受信
         public void RpcReceive_LoudSpeakerVoiceCancelMessage(byte[] _data, uint _ofs)

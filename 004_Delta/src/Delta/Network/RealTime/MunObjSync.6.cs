@@ -15,6 +15,8 @@ using Cysharp.Threading.Tasks;
 using Paroxe.PdfRenderer;
 using Delta.Ui.GameMenu;
 using Delta.Ui.GameMenu.ShareContent;
+using ImageDistribution;
+using static ImageDistribution.ImageDistributionServiceManager.SendAndReceiveInfo;
 using UnityEngine.Rendering;
 using UnityEngine.XR;
 
@@ -191,7 +193,7 @@ namespace Delta.Network.RealTime
                 /* ここに入る場合は、例外 */
                 return;
             }
-            OnUserUnicast(target_userinfo.characterId, PacketOpCode.BUJIN_TO_DELTA_PROFILE_TRADE_APP, _data);
+            OnUserUnicast((ulong)target_userinfo.characterId, (ushort)NearcastType.PROFILE_TRADE_APP_SEND, _data);
         }
         /// <summary>
         /// Reads the layout written by RpcSend_ProfileTradeApp, field for field in the same order.
@@ -273,7 +275,7 @@ namespace Delta.Network.RealTime
                 /* ここに入る場合は、例外 */
                 return;
             }
-            OnUserUnicast(target_userinfo.characterId, PacketOpCode.BUJIN_TO_DELTA_PROFILE_TRADE_APP_COMP, _data);
+            OnUserUnicast((ulong)target_userinfo.characterId, (ushort)NearcastType.PROFILE_TRADE_APP_SEND_COMP, _data);
         }
         private void RpcReceive_ProfileTradeAppComp(byte[] _data, UInt32 _ofs)
         {
@@ -330,7 +332,7 @@ namespace Delta.Network.RealTime
 
             privateSpeakFlag = setflag;
 
-            OnNearcast(this, PacketOpCode.BUJIN_USER_NEARCAST_BROADCAST_PRIVATESPEAKAREA_STATE, 0f, _data);
+            OnNearcast(this, (ushort)NearcastType.PRIVATE_SPEAK_AREA_STATE, 0f, _data);
         }
         private void RpcReceive_PrivateSpeakAreaState(byte[] _data, UInt32 _ofs)
         {
@@ -391,7 +393,7 @@ namespace Delta.Network.RealTime
             MrsGen.set_bool(_data, i, isOnTheWayJoin);
             i += 2;
 
-            OnUserUnicast((ulong)userId, PacketOpCode.BUJIN_USER_UNICAST_SHAREPDFCONTENTS_START, _data);
+            OnUserUnicast((ulong)userId, (ushort)NearcastType.SHAREPDFCONTENTS_START, _data);
         }
         private void RpcReceive_StartSharePDFContents(byte[] _data, UInt32 _ofs)
         {
@@ -447,8 +449,8 @@ namespace Delta.Network.RealTime
                         () =>
                         {
                             var param = new ShareContentManager.ContentParam(
-                            type: ShareContentManager.ContentType.Pdf,
-                            pdfUIType: PdfContentViewer.uiType.Sharing,
+                            contentType: ShareContentManager.ContentType.Pdf,
+                            uiType: PdfContentViewer.uiType.Sharing,
                             new PdfContentViewer.PdfParam(SingletonMonoBehaviour<ShareContentManager>.Instance.pdfController.PdfData.document, bankid, pageid),
                             new PdfContentViewer.ScreenParam(new Vector2(imgPosX, imgPosY), scaleValue),
                             new PdfContentViewer.RayPointerParam(new Vector2(pointerPosX, pointerPosY)));
@@ -460,8 +462,8 @@ namespace Delta.Network.RealTime
             }
 
             var _param = new ShareContentManager.ContentParam(
-                       type: ShareContentManager.ContentType.Pdf,
-                       pdfUIType: PdfContentViewer.uiType.Sharing,
+                       contentType: ShareContentManager.ContentType.Pdf,
+                       uiType: PdfContentViewer.uiType.Sharing,
                        new PdfContentViewer.PdfParam(doc, bankid, pageid),
                        new PdfContentViewer.ScreenParam(new Vector2(imgPosX, imgPosY), scaleValue),
                        new PdfContentViewer.RayPointerParam(new Vector2(pointerPosX, pointerPosY)));
@@ -558,8 +560,8 @@ namespace Delta.Network.RealTime
                         () =>
                         {
                             var param = new ShareContentManager.ContentParam(
-                            type: ShareContentManager.ContentType.Pdf,
-                            pdfUIType: PdfContentViewer.uiType.Sharing,
+                            contentType: ShareContentManager.ContentType.Pdf,
+                            uiType: PdfContentViewer.uiType.Sharing,
                             new PdfContentViewer.PdfParam(SingletonMonoBehaviour<ShareContentManager>.Instance.pdfController.PdfData.document, bankid, pageid),
                             new PdfContentViewer.ScreenParam(new Vector2(imgPosX, imgPosY), scaleValue),
                             new PdfContentViewer.RayPointerParam(new Vector2(pointerPosX, pointerPosY)));
@@ -571,8 +573,8 @@ namespace Delta.Network.RealTime
             }
 
             var _param = new ShareContentManager.ContentParam(
-                       type: ShareContentManager.ContentType.Pdf,
-                       pdfUIType: PdfContentViewer.uiType.Sharing,
+                       contentType: ShareContentManager.ContentType.Pdf,
+                       uiType: PdfContentViewer.uiType.Sharing,
                        new PdfContentViewer.PdfParam(doc, bankid, pageid),
                        new PdfContentViewer.ScreenParam(new Vector2(imgPosX, imgPosY), scaleValue),
                        new PdfContentViewer.RayPointerParam(new Vector2(pointerPosX, pointerPosY)));
@@ -592,7 +594,7 @@ namespace Delta.Network.RealTime
             MrsGen.set_str(_data, i, hostuuid, 64);
             i += 64;
 
-            OnUserUnicast((ulong)userId, PacketOpCode.BUJIN_USER_UNICAST_SHAREPDFCONTENTS_STOP, _data);
+            OnUserUnicast((ulong)userId, (ushort)NearcastType.SHAREPDFCONTENTS_STOP, _data);
         }
         private void RpcReceive_StopSharePDFContents(byte[] _data, UInt32 _ofs)
         {
@@ -676,7 +678,7 @@ namespace Delta.Network.RealTime
             GameObject tgtShareCameraGimmick = IW_BridgeGimmick.instance.GetTargetShareCameraGimmick(gimmickName);
             if( tgtShareCameraGimmick != null )
             {
-                ImageDistribution.ImageDistributionServiceManager.SendAndReceiveInfo gimmickInfo = SingletonMonoBehaviour<ImageDistribution.ImageDistributionServiceManager.ImageDistributionServiceManager>.Instance.GetSendAndReceiveInfo( tgtShareCameraGimmick.gameObject );
+                ImageDistribution.ImageDistributionServiceManager.SendAndReceiveInfo gimmickInfo = SingletonMonoBehaviour<ImageDistribution.ImageDistributionServiceManager>.Instance.GetSendAndReceiveInfo( tgtShareCameraGimmick.gameObject );
                 if( gimmickInfo != null )
                 {
                     imageSourceType = gimmickInfo.imageSourceType;
@@ -685,7 +687,7 @@ namespace Delta.Network.RealTime
             MrsGen.set_i32(_data, i, (int)imageSourceType );
             i += 4;
 
-            OnNearcast(this, PacketOpCode.BUJIN_USER_NEARCAST_BROADCAST_SHARECAMERA_PLAY, 0f, _data);
+            OnNearcast(this, (ushort)NearcastType.SHARECAMERA_PLAY, 0f, _data);
         }
         private void RpcReceive_ShareCameraPlay(byte[] _data, UInt32 _ofs)
         {
@@ -788,7 +790,7 @@ namespace Delta.Network.RealTime
 
             SingletonMonoBehaviour<ShareContentManager>.Instance.curSharedCameraAndScreenGimmickName = gimmickName;
 
-            OnNearcast(this, PacketOpCode.BUJIN_USER_NEARCAST_BROADCAST_SHARECAMERA_STOP, 0f, _data);
+            OnNearcast(this, (ushort)NearcastType.SHARECAMERA_STOP, 0f, _data);
 
             // 停止コマンドは IsEnterShareCameraPlayArea の判定をせずにUnicast で送る。
             // サバ側のタイムラグで出られたのを検知できたくいないケースがあるので。
@@ -797,7 +799,7 @@ namespace Delta.Network.RealTime
                 var target_userinfo = SingletonMonoBehaviour<RoomInfoManager>.Instance.GetRoomUserinfo(shareUserUuid);
                 if( target_userinfo != null )
                 {
-                    OnUserUnicast( target_userinfo.characterId, PacketOpCode.BUJIN_USER_NEARCAST_BROADCAST_SHARECAMERA_STOP, _data );
+                    OnUserUnicast( (ulong)target_userinfo.characterId, (ushort)NearcastType.SHARECAMERA_STOP, _data );
                 }
             }
         }

@@ -223,7 +223,7 @@ namespace Delta.Network.RealTime
 		
 		public void ReceiveData(ushort offset, byte[] data)
 		{
-			if (EntityType == ENTITY_TYPE.MyCharacter)
+			if (EntityType == ENTITY_TYPE.MyPlayerCharacter)
 			{
 				if (ignoreSelfNearcastTypes_ != null && ignoreSelfNearcastTypes_.Contains((NearcastType)offset))
 				{
@@ -508,9 +508,9 @@ namespace Delta.Network.RealTime
 								"profile/detail",
 								WebRequestManager.ReceiveType.Json,
 								requestData,
-								delegate (ProfileDetailContainer profileDetailContainer)
+								delegate ()
 								{
-									var detailInfo = profileDetailContainer.received_info;
+									var detailInfo = ProfileDetailContainer.GetResponse(SingletonMonoBehaviour<WebRequestManager>.Instance.JsonText).__dat?.character;
 									if (detailInfo != null)
 									{
 										// 一時スタッフ情報登録
@@ -805,7 +805,7 @@ namespace Delta.Network.RealTime
             if ((AppConfig.Instance.showOtherNamePlate == false &&
 				EntityType == ENTITY_TYPE.OtherPlayerCharacter) ||
 				(AppConfig.Instance.showPlayerNamePlate == false &&
-				EntityType == ENTITY_TYPE.MyCharacter))
+				EntityType == ENTITY_TYPE.MyPlayerCharacter))
             {
 				//SetVoiceChatInfo(bool前でもnamePlateがfalseになるので、ボイスチャット内のAnchoredPositionの修正に対応できるよう別で追加
 				namePlate?.SetVoiceChatIconActive(false);

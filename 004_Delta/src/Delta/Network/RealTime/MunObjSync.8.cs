@@ -220,7 +220,7 @@ namespace Delta.Network.RealTime
 		/// The offset is a ushort, the same base type as NearcastType, so casting between the two
 		/// loses nothing.
 		/// </summary>
-		public delegate void NearcastDelegate(MunObjSync sync, ushort offset, float pf, byte[] data, bool update_pos, bool broadcast);
+		public delegate void NearcastDelegate(MunObjSync sync, ushort offset, float pf, byte[] data, bool update_pos = false, bool broadcast = false);
 		public delegate void UserUnicastDelegate(ulong userID, ushort offset, byte[] data);
 	}
 }

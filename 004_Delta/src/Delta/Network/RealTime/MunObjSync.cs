@@ -316,18 +316,18 @@ namespace Delta.Network.RealTime
         /// </summary>
         public void SetSendTimeThreshold(double sendTimeThreshold)
         {
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.COMMUNICATION_HARTBEAT_, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.AVATAR_PARAMETERS_, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.AVATAR_PARAMETERS2_, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.AVATAR_PARAMETERS3_, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.AVATAR_PARAMETERS4_, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.COMMUNICATION_VELOCITY_, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.COMMUNICATION_VELOCITY2_, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.COMMUNICATION_EMOTION_, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.CHAT_TEXT_, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.COMMUNICATION_JUMP, sendTimeThreshold);
             priorityFactor.SetSendTimeThreshold((ushort)NearcastType.AVATAR_TRANSFORM, sendTimeThreshold);
-            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.AVATAR_TRANSFORM_WITH_PARENT, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.CAMERA_POS, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.CAMERA_ROT, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.LEFT_HAND_POS, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.LEFT_HAND_ROT, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.RIGHT_HAND_POS, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.RIGHT_HAND_ROT, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.LEFT_FOOT_POS, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.LEFT_FOOT_ROT, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.RIGHT_FOOT_POS, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.RIGHT_FOOT_ROT, sendTimeThreshold);
+            priorityFactor.SetSendTimeThreshold((ushort)NearcastType.PARENT_INFO, sendTimeThreshold);
         }
 
         protected virtual void Awake()
@@ -373,18 +373,18 @@ namespace Delta.Network.RealTime
 
             // Each nearcast type gets its own priority factor with a starting threshold of 0.1.
             // The same twelve types are retuned together by SetSendTimeThreshold(double).
-            priorityFactor.AddFactor<IWPriorityFactor.Transform>((ushort)NearcastType.COMMUNICATION_HARTBEAT_, 0.1f);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.AVATAR_PARAMETERS_, 0.1f);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.AVATAR_PARAMETERS2_, 0.1f);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.AVATAR_PARAMETERS3_, 0.1f);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.AVATAR_PARAMETERS4_, 0.1f);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.COMMUNICATION_VELOCITY_, 0.1f);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.COMMUNICATION_VELOCITY2_, 0.1f);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.COMMUNICATION_EMOTION_, 0.1f);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.CHAT_TEXT_, 0.1f);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.COMMUNICATION_JUMP, 0.1f);
-            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.AVATAR_TRANSFORM, 0.1f);
-            priorityFactor.AddFactor<IWPriorityFactor.TransformParent>((ushort)NearcastType.AVATAR_TRANSFORM_WITH_PARENT, 0.1f);
+            priorityFactor.AddFactor<IWPriorityFactor.Transform>((ushort)NearcastType.AVATAR_TRANSFORM, 0.1f);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.CAMERA_POS, 0.1f);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.CAMERA_ROT, 0.1f);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.LEFT_HAND_POS, 0.1f);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.LEFT_HAND_ROT, 0.1f);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.RIGHT_HAND_POS, 0.1f);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.RIGHT_HAND_ROT, 0.1f);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.LEFT_FOOT_POS, 0.1f);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.LEFT_FOOT_ROT, 0.1f);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.RIGHT_FOOT_POS, 0.1f);
+            priorityFactor.AddFactor<Vector3>((ushort)NearcastType.RIGHT_FOOT_ROT, 0.1f);
+            priorityFactor.AddFactor<IWPriorityFactor.TransformParent>((ushort)NearcastType.PARENT_INFO, 0.1f);
 
             avatarNavigator_.Initialize(this);
 
@@ -416,7 +416,7 @@ namespace Delta.Network.RealTime
 
             // An inside nearcast is made once per request: the flag is cleared before the call and
             // only applies while the player is inside the nearcast range.
-            if (otherPlayer && otherPlayer.nearcastPosition == Delta.Instantiate.Instantiater.NearcastType.INSIDE && updateInsideNearcastFlag_)
+            if (otherPlayer && otherPlayer.nearcastPosition == IWClient.NearcastPosition.Inside && updateInsideNearcastFlag_)
             {
                 updateInsideNearcastFlag_ = false;
                 IWEntityQuery.InsideNearcast(EntityID);

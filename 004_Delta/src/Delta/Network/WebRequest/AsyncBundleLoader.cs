@@ -17,6 +17,7 @@ using Delta.Network.Container;
 using Delta.Network.WebRequest;
 using IwSdk.Common.Constant;
 using Constant = IwSdk.Common.Constant;
+using SceneManager = UnityEngine.SceneManagement.SceneManager;
 using Object = UnityEngine.Object;
 
 
@@ -547,9 +548,9 @@ namespace Delta.Network.WebRequest
             AsyncBundleLoadLog.RegistTime(((AsyncBundleCallbackContext)context).loadLog, AsyncBundleLoadLog.Progress.MediaEnd, Time.unscaledTime);
             switch (reason)
             {
-            case IwSdk.Common.ThreadFileLoader.Reason.Complete:
+            case IwSdk.Common.ThreadFileLoader.Reason.Success:
                 {
-                    Constant.CategoryId category = Constant.CategoryId.Character;
+                    Constant.CategoryId category = Constant.CategoryId.Avatar;
                     AsyncBundleCallbackContext context_real = null;
                     if (context != null)
                     {
@@ -569,7 +570,7 @@ namespace Delta.Network.WebRequest
                     }
                 }
                 break;
-            case IwSdk.Common.ThreadFileLoader.Reason.Failed:
+            case IwSdk.Common.ThreadFileLoader.Reason.UNKNOWN:
                 if (context != null)
                 {
                     AsyncBundleCallbackContext context_real = (AsyncBundleCallbackContext)context;
@@ -596,9 +597,9 @@ namespace Delta.Network.WebRequest
         /// </summary>
         public void BundleFileLoadDelegate_NoWebRequest(string fileName, string filePath, byte[] result, ThreadFileLoader.Reason reason, CallbackContext context)
         {
-            if ((reason == ThreadFileLoader.Reason.Complete) && (result != null) && (result.Length != 0))
+            if ((reason == ThreadFileLoader.Reason.Success) && (result != null) && (result.Length != 0))
             {
-                Constant.CategoryId category = Constant.CategoryId.Character;
+                Constant.CategoryId category = Constant.CategoryId.Avatar;
                 if (context != null)
                 {
                     AsyncBundleCallbackContext context_real = (AsyncBundleCallbackContext)context;
@@ -613,7 +614,7 @@ namespace Delta.Network.WebRequest
 
         public void WebRequestDelegate(string binaryId, int versionId, string fullURL, byte[] result, CallbackContext context, bool loadSkip = false)
         {
-            Constant.CategoryId       category = Constant.CategoryId.Character;
+            Constant.CategoryId       category = Constant.CategoryId.Avatar;
             AsyncBundleCallbackContext context_real = (context != null) ? ((AsyncBundleCallbackContext)context) : null;
             if ((context != null) && (result != null))
             {
@@ -622,12 +623,12 @@ namespace Delta.Network.WebRequest
                     context_real.URL = fullURL;
                     if (IW_BinaryConstant.IsUnityAssetBundle(result) == true)
                     {
-                        context_real.FileType = Constant.FileType.UNITY;
+                        context_real.FileType = Constant.FileType.UnityBundle;
                     }
                     else
                     if (IW_BinaryConstant.IsIWBundle(result) == true)
                     {
-                        context_real.FileType = Constant.FileType.VIRTUALET;
+                        context_real.FileType = Constant.FileType.IWBundle;
                     }
                     category = context_real.Category;
                 }
@@ -1247,7 +1248,7 @@ namespace Delta.Network.WebRequest
                 Delta.Core.Utility.ActionLogger.Message("ExecuteDelegate() : 1-1-1");
                 // Only successful character loads that kept their bundle are cached. This ties the
                 // bundle's lifetime to the avatar reference count.
-                if (bSuccess && (asyncContext.Category == Constant.CategoryId.Character) && (asyncContext.resultBundle_ != null))
+                if (bSuccess && (asyncContext.Category == Constant.CategoryId.Avatar) && (asyncContext.resultBundle_ != null))
                 {
                     avatarObjectCache_.AddModel(asyncContext.modelBinaryID, obj, asyncContext.resultBundle_, assetName);
                 }
@@ -1290,7 +1291,7 @@ namespace Delta.Network.WebRequest
             {
                 // Only character items still waiting are dropped. The item in progress is kept, so
                 // its callbacks still find it at index 0.
-                if ((waitAsyncList_[index].category == Constant.CategoryId.Character) && (waitAsyncList_[index].IsIdle == true))
+                if ((waitAsyncList_[index].category == Constant.CategoryId.Avatar) && (waitAsyncList_[index].IsIdle == true))
                 {
                     waitAsyncList_.RemoveAt(index);
                 }
@@ -1430,17 +1431,17 @@ namespace Delta.Network.WebRequest
                 AsyncBundleLoadLog.RegistTime(context.loadLog, AsyncBundleLoadLog.Progress.WebEnd, Time.unscaledTime);
                 if (IW_BinaryConstant.IsUnityAssetBundle(onMemory) == true)
                 {
-                    resultInfo.fileType_ = context.FileType = Constant.FileType.UNITY;
+                    resultInfo.fileType_ = context.FileType = Constant.FileType.UnityBundle;
                 }
                 else
                 if (IW_BinaryConstant.IsIWBundle(onMemory) == true)
                 {
-                    resultInfo.fileType_ = context.FileType = Constant.FileType.VIRTUALET;
+                    resultInfo.fileType_ = context.FileType = Constant.FileType.IWBundle;
                 }
                 else
                 if (IW_BinaryConstant.IsChnkedLZ4Bundle(onMemory) == true)
                 {
-                    resultInfo.fileType_ = context.FileType = Constant.FileType.LZ4CHUNK;
+                    resultInfo.fileType_ = context.FileType = Constant.FileType.ChunkedUnityBundle;
                 }
                 context.URL = WebRequestManager.URL + "binary/download";
             }
@@ -1448,7 +1449,7 @@ namespace Delta.Network.WebRequest
             {
                 resultInfo.fileType_ = context.FileType = (Constant.FileType)(fileValue.fileType_);
                 // LZ4 chunk entries are not read into memory. They are opened from the file later.
-                if (fileValue.fileType_ != (int)Constant.FileType.LZ4CHUNK)
+                if (fileValue.fileType_ != (int)Constant.FileType.ChunkedUnityBundle)
                 {
                     context.FileName = (string)(fileValue.fileName_);
                     AsyncBundleLoadLog.RegistTime(context.loadLog, AsyncBundleLoadLog.Progress.MediaStart, Time.unscaledTime);
@@ -1471,17 +1472,17 @@ namespace Delta.Network.WebRequest
                         AsyncBundleLoadLog.RegistTime(context.loadLog, AsyncBundleLoadLog.Progress.ReWebEnd, Time.unscaledTime);
                         if (IW_BinaryConstant.IsUnityAssetBundle(onMemory) == true)
                         {
-                            resultInfo.fileType_ = context.FileType = Constant.FileType.UNITY;
+                            resultInfo.fileType_ = context.FileType = Constant.FileType.UnityBundle;
                         }
                         else
                         if (IW_BinaryConstant.IsIWBundle(onMemory) == true)
                         {
-                            resultInfo.fileType_ = context.FileType = Constant.FileType.VIRTUALET;
+                            resultInfo.fileType_ = context.FileType = Constant.FileType.IWBundle;
                         }
                         else
                         if (IW_BinaryConstant.IsChnkedLZ4Bundle(onMemory) == true)
                         {
-                            resultInfo.fileType_ = context.FileType = Constant.FileType.LZ4CHUNK;
+                            resultInfo.fileType_ = context.FileType = Constant.FileType.ChunkedUnityBundle;
                         }
                         context.URL = WebRequestManager.URL + "binary/download";
                     }
@@ -1490,7 +1491,7 @@ namespace Delta.Network.WebRequest
 
             byte[] instance = null;
             string theWayToFile = "";
-            if (resultInfo.fileType_ == Constant.FileType.LZ4CHUNK)
+            if (resultInfo.fileType_ == Constant.FileType.ChunkedUnityBundle)
             {
                 //LZ4ストーレージから
                 if (isDownload == true)
@@ -1505,11 +1506,11 @@ namespace Delta.Network.WebRequest
                         return new byte[0];
                     }
                     AsyncBundleLoadLog.RegistTime(context.loadLog, AsyncBundleLoadLog.Progress.SaveStart, Time.unscaledTime);
-                    string savename = modelIdManager_.SetFileName(binaryId, versionId, (int)Constant.FileType.LZ4CHUNK);
+                    string savename = modelIdManager_.SetFileName(binaryId, versionId, (int)Constant.FileType.ChunkedUnityBundle);
                     ThreadFileLoader.Reason saveResult = await loadManager_.GetComponent<ThreadFileLoaderManager>().CallSaveTask(savename, ThreadFileLoaderManager.GetBinaryFilePath(), onMemory, null);
                     theWayToFile = ThreadFileLoaderManager.GetBinaryFilePath() + savename;
                     AsyncBundleLoadLog.RegistTime(context.loadLog, AsyncBundleLoadLog.Progress.SaveEnd, Time.unscaledTime);
-                    if (saveResult != ThreadFileLoader.Reason.Complete)
+                    if (saveResult != ThreadFileLoader.Reason.Success)
                     {
                         resultInfo.failState_ = LoadState.FileSave;
                         ExecuteDelegate(false, binaryId, "", false, false, context, null, resultInfo);
@@ -1537,7 +1538,7 @@ namespace Delta.Network.WebRequest
                 }
 
                 bool isCrypt = false;
-                if ( resultInfo.fileType_ == Constant.FileType.VIRTUALET )
+                if ( resultInfo.fileType_ == Constant.FileType.IWBundle )
                 {
                     isCrypt = true;
                 }
@@ -1691,17 +1692,17 @@ namespace Delta.Network.WebRequest
                 AsyncBundleLoadLog.RegistTime(context.loadLog, AsyncBundleLoadLog.Progress.WebEnd, Time.unscaledTime);
                 if (IW_BinaryConstant.IsUnityAssetBundle(onMemory) == true)
                 {
-                    resultInfo.fileType_ = context.FileType = Constant.FileType.UNITY;
+                    resultInfo.fileType_ = context.FileType = Constant.FileType.UnityBundle;
                 }
                 else
                 if (IW_BinaryConstant.IsIWBundle(onMemory) == true)
                 {
-                    resultInfo.fileType_ = context.FileType = Constant.FileType.VIRTUALET;
+                    resultInfo.fileType_ = context.FileType = Constant.FileType.IWBundle;
                 }
                 else
                 if (IW_BinaryConstant.IsChnkedLZ4Bundle(onMemory) == true)
                 {
-                    resultInfo.fileType_ = context.FileType = Constant.FileType.LZ4CHUNK;
+                    resultInfo.fileType_ = context.FileType = Constant.FileType.ChunkedUnityBundle;
                 }
                 context.URL = WebRequestManager.URL + "binary/download";
             }
@@ -1814,7 +1815,7 @@ namespace Delta.Network.WebRequest
                         bundle.Unload(false);
                     }
                     break;
-                case Constant.CategoryId.Character:
+                case Constant.CategoryId.Avatar:
                     Delta.Core.Utility.ActionLogger.Message("BundleInstance() : 3-1-2");
                     string[] avatars = bundle.GetAllAssetNames();
                     if (avatars != null && avatars.Length != 0)

@@ -91,7 +91,7 @@ namespace Delta.VtClient.Gimmick
         private List<IW_Thumbnail> shareCameraList_ = new List<IW_Thumbnail>();
         private List<ShareCameraPlayerMenu> shareCameraPlayerMenuInsList = new List<ShareCameraPlayerMenu>();
         private List<string> shareCameraPlayAreaIntoCheckedList = new List<string>();
-        private Dictionary<string, string> shareCameraPlayAreaIntoUserUuidDict = new Dictionary<string, string>();
+        public Dictionary<string, string> shareCameraPlayAreaIntoUserUuidDict = new Dictionary<string, string>();
         private List<IW_Thumbnail> worldThumnails_ = new List<IW_Thumbnail>();
         private PDFFullScreenState pdfFull_current = new PDFFullScreenState();
         private List<PDFWebDownloadReserve> currentDownloadingList_ = new List<PDFWebDownloadReserve>();
