@@ -57,6 +57,7 @@ public class HandControllerBase : MonoBehaviour
         L,
         R,
         Max,
+        NONE = Non,
     }
 
     protected static List<System.Action> OtherExitProcess = new List<System.Action>();

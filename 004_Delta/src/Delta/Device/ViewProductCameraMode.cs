@@ -232,8 +232,8 @@ namespace Delta.Device
 
 
             CurrentCamera = tpsCam;
-            CurrentCamera.SetPrevPos();
-            CurrentCamera.ResetInputValueY();
+            tpsCam.SetPrevPos();
+            tpsCam.ResetInputValueY();
 
             CurrentLookAtTransform = Ghost.transform;
             CurrentFollowTransform = Ghost.transform;

@@ -68,7 +68,7 @@ namespace Delta.Device
                     Debug.Log("今は左足・右足のみ");
                     return;
                 }
-                MoveController.TrackingType trackingType = (trackerName == lFootObjName) ? MoveController.TrackingType.LeftFoot : MoveController.TrackingType.RightFoot;
+                MoveController.TrackingType trackingType = (trackerName == lFootObjName) ? MoveController.TrackingType.LFoot : MoveController.TrackingType.RFoot;
 
                 // Disabling passes no transform. The tracker object itself is not activated or
                 // hidden here.

@@ -11,6 +11,7 @@ using System;
 using Delta.Avatar;
 using Delta.VtClient;
 using Delta.Core.Language;
+using Delta.ColliderVisualize;
 
 namespace Delta.EditMode
 {

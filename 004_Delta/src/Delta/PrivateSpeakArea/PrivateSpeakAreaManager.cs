@@ -91,7 +91,7 @@ namespace Delta.PrivateSpeakArea
 
                                 // アバターStateの更新
                                 string characterUuid = UserInfoManager.Instance?.UserInfo?.LoginInfo?.characterUuid ?? "";
-                                NetworkPlayerManager.Instance.SelfAvatar.RpcSend_PrivateSpeakAreaState(characterUuid, isSpeaking: true);
+                                NetworkPlayerManager.Instance.SelfAvatar.RpcSend_PrivateSpeakAreaState(characterUuid, setflag: true);
 
                                 // interphone系の情報追加
                                 if (PrivateInfomationManager.Instance.HasInfo(PrivateInfomationManager.InfoType.PrivateSpeakArea) == false)
@@ -119,7 +119,7 @@ namespace Delta.PrivateSpeakArea
                     {
                         // アバターStateの更新
                         string characterUuid = UserInfoManager.Instance?.UserInfo?.LoginInfo?.characterUuid ?? "";
-                        NetworkPlayerManager.Instance.SelfAvatar.RpcSend_PrivateSpeakAreaState(characterUuid, isSpeaking: false);
+                        NetworkPlayerManager.Instance.SelfAvatar.RpcSend_PrivateSpeakAreaState(characterUuid, setflag: false);
 
                         _nowJoinChannel = "";
                         _voiceChatAreas[i]._joinAreaFlag = false;
@@ -140,7 +140,7 @@ namespace Delta.PrivateSpeakArea
                         {
                             // アバターStateの更新
                             string characterUuid = UserInfoManager.Instance?.UserInfo?.LoginInfo?.characterUuid ?? "";
-                            NetworkPlayerManager.Instance.SelfAvatar.RpcSend_PrivateSpeakAreaState(characterUuid, isSpeaking: false);
+                            NetworkPlayerManager.Instance.SelfAvatar.RpcSend_PrivateSpeakAreaState(characterUuid, setflag: false);
 
                             _nowJoinChannel = "";
                             _voiceChatAreas[i]._joinAreaFlag = false;
@@ -161,7 +161,7 @@ namespace Delta.PrivateSpeakArea
                     {
                         // アバターStateの更新
                         string characterUuid = UserInfoManager.Instance?.UserInfo?.LoginInfo?.characterUuid ?? "";
-                        NetworkPlayerManager.Instance.SelfAvatar.RpcSend_PrivateSpeakAreaState(characterUuid, isSpeaking: false);
+                        NetworkPlayerManager.Instance.SelfAvatar.RpcSend_PrivateSpeakAreaState(characterUuid, setflag: false);
 
                         _nowJoinChannel = "";
                         _voiceChatAreas[i]._joinAreaFlag = false;
@@ -206,7 +206,7 @@ namespace Delta.PrivateSpeakArea
             {
                 // アバターStateの更新
                 string characterUuid = UserInfoManager.Instance?.UserInfo?.LoginInfo?.characterUuid ?? "";
-                NetworkPlayerManager.Instance.SelfAvatar.RpcSend_PrivateSpeakAreaState(characterUuid, isSpeaking: false);
+                NetworkPlayerManager.Instance.SelfAvatar.RpcSend_PrivateSpeakAreaState(characterUuid, setflag: false);
 
                 for (int i = 0; i < _voiceChatAreas.Count; i++)
                 {
@@ -280,7 +280,7 @@ namespace Delta.PrivateSpeakArea
 
                     // アバターStateの更新
                     string characterUuid = UserInfoManager.Instance?.UserInfo?.LoginInfo?.characterUuid ?? "";
-                    NetworkPlayerManager.Instance.SelfAvatar.RpcSend_PrivateSpeakAreaState(characterUuid, isSpeaking: true);
+                    NetworkPlayerManager.Instance.SelfAvatar.RpcSend_PrivateSpeakAreaState(characterUuid, setflag: true);
 
                     _nowJoinChannel = _voiceChatAreas[ii]._areaChannelName;
                     _voiceChatAreas[ii]._joinAreaFlag = true;
@@ -362,7 +362,7 @@ namespace Delta.PrivateSpeakArea
                 {
                     // アバターStateの更新
                     string characterUuid = UserInfoManager.Instance?.UserInfo?.LoginInfo?.characterUuid ?? "";
-                    NetworkPlayerManager.Instance.SelfAvatar.RpcSend_PrivateSpeakAreaState(characterUuid, isSpeaking: false);
+                    NetworkPlayerManager.Instance.SelfAvatar.RpcSend_PrivateSpeakAreaState(characterUuid, setflag: false);
 
                     _nowJoinChannel = "";
                     _voiceChatAreas[i]._joinAreaFlag = false;
@@ -410,7 +410,7 @@ namespace Delta.PrivateSpeakArea
         {
             // アバターStateの更新
             string characterUuid = UserInfoManager.Instance?.UserInfo?.LoginInfo?.characterUuid ?? "";
-            NetworkPlayerManager.Instance.SelfAvatar.RpcSend_PrivateSpeakAreaState(characterUuid, isSpeaking: false);
+            NetworkPlayerManager.Instance.SelfAvatar.RpcSend_PrivateSpeakAreaState(characterUuid, setflag: false);
 
             _nowJoinChannel = "";
 

@@ -123,7 +123,7 @@ namespace Delta.SROptions
             var context = new RandomLoadAvatarCallbackContext();
             context.appear_ = pos + this.BasePosition;
 
-            await asyncbundleloader.StartBundleLoadAsync(binaryCode, IwSdk.Common.Constant.CategoryId.AVATAR, false, binaryVersion, DoneDelegate, context);
+            await asyncbundleloader.StartBundleLoadAsync(binaryCode, IwSdk.Common.Constant.CategoryId.Avatar, false, binaryVersion, DoneDelegate, context);
         }
 
         

@@ -186,7 +186,7 @@ namespace Delta.SaveData
         /// </summary>
         private static void SaveEnvironmentDataToLocal(Serialization<string, string> value)
         {
-            value.SaveToJson(EnvironmentDataSavePath, ENCRYPTION);
+            SaveToJson(value, EnvironmentDataSavePath, ENCRYPTION);
         }
 
         /// <summary>
@@ -235,7 +235,7 @@ namespace Delta.SaveData
                 return;
             }
 
-            value.SaveToJson(UserDataSavePath(uuid), ENCRYPTION);
+            SaveToJson(value, UserDataSavePath(uuid), ENCRYPTION);
         }
 
         /// <summary>

@@ -147,11 +147,11 @@ namespace Delta.SubScene
 
                     switch (phase)
                     {
-                        case SongTrack.Phases.Preload:
-                        case SongTrack.Phases.Ready:
-                        case SongTrack.Phases.Fadeout:
+                        case SongTrack.Phases.Loading:
+                        case SongTrack.Phases.StartWait:
+                        case SongTrack.Phases.Start:
                         case SongTrack.Phases.Playing:
-                        case SongTrack.Phases.Disposing:
+                        case SongTrack.Phases.Unload:
                             // Counted before the await so that PreloadCheck keeps waiting until
                             // the callback lowers the count again.
                             preloadCount++;

@@ -102,7 +102,7 @@ namespace Delta.SubScene
             }
 
             loader.SetFileCount(fileNo, totalFiles);
-            await loader.DownloadBundleTask(id, IwSdk.Common.Constant.CategoryId.SUBSCENE, true, version, null, null, true, (success, result) =>
+            await loader.DownloadBundleTask(id, IwSdk.Common.Constant.CategoryId.World, true, version, null, null, true, (success, result) =>
             {
                 return;
             });
@@ -129,7 +129,7 @@ namespace Delta.SubScene
             Debug.LogFormat("LOAD :{0}", id);
             await loader.WaitAndLoadBundleTask(
                 id,
-                CategoryId.SUBSCENE,
+                CategoryId.World,
                 false,
                 -1,
                 (bool isSuccess,

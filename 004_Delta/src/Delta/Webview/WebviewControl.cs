@@ -374,7 +374,7 @@ namespace Delta.Webview
             {
                 webviewPluginAccessor.LoadCanvasWebView(
                     url,
-                    onLoad: (loaded) =>
+                    onInitialized: (loaded) =>
                     {
                         if (webviewPluginAccessor is VuplexWebviewController)
                         {

@@ -13,12 +13,14 @@ namespace IwSdk.Component.Mark
             ARObject,
             VirtualObject,
             ARMarker,
+            RealWorld = ARObject, VirtualWorld = VirtualObject, Invalid = ARMarker,
         }
 
         public enum StateType
         {
             Stand,
-            Sit
+            Sit,
+            SpawnPoint = Stand, PlayerPositionConstraints = Sit,
         }
 
         [SerializeField] private ARType arType;

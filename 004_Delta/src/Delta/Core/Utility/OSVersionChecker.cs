@@ -65,30 +65,30 @@ namespace Delta.Core.Utility
                     messageStr,
                     param0: new Common3ButtonPopup.Param
                     (
-                        text: ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_ok"),
-                        callback: () =>
+                        _title: ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_ok"),
+                        _action: () =>
                         {
                             // Continuing is tied to the OK button; the link button keeps the popup
                             // open so the user can still press OK afterwards.
                             callback?.Invoke();
                         },
-                        closeOnPushed: true,
-                        seName: "se_common_ok",
-                        width: -1.0f
+                        close: true,
+                        _se: "se_common_ok",
+                        _width: -1.0f
                     ),
                     param2: new Common3ButtonPopup.Param
                     (
-                        text: linkButtonText,
-                        callback: () =>
+                        _title: linkButtonText,
+                        _action: () =>
                         {
                             if(!string.IsNullOrEmpty(openURL))
                             {
                                 Application.OpenURL(openURL);
                             }
                         },
-                        closeOnPushed: false,
-                        seName: "se_common_ok",
-                        width: 460.0f
+                        close: false,
+                        _se: "se_common_ok",
+                        _width: 460.0f
                     )
                 );
                 ActionLogger.Message("OSVersionChecker() : 2-1-2");

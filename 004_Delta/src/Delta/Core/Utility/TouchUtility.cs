@@ -138,7 +138,7 @@ namespace Delta.Core.Utility
             }
         }
 
-        public static TouchState GetTouchState(int index, bool raw = false)
+        public static TouchState GetTouchState(int index = 0, bool raw = false)
         {
             if (Application.isEditor)
             {
@@ -198,7 +198,7 @@ namespace Delta.Core.Utility
             return Vector3.zero;
         }
 
-        public static Vector3 GetTouchDeltaPosition(int index, bool raw = false)
+        public static Vector3 GetTouchDeltaPosition(int index = 0, bool raw = false)
         {
             if (Application.isEditor)
             {

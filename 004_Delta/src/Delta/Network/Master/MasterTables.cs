@@ -225,6 +225,13 @@ namespace Delta.Network.Master
     [Table("mst_avatar_parts")]
     public class AvatarPartsRecord :IMasterDataRecord
     {
+        /// <summary>mst_category_id of each kind of avatar part and colour palette.</summary>
+        public enum Category
+        {
+            Body = 1, Face, Hair, Eyebrow, Eyelash, Pupil, EyeShadow, Lip, Cheek, FacePaint,
+            Tops, Bottoms, Socks, Shoe, AccessoryHead, AccessoryFace, AccessoryEar, AccessoryChest, AccessoryBack, AccessoryRightArm,
+        }
+
         /// <summary>
         /// There is no PrimaryKey attribute, unlike ItemRecord, so the library does not treat id as
         /// a key.
