@@ -57,7 +57,7 @@ public class HandControllerBase : MonoBehaviour
         L,
         R,
         Max,
-        NONE = Non,
+        NONE = Non, None = Non,
     }
 
     protected static List<System.Action> OtherExitProcess = new List<System.Action>();

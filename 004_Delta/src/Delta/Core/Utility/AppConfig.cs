@@ -50,7 +50,7 @@ namespace Delta.Core.Utility
 
         public enum ProjectId // project 番号
         {
-            Main = Delta, Default = Delta, Dialive = 100, HTC, WORLD, Quarinex_Main, WORK,
+            Main = Delta, Default = Delta, DELTA = Delta, Dialive = 100, HTC, WORLD, Quarinex_Main, WORK,
             Delta,
             AppBuild,
         }

@@ -63,7 +63,7 @@ namespace Delta.Core.Utility
                 (
                     titleStr,
                     messageStr,
-                    param0: new Common3ButtonPopup.Param
+                    btn1: new Common3ButtonPopup.Param
                     (
                         _title: ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_ok"),
                         _action: () =>
@@ -76,7 +76,7 @@ namespace Delta.Core.Utility
                         _se: "se_common_ok",
                         _width: -1.0f
                     ),
-                    param2: new Common3ButtonPopup.Param
+                    btn3: new Common3ButtonPopup.Param
                     (
                         _title: linkButtonText,
                         _action: () =>
