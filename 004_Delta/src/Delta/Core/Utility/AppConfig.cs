@@ -53,6 +53,7 @@ namespace Delta.Core.Utility
             Main = Delta, Default = Delta, DELTA = Delta, Dialive = 100, HTC, WORLD, Quarinex_Main, WORK,
             Delta,
             AppBuild,
+            FORUM, MyBac0, MiviVik, VTLIVE, ValmeTia, VRChat, projectdelta = Delta,
         }
 
         public enum AppId //項目識別 番号

@@ -5,7 +5,7 @@ using System.Text;
 using System.Linq;
 using Delta.VtClient.VrIndex;
 using Delta.VtClient;
-using static IwSdk.Common.Constant;
+using IwSdk.Common.Constant;
 
 namespace Delta.VtClient.Gimmick
 {
@@ -853,7 +853,7 @@ namespace Delta.VtClient.Gimmick
             }
             int layerIndex = 0;
             int actionIndex = 0;
-            if (parentGimmickBase.GetGimmickActionListIdx(act, ref layerIndex, ref actionIndex) == false)
+            if (parentGimmickBase.GetGimmickActionListIdx(act, out layerIndex, out actionIndex) == false)
             {
                 return;   // 配列に含まれていない
             }

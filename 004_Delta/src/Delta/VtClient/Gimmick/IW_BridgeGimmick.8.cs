@@ -3,8 +3,8 @@ using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
 using IwSdk.Component.Global;
 using IwSdk.Component.Player;
-using Network;
 using UnityEngine;
+using IW_PostProcessingType = IwSdk.Component.Gimmick.Action.IW_GimmickAction_PostProcess.PostProcessTargetFlag;
 
 namespace Delta.VtClient.Gimmick
 {
