@@ -49,7 +49,7 @@ namespace Delta.Device
             None,
             PC = Pc, DESKTOP = Pc, TPS = Pc, Desktop_Standard = Pc, WebBrowser = Pc, iOS = Smartphone, AppMobile_Portrait = Smartphone, AppMobile_Landscape = Daydream, Cardboard = Daydream, PRI_HTC = Vive, RIFT = OculusRift, PSVR = OculusRift,
             VR = OculusQuest, Vr = OculusQuest, VRHeadset = OculusQuest, VR_MODE = OculusQuest, VR_CONTROLLER = OculusQuest, Oculus = OculusQuest, QUEST = OculusQuest, MIDDLE = OculusQuest,
-            VR_OCULUS = OculusQuest, HMDType_PC = Pc, LEARN = Pc, VrEdit = Pc, ONESTOREvr = Pc, type6DoF = Pc,
+            VR_OCULUS = OculusQuest, HMDType_PC = Pc, LEARN = Pc, VrEdit = Pc, ONESTOREvr = Pc, type6DoF = Pc, MOVIE = Pc,
         }
 
         /// <summary>

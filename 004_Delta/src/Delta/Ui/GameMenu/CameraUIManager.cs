@@ -476,7 +476,7 @@ namespace Delta.Ui.GameMenu
 		public void OnExitCameraMode()
 		{
 			HideCameraUI();
-			photoPreview.HidePreview();
+			photoPreview.HidePreview(false);
 			cameraShutter.OnExitCameraMode();
 			// Camera mode hides the general UI, so exiting must reactivate it before the menus are
 			// shown again.
@@ -657,7 +657,7 @@ namespace Delta.Ui.GameMenu
 				}
 				// Leaving focus mode is skipped outside Photo mode, but the preview is hidden
 				// whenever focus is off.
-				PhotoPreview.HidePreview();
+				PhotoPreview.HidePreview(false);
 			}
 			// The button highlight follows the focus state after the switch, so it is lit only
 			// while the UI is hidden.

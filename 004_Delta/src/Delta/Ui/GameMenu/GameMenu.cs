@@ -695,7 +695,7 @@ namespace Delta.Ui.GameMenu
 
                 MainScene.Instance.defaultLight.SetActive(false);
                 //プロフィールメニューを選択している状態で閉じると、avatarが消えてしまうバグを、一旦防止する
-                MenuOption.SaveViewSetting();
+                MenuOption.SaveViewSetting(null);
                 if (this.Menus[(int)UiColliderMenu.MenuObjectType.Profile].obj != null)
                 {
                     ((ProfilePopup)this.Menus[(int)UiColliderMenu.MenuObjectType.Profile].obj).DestroyPreviewAvatar();

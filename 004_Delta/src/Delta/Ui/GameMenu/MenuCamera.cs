@@ -65,7 +65,7 @@ namespace Delta.Ui.GameMenu
 		{
 			// The authority section shows only for users whose room role is Manager or higher in
 			// the Role enum.
-			var active = SingletonMonoBehaviour<UserInfoManager>.Instance.userRoomAuthority >= UserRoomAuthData.Role.Manager;
+			var active = SingletonMonoBehaviour<UserInfoManager>.Instance.userRoomAuthority >= IwSdk.Common.Constant.IW_AuthorityType.MANAGER;
             authorityTitleObject?.SetActive(active);
             authorityButtonObject?.SetActive(active);
             base.Open();            

@@ -265,7 +265,7 @@ namespace Delta.Ui.GameMenu
 		/// </summary>
 		private void EmoteList(EmoteListResponse response) {
 			EmoteData[] mEmotes = null;
-			if(AppConfig.projectId == ProjectId.Delta) {
+			if(AppConfig.projectId == AppConfig.ProjectId.Delta) {
 				mEmotes = EmoteMasterData.Load(EmoteMasterData.DataType.Emote);
 			}
 			//マスターデータ
@@ -274,7 +274,7 @@ namespace Delta.Ui.GameMenu
 			List<EmoteUserInfo> rejectlist = new List<EmoteUserInfo>();
 			for (int idx = 0; idx < myEmotes.Count; idx++)
 			{
-				if (AppConfig.projectId == ProjectId.Delta)
+				if (AppConfig.projectId == AppConfig.ProjectId.Delta)
 				{
 					if (EmoteMasterData.DataCheck(myEmotes[idx].emoteId, EmoteMasterData.DataType.Emote))
 					{

@@ -140,7 +140,7 @@ namespace Delta.Ui.GameMenu
         private void PurchaseHistoryList()
         {
             //リストの再構築
-            mView.Initialize(list, -1, Delta.Ui.GameMenu.PurchaseHistoryScrollView.SpecifiedPositionType.FIT);
+            mView.Initialize(list, -1, Delta.Ui.PurchaseHistoryScrollView.SpecifiedPositionType.FIT);
 
             mView.OnIconClickFunc = OnIconClick;
 
@@ -234,7 +234,7 @@ namespace Delta.Ui.GameMenu
 
             }
             //リストの再構築
-            mView.Initialize(list, -1, Delta.Ui.GameMenu.PurchaseHistoryScrollView.SpecifiedPositionType.FIT);
+            mView.Initialize(list, -1, Delta.Ui.PurchaseHistoryScrollView.SpecifiedPositionType.FIT);
         }
 
         public void NoneItemSet()

@@ -94,6 +94,13 @@ namespace Delta.Ui.GameMenu
         /// <summary>
         /// The values are fixed numbers, so they stay stable if they are stored or sent elsewhere.
         /// </summary>
+        /// <summary>The authority icons of a profile, by their index.</summary>
+        public enum Authority
+        {
+            HOST,
+            STAFF,
+        }
+
         public enum CheckType
         {
             None = 0,

@@ -103,7 +103,7 @@ namespace Delta.Ui.GameMenu
         {
             // The own friend cache is cleared before the request, so until the response arrives,
             // or if it fails, the cache stays empty.
-            if (userType == ProfilePopup.UserType.Myself)
+            if (userType == ProfilePopup.UserType.User)
             {
                 SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.FriendUserDic.Clear();
             }
@@ -129,7 +129,7 @@ namespace Delta.Ui.GameMenu
                             scrollData.selectFunc = OnSelect;
                             list.Add(scrollData);
 
-                            if (userType == ProfilePopup.UserType.Myself)
+                            if (userType == ProfilePopup.UserType.User)
                             {
                                 // Dictionary.Add throws on a duplicate uuid, so the response must
                                 // not repeat a character.
@@ -161,7 +161,7 @@ namespace Delta.Ui.GameMenu
                     {
                         // Unlike the friend list, the favourite cache is cleared only after an OK
                         // response, so a failed request keeps the old cache.
-                        if (userType == ProfilePopup.UserType.Myself)
+                        if (userType == ProfilePopup.UserType.User)
                         {
                             SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.FavoriteUserDic.Clear();
                         }
@@ -177,7 +177,7 @@ namespace Delta.Ui.GameMenu
                             scrollData.selectFunc = OnSelect;
                             list.Add(scrollData);
 
-                            if (userType == ProfilePopup.UserType.Myself)
+                            if (userType == ProfilePopup.UserType.User)
                             {
                                 // Add throws if the same uuid appears twice in the response.
                                 SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.FavoriteUserDic.Add(data.characterUuid, data);

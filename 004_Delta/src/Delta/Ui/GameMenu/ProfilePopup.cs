@@ -855,7 +855,7 @@ namespace Delta.Ui.GameMenu
             UiPileupTab pileUpChatTabPrivate = null;
             UiPileupTab pileUpChatTabUserList = null;
             PileupTabMenu pileUpChatLogTabMenu = MainMenu.Instance.PileUp.GetPileUpLeftUI(PileUpArea.Type.ChatLog).GetComponent<PileupTabMenu>();
-            for (int i = 0; i < pileUpChatLogTabMenu.pileupTabs.Length; i++)
+            for (int i = 0; i < pileUpChatLogTabMenu.pileupTabs.Count; i++)
             {
                 UiPileupTab pileupTab = pileUpChatLogTabMenu.pileupTabs[i];
                 if(pileupTab.pileupTabFlag == PileupTabFlag.Private)

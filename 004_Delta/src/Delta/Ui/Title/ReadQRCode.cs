@@ -207,7 +207,7 @@ namespace Delta.Ui.Title
             this.focus_.SetActive(false);
             this.notice_.gameObject.SetActive(false);
 
-            Common2ButtonPopup popup = (Common2ButtonPopup)PopupManager.Instance.OpenPopup("Prefab/Menu/_Main/PopupCommon_2Button", useAnim: false, playSE: false);
+            Common2ButtonPopup popup = (Common2ButtonPopup)PopupManager.Instance.OpenPopup("Prefab/Menu/_Main/PopupCommon_2Button");
 
             popup.Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_confirm"), $"{url}",
         new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_system_common_button_ok"), delegate

@@ -37,7 +37,7 @@ namespace Delta.Ui.Title
             {
                 ActionLogger.Message("TitleScene:Start : 2-1");
                 GameObject obj = Instantiate(chk);
-                if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < Device.Type.DEVICETYPE.MOVIE || SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
+                if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device < DeviceTypeManager.Device.MOVIE || SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D)
                 {
                     ActionLogger.Message("TitleScene:Start : 2-1-1-1");
                     obj.transform.localScale = new Vector3(1, 1, 1) * SingletonMonoBehaviour<MoveController>.Instance.CameraRigScale;

@@ -682,7 +682,7 @@ namespace Delta.Ui.World
 
             SingletonMonoBehaviour<WorldSoundVolumeAutomaticController>.Instance.StartFade(true, true, false, WorldSoundVolumeAutomaticController.SoundType.MOVIE);
 
-            if (SingletonMonoBehaviour<LoadManager>.HasInstance && SingletonMonoBehaviour<LoadManager>.Instance.loadState != LoadManager.LoadState.None)
+            if (SingletonMonoBehaviour<LoadManager>.HasInstance && SingletonMonoBehaviour<LoadManager>.Instance.loadState != LoadManager.LoadState.Ready)
             {
                 Debug.Log("EXIT Video Selector");
                 yield break;

@@ -443,10 +443,10 @@ namespace Delta.Ui.GameMenu.ShareContent {
 
             PopupManager.Instance.OpenPopup<Common2ButtonPopup>("Prefab/Menu/_Main/PopupCommon_2Button").Initialize(
                 title: Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup2_1"), 
-                message: Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup11_1"), 
-                okAction: new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_ok"), () => { StartCoroutine(ResetSettings()); }),
-                cancelAction: new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel")),
-                depth: 2000);
+                body: Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup11_1"), 
+                btn1: new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_ok"), () => { StartCoroutine(ResetSettings()); }),
+                btn2: new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel")),
+                maxWord: 2000);
         }
 
         public void OnClickedClose() {
@@ -454,16 +454,16 @@ namespace Delta.Ui.GameMenu.ShareContent {
             if (!IsSameSettingInfo()) {
                 PopupManager.Instance.OpenPopup<Common2ButtonPopup>("Prefab/Menu/_Main/PopupCommon_2Button").Initialize(
                 title: Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup2_1"), 
-                message: Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup6_1"),
-                okAction: new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_ok"), () => {
+                body: Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup6_1"),
+                btn1: new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_ok"), () => {
                     //プレイヤー移動を再開
                     SingletonMonoBehaviour<MoveController>.Instance.EnableControlStacker.Remove("GimmickSettingPopup");
 
                     UnloadResources();
                     Close();
                 }),
-                cancelAction: new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel")),
-                depth: 2000);
+                btn2: new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel")),
+                maxWord: 2000);
 
             } else { 
                 //プレイヤー移動を再開
@@ -492,12 +492,12 @@ namespace Delta.Ui.GameMenu.ShareContent {
             } else {
                 PopupManager.Instance.OpenPopup<Common2ButtonPopup>("Prefab/Menu/_Main/PopupCommon_2Button").Initialize(
                 title: Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup2_1"), 
-                message: Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup2_2"),
-                okAction: new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_ok"), () => {
+                body: Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup2_2"),
+                btn1: new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_ok"), () => {
                     StartCoroutine(ApplySettings());
                 }),
-                cancelAction: new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel")),
-                depth: 2000);
+                btn2: new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_cancel")),
+                maxWord: 2000);
             }
         }
 

@@ -13,6 +13,7 @@ using Delta.Ui.World;
 using Delta.Avatar;
 using Delta.Network.RealTime;
 using cyvevik;
+using ImageDistribution;
 
 namespace Delta.Ui.GameMenu.VoiceChat
 {
