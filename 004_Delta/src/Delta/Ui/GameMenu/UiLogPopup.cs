@@ -1,27 +1,25 @@
 using System;
 using UnityEngine;
 
-namespace Delta.Ui.GameMenu
-{
-    /// <summary>
-    /// A chat log line taken out of the log: it holds a copy of the line, and when it goes away it
-    /// hands the original back through destroyAction_.
-    /// </summary>
-    public class UiLogPopup : MonoBehaviour
-    {
-        public Action<UiRTLogNode> destroyAction_;
+namespace Delta.Ui.GameMenu {
 
-        private UiRTLogNode original_;
+	/// <summary>
+	/// A popup showing a copy of one chat log node; when it goes away the original node is handed
+	/// back through destroyAction_.
+	/// </summary>
+	public class UiLogPopup : MonoBehaviour {
 
-        public void CreateLogNodeClone(GameObject node)
-        {
-            original_ = node.GetComponent<UiRTLogNode>();
-            Instantiate(node, transform, false);
-        }
+		public Action<UiRTLogNode> destroyAction_;
 
-        private void OnDestroy()
-        {
-            destroyAction_?.Invoke(original_);
-        }
-    }
+		private UiRTLogNode origin_;
+
+		public void CreateLogNodeClone( GameObject node ) {
+			origin_ = node.GetComponent<UiRTLogNode>();
+			Instantiate( node, transform );
+		}
+
+		private void OnDestroy() {
+			destroyAction_?.Invoke( origin_ );
+		}
+	}
 }
