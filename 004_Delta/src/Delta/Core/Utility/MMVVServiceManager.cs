@@ -1332,10 +1332,10 @@ namespace Delta.Core.Utility
 		public void Connect(
 			  ConnectionType type
 			, string roomId
-			, bool transmission
-			, UnityAction onJoinCallback
-			, UnityAction micHolderUpdateCallback
-			, UnityAction afterRegistrationCallback)
+			, bool transmission = true
+			, UnityAction onJoinCallback = null
+			, UnityAction micHolderUpdateCallback = null
+			, UnityAction afterRegistrationCallback = null)
 		{
 			StartCoroutine(ConnectAsync(type, null, roomId, transmission, onJoinCallback, micHolderUpdateCallback, afterRegistrationCallback));
 		}

@@ -28,6 +28,12 @@ namespace Delta.Network.Container
         public string errMsg;
         public int errVar;
         public ErrLoc errLoc;
+
+        /// <summary>Error codes the client handles by name (share errors are the 3000s, as the web API stand-in answers them).</summary>
+        public static class ErrorCode
+        {
+            public const int Share_StartSharePdfContent_ShareOnlyOne = 3001;
+        }
     }
 
     [Serializable]

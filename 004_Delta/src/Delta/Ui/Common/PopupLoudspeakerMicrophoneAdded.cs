@@ -205,8 +205,8 @@ namespace Delta.Ui.Common
 				}
 
 				var connection_type = this.isEnabledLoudspeakerArea_ ?
-					MMVVServiceManager.ConnectionType.PublicArea_Loudspeaker :
-					MMVVServiceManager.ConnectionType.PublicArea;
+					MMVVServiceManager.ConnectionType.LoudspeakerArea :
+					MMVVServiceManager.ConnectionType.LoudspeakerWorld;
 
 				if
 				(

@@ -401,7 +401,7 @@ namespace Delta.Ui.Common
 
 						onCompleteSave?.Invoke();
 					});
-				});
+				}, null);
 				//--デフォルトアバター保存
 			}
 		}

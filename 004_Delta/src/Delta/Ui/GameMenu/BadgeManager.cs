@@ -29,6 +29,11 @@ namespace Delta.Ui.GameMenu
             return "badge_" + id;
         }
 
+        public BadgeController GetBadgeController(MainMenu.BadgeId id)
+        {
+            return GetBadgeController(MakeKey(id));
+        }
+
         public BadgeController GetBadgeController(string key)
         {
             BadgeController controller;

@@ -509,7 +509,7 @@ namespace Delta.Ui.GameMenu
             var lang = Singleton<ApplicationLanguage>.Instance.Localiz;
             // The mic is taken only in the OK callback, after the user confirms. Cancel does
             // nothing.
-            var popup = (Common2ButtonPopup)(PopupManager.Instance.OpenPopup(PopupManager.PopupName.Menu_Main_PopupCommon_2Button, true));
+            var popup = (Common2ButtonPopup)(PopupManager.Instance.OpenPopup(UIPrefabPath.PopupCommon_2Button, true));
             // 拡声マイクを使用するか
             popup.Initialize(
                lang.GetUIText("text_ui_custom_loudspeakervoicechatmanager_1_1"), // タイトル
@@ -538,7 +538,7 @@ namespace Delta.Ui.GameMenu
                MmvvServiceManager.HasMic(currentCharacterUuid, false)
                )
                 {
-                    var popupok = (PopupCommonOk)(PopupManager.Instance.OpenPopup(PopupManager.PopupName.Menu_Main_PopupCommon_ok));
+                    var popupok = (PopupCommonOk)(PopupManager.Instance.OpenPopup(UIPrefabPath.PopupCommon_ok));
                     popupok.Initialize(
                         lang.GetUIText("text_ui_custom_loudspeakervoicechatmanager_1_1"), // タイトル
                         lang.GetUIText("text_ui_custom_loudspeakervoicechatmanager_1_3")  // 説明文
@@ -551,7 +551,7 @@ namespace Delta.Ui.GameMenu
 				MmvvServiceManager.MicIsUsed(micIndex, isWorldChannel)
                 )
                 {
-                    var popupok = (PopupCommonOk)(PopupManager.Instance.OpenPopup(PopupManager.PopupName.Menu_Main_PopupCommon_ok));
+                    var popupok = (PopupCommonOk)(PopupManager.Instance.OpenPopup(UIPrefabPath.PopupCommon_ok));
                     popupok.Initialize(
                         lang.GetUIText("text_ui_custom_loudspeakervoicechatmanager_1_1"), // タイトル
                         Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_loudspeakervoicechatmanager_1_4")  // 説明文
@@ -573,7 +573,7 @@ namespace Delta.Ui.GameMenu
 				MmvvServiceManager.MicIsUsed(micIndex, isWorldChannel)
                 )
                 {
-                    var popupok = (PopupCommonOk)(PopupManager.Instance.OpenPopup(PopupManager.PopupName.Menu_Main_PopupCommon_ok));
+                    var popupok = (PopupCommonOk)(PopupManager.Instance.OpenPopup(UIPrefabPath.PopupCommon_ok));
                     popupok.Initialize(
                         lang.GetUIText("text_ui_custom_loudspeakervoicechatmanager_1_1"), // タイトル
                         lang.GetUIText("text_ui_custom_loudspeakervoicechatmanager_6_1")  // 説明文
@@ -595,7 +595,7 @@ namespace Delta.Ui.GameMenu
 				MmvvServiceManager.MicIsUsed(micIndex, isWorldChannel)
                 )
                 {
-                    var popupok = (PopupCommonOk)(PopupManager.Instance.OpenPopup(PopupManager.PopupName.Menu_Main_PopupCommon_ok));
+                    var popupok = (PopupCommonOk)(PopupManager.Instance.OpenPopup(UIPrefabPath.PopupCommon_ok));
                     popupok.Initialize(
                         lang.GetUIText("text_ui_custom_loudspeakervoicechatmanager_1_1"), // タイトル
                         lang.GetUIText("text_ui_custom_loudspeakervoicechatmanager_7_1")  // 説明文
@@ -658,7 +658,7 @@ namespace Delta.Ui.GameMenu
                 }
             }
 
-            var popup = (Common2ButtonPopup)(PopupManager.Instance.OpenPopup(PopupManager.PopupName.Menu_Main_PopupCommon_2Button, true));
+            var popup = (Common2ButtonPopup)(PopupManager.Instance.OpenPopup(UIPrefabPath.PopupCommon_2Button, true));
             var popupBodyText = "";
             // The popup text depends on whether this user owns the slot and on what image source
             // the owner is sharing. Other users' text has their name put in, which stays empty if
@@ -783,7 +783,7 @@ namespace Delta.Ui.GameMenu
             if(currentAreaId == -1 && areas.Length != 0)
             {
                 var lang = Singleton<ApplicationLanguage>.Instance.Localiz;
-                var popupok = (PopupCommonOk)(PopupManager.Instance.OpenPopup(PopupManager.PopupName.Menu_Main_PopupCommon_ok));
+                var popupok = (PopupCommonOk)(PopupManager.Instance.OpenPopup(UIPrefabPath.PopupCommon_ok));
                 popupok.Initialize(
                     lang.GetUIText("text_ui_custom_loudspeakervoicechatmanager_1_1"), // タイトル
                     lang.GetUIText("text_ui_custom_loudspeakervoicechatmanager_3_1")  // 説明文
@@ -795,7 +795,7 @@ namespace Delta.Ui.GameMenu
             if (!SingletonMonoBehaviour<RoomInfoManager>.Instance.IsExistJoinUser(characterUuid))
             {
                 var lang = Singleton<ApplicationLanguage>.Instance.Localiz;
-                var popupok = (PopupCommonOk)(PopupManager.Instance.OpenPopup(PopupManager.PopupName.Menu_Main_PopupCommon_ok, false));
+                var popupok = (PopupCommonOk)(PopupManager.Instance.OpenPopup(UIPrefabPath.PopupCommon_ok, false));
                 popupok.Initialize(
                     lang.GetUIText("text_ui_custom_loudspeakervoicechatmanager_1_1"), // タイトル
                     lang.GetUIText("text_ui_custom_loudspeakervoicechatmanager_3_2")  // 説明文
@@ -808,7 +808,7 @@ namespace Delta.Ui.GameMenu
             if (emptyMicIndex == -1)
             {
                 var lang = Singleton<ApplicationLanguage>.Instance.Localiz;
-                var popupok = (PopupCommonOk)(PopupManager.Instance.OpenPopup(PopupManager.PopupName.Menu_Main_PopupCommon_ok, false));
+                var popupok = (PopupCommonOk)(PopupManager.Instance.OpenPopup(UIPrefabPath.PopupCommon_ok, false));
                 popupok.Initialize(
                     lang.GetUIText("text_ui_custom_loudspeakervoicechatmanager_1_1"), // タイトル
                     lang.GetUIText("text_ui_custom_loudspeakervoicechatmanager_3_3")  // 説明文
@@ -846,7 +846,7 @@ namespace Delta.Ui.GameMenu
             if (currentAreaId != areaId)
             {
                 var lang = Singleton<ApplicationLanguage>.Instance.Localiz;
-                var popupok = (PopupCommonOk)(PopupManager.Instance.OpenPopup(PopupManager.PopupName.Menu_Main_PopupCommon_ok));
+                var popupok = (PopupCommonOk)(PopupManager.Instance.OpenPopup(UIPrefabPath.PopupCommon_ok));
                 popupok.Initialize(
                     lang.GetUIText("text_ui_custom_loudspeakervoicechatmanager_1_1"), // タイトル
                     lang.GetUIText("text_ui_custom_loudspeakervoicechatmanager_4_1")  // 説明文
@@ -859,7 +859,7 @@ namespace Delta.Ui.GameMenu
             if (MmvvServiceManager.MicIsUsed(micIndex, (areaId == -1)))	
             {
                 var lang = Singleton<ApplicationLanguage>.Instance.Localiz;
-                var popupok = (PopupCommonOk)(PopupManager.Instance.OpenPopup(PopupManager.PopupName.Menu_Main_PopupCommon_ok));
+                var popupok = (PopupCommonOk)(PopupManager.Instance.OpenPopup(UIPrefabPath.PopupCommon_ok));
                 popupok.Initialize(
                      lang.GetUIText("text_ui_custom_loudspeakervoicechatmanager_1_1"), // タイトル
                      lang.GetUIText("text_ui_custom_loudspeakervoicechatmanager_4_2"),
@@ -901,7 +901,7 @@ namespace Delta.Ui.GameMenu
 
                 var lang = Singleton<ApplicationLanguage>.Instance.Localiz;
 
-                var popup = (Common2ButtonPopup)(PopupManager.Instance.OpenPopup(PopupManager.PopupName.Menu_Main_PopupCommon_2Button, true));
+                var popup = (Common2ButtonPopup)(PopupManager.Instance.OpenPopup(UIPrefabPath.PopupCommon_2Button, true));
                 popup.Initialize(lang.GetUIText("text_ui_custom_hostfunctionpopup_2_2"),
                     string.Format(lang.GetUIText("text_ui_custom_raised_hand_7")),
                      new Common2ButtonPopup.Param(lang.GetSystemText("text_system_common_button_ok"),

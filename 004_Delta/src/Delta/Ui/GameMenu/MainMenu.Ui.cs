@@ -43,6 +43,18 @@ namespace Delta.Ui.GameMenu
         [SerializeField]
         public GameObject HudArea;
 
+        [SerializeField]
+        public HUDMoveButton MoveButton;
+
+        /// <summary>Where invitation bars (private chat, voice chat, name card trade) are put.</summary>
+        [SerializeField]
+        private Transform receiveInviteRequestPos;
+
+        public Transform getReceiveInviteRequestPos
+        {
+            get { return receiveInviteRequestPos; }
+        }
+
         public BadgeManager badgeManager = new BadgeManager();
 
         public bool IsInitialized { get; private set; }

@@ -84,7 +84,7 @@ namespace Delta.Ui.GameMenu
 		public void OnClickRight()
 		{
 	        // Only the first Private tab is opened. If there is none, the click does nothing.
-	        PileupTabMenu pileupTabMenu = MainMenu.Instance.PileUp.GetPileUpLeftUI(PileUpArea.Type.ChatLog).GetComponent<PileupTabMenu>();
+	        PileupTabMenu pileupTabMenu = MainMenu.Instance.PileUp.GetPileUpLeftUI(PileUpArea.Type.ChatLog, PileUpArea.SubType.None).GetComponent<PileupTabMenu>();
 	        foreach (UiPileupTab tab in pileupTabMenu.pileupTabs)
 	        {
 	            if (tab.pileupTabFlag == PileupTabFlag.Private)

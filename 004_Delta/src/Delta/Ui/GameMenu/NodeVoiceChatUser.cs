@@ -115,7 +115,7 @@ namespace Delta.Ui.GameMenu
             }
             // The layout choice depends on the manager's camera size when the node first
             // initializes. Later size changes do not switch it.
-            if (SingletonMonoBehaviour<VoiceChatInfoManager>.Instance.webCameraSize != WebCameraSizeType.Normal)
+            if (SingletonMonoBehaviour<VoiceChatInfoManager>.Instance.webCameraSize != VoiceChatInfoManager.WebCameraSize.Normal)
             {
                 infoId_ = InfoId.WithImage;
                 info_ = infos[(int)InfoId.WithImage];

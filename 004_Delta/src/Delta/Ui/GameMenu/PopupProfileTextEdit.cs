@@ -126,7 +126,7 @@ namespace Delta.Ui.GameMenu
                 WebRequestManager.ReceiveType.Json, baseData,
                 delegate
                 {
-                    ProfileEditResponse response = ProfileEditContainer.GetResponse(SingletonMonoBehaviour<WebRequestManager>.Instance.JsonText);
+                    BaseResponse response = ProfileEditContainer.GetResponse(SingletonMonoBehaviour<WebRequestManager>.Instance.JsonText);
 
                     if (response.__bas.result == "OK")
                     {

@@ -221,7 +221,7 @@ namespace Delta.Ui.GameMenu
 					// The leave sound and webcam cleanup run even when the uuid was not in the
 					// participant list.
 					LeaveVoiceChannelSE();
-					Delta.Core.Utility.SingletonMonoBehaviour<ImageDistribution.ImageDistributionServiceManager>.Instance.RemoveWebCamRelatedForChat(character_uuid);
+					Delta.Core.Utility.SingletonMonoBehaviour<ImageDistribution.ImageDistributionServiceManager>.Instance.RemoveWebCamRelatedForChat(character_uuid, true);
 				}
 			}
 		}
@@ -638,7 +638,7 @@ namespace Delta.Ui.GameMenu
 
 				UpdatePrivateVoiceChatUserList();
 				StartCoroutine(Delta.Core.Utility.SingletonMonoBehaviour<Delta.Ui.GameMenu.ShareContent.ShareContentManager>.Instance.OnOthereUserLeave(from_uuid));
-				Delta.Core.Utility.SingletonMonoBehaviour<ImageDistribution.ImageDistributionServiceManager>.Instance.RemoveWebCamRelatedForChat(from_uuid);
+				Delta.Core.Utility.SingletonMonoBehaviour<ImageDistribution.ImageDistributionServiceManager>.Instance.RemoveWebCamRelatedForChat(from_uuid, true);
 			}
 			);
 		}

@@ -854,7 +854,7 @@ namespace Delta.Ui.GameMenu
             MainMenu.Instance.PileUp.OnClickChatBoxOpen();
             UiPileupTab pileUpChatTabPrivate = null;
             UiPileupTab pileUpChatTabUserList = null;
-            PileupTabMenu pileUpChatLogTabMenu = MainMenu.Instance.PileUp.GetPileUpLeftUI(PileUpArea.Type.ChatLog).GetComponent<PileupTabMenu>();
+            PileupTabMenu pileUpChatLogTabMenu = MainMenu.Instance.PileUp.GetPileUpLeftUI(PileUpArea.Type.ChatLog, PileUpArea.SubType.None).GetComponent<PileupTabMenu>();
             for (int i = 0; i < pileUpChatLogTabMenu.pileupTabs.Count; i++)
             {
                 UiPileupTab pileupTab = pileUpChatLogTabMenu.pileupTabs[i];

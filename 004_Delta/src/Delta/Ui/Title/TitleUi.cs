@@ -585,7 +585,7 @@ namespace Delta.Ui.Title
         /// </summary>
         private void OpenCheckTermsOfService()
         {
-            UserInfoManager.UserData.DeviceInfoForCommunication DIFC = SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.DeviceInfo.GetData();
+            UserInfomation.DeviceData DIFC = SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.DeviceInfo.GetData();
             if (DIFC.newUuid)
             {
                 checkTermsOfServiceButton.SetActive(true);

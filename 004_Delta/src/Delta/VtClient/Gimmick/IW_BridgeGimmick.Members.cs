@@ -93,7 +93,7 @@ namespace Delta.VtClient.Gimmick
         private List<string> shareCameraPlayAreaIntoCheckedList = new List<string>();
         private Dictionary<string, string> shareCameraPlayAreaIntoUserUuidDict = new Dictionary<string, string>();
         private List<IW_Thumbnail> worldThumnails_ = new List<IW_Thumbnail>();
-        private PDFFullScreenState pdfFull_current = new PDFFullScreenState();
+        public PDFFullScreenState pdfFull_current = new PDFFullScreenState();
         private List<PDFWebDownloadReserve> currentDownloadingList_ = new List<PDFWebDownloadReserve>();
         private List<PDFWebDownloadReserve> currentThumbnailDownloadingList_ = new List<PDFWebDownloadReserve>();
         private List<LoadingCachedPDF> nowLoadingThumbnail_ = new List<LoadingCachedPDF>();
@@ -610,6 +610,12 @@ namespace Delta.VtClient.Gimmick
         private bool GetPlayerEntered(UMP_EX player)
         {
             return player != null && player.Enter;
+        }
+
+        /// <summary>Stops waiting for the avatar to leave its chair (the room is being left).</summary>
+        public void StopChairCoroutine()
+        {
+            StopCoroutine("SitChairEndedCheck");
         }
 
         /// <summary>Waits while the avatar sits on the chair; standing up (or another seat) frees it.</summary>

@@ -1063,6 +1063,9 @@ namespace Delta.Ui.Common.NetworkTest
             AppRTServer = 5,
             VoiceChatRTServer = 6,
             VideoServer = 7,
+            // The same servers under the names the test controllers use.
+            NetworkSpeed = CDN, AssetDownload = CDN, MainWebServer = WebServer, AccountAuthServer = WebServer, AppWebServer = AppAPIServer, GameServer = AppAPIServer,
+            AppRTSignalingServer = AppRTServer, VoiceChatRTSignalingServer = VoiceChatRTServer, Hls = VideoServer,
         }
 
         public enum TestState

@@ -188,10 +188,10 @@ namespace Delta.Ui.Common.NetworkTest
             }
 
             //テスト実行前に接続していてかつログインしていたら切断する
-            var engine = SingletonMonoBehaviour<MMVVServiceManager>.Instance.GetMMVVEngine();
+            var engine = SingletonMonoBehaviour<MMVVServiceManager>.Instance.GetMMVVEngine(MMVVServiceManager.ConnectionType.None);
             if (engine != null)
             {
-                SingletonMonoBehaviour<MMVVServiceManager>.Instance.Disconnect();
+                SingletonMonoBehaviour<MMVVServiceManager>.Instance.Disconnect(MMVVServiceManager.ConnectionType.None);
                 SingletonMonoBehaviour<MMVVServiceManager>.Instance.Logout();
             }
 

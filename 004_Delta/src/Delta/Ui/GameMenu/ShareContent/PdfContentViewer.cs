@@ -664,7 +664,7 @@ namespace Delta.Ui.GameMenu.ShareContent
                         SingletonMonoBehaviour<WebRequestManager>.Instance.StartRequest(GimmickContentSharePdfStopContainer.URL, WebRequestManager.ReceiveType.Json, (WWWForm)reqData,
                             () =>
                             {
-                                GimmickContentSharePdfStopContainer.Response res = GimmickContentSharePdfStopContainer.GetResponse(SingletonMonoBehaviour<WebRequestManager>.Instance.JsonText);
+                                GimmickContentSharePdfStopResponse res = GimmickContentSharePdfStopContainer.GetResponse(SingletonMonoBehaviour<WebRequestManager>.Instance.JsonText);
                                 if (res.__bas.result == "OK")
                                 {
                                     if (SingletonMonoBehaviour<ShareContentManager>.Instance.shareRestartInfo)
@@ -694,7 +694,7 @@ namespace Delta.Ui.GameMenu.ShareContent
                             SingletonMonoBehaviour<WebRequestManager>.Instance.StartRequest(GimmickContentSharePdfStopContainer.URL, WebRequestManager.ReceiveType.Json, (WWWForm)reqData,
                               () =>
                               {
-                                  GimmickContentSharePdfStopContainer.Response res = GimmickContentSharePdfStopContainer.GetResponse(SingletonMonoBehaviour<WebRequestManager>.Instance.JsonText);
+                                  GimmickContentSharePdfStopResponse res = GimmickContentSharePdfStopContainer.GetResponse(SingletonMonoBehaviour<WebRequestManager>.Instance.JsonText);
                                   if (res.__bas.result == "OK")
                                   {
                                       if (SingletonMonoBehaviour<ShareContentManager>.Instance.shareRestartInfo)

@@ -718,7 +718,7 @@ namespace Delta.Ui.GameMenu.VoiceChat
 						float audioEnergy;
 						if (voiceChatInfo.isSelfPlayer)
 						{
-							audioEnergy = SingletonMonoBehaviour<MMVVServiceManager>.Instance.AudioEnergySelf();
+							audioEnergy = SingletonMonoBehaviour<MMVVServiceManager>.Instance.AudioEnergySelf(true, false, true);
 							// A hold of roughly 1 s: the buffer flag stays set until about 1 s of
 							// frames passes with no audio energy.
 							if (voiceChatInfo.existRecvBufferCheckTimer > 0)
@@ -959,7 +959,9 @@ namespace Delta.Ui.GameMenu.VoiceChat
 		public enum WebCameraSize
 		{
 			None,
-			Normal
+			Normal,
+			// The small (no picture) size under the names the lists use.
+			Hiding = None, Minimum = None, Small = None, SMALL = None,
 		}
 	}
 }

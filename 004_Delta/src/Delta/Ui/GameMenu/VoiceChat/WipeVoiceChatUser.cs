@@ -276,7 +276,7 @@ namespace Delta.Ui.GameMenu.VoiceChat
                 if (this.selfPlayerVoiceChatInfo_ is not null
                     && ImageDistribution.ImageDistributionServiceManager.Instance.IsChatWebCamUse(VoiceChatInfoManager.Instance.currentType) == true
                     && recvTolkUserInfo == null
-                    && VoiceChatInfoManager.Instance.webCameraSize == UserInfoManager.VoiceChatWebCameraSize.Small)
+                    && VoiceChatInfoManager.Instance.webCameraSize == VoiceChatInfoManager.WebCameraSize.Small)
                 {
                     foreach (UserInfo info in userInfos_.Values)
                     {
@@ -460,7 +460,7 @@ namespace Delta.Ui.GameMenu.VoiceChat
                         // mode differs from the local player's.
                         if (connectionInfo != null && currentUserInfo_.voiceChatInfo.voiceChatMode != UserInfoManager.VoiceChatMode.Loudspeaker)
                         {
-                            if (VoiceChatInfoManager.Instance.webCameraSize != UserInfoManager.VoiceChatWebCameraSize.Small
+                            if (VoiceChatInfoManager.Instance.webCameraSize != VoiceChatInfoManager.WebCameraSize.Small
                                 || (selfPlayerVoiceChatInfo_ != null && selfPlayerVoiceChatInfo_.voiceChatMode != currentUserInfo_.voiceChatInfo.voiceChatMode))
                             {
                                 connectionInfo = null;
@@ -523,7 +523,7 @@ namespace Delta.Ui.GameMenu.VoiceChat
                         }
 
                         // 無効化時のIcon設定
-                        if (currentVoiceChatInfo.voiceChatMode == UserInfoManager.VoiceChatMode.None
+                        if (currentVoiceChatInfo.voiceChatMode == UserInfoManager.VoiceChatMode.Normal
                                 && MMVVServiceManager.Instance.is3dVoiceDisabled == true)
                         {
                             if (currentVoiceChatInfo.isMicMuted == true)
@@ -566,7 +566,7 @@ namespace Delta.Ui.GameMenu.VoiceChat
 
             // 拡声ではない場合、Webカメラ小以外の場合は処理しない
             if (voiceChatInfo.voiceChatMode != UserInfoManager.VoiceChatMode.Loudspeaker
-                    && VoiceChatInfoManager.Instance.webCameraSize != UserInfoManager.VoiceChatWebCameraSize.Small)
+                    && VoiceChatInfoManager.Instance.webCameraSize != VoiceChatInfoManager.WebCameraSize.Small)
             {
                 return;
             }
