@@ -612,12 +612,6 @@ namespace Delta.VtClient.Gimmick
             return player != null && player.Enter;
         }
 
-        /// <summary>Stops waiting for the avatar to leave its chair (the room is being left).</summary>
-        public void StopChairCoroutine()
-        {
-            StopCoroutine("SitChairEndedCheck");
-        }
-
         /// <summary>Waits while the avatar sits on the chair; standing up (or another seat) frees it.</summary>
         private System.Collections.IEnumerator SitChairEndedCheck(IW_Chair chair)
         {
