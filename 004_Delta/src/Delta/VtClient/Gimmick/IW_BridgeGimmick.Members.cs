@@ -93,7 +93,7 @@ namespace Delta.VtClient.Gimmick
         private List<string> shareCameraPlayAreaIntoCheckedList = new List<string>();
         public Dictionary<string, string> shareCameraPlayAreaIntoUserUuidDict = new Dictionary<string, string>();
         private List<IW_Thumbnail> worldThumnails_ = new List<IW_Thumbnail>();
-        private PDFFullScreenState pdfFull_current = new PDFFullScreenState();
+        public PDFFullScreenState pdfFull_current = new PDFFullScreenState();
         private List<PDFWebDownloadReserve> currentDownloadingList_ = new List<PDFWebDownloadReserve>();
         private List<PDFWebDownloadReserve> currentThumbnailDownloadingList_ = new List<PDFWebDownloadReserve>();
         private List<LoadingCachedPDF> nowLoadingThumbnail_ = new List<LoadingCachedPDF>();
