@@ -1,33 +1,39 @@
-// Stands in for UnityEngine.GeometryUtility: camera frustum planes and the box-against-planes test.
+// Stand-in for UnityEngine.GeometryUtility: a camera's frustum planes (normals inward; left, right, bottom, top,
+// near, far) and the box-in-frustum test.
 namespace UnityEngine
 {
     public static class GeometryUtility
     {
-        /// <summary>The six planes (left, right, bottom, top, near, far) of the camera's view, normals inward.</summary>
         public static Plane[] CalculateFrustumPlanes(Camera camera)
         {
-            Matrix4x4 m = camera.projectionMatrix * camera.worldToCameraMatrix;
-            Vector4 r0 = m.GetRow(0), r1 = m.GetRow(1), r2 = m.GetRow(2), r3 = m.GetRow(3);
-            Vector4[] p = { r3 + r0, r3 - r0, r3 + r1, r3 - r1, r3 + r2, r3 - r2 };
-            var planes = new Plane[6];
-            for (int i = 0; i < 6; i++)
+            Vector3 p = camera.transform.position;
+            Quaternion r = camera.transform.rotation;
+            float t = camera.orthographic ? 0f : Mathf.Tan(camera.fieldOfView * 0.5f * Mathf.Deg2Rad), th = t * camera.aspect;
+            if (camera.orthographic)
             {
-                planes[i] = new Plane(new Vector3(p[i].x, p[i].y, p[i].z), p[i].w);
+                float hh = camera.orthographicSize, hw = hh * camera.aspect;
+                return new[]
+                {
+                    new Plane(r * Vector3.right, p - r * Vector3.right * hw), new Plane(r * Vector3.left, p + r * Vector3.right * hw),
+                    new Plane(r * Vector3.up, p - r * Vector3.up * hh), new Plane(r * Vector3.down, p + r * Vector3.up * hh),
+                    new Plane(r * Vector3.forward, p + r * Vector3.forward * camera.nearClipPlane), new Plane(r * Vector3.back, p + r * Vector3.forward * camera.farClipPlane)
+                };
             }
-            return planes;
+            return new[]
+            {
+                new Plane(r * new Vector3(1f, 0f, th), p), new Plane(r * new Vector3(-1f, 0f, th), p),
+                new Plane(r * new Vector3(0f, 1f, t), p), new Plane(r * new Vector3(0f, -1f, t), p),
+                new Plane(r * Vector3.forward, p + r * Vector3.forward * camera.nearClipPlane), new Plane(r * Vector3.back, p + r * Vector3.forward * camera.farClipPlane)
+            };
         }
-
-        /// <summary>True when the box is inside or crosses every plane.</summary>
+        public static void CalculateFrustumPlanes(Camera camera, Plane[] planes) { CalculateFrustumPlanes(camera).CopyTo(planes, 0); }
         public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)
         {
-            foreach (var plane in planes)
+            foreach (var pl in planes)
             {
-                Vector3 n = plane.normal, e = bounds.extents;
-                float r = e.x * Mathf.Abs(n.x) + e.y * Mathf.Abs(n.y) + e.z * Mathf.Abs(n.z);
-                if (plane.GetDistanceToPoint(bounds.center) + r < 0f)
-                {
-                    return false;
-                }
+                Vector3 n = pl.normal, e = bounds.extents;
+                Vector3 far = bounds.center + new Vector3(n.x >= 0f ? e.x : -e.x, n.y >= 0f ? e.y : -e.y, n.z >= 0f ? e.z : -e.z);
+                if (pl.GetDistanceToPoint(far) < 0f) return false;
             }
             return true;
         }

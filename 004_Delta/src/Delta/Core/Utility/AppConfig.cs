@@ -50,8 +50,10 @@ namespace Delta.Core.Utility
 
         public enum ProjectId // project 番号
         {
+            Main = Delta, Default = Delta, Dialive = 100, HTC, WORLD, Quarinex_Main, WORK,
             Delta,
             AppBuild,
+            FORUM, MyBac0, MiviVik, VTLIVE, ValmeTia, VRChat, projectdelta = Delta,
         }
 
         public enum AppId //項目識別 番号
@@ -100,6 +102,7 @@ namespace Delta.Core.Utility
         {
             Move,
             Roll,
+            Pivot = Move, Off = Move, CustomType = Move, TYPE_B = Roll,
         }
 
         public enum MouseMoveShowHide
