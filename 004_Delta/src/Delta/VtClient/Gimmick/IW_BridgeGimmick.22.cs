@@ -518,6 +518,8 @@ namespace Delta.VtClient.Gimmick
         private void ExecuteActions(
             IW_GimmickBase gimmick, IW_GimmickActionCluster[] actions)
         {
+            // Actions holding action-control steps run as a flow on the frame loop instead.
+            if (StartActionControl(gimmick, actions)) return;
             // Listeners are notified before any action runs. The actions then run in array order,
             // and null entries are skipped.
             gimmick.ExecuteLocalNotifyOnExecute(actions);

@@ -759,18 +759,17 @@ namespace Delta.VtClient.Gimmick
 
                 if (sync)
                 {
-                    // The buffer is sized from the SetScheduleOffset entry and sent under that
-                    // action type, so the receiver routes flag-store data by that type. Byte 0 is
-                    // the "has data" flag and the stored bytes start at offset 1, so send.Length
-                    // must be at most the size minus one or Array.Copy throws.
-                    byte[] buff = new byte[sync.GetEachSize(IW_GimmickActionType.SetScheduleOffset)];
+                    // The buffer is sized from the FlagStore entry and sent under that action
+                    // type. Byte 0 is the "has data" flag and the stored bytes start at offset 1,
+                    // so send.Length must be at most the size minus one or Array.Copy throws.
+                    byte[] buff = new byte[sync.GetEachSize(IW_GimmickActionType.FlagStore)];
                     MrsGen.set_bool(buff, 0, true);
                     System.Array.Copy(send, 0, buff, 1, send.Length);
-                    SendSynchronize(sync, IW_GimmickActionType.SetScheduleOffset, buff, isBroadCast);
+                    SendSynchronize(sync, IW_GimmickActionType.FlagStore, buff, isBroadCast);
                 }
                 else
                 {
-                    Debug.LogWarning("Cannot find IW_GimmickSynchronize when IW_GimmickAction_SetScheduleOffset : " + obj);
+                    Debug.LogWarning("Cannot find IW_GimmickSynchronize when IW_GimmickAction_FlagStore : " + obj);
                 }
             }
         }
