@@ -787,7 +787,7 @@ namespace Delta.VtClient.Gimmick
         /// <summary>
         /// ギミック選択状態取得後の破棄処理
         /// </summary>
-        public void PostGimmickHit(HandControllerBase.HandType handType, bool useMouseParameter, Vector3 mousePos, bool mouseTrigger, bool mousePush)
+        public void PostGimmickHit(HandControllerBase.HandType handType, bool useMouseParameter = false, Vector3 mousePos = default, bool mouseTrigger = false, bool mousePush = false)
         {
             // 規定外の値は処理しない
             if (handType != HandControllerBase.HandType.L && handType != HandControllerBase.HandType.R)

@@ -32,7 +32,7 @@ namespace Delta.VtClient.Gimmick
         private static List<GimmickHolderCheck> holderChecks = new List<GimmickHolderCheck>();
 
         // Per hand (HandType L and R index these).
-        private IW_GimmickBase[] pickupObject_ = new IW_GimmickBase[(int)HandControllerBase.HandType.Max];
+        public IW_GimmickBase[] pickupObject_ = new IW_GimmickBase[(int)HandControllerBase.HandType.Max];
         private GameObject[] currentSelect_ = new GameObject[(int)HandControllerBase.HandType.Max];
         private bool[] checkSelect_ = new bool[(int)HandControllerBase.HandType.Max];
         private bool[] pushFocusOut_ = new bool[(int)HandControllerBase.HandType.Max];
@@ -91,9 +91,9 @@ namespace Delta.VtClient.Gimmick
         private List<IW_Thumbnail> shareCameraList_ = new List<IW_Thumbnail>();
         private List<ShareCameraPlayerMenu> shareCameraPlayerMenuInsList = new List<ShareCameraPlayerMenu>();
         private List<string> shareCameraPlayAreaIntoCheckedList = new List<string>();
-        private Dictionary<string, string> shareCameraPlayAreaIntoUserUuidDict = new Dictionary<string, string>();
+        public Dictionary<string, string> shareCameraPlayAreaIntoUserUuidDict = new Dictionary<string, string>();
         private List<IW_Thumbnail> worldThumnails_ = new List<IW_Thumbnail>();
-        private PDFFullScreenState pdfFull_current = new PDFFullScreenState();
+        public PDFFullScreenState pdfFull_current = new PDFFullScreenState();
         private List<PDFWebDownloadReserve> currentDownloadingList_ = new List<PDFWebDownloadReserve>();
         private List<PDFWebDownloadReserve> currentThumbnailDownloadingList_ = new List<PDFWebDownloadReserve>();
         private List<LoadingCachedPDF> nowLoadingThumbnail_ = new List<LoadingCachedPDF>();
@@ -630,6 +630,15 @@ namespace Delta.VtClient.Gimmick
                 onChairGimmick_ = false;
                 onChairObject_ = null;
             }
+        }
+
+        /// <summary>Ends the sitting (a room change or warp): the chair is freed at once.</summary>
+        public void StopChairCoroutine()
+        {
+            StopCoroutine("SitChairEndedCheck");
+            SendGimmick_ChairHolderCancel(onChairObject_);
+            onChairGimmick_ = false;
+            onChairObject_ = null;
         }
 
         /// <summary>Frees the chair: the avatar no longer sits on it and its holder is given up.</summary>

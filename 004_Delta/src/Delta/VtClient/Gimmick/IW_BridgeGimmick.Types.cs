@@ -326,7 +326,7 @@ namespace Delta.VtClient.Gimmick
         }
 
         /// <summary>The PDF the full screen viewer shows.</summary>
-        private class PDFFullScreenState
+        public class PDFFullScreenState
         {
             public IW_PDFDisplay display;
             public int assign;
