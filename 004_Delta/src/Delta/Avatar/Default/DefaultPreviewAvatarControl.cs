@@ -14,6 +14,7 @@ using Delta.Ui.GameMenu;
 using Delta.VtClient;
 using Delta.VtClient.Gimmick;
 using IwSdk.Plugin.AvatarPlugin;
+using DeviceType = Delta.Device.DeviceTypeManager.Device;
 
 namespace Delta.Avatar.Default
 {
@@ -303,7 +304,7 @@ namespace Delta.Avatar.Default
 
 			// For this project, outside a room, the profile always shows slot 1 instead of a
 			// ready-made avatar.
-			if(AppConfig.projectId == ProjectId.Quarinex_Main 
+			if(AppConfig.projectId == AppConfig.ProjectId.Quarinex_Main 
 				&& AppConfig.DefaultAvatarEnabled
 				&& !RoomInfoManager.instance.IsEnteredRoom) {
 				//ルーム入室中はデフォルトアバター更新しない
@@ -913,7 +914,7 @@ namespace Delta.Avatar.Default
 				IW_Bridge.ReplaceBaseAnimation(avatar.GetComponentInChildren<Animator>(),
 					DefaultAvatar.GetGenderByIndex(genderIndex) == DefaultAvatar.Gender.Male
 					? IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Male
-					: IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Felmale);
+					: IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Female);
 
 				avatar.transform.SetParent(previewParent, false);
 				avatar.transform.position = previewParent.position;
@@ -966,7 +967,7 @@ namespace Delta.Avatar.Default
 				IW_Bridge.ReplaceBaseAnimation(avatar.GetComponentInChildren<Animator>(),
 					DefaultAvatar.GetGenderByIndex(genderIndex) == DefaultAvatar.Gender.Male
 					? IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Male
-					: IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Felmale);
+					: IwSdk.Component.Gimmick.Avatar.IW_AvatarParameter.MotionGenderType.Female);
 
 				avatar.transform.SetParent(previewParent, false);
 				avatar.transform.position = previewParent.position;
