@@ -1,4 +1,5 @@
 using Delta.Core.Utility;
+using Delta.Ui;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
 

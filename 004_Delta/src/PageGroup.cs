@@ -1,5 +1,6 @@
 using System.Collections;
 
+using Delta.Ui;
 using Delta.Ui.Common;
 using SystemObject = System.Object;
 

@@ -112,7 +112,7 @@ public class ParticleManager : MonoBehaviour {
         StartCoroutine(emoteMgr.LoadAsyncEmoteAsset(emoteData));
         yield break;
     }
-    void PlayEffect(int id, Object obj, Vector3 pos, Quaternion rot, Vector3 scale, bool send, float delTime = 5.0f)
+    void PlayEffect(int id, object obj, Vector3 pos, Quaternion rot, Vector3 scale, bool send, float delTime = 5.0f)
     {
         if (obj == null)
         {
@@ -122,7 +122,7 @@ public class ParticleManager : MonoBehaviour {
         // recent effect.
         particleList.Clear();
         otherParticleList.Clear();
-        var eft = Instantiate(obj, pos, rot, transform) as GameObject;
+        var eft = Instantiate((Object)obj, pos, rot, transform) as GameObject;
         eft.transform.localScale = scale;
         if (send && (bool)eft)
         {

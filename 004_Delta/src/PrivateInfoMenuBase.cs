@@ -26,7 +26,7 @@ public class PrivateInfoMenuBase : MenuBase
     public override void Initialize(string option = null)
     {
         // An infoType matching none of these branches leaves the texts as they are.
-        if (infoType == PrivateInfomationManager.InfoType.InSpeakArea)
+        if (infoType == PrivateInfomationManager.InfoType.PrivateSpeakArea)
         {
             Singleton<LocalizeTextManager>.Instance.SetUITexts(transform, localizeTexts, Enum.GetNames(typeof(LocalizeTextLabel.TEXT_UI_PRIVATEVOICECHATBAR)));
         }

@@ -142,5 +142,23 @@ namespace UnityEngine.UI
         public virtual void LayoutComplete() { }
         public virtual void GraphicUpdateComplete() { }
         protected override void OnDisable() { focused = false; base.OnDisable(); }
+        // The first character shown (nothing scrolls here), and the point and character under a screen position, the text
+        // laid out from the top left as the Text stand-in measures it (0.6 font size a character, 1.15 font size a line).
+        protected int m_DrawStart;
+        protected Vector2 ScreenToLocal(Vector2 screen)
+        {
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(textComponent != null ? textComponent.rectTransform : transform as RectTransform, screen, null, out Vector2 local);
+            return local;
+        }
+        protected int GetCharacterIndexFromPosition(Vector2 pos)
+        {
+            if (textComponent == null) return 0;
+            Rect r = textComponent.rectTransform.rect;
+            string[] lines = value.Split('\n');
+            int line = Mathf.Clamp(Mathf.FloorToInt((r.yMax - pos.y) / (textComponent.fontSize * textComponent.lineSpacing * 1.15f)), 0, lines.Length - 1);
+            int index = Mathf.Clamp(Mathf.RoundToInt((pos.x - r.xMin) / (textComponent.fontSize * 0.6f)), 0, lines[line].Length);
+            for (int i = 0; i < line; i++) index += lines[i].Length + 1;
+            return index;
+        }
     }
 }
