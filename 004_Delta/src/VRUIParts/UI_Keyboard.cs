@@ -1,8 +1,7 @@
 #region
 
 using Delta.Core.Utility;
-using Delta.Device;
-using Delta.Ui.Common;
+using Delta.Webview;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -10,67 +9,75 @@ using UnityEngine.UI;
 
 namespace VRUIParts {
     /// <summary>
-    /// The keyboard of the VR hands: it types into the input field it was opened for (none when it is
-    /// opened for the web view, which reads the keys itself), and its keys edit that text. What was
-    /// typed since the last conversion or enter is the composition, which the conversion key looks up
-    /// candidates for and a chosen candidate replaces.
+    /// The VR keyboard. Keys type into the input field it was opened for, or into the web view when
+    /// it was opened for one. What was typed since the last conversion or enter is the composition,
+    /// which the conversion key looks up candidates for and a chosen candidate replaces.
     /// </summary>
     public class UI_Keyboard : SingletonMonoBehaviour<UI_Keyboard> {
-        private InputField target_;
+        public float frontDistance = 0.6f;
+
+        private InputField target;
+        private bool forWebView;
 
         public string Composition { get; private set; } = "";
 
-        public void Activate(InputField field, bool forWebview) {
-            target_ = field;
+        public void Activate(InputField field, bool webView) {
+            target = field;
+            forWebView = webView;
             Composition = "";
             gameObject.SetActive(true);
         }
 
-        /// <summary>Moves the keyboard in front of the head, a little below it.</summary>
+        /// <summary>
+        /// Places the keyboard in front of the main camera, facing the same way.
+        /// </summary>
         public void SetVRKeyboardFront() {
-            HeadFrontMove headFront = GetComponent<HeadFrontMove>();
-            if (headFront && SingletonMonoBehaviour<MoveManager>.HasInstance) {
-                Transform head = SingletonMonoBehaviour<MoveManager>.Instance.HeadObj;
-                headFront.SetMoveFront(head, 0.6f, head.position.y - 0.4f);
-            }
+            Camera cam = Camera.main;
+            if (cam == null) return;
+            transform.position = cam.transform.position + cam.transform.forward * frontDistance;
+            transform.rotation = Quaternion.LookRotation(cam.transform.forward);
         }
 
-        /// <summary>Types a key's text into the field.</summary>
         public void Input(string key) {
             Composition += key;
-            if (target_ != null) {
-                target_.text += key;
-            }
+            if (forWebView) SingletonMonoBehaviour<WebviewControl>.Instance.InputAction(key);
+            else if (target != null) target.text += key;
         }
 
-        /// <summary>Replaces the composition with the chosen candidate.</summary>
-        public void Convert(string candidate) {
-            for (int i = Composition.Length; i > 0; i--) {
-                Backspace();
+        public void Backspace() {
+            if (Composition.Length > 0) Composition = Composition.Substring(0, Composition.Length - 1);
+            if (forWebView) SingletonMonoBehaviour<WebviewControl>.Instance.BackSpaceAction();
+            else if (target != null && target.text.Length > 0) target.text = target.text.Substring(0, target.text.Length - 1);
+        }
+
+        /// <summary>
+        /// Sends enter to the web view; an input field's text is submitted and the keyboard closes.
+        /// </summary>
+        public void Enter() {
+            Composition = "";
+            if (forWebView) {
+                SingletonMonoBehaviour<WebviewControl>.Instance.InputAction("\n");
+                return;
             }
+            if (target == null) return;
+            target.onSubmit.Invoke(target.text);
+            target.onEndEdit.Invoke(target.text);
+            InactiveKeyboard();
+        }
+
+        /// <summary>
+        /// Replaces the composition with the chosen candidate.
+        /// </summary>
+        public void Convert(string candidate) {
+            int typed = Composition.Length;
+            for (int i = 0; i < typed; i++) Backspace();
             Input(candidate);
             Composition = "";
         }
 
-        public void Backspace() {
-            if (Composition.Length > 0) {
-                Composition = Composition.Substring(0, Composition.Length - 1);
-            }
-            if (target_ != null && target_.text.Length > 0) {
-                target_.text = target_.text.Substring(0, target_.text.Length - 1);
-            }
-        }
-
-        /// <summary>Ends the edit: the field hears its end of edit, and the keyboard closes.</summary>
-        public void Enter() {
-            if (target_ != null) {
-                target_.onEndEdit.Invoke(target_.text);
-            }
-            InactiveKeyboard();
-        }
-
         public void InactiveKeyboard() {
-            target_ = null;
+            target = null;
+            forWebView = false;
             Composition = "";
             gameObject.SetActive(false);
         }
