@@ -142,5 +142,26 @@ namespace UnityEngine.UI
         public virtual void LayoutComplete() { }
         public virtual void GraphicUpdateComplete() { }
         protected override void OnDisable() { focused = false; base.OnDisable(); }
+        // Nothing scrolls out of view: the first drawn character is always the first one.
+        protected int m_DrawStart;
+        protected Vector2 ScreenToLocal(Vector2 screen)
+        {
+            if (textComponent == null) return screen;
+            var c = textComponent.canvas;
+            var cam = c == null || c.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.worldCamera;
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(textComponent.rectTransform, screen, cam, out Vector2 local);
+            return local;
+        }
+        // The index under a local point, by the stand-in Text's metrics (0.6 em a character, 1.15 lines).
+        protected int GetCharacterIndexFromPosition(Vector2 pos)
+        {
+            if (textComponent == null || value.Length == 0) return 0;
+            Rect r = textComponent.rectTransform.rect;
+            float size = textComponent.fontSize, lineH = size * textComponent.lineSpacing * 1.15f;
+            string[] lines = value.Split('\n');
+            int row = Mathf.Clamp((int)((r.yMax - pos.y) / lineH), 0, lines.Length - 1), start = 0;
+            for (int i = 0; i < row; i++) start += lines[i].Length + 1;
+            return start + Mathf.Clamp(Mathf.RoundToInt((pos.x - r.xMin) / (size * 0.6f)), 0, lines[row].Length);
+        }
     }
 }

@@ -18,6 +18,7 @@ using Delta.Network.WebRequest;
 using IwSdk.Common.Constant;
 using Constant = IwSdk.Common.Constant;
 using Object = UnityEngine.Object;
+using SceneManager = UnityEngine.SceneManagement.SceneManager;
 
 
 namespace Delta.Network.WebRequest
