@@ -16,8 +16,6 @@ namespace UnityEngine
             : this(width, height, TextureFormat.RGBA32, (flags & Experimental.Rendering.TextureCreationFlags.MipChain) != 0) { }
 
         public TextureFormat format { get; private set; }
-        public Texture2D(int width, int height, Experimental.Rendering.DefaultFormat format, Experimental.Rendering.TextureCreationFlags flags)
-            : this(width, height, format == Experimental.Rendering.DefaultFormat.HDR ? TextureFormat.RGBAHalf : TextureFormat.RGBA32, (flags & Experimental.Rendering.TextureCreationFlags.MipChain) != 0) { }
         public Experimental.Rendering.GraphicsFormat graphicsFormat
         {
             get { return format == TextureFormat.RGB24 ? Experimental.Rendering.GraphicsFormat.R8G8B8_UNorm : format == TextureFormat.BGRA32 ? Experimental.Rendering.GraphicsFormat.B8G8R8A8_UNorm : Experimental.Rendering.GraphicsFormat.R8G8B8A8_UNorm; }
