@@ -19,7 +19,6 @@ using IwSdk.Common.Constant;
 using Constant = IwSdk.Common.Constant;
 using SceneManager = UnityEngine.SceneManagement.SceneManager;
 using Object = UnityEngine.Object;
-using SceneManager = UnityEngine.SceneManagement.SceneManager;
 
 
 namespace Delta.Network.WebRequest
