@@ -16,6 +16,7 @@ using Delta.Core.Test;
 using System;
 using Delta.Device;
 using Delta.Ui.Common;
+using Delta.Ui;
 using Delta.Ui.World;
 using Delta.Network.WebRequest;
 using Delta.Network.Container;
@@ -412,7 +413,7 @@ namespace Delta.Network.RealTime
 
             // イベントワールドへ再入場
             RoomManager.Reset();
-            RoomManager.Join(SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.JoinRoomInfo, eventId, password: SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.RoomPassword);
+            RoomManager.Join(SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.JoinRoomInfo, eventId, roomPassword: SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.RoomPassword);
         }
 
         public void OnConnect()
