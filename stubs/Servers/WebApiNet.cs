@@ -8,10 +8,10 @@ namespace Servers
 {
     public static partial class WebApiServer
     {
-        /// <summary>Error code of a refused login or an unknown account token.</summary>
-        public const int ErrorAuth = 1001;
-        /// <summary>Error code of an unknown room.</summary>
-        public const int ErrorNoRoom = 2001;
+        /// <summary>Error code of a refused login or an unknown account token (the client's ServerError.ERROR_AUTH).</summary>
+        public const int ErrorAuth = -12000;
+        /// <summary>Error code of an unknown room (ServerError.ERROR_TRADE_WORLD_NOT_FOUND).</summary>
+        public const int ErrorNoRoom = -18000;
 
         public class Account
         {

@@ -362,7 +362,7 @@ namespace Delta.Device
                     // are cleared right after a single send.
                     if (isNextMoveTypeTeleport == true)
                     {
-                        moveType = Network.RealTime.MunObjSync.MoveType.Other;
+                        moveType = Network.RealTime.MunObjSync.MoveType.Teleport;
                     }
                     else if (IsRun)
                     {

@@ -542,7 +542,7 @@ namespace Delta.Network.RealTime
             }
         }
 
-        public void RpcSend_TransformSync(Transform t, float height, MoveType mt, bool isRideOn, bool broadcast)
+        public void RpcSend_TransformSync(Transform t, float height, MoveType mt, bool isRideOn = false, bool broadcast = false)
         {
             // sendInfo
             int move_type;
@@ -723,7 +723,7 @@ namespace Delta.Network.RealTime
             }
         }
 
-        public void RpcSend_IKSync(Transform cameraTrans, Transform leftHand, Transform rightHand, Transform leftFoot, Transform rightFoot, bool ikSync, bool forceSendCamera = false)
+        public void RpcSend_IKSync(Transform cameraTrans, Transform leftHand, Transform rightHand, Transform leftFoot, Transform rightFoot, bool ikSync = false, bool forceSendCamera = false)
         {
             if (cameraTrans == null)
                 return;

@@ -846,7 +846,7 @@ namespace Delta.Network.RealTime
 		/// <summary>
 		/// 自分の位置情報を更新
 		/// </summary>
-		public void SetStandardPos(Transform avatarPos, float avatarHeight, MunObjSync.MoveType moveType, bool isRideOn, bool isBroadcast)
+		public void SetStandardPos(Transform avatarPos, float avatarHeight, MunObjSync.MoveType moveType = MunObjSync.MoveType.Walk, bool isRideOn = false, bool isBroadcast = false)
 		{
 			if (!netObj)
 				return;  /** 暫定：自分のrtobjが生成できてない場合は同期処理行わない → MRSが生成遅延 */
