@@ -17,7 +17,6 @@ using Delta.Network.Container;
 using Delta.Network.WebRequest;
 using IwSdk.Common.Constant;
 using Constant = IwSdk.Common.Constant;
-using SceneManager = UnityEngine.SceneManagement.SceneManager;
 using Object = UnityEngine.Object;
 using SceneManager = UnityEngine.SceneManagement.SceneManager;
 
