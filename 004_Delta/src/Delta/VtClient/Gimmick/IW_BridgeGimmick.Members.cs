@@ -32,7 +32,7 @@ namespace Delta.VtClient.Gimmick
         private static List<GimmickHolderCheck> holderChecks = new List<GimmickHolderCheck>();
 
         // Per hand (HandType L and R index these).
-        private IW_GimmickBase[] pickupObject_ = new IW_GimmickBase[(int)HandControllerBase.HandType.Max];
+        internal IW_GimmickBase[] pickupObject_ = new IW_GimmickBase[(int)HandControllerBase.HandType.Max];
         private GameObject[] currentSelect_ = new GameObject[(int)HandControllerBase.HandType.Max];
         private bool[] checkSelect_ = new bool[(int)HandControllerBase.HandType.Max];
         private bool[] pushFocusOut_ = new bool[(int)HandControllerBase.HandType.Max];
