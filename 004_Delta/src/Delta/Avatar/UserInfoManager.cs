@@ -49,7 +49,7 @@ namespace Delta.Avatar
         [Header("XRCloud利用規約")]
         [SerializeField]
         private TermsOfUse xrCloudTermsOfUse = new TermsOfUse();
-        public TermsOfUse getXrCloudTermsOfUse
+        public TermsOfUse getPelmeDorTermsOfUse
         {
             get => xrCloudTermsOfUse;
         }

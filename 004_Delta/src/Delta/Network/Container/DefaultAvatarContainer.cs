@@ -331,7 +331,7 @@ namespace Delta.Network.Container
             /// <summary>
             /// APIリクエスト
             /// </summary>
-            public static void Request(SlotInfo[] slots, List.PartsList list, Action success, Action<int, ErrorContainer> failure)
+            public static void Request(SlotInfo[] slots, List.PartsList list, Action success, Action<int, ErrorContainer> failure = null)
             {
                 // A result other than OK only shows the API error popup. Neither success nor
                 // failure is invoked, so callers get no callback in that case.
