@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.WebCamTexture and WebCamDevice: no camera is attached, so the device list is empty and a
-// texture "plays" a black frame of the requested size.
+// texture "plays" a black frame of the requested size, or the picture FrameSource gives (what a camera would see).
 namespace UnityEngine
 {
     public class WebCamTexture : Texture
@@ -25,7 +25,9 @@ namespace UnityEngine
         public bool videoVerticallyMirrored { get { return false; } }
         public override int width { get { return isPlaying ? requestedWidth : 16; } set { } }
         public override int height { get { return isPlaying ? requestedHeight : 16; } set { } }
-        public void Play() { isPlaying = true; frame = new Color32[requestedWidth * requestedHeight]; }
+        /// <summary>The picture a played texture shows (device name, width, height); null: black.</summary>
+        public static System.Func<string, int, int, Color32[]> FrameSource;
+        public void Play() { isPlaying = true; frame = FrameSource?.Invoke(deviceName, requestedWidth, requestedHeight) ?? new Color32[requestedWidth * requestedHeight]; }
         public void Pause() { isPlaying = false; }
         public void Stop() { isPlaying = false; }
         public Color32[] GetPixels32(Color32[] colors = null)
