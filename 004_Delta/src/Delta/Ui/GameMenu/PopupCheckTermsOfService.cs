@@ -100,15 +100,15 @@ namespace Delta.Ui.GameMenu
 
             // Downloads only when no request is running and nothing has been fetched yet; once
             // fetched, the cached terms are reused for the rest of the session.
-            if(UserInfoManager.Instance.getXrCloudTermsOfUse.gettingNowFlag == false && UserInfoManager.Instance.getXrCloudTermsOfUse.getFlag == false)
+            if(UserInfoManager.Instance.getPelmeDorTermsOfUse.gettingNowFlag == false && UserInfoManager.Instance.getPelmeDorTermsOfUse.getFlag == false)
             {
                 if (language == str)
                 {
-                    StartCoroutine(GetTermsOfUseRequest(pelmeDorTermsOfUseJapanURL, UserInfoManager.Instance.getXrCloudTermsOfUse));
+                    StartCoroutine(GetTermsOfUseRequest(pelmeDorTermsOfUseJapanURL, UserInfoManager.Instance.getPelmeDorTermsOfUse));
                 }
                 else
                 {
-                    StartCoroutine(GetTermsOfUseRequest(pelmeDorTermsOfUseEngURL, UserInfoManager.Instance.getXrCloudTermsOfUse));
+                    StartCoroutine(GetTermsOfUseRequest(pelmeDorTermsOfUseEngURL, UserInfoManager.Instance.getPelmeDorTermsOfUse));
                 }
             }
 
@@ -133,12 +133,12 @@ namespace Delta.Ui.GameMenu
         {
             if (apiTermsOfUseSetFlag == false)
             {
-                if (UserInfoManager.Instance.getXrCloudTermsOfUse.getFlag)
+                if (UserInfoManager.Instance.getPelmeDorTermsOfUse.getFlag)
                 {
-                    title.text = UserInfoManager.Instance.getXrCloudTermsOfUse.title;
+                    title.text = UserInfoManager.Instance.getPelmeDorTermsOfUse.title;
                     // The downloaded body uses the "¥n" sequence for line breaks; it is turned
                     // into real newlines here.
-                    mstBody.text = UserInfoManager.Instance.getXrCloudTermsOfUse.body.Replace("¥n", "\n");
+                    mstBody.text = UserInfoManager.Instance.getPelmeDorTermsOfUse.body.Replace("¥n", "\n");
                     // Only the alpha changes, to fully opaque; the text colour set in the prefab
                     // is kept.
                     mstBody.color = new Color(mstBody.color.r, mstBody.color.g, mstBody.color.b, 1.0f);
