@@ -1717,7 +1717,7 @@ namespace Delta.VtClient
 		public IEnumerator CheckAddBoxCollider(GameObject[] roots)
 		{
 			yield return null;
-			if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device != DeviceTypeManager.DeviceType.Pc)
+			if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device != DeviceTypeManager.Device.Pc)
 			{
 				yield break;
 			}

@@ -69,7 +69,7 @@ namespace Delta.Core.Utility
         {
             Basic,
             Ticket,
-            API, Event, Free, FullID, Text_Only, Default = Basic, Normal = Basic,
+            API, Event, Free, FullID, Text_Only, Default = Basic, Normal = Basic, local,
         }
         // メッセージ送信可能者
         public enum MessageUsageEnabledId // project 内での

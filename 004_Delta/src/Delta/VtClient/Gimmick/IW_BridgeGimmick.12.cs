@@ -11,6 +11,7 @@ using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Network.Container;
 using Delta.Network.WebRequest;
+using AppFlowType = Delta.Core.Utility.AppConfig.FlowType;
 
 namespace Delta.VtClient.Gimmick
 {

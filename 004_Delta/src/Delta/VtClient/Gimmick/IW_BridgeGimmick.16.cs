@@ -60,7 +60,7 @@ public partial class IW_BridgeGimmick : MonoBehaviour
 
 			// Desktop devices without 3D UI use the on-screen text input, wired to the keyboard
 			// actions below. All other devices open VR input.
-			if ((SingletonMonoBehaviour<DeviceTypeManager>.Instance.device >= DeviceType.DESKTOP_MANUAL) &&
+			if ((SingletonMonoBehaviour<DeviceTypeManager>.Instance.device >= DeviceTypeManager.Device.Pc) &&
 			    (!SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D))
 			{
 				var NodeWebViewInput = SingletonMonoBehaviour<WebviewControl>.Instance.inputObject.GetComponentInChildren<NodeWebViewInput>();

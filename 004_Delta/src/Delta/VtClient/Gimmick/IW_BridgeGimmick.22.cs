@@ -329,7 +329,7 @@ namespace Delta.VtClient.Gimmick
             }
 
             // Every device that is not Desktop is treated as VR.
-            if (DeviceTypeManager.Instance.device == DeviceType.Desktop)
+            if (DeviceTypeManager.Instance.device == DeviceTypeManager.Device.Pc)
             {
                 if ((platform & (PlatformGimmickId.Desktop)) > 0)
                 {
@@ -640,7 +640,7 @@ namespace Delta.VtClient.Gimmick
             if (chair != null)
             {
                 // 動いたらアウトライン消す
-                if (MoveManager.Instance.GetMoveDir() != MoveManager.MoveDir.Idle)
+                if (MoveManager.Instance.GetMoveDir() != 0)
                 {
                     return;
                 }

@@ -632,15 +632,6 @@ namespace Delta.VtClient.Gimmick
             }
         }
 
-        /// <summary>Ends the sitting (a room change or warp): the chair is freed at once.</summary>
-        public void StopChairCoroutine()
-        {
-            StopCoroutine("SitChairEndedCheck");
-            SendGimmick_ChairHolderCancel(onChairObject_);
-            onChairGimmick_ = false;
-            onChairObject_ = null;
-        }
-
         /// <summary>Frees the chair: the avatar no longer sits on it and its holder is given up.</summary>
         private void SendGimmick_ChairHolderCancel(IW_Chair chair)
         {

@@ -181,7 +181,7 @@ namespace Delta.VtClient.Gimmick
             var targetGimmick = chairAction == null ? null : chairAction.gameObject.GetComponentInParent<IW_Chair>();
 
             // 移動不可能
-            if (targetGimmick == null || MoveManager.Instance.GetMoveDir() != MoveManager.MoveDir.NONE || LocalChairManager.Instance.GetOtherPlayerSitCheck(targetGimmick))
+            if (targetGimmick == null || MoveManager.Instance.GetMoveDir() != 0 || LocalChairManager.Instance.GetOtherPlayerSitCheck(targetGimmick))
             {
                 return;
             }
