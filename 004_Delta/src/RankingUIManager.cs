@@ -1,6 +1,7 @@
 using UnityEngine;
 
 using Delta.Core.Utility;
+using Delta.Ui.Common;
 using Delta.VtClient.Gimmick;
 using Delta.Device;
 using IwSdk.Component.SaveData;

@@ -283,7 +283,7 @@ public class RoomExitCountDown : MonoBehaviour
             //フォト画面なら強制的に戻す
             if (CameraModeManager.CurrentCameraMode == CameraMode.Photo
                 && MainMenu.Instance != null
-                && DeviceTypeManager.Instance.device >= Delta.Device.DeviceType.HMD
+                && DeviceTypeManager.Instance.device >= DeviceTypeManager.Device.Smartphone
                 && !DeviceTypeManager.Instance.ui3D)
             {
                 MainMenu.Instance.ShowBottomUIs();

@@ -169,10 +169,10 @@ public class ShareCameraPlayerMenu : MonoBehaviour
                 }
                 popup.Initialize(
                     title: title,
-                    text: content,
-                    param1: new Common2ButtonPopup.Param(
-                        buttonText: ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_ok"),
-                        successAction: () =>
+                    body: content,
+                    btn1: new Common2ButtonPopup.Param(
+                        _title: ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_ok"),
+                        _action: () =>
                         {
                             // Stops the share, then closes the menu and removes the outline.
                             imageDistributionServiceManager.StopShareWebCam(shareTargetObj, true);
@@ -180,8 +180,8 @@ public class ShareCameraPlayerMenu : MonoBehaviour
                             Close();
                         }
                     ),
-                    param2: new Common2ButtonPopup.Param(
-                        buttonText: ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_cancel")
+                    btn2: new Common2ButtonPopup.Param(
+                        _title: ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_cancel")
                     ),
                     wordWrapLimit : 1000
                     );
@@ -204,18 +204,18 @@ public class ShareCameraPlayerMenu : MonoBehaviour
                 }
                 popup.Initialize(
                     title: title,
-                    text: content,
-                    param1: new Common2ButtonPopup.Param(
-                        buttonText: ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_ok"),
-                        successAction: () =>
+                    body: content,
+                    btn1: new Common2ButtonPopup.Param(
+                        _title: ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_ok"),
+                        _action: () =>
                         {
                             imageDistributionServiceManager.StopShareMonitorScreen(shareTargetObj, true);
                             // OFFボタンを閉じるボタンに変更
                             Close();
                         }
                     ),
-                    param2: new Common2ButtonPopup.Param(
-                        buttonText: ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_cancel")
+                    btn2: new Common2ButtonPopup.Param(
+                        _title: ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_cancel")
                     ),
                     wordWrapLimit : 1000
                     );

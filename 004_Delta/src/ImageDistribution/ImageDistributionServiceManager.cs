@@ -759,7 +759,7 @@ namespace ImageDistribution
                     SingletonMonoBehaviour<ImageDistributionManager>.Instance.webCameraController.SetSrcViewObject(webCamImageObject);        // 外部Rawimageに画像設定し生成
                     SingletonMonoBehaviour<ImageDistributionManager>.Instance.webCameraController.CreateTexture();
                     AddWebCamImage(userId, webCamImage);
-                    if (SingletonMonoBehaviour<VoiceChatInfoManager>.Instance.webCameraSize == WebCameraSize.SMALL
+                    if (SingletonMonoBehaviour<VoiceChatInfoManager>.Instance.webCameraSize == VoiceChatInfoManager.WebCameraSize.Small
                         || webCamImage.voiceChatInfo.voiceChatMode == UserInfoManager.VoiceChatMode.Loudspeaker)
                     {
                         SingletonMonoBehaviour<WipeVoiceChatUser>.Instance.AddUser(character_uuid);

@@ -1346,8 +1346,8 @@ namespace Delta.Core.Utility
 			, string roomId
 			, bool transmission
 			, UnityAction onJoinCallback
-			, UnityAction micHolderUpdateCallback
-			, UnityAction afterRegistrationCallback)
+			, UnityAction micHolderUpdateCallback = null
+			, UnityAction afterRegistrationCallback = null)
 		{
 			StartCoroutine(ConnectAsync(type, alias, roomId, transmission, onJoinCallback, micHolderUpdateCallback, afterRegistrationCallback));
 		}

@@ -959,7 +959,8 @@ namespace Delta.Ui.GameMenu.VoiceChat
 		public enum WebCameraSize
 		{
 			None,
-			Normal
+			Normal,
+			Small
 		}
 	}
 }
