@@ -12,6 +12,7 @@ namespace Servers
             ["room"] = RoomServer.Start,
             ["webapi"] = WebApiServer.Start,
             ["world"] = WorldServer.Start,
+            ["voice"] = VoiceServer.Start,
         };
 
         public static int Main(string[] args)
