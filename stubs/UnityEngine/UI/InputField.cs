@@ -142,23 +142,26 @@ namespace UnityEngine.UI
         public virtual void LayoutComplete() { }
         public virtual void GraphicUpdateComplete() { }
         protected override void OnDisable() { focused = false; base.OnDisable(); }
-        // The first character shown (nothing scrolls here), and the point and character under a screen position, the text
-        // laid out from the top left as the Text stand-in measures it (0.6 font size a character, 1.15 font size a line).
+        // Nothing scrolls out of view: the first drawn character is always the first one.
         protected int m_DrawStart;
         protected Vector2 ScreenToLocal(Vector2 screen)
         {
-            RectTransformUtility.ScreenPointToLocalPointInRectangle(textComponent != null ? textComponent.rectTransform : transform as RectTransform, screen, null, out Vector2 local);
+            if (textComponent == null) return screen;
+            var c = textComponent.canvas;
+            var cam = c == null || c.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.worldCamera;
+            RectTransformUtility.ScreenPointToLocalPointInRectangle(textComponent.rectTransform, screen, cam, out Vector2 local);
             return local;
         }
+        // The index under a local point, by the stand-in Text's metrics (0.6 em a character, 1.15 lines).
         protected int GetCharacterIndexFromPosition(Vector2 pos)
         {
-            if (textComponent == null) return 0;
+            if (textComponent == null || value.Length == 0) return 0;
             Rect r = textComponent.rectTransform.rect;
+            float size = textComponent.fontSize, lineH = size * textComponent.lineSpacing * 1.15f;
             string[] lines = value.Split('\n');
-            int line = Mathf.Clamp(Mathf.FloorToInt((r.yMax - pos.y) / (textComponent.fontSize * textComponent.lineSpacing * 1.15f)), 0, lines.Length - 1);
-            int index = Mathf.Clamp(Mathf.RoundToInt((pos.x - r.xMin) / (textComponent.fontSize * 0.6f)), 0, lines[line].Length);
-            for (int i = 0; i < line; i++) index += lines[i].Length + 1;
-            return index;
+            int row = Mathf.Clamp((int)((r.yMax - pos.y) / lineH), 0, lines.Length - 1), start = 0;
+            for (int i = 0; i < row; i++) start += lines[i].Length + 1;
+            return start + Mathf.Clamp(Mathf.RoundToInt((pos.x - r.xMin) / (size * 0.6f)), 0, lines[row].Length);
         }
     }
 }

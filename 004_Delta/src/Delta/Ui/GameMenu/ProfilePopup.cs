@@ -854,8 +854,8 @@ namespace Delta.Ui.GameMenu
             MainMenu.Instance.PileUp.OnClickChatBoxOpen();
             UiPileupTab pileUpChatTabPrivate = null;
             UiPileupTab pileUpChatTabUserList = null;
-            PileupTabMenu pileUpChatLogTabMenu = MainMenu.Instance.PileUp.GetPileUpLeftUI(PileUpArea.Type.ChatLog).GetComponent<PileupTabMenu>();
-            for (int i = 0; i < pileUpChatLogTabMenu.pileupTabs.Length; i++)
+            PileupTabMenu pileUpChatLogTabMenu = MainMenu.Instance.PileUp.GetPileUpLeftUI(PileUpArea.Type.ChatLog, PileUpArea.SubType.None).GetComponent<PileupTabMenu>();
+            for (int i = 0; i < pileUpChatLogTabMenu.pileupTabs.Count; i++)
             {
                 UiPileupTab pileupTab = pileUpChatLogTabMenu.pileupTabs[i];
                 if(pileupTab.pileupTabFlag == PileupTabFlag.Private)
