@@ -183,7 +183,7 @@ public class ShareCameraPlayerMenu : MonoBehaviour
                     btn2: new Common2ButtonPopup.Param(
                         _title: ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_cancel")
                     ),
-                    wordWrapLimit : 1000
+                    maxWord : 1000
                     );
                      // Returning here keeps the monitor-screen branch from initializing the same
                      // popup a second time.
@@ -217,7 +217,7 @@ public class ShareCameraPlayerMenu : MonoBehaviour
                     btn2: new Common2ButtonPopup.Param(
                         _title: ApplicationLanguage.Instance.Localiz.GetSystemText("text_system_common_button_cancel")
                     ),
-                    wordWrapLimit : 1000
+                    maxWord : 1000
                     );
             }
 

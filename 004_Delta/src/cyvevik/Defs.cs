@@ -12,6 +12,17 @@ namespace cyvevik
 	}
 
 	/// <summary>
+	/// Encoding of received voice; its value is the record's options.
+	/// </summary>
+	public enum AudioFormat
+	{
+		AUDIOFORMAT_OPUS_40MS_24KHZ_MONO = 0,
+		AUDIOFORMAT_PCM_S16LE_24KHZ_MONO = 1,
+		AUDIOFORMAT_PCM_S8_24KHZ_MONO = 2,
+		AUDIOFORMAT_PCM_S16_12KHZ_MONO = 3,
+	}
+
+	/// <summary>
 	/// Readers of the engine records' composite fields. Each returns the bytes it read, or 0 when
 	/// the field does not fit in what is left.
 	/// </summary>

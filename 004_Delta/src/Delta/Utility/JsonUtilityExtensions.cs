@@ -11,7 +11,7 @@ namespace Delta.Utility
     /// </summary>
     public static class JsonUtilityExtensions
     {
-        public static void SaveToJson<T>(this T data, string filePath, bool encrypt = false)
+        public static void SaveToJson<T>(T data, string filePath, bool encrypt = false)
         {
             // When encrypt is set, the whole JSON text is passed through AesManager before
             // writing, so the file must be loaded with decrypt set as well.

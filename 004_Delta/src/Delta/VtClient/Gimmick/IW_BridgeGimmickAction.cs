@@ -225,6 +225,19 @@ namespace Delta.VtClient.Gimmick
             StartCoroutine("SitChairEndedCheck", targetGimmick);
         }
         /// <summary>
+        /// Ends sitting: stops the sit-end check and frees the chair held, if any.
+        /// </summary>
+        public void StopChairCoroutine()
+        {
+            StopCoroutine("SitChairEndedCheck");
+            if (onChairObject_ != null)
+            {
+                SendGimmick_ChairHolderCancel(onChairObject_);
+            }
+            onChairGimmick_ = false;
+            onChairObject_ = null;
+        }
+        /// <summary>
         /// ワールド移動ギミック
         /// </summary>
         private void SetWorldAction(IwSdk.Component.Gimmick.IW_GimmickBase gimmick, IwSdk.Component.Gimmick.IW_GimmickActionCluster action)
