@@ -11,6 +11,7 @@ using Delta.Device;
 using Delta.Network.WebRequest;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using SceneManager = UnityEngine.SceneManagement.SceneManager;
 
 namespace Start
 {
