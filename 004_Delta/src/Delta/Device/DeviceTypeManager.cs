@@ -34,7 +34,7 @@ namespace Delta.Device
 
         /// <summary>
         /// Names must match the suffix of the prefab files under Prefab/Device/, since
-        /// CreateDevicePrefab builds the resource path from ToString().
+        /// CreateDevicePrefab builds the resource path from the first name of a value.
         /// </summary>
         public enum Device
         {
@@ -285,9 +285,12 @@ namespace Delta.Device
         /// <returns>生成したControllerオブジェクトの参照</returns>
         MoveController CreateDevicePrefab(ControllerType controllerType, Device deviceType)
         {
+            // The later names of Device alias these values, so ToString() may give an alias; the
+            // prefab files carry the first declared name.
+            string deviceName = System.Array.Find(typeof(Device).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static), f => (Device)f.GetValue(null) == deviceType).Name;
             // Path example: Main and OculusQuest give "Prefab/Device/Main_OculusQuest". Missing
             // resources return null and are logged below.
-            GameObject obj = Resources.Load(ControllerPrefabPath + controllerType.ToString() + "_" + deviceType.ToString()) as GameObject;
+            GameObject obj = Resources.Load(ControllerPrefabPath + controllerType.ToString() + "_" + deviceName) as GameObject;
             GameObject controllerSystem = null;
             MoveController moveController = null;
             if (obj != null)
@@ -302,20 +305,20 @@ namespace Delta.Device
                 // Parenting after zeroing the position keeps the world position at the origin
                 // whatever this object's transform is.
                 controllerSystem.transform.parent = transform;
-                controllerSystem.name = controllerType.ToString() + "_" + deviceType.ToString();
+                controllerSystem.name = controllerType.ToString() + "_" + deviceName;
 
                 moveController = controllerSystem.GetComponentInChildren<MoveController>();
                 if (! moveController)
                 {
                     Debug.LogError("class DeviceTypeManager ["
-                                      + controllerType.ToString() + "_" + deviceType.ToString()
+                                      + controllerType.ToString() + "_" + deviceName
                                       + "] にMoveController が含まれていません");
                 }
             }
             else
             {
                 Debug.LogError("class DeviceTypeManager ["
-                                  + controllerType.ToString() + "_" + deviceType.ToString()
+                                  + controllerType.ToString() + "_" + deviceName
                                   + "]が存在しません");
             }
             return moveController;
