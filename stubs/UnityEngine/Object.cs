@@ -49,7 +49,14 @@ namespace UnityEngine
         public static Object FindObjectOfType(Type type, bool includeInactive) => EngineLoop.FindAll(type, includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => EngineLoop.FindAll(typeof(T), false).Cast<T>().ToArray();
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => EngineLoop.FindAll(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => EngineLoop.FindAll(type, false).ToArray();
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive) => EngineLoop.FindAll(type, includeInactive).ToArray();
+        public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
+        /// <summary>As in Unity, the array is of the asked type, so callers may cast it to that type's array.</summary>
+        public static Object[] FindObjectsOfType(Type type, bool includeInactive)
+        {
+            var found = EngineLoop.FindAll(type, includeInactive).ToArray();
+            var array = (Object[])Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), found.Length);
+            found.CopyTo(array, 0);
+            return array;
+        }
     }
 }

@@ -1,0 +1,130 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using Delta.Core.Asset_Bundle;
+using Delta.Core.Language;
+using Delta.Core.Utility;
+using Delta.Device;
+using Delta.Network.WebRequest;
+using Delta.SaveData;
+using Delta.Ui.Common;
+using Delta.Ui.Login;
+using Delta.Webview;
+using Servers;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using SceneManager = UnityEngine.SceneManagement.SceneManager;
+
+namespace Delta.Tests
+{
+    /// <summary>
+    /// The program's start: the start's own scene (start/Program.cs) run in the stand-in engine against the web API stand-in.
+    /// </summary>
+    [Collection("engine")]
+    public class StartTests : IDisposable
+    {
+        readonly string dataDir = Path.Combine(Path.GetTempPath(), "StartTests-" + Guid.NewGuid().ToString("N"));
+
+        public StartTests()
+        {
+            EngineLoop.Reset();
+            EngineLoop.TimeStep = 0.1f;
+            Application.persistentDataPath = dataDir;
+            NewProcess();
+            Start.Program.StartWebApi();
+            Start.Program.RegisterScenes();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.TimeStep = 0f;
+            EngineLoop.Reset();
+            WebApiServer.Stop();
+            Directory.Delete(dataDir, true);
+        }
+
+        /// <summary>What a new process starts with: AppStarter's once-per-process flag and the save data read from disk cleared.</summary>
+        static void NewProcess()
+        {
+            typeof(AppStarter).GetField("initialized_", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            typeof(SaveDataManager).GetField("environmentData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
+        /// <summary>Loads the first scene and runs frames until the start has moved on, shown an error, or quit.</summary>
+        static void RunStart(Func<bool> until)
+        {
+            SceneManager.LoadScene(Start.Program.FirstScene);
+            Assert.True(EngineLoop.RunUntil(until, 60), string.Join("\n", EngineLoop.Errors));
+        }
+
+        static bool NextSceneLoaded() { return SceneManager.GetActiveScene().name == "Normerel_Title"; }
+
+        static ErrorPopup Popup() { return UnityEngine.Object.FindObjectOfType<ErrorPopup>(); }
+
+        [Fact]
+        public void StartRunsToTheVersionCheckAppliesTheServerUrlsAndAsksForTheNextScene()
+        {
+            RunStart(NextSceneLoaded);
+
+            Assert.StartsWith(dataDir, SaveDataManager.EnvironmentDataPath);
+            Assert.True(Directory.Exists(SaveDataManager.EnvironmentDataPath) && Directory.Exists(SaveDataManager.UserDataPath));
+            Assert.Equal("ja", Singleton<ApplicationLanguage>.Instance.Language);
+            var call = Assert.Single(WebApiServer.Received, r => r.Api == "check_version");
+            Assert.Equal(Application.version, call["app_version"]);
+            Assert.Equal(WebApiServer.BaseUrl + "assetbundle/", SingletonMonoBehaviour<AssetBundleManager>.Instance.URL);
+            Assert.Equal(WebApiServer.BaseUrl + "webview/", SingletonMonoBehaviour<WebviewControl>.Instance.ServerURL);
+            Assert.Equal(WebApiServer.BaseUrl + "res/", WebRequestManager.GetResourceURL());
+            Assert.Null(Popup());
+        }
+
+        [Fact]
+        public void VersionCheckShowsTheServersErrorAndOnARefusedConnectionAPopupThatQuits()
+        {
+            // A non-zero errCode fails the request (WebRequest.ErrorCheck); an error result is one the request completes with.
+            WebApiServer.Errors["check_version"] = new WebApiError(0, "version too old", "NG");
+            RunStart(() => Popup() != null);
+            var texts = Popup().GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
+            Assert.Equal(new[] { Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText(ErrorPopup.ERROR_TITLE_API_LABEL, 0), "version too old" }, texts.Take(2));
+            Assert.False(NextSceneLoaded());
+
+            EngineLoop.Reset();
+            NewProcess();
+            var dead = new TcpListener(IPAddress.Loopback, 0);
+            dead.Start();
+            Start.Program.Proxy.Address = new Uri("http://" + dead.LocalEndpoint + "/");
+            dead.Stop();
+            bool quit = false;
+            Action onQuit = () => quit = true;
+            Application.quitting += onQuit;
+            try
+            {
+                RunStart(() => Popup() != null);
+                var button = Popup().GetComponentsInChildren<UiColliderErrorPopup>().Single();
+                button.OnPointerDown(null);
+                button.ButtonAction_play();
+                Assert.True(EngineLoop.RunUntil(() => quit, 10));
+            }
+            finally { Application.quitting -= onQuit; }
+        }
+
+        [Fact]
+        public void SaveDataKeepsEnvironmentValuesAcrossTwoStarts()
+        {
+            RunStart(NextSceneLoaded);
+            Assert.False(AppConfig.debugModeEnabled);
+            SaveDataManager.SetBool_Environment("DeltaDebugModeEnabled", true);
+            SaveDataManager.SetInt_Environment("DeltaAccountRegistrationMode", (int)DeviceTypeManager.AccountRegistrationMode.Manual);
+            SaveDataManager.Save_Environment();
+
+            EngineLoop.Reset();
+            NewProcess();
+            RunStart(NextSceneLoaded);
+            Assert.True(AppConfig.debugModeEnabled);
+            Assert.Equal(DeviceTypeManager.AccountRegistrationMode.Manual, SingletonMonoBehaviour<DeviceTypeManager>.Instance.accountRegistrationMode);
+        }
+    }
+}
