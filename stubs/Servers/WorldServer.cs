@@ -67,7 +67,8 @@ namespace Servers
                     try { s = l.AcceptSocket(); } catch (Exception) { return; }
                     var user = new User();
                     lock (gate) users.Add(user);
-                    user.link = MrsLink.Accept(s, (link, kind, options, type, seq, payload) => OnLink(user, kind, options, type, payload));
+                    // The link's reader may hand over a record before Accept returns.
+                    user.link = MrsLink.Accept(s, (link, kind, options, type, seq, payload) => { user.link = link; OnLink(user, kind, options, type, payload); });
                 }
             }) { IsBackground = true, Name = "WorldServer" }.Start();
             return Port;
