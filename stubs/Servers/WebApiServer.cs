@@ -189,7 +189,7 @@ namespace Servers
         {
             var env = new Dictionary<string, object>
             {
-                ["__bas"] = new Dictionary<string, object> { ["result"] = result, ["serverTime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() },
+                ["__bas"] = Maintenance(new Dictionary<string, object> { ["result"] = result, ["serverTime"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() }),
                 ["__err"] = new Dictionary<string, object> { ["errCode"] = errCode, ["errMsg"] = errMsg },
             };
             if (dat != null)

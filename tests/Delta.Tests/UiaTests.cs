@@ -1,4 +1,11 @@
 using System;
+using System.Net;
+using System.Net.Http;
+using Delta.Device;
+using Delta.Network.WebRequest;
+using Delta.SaveData;
+using Delta.Ui.Title;
+using Servers;
 using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Ui.Common;
@@ -16,8 +23,12 @@ namespace Delta.Tests
     [Collection("engine")]
     public class UiaTests : IDisposable
     {
+        readonly System.Collections.Generic.List<string> logs = new System.Collections.Generic.List<string>();
+        string Log => string.Join("\n", logs);
+
         public UiaTests()
         {
+            Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) logs.Add(t + ": " + m); };
             EngineLoop.Reset();
             EngineLoop.TimeStep = 0.1f;
         }
@@ -26,7 +37,21 @@ namespace Delta.Tests
         {
             EngineLoop.TimeStep = 0f;
             EngineLoop.Reset();
+            WebApiServer.MaintenanceTime = null;
+            WebApiServer.Stop();
         }
+
+        /// <summary>The web API stand-in on a free port, reached as the client's HTTP proxy (as start/Program.cs StartWebApi).</summary>
+        static void StartWebApi()
+        {
+            WebApiServer.Start(0);
+            HttpClient.DefaultProxy = new WebProxy(WebApiServer.BaseUrl);
+            WebRequestManager.URLtype = WebRequestManager.ConnectURLtype.Dev;
+            WebRequestManager.SSLEnabled = false;
+            AppConfig.projectId = AppConfig.ProjectId.Delta;
+        }
+
+        static Text TextAt(Component root, string path) => root.transform.Find(path).GetComponent<Text>();
 
         /// <summary>A press as the event system gives it: pointer down, up, click on the object.</summary>
         static void Click(Component c)
@@ -37,16 +62,24 @@ namespace Delta.Tests
             ExecuteEvents.Execute(c.gameObject, data, ExecuteEvents.pointerClickHandler);
         }
 
-        /// <summary>What the app's start (AppStarter) sets up before any screen: texts, thumbnails, the popup manager from its prefab.</summary>
+        /// <summary>
+        /// What the app's start (AppStarter) has set up before any screen: the device choice and the device rig's camera
+        /// (the loading screen's fade sits on it), save data in a fresh folder, texts, thumbnails, the popup manager from
+        /// its prefab, the user info holder; then a frame so their Start has run.
+        /// </summary>
         static PopupManager Popups()
         {
-            // The device rig's camera, which the loading screen's fade sits on.
-            Delta.Device.DeviceTypeManager.Instance.Camera_ = new GameObject("Camera").AddComponent<Camera>();
+            AppStarter.device = DeviceTypeManager.Device.Pc;
+            DeviceTypeManager.Instance.Camera_ = new GameObject("Camera").AddComponent<Camera>();
+            Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "uia-" + Guid.NewGuid().ToString("N"));
+            SaveDataManager.Initialize();
             Singleton<ApplicationLanguage>.Instance.LanguageSetup(SystemLanguage.Japanese);
             Singleton<LocalizeTextManager>.Instance.Initialize();
             Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
             UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/PopUp/PopupManager") as GameObject);
             PopupManager.Instance.Initialize();
+            _ = Delta.Avatar.UserInfoManager.Instance;
+            EngineLoop.RunFrames(1);
             return PopupManager.Instance;
         }
 
@@ -54,7 +87,6 @@ namespace Delta.Tests
         public void PopupsOpenCloseAndRunTheirButtons()
         {
             var popups = Popups();
-            EngineLoop.RunFrames(2);
 
             // Two-button popup: the second button runs its callback and closes the popup.
             string pressed = null;
@@ -93,6 +125,51 @@ namespace Delta.Tests
             Assert.Equal("hello", window.Find("Message").GetComponent<Text>().text);
             EngineLoop.RunFrames(20);
             Assert.False(window.gameObject.activeSelf);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void TitleChecksVersionAndMaintenanceAndKeepsTheLoginModeChoice()
+        {
+            StartWebApi();
+            WebApiServer.MaintenanceTime = Tuple.Create(new DateTime(2026, 1, 2, 3, 0, 0), new DateTime(2026, 1, 2, 5, 30, 0));
+            AppConfig.flowType = AppConfig.FlowType.Ticket;
+            OSVersionChecker.versionChecked = true; // this run's OS warning already answered
+            Popups();
+            Delta.Avatar.UserInfoManager.Instance.UserInfo.DeviceInfo.SavePrefs(); // a device that has agreed to the terms before
+
+            // The title scene opens its screen and checks the version: under maintenance it says so, with the times.
+            new GameObject("TitleScene").AddComponent<TitleScene>();
+            Assert.True(EngineLoop.RunUntil(() => TitleUi.Instance && TitleUi.Instance.GetComponent<Canvas>().enabled, 10), Log);
+            var title = TitleUi.Instance;
+            Assert.Contains(WebApiServer.Received, r => r.Api == "check_version");
+            Assert.True(title.transform.Find("Maintenance").gameObject.activeSelf);
+            Assert.Contains("2026-01-02 03:00", TextAt(title, "Maintenance/Body").text);
+            Assert.Contains("2026-01-02 05:30", TextAt(title, "Maintenance/Body").text);
+
+            // Maintenance over: the title's own re-check closes the notice.
+            WebApiServer.MaintenanceTime = null;
+            title.UpdateMaintenance();
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk ok && ok.phase == PopupBase.Phase.View, 10));
+            Assert.False(title.transform.Find("Maintenance").gameObject.activeSelf);
+            var over = PopupManager.Instance.GetPopup();
+            Assert.Equal("メンテナンスは終了しました。", TextAt(over, "Body").text);
+            Click(over.transform.Find("Ok").GetComponent<UiColliderCallbacker>());
+            Assert.True(EngineLoop.RunUntil(() => over == null, 5));
+
+            // The login mode choice flips the mode and is kept in the saved settings.
+            var devices = DeviceTypeManager.Instance;
+            devices.accountRegistrationMode = DeviceTypeManager.AccountRegistrationMode.Auto;
+            title.ChangeLoginMode();
+            EngineLoop.RunFrames(2);
+            // A device new to this mode is asked to agree to the terms again before it may log in.
+            var terms = Assert.IsType<Delta.Ui.GameMenu.PopupCheckTermsOfService>(PopupManager.Instance.GetPopup());
+            Assert.False(title.startLoginButton.activeSelf);
+            terms.Agree();
+            Assert.True(EngineLoop.RunUntil(() => title.startLoginButton.activeSelf, 5), Log);
+            Assert.Equal(DeviceTypeManager.AccountRegistrationMode.Manual, devices.accountRegistrationMode);
+            Assert.Equal((int)DeviceTypeManager.AccountRegistrationMode.Manual, SaveDataManager.GetInt_Environment("DeltaAccountRegistrationMode", 1));
+            Assert.Equal("LoginMode : Manual", TextAt(title, "LoginMode/Text").text);
             Assert.Empty(EngineLoop.Errors);
         }
     }
