@@ -43,18 +43,18 @@ namespace Delta.VtClient.Gimmick
 		private int previewViewerAssign_																			;//プレビュー後決定前のビューアに入っているPDFのバンクのアサイン
 		private bool leftDirection																					;//PDF左進行
 
-        private List<IW_PDFDisplay> pdfDisplayList_                                                                 ;//IW_PDFDisplayコンポーネントのリスト
-        private List<BuildedPDF> pdfEmbededList_                                                                    ;
-        private List<WebReservedPDF> downloadingPDF_                                                                ;//Webからのダウンロード中予約
-        private List<PDFLoadContext> pdfLoadingList_                                                                ;//ロード中PDFのコンテキストを格納するリスト
+        private List<IW_PDFDisplay> pdfDisplayList_ = new List<IW_PDFDisplay>();//IW_PDFDisplayコンポーネントのリスト
+        private List<BuildedPDF> pdfEmbededList_ = new List<BuildedPDF>();
+        private List<WebReservedPDF> downloadingPDF_ = new List<WebReservedPDF>();//Webからのダウンロード中予約
+        private List<PDFLoadContext> pdfLoadingList_ = new List<PDFLoadContext>();//ロード中PDFのコンテキストを格納するリスト
 
 		private int loadBankAssign_                                                                                 ;//PDFロード予約のバンク番号
 		private int loadPage                                                                                        ;//PDFロード予約のページ番号
-		private List<LoadingCachedPDF> loadReservePDF_                                                              ;//PDF予約リスト
-		private List<LoadingCachedPDF> nowLoadingPDF_                                                               ;//ロード中のPDF
-		private List<PDFWebDownloadReserve> newDownloadReserveList_                                                 ;//DL新規予約
-		private List<PDFWebDownloadReserve> pdfDownloadThumbnailReserveList_                                        ;//DLサムネイル予約
-		private List<LoadingCachedPDF> loadReserveThumbnail_                                                        ;//ロードサムネイル予約
+		private List<LoadingCachedPDF> loadReservePDF_ = new List<LoadingCachedPDF>();//PDF予約リスト
+		private List<LoadingCachedPDF> nowLoadingPDF_ = new List<LoadingCachedPDF>();//ロード中のPDF
+		private List<PDFWebDownloadReserve> newDownloadReserveList_ = new List<PDFWebDownloadReserve>();//DL新規予約
+		private List<PDFWebDownloadReserve> pdfDownloadThumbnailReserveList_ = new List<PDFWebDownloadReserve>();//DLサムネイル予約
+		private List<LoadingCachedPDF> loadReserveThumbnail_ = new List<LoadingCachedPDF>();//ロードサムネイル予約
 
 		private static bool loadsemaphore																			;
 
