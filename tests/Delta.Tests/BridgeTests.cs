@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.VtClient;
@@ -8,8 +9,10 @@ using Delta.VtClient.Gimmick;
 using IwSdk.Common.Constant;
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
+using IwSdk.Component.Gimmick.Action.Control;
 using IwSdk.Component.Gimmick.Gadget;
 using IwSdk.Component.Gimmick.Trigger;
+using IwSdk.Component.Gimmick.Trigger.ValueCheck;
 using UnityEngine;
 using Xunit;
 
@@ -61,6 +64,17 @@ namespace Delta.Tests
             return a;
         }
 
+        // An action-control action holding one control element.
+        static T Control<T>(IW_GimmickTriggerCluster trigger, string json = "{}") where T : IW_ActionControlElement
+        {
+            var control = Action<IW_GimmickAction_ActionControl>(trigger);
+            var element = new GameObject("element").AddComponent<T>();
+            element.transform.parent = control.transform;
+            JsonUtility.FromJsonOverwrite(json, element);
+            control.ControlList.Add(element);
+            return element;
+        }
+
         [Fact]
         public void InteractRunsTheTriggersActionsOnTheirObjects()
         {
@@ -100,6 +114,72 @@ namespace Delta.Tests
             ownerOnly.Interact();
             Assert.False(door.activeSelf);
             EngineLoop.RunFrames(2);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void FlagStoreChangesTheFlagsAndOnValueFiresOnThem()
+        {
+            var bridge = Bridge();
+            var flagsObj = new GameObject("flags"); flagsObj.SetActive(false);
+            var flags = flagsObj.AddComponent<IW_ValueCheckFlagStore>();
+            JsonUtility.FromJsonOverwrite("{\"totalByte_\":8,\"intFlag_\":[{\"flagName_\":\"count\"},{\"flagName_\":\"other\"}],"
+                + "\"execute_\":[{\"targetId_\":9,\"condition_\":[{\"checkTarget_\":1,\"checkFlagAssign_\":0,\"compareInt_\":2,\"operate_\":2}]}]}", flags);
+            flagsObj.SetActive(true);
+
+            // Each interact adds 1 to the flag "count".
+            var counter = Gimmick("counter", out var t, IW_GimmickTriggerType.OnInteract);
+            JsonUtility.FromJsonOverwrite("{\"targetType_\":1,\"operate_\":1,\"intValue_\":1}", Action<IW_GimmickAction_FlagStore>(t, flagsObj));
+
+            // The OnValue gimmick: when "count" is 2 (check 9) its element shows the prize.
+            var prize = new GameObject("prize"); prize.SetActive(false);
+            Gimmick("watcher", out var vt, IW_GimmickTriggerType.OnValue);
+            var onValue = (IW_GimmickTrigger_OnValue)vt;
+            onValue.watchingValue_.Add(flags);
+            var element = new GameObject("element").AddComponent<IW_GimmickTrigger_ValueElement>();
+            element.transform.parent = vt.transform;
+            element.id_ = 9;
+            var run = new GameObject("run").AddComponent<IW_GimmickTrigger_None>();
+            run.transform.parent = element.transform;
+            element.gimmickTrigger_ = run.gameObject;
+            onValue.targetAction_.Add(element.gameObject);
+            Action<IW_GimmickAction_SetActive>(run, prize).isEnable_ = true;
+            bridge.valueTriggers_.Add(onValue);     // as IW_Bridge's world scan registers it
+
+            counter.Interact();
+            EngineLoop.RunFrames(2);
+            Assert.True(flags.GetInt(out int count, 0) && count == 1);
+            Assert.False(prize.activeSelf);
+            counter.Interact();
+            EngineLoop.RunFrames(2);
+            Assert.True(flags.GetInt(out count, 0) && count == 2);
+            Assert.True(prize.activeSelf);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void TimeWaitAndGotoFlowOrderTheActions()
+        {
+            Bridge();
+            EngineLoop.TimeStep = 0.25f;
+            var g = Gimmick("bell", out var t, IW_GimmickTriggerType.OnInteract);
+            var sign = new GameObject("sign").AddComponent<TextMesh>();
+            var door = new GameObject("door"); door.SetActive(false);
+            Action<IW_GimmickAction_SetText>(t, sign.gameObject).text_ = "ringing";
+            Control<IW_ActionControlElement_Time_Wait>(t, "{\"waitSeconds_\":1}");
+            var jump = Control<IW_ActionControlElement_Goto_Flow>(t);
+            Action<IW_GimmickAction_SetText>(t, sign.gameObject).text_ = "skipped";
+            var open = Action<IW_GimmickAction_SetActive>(t, door);
+            open.isEnable_ = true;
+            typeof(IW_ActionControlElement_Goto_Flow).GetField("toElement_", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(jump, open);
+
+            g.Interact();
+            Assert.Equal("ringing", sign.text);
+            EngineLoop.RunFrames(2);
+            Assert.False(door.activeSelf);      // still waiting its second
+            EngineLoop.RunFrames(4);
+            Assert.True(door.activeSelf);
+            Assert.Equal("ringing", sign.text); // the goto jumped over the second text
             Assert.Empty(EngineLoop.Errors);
         }
     }
