@@ -182,5 +182,71 @@ namespace Delta.Tests
             Assert.Equal("ringing", sign.text); // the goto jumped over the second text
             Assert.Empty(EngineLoop.Errors);
         }
+
+        [Fact]
+        public void CreateAndDestroyActionsAddAndRemoveObjects()
+        {
+            Bridge();
+            var world = new GameObject("world");
+            var g = Gimmick("spawner", out var t, IW_GimmickTriggerType.OnInteract);
+            g.transform.parent = world.transform;
+            var balloon = new GameObject("balloon");
+            var spot = new GameObject("spot").transform;
+            spot.position = new Vector3(4, 1, 0);
+            var crate = new GameObject("crate");
+            crate.transform.parent = world.transform;
+            var create = Action<IW_GimmickAction_ObjectCreate>(t);
+            create.createObject_ = balloon; create.createTransform_ = spot;
+            Action<IW_GimmickAction_ObjectDestroy>(t, crate);
+            IW_GimmickBase.BuildSynchronize(world);     // as the world was built
+
+            g.Interact();
+            EngineLoop.RunFrames(1);
+            var made = GameObject.Find("balloon(Clone)");
+            Assert.NotNull(made);
+            Assert.Equal(new Vector3(4, 1, 0), made.transform.position);
+            Assert.True(crate == null);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void SyncDataFromAnotherClientReplaysTheActions()
+        {
+            var bridge = Bridge();
+            var world = new GameObject("world");
+            var g = Gimmick("switch", out var t, IW_GimmickTriggerType.OnInteract);
+            g.transform.parent = world.transform;
+            var lamp = new GameObject("lamp"); lamp.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+            var door = new GameObject("door"); door.SetActive(false);
+            var sign = new GameObject("sign").AddComponent<TextMesh>();
+            Action<IW_GimmickAction_SetActive>(t, door);
+            Action<IW_GimmickAction_SetColor>(t, lamp);
+            Action<IW_GimmickAction_Pos>(t, door);
+            Action<IW_GimmickAction_SetText>(t, sign.gameObject);
+            IW_GimmickBase.BuildSynchronize(world);
+            var doorSync = door.GetComponent<IW_GimmickSynchronize>();
+
+            // What the other client's bridge sent, as the network manager hands it on.
+            var active = new byte[2]; MrsGen.set_bool(active, 0, true); MrsGen.set_bool(active, 1, true);
+            bridge.RecieveSynchronize(doorSync, doorSync.GetOffset(IW_GimmickActionType.SetActive), active);
+            var pos = new byte[14]; MrsGen.set_bool(pos, 0, true); MrsGen.set_f32(pos, 2, 1); MrsGen.set_f32(pos, 6, 2); MrsGen.set_f32(pos, 10, 3);
+            bridge.RecieveSynchronize(doorSync, doorSync.GetOffset(IW_GimmickActionType.SetPos), pos);
+            var color = new byte[13]; MrsGen.set_bool(color, 0, true); MrsGen.set_f32(color, 1, 0); MrsGen.set_f32(color, 5, 1); MrsGen.set_f32(color, 9, 0);
+            var lampSync = lamp.GetComponent<IW_GimmickSynchronize>();
+            bridge.RecieveSynchronize(lampSync, lampSync.GetOffset(IW_GimmickActionType.SetColor), color);
+
+            // A late joiner gets the whole record of an entity at once.
+            var signSync = sign.GetComponent<IW_GimmickSynchronize>();
+            var record = new byte[signSync.TotalByte];
+            ushort at = signSync.GetOffset(IW_GimmickActionType.SetText);
+            MrsGen.set_bool(record, at, true); MrsGen.set_str(record, at + 1u, "closed", 204u);
+            bridge.RecieveSynchronizeInitData(signSync, record);
+
+            Assert.True(door.activeSelf);
+            Assert.Equal(new Vector3(1, 2, 3), door.transform.position);
+            Assert.Equal(Color.green, lamp.GetComponent<MeshRenderer>().material.color);
+            Assert.Equal("closed", sign.text);
+            Assert.Empty(EngineLoop.Errors);
+        }
     }
 }
