@@ -5,6 +5,7 @@ using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
 using UnityEngine.UI;
+using Delta.Ui.GameMenu;
 using Xunit;
 
 namespace Delta.Tests
@@ -25,6 +26,23 @@ namespace Delta.Tests
             c.duration = 2;
             c.easeInDuration = c.easeOutDuration = ease;
             return (T)c.asset;
+        }
+
+        static void Set(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                if (f != null) { f.SetValue(target, value); return; }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        static GameObject Ui(string name, Transform parent, params Type[] components)
+        {
+            var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
+            if (parent != null) go.transform.SetParent(parent, false);
+            return go;
         }
 
         [Fact]
@@ -81,6 +99,55 @@ namespace Delta.Tests
             Assert.NotEqual(secret, sealedText);
             Assert.Equal(secret, AesManager.Decrypt(sealedText));
             Assert.ThrowsAny<Exception>(() => AesManager.Decrypt(Convert.ToBase64String(new byte[16])));
+        }
+
+        [Fact]
+        public void GridScrollViewLaysOutVisibleRowsAndReusesCellsAsItScrolls()
+        {
+            // the cell prefab: a NodeShareScreen with its thumbnail, frame, title and fitted view
+            var prefab = Ui("cell", null, typeof(NodeShareScreen));
+            var node = prefab.GetComponent<NodeShareScreen>();
+            Set(node, "mRectTransform", prefab.GetComponent<RectTransform>());
+            Set(node, "thumbnailImage", Ui("thumb", prefab.transform, typeof(Image)).GetComponent<Image>());
+            Set(node, "selectedFrame", Ui("frame", prefab.transform));
+            Set(node, "title", Ui("title", prefab.transform, typeof(Text)).GetComponent<Text>());
+            Set(node, "viewObject", Ui("view", prefab.transform, typeof(AspectRatioFitter)));
+
+            // a vertical view 300 high showing two 100x100 cells a row
+            var view = Ui("scroll", null, typeof(ScrollRect));
+            view.SetActive(false);
+            view.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 300);
+            var scroll = view.GetComponent<ScrollRect>();
+            scroll.horizontal = false;
+            var content = Ui("content", view.transform).GetComponent<RectTransform>();
+            content.anchorMin = content.anchorMax = content.pivot = new Vector2(0.5f, 1);
+            content.anchoredPosition = Vector2.zero;
+            scroll.content = content;
+            var grid = view.AddComponent<ShareScreenGridScrollView>();
+            Set(grid, "mBasePrefab", prefab);
+            Set(grid, "mScrollRect", scroll);
+            Set(grid, "mPadding", new RectOffset());
+            Set(grid, "mCellSize", new Vector2(100, 100));
+            Set(grid, "mFixedCount", 2);
+            view.SetActive(true);
+
+            grid.Initialize(Enumerable.Range(0, 20).Select(i => new NodeShareScreenGridScrollData { id = (uint)i }).ToList());
+            var cells = content.GetComponentsInChildren<NodeShareScreen>();
+            // ten rows of content; the three rows in view and two more are built, not twenty cells
+            Assert.Equal(1000f, content.sizeDelta.y);
+            Assert.Equal(Enumerable.Range(0, 10), cells.Select(c => c.index));
+            Assert.Equal(new Vector3(150, -450, 0), cells[9].position);
+
+            scroll.verticalNormalizedPosition = 1f - 250f / 700f; // down two and a half rows
+            var moved = content.GetComponentsInChildren<NodeShareScreen>();
+            Assert.Equal(cells.ToHashSet(), moved.ToHashSet()); // the same ten cells, rebound
+            Assert.Equal(Enumerable.Range(4, 10), moved.Select(c => c.index).OrderBy(i => i));
+            var last = moved.Single(c => c.index == 13);
+            Assert.Same(cells[3], last);
+            Assert.Equal(new Vector3(150, -650, 0), last.position);
+
+            grid.SetSelected(13, true);
+            Assert.Equal(new[] { 13 }, moved.Where(c => c.data.selected).Select(c => c.index));
         }
     }
 }
