@@ -1,11 +1,19 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using PelnoTia.VoiceChat;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
 using UnityEngine.UI;
+using Delta.Avatar;
+using Delta.Core.Utility;
+using Delta.Network.WebRequest;
+using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
+using Servers;
+using VRUIParts;
 using Xunit;
 
 namespace Delta.Tests
@@ -17,7 +25,30 @@ namespace Delta.Tests
     public class RestTests : IDisposable
     {
         public RestTests() { EngineLoop.Reset(); }
-        public void Dispose() { EngineLoop.Reset(); }
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            WebApiServer.Stop();
+            WebApiServer.ChatReply = message => message;
+        }
+
+        /// <summary>The web API stand-in on a free port, reached as the client's HTTP proxy (as start/ does).</summary>
+        static void StartWebApi()
+        {
+            WebApiServer.Start(0);
+            var proxy = HttpClient.DefaultProxy as WebProxy ?? new WebProxy();
+            proxy.Address = new Uri(WebApiServer.BaseUrl);
+            HttpClient.DefaultProxy = proxy;
+            WebRequestManager.SSLEnabled = false;
+        }
+
+        /// <summary>The state a login leaves: the user's character and token, which every web API call sends.</summary>
+        static void LogIn()
+        {
+            var users = UserInfoManager.Instance;
+            EngineLoop.Tick();
+            users.UserInfo.SetLoginData(new LoginInfomation { characterUuid = "c-1", accountToken = "t-1" });
+        }
 
         static T Clip<T>(TrackAsset track, double start, double ease = 1) where T : PlayableAsset
         {
@@ -148,6 +179,83 @@ namespace Delta.Tests
 
             grid.SetSelected(13, true);
             Assert.Equal(new[] { 13 }, moved.Where(c => c.data.selected).Select(c => c.index));
+        }
+
+        static void Press(Key key)
+        {
+            UiColliderBase ui = null;
+            UI3DColChecker.ActionUp(ref ui, ref key);
+        }
+
+        [Fact]
+        public void VrKeyboardTypesIntoItsFieldAndConvertsTheComposition()
+        {
+            StartWebApi();
+            var field = new GameObject("field").AddComponent<InputField>();
+            field.text = "ID ";
+            string submitted = null;
+            field.onSubmit.AddListener(t => submitted = t);
+            var keyboard = SingletonMonoBehaviour<UI_Keyboard>.Instance;
+            var presenter = keyboard.gameObject.AddComponent<KanjiConvertionPresenter>();
+            presenter.conversionUrl = "http://conversion.example/transliterate";
+            presenter.candidateButtons = Enumerable.Range(0, 3).Select(i =>
+            {
+                var button = new GameObject("candidate" + i, typeof(Image), typeof(ClickCandidate));
+                new GameObject("Text", typeof(Text)).transform.SetParent(button.transform);
+                button.SetActive(false);
+                return button.GetComponent<Image>();
+            }).ToArray();
+            var convert = new GameObject("convert").AddComponent<ConcersionKey>();
+            convert.KanjiConvertionPresenter = presenter;
+
+            keyboard.Activate(field, false); // as UiColliderInputField opens it
+            foreach (var key in new[] { "か", "な", "x" }) keyboard.Input(key);
+            Press(new GameObject("bs").AddComponent<BackspaceKey>());
+            Assert.Equal(("ID かな", "かな"), (field.text, keyboard.Composition));
+
+            Press(convert);
+            Assert.True(EngineLoop.RunUntil(() => presenter.candidateButtons[0].gameObject.activeSelf, 10));
+            Assert.Equal(new[] { true, true, false }, presenter.candidateButtons.Select(b => b.gameObject.activeSelf));
+            Press(presenter.candidateButtons[1].GetComponent<ClickCandidate>());
+            Assert.Equal(("ID カナ", ""), (field.text, keyboard.Composition));
+            Assert.False(presenter.candidateButtons[0].gameObject.activeSelf);
+
+            Press(new GameObject("enter").AddComponent<EnterKey>());
+            Assert.Equal("ID カナ", submitted);
+            Assert.False(keyboard.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void VirtualHumanAsksTheChatRelayAndSpeaksTheAnswer()
+        {
+            StartWebApi();
+            LogIn();
+            WebApiServer.CharacterPrompts["guide"] = "You are the hall's guide.";
+            WebApiServer.ChatReply = message => message.EndsWith("Where am I?") ? "In the hall." : "Pardon?";
+            var bot = new GameObject("bot");
+            var chat = bot.AddComponent<VirtualHumanChatRequest>();
+            var voice = bot.AddComponent<ClientVoiceEngineWebAPI>();
+            string answer = null;
+            AudioClip spoken = null;
+            // as DF2ClientDelta joins them: the chat's answer is spoken by the voice engine
+            chat.GetChatResponse += text => { answer = text; voice.GetVoiceAudioClip(text, VoiceEngine.AzureTTS, bot.GetComponent<MonoBehaviour>()); };
+            voice.SetRespAudioClipVE += clip => spoken = clip;
+
+            chat.Initialize("[guide]");
+            Assert.True(EngineLoop.RunUntil(() => WebRequestManager.Instance.JsonText?.Contains("listCharacterPrompt") == true, 10));
+            chat.RequestChat("Where am I?");
+            Assert.True(EngineLoop.RunUntil(() => spoken != null, 10));
+            Assert.Equal("In the hall.", answer);
+            Assert.Equal((16000, 12 * 1600), (spoken.frequency, spoken.samples)); // 0.1 s a character
+            var asked = WebApiServer.Received.Single(r => r.Api == "morika_talk/get_text")["messages"];
+            Assert.Contains("You are the hall's guide.", asked);
+
+            string talked = null;
+            var talker = bot.AddComponent<ClientGeneralTalker>();
+            talker.GetRespGT = text => talked = text;
+            talker.GeneralTalkerDeltaAPI("Where am I?");
+            Assert.True(EngineLoop.RunUntil(() => talked != null, 10));
+            Assert.Contains("In the hall.", talked);
         }
     }
 }
