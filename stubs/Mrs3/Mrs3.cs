@@ -103,11 +103,12 @@ public static class Mrs3
         return c != null && c.link.Write(options, payload_type, payload, (int)payload_len);
     }
 
-    /// <summary>Greater than 0 when a record of the given size can be sent now.</summary>
+    /// <summary>Greater than 0 when a record of the given size can be sent now, 0 while connecting, less than 0
+    /// when there is no such connection (never made, closed or lost).</summary>
     public static int mrs_connection_is_writable(long conn, int size)
     {
         var c = Get(conn);
-        return c != null && c.link.IsConnected ? 1 : 0;
+        return c == null ? -1 : c.link.IsConnected ? 1 : 0;
     }
 
     public static void mrs_connection_close(long conn)

@@ -13,6 +13,7 @@ using Delta.Network.WebRequest;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
 using Servers;
+using cyvevik;
 using VRUIParts;
 using Xunit;
 
@@ -256,6 +257,56 @@ namespace Delta.Tests
             talker.GeneralTalkerDeltaAPI("Where am I?");
             Assert.True(EngineLoop.RunUntil(() => talked != null, 10));
             Assert.Contains("In the hall.", talked);
+        }
+
+        class Listener : IVoiceTarget { public bool IsLocal { get; set; } public NormerelPlayer TargetPlayer { get; set; } }
+
+        static NormerelVoiceWrapper Voice(bool local)
+        {
+            var go = new GameObject("voice", typeof(NormerelMicrophone), typeof(AudioSource), typeof(NormerelStreamingPlayer));
+            var voice = go.AddComponent<NormerelVoiceWrapper>();
+            voice.VoiceTarget = new Listener { IsLocal = local, TargetPlayer = new NormerelPlayer { ID = local ? 1 : 2 } };
+            EngineLoop.Tick();
+            return voice;
+        }
+
+        [Fact]
+        public void VoiceWrapperMetersAndRelaysFramesAndNormalChatJoinsTheVoiceServer()
+        {
+            EngineLoop.TimeStep = 0.02f;
+            NormerelMicrophone.MicrophoneDeviceName = null;
+            Microphone.devices = new[] { "mic" };
+            var tx = Voice(true);
+            var rx = Voice(false);
+            int frames = 0;
+            tx.onSendVoice = (who, to, ids, reliable, encrypt, header, data, size) => { frames++; rx.OnRecievedVoice(header, data, size); };
+            var mic = tx.GetAudioClip(); // a tone of amplitude 0.1: RMS 0.0707, 17 dB over 0.01
+            mic.SetData(Enumerable.Range(0, mic.samples).Select(i => 0.1f * Mathf.Sin(2 * Mathf.PI * 400 * i / 16000f)).ToArray(), 0);
+            Assert.True(EngineLoop.RunUntil(() => rx.StreamingPlayer.isPlaying)); // the receiver plays what was sent
+            Assert.True(frames > 0 && rx.RemainSamples > 0);
+            Assert.Equal(17f, tx.MicVolume, 0);
+
+            int port = VoiceServer.Start(0);
+            try
+            {
+                AppConfig.VoiceChatEnabled = true;
+                LogIn();
+                var service = MMVVServiceManager.Instance;
+                EngineLoop.Tick();
+                Assert.True(service.Login("c-1", "room-1"));
+                // as the room's allow answer sets it: the spatial voice server's address
+                service.SetServerInfos(MMVVServiceManager.ConnectionType.Normal, new[,] { { new ServerInfo("127.0.0.1", (ushort)port, Mrs3.MrsConnectionType.TCP) } });
+                NormalVoiceChatManager.Instance.WorldJoinSetUp();
+                Assert.True(EngineLoop.RunUntil(() => VoiceServer.Joined.Count == 1, 10));
+                Assert.Equal(service.MakeChannelName("Normal"), VoiceServer.Joined[0].room);
+                Assert.True(service.IsConnected(MMVVServiceManager.ConnectionType.Normal));
+            }
+            finally
+            {
+                AppConfig.VoiceChatEnabled = false;
+                EngineLoop.Reset();
+                VoiceServer.Stop();
+            }
         }
     }
 }
