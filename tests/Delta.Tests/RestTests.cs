@@ -299,7 +299,7 @@ namespace Delta.Tests
                 NormalVoiceChatManager.Instance.WorldJoinSetUp();
                 Assert.True(EngineLoop.RunUntil(() => VoiceServer.Joined.Count == 1, 10));
                 Assert.Equal(service.MakeChannelName("Normal"), VoiceServer.Joined[0].room);
-                Assert.True(service.IsConnected(MMVVServiceManager.ConnectionType.Normal));
+                Assert.True(EngineLoop.RunUntil(() => service.IsConnected(MMVVServiceManager.ConnectionType.Normal)));
             }
             finally
             {
