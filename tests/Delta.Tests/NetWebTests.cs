@@ -1,10 +1,14 @@
 using System;
+using System.Collections;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.Device;
+using Delta.Core.Language;
+using Delta.Network.Master;
 using Delta.Network.RealTime;
 using Delta.Network.Thumbnail;
 using Delta.Network.WebRequest;
@@ -54,9 +58,33 @@ namespace Delta.Tests
             EngineLoop.Tick();
         }
 
+        /// <summary>A master .db as the server serves it: the item table with the given rows.</summary>
+        static byte[] ItemDb(params (int id, string name)[] items)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "mst_item-" + Guid.NewGuid().ToString("N") + ".db");
+            using (var db = new SQLite.SQLiteConnection(path))
+            {
+                db.Execute("create table mst_item (item_id integer primary key, item_name text, sort_no integer)");
+                foreach (var (id, name) in items)
+                    db.Execute("insert into mst_item (item_id, item_name, sort_no) values (?, ?, ?)", id, name, id);
+            }
+            var bytes = File.ReadAllBytes(path);
+            File.Delete(path);
+            return bytes;
+        }
+
         static readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
         static NetWebTests() { Application.logMessageReceived += (m, st, t) => { lock (log) log.Add(t + ": " + m); }; }
-        static string Diag() => string.Join("\n", EngineLoop.Errors.Take(5)) + "\nAPI: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\nLOG:" + string.Join("\n", log.Where(l => !l.StartsWith("Log")).Take(60));
+        static string Diag() => string.Join("\n", EngineLoop.Errors.Select(e => e.ToString()).Where(e => !e.Contains("PDF") && !e.Contains("PageGroup")).Distinct().Take(5)) + "\nAPI: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\nLOG:" + string.Join("\n", log.Where(l => !l.Contains("PDF")).Take(80));
+
+        /// <summary>Logs in through the main scene, which goes on with its start afterwards.</summary>
+        static MainScene LogIn()
+        {
+            StartApp();
+            var main = new GameObject("MainScene").AddComponent<MainScene>();
+            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(Login?.characterUuid), 20), Diag());
+            return main;
+        }
 
         static LoginInfomation Login => UserInfoManager.Instance.UserInfo?.LoginInfo;
 
@@ -91,6 +119,52 @@ namespace Delta.Tests
             EngineLoop.RunFrames(5);
             Assert.Equal("", Login.characterUuid ?? "");
             Assert.DoesNotContain(WebApiServer.Received, r => r.Api == "my/profile");
+        }
+
+        [Fact]
+        public void MasterDataDownloadsTheListedDbAndItsRowsReadBack()
+        {
+            var db = ItemDb((7, "lamp"), (9, "chair"));
+            WebApiServer.AddMaster("mst_item", 3, db);
+            var main = LogIn();
+            // The main scene's own download check (check_download, then MasterDataManager.DownloadCheck).
+            var masters = MasterDataManager.Instance;
+            Assert.True(EngineLoop.RunUntil(() => Pending(masters) != null), Diag());
+            UnityEngine.Object.Destroy(main.gameObject);
+            Assert.Equal(1, Pending(masters));
+            Assert.Equal(db.Length, masters.GetNeedUpdateVersionsSize());
+
+            // The main scene's download step.
+            bool done = false;
+            masters.Init(ApplicationLanguage.Instance.Language);
+            masters.StartCoroutine(Then(masters.DownloadMasters(), () => done = true));
+            Assert.True(EngineLoop.RunUntil(() => done), Diag());
+
+            var call = WebApiServer.Received.Single(r => r.Api == "master_data/download/mst_item.db");
+            Assert.Equal(Login.characterUuid, call["character_uuid"]);
+            byte[] saved = File.ReadAllBytes(masters.MasterDataDir + "mst_item.db");
+            Assert.Equal(db, saved);
+            // The client's decryption key is a placeholder in this source, so the load after the save fails as it would.
+            Assert.True(masters.IsFailed);
+            var items = masters.GetMasterData<ItemMaster>();
+            Assert.False(items.IsLoaded);
+
+            // The saved .db read through the master's own load.
+            items.LoadDB(saved, 3, 0, Application.temporaryCachePath + "/tmp_master/");
+            Assert.Equal(3, items.Version);
+            Assert.Equal(new[] { (7, "lamp"), (9, "chair") }, items.GetRecordValues<ItemRecord>().Select(r => (r.id, r.name)));
+        }
+
+        /// <summary>The masters DownloadCheck found to download; null until it has run (the manager has no null check).</summary>
+        static int? Pending(MasterDataManager masters)
+        {
+            try { return masters.GetNeedUpdateVersionsCount(); } catch (NullReferenceException) { return null; }
+        }
+
+        static IEnumerator Then(IEnumerator routine, Action after)
+        {
+            yield return routine;
+            after();
         }
     }
 }
