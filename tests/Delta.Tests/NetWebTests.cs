@@ -8,6 +8,8 @@ using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Core.Language;
+using Delta.Network;
+using Delta.Network.Container;
 using Delta.Network.Master;
 using Delta.Network.RealTime;
 using Delta.Network.Thumbnail;
@@ -16,6 +18,7 @@ using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
 using Servers;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Delta.Tests
@@ -114,7 +117,7 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<ErrorPopup>() != null, 20), Diag());
 
             var popup = UnityEngine.Object.FindObjectOfType<ErrorPopup>();
-            Assert.Equal("login refused", popup.transform.Find("bg1/Body").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal("login refused", popup.transform.Find("bg1/Body").GetComponent<Text>().text);
             Assert.True(WebRequestManager.Instance.isErrorLoadStop);
             EngineLoop.RunFrames(5);
             Assert.Equal("", Login.characterUuid ?? "");
@@ -153,6 +156,61 @@ namespace Delta.Tests
             items.LoadDB(saved, 3, 0, Application.temporaryCachePath + "/tmp_master/");
             Assert.Equal(3, items.Version);
             Assert.Equal(new[] { (7, "lamp"), (9, "chair") }, items.GetRecordValues<ItemRecord>().Select(r => (r.id, r.name)));
+        }
+
+        [Fact]
+        public void ThumbnailsDownloadOnceForEveryImageAndAFailedOneLetsTheQueueGoOn()
+        {
+            StartApp();
+            var thumbnails = ThumbnailManager.Instance;
+            thumbnails.SetRequestMax(1);
+            var tex = new Texture2D(3, 2);
+            string good = "wrld_" + Guid.NewGuid().ToString("N"), missing = "wrld_" + Guid.NewGuid().ToString("N");
+            WebApiServer.AddThumbnail((int)ThumbnailManager.DownloadType.World, good, tex.EncodeToPNG());
+            Image Cell() => new GameObject("cell").AddComponent<Image>();
+            Image lost = Cell(), first = Cell(), second = Cell();
+
+            // One request at a time: the missing one goes first, the good one waits behind it.
+            Assert.True(thumbnails.StartRequest(ThumbnailManager.DownloadType.World, missing, lost));
+            Assert.True(thumbnails.StartRequest(ThumbnailManager.DownloadType.World, good, first));
+            Assert.True(thumbnails.StartRequest(ThumbnailManager.DownloadType.World, good, second));
+            Assert.True(EngineLoop.RunUntil(() => first.sprite != null && second.sprite != null), Diag());
+
+            Assert.Same(first.sprite, second.sprite);
+            Assert.Equal((3, 2), (first.sprite.texture.width, first.sprite.texture.height));
+            Assert.Null(lost.sprite);
+            Assert.False(thumbnails.IsExistThumbnailList(missing));
+            Assert.Equal(new[] { missing, good }, WebApiServer.Received.Where(r => r.Api.StartsWith("thumbnail/download/")).Select(r => r.Api.Split('/').Last()));
+        }
+
+        [Fact]
+        public void DirectMessagesAreSentListedPerConversationAndDeletedAndAnUnknownRecipientIsRefused()
+        {
+            UnityEngine.Object.Destroy(LogIn().gameObject);
+            var peer = new WebApiServer.Account { characterId = 900 + WebApiServer.Accounts.Count, characterUuid = "usr_" + Guid.NewGuid(), accountToken = "peer", name = "peer" };
+            WebApiServer.Accounts.Add(peer);
+            var dm = DirectMessage.Instance;
+
+            DirectMessageListDat list = null;
+            dm.Send(peer.characterUuid, "hello", sent => dm.MessageList(peer.characterUuid, l => list = l));
+            Assert.True(EngineLoop.RunUntil(() => list != null), Diag());
+            var message = Assert.Single(list.directMassageList);
+            Assert.Equal(("hello", true, 1), (message.directMessageText, message.isMyMessage, message.status));
+
+            DirectMessageUserListDat sessions = null;
+            dm.SessionList(s => sessions = s);
+            Assert.True(EngineLoop.RunUntil(() => sessions != null));
+            Assert.Equal(peer.characterUuid, Assert.Single(sessions.sessionList).sessionUser.characterUuid);
+
+            list = null;
+            dm.Delete(peer.characterUuid, message.dataDirectMessageId, deleted => dm.MessageList(peer.characterUuid, l => list = l));
+            Assert.True(EngineLoop.RunUntil(() => list != null));
+            Assert.Empty(list.directMassageList);
+
+            // A recipient the server does not know: its answer is shown, nothing is stored.
+            dm.Send("usr_nobody", "lost", sent => Assert.Fail("sent"));
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<ErrorPopup>() != null), Diag());
+            Assert.Equal("no such user", UnityEngine.Object.FindObjectOfType<ErrorPopup>().transform.Find("bg1/Body").GetComponent<Text>().text);
         }
 
         /// <summary>The masters DownloadCheck found to download; null until it has run (the manager has no null check).</summary>
