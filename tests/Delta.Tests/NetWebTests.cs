@@ -159,6 +159,31 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void WorldMenuListsTheServersWorldRooms()
+        {
+            var garden = new WebApiServer.Room { roomId = 2, roomUuid = "room_" + Guid.NewGuid(), roomName = "Garden", needPassword = true };
+            WebApiServer.Rooms.Add(garden);
+            try
+            {
+                UnityEngine.Object.Destroy(LogIn().gameObject);
+                // The world menu as the game menu makes and opens it.
+                var menu = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/MenuObj/Worlds"))).GetComponent<MenuWorlds>();
+                menu.Initialize();
+                Assert.True(EngineLoop.RunUntil(() => menu.GetComponentsInChildren<NodeRoom>().Length == 2), Diag());
+
+                var cells = menu.GetComponentsInChildren<NodeRoom>().OrderBy(c => c.index).ToArray();
+                Assert.Equal(new[] { "Lobby", "Garden" }, cells.Select(c => c.transform.Find("Name").GetComponent<Text>().text));
+                Assert.Equal(new[] { false, true }, cells.Select(c => c.transform.Find("Password").gameObject.activeSelf));
+                Assert.Equal(garden.roomUuid, cells[1].data.RoomInfo.roomUuid);
+                Assert.Equal(Login.characterUuid, WebApiServer.Received.Last(r => r.Api == "room/list")["character_uuid"]);
+            }
+            finally
+            {
+                WebApiServer.Rooms.Remove(garden);
+            }
+        }
+
+        [Fact]
         public void ThumbnailsDownloadOnceForEveryImageAndAFailedOneLetsTheQueueGoOn()
         {
             StartApp();

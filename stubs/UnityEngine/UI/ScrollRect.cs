@@ -13,7 +13,9 @@ namespace UnityEngine.UI
 
         private Scrollbar hBar, vBar;
         private RectTransform view;
-        public RectTransform content { get; set; }
+        // Named as Unity serializes it, so a prefab sets it.
+        private RectTransform m_Content;
+        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
         public bool horizontal { get; set; } = true;
         public bool vertical { get; set; } = true;
         public MovementType movementType { get; set; } = MovementType.Elastic;
