@@ -56,6 +56,8 @@ namespace Delta.Tests
             SaveData.SaveDataManager.Initialize();
             SaveData.SaveDataManager.DeleteAll_Environment();
             ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+            // The thumbnails outlive the scenes; the app cleans them when it goes back to the title.
+            ThumbnailManager.Instance.ThumbnailManageClean();
             UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/PopUp/PopupManager"));
             _ = UserInfoManager.Instance;
             EngineLoop.Tick();
@@ -129,6 +131,7 @@ namespace Delta.Tests
         {
             var db = ItemDb((7, "lamp"), (9, "chair"));
             WebApiServer.AddMaster("mst_item", 3, db);
+            using var listed = Listed("mst_item");
             var main = LogIn();
             // The main scene's own download check (check_download, then MasterDataManager.DownloadCheck).
             var masters = MasterDataManager.Instance;
@@ -236,6 +239,42 @@ namespace Delta.Tests
             dm.Send("usr_nobody", "lost", sent => Assert.Fail("sent"));
             Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<ErrorPopup>() != null), Diag());
             Assert.Equal("no such user", UnityEngine.Object.FindObjectOfType<ErrorPopup>().transform.Find("bg1/Body").GetComponent<Text>().text);
+        }
+
+        [Fact]
+        public void AMasterTheServerListsButCannotServeShowsTheErrorAndIsNotSaved()
+        {
+            WebApiServer.AddMaster("mst_color", 1, new byte[16]);
+            WebApiServer.Handlers.TryRemove("master_data/download/mst_color.db", out _);
+            using var listed = Listed("mst_color");
+            File.Delete(Application.persistentDataPath + "/master/mst_color.db");
+            var main = LogIn();
+            var masters = MasterDataManager.Instance;
+            Assert.True(EngineLoop.RunUntil(() => Pending(masters) != null), Diag());
+            UnityEngine.Object.Destroy(main.gameObject);
+
+            bool done = false;
+            masters.Init(ApplicationLanguage.Instance.Language);
+            masters.StartCoroutine(Then(masters.DownloadMasters(), () => done = true));
+            Assert.True(EngineLoop.RunUntil(() => done), Diag());
+
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<ErrorPopup>());
+            Assert.False(File.Exists(masters.MasterDataDir + "mst_color.db"));
+            Assert.False(masters.IsFailed);
+        }
+
+        /// <summary>Takes the master off the server's list when the test ends (the list lives for the run).</summary>
+        static IDisposable Listed(string name) => new Unlist(name);
+
+        sealed class Unlist : IDisposable
+        {
+            readonly string name;
+            public Unlist(string name) { this.name = name; }
+            public void Dispose()
+            {
+                WebApiServer.Masters.Remove(name);
+                WebApiServer.Handlers.TryRemove("master_data/download/" + name + ".db", out _);
+            }
         }
 
         /// <summary>The masters DownloadCheck found to download; null until it has run (the manager has no null check).</summary>
