@@ -34,6 +34,10 @@ namespace Delta.Tests
         {
             EngineLoop.Reset();
             IWClient.OnConnect = IWClient.OnConnectionNotFound = null;
+            IWClient.OnChat = null;
+            IWClient.OnEntityCreate = null;
+            IWClient.OnHolder = null;
+            IWClient.OnEntityRemove = null;
             WorldServer.Stop();
             WebApiServer.Stop();
         }
@@ -171,6 +175,100 @@ namespace Delta.Tests
             network.Connection("1");
             Assert.True(EngineLoop.RunUntil(() => client.isConnect && client.UserID == 0));
             Assert.False(client.inRoom);
+        }
+
+        [Fact]
+        public void TextChatReachesTheRoomAndAWhisperOnlyItsAddressee()
+        {
+            Enter();
+            var client = IWClient.Instance;
+            var heard = new System.Collections.Generic.List<string>();
+            IWClient.OnChat += (user, type, message) => heard.Add(user + ":" + type + ":" + message);
+            using (var peer = new Peer(WorldServer.Port))
+            {
+                client.TextChat(ClientReceiver.ChannelType.C_WORLD, "hello");
+                var r = peer.Next(36);
+                Assert.Equal(77ul, r.ReadUInt64());
+                Assert.Equal((byte)ClientReceiver.ChannelType.C_WORLD, r.ReadByte());
+                Assert.Equal("hello", System.Text.Encoding.UTF8.GetString(r.ReadBytes(r.ReadInt32())));
+
+                peer.Send(41, (byte)0, System.Text.Encoding.UTF8.GetBytes("hi all"), (byte)0);
+                peer.Send(35, 77ul, System.Text.Encoding.UTF8.GetBytes("psst"));
+                peer.Send(35, 12345ul, System.Text.Encoding.UTF8.GetBytes("not you"));
+                peer.Send(38);
+                peer.Next(39);
+                EngineLoop.RunFrames(3);
+                Assert.Equal(new[] { "77:C_WORLD:hello", "900:C_WORLD:hi all", "900:C_PERSONAL:psst" }, heard);
+            }
+        }
+
+        [Fact]
+        public void SharedObjectIsCreatedHeldByOneReleasedAndRemoved()
+        {
+            Enter();
+            var client = IWClient.Instance;
+            ulong created = 0, holder = 99, removed = 0;
+            IWClient.OnEntityCreate += (eid, time, len) => created = eid;
+            IWClient.OnHolder += (eid, h) => holder = h;
+            IWClient.OnEntityRemove += eid => removed = eid;
+            using (var peer = new Peer(WorldServer.Port))
+            {
+                client.CreateEntity(0f, 10, 20, 30, new byte[] { 1, 2, 3 }, 16);
+                Assert.True(EngineLoop.RunUntil(() => created != 0));
+                var p = peer.Next(4);
+                Assert.Equal(new[] { created, 10ul, 20ul, 30ul }, new[] { p.ReadUInt64(), (ulong)p.ReadInt32(), (ulong)p.ReadInt32(), (ulong)p.ReadInt32() });
+
+                client.SetEntityHolder(created);
+                Assert.True(EngineLoop.RunUntil(() => holder == client.PlayerEntityID));
+                peer.Next(20);
+                // Held by the app: the peer's claim is refused and it is told who holds it.
+                peer.Send(18, created);
+                var h = peer.Next(20);
+                Assert.Equal(created, h.ReadUInt64());
+                Assert.Equal(client.PlayerEntityID, h.ReadUInt64());
+
+                client.ReleaseHolder(created);
+                Assert.True(EngineLoop.RunUntil(() => holder == 0));
+                peer.Send(23, created);
+                var q = peer.Next(25);
+                Assert.Equal(created, q.ReadUInt64());
+                q.ReadUInt64();
+                Assert.Equal(0ul, q.ReadUInt64());
+                q.ReadInt32();
+                Assert.Equal(new byte[] { 1, 2, 3 }, q.ReadBytes(q.ReadInt32()).Take(3));
+
+                client.RemoveEntity(created);
+                Assert.True(EngineLoop.RunUntil(() => removed == created));
+                Assert.Equal(created, peer.Next(16).ReadUInt64());
+            }
+        }
+
+        [Fact]
+        public void PongSetsTheServerClockAndWaitingNumbersAndWorldMessagesArrive()
+        {
+            double before = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000.0;
+            Enter();
+            var client = IWClient.Instance;
+            // Joining pings at once; the pong carries the server's clock.
+            Assert.True(EngineLoop.RunUntil(() => IWTime.ServerTime >= before));
+            Assert.InRange(client.Ping, 0, 5);
+            Assert.InRange(IWTime.CurrentTime - IWTime.ServerTime, 0, IWTime.PING_PERIOD);
+
+            // The number reaches WaitingLineManager, which logs it.
+            ulong mine = 0;
+            Application.LogCallback taken = (message, stack, type) => { if (message.StartsWith("待機列")) mine = ulong.Parse(message.Split(' ').Last()); };
+            Application.logMessageReceived += taken;
+            using (var peer = new Peer(WorldServer.Port))
+            {
+                client.WaitingLineNum();
+                Assert.True(EngineLoop.RunUntil(() => mine != 0));
+                peer.Send(38);
+                Assert.Equal(mine + 1, peer.Next(39).ReadUInt64());
+            }
+            Application.logMessageReceived -= taken;
+            // A gimmick content change pushed to the world makes the client fetch the list again.
+            WorldServer.PushWorldMessage(1, 6, "{}");
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(c => c.Api == GimmickContentListContainer.URL.Trim('/'))));
         }
 
         [Fact]
