@@ -272,6 +272,52 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void TwoUsersSeeEachOthersAvatarWhereItStands()
+        {
+            Enter();
+            var players = NetworkPlayerManager.Instance;
+            var move = Delta.Device.MoveManager.Instance;
+            // What the main scene and the login leave behind: the move objects, the list other
+            // avatars hang under, the profile, the ticket and area.
+            move.MoveSimulateObjInstance();
+            OtherAvatarManager.Instance.OtherList = new GameObject("OtherList").AddComponent<OtherPlayerList>();
+            bool profile = false;
+            UserInfoManager.Instance.GetMyProfileData(() => profile = true);
+            Assert.True(EngineLoop.RunUntil(() => profile));
+            UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo();
+            RoomInfoManager.Instance._nowEventAreaInfo = new EventAreaInfo();
+            using (var peer = new Peer(WorldServer.Port))
+            {
+                // The app's avatar: the other client gets its transform and, by query, who it is.
+                move.MovePos.position = new Vector3(1.5f, 0f, 2.5f);
+                players.CreateVcObj();
+                var u = peer.Next(3);
+                Assert.Equal(IWClient.Instance.PlayerEntityID, u.ReadUInt64());
+                ushort offset = u.ReadUInt16();
+                var transform = u.ReadBytes(u.ReadInt32());
+                Assert.Equal(1.5f, BitConverter.ToSingle(transform, 0));
+                Assert.Equal(2.5f, BitConverter.ToSingle(transform, 8));
+                peer.Send(23, IWClient.Instance.PlayerEntityID);
+                var q = peer.Next(25);
+                q.ReadBytes(28);
+                var avatar = q.ReadBytes(q.ReadInt32());
+                var uuid = System.Text.Encoding.UTF8.GetBytes("usr_77");
+                int at = Enumerable.Range(0, avatar.Length - uuid.Length).First(n => avatar.Skip(n).Take(uuid.Length).SequenceEqual(uuid));
+
+                // The peer's avatar in the same layout, as user usr_90, comes to the app as
+                // another user's, and moves where the peer says.
+                System.Text.Encoding.UTF8.GetBytes("usr_90").CopyTo(avatar, at);
+                peer.Send(8, peer.EntityId, 0, 0, 0, (ushort)0, 0f, (byte)0, avatar);
+                Assert.True(EngineLoop.RunUntil(() => players.GetSyncObject(peer.EntityId)?.CharacterID == "usr_90"));
+                BitConverter.GetBytes(4f).CopyTo(transform, 0);
+                BitConverter.GetBytes(-2f).CopyTo(transform, 8);
+                peer.Send(8, peer.EntityId, 40, 0, -20, offset, 0f, (byte)0, transform);
+                var other = players.GetSyncObject(peer.EntityId).transform;
+                Assert.True(EngineLoop.RunUntil(() => other.position == new Vector3(4f, 0f, -2f)));
+            }
+        }
+
+        [Fact]
         public void ConnectKeepsTheFirstPortThatAnswersAndReportsWhenNoneDoes()
         {
             bool connected = false, notFound = false;
