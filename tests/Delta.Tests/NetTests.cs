@@ -34,7 +34,6 @@ namespace Delta.Tests
         {
             EngineLoop.Reset();
             IWClient.OnConnect = IWClient.OnConnectionNotFound = null;
-            IWClient.OnChat = null;
             IWClient.OnEntityCreate = null;
             IWClient.OnHolder = null;
             IWClient.OnEntityRemove = null;
@@ -154,6 +153,33 @@ namespace Delta.Tests
             return network;
         }
 
+        /// <summary>
+        /// Makes the player's avatar where it stands, as the join does (NetworkPlayerManager.CreateVcObj),
+        /// with what the main scene and the login leave behind: the move objects, the list other
+        /// avatars hang under, the profile, the ticket and area.
+        /// </summary>
+        static void CreateAvatar(Vector3 at)
+        {
+            var move = Delta.Device.MoveManager.Instance;
+            move.MoveSimulateObjInstance();
+            OtherAvatarManager.Instance.OtherList = new GameObject("OtherList").AddComponent<OtherPlayerList>();
+            bool profile = false;
+            UserInfoManager.Instance.GetMyProfileData(() => profile = true);
+            Assert.True(EngineLoop.RunUntil(() => profile));
+            UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo();
+            RoomInfoManager.Instance._nowEventAreaInfo = new EventAreaInfo();
+            move.MovePos.position = at;
+            NetworkPlayerManager.Instance.CreateVcObj();
+        }
+
+        /// <summary>A chat line as the chat input sends it: the message as JSON, then its channel.</summary>
+        static byte[] ChatLine(string uuid, string text, string from, string name, ClientReceiver.ChannelType channel)
+        {
+            string json = JsonUtility.ToJson(new IWClient.TextChatMessage(uuid, text, "", from, "", name, false));
+            Delta.Core.Utility.WordChecker.AddFieldString(ref json, ((int)channel).ToString());
+            return System.Text.Encoding.UTF8.GetBytes(json);
+        }
+
         [Fact]
         public void EnterAndLeaveTheRoomThatRoomAllowNames()
         {
@@ -178,27 +204,32 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void TextChatReachesTheRoomAndAWhisperOnlyItsAddressee()
+        public void TextChatReachesTheRoomLogAndAWhisperOnlyItsAddressee()
         {
             Enter();
+            CreateAvatar(Vector3.zero);
             var client = IWClient.Instance;
-            var heard = new System.Collections.Generic.List<string>();
-            IWClient.OnChat += (user, type, message) => heard.Add(user + ":" + type + ":" + message);
             using (var peer = new Peer(WorldServer.Port))
             {
-                client.TextChat(ClientReceiver.ChannelType.C_WORLD, "hello");
+                var line = ChatLine("m1", "hello", "usr_77", "user77", ClientReceiver.ChannelType.C_WORLD);
+                client.TextChat(ClientReceiver.ChannelType.C_WORLD, System.Text.Encoding.UTF8.GetString(line));
                 var r = peer.Next(36);
                 Assert.Equal(77ul, r.ReadUInt64());
                 Assert.Equal((byte)ClientReceiver.ChannelType.C_WORLD, r.ReadByte());
-                Assert.Equal("hello", System.Text.Encoding.UTF8.GetString(r.ReadBytes(r.ReadInt32())));
+                Assert.Equal(line, r.ReadBytes(r.ReadInt32()));
 
-                peer.Send(41, (byte)0, System.Text.Encoding.UTF8.GetBytes("hi all"), (byte)0);
-                peer.Send(35, 77ul, System.Text.Encoding.UTF8.GetBytes("psst"));
-                peer.Send(35, 12345ul, System.Text.Encoding.UTF8.GetBytes("not you"));
+                // The peer's lines reach NetworkPlayerManager's chat handler and land in the
+                // app's room and private logs; a whisper to someone else does not come.
+                peer.Send(41, (byte)0, ChatLine("m2", "hi all", "usr_90", "peer", ClientReceiver.ChannelType.C_WORLD), (byte)0);
+                peer.Send(35, 77ul, ChatLine("m3", "psst", "usr_90", "peer", ClientReceiver.ChannelType.C_PERSONAL));
+                peer.Send(35, 12345ul, ChatLine("m4", "not you", "usr_90", "peer", ClientReceiver.ChannelType.C_PERSONAL));
                 peer.Send(38);
                 peer.Next(39);
                 EngineLoop.RunFrames(3);
-                Assert.Equal(new[] { "77:C_WORLD:hello", "900:C_WORLD:hi all", "900:C_PERSONAL:psst" }, heard);
+                var room = RTLogManager.Instance.GetRTLog(RTLogType.Room);
+                Assert.Equal(new[] { "hello", "hi all" }, room.Select(l => l.msg));
+                Assert.Equal("peer", room[1].GetAccountName());
+                Assert.Equal(new[] { "psst" }, RTLogManager.Instance.GetRTLog(RTLogType.Private).Select(l => l.msg));
             }
         }
 
@@ -276,21 +307,10 @@ namespace Delta.Tests
         {
             Enter();
             var players = NetworkPlayerManager.Instance;
-            var move = Delta.Device.MoveManager.Instance;
-            // What the main scene and the login leave behind: the move objects, the list other
-            // avatars hang under, the profile, the ticket and area.
-            move.MoveSimulateObjInstance();
-            OtherAvatarManager.Instance.OtherList = new GameObject("OtherList").AddComponent<OtherPlayerList>();
-            bool profile = false;
-            UserInfoManager.Instance.GetMyProfileData(() => profile = true);
-            Assert.True(EngineLoop.RunUntil(() => profile));
-            UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo();
-            RoomInfoManager.Instance._nowEventAreaInfo = new EventAreaInfo();
             using (var peer = new Peer(WorldServer.Port))
             {
                 // The app's avatar: the other client gets its transform and, by query, who it is.
-                move.MovePos.position = new Vector3(1.5f, 0f, 2.5f);
-                players.CreateVcObj();
+                CreateAvatar(new Vector3(1.5f, 0f, 2.5f));
                 var u = peer.Next(3);
                 Assert.Equal(IWClient.Instance.PlayerEntityID, u.ReadUInt64());
                 ushort offset = u.ReadUInt16();
