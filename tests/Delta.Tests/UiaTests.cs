@@ -172,5 +172,49 @@ namespace Delta.Tests
             Assert.Equal("LoginMode : Manual", TextAt(title, "LoginMode/Text").text);
             Assert.Empty(EngineLoop.Errors);
         }
+    
+        /// <summary>What a camera pointed at a QR code of the text would see: the code, black on white, mid-frame (rows from the bottom, as Unity's).</summary>
+        static Color32[] CameraSeeing(string text, int width, int height)
+        {
+            var code = new ZXing.QrCode.QRCodeWriter().encode(text, ZXing.BarcodeFormat.QR_CODE, 400, 400);
+            var frame = new Color32[width * height];
+            var white = new Color32(255, 255, 255, 255);
+            for (int i = 0; i < frame.Length; i++) frame[i] = white;
+            int left = (width - code.Width) / 2, top = (height - code.Height) / 2;
+            for (int y = 0; y < code.Height; y++)
+                for (int x = 0; x < code.Width; x++)
+                    if (code[x, y]) frame[(height - 1 - (top + y)) * width + left + x] = new Color32(0, 0, 0, 255);
+            return frame;
+        }
+
+        [Fact]
+        public void ReadQRCodeDecodesTheCameraPictureAndOpensItsLink()
+        {
+            var popups = Popups();
+            WebCamTexture.FrameSource = (device, w, h) => CameraSeeing("https://tickets.example/event/EV-4711", w, h);
+            string link = null;
+            ImaginationOverflow.UniversalDeepLinking.LinkActivationHandler listen = l => link = l.Uri;
+            ImaginationOverflow.UniversalDeepLinking.DeepLinkManager.Instance.LinkActivated += listen;
+            try
+            {
+                var title = UnityEngine.Object.Instantiate(Resources.Load("Prefab/Title/Title 2d") as GameObject);
+                var reader = title.GetComponentInChildren<ReadQRCode>(true);
+                reader.Open();
+
+                // The reader decodes the camera's picture on its worker and asks before following what it read.
+                Assert.True(EngineLoop.RunUntil(() => popups.GetPopup() is Common2ButtonPopup p && p.phase == PopupBase.Phase.View, 10), Log);
+                var ask = popups.GetPopup();
+                Assert.Equal("https://tickets.example/event/EV-4711", TextAt(ask, "Body").text);
+                Click(ask.transform.Find("Button1").GetComponent<UiColliderCallbacker>());
+                Assert.True(EngineLoop.RunUntil(() => link != null, 5));
+                Assert.Equal(UniversalDeepLinkManager.URLScheme + "?ec=EV-4711", link);
+                Assert.False(reader.gameObject.activeSelf);
+            }
+            finally
+            {
+                WebCamTexture.FrameSource = null;
+                ImaginationOverflow.UniversalDeepLinking.DeepLinkManager.Instance.LinkActivated -= listen;
+            }
+        }
     }
 }
