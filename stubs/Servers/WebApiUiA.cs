@@ -1,5 +1,5 @@
 // Stands in for the game web API's parts the title, account, login, profile and option screens reach beyond
-// WebApiNet.cs: the maintenance notice every answer carries in __bas, ...
+// WebApiNet.cs: the maintenance notice every answer carries in __bas, account deletion, ...
 using System;
 using System.Collections.Generic;
 
@@ -22,6 +22,19 @@ namespace Servers
                 bas["maintenanceEndTime"] = new DateTimeOffset(m.Item2).ToUnixTimeSeconds();
             }
             return bas;
+        }
+    
+        /// <summary>Deletes the caller's account when the password is its own (mail password, or the device's for a device account).</summary>
+        [WebApi("account/delete")]
+        static object AccountDelete(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate)
+            {
+                if (req["account_password"] != (a.password ?? a.devicePassword)) return new { result = "NG" };
+                Accounts.Remove(a);
+                return new { result = "OK" };
+            }
         }
     }
 }

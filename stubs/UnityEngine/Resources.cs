@@ -130,9 +130,20 @@ namespace UnityEngine
         }
 
         static readonly JsonSerializerOptions json = new JsonSerializerOptions { IncludeFields = true };
+        // The element type of a field holding a plain [Serializable] class (not an engine object, string or value type), or null.
+        static Type Nested(Type t)
+        {
+            var et = t.IsArray ? t.GetElementType() : t;
+            return et.IsClass && et != typeof(string) && !typeof(Object).IsAssignableFrom(et) && et.IsSerializable && !(et.Namespace ?? "").StartsWith("System") ? et : null;
+        }
+
         static void SetFields(object target, JsonElement e)
         {
-            if (!e.TryGetProperty("fields", out var fs)) return;
+            if (e.TryGetProperty("fields", out var fs)) SetMembers(target, fs);
+        }
+
+        static void SetMembers(object target, JsonElement fs)
+        {
             foreach (var p in fs.EnumerateObject())
             {
                 FieldInfo f = null;
@@ -151,6 +162,14 @@ namespace UnityEngine
                         for (int i = 0; i < items.Length; i++) arr.SetValue(items[i], i);
                         f.SetValue(target, arr);
                     };
+                else if (Nested(f.FieldType) is Type nt && v.ValueKind is JsonValueKind.Object or JsonValueKind.Array)
+                {
+                    // A serializable class of the project's (or an array of them) may hold references: filled member by member.
+                    var items = (v.ValueKind == JsonValueKind.Array ? v.EnumerateArray().ToArray() : new[] { v }).Select(i => { var o = Activator.CreateInstance(nt, true); SetMembers(o, i); return o; }).ToArray();
+                    var arr = Array.CreateInstance(nt, items.Length);
+                    for (int i = 0; i < items.Length; i++) arr.SetValue(items[i], i);
+                    f.SetValue(target, f.FieldType.IsArray ? arr : items[0]);
+                }
                 else f.SetValue(target, v.Deserialize(f.FieldType, json));
                 if (set is null) continue;
                 if (pendingRefs is not null) pendingRefs.Add(set); else set(null);

@@ -4,6 +4,7 @@ using System.Net.Http;
 using Delta.Device;
 using Delta.Network.WebRequest;
 using Delta.SaveData;
+using Delta.Ui.GameMenu;
 using Delta.Ui.Title;
 using Servers;
 using Delta.Core.Language;
@@ -28,7 +29,7 @@ namespace Delta.Tests
 
         public UiaTests()
         {
-            Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) logs.Add(t + ": " + m); };
+            Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) logs.Add(t + ": " + m + (t == LogType.Exception ? st : "")); };
             EngineLoop.Reset();
             EngineLoop.TimeStep = 0.1f;
         }
@@ -71,12 +72,13 @@ namespace Delta.Tests
         {
             AppStarter.device = DeviceTypeManager.Device.Pc;
             DeviceTypeManager.Instance.Camera_ = new GameObject("Camera").AddComponent<Camera>();
+            DeviceTypeManager.Instance.Camera_.transform.SetParent(MoveController.Instance.transform);
             Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "uia-" + Guid.NewGuid().ToString("N"));
             SaveDataManager.Initialize();
             Singleton<ApplicationLanguage>.Instance.LanguageSetup(SystemLanguage.Japanese);
             Singleton<LocalizeTextManager>.Instance.Initialize();
             Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
-            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/PopUp/PopupManager") as GameObject);
+            UnityEngine.Object.DontDestroyOnLoad(UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/PopUp/PopupManager") as GameObject));
             PopupManager.Instance.Initialize();
             _ = Delta.Avatar.UserInfoManager.Instance;
             EngineLoop.RunFrames(1);
@@ -163,7 +165,7 @@ namespace Delta.Tests
             title.ChangeLoginMode();
             EngineLoop.RunFrames(2);
             // A device new to this mode is asked to agree to the terms again before it may log in.
-            var terms = Assert.IsType<Delta.Ui.GameMenu.PopupCheckTermsOfService>(PopupManager.Instance.GetPopup());
+            var terms = Assert.IsType<PopupCheckTermsOfService>(PopupManager.Instance.GetPopup());
             Assert.False(title.startLoginButton.activeSelf);
             terms.Agree();
             Assert.True(EngineLoop.RunUntil(() => title.startLoginButton.activeSelf, 5), Log);
@@ -215,6 +217,93 @@ namespace Delta.Tests
                 WebCamTexture.FrameSource = null;
                 ImaginationOverflow.UniversalDeepLinking.DeepLinkManager.Instance.LinkActivated -= listen;
             }
+        }
+    
+        /// <summary>An account the server knows, logged in on the client (what a login leaves behind).</summary>
+        static WebApiServer.Account LoggedIn(string mail, string password)
+        {
+            var a = new WebApiServer.Account { characterId = 7, characterUuid = "usr_7", accountToken = "token7", mail = mail, password = password, mailValidated = true };
+            WebApiServer.Accounts.Add(a);
+            Delta.Avatar.UserInfoManager.Instance.UserInfo.SetLoginData(new Delta.Avatar.LoginInfomation { characterUuid = a.characterUuid, accountToken = a.accountToken });
+            SaveDataManager.SetString_Environment("AccountToken", a.accountToken);
+            return a;
+        }
+
+        static T Showing<T>(PopupManager popups) where T : PopupBase
+        {
+            Assert.True(EngineLoop.RunUntil(() => popups.GetPopup() is T p && p.phase == PopupBase.Phase.View, 5), "no " + typeof(T).Name + " showing");
+            return (T)popups.GetPopup();
+        }
+
+        [Fact]
+        public void AccountPopupsRefuseEmptyFieldsAndSendValidEntries()
+        {
+            StartWebApi();
+            var popups = Popups();
+            var account = LoggedIn("user@example.com", "secret1");
+
+            // Login mode choice: the second button runs its own choice.
+            string mode = null;
+            popups.OpenPopup<SelectLoginModePopup>(UIPrefabPath.SelectLoginModePopup).Initialize(new SelectLoginModePopup.Param(() => mode = "auto"), new SelectLoginModePopup.Param(() => mode = "manual"));
+            Click(Showing<SelectLoginModePopup>(popups).transform.Find("Button2").GetComponent<UiColliderCallbacker>());
+            Assert.True(EngineLoop.RunUntil(() => mode != null, 5));
+            Assert.Equal("manual", mode);
+
+            // Account deletion: nothing typed or two different passwords leave the button off; a wrong password is refused by the server.
+            var delete = popups.OpenPopup<PopupDeleteAccount>("Prefab/Menu/PopUp/DeleteAccountPopup");
+            var button = delete.transform.Find("Delete").GetComponent<Button>();
+            InputField pass1 = delete.transform.Find("Pass1").GetComponent<InputField>(), pass2 = delete.transform.Find("Pass2").GetComponent<InputField>();
+            Showing<PopupDeleteAccount>(popups);
+            Assert.False(button.interactable);
+            (pass1.text, pass2.text) = ("wrong12", "wrong13");
+            EngineLoop.RunFrames(1);
+            Assert.False(button.interactable);
+            Assert.True(delete.transform.Find("Pass2/Error1").gameObject.activeSelf);
+            pass2.text = "wrong12";
+            EngineLoop.RunFrames(1);
+            Assert.True(button.interactable);
+            delete.OnDelete();
+            Click(Showing<Common2ButtonPopup>(popups).transform.Find("Button1").GetComponent<UiColliderCallbacker>());
+            var failed = Showing<PopupCommonOk>(popups);
+            Assert.Contains(WebApiServer.Received, r => r.Api == "account/delete" && r["account_password"] == "wrong12");
+            Assert.Contains(account, WebApiServer.Accounts);
+            Click(failed.transform.Find("Ok").GetComponent<UiColliderCallbacker>());
+            Assert.True(EngineLoop.RunUntil(() => failed == null, 5));
+            Assert.Equal(("", ""), (pass1.text, pass2.text));
+
+            // The right password deletes the account and what this device kept of it.
+            (pass1.text, pass2.text) = ("secret1", "secret1");
+            EngineLoop.RunFrames(1);
+            delete.OnDelete();
+            Click(Showing<Common2ButtonPopup>(popups).transform.Find("Button1").GetComponent<UiColliderCallbacker>());
+            Assert.True(EngineLoop.RunUntil(() => !WebApiServer.Accounts.Contains(account), 5), Log);
+            Showing<PopupCommonOk>(popups);
+            Assert.Equal("", SaveDataManager.GetString_Environment("AccountToken", ""));
+            popups.CloseAllPopup();
+            EngineLoop.RunFrames(3);
+
+            // Sign-in: the entry popup leads to the login popup, which refuses an empty address or a short password.
+            var entry = popups.OpenPopup<PopupEntryAccount>("Prefab/Menu/PopUp/AccountEntryPopup");
+            entry.Initialize(true);
+            Showing<PopupEntryAccount>(popups).MoveLogin();
+            var login = Showing<PopupLoginAccount>(popups);
+            InputField mail = login.transform.Find("Mail/Address").GetComponent<InputField>(), password = login.transform.Find("Mail/Password").GetComponent<InputField>();
+            password.text = "secret1";
+            login.LoginMiviVik();
+            Assert.True(login.transform.Find("Mail/AddressEmpty").gameObject.activeSelf);
+            Assert.Equal("", password.text);
+            (mail.text, password.text) = ("user@example.com", "abc");
+            login.LoginMiviVik();
+            Assert.False(login.transform.Find("Mail/AddressEmpty").gameObject.activeSelf);
+            Assert.True(login.transform.Find("Mail/PasswordOut").gameObject.activeSelf);
+            Assert.Same(login, popups.GetPopup());
+
+            // A valid entry is kept for the main scene's login, which the popup moves on to.
+            password.text = "secret1";
+            login.LoginMiviVik();
+            var kept = Delta.Avatar.UserInfoManager.Instance.UserInfo.linkLoginData;
+            Assert.Equal(("user@example.com", "secret1"), (kept.accountName, kept.accountPassword));
+            Assert.True(EngineLoop.RunUntil(() => Delta.Core.Utility.SceneManager.Instance.CurrentScene == Delta.Core.Utility.SceneManager.SceneName.Normerel_Main, 10), Log);
         }
     }
 }
