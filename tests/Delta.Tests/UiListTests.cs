@@ -40,6 +40,10 @@ namespace Delta.Tests
             UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
             ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
             Make<MainMenu>("MainMenu");
+            // The word lists the text checks use, loaded at the start as AppStarter does.
+            _ = (bool)Delta.Core.Utility.WordChecker.Instance;
+            EngineLoop.RunUntil(() => WebApiServer.Received.Count(r => r.Api.StartsWith("csv/")) == 2, 5);
+            EngineLoop.RunFrames(2);
         }
 
         public void Dispose()
@@ -134,6 +138,37 @@ namespace Delta.Tests
             ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
             Assert.True(EngineLoop.RunUntil(() => RoomManager.NowRequestJoin(), 5));
             Assert.Equal("room_0003", RoomManager.NextRoomInfo.roomUuid);
+        }
+
+        static string[] Texts(Component view, string child)
+        {
+            return view.GetComponent<ScrollRect>().content.Cast<Transform>().Select(t => t.Find(child).GetComponent<Text>().text).ToArray();
+        }
+
+        [Fact]
+        public void DirectMessagesSendALineListItAndListTheConversationsRefusingAnEmptyLine()
+        {
+            var friend = new WebApiServer.Account { characterId = 900, characterUuid = "usr_friend" + Guid.NewGuid(), accountToken = "t", name = "friend" };
+            WebApiServer.Accounts.Add(friend);
+
+            PopupDirectMessage.Open(friend.name, friend.characterUuid, false);
+            var popup = (PopupDirectMessage)PopupManager.Instance.GetPopup();
+            var grid = popup.GetComponentInChildren<DirectMessageGridScrollView>();
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "direct_message/list"), 5));
+            popup.transform.Find("Input").GetComponent<InputField>().text = "hello there";
+            popup.OnSend();
+            Assert.True(EngineLoop.RunUntil(() => Texts(grid, "Body").SequenceEqual(new[] { "hello there" }), 5));
+            Assert.Equal("", popup.transform.Find("Input").GetComponent<InputField>().text);
+
+            popup.OnSend();
+            Assert.True(EngineLoop.RunUntil(() => ErrorPopup.IsShowErrorPopup(), 5));
+            Assert.Single(WebApiServer.Received, r => r.Api == "direct_message/send");
+
+            PopupDMLog.Open();
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupDMLog, 5));
+            var log = PopupManager.Instance.GetPopup().GetComponentInChildren<DMLogGridScrollView>();
+            Assert.True(EngineLoop.RunUntil(() => Texts(log, "Uuid").SequenceEqual(new[] { friend.characterUuid }), 5));
+            Assert.Equal(new[] { "hello there" }, Texts(log, "Body"));
         }
     }
 }

@@ -13,9 +13,12 @@ namespace UnityEngine.UI
 
         private Scrollbar hBar, vBar;
         private RectTransform view;
-        public RectTransform content { get; set; }
-        public bool horizontal { get; set; } = true;
-        public bool vertical { get; set; } = true;
+        // The serialized names Unity gives these, so a prefab sets them.
+        [SerializeField] private RectTransform m_Content;
+        [SerializeField] private bool m_Horizontal = true, m_Vertical = true;
+        public RectTransform content { get { return m_Content; } set { m_Content = value; } }
+        public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
+        public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
         public MovementType movementType { get; set; } = MovementType.Elastic;
         public float elasticity { get; set; } = 0.1f;
         public bool inertia { get; set; } = true;
