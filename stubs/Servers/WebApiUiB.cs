@@ -1,6 +1,8 @@
 // Stands in for the game web API's endpoints the 004 list screens call beyond WebApiNet's: the word lists the
-// text checks load (csv/ng_words, csv/white_words). State lives in memory for the run.
+// text checks load (csv/ng_words, csv/white_words), the event tickets an account holds (ticket/bought_list).
+// State lives in memory for the run.
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 
 namespace Servers
@@ -9,6 +11,27 @@ namespace Servers
     {
         /// <summary>Words the operator refuses and words always let through; served as comma-separated text.</summary>
         public static readonly List<string> NgWords = new List<string>(), WhiteWords = new List<string>();
+
+        /// <summary>An event ticket an account holds. kind: 0 official, 1 organization, 2 exam, 3 bought.</summary>
+        public class Ticket
+        {
+            public string owner, name, startDate = "", endDate = "", thumbnailBinaryCode = "";
+            public int kind, eventId, periodSetting = 2, eventStatus = 3;
+        }
+
+        public static readonly List<Ticket> Tickets = new List<Ticket>();
+
+        [WebApi("ticket/bought_list")]
+        static object TicketBoughtList(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate)
+            {
+                object[] Of(int kind) => Tickets.Where(t => t.owner == a.characterUuid && t.kind == kind)
+                    .Select(t => new { t.eventId, t.name, t.startDate, t.endDate, t.thumbnailBinaryCode, t.periodSetting, t.eventStatus, ticketType = t.kind }).ToArray<object>();
+                return new { eventTicketOfficialInfos = Of(0), eventTicketOrganizationInfos = Of(1), eventTicketExamInfos = Of(2), eventTicketBoughtInfos = Of(3) };
+            }
+        }
 
         [WebApi("csv/ng_words")]
         static object NgWordList(WebApiRequest req)

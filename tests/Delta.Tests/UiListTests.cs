@@ -50,6 +50,7 @@ namespace Delta.Tests
         {
             WebApiServer.Rooms.RemoveAll(r => r.roomId > 1);
             RoomManager.Reset();
+            WebApiServer.Tickets.Clear();
             EngineLoop.Reset();
             WebApiServer.Stop();
         }
@@ -61,6 +62,20 @@ namespace Delta.Tests
             for (var t = target.GetType(); f == null; t = t.BaseType) f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
             f.SetValue(target, value);
             return target;
+        }
+
+        /// <summary>Gives each unset Text, Image, GameObject, InputField and button field of a screen a child of its own, as its prefab holds.</summary>
+        static T Fill<T>(T c) where T : Component
+        {
+            for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.GetValue(c) is UnityEngine.Object o && o) continue;
+                    if (f.FieldType == typeof(GameObject)) f.SetValue(c, Make<Button>(f.Name, c.transform).gameObject);
+                    else if (new[] { typeof(Text), typeof(Image), typeof(InputField), typeof(UiColliderCallbacker) }.Contains(f.FieldType))
+                        f.SetValue(c, Make<RectTransform>(f.Name, c.transform).gameObject.AddComponent(f.FieldType));
+                }
+            return c;
         }
 
         static T Make<T>(string name, Transform parent = null) where T : Component
@@ -169,6 +184,28 @@ namespace Delta.Tests
             var log = PopupManager.Instance.GetPopup().GetComponentInChildren<DMLogGridScrollView>();
             Assert.True(EngineLoop.RunUntil(() => Texts(log, "Uuid").SequenceEqual(new[] { friend.characterUuid }), 5));
             Assert.Equal(new[] { "hello there" }, Texts(log, "Body"));
+        }
+
+        [Fact]
+        public void TicketsListTheHeldTicketsShowingOfficialOnesOnlyWhenUsable()
+        {
+            WebApiServer.Tickets.AddRange(new[]
+            {
+                new WebApiServer.Ticket { owner = me.characterUuid, kind = 0, eventId = 1, name = "Concert" },
+                new WebApiServer.Ticket { owner = me.characterUuid, kind = 0, eventId = 2, name = "Sold out", eventStatus = 1 },
+                new WebApiServer.Ticket { owner = me.characterUuid, kind = 1, eventId = 3, name = "Club", eventStatus = 1 },
+                new WebApiServer.Ticket { owner = "usr_other", kind = 0, eventId = 4, name = "Not mine" },
+            });
+            var menu = Fill(Make<MenuTicket>("Ticket"));
+            menu.ticketContentInfo = new MenuTicket.TicketContentInfo { title = Make<Text>("Title", menu.transform), root = menu.gameObject,
+                gridScroll = Grid<TicketGridScrollView, NodeTicket>(menu.transform, n => Fill(n)), uis = new[] { Make<UiColliderCallbacker>("Filter", menu.transform), Make<UiColliderCallbacker>("Sort", menu.transform) } };
+            menu.areaContentInfo = new MenuTicket.AreaContentInfo { root = new GameObject("Area"), gridScroll = Grid<AreaGridScrollView, NodeArea>(menu.transform, n => Fill(n)), uis = new[] { Make<UiColliderCallbacker>("Return", menu.transform) } };
+            menu.folderContentInfo = new MenuTicket.AreaContentInfo { root = new GameObject("Folder"), gridScroll = Grid<AreaGridScrollView, NodeArea>(menu.transform, n => Fill(n)), uis = new[] { Make<UiColliderCallbacker>("Return", menu.transform) } };
+            menu.parallelAreaContentInfo = new MenuTicket.ParallelAreaContentInfo { root = new GameObject("Parallel"), gridScroll = Grid<ParallelAreaGridScrollView, NodeParallelArea>(menu.transform, n => Fill(n)), uis = new[] { Make<UiColliderCallbacker>("Return", menu.transform) } };
+
+            menu.Initialize();
+            Assert.True(EngineLoop.RunUntil(() => menu.isEndInitTicketList_, 5));
+            Assert.Equal(new[] { "Concert", "Club" }, Shown<NodeTicket>(menu.ticketContentInfo.gridScroll));
         }
     }
 }
