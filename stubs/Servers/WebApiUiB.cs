@@ -1,5 +1,6 @@
 // Stands in for the game web API's endpoints the 004 list screens call beyond WebApiNet's: the word lists the
-// text checks load (csv/ng_words, csv/white_words), the event tickets an account holds (ticket/bought_list).
+// text checks load (csv/ng_words, csv/white_words), the event tickets an account holds (ticket/bought_list), the
+// network test's result report (benchmark/send/result).
 // State lives in memory for the run.
 using System.Collections.Generic;
 using System.Linq;
@@ -31,6 +32,16 @@ namespace Servers
                     .Select(t => new { t.eventId, t.name, t.startDate, t.endDate, t.thumbnailBinaryCode, t.periodSetting, t.eventStatus, ticketType = t.kind }).ToArray<object>();
                 return new { eventTicketOfficialInfos = Of(0), eventTicketOrganizationInfos = Of(1), eventTicketExamInfos = Of(2), eventTicketBoughtInfos = Of(3) };
             }
+        }
+
+        /// <summary>Network test reports as sent (JSON text), oldest first.</summary>
+        public static readonly List<string> BenchmarkResults = new List<string>();
+
+        [WebApi("benchmark/send/result")]
+        static object BenchmarkSendResult(WebApiRequest req)
+        {
+            lock (netGate) BenchmarkResults.Add(req["meta_data"] ?? "");
+            return new { };
         }
 
         [WebApi("csv/ng_words")]

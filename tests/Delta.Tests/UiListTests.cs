@@ -7,6 +7,7 @@ using Delta.Avatar;
 using Delta.Network.Container;
 using Delta.Network.Thumbnail;
 using Delta.Ui.Common;
+using Delta.Ui.Common.NetworkTest;
 using Delta.Ui.GameMenu;
 using Delta.Ui.World;
 using Servers;
@@ -51,8 +52,10 @@ namespace Delta.Tests
             WebApiServer.Rooms.RemoveAll(r => r.roomId > 1);
             RoomManager.Reset();
             WebApiServer.Tickets.Clear();
+            WebApiServer.BenchmarkResults.Clear();
             EngineLoop.Reset();
             WebApiServer.Stop();
+            WorldServer.Stop();
         }
 
         /// <summary>Sets a serialized field as the scene or prefab would.</summary>
@@ -206,6 +209,45 @@ namespace Delta.Tests
             menu.Initialize();
             Assert.True(EngineLoop.RunUntil(() => menu.isEndInitTicketList_, 5));
             Assert.Equal(new[] { "Concert", "Club" }, Shown<NodeTicket>(menu.ticketContentInfo.gridScroll));
+        }
+
+        static int DeadPort()
+        {
+            var l = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void NetworkTestReachesTheWorldServerAndReportsWhatItCannotReach()
+        {
+            // As the title opens it: the server list lives on a CDN over HTTPS, which nothing here serves.
+            var popup = PopupManager.Instance.OpenPopup<NetworkTestPopup>("Prefab/Menu/PopUp/NetworkTestPopup");
+            popup.Initialize("接続テスト", new NetworkTestPopup.Param("閉じる", NetworkTestPopup.CloseTest, false, ""), BenchmarkBase.TestType.SIMPLE);
+            var progress = popup.transform.Find("Progress/Text").GetComponent<Text>();
+            Assert.True(EngineLoop.RunUntil(() => progress.text == "接続テストを完了しました。", 10));
+            Assert.Contains(popup.GetComponentsInChildren<Text>(), t => t.text == "FAQ");
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.BenchmarkResults.Count == 1, 5));
+            Assert.Equal("Error00", System.Text.Json.JsonDocument.Parse(WebApiServer.BenchmarkResults[0]).RootElement.GetProperty("getServerList").GetString());
+
+            // The list as the CDN gives it, naming the world server stand-in and a port nothing listens on.
+            int worldPort = WorldServer.Start(0);
+            var test = popup.GetComponentInChildren<SimpleTestController>();
+            var content = popup.transform.Find("Scroll/Viewport/Content");
+            foreach (Transform row in content) UnityEngine.Object.DestroyImmediate(row.gameObject);
+            test.Initialize(popup.transform.Find("Progress").gameObject, content.parent.parent.gameObject, content.gameObject, BenchmarkBase.TestType.SIMPLE);
+            test.StopAllCoroutines();
+            test.serverData_.Add(new BenchmarkBase.ServerData { id = "1", name = "Proxy", address = "127.0.0.1", ports = new[] { DeadPort().ToString() }, protocols = "MRS_CONNECTION_TYPE_TCP", type = "3" });
+            test.serverData_.Add(new BenchmarkBase.ServerData { id = "2", name = "World", address = "127.0.0.1", ports = new[] { worldPort.ToString() }, protocols = "MRS_CONNECTION_TYPE_TCP", type = "5" });
+            test.SuccessGetServer();
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.BenchmarkResults.Count == 2, 20));
+            string Result(string name) => content.Cast<Transform>().First(r => r.childCount == 3 && r.GetChild(0).GetComponentInChildren<Text>().text == name + "接続テスト").GetChild(2).GetComponentInChildren<Text>().text;
+            Assert.Contains("NG", Result("Proxy"));
+            Assert.Contains("OK", Result("World"));
+            var sent = System.Text.Json.JsonDocument.Parse(WebApiServer.BenchmarkResults[1]).RootElement.GetProperty("serverData").EnumerateArray();
+            Assert.Contains(worldPort + " OK", sent.Select(e => e.GetProperty("port").GetString() + " " + e.GetProperty("status").GetString()));
         }
     }
 }
