@@ -106,6 +106,7 @@ namespace Servers
             {
                 a.characterId, a.characterUuid, a.accessKey, a.accountToken, accountMail = a.mail ?? "", accountGrade = 0,
                 isMaintenanceAccount = false, nearDistance = 30, farDistance = 200, defaultAvatarSlotNo = 0, defaultRoom = RoomInfo(Rooms[0]),
+                originalAvatar = new { binaryCode = "", binaryVersion = 0 },
             };
         }
 

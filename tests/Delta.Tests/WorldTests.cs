@@ -1,11 +1,20 @@
 using System;
 using System.IO;
 using System.Linq;
+using Delta.Avatar;
 using Delta.Core.Asset_Bundle;
 using Delta.Core.GameTime;
 using Delta.Core.Language.Code;
 using Delta.Core.Parse;
+using Delta.Core.UploadLog;
+using Delta.Core.Utility;
+using Delta.Device;
+using Delta.DummyClient;
+using Delta.Network.WebRequest;
+using Delta.SaveData;
 using Delta.Webview;
+using Firebase.Storage;
+using Servers;
 using UnityEngine;
 using Xunit;
 
@@ -103,6 +112,145 @@ namespace Delta.Tests
             Assert.False(AssetBundleCache.Contains("Avatar_A"));
             Assert.DoesNotContain(avatar, AssetBundle.GetAllLoadedAssetBundles());
             Directory.Delete(root, true);
+        }
+
+        static string TempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "world-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>Sets a serialized field as the scene sets it.</summary>
+        static void SceneValue(object target, string field, object value)
+        {
+            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
+        }
+
+        /// <summary>Points the client's HTTP at the web API stand-in (as start/Program.cs does).</summary>
+        static void StartWebApi()
+        {
+            WebApiServer.Start(0);
+            System.Net.Http.HttpClient.DefaultProxy = new System.Net.WebProxy(WebApiServer.BaseUrl);
+            WebRequestManager.URLtype = WebRequestManager.ConnectURLtype.Dev;
+            WebRequestManager.SSLEnabled = false;
+        }
+
+        [Fact]
+        public void UploadLogHandsTheFinishedActionLogToStorageUnderTheCharacter()
+        {
+            var (platform, dataPath) = (Application.platform, Application.persistentDataPath);
+            Application.platform = RuntimePlatform.Android;
+            Application.persistentDataPath = TempDir();
+            try
+            {
+                string logDir = Path.Combine(Application.persistentDataPath, "log");
+                Directory.CreateDirectory(logDir);
+                File.WriteAllText(Path.Combine(logDir, "log_20250101_000000.txt"), "yesterday");
+                System.Threading.Thread.Sleep(50);
+                ActionLogger.Instance.Initialize("Delta");
+                Assert.True(EngineLoop.RunUntil(() => Directory.GetFiles(logDir).Length == 2));
+
+                var storage = FirebaseStorage.DefaultInstance;
+                UploadLogManager.Instance.Upload();   // no character yet: nothing is sent
+                System.Threading.Thread.Sleep(300);
+                Assert.Empty(storage.Objects);
+                SaveDataManager.SetString_Environment("CharacterUuid", "usr_1");
+                UploadLogManager.Instance.Upload();
+
+                string date = new FileInfo(Path.Combine(logDir, "log_20250101_000000.txt")).CreationTime.ToString("yyyyMMdd");
+                string key = "gs://your-project-id.appspot.com/log/" + date + "/usr_1_log_20250101_000000.txt";
+                Assert.True(EngineLoop.RunUntil(() => storage.Objects.ContainsKey(key)));
+                Assert.Equal("yesterday", System.Text.Encoding.UTF8.GetString(storage.Objects[key]));
+                Assert.Single(storage.Objects);   // the newest file, still being written, stays
+            }
+            finally
+            {
+                (Application.platform, Application.persistentDataPath) = (platform, dataPath);
+            }
+        }
+
+        [Fact]
+        public void DummyClientLogsATestAccountInHeadless()
+        {
+            StartWebApi();
+            Application.isBatchMode = true;
+            try
+            {
+                var dummy = new GameObject("Dummy");
+                var test = dummy.AddComponent<DummyTest>();
+                test.enabled = false;   // its room part needs the world server's settings
+                var gui = dummy.AddComponent<DummyGUI>();
+                dummy.AddComponent<DummyJsonData>();
+                var login = dummy.AddComponent<DummyAccountLogin>();
+                SceneValue(gui, "dummyTest", test);
+                SceneValue(gui, "loginIndo", login);
+                login.requestDevice = Delta.Device.DeviceTypeManager.RequestDeviceType.Mac;
+
+                Assert.True(EngineLoop.RunUntil(() => gui.mrsConnectFlag));
+                Assert.True(login.loginFlag);
+                Assert.NotNull(login.OriginalAvatar);
+                var calls = WebApiServer.Received.Select(r => r.Api).ToList();
+                Assert.Equal(new[] { "account/create", "login" }, calls);
+                var sent = WebApiServer.Received.Last();
+                Assert.Equal("2", sent["device_platform"]);
+                Assert.Contains(WebApiServer.Accounts, a => a.deviceUuid == sent["device_uuid"] && a.devicePassword == sent["device_password"]);
+            }
+            finally
+            {
+                Application.isBatchMode = false;
+                WebApiServer.Stop();
+            }
+        }
+
+        [Fact]
+        public void DeviceTypeManagerTakesTheDeviceTheStartChoseAndTellsTheServerItsPlatform()
+        {
+            var device = AppStarter.device;
+            try
+            {
+                AppStarter.device = DeviceTypeManager.Device.OculusQuest;
+                var quest = DeviceTypeManager.Instance;
+                EngineLoop.RunFrames(1);
+                Assert.Equal((DeviceTypeManager.Device.OculusQuest, DeviceTypeManager.RequestDeviceType.Android), (quest.device, quest.RequestDevice));
+                UnityEngine.Object.DestroyImmediate(quest.gameObject);
+
+                AppStarter.device = DeviceTypeManager.Device.WebBrowser;
+                var pc = DeviceTypeManager.Instance;
+                EngineLoop.RunFrames(1);
+                Assert.NotSame(quest, pc);
+                Assert.Equal((DeviceTypeManager.Device.Pc, DeviceTypeManager.RequestDeviceType.Win), (pc.device, pc.RequestDevice));
+            }
+            finally
+            {
+                AppStarter.device = device;
+            }
+        }
+
+        [Fact]
+        public void UserInfoManagerHoldsTheLoggedInUserAndLoadsTheirProfile()
+        {
+            StartWebApi();
+            try
+            {
+                lock (WebApiServer.Accounts)
+                    WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 70, characterUuid = "usr_70", accountToken = "token70", name = "Alice" });
+                var device = DeviceTypeManager.Instance;
+                var users = UserInfoManager.Instance;
+                EngineLoop.RunFrames(1);
+                users.UserInfo.SetLoginData(new LoginInfomation { characterUuid = "usr_70", accountToken = "token70", characterId = 70 });
+
+                bool loaded = false;
+                users.GetMyProfileData(() => loaded = true);
+                Assert.True(EngineLoop.RunUntil(() => loaded));
+                Assert.Equal("Alice", users.myProfileData.accountName);
+                Assert.Equal("", users.myProfileData.accountComment);
+                Assert.Equal(("usr_70", "token70"), (WebApiServer.Received.Last()["character_uuid"], WebApiServer.Received.Last()["account_token"]));
+            }
+            finally
+            {
+                WebApiServer.Stop();
+            }
         }
     }
 }
