@@ -252,5 +252,47 @@ namespace Delta.Tests
                 WebApiServer.Stop();
             }
         }
+
+        static byte[] Zip(string entry, string text)
+        {
+            var ms = new MemoryStream();
+            using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Create, true))
+            using (var w = new StreamWriter(zip.CreateEntry(entry).Open()))
+                w.Write(text);
+            return ms.ToArray();
+        }
+
+        [Fact]
+        public void AssetBundleManagerLoadsABundleFromTheServerCheckVersionNamesOrReportsAMissingManifest()
+        {
+            StartWebApi();
+            try
+            {
+                var manager = AssetBundleManager.Instance;
+                bool? ready = null;
+                manager.URL = WebApiServer.BaseUrl + "assetbundle/";   // as check_version answers
+                manager.StartCoroutine(manager.Initialize(ok => ready = ok));
+                Assert.True(EngineLoop.RunUntil(() => ready != null));
+                Assert.False(ready);   // no manifest on the server
+
+                WebApiServer.AddAssetBundle("Windows", "Windows", Zip("AssetBundleManifest.json", "{\"bundles\": {\"avatar/hat\": {}}}"));
+                WebApiServer.AddAssetBundle("Windows", "avatar/hat", Zip("hat.txt", "a red hat"));
+                ready = null;
+                manager.StartCoroutine(manager.Initialize(ok => ready = ok));
+                Assert.True(EngineLoop.RunUntil(() => ready != null));
+                Assert.True(ready);
+
+                TextAsset hat = null;
+                manager.StartLoadAssetBundle<TextAsset>("avatar/hat", asset => hat = asset);
+                Assert.True(EngineLoop.RunUntil(() => hat != null));
+                Assert.Equal("a red hat", hat.text);
+                Assert.Contains(WebApiServer.Received, r => r.Api == "assetbundle/asset_bundle/download/Windows/avatar/hat" && r["unity_version"] == "Unity2019");
+                Assert.False(AssetBundleCache.Contains("avatar/hat"));   // unloaded once handed over
+            }
+            finally
+            {
+                WebApiServer.Stop();
+            }
+        }
     }
 }
