@@ -4,6 +4,8 @@ using System.Linq;
 using System.Reflection;
 using Delta.Avatar;
 using Delta.Core.Utility;
+using Delta.Network.RealTime;
+using Delta.Ui.World;
 using Delta.VtClient;
 using Delta.VtClient.Gimmick;
 using IwSdk.Common.Constant;
@@ -13,6 +15,7 @@ using IwSdk.Component.Gimmick.Action.Control;
 using IwSdk.Component.Gimmick.Gadget;
 using IwSdk.Component.Gimmick.Trigger;
 using IwSdk.Component.Gimmick.Trigger.ValueCheck;
+using Servers;
 using UnityEngine;
 using Xunit;
 
@@ -32,6 +35,8 @@ namespace Delta.Tests
 
         public void Dispose()
         {
+            if (IWClient.InstanceExist) IWClient.Instance.Disconnect();
+            WorldServer.Stop();
             EngineLoop.TimeStep = 0f;
             EngineLoop.Reset();
         }
@@ -62,6 +67,21 @@ namespace Delta.Tests
             var a = obj.AddComponent<T>();
             foreach (var r in receivers) a.AddReceiver(r);
             return a;
+        }
+
+        // The player in world 5 of the world server stand-in, its gimmick clock set going as the
+        // world load does (RoomManager.SendCheckTimer) once the room is joined.
+        static void JoinWorld()
+        {
+            int port = WorldServer.Start(0);
+            WorldServer.Allow(5, 7, 11);
+            var client = IWClient.Instance;
+            client.ConnectServer(new[] { new PortData(Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP, (ushort)port) }, "127.0.0.1", 2000);
+            Assert.True(EngineLoop.RunUntil(() => client.isConnect));
+            client.Join(5, 7, 11, 0, 64);
+            Assert.True(EngineLoop.RunUntil(() => client.inRoom));
+            RoomManager.SendCheckTimer();
+            Assert.True(EngineLoop.RunUntil(() => IW_BridgeGimmick.ServerTimeToGimmick() > 0), string.Join("\n", EngineLoop.Errors) + IWTime.ServerTime + " " + IW_BridgeGimmick.ServerTimeStep + " " + IW_BridgeGimmick.instance.ServerTimeInRoomInit);
         }
 
         // An action-control action holding one control element.
@@ -246,6 +266,51 @@ namespace Delta.Tests
             Assert.Equal(new Vector3(1, 2, 3), door.transform.position);
             Assert.Equal(Color.green, lamp.GetComponent<MeshRenderer>().material.color);
             Assert.Equal("closed", sign.text);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void TimerAndScheduleTriggersFireOnTheServersClock()
+        {
+            var bridge = Bridge();
+            var ball = new GameObject("ball");
+            var g = Gimmick("ticker", out var t, IW_GimmickTriggerType.OnTimer);
+            var timer = (IW_GimmickTrigger_OnTimer)t;
+            timer.Interval = 0.5f; timer.Repeat = true;
+            Action<IW_GimmickAction_AddPos>(t, ball).addPosValue_ = Vector3.up;
+
+            // A schedule by server time: it opened a minute ago, its second element shows the banner.
+            var banner = new GameObject("banner"); banner.SetActive(false);
+            var clock = Gimmick("clock", out var st, IW_GimmickTriggerType.OnSchedule);
+            var schedule = (IW_GimmickTrigger_OnSchedule)st;
+            JsonUtility.FromJsonOverwrite("{\"designation_\":true}", schedule);
+            var elements = new IW_GimmickTrigger_ScheduleElement[2];
+            for (int i = 0; i < 2; i++)
+            {
+                var element = schedule.MakeNewElement();
+                element.transform.parent = schedule.transform;
+                schedule.AddNewScheduleElement(element);
+                elements[i] = element.GetComponent<IW_GimmickTrigger_ScheduleElement>();
+            }
+            var at = elements[1];
+            Action<IW_GimmickAction_SetActive>(at.gimmickTrigger_.GetComponent<IW_GimmickTriggerCluster>(), banner).isEnable_ = true;
+
+            EngineLoop.TimeStep = 0.25f;
+            EngineLoop.RunFrames(4);
+            Assert.Equal(0f, ball.transform.position.y);    // no server time yet: the timer waits
+            JoinWorld();
+            elements[0].timing_ = (long)IWTime.CurrentTime - 60;
+            at.timing_ = (long)IWTime.CurrentTime + 2;
+            bridge.scheduleTriggers_.Add(schedule);         // as IW_Bridge's world scan registers it
+            schedule.IsReady = true;
+            bridge.RegistScheduleBaseTime();
+
+            float y = ball.transform.position.y;
+            EngineLoop.RunFrames(5);
+            Assert.Equal(y + 2, ball.transform.position.y); // one step up every half second
+            Assert.False(banner.activeSelf);
+            Assert.True(EngineLoop.RunUntil(() => banner.activeSelf, 4));
+            Assert.True(IWTime.CurrentTime >= at.timing_);
             Assert.Empty(EngineLoop.Errors);
         }
     }
