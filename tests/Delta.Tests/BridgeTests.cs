@@ -81,7 +81,7 @@ namespace Delta.Tests
             client.Join(5, 7, 11, 0, 64);
             Assert.True(EngineLoop.RunUntil(() => client.inRoom));
             RoomManager.SendCheckTimer();
-            Assert.True(EngineLoop.RunUntil(() => IW_BridgeGimmick.ServerTimeToGimmick() > 0), string.Join("\n", EngineLoop.Errors) + IWTime.ServerTime + " " + IW_BridgeGimmick.ServerTimeStep + " " + IW_BridgeGimmick.instance.ServerTimeInRoomInit);
+            Assert.True(EngineLoop.RunUntil(() => IW_BridgeGimmick.ServerTimeToGimmick() > 0));
         }
 
         // An action-control action holding one control element.
