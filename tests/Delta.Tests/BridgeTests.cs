@@ -8,12 +8,15 @@ using Delta.Network.RealTime;
 using Delta.Ui.World;
 using Delta.VtClient;
 using Delta.VtClient.Gimmick;
+using Delta.VtClient.Gimmick.AddOn.WebPage.WebPageDisplay;
+using Delta.VtClient.Gimmick.VideoPlayerAction;
 using IwSdk.Common.Constant;
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
 using IwSdk.Component.Gimmick.Action.Control;
 using IwSdk.Component.Gimmick.Gadget;
 using IwSdk.Component.Gimmick.Trigger;
+using IwSdk.Component.Gimmick.World;
 using IwSdk.Component.Gimmick.Trigger.ValueCheck;
 using Servers;
 using UnityEngine;
@@ -37,6 +40,7 @@ namespace Delta.Tests
         {
             if (IWClient.InstanceExist) IWClient.Instance.Disconnect();
             WorldServer.Stop();
+            Application.platform = RuntimePlatform.LinuxPlayer;
             EngineLoop.TimeStep = 0f;
             EngineLoop.Reset();
         }
@@ -311,6 +315,64 @@ namespace Delta.Tests
             Assert.False(banner.activeSelf);
             Assert.True(EngineLoop.RunUntil(() => banner.activeSelf, 4));
             Assert.True(IWTime.CurrentTime >= at.timing_);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void MediaActionsReachTheirControllers()
+        {
+            var bridge = Bridge();
+            var world = new GameObject("world");
+            var g = Gimmick("remote", out var t, IW_GimmickTriggerType.OnInteract);
+            g.transform.parent = world.transform;
+
+            // A video player as the world load sets it up: its controller added, its list made playable.
+            var screen = new GameObject("screen");
+            screen.transform.parent = world.transform;
+            var player = screen.AddComponent<IW_VideoPlayer>();
+            player.videoType = IW_VideoPlayer.VideoType.Url;
+            player.videoUrlArray = new[] { "https://127.0.0.1/a.mp4", "https://127.0.0.1/b.mp4" };
+            var video = screen.AddComponent<IW_VideoController>();
+            video.SetVideoClip();
+            var play = Action<IW_GimmickAction_VideoPlayerControl>(t);
+            play.ControlVideoPlayer = player; play.ControlType = IW_VideoPlayer.ControlType.Play; play.PlayClipIdx = 1;
+
+            // A web page display on a panel.
+            var panel = new GameObject("panel");
+            panel.transform.parent = world.transform;
+            var board = panel.AddComponent<IW_WebPageDisplay>();
+            board.URLList.Add("https://127.0.0.1/news"); board.URLList.Add("https://127.0.0.1/map");
+            var mesh = panel.AddComponent<MeshRenderer>();
+            board.GetDisplayTargetList().Add(new IW_WebPageDisplay.WebPageDisplayTargetData { displayMesh_ = mesh });
+            JsonUtility.FromJsonOverwrite("{\"URLAssign_\":1,\"operation_\":2}", Action<IW_GimmickAction_WebPageDisplay>(t, panel));
+            // A slide display showing the world's first embedded PDF (one page), on a Windows desktop.
+            Application.platform = RuntimePlatform.WindowsPlayer;
+            var bank = new GameObject(IW_BinaryConstant.IW_WORLD_STATIC_OBJECT).AddComponent<IW_PDFBank>();
+            bank.PDFList_.Add(new IW_PDFBank.FileBuffer { fileName_ = "guide.pdf", path_ = "", buff_ = new TextAsset("%PDF-1.4\n1 0 obj<</Type/Catalog/Pages 2 0 R>>endobj\n"
+                + "2 0 obj<</Type/Pages/Kids[3 0 R]/Count 1>>endobj\n3 0 obj<</Type/Page/Parent 2 0 R/MediaBox[0 0 200 100]>>endobj\ntrailer<</Root 1 0 R>>\n%%EOF\n") });
+            var slides = new GameObject("slides");
+            slides.transform.parent = world.transform;
+            var sheet = slides.AddComponent<MeshRenderer>();
+            sheet.sharedMaterial = new Material(Shader.Find("Standard"));
+            var pdf = slides.AddComponent<IW_PDFDisplay>();
+            pdf.Index = new List<int> { 0 };
+            pdf.GetDisplayTargetList().Add(new IW_PDFDisplayBase.PDFDisplayTargetData { displayMesh_ = sheet });
+            JsonUtility.FromJsonOverwrite("{\"listId_\":0,\"page_\":0,\"operation_\":2}", Action<IW_GimmickAction_PDFDisplay>(t, slides));
+            bridge.MakeBuildedPDFList(bank);    // as IW_Bridge's world load does
+            bridge.FindStaticInWorld();
+            bridge.OnSetupExec(world, new GameObject[0]);
+
+            g.Interact();
+            EngineLoop.RunFrames(3);
+            Assert.True(pdf.IsDisplayed());
+            Assert.Equal(1, pdf.MaxPage());
+            Assert.NotNull(sheet.sharedMaterial.mainTexture);
+            Assert.Equal(1, player.CurrentPlayIndex);
+            Assert.True(video.IsLoading() || video.IsPlaying());
+            Assert.True(board.IsDisplayed());
+            Assert.Equal(1, board.CurrentAssign());
+            Assert.False(mesh.enabled);             // the web view covers the panel
+            Assert.Equal("https://127.0.0.1/map", UnityEngine.Object.FindObjectOfType<Vuplex.WebView.WebViewPrefab>().WebView.Url);
             Assert.Empty(EngineLoop.Errors);
         }
     }
