@@ -375,5 +375,34 @@ namespace Delta.Tests
             Assert.Equal("https://127.0.0.1/map", UnityEngine.Object.FindObjectOfType<Vuplex.WebView.WebViewPrefab>().WebView.Url);
             Assert.Empty(EngineLoop.Errors);
         }
+
+        [Fact]
+        public void InARoomAHolderActionRunsOnceTheServerMakesThePlayerItsHolder()
+        {
+            Bridge();
+            JoinWorld();
+            new GameObject("NetworkPlayerManager").AddComponent<NetworkPlayerManager>();
+            EngineLoop.Tick();
+            var world = new GameObject("world");
+            var g = Gimmick("scoreboard", out var t, IW_GimmickTriggerType.OnInteract);
+            g.transform.parent = world.transform;
+            var store = Action<IW_GimmickAction_ValueStore>(t);
+            store.AddReceiver(store.gameObject);
+            JsonUtility.FromJsonOverwrite("{\"intValues_\":[0]}", store);
+            IW_GimmickBase.BuildSynchronize(world);
+            var sync = store.GetComponent<IW_GimmickSynchronize>();
+            sync.UUID = 42;                         // the number the world's build gave it
+            IWEntityQuery.QueryEntity(sync);        // as the network manager asks for gimmicks in reach
+            Assert.True(EngineLoop.RunUntil(() => sync.EntityID > 0));
+
+            store.SetInt(5, 0);
+            g.Interact();
+            Assert.Equal(0ul, sync.HolderID);       // the store waits for the holder
+            Assert.True(EngineLoop.RunUntil(() => sync.HolderID == IWClient.Instance.PlayerEntityID));
+            // The value went to the server: the entity's record, asked for again, brings it back.
+            IWEntityQuery.QueryEntity(sync);
+            Assert.True(EngineLoop.RunUntil(() => store.GetInt(out int v, 0) && v == 5));
+            Assert.Empty(EngineLoop.Errors);
+        }
     }
 }
