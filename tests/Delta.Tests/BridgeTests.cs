@@ -4,15 +4,21 @@ using System.Linq;
 using System.Reflection;
 using Delta.Avatar;
 using Delta.Core.Utility;
+using Delta.Network.RealTime;
+using Delta.Ui.World;
 using Delta.VtClient;
 using Delta.VtClient.Gimmick;
+using Delta.VtClient.Gimmick.AddOn.WebPage.WebPageDisplay;
+using Delta.VtClient.Gimmick.VideoPlayerAction;
 using IwSdk.Common.Constant;
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
 using IwSdk.Component.Gimmick.Action.Control;
 using IwSdk.Component.Gimmick.Gadget;
 using IwSdk.Component.Gimmick.Trigger;
+using IwSdk.Component.Gimmick.World;
 using IwSdk.Component.Gimmick.Trigger.ValueCheck;
+using Servers;
 using UnityEngine;
 using Xunit;
 
@@ -32,6 +38,9 @@ namespace Delta.Tests
 
         public void Dispose()
         {
+            if (IWClient.InstanceExist) IWClient.Instance.Disconnect();
+            WorldServer.Stop();
+            Application.platform = RuntimePlatform.LinuxPlayer;
             EngineLoop.TimeStep = 0f;
             EngineLoop.Reset();
         }
@@ -62,6 +71,21 @@ namespace Delta.Tests
             var a = obj.AddComponent<T>();
             foreach (var r in receivers) a.AddReceiver(r);
             return a;
+        }
+
+        // The player in world 5 of the world server stand-in, its gimmick clock set going as the
+        // world load does (RoomManager.SendCheckTimer) once the room is joined.
+        static void JoinWorld()
+        {
+            int port = WorldServer.Start(0);
+            WorldServer.Allow(5, 7, 11);
+            var client = IWClient.Instance;
+            client.ConnectServer(new[] { new PortData(Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP, (ushort)port) }, "127.0.0.1", 2000);
+            Assert.True(EngineLoop.RunUntil(() => client.isConnect));
+            client.Join(5, 7, 11, 0, 64);
+            Assert.True(EngineLoop.RunUntil(() => client.inRoom));
+            RoomManager.SendCheckTimer();
+            Assert.True(EngineLoop.RunUntil(() => IW_BridgeGimmick.ServerTimeToGimmick() > 0));
         }
 
         // An action-control action holding one control element.
@@ -246,6 +270,138 @@ namespace Delta.Tests
             Assert.Equal(new Vector3(1, 2, 3), door.transform.position);
             Assert.Equal(Color.green, lamp.GetComponent<MeshRenderer>().material.color);
             Assert.Equal("closed", sign.text);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void TimerAndScheduleTriggersFireOnTheServersClock()
+        {
+            var bridge = Bridge();
+            var ball = new GameObject("ball");
+            var g = Gimmick("ticker", out var t, IW_GimmickTriggerType.OnTimer);
+            var timer = (IW_GimmickTrigger_OnTimer)t;
+            timer.Interval = 0.5f; timer.Repeat = true;
+            Action<IW_GimmickAction_AddPos>(t, ball).addPosValue_ = Vector3.up;
+
+            // A schedule by server time: it opened a minute ago, its second element shows the banner.
+            var banner = new GameObject("banner"); banner.SetActive(false);
+            var clock = Gimmick("clock", out var st, IW_GimmickTriggerType.OnSchedule);
+            var schedule = (IW_GimmickTrigger_OnSchedule)st;
+            JsonUtility.FromJsonOverwrite("{\"designation_\":true}", schedule);
+            var elements = new IW_GimmickTrigger_ScheduleElement[2];
+            for (int i = 0; i < 2; i++)
+            {
+                var element = schedule.MakeNewElement();
+                element.transform.parent = schedule.transform;
+                schedule.AddNewScheduleElement(element);
+                elements[i] = element.GetComponent<IW_GimmickTrigger_ScheduleElement>();
+            }
+            var at = elements[1];
+            Action<IW_GimmickAction_SetActive>(at.gimmickTrigger_.GetComponent<IW_GimmickTriggerCluster>(), banner).isEnable_ = true;
+
+            EngineLoop.TimeStep = 0.25f;
+            EngineLoop.RunFrames(4);
+            Assert.Equal(0f, ball.transform.position.y);    // no server time yet: the timer waits
+            JoinWorld();
+            elements[0].timing_ = (long)IWTime.CurrentTime - 60;
+            at.timing_ = (long)IWTime.CurrentTime + 2;
+            bridge.scheduleTriggers_.Add(schedule);         // as IW_Bridge's world scan registers it
+            schedule.IsReady = true;
+            bridge.RegistScheduleBaseTime();
+
+            float y = ball.transform.position.y;
+            EngineLoop.RunFrames(5);
+            Assert.Equal(y + 2, ball.transform.position.y); // one step up every half second
+            Assert.False(banner.activeSelf);
+            Assert.True(EngineLoop.RunUntil(() => banner.activeSelf, 4));
+            Assert.True(IWTime.CurrentTime >= at.timing_);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void MediaActionsReachTheirControllers()
+        {
+            var bridge = Bridge();
+            var world = new GameObject("world");
+            var g = Gimmick("remote", out var t, IW_GimmickTriggerType.OnInteract);
+            g.transform.parent = world.transform;
+
+            // A video player as the world load sets it up: its controller added, its list made playable.
+            var screen = new GameObject("screen");
+            screen.transform.parent = world.transform;
+            var player = screen.AddComponent<IW_VideoPlayer>();
+            player.videoType = IW_VideoPlayer.VideoType.Url;
+            player.videoUrlArray = new[] { "https://127.0.0.1/a.mp4", "https://127.0.0.1/b.mp4" };
+            var video = screen.AddComponent<IW_VideoController>();
+            video.SetVideoClip();
+            var play = Action<IW_GimmickAction_VideoPlayerControl>(t);
+            play.ControlVideoPlayer = player; play.ControlType = IW_VideoPlayer.ControlType.Play; play.PlayClipIdx = 1;
+
+            // A web page display on a panel.
+            var panel = new GameObject("panel");
+            panel.transform.parent = world.transform;
+            var board = panel.AddComponent<IW_WebPageDisplay>();
+            board.URLList.Add("https://127.0.0.1/news"); board.URLList.Add("https://127.0.0.1/map");
+            var mesh = panel.AddComponent<MeshRenderer>();
+            board.GetDisplayTargetList().Add(new IW_WebPageDisplay.WebPageDisplayTargetData { displayMesh_ = mesh });
+            JsonUtility.FromJsonOverwrite("{\"URLAssign_\":1,\"operation_\":2}", Action<IW_GimmickAction_WebPageDisplay>(t, panel));
+            // A slide display showing the world's first embedded PDF (one page), on a Windows desktop.
+            Application.platform = RuntimePlatform.WindowsPlayer;
+            var bank = new GameObject(IW_BinaryConstant.IW_WORLD_STATIC_OBJECT).AddComponent<IW_PDFBank>();
+            bank.PDFList_.Add(new IW_PDFBank.FileBuffer { fileName_ = "guide.pdf", path_ = "", buff_ = new TextAsset("%PDF-1.4\n1 0 obj<</Type/Catalog/Pages 2 0 R>>endobj\n"
+                + "2 0 obj<</Type/Pages/Kids[3 0 R]/Count 1>>endobj\n3 0 obj<</Type/Page/Parent 2 0 R/MediaBox[0 0 200 100]>>endobj\ntrailer<</Root 1 0 R>>\n%%EOF\n") });
+            var slides = new GameObject("slides");
+            slides.transform.parent = world.transform;
+            var sheet = slides.AddComponent<MeshRenderer>();
+            sheet.sharedMaterial = new Material(Shader.Find("Standard"));
+            var pdf = slides.AddComponent<IW_PDFDisplay>();
+            pdf.Index = new List<int> { 0 };
+            pdf.GetDisplayTargetList().Add(new IW_PDFDisplayBase.PDFDisplayTargetData { displayMesh_ = sheet });
+            JsonUtility.FromJsonOverwrite("{\"listId_\":0,\"page_\":0,\"operation_\":2}", Action<IW_GimmickAction_PDFDisplay>(t, slides));
+            bridge.MakeBuildedPDFList(bank);    // as IW_Bridge's world load does
+            bridge.FindStaticInWorld();
+            bridge.OnSetupExec(world, new GameObject[0]);
+
+            g.Interact();
+            EngineLoop.RunFrames(3);
+            Assert.True(pdf.IsDisplayed());
+            Assert.Equal(1, pdf.MaxPage());
+            Assert.NotNull(sheet.sharedMaterial.mainTexture);
+            Assert.Equal(1, player.CurrentPlayIndex);
+            Assert.True(video.IsLoading() || video.IsPlaying());
+            Assert.True(board.IsDisplayed());
+            Assert.Equal(1, board.CurrentAssign());
+            Assert.False(mesh.enabled);             // the web view covers the panel
+            Assert.Equal("https://127.0.0.1/map", UnityEngine.Object.FindObjectOfType<Vuplex.WebView.WebViewPrefab>().WebView.Url);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void InARoomAHolderActionRunsOnceTheServerMakesThePlayerItsHolder()
+        {
+            Bridge();
+            JoinWorld();
+            new GameObject("NetworkPlayerManager").AddComponent<NetworkPlayerManager>();
+            EngineLoop.Tick();
+            var world = new GameObject("world");
+            var g = Gimmick("scoreboard", out var t, IW_GimmickTriggerType.OnInteract);
+            g.transform.parent = world.transform;
+            var store = Action<IW_GimmickAction_ValueStore>(t);
+            store.AddReceiver(store.gameObject);
+            JsonUtility.FromJsonOverwrite("{\"intValues_\":[0]}", store);
+            IW_GimmickBase.BuildSynchronize(world);
+            var sync = store.GetComponent<IW_GimmickSynchronize>();
+            sync.UUID = 42;                         // the number the world's build gave it
+            IWEntityQuery.QueryEntity(sync);        // as the network manager asks for gimmicks in reach
+            Assert.True(EngineLoop.RunUntil(() => sync.EntityID > 0));
+
+            store.SetInt(5, 0);
+            g.Interact();
+            Assert.Equal(0ul, sync.HolderID);       // the store waits for the holder
+            Assert.True(EngineLoop.RunUntil(() => sync.HolderID == IWClient.Instance.PlayerEntityID));
+            // The value went to the server: the entity's record, asked for again, brings it back.
+            IWEntityQuery.QueryEntity(sync);
+            Assert.True(EngineLoop.RunUntil(() => store.GetInt(out int v, 0) && v == 5));
             Assert.Empty(EngineLoop.Errors);
         }
     }
