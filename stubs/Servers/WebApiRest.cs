@@ -1,5 +1,5 @@
-// Stands in for the web API's virtual human endpoints (character prompts, the chat relay, the text-to-speech relay)
-// and for the kana-kanji conversion service the VR keyboard asks. State lives in memory for the run.
+// Stands in for the web API's virtual human endpoints (character prompts, the chat relay, the text-to-speech relay),
+// its event rankings, and for the kana-kanji conversion service the VR keyboard asks. State lives in memory for the run.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -58,6 +58,29 @@ namespace Servers
             h.Write(16); h.Write((short)1); h.Write((short)1); h.Write(rate); h.Write(rate * 2); h.Write((short)2); h.Write((short)16);
             h.Write(Encoding.ASCII.GetBytes("data")); h.Write((int)pcm.Length); h.Write(pcm.ToArray());
             return new { voice = Convert.ToBase64String(wav.ToArray()), result = "OK" };
+        }
+
+        /// <summary>One user's score in a ranking.</summary>
+        public class RankingEntry
+        {
+            public string CharacterUuid, Name;
+            public int Point;
+        }
+
+        /// <summary>The scores of each ranking, by "event_id/room_id/ranking_key", as the event's save data sums them.</summary>
+        public static readonly ConcurrentDictionary<string, RankingEntry[]> Rankings = new ConcurrentDictionary<string, RankingEntry[]>();
+
+        /// <summary>A ranking: its scores highest first, ranked 1, 2, 2, 4 on ties, and the caller's own place (rank 0
+        /// when the caller has no score); an unknown ranking is an error.</summary>
+        [WebApi("mission/ranking/get")]
+        static object Ranking(WebApiRequest req)
+        {
+            string key = req["ranking_key"];
+            if (!Rankings.TryGetValue(req["event_id"] + "/" + req["room_id"] + "/" + key, out var entries)) throw new WebApiError(404, "no ranking " + key);
+            var sorted = entries.OrderByDescending(e => e.Point).ToList();
+            var list = sorted.Select(e => new { name = e.Name, point = e.Point, rank = 1 + sorted.Count(o => o.Point > e.Point), characterUuid = e.CharacterUuid }).ToList();
+            var self = list.FirstOrDefault(e => e.characterUuid == req["character_uuid"]) ?? new { name = "", point = 0, rank = 0, characterUuid = req["character_uuid"] };
+            return new { ranking = new { key, list, self } };
         }
 
         /// <summary>Kana-kanji conversion in the form [[reading,[candidate,...]]]: the reading (up to the comma) as

@@ -9,7 +9,14 @@ using UnityEngine.Timeline;
 using UnityEngine.UI;
 using Delta.Avatar;
 using Delta.Core.Utility;
+using Delta.Network.Container;
+using Delta.Network.RealTime;
+using Delta.Network.Thumbnail;
 using Delta.Network.WebRequest;
+using Delta.VtClient.Gimmick;
+using IwSdk.Component.Gimmick;
+using IwSdk.Component.Gimmick.Action;
+using IwSdk.Component.SaveData;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
 using Servers;
@@ -306,6 +313,59 @@ namespace Delta.Tests
                 AppConfig.VoiceChatEnabled = false;
                 EngineLoop.Reset();
                 VoiceServer.Stop();
+            }
+        }
+
+        [Fact]
+        public void RankingActionShowsTheRankingTheApiAnswers()
+        {
+            StartWebApi();
+            LogIn();
+            UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo { eventId = 7 };
+            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(new RoomInfo { roomId = 3 });
+            WebApiServer.Rankings["7/3/score"] = new[]
+            {
+                new WebApiServer.RankingEntry { CharacterUuid = "c-2", Name = "Bo", Point = 20 },
+                new WebApiServer.RankingEntry { CharacterUuid = "c-1", Name = "Me", Point = 5 },
+                new WebApiServer.RankingEntry { CharacterUuid = "c-3", Name = "Al", Point = 30 },
+                new WebApiServer.RankingEntry { CharacterUuid = "c-4", Name = "Cy", Point = 20 },
+            };
+            int worldPort = WorldServer.Start(0);
+            try
+            {
+                // in the world: joined on the world server, the popup host up as AppStarter makes it
+                WorldServer.Allow(1, 5, 9);
+                var client = IWClient.Instance;
+                client.ConnectServer(new[] { new PortData(Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP, (ushort)worldPort) }, "127.0.0.1", 2000);
+                Assert.True(EngineLoop.RunUntil(() => client.isConnect));
+                client.Join(1, 5, 9, 0, 64);
+                Assert.True(EngineLoop.RunUntil(() => client.inRoom));
+                UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
+                ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+
+                // the world's gimmick: a ranking and the action that shows it
+                var world = new GameObject("world");
+                var ranking = world.AddComponent<IW_SaveRanking>();
+                Set(ranking, "rankingKey_", "score");
+                var gimmick = world.AddComponent<IW_GimmickBase>();
+                var show = world.AddComponent<IW_GimmickAction_SaveDataRanking>();
+                Set(show, "rankType_", IW_GimmickAction_SaveDataRanking.RankingType.Update);
+                Set(show, "saveRanking_", ranking);
+                var bridge = new GameObject("bridge").AddComponent<IW_BridgeGimmick>();
+                bridge.OnSetupExec(world, new[] { world });
+
+                Assert.True(bridge.ExecuteTriggerEntry(gimmick, new IW_GimmickActionCluster[] { show }));
+                Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<RankingWindow>()?.titleText.text == "score", 10));
+                var window = UnityEngine.Object.FindObjectOfType<RankingWindow>();
+                Assert.Equal(new[] { "1  Al  30", "2  Bo  20", "2  Cy  20", "4  Me  5" },
+                    window.content.GetComponentsInChildren<RankingIcon>().Select(i => i.boothText.text));
+                Assert.Equal("4  Me  5", window.myselfIcon.GetComponent<RankingIcon>().boothText.text);
+                Assert.True(window.myselfIcon.activeSelf);
+            }
+            finally
+            {
+                EngineLoop.Reset();
+                WorldServer.Stop();
             }
         }
     }
