@@ -304,9 +304,8 @@ namespace Delta.Tests
                 // as the room's allow answer sets it: the spatial voice server's address
                 service.SetServerInfos(MMVVServiceManager.ConnectionType.Normal, new[,] { { new ServerInfo("127.0.0.1", (ushort)port, Mrs3.MrsConnectionType.TCP) } });
                 NormalVoiceChatManager.Instance.WorldJoinSetUp();
-                Assert.True(EngineLoop.RunUntil(() => VoiceServer.Joined.Count == 1, 10));
-                Assert.Equal(service.MakeChannelName("Normal"), VoiceServer.Joined[0].room);
-                Assert.True(service.IsConnected(MMVVServiceManager.ConnectionType.Normal));
+                Assert.True(EngineLoop.RunUntil(() => service.IsConnected(MMVVServiceManager.ConnectionType.Normal), 10));
+                Assert.Equal(service.MakeChannelName("Normal"), VoiceServer.Joined.Single().room);
             }
             finally
             {
