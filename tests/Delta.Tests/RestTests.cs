@@ -13,6 +13,7 @@ using Delta.Network.Container;
 using Delta.Network.RealTime;
 using Delta.Network.Thumbnail;
 using Delta.Network.WebRequest;
+using Delta.VtClient;
 using Delta.VtClient.Gimmick;
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
@@ -21,6 +22,7 @@ using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
 using Servers;
 using cyvevik;
+using ImageDistribution;
 using VRUIParts;
 using Xunit;
 
@@ -350,7 +352,8 @@ namespace Delta.Tests
                 var show = world.AddComponent<IW_GimmickAction_SaveDataRanking>();
                 Set(show, "rankType_", IW_GimmickAction_SaveDataRanking.RankingType.Update);
                 Set(show, "saveRanking_", ranking);
-                var bridge = new GameObject("bridge").AddComponent<IW_BridgeGimmick>();
+                SingletonMonoBehaviour<IW_Bridge>.Instance.Initialize(); // the world's bridge, as MainScene starts it
+                var bridge = IW_BridgeGimmick.instance;
                 bridge.OnSetupExec(world, new[] { world });
 
                 Assert.True(bridge.ExecuteTriggerEntry(gimmick, new IW_GimmickActionCluster[] { show }));
@@ -365,6 +368,51 @@ namespace Delta.Tests
             {
                 EngineLoop.Reset();
                 WorldServer.Stop();
+            }
+        }
+
+        [Fact]
+        public void SharedScreenViewerJoinsTheShareRoomAndReceivesTheSharersFrames()
+        {
+            int port = VoiceServer.Start(0);
+            try
+            {
+                AppConfig.VoiceChatEnabled = AppConfig.WebCameraForShareEnabled = true;
+                LogIn();
+                var service = MMVVServiceManager.Instance;
+                var sharing = ImageDistributionServiceManager.Instance;
+                SingletonMonoBehaviour<IW_Bridge>.Instance.Initialize(); // the world's bridge, as MainScene starts it
+                EngineLoop.Tick();
+                Assert.True(service.Login("c-1", "room-1"));
+                sharing.WorldJoinSetUp();
+                // as the room's allow answer sets it: the share camera relay's address
+                var relay = new[,] { { new ServerInfo("127.0.0.1", (ushort)port, Mrs3.MrsConnectionType.TCP) } };
+                service.SetServerInfos(MMVVServiceManager.ConnectionType.WebCameraForShare, relay);
+
+                // a screen in the world shows what user c-2 shares
+                var screen = new GameObject("screen", typeof(RectTransform), typeof(Image), typeof(AspectRatioFitter));
+                sharing.PlayShareMonitorScreenReceiver("c-2", screen, 64, 36, false);
+                Assert.True(EngineLoop.RunUntil(() => VoiceServer.Joined.Count == 1, 10));
+                string room = VoiceServer.Joined[0].room;
+                Assert.StartsWith(service.MakeChannelName("WebCameraForShare+"), room);
+
+                // c-2's client casts its encoded frames into that room (its encoder is the native library not served here)
+                var sharer = MMVVEngineManager.Instance.CreateMMVVEngine("WebCameraForShare", "c-2", MMVVEngine.UseMode.Video, relay);
+                sharer.ConnectToRoom(room, "c-2", (uint)"c-2".GetHashCode());
+                Assert.True(EngineLoop.RunUntil(() => sharer.CompareState(MMVVEngine.State.JOIN_SUCCESS), 10));
+                var frame = Enumerable.Range(0, 200).Select(i => (byte)i).ToArray();
+                for (int i = 0; i < 3; i++) sharer.CastBytesWithLock(frame, 0, 64, 36);
+
+                ViewingController viewer = null;
+                Assert.True(EngineLoop.RunUntil(() => (viewer = ImageDistributionManager.Instance.GetForShareViewingController((uint)"c-2".GetHashCode()))?.GetImageInfosCount() == 3, 10));
+                Assert.Equal((64, 36), (screen.GetComponent<Image>().sprite.texture.width, screen.GetComponent<Image>().sprite.texture.height));
+                Assert.Equal(64f / 36f, screen.GetComponent<AspectRatioFitter>().aspectRatio, 3);
+            }
+            finally
+            {
+                AppConfig.VoiceChatEnabled = AppConfig.WebCameraForShareEnabled = false;
+                EngineLoop.Reset();
+                VoiceServer.Stop();
             }
         }
     }
