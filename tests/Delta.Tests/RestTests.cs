@@ -311,8 +311,8 @@ namespace Delta.Tests
             }
             finally
             {
+                EngineLoop.Reset(); // logs the voice engine out while voice chat is still on
                 AppConfig.VoiceChatEnabled = false;
-                EngineLoop.Reset();
                 VoiceServer.Stop();
             }
         }
@@ -377,7 +377,7 @@ namespace Delta.Tests
             int port = VoiceServer.Start(0);
             try
             {
-                AppConfig.VoiceChatEnabled = AppConfig.WebCameraForShareEnabled = true;
+                AppConfig.VoiceChatEnabled = true;
                 LogIn();
                 var service = MMVVServiceManager.Instance;
                 var sharing = ImageDistributionServiceManager.Instance;
@@ -410,8 +410,8 @@ namespace Delta.Tests
             }
             finally
             {
-                AppConfig.VoiceChatEnabled = AppConfig.WebCameraForShareEnabled = false;
-                EngineLoop.Reset();
+                EngineLoop.Reset(); // logs the voice engine out while voice chat is still on
+                AppConfig.VoiceChatEnabled = false;
                 VoiceServer.Stop();
             }
         }
