@@ -9,11 +9,20 @@ using UnityEngine.Timeline;
 using UnityEngine.UI;
 using Delta.Avatar;
 using Delta.Core.Utility;
+using Delta.Network.Container;
+using Delta.Network.RealTime;
+using Delta.Network.Thumbnail;
 using Delta.Network.WebRequest;
+using Delta.VtClient;
+using Delta.VtClient.Gimmick;
+using IwSdk.Component.Gimmick;
+using IwSdk.Component.Gimmick.Action;
+using IwSdk.Component.SaveData;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
 using Servers;
 using cyvevik;
+using ImageDistribution;
 using VRUIParts;
 using Xunit;
 
@@ -297,14 +306,112 @@ namespace Delta.Tests
                 // as the room's allow answer sets it: the spatial voice server's address
                 service.SetServerInfos(MMVVServiceManager.ConnectionType.Normal, new[,] { { new ServerInfo("127.0.0.1", (ushort)port, Mrs3.MrsConnectionType.TCP) } });
                 NormalVoiceChatManager.Instance.WorldJoinSetUp();
-                Assert.True(EngineLoop.RunUntil(() => VoiceServer.Joined.Count == 1, 10));
-                Assert.Equal(service.MakeChannelName("Normal"), VoiceServer.Joined[0].room);
-                Assert.True(EngineLoop.RunUntil(() => service.IsConnected(MMVVServiceManager.ConnectionType.Normal)));
+                Assert.True(EngineLoop.RunUntil(() => service.IsConnected(MMVVServiceManager.ConnectionType.Normal), 10));
+                Assert.Equal(service.MakeChannelName("Normal"), VoiceServer.Joined.Single().room);
             }
             finally
             {
+                EngineLoop.Reset(); // logs the voice engine out while voice chat is still on
                 AppConfig.VoiceChatEnabled = false;
+                VoiceServer.Stop();
+            }
+        }
+
+        [Fact]
+        public void RankingActionShowsTheRankingTheApiAnswers()
+        {
+            StartWebApi();
+            LogIn();
+            UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo { eventId = 7 };
+            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(new RoomInfo { roomId = 3 });
+            WebApiServer.Rankings["7/3/score"] = new[]
+            {
+                new WebApiServer.RankingEntry { CharacterUuid = "c-2", Name = "Bo", Point = 20 },
+                new WebApiServer.RankingEntry { CharacterUuid = "c-1", Name = "Me", Point = 5 },
+                new WebApiServer.RankingEntry { CharacterUuid = "c-3", Name = "Al", Point = 30 },
+                new WebApiServer.RankingEntry { CharacterUuid = "c-4", Name = "Cy", Point = 20 },
+            };
+            int worldPort = WorldServer.Start(0);
+            try
+            {
+                // in the world: joined on the world server, the popup host up as AppStarter makes it
+                WorldServer.Allow(1, 5, 9);
+                var client = IWClient.Instance;
+                client.ConnectServer(new[] { new PortData(Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP, (ushort)worldPort) }, "127.0.0.1", 2000);
+                Assert.True(EngineLoop.RunUntil(() => client.isConnect));
+                client.Join(1, 5, 9, 0, 64);
+                Assert.True(EngineLoop.RunUntil(() => client.inRoom));
+                UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
+                ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+
+                // the world's gimmick: a ranking and the action that shows it
+                var world = new GameObject("world");
+                var ranking = world.AddComponent<IW_SaveRanking>();
+                Set(ranking, "rankingKey_", "score");
+                var gimmick = world.AddComponent<IW_GimmickBase>();
+                var show = world.AddComponent<IW_GimmickAction_SaveDataRanking>();
+                Set(show, "rankType_", IW_GimmickAction_SaveDataRanking.RankingType.Update);
+                Set(show, "saveRanking_", ranking);
+                SingletonMonoBehaviour<IW_Bridge>.Instance.Initialize(); // the world's bridge, as MainScene starts it
+                var bridge = IW_BridgeGimmick.instance;
+                bridge.OnSetupExec(world, new[] { world });
+
+                Assert.True(bridge.ExecuteTriggerEntry(gimmick, new IW_GimmickActionCluster[] { show }));
+                Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<RankingWindow>()?.titleText.text == "score", 10));
+                var window = UnityEngine.Object.FindObjectOfType<RankingWindow>();
+                Assert.Equal(new[] { "1  Al  30", "2  Bo  20", "2  Cy  20", "4  Me  5" },
+                    window.content.GetComponentsInChildren<RankingIcon>().Select(i => i.boothText.text));
+                Assert.Equal("4  Me  5", window.myselfIcon.GetComponent<RankingIcon>().boothText.text);
+                Assert.True(window.myselfIcon.activeSelf);
+            }
+            finally
+            {
                 EngineLoop.Reset();
+                WorldServer.Stop();
+            }
+        }
+
+        [Fact]
+        public void SharedScreenViewerJoinsTheShareRoomAndReceivesTheSharersFrames()
+        {
+            int port = VoiceServer.Start(0);
+            try
+            {
+                AppConfig.VoiceChatEnabled = true;
+                LogIn();
+                var service = MMVVServiceManager.Instance;
+                var sharing = ImageDistributionServiceManager.Instance;
+                SingletonMonoBehaviour<IW_Bridge>.Instance.Initialize(); // the world's bridge, as MainScene starts it
+                EngineLoop.Tick();
+                Assert.True(service.Login("c-1", "room-1"));
+                sharing.WorldJoinSetUp();
+                // as the room's allow answer sets it: the share camera relay's address
+                var relay = new[,] { { new ServerInfo("127.0.0.1", (ushort)port, Mrs3.MrsConnectionType.TCP) } };
+                service.SetServerInfos(MMVVServiceManager.ConnectionType.WebCameraForShare, relay);
+
+                // a screen in the world shows what user c-2 shares
+                var screen = new GameObject("screen", typeof(RectTransform), typeof(Image), typeof(AspectRatioFitter));
+                sharing.PlayShareMonitorScreenReceiver("c-2", screen, 64, 36, false);
+                Assert.True(EngineLoop.RunUntil(() => VoiceServer.Joined.Count == 1, 10));
+                string room = VoiceServer.Joined[0].room;
+                Assert.StartsWith(service.MakeChannelName("WebCameraForShare+"), room);
+
+                // c-2's client casts its encoded frames into that room (its encoder is the native library not served here)
+                var sharer = MMVVEngineManager.Instance.CreateMMVVEngine("WebCameraForShare", "c-2", MMVVEngine.UseMode.Video, relay);
+                sharer.ConnectToRoom(room, "c-2", (uint)"c-2".GetHashCode());
+                Assert.True(EngineLoop.RunUntil(() => sharer.CompareState(MMVVEngine.State.JOIN_SUCCESS), 10));
+                var frame = Enumerable.Range(0, 200).Select(i => (byte)i).ToArray();
+                for (int i = 0; i < 3; i++) sharer.CastBytesWithLock(frame, 0, 64, 36);
+
+                ViewingController viewer = null;
+                Assert.True(EngineLoop.RunUntil(() => (viewer = ImageDistributionManager.Instance.GetForShareViewingController((uint)"c-2".GetHashCode()))?.GetImageInfosCount() == 3, 10));
+                Assert.Equal((64, 36), (screen.GetComponent<Image>().sprite.texture.width, screen.GetComponent<Image>().sprite.texture.height));
+                Assert.Equal(64f / 36f, screen.GetComponent<AspectRatioFitter>().aspectRatio, 3);
+            }
+            finally
+            {
+                EngineLoop.Reset(); // logs the voice engine out while voice chat is still on
+                AppConfig.VoiceChatEnabled = false;
                 VoiceServer.Stop();
             }
         }
