@@ -32,6 +32,7 @@ namespace Delta.Tests
             Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) logs.Add(t + ": " + m + (t == LogType.Exception ? st : "")); };
             EngineLoop.Reset();
             EngineLoop.TimeStep = 0.1f;
+            ErrorPopup.Clear();
         }
 
         public void Dispose()
