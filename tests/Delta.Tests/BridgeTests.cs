@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.Network.RealTime;
@@ -39,6 +41,7 @@ namespace Delta.Tests
         public void Dispose()
         {
             if (IWClient.InstanceExist) IWClient.Instance.Disconnect();
+            IW_BridgeGimmick.ServerTimeStep = IW_BridgeGimmick.ServerTimerCheckStep.Join;   // as RoomManager does on leaving
             WorldServer.Stop();
             Application.platform = RuntimePlatform.LinuxPlayer;
             EngineLoop.TimeStep = 0f;
@@ -86,6 +89,39 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => client.inRoom));
             RoomManager.SendCheckTimer();
             Assert.True(EngineLoop.RunUntil(() => IW_BridgeGimmick.ServerTimeToGimmick() > 0));
+        }
+
+        // Another player in world 5: a raw client of the world server writing the records of
+        // iw/Client_out.cs (join, nearcast).
+        sealed class Peer : IDisposable
+        {
+            readonly MrsLink link;
+
+            public Peer()
+            {
+                WorldServer.Allow(5, 8, 12);
+                var joined = new ManualResetEventSlim();
+                link = MrsLink.Connect("127.0.0.1", WorldServer.Port, 2000, (l, kind, options, type, seq, payload) =>
+                {
+                    if (kind == MrsLink.Kind.Connected) Send(l, 1, w => { w.Write(5ul); w.Write(8ul); w.Write(12ul); w.Write((ushort)0); w.Write((ushort)64); });
+                    else if (kind == MrsLink.Kind.Record && type == 2) joined.Set();
+                });
+                Assert.True(joined.Wait(2000));
+            }
+
+            public void Nearcast(ulong entity, ushort offset, byte[] data)
+            {
+                Send(link, 9, w => { w.Write(entity); w.Write(offset); w.Write(0f); w.Write((byte)0); w.Write(data.Length); w.Write(data); });
+            }
+
+            static void Send(MrsLink l, ushort type, Action<BinaryWriter> fill)
+            {
+                var ms = new MemoryStream();
+                fill(new BinaryWriter(ms));
+                l.Write(0, type, ms.ToArray(), (int)ms.Length);
+            }
+
+            public void Dispose() { link.Close(); }
         }
 
         // An action-control action holding one control element.
@@ -236,40 +272,53 @@ namespace Delta.Tests
         [Fact]
         public void SyncDataFromAnotherClientReplaysTheActions()
         {
-            var bridge = Bridge();
+            Bridge();
+            JoinWorld();
+            new GameObject("NetworkPlayerManager").AddComponent<NetworkPlayerManager>();
+            EngineLoop.Tick();
             var world = new GameObject("world");
             var g = Gimmick("switch", out var t, IW_GimmickTriggerType.OnInteract);
             g.transform.parent = world.transform;
             var lamp = new GameObject("lamp"); lamp.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
             var door = new GameObject("door"); door.SetActive(false);
             var sign = new GameObject("sign").AddComponent<TextMesh>();
+            foreach (var o in new[] { lamp, door, sign.gameObject }) o.transform.parent = world.transform;
             Action<IW_GimmickAction_SetActive>(t, door);
             Action<IW_GimmickAction_SetColor>(t, lamp);
             Action<IW_GimmickAction_Pos>(t, door);
             Action<IW_GimmickAction_SetText>(t, sign.gameObject);
             IW_GimmickBase.BuildSynchronize(world);
-            var doorSync = door.GetComponent<IW_GimmickSynchronize>();
+            // As IW_Bridge's world load lists them, inactive ones too.
+            Array.ForEach(world.GetComponentsInChildren<IW_GimmickSynchronize>(true), s => s.CheckInList());
+            var syncs = new[] { door, lamp, sign.gameObject }.Select(o => o.GetComponent<IW_GimmickSynchronize>()).ToArray();
+            for (int i = 0; i < syncs.Length; i++)
+            {
+                syncs[i].UUID = 30ul + (ulong)i;    // the numbers the world's build gave them
+                IWEntityQuery.QueryEntity(syncs[i]);
+            }
+            Assert.True(EngineLoop.RunUntil(() => syncs.All(s => s.EntityID > 0)));
 
-            // What the other client's bridge sent, as the network manager hands it on.
-            var active = new byte[2]; MrsGen.set_bool(active, 0, true); MrsGen.set_bool(active, 1, true);
-            bridge.RecieveSynchronize(doorSync, doorSync.GetOffset(IW_GimmickActionType.SetActive), active);
-            var pos = new byte[14]; MrsGen.set_bool(pos, 0, true); MrsGen.set_f32(pos, 2, 1); MrsGen.set_f32(pos, 6, 2); MrsGen.set_f32(pos, 10, 3);
-            bridge.RecieveSynchronize(doorSync, doorSync.GetOffset(IW_GimmickActionType.SetPos), pos);
-            var color = new byte[13]; MrsGen.set_bool(color, 0, true); MrsGen.set_f32(color, 1, 0); MrsGen.set_f32(color, 5, 1); MrsGen.set_f32(color, 9, 0);
-            var lampSync = lamp.GetComponent<IW_GimmickSynchronize>();
-            bridge.RecieveSynchronize(lampSync, lampSync.GetOffset(IW_GimmickActionType.SetColor), color);
-
-            // A late joiner gets the whole record of an entity at once.
-            var signSync = sign.GetComponent<IW_GimmickSynchronize>();
-            var record = new byte[signSync.TotalByte];
-            ushort at = signSync.GetOffset(IW_GimmickActionType.SetText);
-            MrsGen.set_bool(record, at, true); MrsGen.set_str(record, at + 1u, "closed", 204u);
-            bridge.RecieveSynchronizeInitData(signSync, record);
-
+            // What the other player's bridge sends through the world server.
+            using (var peer = new Peer())
+            {
+                var active = new byte[2]; MrsGen.set_bool(active, 0, true); MrsGen.set_bool(active, 1, true);
+                peer.Nearcast(syncs[0].EntityID, syncs[0].GetOffset(IW_GimmickActionType.SetActive), active);
+                var pos = new byte[14]; MrsGen.set_bool(pos, 0, true); MrsGen.set_f32(pos, 2, 1); MrsGen.set_f32(pos, 6, 2); MrsGen.set_f32(pos, 10, 3);
+                peer.Nearcast(syncs[0].EntityID, syncs[0].GetOffset(IW_GimmickActionType.SetPos), pos);
+                var color = new byte[13]; MrsGen.set_bool(color, 0, true); MrsGen.set_f32(color, 1, 0); MrsGen.set_f32(color, 5, 1); MrsGen.set_f32(color, 9, 0);
+                peer.Nearcast(syncs[1].EntityID, syncs[1].GetOffset(IW_GimmickActionType.SetColor), color);
+                var text = new byte[205]; MrsGen.set_bool(text, 0, true); MrsGen.set_str(text, 1, "closed", 204);
+                peer.Nearcast(syncs[2].EntityID, syncs[2].GetOffset(IW_GimmickActionType.SetText), text);
+                Assert.True(EngineLoop.RunUntil(() => sign.text == "closed"));
+            }
             Assert.True(door.activeSelf);
             Assert.Equal(new Vector3(1, 2, 3), door.transform.position);
             Assert.Equal(Color.green, lamp.GetComponent<MeshRenderer>().material.color);
-            Assert.Equal("closed", sign.text);
+
+            // A late joiner gets the entity's whole record from the server.
+            sign.text = "";
+            IWEntityQuery.QueryEntity(syncs[2]);
+            Assert.True(EngineLoop.RunUntil(() => sign.text == "closed"));
             Assert.Empty(EngineLoop.Errors);
         }
 
