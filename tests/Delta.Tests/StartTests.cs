@@ -28,6 +28,7 @@ namespace Delta.Tests
     public class StartTests : IDisposable
     {
         readonly string dataDir = Path.Combine(Path.GetTempPath(), "StartTests-" + Guid.NewGuid().ToString("N"));
+        readonly string dataPath = Application.persistentDataPath;
 
         public StartTests()
         {
@@ -44,6 +45,8 @@ namespace Delta.Tests
             EngineLoop.TimeStep = 0f;
             EngineLoop.Reset();
             WebApiServer.Stop();
+            Application.persistentDataPath = dataPath;
+            AppConfig.VoiceChatEnabled = AppConfig.DefaultAvatarEnabled = AppConfig.AutoConnectTest = false;
             Directory.Delete(dataDir, true);
         }
 

@@ -291,6 +291,7 @@ namespace Delta.Tests
             }
             finally
             {
+                foreach (var api in WebApiServer.Handlers.Keys.Where(k => k.StartsWith("assetbundle/"))) WebApiServer.Handlers.TryRemove(api, out _);
                 WebApiServer.Stop();
             }
         }
