@@ -81,6 +81,11 @@ namespace Start
                 Console.WriteLine("[start] web API call: " + call.Api + " (app_version " + call["app_version"] + ")");
             }
             Console.WriteLine("[start] stopped after " + frame + " frames: " + (quit ? "the program quit" : loaded != FirstScene && loaded != null ? "next scene " + loaded : "frame limit"));
+            // The player's exit: every object is told the application quits and is unloaded (OnApplicationQuit,
+            // OnDestroy), which ends the threads the app started (the voice engine's network thread).
+            Application.Quit();
+            EngineLoop.Tick();
+            EngineLoop.Reset();
             Servers.WebApiServer.Stop();
             return loaded != null && loaded != FirstScene ? 0 : 1;
         }
