@@ -31,6 +31,8 @@ namespace Delta.Tests
     public class NetWebTests : IDisposable
     {
         static readonly WebProxy proxy = new WebProxy();
+        readonly DeviceTypeManager.Device device = AppStarter.device;
+        readonly AppConfig.FlowType flow = AppConfig.flowType;
 
         public NetWebTests()
         {
@@ -45,9 +47,14 @@ namespace Delta.Tests
         {
             EngineLoop.Reset();
             WebApiServer.Stop();
+            AppStarter.device = device;
+            AppConfig.flowType = flow;
         }
 
-        /// <summary>The managers the main scene finds in place when it starts.</summary>
+        /// <summary>
+        /// The managers the main scene finds in place when it starts (as the app's start leaves them), on a smartphone
+        /// (its flat loading screen) that has not been used before.
+        /// </summary>
         static void StartApp()
         {
             AppStarter.device = DeviceTypeManager.Device.Smartphone;
@@ -80,7 +87,8 @@ namespace Delta.Tests
 
         static readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
         static NetWebTests() { Application.logMessageReceived += (m, st, t) => { lock (log) log.Add(t + ": " + m); }; }
-        static string Diag() => string.Join("\n", EngineLoop.Errors.Select(e => e.ToString()).Where(e => !e.Contains("PDF") && !e.Contains("PageGroup")).Distinct().Take(5)) + "\nAPI: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\nLOG:" + string.Join("\n", log.Where(l => !l.Contains("PDF")).Take(80));
+        /// <summary>What a failed wait shows: the calls the server got and the warnings and errors logged.</summary>
+        static string Diag() => "calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Where(l => !l.StartsWith("Log")).Distinct().Take(40));
 
         /// <summary>Logs in through the main scene, which goes on with its start afterwards.</summary>
         static MainScene LogIn()
@@ -96,13 +104,10 @@ namespace Delta.Tests
         [Fact]
         public void MainSceneCreatesAnAccountAndLogsIn()
         {
-            StartApp();
-            new GameObject("MainScene").AddComponent<MainScene>();
-            bool ok = EngineLoop.RunUntil(() => !string.IsNullOrEmpty(Login?.characterUuid), 20);
-            Assert.True(ok, Diag());
+            LogIn();
 
             var account = WebApiServer.Accounts.Last();
-            Assert.Equal(new[] { "account/create", "login" }, WebApiServer.Received.Select(r => r.Api).Where(a => a != "check_version").Take(2));
+            Assert.Equal(new[] { "account/create", "login" }, WebApiServer.Received.Select(r => r.Api).Take(2));
             Assert.Equal(account.characterUuid, Login.characterUuid);
             Assert.Equal(account.accountToken, Login.accountToken);
             Assert.Equal(account.accessKey, Login.accessKey);
