@@ -14,7 +14,15 @@ namespace UnityEngine.Networking
         public const string kHttpVerbGET = "GET", kHttpVerbHEAD = "HEAD", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbCREATE = "CREATE", kHttpVerbDELETE = "DELETE";
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
-        private static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true }) { Timeout = Timeout.InfiniteTimeSpan };
+        private static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true, Proxy = new CurrentDefaultProxy() }) { Timeout = Timeout.InfiniteTimeSpan };
+
+        // The handler keeps the proxy it first sees; this asks whichever HttpClient.DefaultProxy is set at each request.
+        private sealed class CurrentDefaultProxy : System.Net.IWebProxy
+        {
+            public System.Net.ICredentials Credentials { get; set; }
+            public Uri GetProxy(Uri destination) { return HttpClient.DefaultProxy.GetProxy(destination); }
+            public bool IsBypassed(Uri host) { return HttpClient.DefaultProxy.IsBypassed(host); }
+        }
         private readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private Dictionary<string, string> responseHeaders;
         private readonly CancellationTokenSource cancel = new CancellationTokenSource();
