@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using Delta.Avatar;
+using Delta.Core.Asset_Bundle;
 using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Core.Language;
@@ -66,6 +67,9 @@ namespace Delta.Tests
             // The thumbnails outlive the scenes; the app cleans them when it goes back to the title.
             ThumbnailManager.Instance.ThumbnailManageClean();
             UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/PopUp/PopupManager"));
+            // No version check runs here, so no bundle server is named (the name is static: another test's may linger);
+            // the main scene's bundle step then gives up and it goes on to its download check.
+            AssetBundleManager.Instance.URL = null;
             _ = UserInfoManager.Instance;
             EngineLoop.Tick();
         }
