@@ -1,0 +1,408 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Delta.Avatar;
+using Delta.Core.Utility;
+using Delta.Network.RealTime;
+using Delta.Ui.World;
+using Delta.VtClient;
+using Delta.VtClient.Gimmick;
+using Delta.VtClient.Gimmick.AddOn.WebPage.WebPageDisplay;
+using Delta.VtClient.Gimmick.VideoPlayerAction;
+using IwSdk.Common.Constant;
+using IwSdk.Component.Gimmick;
+using IwSdk.Component.Gimmick.Action;
+using IwSdk.Component.Gimmick.Action.Control;
+using IwSdk.Component.Gimmick.Gadget;
+using IwSdk.Component.Gimmick.Trigger;
+using IwSdk.Component.Gimmick.World;
+using IwSdk.Component.Gimmick.Trigger.ValueCheck;
+using Servers;
+using UnityEngine;
+using Xunit;
+
+namespace Delta.Tests
+{
+    /// <summary>
+    /// 004's gimmick bridge carrying out 003's gimmicks: gimmick trees built as a world holds them,
+    /// run through IW_BridgeGimmick as the app installs it.
+    /// </summary>
+    [Collection("engine")]
+    public class BridgeTests : IDisposable
+    {
+        public BridgeTests()
+        {
+            EngineLoop.Reset();
+        }
+
+        public void Dispose()
+        {
+            if (IWClient.InstanceExist) IWClient.Instance.Disconnect();
+            WorldServer.Stop();
+            Application.platform = RuntimePlatform.LinuxPlayer;
+            EngineLoop.TimeStep = 0f;
+            EngineLoop.Reset();
+        }
+
+        // The bridge as the app installs it: IW_Bridge.Initialize adds it, its Start sets the SDK's hooks.
+        static IW_BridgeGimmick Bridge()
+        {
+            SingletonMonoBehaviour<UserInfoManager>.Instance.name = "UserInfoManager";
+            EngineLoop.RunFrames(1);
+            SingletonMonoBehaviour<IW_Bridge>.Instance.Initialize();
+            EngineLoop.RunFrames(1);
+            return SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick;
+        }
+
+        static IW_GimmickBase Gimmick(string name, out IW_GimmickTriggerCluster trigger, IW_GimmickTriggerType type)
+        {
+            var g = new GameObject(name).AddComponent<IW_GimmickBase>();
+            trigger = g.MakeTriggerCluster(type).GetComponent<IW_GimmickTriggerCluster>();
+            return g;
+        }
+
+        // An action cluster under its trigger, as the world's editor leaves it.
+        static T Action<T>(IW_GimmickTriggerCluster trigger, params GameObject[] receivers) where T : IW_GimmickActionCluster
+        {
+            var obj = new GameObject("IW_GimmickActionCluster");
+            obj.transform.parent = trigger.transform;
+            trigger.AddAction(obj);
+            var a = obj.AddComponent<T>();
+            foreach (var r in receivers) a.AddReceiver(r);
+            return a;
+        }
+
+        // The player in world 5 of the world server stand-in, its gimmick clock set going as the
+        // world load does (RoomManager.SendCheckTimer) once the room is joined.
+        static void JoinWorld()
+        {
+            int port = WorldServer.Start(0);
+            WorldServer.Allow(5, 7, 11);
+            var client = IWClient.Instance;
+            client.ConnectServer(new[] { new PortData(Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP, (ushort)port) }, "127.0.0.1", 2000);
+            Assert.True(EngineLoop.RunUntil(() => client.isConnect));
+            client.Join(5, 7, 11, 0, 64);
+            Assert.True(EngineLoop.RunUntil(() => client.inRoom));
+            RoomManager.SendCheckTimer();
+            Assert.True(EngineLoop.RunUntil(() => IW_BridgeGimmick.ServerTimeToGimmick() > 0));
+        }
+
+        // An action-control action holding one control element.
+        static T Control<T>(IW_GimmickTriggerCluster trigger, string json = "{}") where T : IW_ActionControlElement
+        {
+            var control = Action<IW_GimmickAction_ActionControl>(trigger);
+            var element = new GameObject("element").AddComponent<T>();
+            element.transform.parent = control.transform;
+            JsonUtility.FromJsonOverwrite(json, element);
+            control.ControlList.Add(element);
+            return element;
+        }
+
+        [Fact]
+        public void InteractRunsTheTriggersActionsOnTheirObjects()
+        {
+            var bridge = Bridge();
+            var g = Gimmick("switch", out var t, IW_GimmickTriggerType.OnInteract);
+            var lamp = new GameObject("lamp"); lamp.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+            var door = new GameObject("door"); door.SetActive(false);
+            var sign = new GameObject("sign"); sign.AddComponent<TextMesh>();
+            var speaker = new GameObject("speaker").AddComponent<IW_Sound>();
+            speaker.setAudioList_.Add(speaker.gameObject.AddComponent<AudioSource>());
+
+            Action<IW_GimmickAction_SetActive>(t, door).isEnable_ = true;
+            Action<IW_GimmickAction_SetColor>(t, lamp).color = Color.red;
+            Action<IW_GimmickAction_Pos>(t, door).setPos_ = new Vector3(1, 2, 3);
+            Action<IW_GimmickAction_Rotate>(t, door).setAngular_ = new Vector3(0, 90, 0);
+            Action<IW_GimmickAction_SetText>(t, sign).text_ = "open";
+            var volume = Action<IW_GimmickAction_AudioChange>(t);
+            volume._soundData = speaker; volume._setType = IW_Sound.eSET_TYPE.VOLUME; volume._setVolume = 0.25f;
+
+            g.Interact();
+
+            Assert.True(door.activeSelf);
+            Assert.Equal(Color.red, lamp.GetComponent<MeshRenderer>().material.color);
+            Assert.Equal(new Vector3(1, 2, 3), door.transform.localPosition);
+            Assert.Equal(90f, door.transform.localEulerAngles.y, 3);
+            Assert.Equal("open", sign.GetComponent<TextMesh>().text);
+            Assert.Equal(0.25f, speaker.setAudioList_[0].volume);
+
+            // A gimmick for the room's owner does nothing for a player, and runs for the owner.
+            var ownerOnly = Gimmick("owner switch", out var ot, IW_GimmickTriggerType.OnInteract);
+            JsonUtility.FromJsonOverwrite("{\"authority\":" + (int)IW_AuthorityType.OWNER + "}", ownerOnly);
+            Action<IW_GimmickAction_SetActive>(ot, door).isEnable_ = false;
+            UserInfoManager.Instance.userRoomAuthority = IW_AuthorityType.PLAYER;
+            ownerOnly.Interact();
+            Assert.True(door.activeSelf);
+            UserInfoManager.Instance.userRoomAuthority = IW_AuthorityType.OWNER;
+            ownerOnly.Interact();
+            Assert.False(door.activeSelf);
+            EngineLoop.RunFrames(2);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void FlagStoreChangesTheFlagsAndOnValueFiresOnThem()
+        {
+            var bridge = Bridge();
+            var flagsObj = new GameObject("flags"); flagsObj.SetActive(false);
+            var flags = flagsObj.AddComponent<IW_ValueCheckFlagStore>();
+            JsonUtility.FromJsonOverwrite("{\"totalByte_\":8,\"intFlag_\":[{\"flagName_\":\"count\"},{\"flagName_\":\"other\"}],"
+                + "\"execute_\":[{\"targetId_\":9,\"condition_\":[{\"checkTarget_\":1,\"checkFlagAssign_\":0,\"compareInt_\":2,\"operate_\":2}]}]}", flags);
+            flagsObj.SetActive(true);
+
+            // Each interact adds 1 to the flag "count".
+            var counter = Gimmick("counter", out var t, IW_GimmickTriggerType.OnInteract);
+            JsonUtility.FromJsonOverwrite("{\"targetType_\":1,\"operate_\":1,\"intValue_\":1}", Action<IW_GimmickAction_FlagStore>(t, flagsObj));
+
+            // The OnValue gimmick: when "count" is 2 (check 9) its element shows the prize.
+            var prize = new GameObject("prize"); prize.SetActive(false);
+            Gimmick("watcher", out var vt, IW_GimmickTriggerType.OnValue);
+            var onValue = (IW_GimmickTrigger_OnValue)vt;
+            onValue.watchingValue_.Add(flags);
+            var element = new GameObject("element").AddComponent<IW_GimmickTrigger_ValueElement>();
+            element.transform.parent = vt.transform;
+            element.id_ = 9;
+            var run = new GameObject("run").AddComponent<IW_GimmickTrigger_None>();
+            run.transform.parent = element.transform;
+            element.gimmickTrigger_ = run.gameObject;
+            onValue.targetAction_.Add(element.gameObject);
+            Action<IW_GimmickAction_SetActive>(run, prize).isEnable_ = true;
+            bridge.valueTriggers_.Add(onValue);     // as IW_Bridge's world scan registers it
+
+            counter.Interact();
+            EngineLoop.RunFrames(2);
+            Assert.True(flags.GetInt(out int count, 0) && count == 1);
+            Assert.False(prize.activeSelf);
+            counter.Interact();
+            EngineLoop.RunFrames(2);
+            Assert.True(flags.GetInt(out count, 0) && count == 2);
+            Assert.True(prize.activeSelf);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void TimeWaitAndGotoFlowOrderTheActions()
+        {
+            Bridge();
+            EngineLoop.TimeStep = 0.25f;
+            var g = Gimmick("bell", out var t, IW_GimmickTriggerType.OnInteract);
+            var sign = new GameObject("sign").AddComponent<TextMesh>();
+            var door = new GameObject("door"); door.SetActive(false);
+            Action<IW_GimmickAction_SetText>(t, sign.gameObject).text_ = "ringing";
+            Control<IW_ActionControlElement_Time_Wait>(t, "{\"waitSeconds_\":1}");
+            var jump = Control<IW_ActionControlElement_Goto_Flow>(t);
+            Action<IW_GimmickAction_SetText>(t, sign.gameObject).text_ = "skipped";
+            var open = Action<IW_GimmickAction_SetActive>(t, door);
+            open.isEnable_ = true;
+            typeof(IW_ActionControlElement_Goto_Flow).GetField("toElement_", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(jump, open);
+
+            g.Interact();
+            Assert.Equal("ringing", sign.text);
+            EngineLoop.RunFrames(2);
+            Assert.False(door.activeSelf);      // still waiting its second
+            EngineLoop.RunFrames(4);
+            Assert.True(door.activeSelf);
+            Assert.Equal("ringing", sign.text); // the goto jumped over the second text
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void CreateAndDestroyActionsAddAndRemoveObjects()
+        {
+            Bridge();
+            var world = new GameObject("world");
+            var g = Gimmick("spawner", out var t, IW_GimmickTriggerType.OnInteract);
+            g.transform.parent = world.transform;
+            var balloon = new GameObject("balloon");
+            var spot = new GameObject("spot").transform;
+            spot.position = new Vector3(4, 1, 0);
+            var crate = new GameObject("crate");
+            crate.transform.parent = world.transform;
+            var create = Action<IW_GimmickAction_ObjectCreate>(t);
+            create.createObject_ = balloon; create.createTransform_ = spot;
+            Action<IW_GimmickAction_ObjectDestroy>(t, crate);
+            IW_GimmickBase.BuildSynchronize(world);     // as the world was built
+
+            g.Interact();
+            EngineLoop.RunFrames(1);
+            var made = GameObject.Find("balloon(Clone)");
+            Assert.NotNull(made);
+            Assert.Equal(new Vector3(4, 1, 0), made.transform.position);
+            Assert.True(crate == null);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void SyncDataFromAnotherClientReplaysTheActions()
+        {
+            var bridge = Bridge();
+            var world = new GameObject("world");
+            var g = Gimmick("switch", out var t, IW_GimmickTriggerType.OnInteract);
+            g.transform.parent = world.transform;
+            var lamp = new GameObject("lamp"); lamp.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+            var door = new GameObject("door"); door.SetActive(false);
+            var sign = new GameObject("sign").AddComponent<TextMesh>();
+            Action<IW_GimmickAction_SetActive>(t, door);
+            Action<IW_GimmickAction_SetColor>(t, lamp);
+            Action<IW_GimmickAction_Pos>(t, door);
+            Action<IW_GimmickAction_SetText>(t, sign.gameObject);
+            IW_GimmickBase.BuildSynchronize(world);
+            var doorSync = door.GetComponent<IW_GimmickSynchronize>();
+
+            // What the other client's bridge sent, as the network manager hands it on.
+            var active = new byte[2]; MrsGen.set_bool(active, 0, true); MrsGen.set_bool(active, 1, true);
+            bridge.RecieveSynchronize(doorSync, doorSync.GetOffset(IW_GimmickActionType.SetActive), active);
+            var pos = new byte[14]; MrsGen.set_bool(pos, 0, true); MrsGen.set_f32(pos, 2, 1); MrsGen.set_f32(pos, 6, 2); MrsGen.set_f32(pos, 10, 3);
+            bridge.RecieveSynchronize(doorSync, doorSync.GetOffset(IW_GimmickActionType.SetPos), pos);
+            var color = new byte[13]; MrsGen.set_bool(color, 0, true); MrsGen.set_f32(color, 1, 0); MrsGen.set_f32(color, 5, 1); MrsGen.set_f32(color, 9, 0);
+            var lampSync = lamp.GetComponent<IW_GimmickSynchronize>();
+            bridge.RecieveSynchronize(lampSync, lampSync.GetOffset(IW_GimmickActionType.SetColor), color);
+
+            // A late joiner gets the whole record of an entity at once.
+            var signSync = sign.GetComponent<IW_GimmickSynchronize>();
+            var record = new byte[signSync.TotalByte];
+            ushort at = signSync.GetOffset(IW_GimmickActionType.SetText);
+            MrsGen.set_bool(record, at, true); MrsGen.set_str(record, at + 1u, "closed", 204u);
+            bridge.RecieveSynchronizeInitData(signSync, record);
+
+            Assert.True(door.activeSelf);
+            Assert.Equal(new Vector3(1, 2, 3), door.transform.position);
+            Assert.Equal(Color.green, lamp.GetComponent<MeshRenderer>().material.color);
+            Assert.Equal("closed", sign.text);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void TimerAndScheduleTriggersFireOnTheServersClock()
+        {
+            var bridge = Bridge();
+            var ball = new GameObject("ball");
+            var g = Gimmick("ticker", out var t, IW_GimmickTriggerType.OnTimer);
+            var timer = (IW_GimmickTrigger_OnTimer)t;
+            timer.Interval = 0.5f; timer.Repeat = true;
+            Action<IW_GimmickAction_AddPos>(t, ball).addPosValue_ = Vector3.up;
+
+            // A schedule by server time: it opened a minute ago, its second element shows the banner.
+            var banner = new GameObject("banner"); banner.SetActive(false);
+            var clock = Gimmick("clock", out var st, IW_GimmickTriggerType.OnSchedule);
+            var schedule = (IW_GimmickTrigger_OnSchedule)st;
+            JsonUtility.FromJsonOverwrite("{\"designation_\":true}", schedule);
+            var elements = new IW_GimmickTrigger_ScheduleElement[2];
+            for (int i = 0; i < 2; i++)
+            {
+                var element = schedule.MakeNewElement();
+                element.transform.parent = schedule.transform;
+                schedule.AddNewScheduleElement(element);
+                elements[i] = element.GetComponent<IW_GimmickTrigger_ScheduleElement>();
+            }
+            var at = elements[1];
+            Action<IW_GimmickAction_SetActive>(at.gimmickTrigger_.GetComponent<IW_GimmickTriggerCluster>(), banner).isEnable_ = true;
+
+            EngineLoop.TimeStep = 0.25f;
+            EngineLoop.RunFrames(4);
+            Assert.Equal(0f, ball.transform.position.y);    // no server time yet: the timer waits
+            JoinWorld();
+            elements[0].timing_ = (long)IWTime.CurrentTime - 60;
+            at.timing_ = (long)IWTime.CurrentTime + 2;
+            bridge.scheduleTriggers_.Add(schedule);         // as IW_Bridge's world scan registers it
+            schedule.IsReady = true;
+            bridge.RegistScheduleBaseTime();
+
+            float y = ball.transform.position.y;
+            EngineLoop.RunFrames(5);
+            Assert.Equal(y + 2, ball.transform.position.y); // one step up every half second
+            Assert.False(banner.activeSelf);
+            Assert.True(EngineLoop.RunUntil(() => banner.activeSelf, 4));
+            Assert.True(IWTime.CurrentTime >= at.timing_);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void MediaActionsReachTheirControllers()
+        {
+            var bridge = Bridge();
+            var world = new GameObject("world");
+            var g = Gimmick("remote", out var t, IW_GimmickTriggerType.OnInteract);
+            g.transform.parent = world.transform;
+
+            // A video player as the world load sets it up: its controller added, its list made playable.
+            var screen = new GameObject("screen");
+            screen.transform.parent = world.transform;
+            var player = screen.AddComponent<IW_VideoPlayer>();
+            player.videoType = IW_VideoPlayer.VideoType.Url;
+            player.videoUrlArray = new[] { "https://127.0.0.1/a.mp4", "https://127.0.0.1/b.mp4" };
+            var video = screen.AddComponent<IW_VideoController>();
+            video.SetVideoClip();
+            var play = Action<IW_GimmickAction_VideoPlayerControl>(t);
+            play.ControlVideoPlayer = player; play.ControlType = IW_VideoPlayer.ControlType.Play; play.PlayClipIdx = 1;
+
+            // A web page display on a panel.
+            var panel = new GameObject("panel");
+            panel.transform.parent = world.transform;
+            var board = panel.AddComponent<IW_WebPageDisplay>();
+            board.URLList.Add("https://127.0.0.1/news"); board.URLList.Add("https://127.0.0.1/map");
+            var mesh = panel.AddComponent<MeshRenderer>();
+            board.GetDisplayTargetList().Add(new IW_WebPageDisplay.WebPageDisplayTargetData { displayMesh_ = mesh });
+            JsonUtility.FromJsonOverwrite("{\"URLAssign_\":1,\"operation_\":2}", Action<IW_GimmickAction_WebPageDisplay>(t, panel));
+            // A slide display showing the world's first embedded PDF (one page), on a Windows desktop.
+            Application.platform = RuntimePlatform.WindowsPlayer;
+            var bank = new GameObject(IW_BinaryConstant.IW_WORLD_STATIC_OBJECT).AddComponent<IW_PDFBank>();
+            bank.PDFList_.Add(new IW_PDFBank.FileBuffer { fileName_ = "guide.pdf", path_ = "", buff_ = new TextAsset("%PDF-1.4\n1 0 obj<</Type/Catalog/Pages 2 0 R>>endobj\n"
+                + "2 0 obj<</Type/Pages/Kids[3 0 R]/Count 1>>endobj\n3 0 obj<</Type/Page/Parent 2 0 R/MediaBox[0 0 200 100]>>endobj\ntrailer<</Root 1 0 R>>\n%%EOF\n") });
+            var slides = new GameObject("slides");
+            slides.transform.parent = world.transform;
+            var sheet = slides.AddComponent<MeshRenderer>();
+            sheet.sharedMaterial = new Material(Shader.Find("Standard"));
+            var pdf = slides.AddComponent<IW_PDFDisplay>();
+            pdf.Index = new List<int> { 0 };
+            pdf.GetDisplayTargetList().Add(new IW_PDFDisplayBase.PDFDisplayTargetData { displayMesh_ = sheet });
+            JsonUtility.FromJsonOverwrite("{\"listId_\":0,\"page_\":0,\"operation_\":2}", Action<IW_GimmickAction_PDFDisplay>(t, slides));
+            bridge.MakeBuildedPDFList(bank);    // as IW_Bridge's world load does
+            bridge.FindStaticInWorld();
+            bridge.OnSetupExec(world, new GameObject[0]);
+
+            g.Interact();
+            EngineLoop.RunFrames(3);
+            Assert.True(pdf.IsDisplayed());
+            Assert.Equal(1, pdf.MaxPage());
+            Assert.NotNull(sheet.sharedMaterial.mainTexture);
+            Assert.Equal(1, player.CurrentPlayIndex);
+            Assert.True(video.IsLoading() || video.IsPlaying());
+            Assert.True(board.IsDisplayed());
+            Assert.Equal(1, board.CurrentAssign());
+            Assert.False(mesh.enabled);             // the web view covers the panel
+            Assert.Equal("https://127.0.0.1/map", UnityEngine.Object.FindObjectOfType<Vuplex.WebView.WebViewPrefab>().WebView.Url);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void InARoomAHolderActionRunsOnceTheServerMakesThePlayerItsHolder()
+        {
+            Bridge();
+            JoinWorld();
+            new GameObject("NetworkPlayerManager").AddComponent<NetworkPlayerManager>();
+            EngineLoop.Tick();
+            var world = new GameObject("world");
+            var g = Gimmick("scoreboard", out var t, IW_GimmickTriggerType.OnInteract);
+            g.transform.parent = world.transform;
+            var store = Action<IW_GimmickAction_ValueStore>(t);
+            store.AddReceiver(store.gameObject);
+            JsonUtility.FromJsonOverwrite("{\"intValues_\":[0]}", store);
+            IW_GimmickBase.BuildSynchronize(world);
+            var sync = store.GetComponent<IW_GimmickSynchronize>();
+            sync.UUID = 42;                         // the number the world's build gave it
+            IWEntityQuery.QueryEntity(sync);        // as the network manager asks for gimmicks in reach
+            Assert.True(EngineLoop.RunUntil(() => sync.EntityID > 0));
+
+            store.SetInt(5, 0);
+            g.Interact();
+            Assert.Equal(0ul, sync.HolderID);       // the store waits for the holder
+            Assert.True(EngineLoop.RunUntil(() => sync.HolderID == IWClient.Instance.PlayerEntityID));
+            // The value went to the server: the entity's record, asked for again, brings it back.
+            IWEntityQuery.QueryEntity(sync);
+            Assert.True(EngineLoop.RunUntil(() => store.GetInt(out int v, 0) && v == 5));
+            Assert.Empty(EngineLoop.Errors);
+        }
+    }
+}
