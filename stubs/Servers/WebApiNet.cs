@@ -174,7 +174,8 @@ namespace Servers
         static object MyProfile(WebApiRequest req)
         {
             var a = Auth(req);
-            return new { accountName = a.name, accountProfile = "", accountComment = "", defaultAvatarCode = "", faceIconVersion = "0", payPoint = 0, freePoint = 0 };
+            var (accountProfile, accountComment) = ProfileOf(a);
+            return new { accountName = a.name, accountProfile, accountComment, defaultAvatarCode = "", faceIconVersion = "0", payPoint = 0, freePoint = 0 };
         }
 
         [WebApi("option/load")]

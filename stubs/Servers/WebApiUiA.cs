@@ -1,7 +1,10 @@
 // Stands in for the game web API's parts the title, account, login, profile and option screens reach beyond
-// WebApiNet.cs: the maintenance notice every answer carries in __bas, account deletion, ...
+// WebApiNet.cs: the maintenance notice every answer carries in __bas, account deletion, profiles (detail and
+// edit; my/profile answers the edited texts), the word lists names are checked against.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text;
 
 namespace Servers
 {
@@ -36,5 +39,48 @@ namespace Servers
                 return new { result = "OK" };
             }
         }
+    
+        /// <summary>Profile and comment texts by character uuid (the name is the account's own).</summary>
+        static readonly Dictionary<string, (string profile, string comment)> profiles = new Dictionary<string, (string, string)>();
+        /// <summary>Words a name or text may not hold, and words that are allowed even though they contain one.</summary>
+        public static readonly List<string> NgWords = new List<string>(), WhiteWords = new List<string>();
+
+        static (string profile, string comment) ProfileOf(Account a)
+        {
+            lock (netGate) return profiles.TryGetValue(a.characterUuid, out var p) ? p : ("", "");
+        }
+
+        [WebApi("profile/detail")]
+        static object ProfileDetail(WebApiRequest req)
+        {
+            Auth(req);
+            Account t;
+            lock (netGate) t = Accounts.FirstOrDefault(o => o.characterUuid == req["target_character_uuid"]);
+            if (t == null) throw new WebApiError(ErrorAuth, "no such user");
+            var (profile, comment) = ProfileOf(t);
+            return new
+            {
+                character = new { t.characterUuid, t.characterId, t.name, profile, comment, gender = 0, avatarBinaryCode = "", friendStatus = 0, friendPublicStatus = 1 },
+                friendCount = 0, friendPendingCount = 0, circlePendingCount = 0, postExist = false,
+            };
+        }
+
+        [WebApi("profile/edit")]
+        static object ProfileEdit(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate)
+            {
+                a.name = req["changed_name"];
+                profiles[a.characterUuid] = (req["changed_profile"] ?? "", req["changed_comment"] ?? "");
+            }
+            return new { };
+        }
+
+        [WebApi("csv/ng_words")]
+        static object CsvNgWords(WebApiRequest req) => Encoding.UTF8.GetBytes(string.Join(",", NgWords));
+
+        [WebApi("csv/white_words")]
+        static object CsvWhiteWords(WebApiRequest req) => Encoding.UTF8.GetBytes(string.Join(",", WhiteWords));
     }
 }

@@ -147,7 +147,8 @@ namespace UnityEngine
             foreach (var p in fs.EnumerateObject())
             {
                 FieldInfo f = null;
-                for (var t = target.GetType(); t is not null && f is null; t = t.BaseType) f = t.GetField(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+                // A field, or the field behind a stand-in's auto-property of that name (the stand-ins keep Unity's names as properties).
+                for (var t = target.GetType(); t is not null && f is null; t = t.BaseType) f = t.GetField(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) ?? t.GetField("<" + p.Name + ">k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
                 if (f is null) continue;
                 var v = p.Value;
                 var et = f.FieldType.IsArray ? f.FieldType.GetElementType() : null;

@@ -26,18 +26,23 @@ namespace Delta.Tests
     {
         readonly System.Collections.Generic.List<string> logs = new System.Collections.Generic.List<string>();
         string Log => string.Join("\n", logs);
+        void OnLog(string message, string stack, LogType type) { if (type != LogType.Log) logs.Add(type + ": " + message); }
 
         public UiaTests()
         {
-            Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) logs.Add(t + ": " + m + (t == LogType.Exception ? st : "")); };
+            Application.logMessageReceived += OnLog;
             EngineLoop.Reset();
             EngineLoop.TimeStep = 0.1f;
         }
 
         public void Dispose()
         {
+            Application.logMessageReceived -= OnLog;
             EngineLoop.TimeStep = 0f;
             EngineLoop.Reset();
+            WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_7");
+            WebApiServer.NgWords.Clear();
+            WebApiServer.WhiteWords.Clear();
             WebApiServer.MaintenanceTime = null;
             WebApiServer.Stop();
         }
@@ -229,6 +234,13 @@ namespace Delta.Tests
             return a;
         }
 
+        static void CloseAll(PopupManager popups)
+        {
+            bool closed = false;
+            popups.CloseAllPopup(() => closed = true);
+            Assert.True(EngineLoop.RunUntil(() => closed, 5));
+        }
+
         static T Showing<T>(PopupManager popups) where T : PopupBase
         {
             Assert.True(EngineLoop.RunUntil(() => popups.GetPopup() is T p && p.phase == PopupBase.Phase.View, 5), "no " + typeof(T).Name + " showing");
@@ -279,8 +291,7 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => !WebApiServer.Accounts.Contains(account), 5), Log);
             Showing<PopupCommonOk>(popups);
             Assert.Equal("", SaveDataManager.GetString_Environment("AccountToken", ""));
-            popups.CloseAllPopup();
-            EngineLoop.RunFrames(3);
+            CloseAll(popups);
 
             // Sign-in: the entry popup leads to the login popup, which refuses an empty address or a short password.
             var entry = popups.OpenPopup<PopupEntryAccount>("Prefab/Menu/PopUp/AccountEntryPopup");
@@ -304,6 +315,56 @@ namespace Delta.Tests
             var kept = Delta.Avatar.UserInfoManager.Instance.UserInfo.linkLoginData;
             Assert.Equal(("user@example.com", "secret1"), (kept.accountName, kept.accountPassword));
             Assert.True(EngineLoop.RunUntil(() => Delta.Core.Utility.SceneManager.Instance.CurrentScene == Delta.Core.Utility.SceneManager.SceneName.Normerel_Main, 10), Log);
+        }
+    
+        [Fact]
+        public void ProfileShowsMyProfileAndSavesANameEdit()
+        {
+            StartWebApi();
+            WebApiServer.NgWords.Add("bad");
+            WebApiServer.WhiteWords.Add("badminton");
+            var popups = Popups();
+            _ = (bool)WordChecker.Instance; // made by the start's version check: it fetches the word lists
+            Assert.True(EngineLoop.RunUntil(() => WordChecker.Verify("ok"), 5));
+            var account = LoggedIn("user@example.com", "secret1");
+            account.name = "Alice";
+            var users = Delta.Avatar.UserInfoManager.Instance;
+            var profiles = ProfilePageDataManager.Instance;
+
+            // My profile as the server has it.
+            bool loaded = false;
+            users.GetMyProfileData(() => loaded = true);
+            profiles.RequestProfile(account.characterUuid);
+            Assert.True(EngineLoop.RunUntil(() => loaded && profiles.MyData.Character != null, 5), Log);
+            Assert.Equal("Alice", users.myProfileData.accountName);
+
+            // The name edit shows the name, refuses a blank or an NG word, and saves a good one.
+            PopupBase Rename(string name)
+            {
+                var edit = popups.OpenPopup<PopupProfileNameEdit>("Prefab/Menu/PopUp/ProfileNameEditPopup");
+                edit.Initialize(profiles.MyData.Character.name);
+                Showing<PopupProfileNameEdit>(popups);
+                var input = edit.transform.Find("Input").GetComponent<InputField>();
+                Assert.Equal(profiles.MyData.Character.name, input.text);
+                input.text = name;
+                Click(edit.transform.Find("Button1").GetComponent<UiColliderCallbacker>());
+                Assert.True(EngineLoop.RunUntil(() => edit == null, 5));
+                EngineLoop.RunFrames(3);
+                return popups.GetPopup();
+            }
+            Assert.Equal("text_ui_profile_error_rename_blank", TextAt(Assert.IsType<PopupCommonOk>(Rename("")), "Body").text);
+            CloseAll(popups);
+            Assert.Equal("text_ui_profile_error_input_ngword", TextAt(Assert.IsType<PopupCommonOk>(Rename("bad guy")), "Body").text);
+            CloseAll(popups);
+            Assert.DoesNotContain(WebApiServer.Received, r => r.Api == "profile/edit");
+
+            Rename("badminton Bob");
+            Assert.True(EngineLoop.RunUntil(() => profiles.MyData.Character.name == "badminton Bob", 5), Log);
+            Assert.Equal("badminton Bob", account.name);
+            loaded = false;
+            users.GetMyProfileData(() => loaded = true);
+            Assert.True(EngineLoop.RunUntil(() => loaded, 5));
+            Assert.Equal("badminton Bob", users.myProfileData.accountName);
         }
     }
 }
