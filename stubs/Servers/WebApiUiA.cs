@@ -1,6 +1,6 @@
 // Stands in for the game web API's parts the title, account, login, profile and option screens reach beyond
 // WebApiNet.cs: the maintenance notice every answer carries in __bas, account deletion, profiles (detail and
-// edit; my/profile answers the edited texts), the word lists names are checked against.
+// edit; my/profile answers the edited texts), the word lists names are checked against, option saving.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -82,5 +82,17 @@ namespace Servers
 
         [WebApi("csv/white_words")]
         static object CsvWhiteWords(WebApiRequest req) => Encoding.UTF8.GetBytes(string.Join(",", WhiteWords));
+    
+        /// <summary>Options saved by option/save, by character uuid: form field -> value.</summary>
+        public static readonly Dictionary<string, Dictionary<string, string>> SavedOptions = new Dictionary<string, Dictionary<string, string>>();
+
+        [WebApi("option/save")]
+        static object OptionSave(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate)
+                SavedOptions[a.characterUuid] = req.Form.Where(f => f.Key.StartsWith("online_") || f.Key.StartsWith("friend_") || f.Key.StartsWith("receive_")).ToDictionary(f => f.Key, f => f.Value);
+            return new { };
+        }
     }
 }

@@ -43,6 +43,7 @@ namespace Delta.Tests
             WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_7");
             WebApiServer.NgWords.Clear();
             WebApiServer.WhiteWords.Clear();
+            WebApiServer.SavedOptions.Clear();
             WebApiServer.MaintenanceTime = null;
             WebApiServer.Stop();
         }
@@ -365,6 +366,36 @@ namespace Delta.Tests
             users.GetMyProfileData(() => loaded = true);
             Assert.True(EngineLoop.RunUntil(() => loaded, 5));
             Assert.Equal("badminton Bob", users.myProfileData.accountName);
+        }
+    
+        [Fact]
+        public void OptionsChangeASettingThatSaveDataKeeps()
+        {
+            StartWebApi();
+            Popups();
+            var account = LoggedIn("user@example.com", "secret1");
+            AppConfig.Instance.RestoreEnvSetting(); // the logged-in user's settings, as after login
+            var option = new GameObject("MenuOption").AddComponent<MenuOption>();
+
+            // Reversed camera Y: the camera follows at once and the setting is written to this user's save data.
+            option.OnClickReverseCameraY(true);
+            Assert.Equal(-1f, MoveController.Instance.ReverseCam.y);
+            SaveDataManager.GetBool_UserData("usr_other", "OptionCameraYReverse"); // another user's data in between: ours comes back from its file
+            Assert.True(SaveDataManager.GetBool_UserData(account.characterUuid, "OptionCameraYReverse"));
+
+            // Online status hidden: kept locally, and sent to the server when the settings view is saved.
+            option.OnClickOnlineStatusDisp(false);
+            bool saved = false;
+            MenuOption.SaveViewSetting(() => saved = true);
+            Assert.True(EngineLoop.RunUntil(() => saved, 5), Log);
+            Assert.Equal("2", WebApiServer.SavedOptions[account.characterUuid]["online_public_status"]); // private
+            Assert.False(SaveDataManager.GetBool_UserData(account.characterUuid, "OptionShowOnlineStatus", true));
+
+            // Nothing changed: saving the view sends nothing more.
+            int calls = WebApiServer.Received.Count;
+            MenuOption.SaveViewSetting(() => saved = true);
+            EngineLoop.RunFrames(5);
+            Assert.Equal(calls, WebApiServer.Received.Count);
         }
     }
 }
