@@ -49,7 +49,8 @@ namespace UnityEngine
         public static Object FindObjectOfType(Type type, bool includeInactive) => EngineLoop.FindAll(type, includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => EngineLoop.FindAll(typeof(T), false).Cast<T>().ToArray();
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => EngineLoop.FindAll(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => EngineLoop.FindAll(type, false).ToArray();
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive) => EngineLoop.FindAll(type, includeInactive).ToArray();
+        public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
+        // As Unity's, the array is of the type asked for, so callers may cast it to T[].
+        public static Object[] FindObjectsOfType(Type type, bool includeInactive) { var found = EngineLoop.FindAll(type, includeInactive).ToArray(); var a = (Object[])Array.CreateInstance(type, found.Length); Array.Copy(found, a, found.Length); return a; }
     }
 }

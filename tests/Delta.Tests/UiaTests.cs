@@ -1,15 +1,15 @@
 using System;
 using System.Net;
 using System.Net.Http;
+using Delta.Core.Language;
+using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Network.WebRequest;
 using Delta.SaveData;
+using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
 using Delta.Ui.Title;
 using Servers;
-using Delta.Core.Language;
-using Delta.Core.Utility;
-using Delta.Ui.Common;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -27,6 +27,10 @@ namespace Delta.Tests
         readonly System.Collections.Generic.List<string> logs = new System.Collections.Generic.List<string>();
         string Log => string.Join("\n", logs);
         void OnLog(string message, string stack, LogType type) { if (type != LogType.Log) logs.Add(type + ": " + message); }
+
+        readonly IWebProxy proxy = HttpClient.DefaultProxy;
+        readonly string persistentDataPath = Application.persistentDataPath;
+        readonly AppConfig.FlowType flowType = AppConfig.flowType;
 
         public UiaTests()
         {
@@ -46,6 +50,9 @@ namespace Delta.Tests
             WebApiServer.SavedOptions.Clear();
             WebApiServer.MaintenanceTime = null;
             WebApiServer.Stop();
+            HttpClient.DefaultProxy = proxy;
+            Application.persistentDataPath = persistentDataPath;
+            AppConfig.flowType = flowType;
         }
 
         /// <summary>The web API stand-in on a free port, reached as the client's HTTP proxy (as start/Program.cs StartWebApi).</summary>
@@ -178,6 +185,17 @@ namespace Delta.Tests
             Assert.Equal(DeviceTypeManager.AccountRegistrationMode.Manual, devices.accountRegistrationMode);
             Assert.Equal((int)DeviceTypeManager.AccountRegistrationMode.Manual, SaveDataManager.GetInt_Environment("DeltaAccountRegistrationMode", 1));
             Assert.Equal("LoginMode : Manual", TextAt(title, "LoginMode/Text").text);
+
+            // A check the server answers with an error shows it, with its code, and goes back to the start.
+            WebApiServer.Errors["check_version"] = new WebApiError(-1234, "text_system_error_webrequestmanager_2_1");
+            title.UpdateMaintenance();
+            var error = Showing<ErrorPopup>(PopupManager.Instance);
+            Assert.Equal("エラー（-1234）", TextAt(error, "bg1/Title").text);
+            Assert.Equal("タイトルへ戻る", TextAt(error, "bg1/Button1/Text").text);
+            bool backToStart = false;
+            UnityEngine.SceneManagement.SceneManager.Scenes["Normerel_StartScene"] = () => backToStart = true;
+            Click(error.transform.Find("bg1/Button1"));
+            Assert.True(EngineLoop.RunUntil(() => backToStart, 5), Log);
             Assert.Empty(EngineLoop.Errors);
         }
     
@@ -315,7 +333,7 @@ namespace Delta.Tests
             login.LoginMiviVik();
             var kept = Delta.Avatar.UserInfoManager.Instance.UserInfo.linkLoginData;
             Assert.Equal(("user@example.com", "secret1"), (kept.accountName, kept.accountPassword));
-            Assert.True(EngineLoop.RunUntil(() => Delta.Core.Utility.SceneManager.Instance.CurrentScene == Delta.Core.Utility.SceneManager.SceneName.Normerel_Main, 10), Log);
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.Instance.CurrentScene == SceneManager.SceneName.Normerel_Main, 10), Log);
         }
     
         [Fact]
