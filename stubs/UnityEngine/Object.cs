@@ -50,7 +50,13 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object => EngineLoop.FindAll(typeof(T), false).Cast<T>().ToArray();
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => EngineLoop.FindAll(typeof(T), includeInactive).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
-        // As Unity's, the array is of the type asked for, so callers may cast it to T[].
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive) { var found = EngineLoop.FindAll(type, includeInactive).ToArray(); var a = (Object[])Array.CreateInstance(type, found.Length); Array.Copy(found, a, found.Length); return a; }
+        /// <summary>As in Unity, the array is of the asked type, so callers may cast it to that type's array.</summary>
+        public static Object[] FindObjectsOfType(Type type, bool includeInactive)
+        {
+            var found = EngineLoop.FindAll(type, includeInactive).ToArray();
+            var array = (Object[])Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), found.Length);
+            found.CopyTo(array, 0);
+            return array;
+        }
     }
 }

@@ -1,10 +1,18 @@
 using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Delta.Avatar;
+using Delta.Network.Container;
+using Delta.Network.WebRequest;
 using System.Net;
 using System.Net.Sockets;
 using Delta.Network.RealTime;
 using Servers;
 using UnityEngine;
 using Xunit;
+using ResultCode = iw.ResultCode;
 using State = Delta.Network.RealTime.RealtimeConst.CONNECTION_STATE;
 
 namespace Delta.Tests
@@ -26,7 +34,11 @@ namespace Delta.Tests
         {
             EngineLoop.Reset();
             IWClient.OnConnect = IWClient.OnConnectionNotFound = null;
+            IWClient.OnEntityCreate = null;
+            IWClient.OnHolder = null;
+            IWClient.OnEntityRemove = null;
             WorldServer.Stop();
+            WebApiServer.Stop();
         }
 
         static PortData Tcp(int port) { return new PortData(Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP, (ushort)port); }
@@ -38,6 +50,291 @@ namespace Delta.Tests
             int port = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
             return port;
+        }
+
+        /// <summary>
+        /// A second user of the world, as a raw client of the world server: writes records in the
+        /// layout of iw/Client_out.cs and keeps what the server sends it.
+        /// </summary>
+        class Peer : IDisposable
+        {
+            public const ulong World = 1, UserId = 900, Key = 9009;
+            readonly MrsLink link;
+            readonly ConcurrentQueue<Tuple<ushort, byte[]>> got = new ConcurrentQueue<Tuple<ushort, byte[]>>();
+            public ulong EntityId;
+
+            public Peer(int port)
+            {
+                WorldServer.Allow(World, UserId, Key);
+                var up = new ManualResetEventSlim();
+                link = MrsLink.Connect("127.0.0.1", port, 2000, (l, kind, options, type, seq, payload) =>
+                {
+                    if (kind == MrsLink.Kind.Connected) up.Set();
+                    else if (kind == MrsLink.Kind.Record) got.Enqueue(Tuple.Create(type, payload));
+                });
+                Assert.True(up.Wait(2000));
+                Send(1, World, UserId, Key, (ushort)0, (ushort)64);
+                var r = Next(2);
+                Assert.Equal(0, r.ReadInt32());
+                EntityId = r.ReadUInt64();
+            }
+
+            /// <summary>Fields go little-endian; a byte[] as its u32 count and its bytes.</summary>
+            public void Send(ushort type, params object[] fields)
+            {
+                var ms = new MemoryStream();
+                var w = new BinaryWriter(ms);
+                foreach (var f in fields)
+                {
+                    switch (f)
+                    {
+                        case ulong v: w.Write(v); break;
+                        case int v: w.Write(v); break;
+                        case ushort v: w.Write(v); break;
+                        case byte v: w.Write(v); break;
+                        case float v: w.Write(v); break;
+                        case byte[] v: w.Write(v.Length); w.Write(v); break;
+                    }
+                }
+                link.Write(0, type, ms.ToArray(), (int)ms.Length);
+            }
+
+            /// <summary>The next record of the type (others before it are dropped), while the engine runs.</summary>
+            public BinaryReader Next(ushort type)
+            {
+                Tuple<ushort, byte[]> rec = null;
+                Assert.True(EngineLoop.RunUntil(() =>
+                {
+                    while (rec == null && got.TryDequeue(out var r)) if (r.Item1 == type) rec = r;
+                    return rec != null;
+                }, 5));
+                return new BinaryReader(new MemoryStream(rec.Item2));
+            }
+
+            public void Dispose() { link.Close(); }
+        }
+
+        /// <summary>
+        /// Logs in as a new account of the web API stand-in and enters room 1 as the app does once
+        /// the world scene is loaded: room/allow through the app's request, then
+        /// FrontierNetworkManager.Connection.
+        /// </summary>
+        FrontierNetworkManager Enter()
+        {
+            WebApiServer.Start(0);
+            System.Net.Http.HttpClient.DefaultProxy = new WebProxy(WebApiServer.BaseUrl);
+            WebRequestManager.SSLEnabled = false;
+            var account = new WebApiServer.Account { characterId = 77, characterUuid = "usr_77", accountToken = "tok77", accessKey = 4242 };
+            WebApiServer.Accounts.Add(account);
+            _ = UserInfoManager.Instance;
+            EngineLoop.Tick();
+            var login = new LoginInfomation { characterId = 77, characterUuid = account.characterUuid, accountToken = account.accountToken, accessKey = account.accessKey };
+            UserInfoManager.Instance.UserInfo.SetLoginData(login);
+            Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+            var network = new GameObject("FrontierNetworkManager").AddComponent<FrontierNetworkManager>();
+            typeof(FrontierNetworkManager).GetField("networkJoin", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(network, true);
+            EngineLoop.Tick();
+
+            var room = new RoomInfo { roomId = 1, roomUuid = "room_0001", roomName = "Lobby", binaryCode = "" };
+            var web = WebRequestManager.Instance;
+            bool allowed = false;
+            web.StartRequest(apiName: "room/allow", type: WebRequestManager.ReceiveType.Json, data: RoomAllowContainer.GetRequestData(room.roomUuid, null, null), success: () =>
+            {
+                var response = RoomAllowContainer.GetResponse(web.JsonText);
+                login.accessHost = response.__dat.host;
+                login.accessPort = response.__dat.port;
+                allowed = response.__dat.allowJoin == "true";
+            });
+            Assert.True(EngineLoop.RunUntil(() => allowed, 5));
+            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(room, null);
+            RoomInfoManager.Instance.roomInfo = room;
+            network.Connection(room.roomId.ToString());
+            Assert.True(EngineLoop.RunUntil(() => IWClient.Instance.inRoom, 5));
+            return network;
+        }
+
+        /// <summary>
+        /// Makes the player's avatar where it stands, as the join does (NetworkPlayerManager.CreateVcObj),
+        /// with what the main scene and the login leave behind: the move objects, the list other
+        /// avatars hang under, the profile, the ticket and area.
+        /// </summary>
+        static void CreateAvatar(Vector3 at)
+        {
+            var move = Delta.Device.MoveManager.Instance;
+            move.MoveSimulateObjInstance();
+            OtherAvatarManager.Instance.OtherList = new GameObject("OtherList").AddComponent<OtherPlayerList>();
+            bool profile = false;
+            UserInfoManager.Instance.GetMyProfileData(() => profile = true);
+            Assert.True(EngineLoop.RunUntil(() => profile));
+            UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo();
+            RoomInfoManager.Instance._nowEventAreaInfo = new EventAreaInfo();
+            move.MovePos.position = at;
+            NetworkPlayerManager.Instance.CreateVcObj();
+        }
+
+        /// <summary>A chat line as the chat input sends it: the message as JSON, then its channel.</summary>
+        static byte[] ChatLine(string uuid, string text, string from, string name, ClientReceiver.ChannelType channel)
+        {
+            string json = JsonUtility.ToJson(new IWClient.TextChatMessage(uuid, text, "", from, "", name, false));
+            Delta.Core.Utility.WordChecker.AddFieldString(ref json, ((int)channel).ToString());
+            return System.Text.Encoding.UTF8.GetBytes(json);
+        }
+
+        [Fact]
+        public void EnterAndLeaveTheRoomThatRoomAllowNames()
+        {
+            var network = Enter();
+            var client = IWClient.Instance;
+            Assert.Equal(77ul, client.UserID);
+            using (var peer = new Peer(WorldServer.Port))
+            {
+                Assert.NotEqual(client.PlayerEntityID, peer.EntityId);
+                ulong me = client.PlayerEntityID;
+                // The world-leave steps after the leave may stop on the video engine, whose native
+                // library this machine lacks; the leave itself is done by then.
+                Record.Exception(network.DisConnection);
+                Assert.False(client.isConnect);
+                Assert.Equal(me, peer.Next(16).ReadUInt64());
+            }
+            // A key the web API did not give is refused.
+            UserInfoManager.Instance.UserInfo.LoginInfo.accessKey = 1;
+            network.Connection("1");
+            Assert.True(EngineLoop.RunUntil(() => client.isConnect && client.UserID == 0));
+            Assert.False(client.inRoom);
+        }
+
+        [Fact]
+        public void TextChatReachesTheRoomLogAndAWhisperOnlyItsAddressee()
+        {
+            Enter();
+            CreateAvatar(Vector3.zero);
+            var client = IWClient.Instance;
+            using (var peer = new Peer(WorldServer.Port))
+            {
+                var line = ChatLine("m1", "hello", "usr_77", "user77", ClientReceiver.ChannelType.C_WORLD);
+                client.TextChat(ClientReceiver.ChannelType.C_WORLD, System.Text.Encoding.UTF8.GetString(line));
+                var r = peer.Next(36);
+                Assert.Equal(77ul, r.ReadUInt64());
+                Assert.Equal((byte)ClientReceiver.ChannelType.C_WORLD, r.ReadByte());
+                Assert.Equal(line, r.ReadBytes(r.ReadInt32()));
+
+                // The peer's lines reach NetworkPlayerManager's chat handler and land in the
+                // app's room and private logs; a whisper to someone else does not come.
+                peer.Send(41, (byte)0, ChatLine("m2", "hi all", "usr_90", "peer", ClientReceiver.ChannelType.C_WORLD), (byte)0);
+                peer.Send(35, 77ul, ChatLine("m3", "psst", "usr_90", "peer", ClientReceiver.ChannelType.C_PERSONAL));
+                peer.Send(35, 12345ul, ChatLine("m4", "not you", "usr_90", "peer", ClientReceiver.ChannelType.C_PERSONAL));
+                peer.Send(38);
+                peer.Next(39);
+                EngineLoop.RunFrames(3);
+                var room = RTLogManager.Instance.GetRTLog(RTLogType.Room);
+                Assert.Equal(new[] { "hello", "hi all" }, room.Select(l => l.msg));
+                Assert.Equal("peer", room[1].GetAccountName());
+                Assert.Equal(new[] { "psst" }, RTLogManager.Instance.GetRTLog(RTLogType.Private).Select(l => l.msg));
+            }
+        }
+
+        [Fact]
+        public void SharedObjectIsCreatedHeldByOneReleasedAndRemoved()
+        {
+            Enter();
+            var client = IWClient.Instance;
+            ulong created = 0, holder = 99, removed = 0;
+            IWClient.OnEntityCreate += (eid, time, len) => created = eid;
+            IWClient.OnHolder += (eid, h) => holder = h;
+            IWClient.OnEntityRemove += eid => removed = eid;
+            using (var peer = new Peer(WorldServer.Port))
+            {
+                client.CreateEntity(0f, 10, 20, 30, new byte[] { 1, 2, 3 }, 16);
+                Assert.True(EngineLoop.RunUntil(() => created != 0));
+                var p = peer.Next(4);
+                Assert.Equal(new[] { created, 10ul, 20ul, 30ul }, new[] { p.ReadUInt64(), (ulong)p.ReadInt32(), (ulong)p.ReadInt32(), (ulong)p.ReadInt32() });
+
+                client.SetEntityHolder(created);
+                Assert.True(EngineLoop.RunUntil(() => holder == client.PlayerEntityID));
+                peer.Next(20);
+                // Held by the app: the peer's claim is refused and it is told who holds it.
+                peer.Send(18, created);
+                var h = peer.Next(20);
+                Assert.Equal(created, h.ReadUInt64());
+                Assert.Equal(client.PlayerEntityID, h.ReadUInt64());
+
+                client.ReleaseHolder(created);
+                Assert.True(EngineLoop.RunUntil(() => holder == 0));
+                peer.Send(23, created);
+                var q = peer.Next(25);
+                Assert.Equal(created, q.ReadUInt64());
+                q.ReadUInt64();
+                Assert.Equal(0ul, q.ReadUInt64());
+                q.ReadInt32();
+                Assert.Equal(new byte[] { 1, 2, 3 }, q.ReadBytes(q.ReadInt32()).Take(3));
+
+                client.RemoveEntity(created);
+                Assert.True(EngineLoop.RunUntil(() => removed == created));
+                Assert.Equal(created, peer.Next(16).ReadUInt64());
+            }
+        }
+
+        [Fact]
+        public void PongSetsTheServerClockAndWaitingNumbersAndWorldMessagesArrive()
+        {
+            double before = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000.0;
+            Enter();
+            var client = IWClient.Instance;
+            // Joining pings at once; the pong carries the server's clock.
+            Assert.True(EngineLoop.RunUntil(() => IWTime.ServerTime >= before));
+            Assert.InRange(client.Ping, 0, 5);
+            Assert.InRange(IWTime.CurrentTime - IWTime.ServerTime, 0, IWTime.PING_PERIOD);
+
+            // The number reaches WaitingLineManager, which logs it.
+            ulong mine = 0;
+            Application.LogCallback taken = (message, stack, type) => { if (message.StartsWith("待機列")) mine = ulong.Parse(message.Split(' ').Last()); };
+            Application.logMessageReceived += taken;
+            using (var peer = new Peer(WorldServer.Port))
+            {
+                client.WaitingLineNum();
+                Assert.True(EngineLoop.RunUntil(() => mine != 0));
+                peer.Send(38);
+                Assert.Equal(mine + 1, peer.Next(39).ReadUInt64());
+            }
+            Application.logMessageReceived -= taken;
+            // A gimmick content change pushed to the world makes the client fetch the list again.
+            WorldServer.PushWorldMessage(1, 6, "{}");
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(c => c.Api == GimmickContentListContainer.URL.Trim('/'))));
+        }
+
+        [Fact]
+        public void TwoUsersSeeEachOthersAvatarWhereItStands()
+        {
+            Enter();
+            var players = NetworkPlayerManager.Instance;
+            using (var peer = new Peer(WorldServer.Port))
+            {
+                // The app's avatar: the other client gets its transform and, by query, who it is.
+                CreateAvatar(new Vector3(1.5f, 0f, 2.5f));
+                var u = peer.Next(3);
+                Assert.Equal(IWClient.Instance.PlayerEntityID, u.ReadUInt64());
+                ushort offset = u.ReadUInt16();
+                var transform = u.ReadBytes(u.ReadInt32());
+                Assert.Equal(1.5f, BitConverter.ToSingle(transform, 0));
+                Assert.Equal(2.5f, BitConverter.ToSingle(transform, 8));
+                peer.Send(23, IWClient.Instance.PlayerEntityID);
+                var q = peer.Next(25);
+                q.ReadBytes(28);
+                var avatar = q.ReadBytes(q.ReadInt32());
+                var uuid = System.Text.Encoding.UTF8.GetBytes("usr_77");
+                int at = Enumerable.Range(0, avatar.Length - uuid.Length).First(n => avatar.Skip(n).Take(uuid.Length).SequenceEqual(uuid));
+
+                // The peer's avatar in the same layout, as user usr_90, comes to the app as
+                // another user's, and moves where the peer says.
+                System.Text.Encoding.UTF8.GetBytes("usr_90").CopyTo(avatar, at);
+                peer.Send(8, peer.EntityId, 0, 0, 0, (ushort)0, 0f, (byte)0, avatar);
+                Assert.True(EngineLoop.RunUntil(() => players.GetSyncObject(peer.EntityId)?.CharacterID == "usr_90"));
+                BitConverter.GetBytes(4f).CopyTo(transform, 0);
+                BitConverter.GetBytes(-2f).CopyTo(transform, 8);
+                peer.Send(8, peer.EntityId, 40, 0, -20, offset, 0f, (byte)0, transform);
+                var other = players.GetSyncObject(peer.EntityId).transform;
+                Assert.True(EngineLoop.RunUntil(() => other.position == new Vector3(4f, 0f, -2f)));
+            }
         }
 
         [Fact]
@@ -60,5 +357,6 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => notFound));
             Assert.False(client.isConnect);
         }
+
     }
 }

@@ -1,0 +1,253 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Reflection;
+using Delta.Avatar;
+using Delta.Network.Container;
+using Delta.Network.Thumbnail;
+using Delta.Ui.Common;
+using Delta.Ui.Common.NetworkTest;
+using Delta.Ui.GameMenu;
+using Delta.Ui.World;
+using Servers;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Delta.Tests
+{
+    /// <summary>
+    /// The list screens of 004 (worlds, text chat, direct messages, inventory, tickets, purchases, emotes, share
+    /// content, network test) driven through their own controllers against the web API and world server stand-ins.
+    /// </summary>
+    [Collection("engine")]
+    public class UiListTests : IDisposable
+    {
+        readonly WebApiServer.Account me;
+
+        public UiListTests()
+        {
+            EngineLoop.Reset();
+            WebApiServer.Start(0);
+            HttpClient.DefaultProxy = new WebProxy(new Uri(WebApiServer.BaseUrl));
+            Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
+            me = new WebApiServer.Account { characterId = 100 + WebApiServer.Accounts.Count, characterUuid = "usr_" + Guid.NewGuid(), accountToken = Guid.NewGuid().ToString("N"), name = "me" };
+            WebApiServer.Accounts.Add(me);
+            UserInfoManager.Instance.enabled = true;
+            EngineLoop.Tick();
+            var login = UserInfoManager.Instance.UserInfo.LoginInfo;
+            (login.characterId, login.characterUuid, login.accountToken) = (me.characterId, me.characterUuid, me.accountToken);
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
+            ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+            Make<MainMenu>("MainMenu");
+            // The word lists the text checks use, loaded at the start as AppStarter does.
+            _ = (bool)Delta.Core.Utility.WordChecker.Instance;
+            EngineLoop.RunUntil(() => WebApiServer.Received.Count(r => r.Api.StartsWith("csv/")) == 2, 5);
+            EngineLoop.RunFrames(2);
+        }
+
+        public void Dispose()
+        {
+            WebApiServer.Rooms.RemoveAll(r => r.roomId > 1);
+            RoomManager.Reset();
+            WebApiServer.Tickets.Clear();
+            WebApiServer.BenchmarkResults.Clear();
+            EngineLoop.Reset();
+            WebApiServer.Stop();
+            WorldServer.Stop();
+        }
+
+        /// <summary>Sets a serialized field as the scene or prefab would.</summary>
+        static T Set<T>(T target, string field, object value) where T : Component
+        {
+            FieldInfo f = null;
+            for (var t = target.GetType(); f == null; t = t.BaseType) f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            f.SetValue(target, value);
+            return target;
+        }
+
+        /// <summary>Gives each unset Text, Image, GameObject, InputField and button field of a screen a child of its own, as its prefab holds.</summary>
+        static T Fill<T>(T c) where T : Component
+        {
+            for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.GetValue(c) is UnityEngine.Object o && o) continue;
+                    if (f.FieldType == typeof(GameObject)) f.SetValue(c, Make<Button>(f.Name, c.transform).gameObject);
+                    else if (new[] { typeof(Text), typeof(Image), typeof(InputField), typeof(UiColliderCallbacker) }.Contains(f.FieldType))
+                        f.SetValue(c, Make<RectTransform>(f.Name, c.transform).gameObject.AddComponent(f.FieldType));
+                }
+            return c;
+        }
+
+        static T Make<T>(string name, Transform parent = null) where T : Component
+        {
+            var go = new GameObject(name);
+            go.AddComponent<RectTransform>().SetParent(parent, false);
+            return go.GetComponent<T>() ?? go.AddComponent<T>();
+        }
+
+        /// <summary>A uGUI button press on a UiColliderButton: pointer down, then the Button's click.</summary>
+        static void Click(Component button)
+        {
+            button.GetComponent<UiColliderButton>().OnPointerDown(null);
+            button.GetComponent<Button>().onClick.Invoke();
+        }
+
+        /// <summary>A vertical grid of the given view (the scroll view and its cell template as the prefab holds them).</summary>
+        static V Grid<V, C>(Transform parent, Action<C> cell) where V : Component where C : Component
+        {
+            var scroll = Make<ScrollRect>("Grid", parent);
+            ((RectTransform)scroll.transform).sizeDelta = new Vector2(600, 600);
+            scroll.horizontal = false;
+            scroll.content = Make<RectTransform>("Content", scroll.transform);
+            var template = Make<RectTransform>("Cell", parent);
+            template.gameObject.SetActive(false);
+            var c = template.gameObject.AddComponent<C>();
+            Set(c, "mRectTransform", template);
+            cell(c);
+            scroll.gameObject.SetActive(false);
+            var view = scroll.gameObject.AddComponent<V>();
+            Set(view, "mBasePrefab", template.gameObject);
+            Set(view, "mScrollRect", scroll);
+            Set(view, "mPadding", new RectOffset());
+            Set(view, "mCellSize", new Vector2(100, 100));
+            scroll.gameObject.SetActive(true);
+            return view;
+        }
+
+        static string[] Shown<C>(Component view) where C : Component
+        {
+            return view.GetComponent<ScrollRect>().content.Cast<Transform>().Select(t => t.name).ToArray();
+        }
+
+        [Fact]
+        public void WorldsListRoomsLeavingBlockedOwnersOutAndAPickedRoomStartsAJoin()
+        {
+            WebApiServer.Rooms.Add(new WebApiServer.Room { roomId = 2, roomUuid = "room_0002", roomName = "Cafe", ownerUuid = "usr_blocked" });
+            WebApiServer.Rooms.Add(new WebApiServer.Room { roomId = 3, roomUuid = "room_0003", roomName = "Stage", ownerUuid = me.characterUuid });
+            UserInfoManager.Instance.UserInfo.BlockUserDic["usr_blocked"] = new CharacterData { characterUuid = "usr_blocked" };
+
+            var worlds = Make<MenuWorlds>("Worlds");
+            RoomGridScrollView grid = Grid<RoomGridScrollView, NodeRoom>(worlds.transform, n =>
+            {
+                Set(n, "roomName", Make<Text>("Name", n.transform));
+                Set(n, "joinNum", Make<Text>("Num", n.transform));
+                Set(n, "passwordIcon", new GameObject("Password"));
+                Set(n, "ticketIcon", new GameObject("Ticket"));
+            });
+            grid.transform.parent.Find("Cell").gameObject.AddComponent<Image>();
+            Set(worlds, "gridScroll", grid);
+            Set(worlds, "nodeParent", grid.gameObject);
+            Set(worlds, "uis", new[] { Make<UiColliderCallbacker>("Search", worlds.transform), Make<UiColliderCallbacker>("Create", worlds.transform) });
+            Set(worlds, "tags", new[] { Make<Toggle>("Event", worlds.transform), Make<Toggle>("World", worlds.transform) }.Select(t => t.gameObject.AddComponent<UiColliderToggleCallbacker>()).ToArray());
+            EngineLoop.Tick();
+
+            worlds.Initialize();
+            Assert.True(EngineLoop.RunUntil(() => Shown<NodeRoom>(grid).Length == 2, 5));
+            Assert.Equal(new[] { "Lobby", "Stage" }, Shown<NodeRoom>(grid));
+
+            grid.GetComponent<ScrollRect>().content.Find("Stage").GetComponent<NodeRoom>().OnSelectCell();
+            var detail = (WorldDetail)PopupManager.Instance.GetPopup();
+            Assert.Equal(me.characterUuid, detail.transform.Find("CreaterUUID").GetComponent<Text>().text);
+            Click(detail.transform.Find("Go"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5));
+            ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
+            Assert.True(EngineLoop.RunUntil(() => RoomManager.NowRequestJoin(), 5));
+            Assert.Equal("room_0003", RoomManager.NextRoomInfo.roomUuid);
+        }
+
+        static string[] Texts(Component view, string child)
+        {
+            return view.GetComponent<ScrollRect>().content.Cast<Transform>().Select(t => t.Find(child).GetComponent<Text>().text).ToArray();
+        }
+
+        [Fact]
+        public void DirectMessagesSendALineListItAndListTheConversationsRefusingAnEmptyLine()
+        {
+            var friend = new WebApiServer.Account { characterId = 900, characterUuid = "usr_friend" + Guid.NewGuid(), accountToken = "t", name = "friend" };
+            WebApiServer.Accounts.Add(friend);
+
+            PopupDirectMessage.Open(friend.name, friend.characterUuid, false);
+            var popup = (PopupDirectMessage)PopupManager.Instance.GetPopup();
+            var grid = popup.GetComponentInChildren<DirectMessageGridScrollView>();
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "direct_message/list"), 5));
+            popup.transform.Find("Input").GetComponent<InputField>().text = "hello there";
+            popup.OnSend();
+            Assert.True(EngineLoop.RunUntil(() => Texts(grid, "Body").SequenceEqual(new[] { "hello there" }), 5));
+            Assert.Equal("", popup.transform.Find("Input").GetComponent<InputField>().text);
+
+            popup.OnSend();
+            Assert.True(EngineLoop.RunUntil(() => ErrorPopup.IsShowErrorPopup(), 5));
+            Assert.Single(WebApiServer.Received, r => r.Api == "direct_message/send");
+
+            PopupDMLog.Open();
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupDMLog, 5));
+            var log = PopupManager.Instance.GetPopup().GetComponentInChildren<DMLogGridScrollView>();
+            Assert.True(EngineLoop.RunUntil(() => Texts(log, "Uuid").SequenceEqual(new[] { friend.characterUuid }), 5));
+            Assert.Equal(new[] { "hello there" }, Texts(log, "Body"));
+        }
+
+        [Fact]
+        public void TicketsListTheHeldTicketsShowingOfficialOnesOnlyWhenUsable()
+        {
+            WebApiServer.Tickets.AddRange(new[]
+            {
+                new WebApiServer.Ticket { owner = me.characterUuid, kind = 0, eventId = 1, name = "Concert" },
+                new WebApiServer.Ticket { owner = me.characterUuid, kind = 0, eventId = 2, name = "Sold out", eventStatus = 1 },
+                new WebApiServer.Ticket { owner = me.characterUuid, kind = 1, eventId = 3, name = "Club", eventStatus = 1 },
+                new WebApiServer.Ticket { owner = "usr_other", kind = 0, eventId = 4, name = "Not mine" },
+            });
+            var menu = Fill(Make<MenuTicket>("Ticket"));
+            menu.ticketContentInfo = new MenuTicket.TicketContentInfo { title = Make<Text>("Title", menu.transform), root = menu.gameObject,
+                gridScroll = Grid<TicketGridScrollView, NodeTicket>(menu.transform, n => Fill(n)), uis = new[] { Make<UiColliderCallbacker>("Filter", menu.transform), Make<UiColliderCallbacker>("Sort", menu.transform) } };
+            menu.areaContentInfo = new MenuTicket.AreaContentInfo { root = new GameObject("Area"), gridScroll = Grid<AreaGridScrollView, NodeArea>(menu.transform, n => Fill(n)), uis = new[] { Make<UiColliderCallbacker>("Return", menu.transform) } };
+            menu.folderContentInfo = new MenuTicket.AreaContentInfo { root = new GameObject("Folder"), gridScroll = Grid<AreaGridScrollView, NodeArea>(menu.transform, n => Fill(n)), uis = new[] { Make<UiColliderCallbacker>("Return", menu.transform) } };
+            menu.parallelAreaContentInfo = new MenuTicket.ParallelAreaContentInfo { root = new GameObject("Parallel"), gridScroll = Grid<ParallelAreaGridScrollView, NodeParallelArea>(menu.transform, n => Fill(n)), uis = new[] { Make<UiColliderCallbacker>("Return", menu.transform) } };
+
+            menu.Initialize();
+            Assert.True(EngineLoop.RunUntil(() => menu.isEndInitTicketList_, 5));
+            Assert.Equal(new[] { "Concert", "Club" }, Shown<NodeTicket>(menu.ticketContentInfo.gridScroll));
+        }
+
+        static int DeadPort()
+        {
+            var l = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void NetworkTestReachesTheWorldServerAndReportsWhatItCannotReach()
+        {
+            // As the title opens it: the server list lives on a CDN over HTTPS, which nothing here serves.
+            var popup = PopupManager.Instance.OpenPopup<NetworkTestPopup>("Prefab/Menu/PopUp/NetworkTestPopup");
+            popup.Initialize("接続テスト", new NetworkTestPopup.Param("閉じる", NetworkTestPopup.CloseTest, false, ""), BenchmarkBase.TestType.SIMPLE);
+            var progress = popup.transform.Find("Progress/Text").GetComponent<Text>();
+            Assert.True(EngineLoop.RunUntil(() => progress.text == "接続テストを完了しました。", 10));
+            Assert.Contains(popup.GetComponentsInChildren<Text>(), t => t.text == "FAQ");
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.BenchmarkResults.Count == 1, 5));
+            Assert.Equal("Error00", System.Text.Json.JsonDocument.Parse(WebApiServer.BenchmarkResults[0]).RootElement.GetProperty("getServerList").GetString());
+
+            // The list as the CDN gives it, naming the world server stand-in and a port nothing listens on.
+            int worldPort = WorldServer.Start(0);
+            var test = popup.GetComponentInChildren<SimpleTestController>();
+            var content = popup.transform.Find("Scroll/Viewport/Content");
+            foreach (Transform row in content) UnityEngine.Object.DestroyImmediate(row.gameObject);
+            test.Initialize(popup.transform.Find("Progress").gameObject, content.parent.parent.gameObject, content.gameObject, BenchmarkBase.TestType.SIMPLE);
+            test.StopAllCoroutines();
+            test.serverData_.Add(new BenchmarkBase.ServerData { id = "1", name = "Proxy", address = "127.0.0.1", ports = new[] { DeadPort().ToString() }, protocols = "MRS_CONNECTION_TYPE_TCP", type = "3" });
+            test.serverData_.Add(new BenchmarkBase.ServerData { id = "2", name = "World", address = "127.0.0.1", ports = new[] { worldPort.ToString() }, protocols = "MRS_CONNECTION_TYPE_TCP", type = "5" });
+            test.SuccessGetServer();
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.BenchmarkResults.Count == 2, 20));
+            string Result(string name) => content.Cast<Transform>().First(r => r.childCount == 3 && r.GetChild(0).GetComponentInChildren<Text>().text == name + "接続テスト").GetChild(2).GetComponentInChildren<Text>().text;
+            Assert.Contains("NG", Result("Proxy"));
+            Assert.Contains("OK", Result("World"));
+            var sent = System.Text.Json.JsonDocument.Parse(WebApiServer.BenchmarkResults[1]).RootElement.GetProperty("serverData").EnumerateArray();
+            Assert.Contains(worldPort + " OK", sent.Select(e => e.GetProperty("port").GetString() + " " + e.GetProperty("status").GetString()));
+        }
+    }
+}
