@@ -1,10 +1,9 @@
 // Stands in for the game web API's parts the title, account, login, profile and option screens reach beyond
 // WebApiNet.cs: the maintenance notice every answer carries in __bas, account deletion, profiles (detail and
-// edit; my/profile answers the edited texts), the word lists names are checked against, option saving.
+// edit; my/profile answers the edited texts), option saving.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 
 namespace Servers
 {
@@ -42,8 +41,6 @@ namespace Servers
     
         /// <summary>Profile and comment texts by character uuid (the name is the account's own).</summary>
         static readonly Dictionary<string, (string profile, string comment)> profiles = new Dictionary<string, (string, string)>();
-        /// <summary>Words a name or text may not hold, and words that are allowed even though they contain one.</summary>
-        public static readonly List<string> NgWords = new List<string>(), WhiteWords = new List<string>();
 
         static (string profile, string comment) ProfileOf(Account a)
         {
@@ -77,12 +74,6 @@ namespace Servers
             return new { };
         }
 
-        [WebApi("csv/ng_words")]
-        static object CsvNgWords(WebApiRequest req) => Encoding.UTF8.GetBytes(string.Join(",", NgWords));
-
-        [WebApi("csv/white_words")]
-        static object CsvWhiteWords(WebApiRequest req) => Encoding.UTF8.GetBytes(string.Join(",", WhiteWords));
-    
         /// <summary>Options saved by option/save, by character uuid: form field -> value.</summary>
         public static readonly Dictionary<string, Dictionary<string, string>> SavedOptions = new Dictionary<string, Dictionary<string, string>>();
 

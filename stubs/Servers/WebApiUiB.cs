@@ -1,5 +1,4 @@
-// Stands in for the game web API's endpoints the 004 list screens call beyond WebApiNet's: the word lists the
-// text checks load (csv/ng_words, csv/white_words), the event tickets an account holds (ticket/bought_list), the
+// Stands in for the game web API's endpoints the 004 list screens call beyond WebApiNet's (the word lists are WebApiStart's): the event tickets an account holds (ticket/bought_list), the
 // network test's result report (benchmark/send/result).
 // State lives in memory for the run.
 using System.Collections.Generic;
@@ -10,9 +9,6 @@ namespace Servers
 {
     public static partial class WebApiServer
     {
-        /// <summary>Words the operator refuses and words always let through; served as comma-separated text.</summary>
-        public static readonly List<string> NgWords = new List<string>(), WhiteWords = new List<string>();
-
         /// <summary>An event ticket an account holds. kind: 0 official, 1 organization, 2 exam, 3 bought.</summary>
         public class Ticket
         {
@@ -42,18 +38,6 @@ namespace Servers
         {
             lock (netGate) BenchmarkResults.Add(req["meta_data"] ?? "");
             return new { };
-        }
-
-        [WebApi("csv/ng_words")]
-        static object NgWordList(WebApiRequest req)
-        {
-            lock (netGate) return Encoding.UTF8.GetBytes(string.Join(",", NgWords));
-        }
-
-        [WebApi("csv/white_words")]
-        static object WhiteWordList(WebApiRequest req)
-        {
-            lock (netGate) return Encoding.UTF8.GetBytes(string.Join(",", WhiteWords));
         }
     }
 }
