@@ -1,6 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Http;
 using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Device;
@@ -28,9 +26,9 @@ namespace Delta.Tests
         string Log => string.Join("\n", logs);
         void OnLog(string message, string stack, LogType type) { if (type != LogType.Log) logs.Add(type + ": " + message); }
 
-        readonly IWebProxy proxy = HttpClient.DefaultProxy;
         readonly string persistentDataPath = Application.persistentDataPath;
         readonly AppConfig.FlowType flowType = AppConfig.flowType;
+        readonly bool osChecked = OSVersionChecker.versionChecked;
 
         public UiaTests()
         {
@@ -50,16 +48,16 @@ namespace Delta.Tests
             WebApiServer.SavedOptions.Clear();
             WebApiServer.MaintenanceTime = null;
             WebApiServer.Stop();
-            HttpClient.DefaultProxy = proxy;
             Application.persistentDataPath = persistentDataPath;
             AppConfig.flowType = flowType;
+            OSVersionChecker.versionChecked = osChecked;
+            UnityEngine.SceneManagement.SceneManager.Scenes.Remove("Normerel_StartScene");
         }
 
-        /// <summary>The web API stand-in on a free port, reached as the client's HTTP proxy (as start/Program.cs StartWebApi).</summary>
+        /// <summary>The web API stand-in on a free port, reached as the client's HTTP proxy (the start's own), and the start's connection settings.</summary>
         static void StartWebApi()
         {
-            WebApiServer.Start(0);
-            HttpClient.DefaultProxy = new WebProxy(WebApiServer.BaseUrl);
+            Start.Program.StartWebApi();
             WebRequestManager.URLtype = WebRequestManager.ConnectURLtype.Dev;
             WebRequestManager.SSLEnabled = false;
             AppConfig.projectId = AppConfig.ProjectId.Delta;
