@@ -1,15 +1,13 @@
 using System;
-using System.Net;
-using System.Net.Http;
+using Delta.Core.Language;
+using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Network.WebRequest;
 using Delta.SaveData;
+using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
 using Delta.Ui.Title;
 using Servers;
-using Delta.Core.Language;
-using Delta.Core.Utility;
-using Delta.Ui.Common;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -26,10 +24,15 @@ namespace Delta.Tests
     {
         readonly System.Collections.Generic.List<string> logs = new System.Collections.Generic.List<string>();
         string Log => string.Join("\n", logs);
+        void OnLog(string message, string stack, LogType type) { if (type != LogType.Log) logs.Add(type + ": " + message); }
+
+        readonly string persistentDataPath = Application.persistentDataPath;
+        readonly AppConfig.FlowType flowType = AppConfig.flowType;
+        readonly bool osChecked = OSVersionChecker.versionChecked;
 
         public UiaTests()
         {
-            Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) logs.Add(t + ": " + m + (t == LogType.Exception ? st : "")); };
+            Application.logMessageReceived += OnLog;
             EngineLoop.Reset();
             EngineLoop.TimeStep = 0.1f;
             ErrorPopup.Clear();
@@ -37,17 +40,25 @@ namespace Delta.Tests
 
         public void Dispose()
         {
+            Application.logMessageReceived -= OnLog;
             EngineLoop.TimeStep = 0f;
             EngineLoop.Reset();
+            WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_7");
+            WebApiServer.NgWords.Clear();
+            WebApiServer.WhiteWords.Clear();
+            WebApiServer.SavedOptions.Clear();
             WebApiServer.MaintenanceTime = null;
             WebApiServer.Stop();
+            Application.persistentDataPath = persistentDataPath;
+            AppConfig.flowType = flowType;
+            OSVersionChecker.versionChecked = osChecked;
+            UnityEngine.SceneManagement.SceneManager.Scenes.Remove("Normerel_StartScene");
         }
 
-        /// <summary>The web API stand-in on a free port, reached as the client's HTTP proxy (as start/Program.cs StartWebApi).</summary>
+        /// <summary>The web API stand-in on a free port, reached as the client's HTTP proxy (the start's own), and the start's connection settings.</summary>
         static void StartWebApi()
         {
-            WebApiServer.Start(0);
-            HttpClient.DefaultProxy = new WebProxy(WebApiServer.BaseUrl);
+            Start.Program.StartWebApi();
             WebRequestManager.URLtype = WebRequestManager.ConnectURLtype.Dev;
             WebRequestManager.SSLEnabled = false;
             AppConfig.projectId = AppConfig.ProjectId.Delta;
@@ -173,6 +184,17 @@ namespace Delta.Tests
             Assert.Equal(DeviceTypeManager.AccountRegistrationMode.Manual, devices.accountRegistrationMode);
             Assert.Equal((int)DeviceTypeManager.AccountRegistrationMode.Manual, SaveDataManager.GetInt_Environment("DeltaAccountRegistrationMode", 1));
             Assert.Equal("LoginMode : Manual", TextAt(title, "LoginMode/Text").text);
+
+            // A check the server answers with an error shows it, with its code, and goes back to the start.
+            WebApiServer.Errors["check_version"] = new WebApiError(-1234, "text_system_error_webrequestmanager_2_1");
+            title.UpdateMaintenance();
+            var error = Showing<ErrorPopup>(PopupManager.Instance);
+            Assert.Equal("エラー（-1234）", TextAt(error, "bg1/Title").text);
+            Assert.Equal("タイトルへ戻る", TextAt(error, "bg1/Button1/Text").text);
+            bool backToStart = false;
+            UnityEngine.SceneManagement.SceneManager.Scenes["Normerel_StartScene"] = () => backToStart = true;
+            Click(error.transform.Find("bg1/Button1"));
+            Assert.True(EngineLoop.RunUntil(() => backToStart, 5), Log);
             Assert.Empty(EngineLoop.Errors);
         }
     
@@ -230,6 +252,13 @@ namespace Delta.Tests
             return a;
         }
 
+        static void CloseAll(PopupManager popups)
+        {
+            bool closed = false;
+            popups.CloseAllPopup(() => closed = true);
+            Assert.True(EngineLoop.RunUntil(() => closed, 5));
+        }
+
         static T Showing<T>(PopupManager popups) where T : PopupBase
         {
             Assert.True(EngineLoop.RunUntil(() => popups.GetPopup() is T p && p.phase == PopupBase.Phase.View, 5), "no " + typeof(T).Name + " showing");
@@ -280,8 +309,7 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => !WebApiServer.Accounts.Contains(account), 5), Log);
             Showing<PopupCommonOk>(popups);
             Assert.Equal("", SaveDataManager.GetString_Environment("AccountToken", ""));
-            popups.CloseAllPopup();
-            EngineLoop.RunFrames(3);
+            CloseAll(popups);
 
             // Sign-in: the entry popup leads to the login popup, which refuses an empty address or a short password.
             var entry = popups.OpenPopup<PopupEntryAccount>("Prefab/Menu/PopUp/AccountEntryPopup");
@@ -304,7 +332,87 @@ namespace Delta.Tests
             login.LoginMiviVik();
             var kept = Delta.Avatar.UserInfoManager.Instance.UserInfo.linkLoginData;
             Assert.Equal(("user@example.com", "secret1"), (kept.accountName, kept.accountPassword));
-            Assert.True(EngineLoop.RunUntil(() => Delta.Core.Utility.SceneManager.Instance.CurrentScene == Delta.Core.Utility.SceneManager.SceneName.Normerel_Main, 10), Log);
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.Instance.CurrentScene == SceneManager.SceneName.Normerel_Main, 10), Log);
+        }
+    
+        [Fact]
+        public void ProfileShowsMyProfileAndSavesANameEdit()
+        {
+            StartWebApi();
+            WebApiServer.NgWords.Add("bad");
+            WebApiServer.WhiteWords.Add("badminton");
+            var popups = Popups();
+            _ = (bool)WordChecker.Instance; // made by the start's version check: it fetches the word lists
+            Assert.True(EngineLoop.RunUntil(() => WordChecker.Verify("ok"), 5));
+            var account = LoggedIn("user@example.com", "secret1");
+            account.name = "Alice";
+            var users = Delta.Avatar.UserInfoManager.Instance;
+            var profiles = ProfilePageDataManager.Instance;
+
+            // My profile as the server has it.
+            bool loaded = false;
+            users.GetMyProfileData(() => loaded = true);
+            profiles.RequestProfile(account.characterUuid);
+            Assert.True(EngineLoop.RunUntil(() => loaded && profiles.MyData.Character != null, 5), Log);
+            Assert.Equal("Alice", users.myProfileData.accountName);
+
+            // The name edit shows the name, refuses a blank or an NG word, and saves a good one.
+            PopupBase Rename(string name)
+            {
+                var edit = popups.OpenPopup<PopupProfileNameEdit>("Prefab/Menu/PopUp/ProfileNameEditPopup");
+                edit.Initialize(profiles.MyData.Character.name);
+                Showing<PopupProfileNameEdit>(popups);
+                var input = edit.transform.Find("Input").GetComponent<InputField>();
+                Assert.Equal(profiles.MyData.Character.name, input.text);
+                input.text = name;
+                Click(edit.transform.Find("Button1").GetComponent<UiColliderCallbacker>());
+                Assert.True(EngineLoop.RunUntil(() => edit == null, 5));
+                EngineLoop.RunFrames(3);
+                return popups.GetPopup();
+            }
+            Assert.Equal("text_ui_profile_error_rename_blank", TextAt(Assert.IsType<PopupCommonOk>(Rename("")), "Body").text);
+            CloseAll(popups);
+            Assert.Equal("text_ui_profile_error_input_ngword", TextAt(Assert.IsType<PopupCommonOk>(Rename("bad guy")), "Body").text);
+            CloseAll(popups);
+            Assert.DoesNotContain(WebApiServer.Received, r => r.Api == "profile/edit");
+
+            Rename("badminton Bob");
+            Assert.True(EngineLoop.RunUntil(() => profiles.MyData.Character.name == "badminton Bob", 5), Log);
+            Assert.Equal("badminton Bob", account.name);
+            loaded = false;
+            users.GetMyProfileData(() => loaded = true);
+            Assert.True(EngineLoop.RunUntil(() => loaded, 5));
+            Assert.Equal("badminton Bob", users.myProfileData.accountName);
+        }
+    
+        [Fact]
+        public void OptionsChangeASettingThatSaveDataKeeps()
+        {
+            StartWebApi();
+            Popups();
+            var account = LoggedIn("user@example.com", "secret1");
+            AppConfig.Instance.RestoreEnvSetting(); // the logged-in user's settings, as after login
+            var option = new GameObject("MenuOption").AddComponent<MenuOption>();
+
+            // Reversed camera Y: the camera follows at once and the setting is written to this user's save data.
+            option.OnClickReverseCameraY(true);
+            Assert.Equal(-1f, MoveController.Instance.ReverseCam.y);
+            SaveDataManager.GetBool_UserData("usr_other", "OptionCameraYReverse"); // another user's data in between: ours comes back from its file
+            Assert.True(SaveDataManager.GetBool_UserData(account.characterUuid, "OptionCameraYReverse"));
+
+            // Online status hidden: kept locally, and sent to the server when the settings view is saved.
+            option.OnClickOnlineStatusDisp(false);
+            bool saved = false;
+            MenuOption.SaveViewSetting(() => saved = true);
+            Assert.True(EngineLoop.RunUntil(() => saved, 5), Log);
+            Assert.Equal("2", WebApiServer.SavedOptions[account.characterUuid]["online_public_status"]); // private
+            Assert.False(SaveDataManager.GetBool_UserData(account.characterUuid, "OptionShowOnlineStatus", true));
+
+            // Nothing changed: saving the view sends nothing more.
+            int calls = WebApiServer.Received.Count;
+            MenuOption.SaveViewSetting(() => saved = true);
+            EngineLoop.RunFrames(5);
+            Assert.Equal(calls, WebApiServer.Received.Count);
         }
     }
 }
