@@ -1,18 +1,14 @@
-// Stands in for the game web API's endpoints the 004 list screens call beyond WebApiNet's: the word lists the
-// text checks load (csv/ng_words, csv/white_words), the event tickets an account holds (ticket/bought_list), the
-// network test's result report (benchmark/send/result).
+// Stands in for the game web API's endpoints the 004 list screens call beyond WebApiNet's: the event tickets an
+// account holds (ticket/bought_list), the network test's result report (benchmark/send/result), the search of world
+// rooms by a word of their name (room/search/world_rooms).
 // State lives in memory for the run.
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 
 namespace Servers
 {
     public static partial class WebApiServer
     {
-        /// <summary>Words the operator refuses and words always let through; served as comma-separated text.</summary>
-        public static readonly List<string> NgWords = new List<string>(), WhiteWords = new List<string>();
-
         /// <summary>An event ticket an account holds. kind: 0 official, 1 organization, 2 exam, 3 bought.</summary>
         public class Ticket
         {
@@ -34,6 +30,19 @@ namespace Servers
             }
         }
 
+        /// <summary>Rooms whose name holds the keyword (any case), limit rooms from offset; roomCount counts every match.</summary>
+        [WebApi("room/search/world_rooms")]
+        static object RoomSearchWorld(WebApiRequest req)
+        {
+            Auth(req);
+            lock (netGate)
+            {
+                var found = Rooms.Where(r => r.roomName.IndexOf(req["keyword"] ?? "", System.StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+                int offset = int.TryParse(req["offset"], out var o) ? o : 0, limit = int.TryParse(req["limit"], out var l) ? l : 100;
+                return new { roomCount = found.Count, roomList = found.Skip(offset).Take(limit).Select(RoomInfo).ToArray() };
+            }
+        }
+
         /// <summary>Network test reports as sent (JSON text), oldest first.</summary>
         public static readonly List<string> BenchmarkResults = new List<string>();
 
@@ -42,18 +51,6 @@ namespace Servers
         {
             lock (netGate) BenchmarkResults.Add(req["meta_data"] ?? "");
             return new { };
-        }
-
-        [WebApi("csv/ng_words")]
-        static object NgWordList(WebApiRequest req)
-        {
-            lock (netGate) return Encoding.UTF8.GetBytes(string.Join(",", NgWords));
-        }
-
-        [WebApi("csv/white_words")]
-        static object WhiteWordList(WebApiRequest req)
-        {
-            lock (netGate) return Encoding.UTF8.GetBytes(string.Join(",", WhiteWords));
         }
     }
 }

@@ -88,10 +88,11 @@ namespace Delta.Tests
             return go.GetComponent<T>() ?? go.AddComponent<T>();
         }
 
-        /// <summary>A uGUI button press on a UiColliderButton: pointer down, then the Button's click.</summary>
+        /// <summary>A uGUI button press on a UiColliderButton: pointer down and up, then the Button's click.</summary>
         static void Click(Component button)
         {
             button.GetComponent<UiColliderButton>().OnPointerDown(null);
+            button.GetComponent<UiColliderButton>().OnPointerUp(null);
             button.GetComponent<Button>().onClick.Invoke();
         }
 
@@ -147,6 +148,14 @@ namespace Delta.Tests
             worlds.Initialize();
             Assert.True(EngineLoop.RunUntil(() => Shown<NodeRoom>(grid).Length == 2, 5));
             Assert.Equal(new[] { "Lobby", "Stage" }, Shown<NodeRoom>(grid));
+
+            // The search popup's keyword narrows the World tab to the rooms whose name holds it.
+            Click(worlds.transform.Find("Search"));
+            var search = (RoomSearchPopup)PopupManager.Instance.GetPopup();
+            search.transform.Find("Keyword").GetComponent<InputField>().text = "sta";
+            search.TrySort();
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "room/search/world_rooms") && Shown<NodeRoom>(grid).Length == 1, 5));
+            Assert.Equal(new[] { "Stage" }, Shown<NodeRoom>(grid));
 
             grid.GetComponent<ScrollRect>().content.Find("Stage").GetComponent<NodeRoom>().OnSelectCell();
             var detail = (WorldDetail)PopupManager.Instance.GetPopup();
@@ -248,6 +257,75 @@ namespace Delta.Tests
             Assert.Contains("OK", Result("World"));
             var sent = System.Text.Json.JsonDocument.Parse(WebApiServer.BenchmarkResults[1]).RootElement.GetProperty("serverData").EnumerateArray();
             Assert.Contains(worldPort + " OK", sent.Select(e => e.GetProperty("port").GetString() + " " + e.GetProperty("status").GetString()));
+        }
+
+        /// <summary>
+        /// Enters room 1 of the world server stand-in and makes the player's avatar, as the world scene does once loaded
+        /// (room/allow, FrontierNetworkManager.Connection, NetworkPlayerManager.CreateVcObj; see NetTests).
+        /// </summary>
+        void EnterWorld()
+        {
+            WorldServer.Start(0);
+            me.accessKey = 4242;
+            var login = UserInfoManager.Instance.UserInfo.LoginInfo;
+            login.accessKey = me.accessKey;
+            var network = new GameObject("FrontierNetworkManager").AddComponent<Delta.Network.RealTime.FrontierNetworkManager>();
+            typeof(Delta.Network.RealTime.FrontierNetworkManager).GetField("networkJoin", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(network, true);
+            var room = new RoomInfo { roomId = 1, roomUuid = "room_0001", roomName = "Lobby", binaryCode = "" };
+            var web = Delta.Network.WebRequest.WebRequestManager.Instance;
+            bool allowed = false;
+            web.StartRequest("room/allow", Delta.Network.WebRequest.WebRequestManager.ReceiveType.Json, RoomAllowContainer.GetRequestData(room.roomUuid, null, null), () =>
+            {
+                var response = RoomAllowContainer.GetResponse(web.JsonText);
+                (login.accessHost, login.accessPort) = (response.__dat.host, response.__dat.port);
+                allowed = response.__dat.allowJoin == "true";
+            });
+            Assert.True(EngineLoop.RunUntil(() => allowed, 5));
+            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(room, null);
+            RoomInfoManager.Instance.roomInfo = room;
+            network.Connection(room.roomId.ToString());
+            Assert.True(EngineLoop.RunUntil(() => IWClient.Instance.inRoom, 5));
+            Delta.Device.MoveManager.Instance.MoveSimulateObjInstance();
+            OtherAvatarManager.Instance.OtherList = new GameObject("OtherList").AddComponent<OtherPlayerList>();
+            bool profile = false;
+            UserInfoManager.Instance.GetMyProfileData(() => profile = true);
+            Assert.True(EngineLoop.RunUntil(() => profile, 5));
+            UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo();
+            RoomInfoManager.Instance._nowEventAreaInfo = new EventAreaInfo();
+            Delta.Network.RealTime.NetworkPlayerManager.Instance.CreateVcObj();
+        }
+
+        [Fact]
+        public void TextChatInputSendsALineThroughTheWorldServerAndTheRoomLogShowsItComingBack()
+        {
+            EnterWorld();
+            // The room log of the chat panel, its node template and the panel's jump-to-latest button.
+            MainMenu.Instance.PileUp = Make<PileUpArea>("PileUp");
+            MainMenu.Instance.PileUp.toLastest = new GameObject("ToLastest");
+            var scroll = Make<ScrollRect>("Log");
+            scroll.content = Make<RectTransform>("Content", scroll.transform);
+            scroll.verticalScrollbar = Make<Scrollbar>("Bar", scroll.transform);
+            var node = Make<UiRTLogNode>("Node");
+            node.gameObject.SetActive(false);
+            Set(node, "ui_comment", new UiRTLogNode.UIComment { NodeParent = node.transform, BodyOf = Make<Text>("Body", node.transform) });
+            var log = new GameObject("RTLog");
+            log.SetActive(false);
+            Set(Set(log.AddComponent<UiRTLog>(), "originRTLogNode", node.gameObject), "scrollView", scroll);
+            log.SetActive(true);
+
+            var input = new GameObject("TextChatInput");
+            input.SetActive(false);
+            var field = Make<InputField>("Message", input.transform);
+            Set(Set(input.AddComponent<NodeTextChatInput>(), "textChatInput", new NodeTextChatInput.TCInputUIRef { ifMessage = field }), "viewObject", new GameObject("View"));
+            input.SetActive(true);
+            EngineLoop.Tick();
+            var chat = input.GetComponent<NodeTextChatInput>();
+            chat.OpenTextChatInput(ClientReceiver.ChannelType.C_WORLD);
+            field.text = "hello world";
+            chat.OnSend(null);
+            Assert.Equal("", field.text);
+            string[] Lines() => scroll.content.GetComponentsInChildren<Text>(true).Select(t => t.text).ToArray();
+            Assert.True(EngineLoop.RunUntil(() => Lines().Any(l => l.EndsWith(" hello world")), 5));
         }
     }
 }
