@@ -327,5 +327,46 @@ namespace Delta.Tests
             string[] Lines() => scroll.content.GetComponentsInChildren<Text>(true).Select(t => t.text).ToArray();
             Assert.True(EngineLoop.RunUntil(() => Lines().Any(l => l.EndsWith(" hello world")), 5));
         }
+
+        /// <summary>A second user in room 1, as a raw client of the world server: joins and keeps the user unicasts it gets.</summary>
+        static System.Collections.Concurrent.ConcurrentQueue<byte[]> JoinPeer(ulong userId)
+        {
+            WorldServer.Allow(1, userId, 9009);
+            var got = new System.Collections.Concurrent.ConcurrentQueue<byte[]>();
+            var link = MrsLink.Connect("127.0.0.1", WorldServer.Port, 2000, (l, kind, options, type, seq, payload) =>
+            {
+                if (kind == MrsLink.Kind.Connected)
+                {
+                    var join = new System.IO.MemoryStream();
+                    var w = new System.IO.BinaryWriter(join);
+                    w.Write(1ul); w.Write(userId); w.Write(9009ul); w.Write((ushort)0); w.Write((ushort)64);
+                    l.Write(0, 1, join.ToArray(), (int)join.Length);
+                }
+                else if (kind == MrsLink.Kind.Record && type == 12) got.Enqueue(payload);
+            });
+            return got;
+        }
+
+        [Fact]
+        public void PrivateTextChatInviteReachesItsAddresseeAndIsRefusedForSomeoneOutOfTheArea()
+        {
+            EnterWorld();
+            var peer = JoinPeer(900);
+            RoomInfoManager.Instance.AddJoinUser(new RoomUserinfo { characterUuid = "usr_peer", characterId = 900, name = "peer" });
+            EngineLoop.RunFrames(5);
+            string Ask(string to)
+            {
+                PrivateTextChatManager.Instance.SendRequest1(to);
+                Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5));
+                ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
+                Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk, 5));
+                return PopupManager.Instance.GetPopup().transform.Find("Body").GetComponent<Text>().text;
+            }
+            Assert.Contains("エリア外", Ask("usr_gone"));
+            Assert.Contains("peerに", Ask("usr_peer"));
+            byte[] sent = null;
+            Assert.True(EngineLoop.RunUntil(() => peer.TryDequeue(out sent), 5));
+            Assert.Contains(me.characterUuid, System.Text.Encoding.ASCII.GetString(sent));
+        }
     }
 }
