@@ -368,5 +368,20 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => peer.TryDequeue(out sent), 5));
             Assert.Contains(me.characterUuid, System.Text.Encoding.ASCII.GetString(sent));
         }
+
+        [Fact]
+        public void FullScreenTextureFitsAWorldImageToTheScreenAndItsButtonClosesIt()
+        {
+            // The bridge as the app installs it; a world image tapped calls its single image view.
+            Delta.Core.Utility.SingletonMonoBehaviour<Delta.VtClient.IW_Bridge>.Instance.Initialize();
+            var image = new Texture2D(400, 100);
+            Delta.Core.Utility.SingletonMonoBehaviour<Delta.VtClient.IW_Bridge>.Instance.BridgeGimmick.SetSingleImageView(image);
+            var view = (Popup_FullScreenTexture)PopupManager.Instance.GetPopup();
+            Assert.Same(image, view.Replace.sprite.texture);
+            Assert.Equal(0.25f, view.Replace.transform.parent.localScale.x);    // its long side on the 100-wide background
+            Assert.True(EngineLoop.RunUntil(() => view.phase == PopupBase.Phase.View, 5));
+            Click(view.transform.Find("Ok"));
+            Assert.True(EngineLoop.RunUntil(() => !view, 5));
+        }
     }
 }

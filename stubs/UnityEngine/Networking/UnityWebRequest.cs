@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Networking.UnityWebRequest: real HTTP through HttpClient (which honours HTTP_PROXY /
-// http_proxy), file:// URLs read from disk. SendWebRequest's operation completes on the frame loop after the reply.
+// http_proxy, and HttpClient.DefaultProxy as it is at each request), file:// URLs read from disk. SendWebRequest's operation completes on the frame loop after the reply.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +14,15 @@ namespace UnityEngine.Networking
         public const string kHttpVerbGET = "GET", kHttpVerbHEAD = "HEAD", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbCREATE = "CREATE", kHttpVerbDELETE = "DELETE";
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
-        private static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true }) { Timeout = Timeout.InfiniteTimeSpan };
+        private static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true, Proxy = new CurrentProxy() }) { Timeout = Timeout.InfiniteTimeSpan };
+
+        /// <summary>HttpClient.DefaultProxy asked at each request (a handler otherwise keeps the one set at its first request).</summary>
+        private class CurrentProxy : System.Net.IWebProxy
+        {
+            public System.Net.ICredentials Credentials { get; set; }
+            public Uri GetProxy(Uri destination) => HttpClient.DefaultProxy.GetProxy(destination);
+            public bool IsBypassed(Uri host) => HttpClient.DefaultProxy.IsBypassed(host);
+        }
         private readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private Dictionary<string, string> responseHeaders;
         private readonly CancellationTokenSource cancel = new CancellationTokenSource();
