@@ -18,8 +18,8 @@ using Xunit;
 namespace Delta.Tests
 {
     /// <summary>
-    /// The list screens of 004 (worlds, text chat, direct messages, inventory, tickets, purchases, emotes, share
-    /// content, network test) driven through their own controllers against the web API and world server stand-ins.
+    /// The list screens of 004 (worlds, text chat, private chat invites, direct messages, tickets, the full-screen
+    /// image, network test) driven through their own controllers against the web API and world server stand-ins.
     /// </summary>
     [Collection("engine")]
     public class UiListTests : IDisposable
