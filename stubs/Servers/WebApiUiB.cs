@@ -1,6 +1,6 @@
-// Stands in for the game web API's endpoints the 004 list screens call beyond WebApiNet's: the event tickets an
-// account holds (ticket/bought_list), the network test's result report (benchmark/send/result), the search of world
-// rooms by a word of their name (room/search/world_rooms).
+// Stands in for the game web API's endpoints the 004 list screens call beyond WebApiNet's (the word lists are
+// WebApiStart's): the event tickets an account holds (ticket/bought_list), the network test's result report
+// (benchmark/send/result), the search of world rooms by a word of their name (room/search/world_rooms).
 // State lives in memory for the run.
 using System.Collections.Generic;
 using System.Linq;

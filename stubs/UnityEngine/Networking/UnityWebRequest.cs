@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Networking.UnityWebRequest: real HTTP through HttpClient (which honours HTTP_PROXY /
-// http_proxy, and HttpClient.DefaultProxy as it is at each request), file:// URLs read from disk. SendWebRequest's operation completes on the frame loop after the reply.
+// Stand-in for UnityEngine.Networking.UnityWebRequest: real HTTP through HttpClient, by the proxy that
+// HttpClient.DefaultProxy (HTTP_PROXY / http_proxy) names at each request, file:// URLs read from disk. SendWebRequest's operation completes on the frame loop after the reply.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,7 +16,7 @@ namespace UnityEngine.Networking
 
         private static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true, Proxy = new CurrentProxy() }) { Timeout = Timeout.InfiniteTimeSpan };
 
-        /// <summary>HttpClient.DefaultProxy asked at each request (a handler otherwise keeps the one set at its first request).</summary>
+        // HttpClient.DefaultProxy as it stands when a request goes out (a handler would keep the first one it saw).
         private class CurrentProxy : System.Net.IWebProxy
         {
             public System.Net.ICredentials Credentials { get; set; }
