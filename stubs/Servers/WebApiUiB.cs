@@ -1,9 +1,9 @@
-// Stands in for the game web API's endpoints the 004 list screens call beyond WebApiNet's (the word lists are WebApiStart's): the event tickets an account holds (ticket/bought_list), the
-// network test's result report (benchmark/send/result).
+// Stands in for the game web API's endpoints the 004 list screens call beyond WebApiNet's (the word lists are
+// WebApiStart's): the event tickets an account holds (ticket/bought_list), the network test's result report
+// (benchmark/send/result), the search of world rooms by a word of their name (room/search/world_rooms).
 // State lives in memory for the run.
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 
 namespace Servers
 {
@@ -27,6 +27,19 @@ namespace Servers
                 object[] Of(int kind) => Tickets.Where(t => t.owner == a.characterUuid && t.kind == kind)
                     .Select(t => new { t.eventId, t.name, t.startDate, t.endDate, t.thumbnailBinaryCode, t.periodSetting, t.eventStatus, ticketType = t.kind }).ToArray<object>();
                 return new { eventTicketOfficialInfos = Of(0), eventTicketOrganizationInfos = Of(1), eventTicketExamInfos = Of(2), eventTicketBoughtInfos = Of(3) };
+            }
+        }
+
+        /// <summary>Rooms whose name holds the keyword (any case), limit rooms from offset; roomCount counts every match.</summary>
+        [WebApi("room/search/world_rooms")]
+        static object RoomSearchWorld(WebApiRequest req)
+        {
+            Auth(req);
+            lock (netGate)
+            {
+                var found = Rooms.Where(r => r.roomName.IndexOf(req["keyword"] ?? "", System.StringComparison.OrdinalIgnoreCase) >= 0).ToList();
+                int offset = int.TryParse(req["offset"], out var o) ? o : 0, limit = int.TryParse(req["limit"], out var l) ? l : 100;
+                return new { roomCount = found.Count, roomList = found.Skip(offset).Take(limit).Select(RoomInfo).ToArray() };
             }
         }
 
