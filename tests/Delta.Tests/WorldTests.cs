@@ -27,6 +27,8 @@ namespace Delta.Tests
     [Collection("engine")]
     public class WorldTests : IDisposable
     {
+        readonly DeviceTypeManager.Device startDevice = AppStarter.device;
+
         public WorldTests()
         {
             EngineLoop.Reset();
@@ -37,6 +39,7 @@ namespace Delta.Tests
         {
             EngineLoop.TimeStep = 0f;
             EngineLoop.Reset();
+            AppStarter.device = startDevice;
         }
 
         [Fact]
@@ -206,25 +209,17 @@ namespace Delta.Tests
         [Fact]
         public void DeviceTypeManagerTakesTheDeviceTheStartChoseAndTellsTheServerItsPlatform()
         {
-            var device = AppStarter.device;
-            try
-            {
-                AppStarter.device = DeviceTypeManager.Device.OculusQuest;
-                var quest = DeviceTypeManager.Instance;
-                EngineLoop.RunFrames(1);
-                Assert.Equal((DeviceTypeManager.Device.OculusQuest, DeviceTypeManager.RequestDeviceType.Android), (quest.device, quest.RequestDevice));
-                UnityEngine.Object.DestroyImmediate(quest.gameObject);
+            AppStarter.device = DeviceTypeManager.Device.OculusQuest;
+            var quest = DeviceTypeManager.Instance;
+            EngineLoop.RunFrames(1);
+            Assert.Equal((DeviceTypeManager.Device.OculusQuest, DeviceTypeManager.RequestDeviceType.Android), (quest.device, quest.RequestDevice));
+            UnityEngine.Object.DestroyImmediate(quest.gameObject);
 
-                AppStarter.device = DeviceTypeManager.Device.WebBrowser;
-                var pc = DeviceTypeManager.Instance;
-                EngineLoop.RunFrames(1);
-                Assert.NotSame(quest, pc);
-                Assert.Equal((DeviceTypeManager.Device.Pc, DeviceTypeManager.RequestDeviceType.Win), (pc.device, pc.RequestDevice));
-            }
-            finally
-            {
-                AppStarter.device = device;
-            }
+            AppStarter.device = DeviceTypeManager.Device.WebBrowser;
+            var pc = DeviceTypeManager.Instance;
+            EngineLoop.RunFrames(1);
+            Assert.NotSame(quest, pc);
+            Assert.Equal((DeviceTypeManager.Device.Pc, DeviceTypeManager.RequestDeviceType.Win), (pc.device, pc.RequestDevice));
         }
 
         [Fact]
@@ -293,6 +288,74 @@ namespace Delta.Tests
             {
                 WebApiServer.Stop();
             }
+        }
+
+        [Fact]
+        public void WebviewControlOpensAPageInTheBrowserAndWalksItsHistory()
+        {
+            AppStarter.device = DeviceTypeManager.Device.Pc;
+            var device = DeviceTypeManager.Instance;
+            EngineLoop.RunFrames(1);
+            device.TargetCamera = new GameObject("Camera").AddComponent<Camera>();   // the rig's camera
+            var webview = WebviewControl.Instance;
+            webview.ServerURL = "http://127.0.0.1/webview/";
+            webview.Initialized();
+            bool closed = false;
+
+            webview.WebviewIndicate(webview.HelpURL, () => closed = true);
+            var browser = webview.IndicateAreaObj.GetComponentInChildren<ZenFulcrum.EmbeddedBrowser.Browser>();
+            Assert.True(webview.isDispWebview);
+            Assert.False(Delta.Device.MoveController.Instance.EnableControl);
+            Assert.StartsWith("http://127.0.0.1/webview/", browser.Url);
+            Assert.Equal(new Vector2(960, 486), browser.Size);   // 960 wide at the area's 1920 x 972 (less the header)
+
+            webview.UrlUpdate(webview.ContactURL);
+            webview.UrlLoad();
+            webview.GoBack();
+            Assert.Equal(webview.HelpURL, browser.Url);
+            webview.GoForward();
+            Assert.Equal(webview.ContactURL, browser.Url);
+
+            webview.Close();
+            Assert.True(closed);
+            Assert.False(webview.isDispWebview);
+            Assert.Null(webview.IndicateAreaObj);
+        }
+
+        [Fact]
+        public void CameraModeManagerSwitchesModesTurningTheOldCameraOffAFrameLater()
+        {
+            AppStarter.device = DeviceTypeManager.Device.Pc;
+            EngineLoop.RunFrames(1);
+            var manager = CameraModeManager.Instance;
+            T Mode<T>() where T : CameraModeBase { var o = new GameObject(typeof(T).Name); o.SetActive(false); return o.AddComponent<T>(); }
+            var authority = Mode<AuthorityCameraMode>();
+            var noMove = Mode<NoMoveCameraMode>();
+            SceneValue(manager, "cameraModes", new CameraModeBase[] { null, authority, null, null, noMove, null });
+            var camera = new GameObject("AvatarCamera");
+            var brain = camera.AddComponent<global::Cinemachine.CinemachineBrain>();
+            manager.AvatarCamera = camera.AddComponent<Camera>();
+            manager.Initialize();
+            Assert.Equal(CameraMode.Normal, CameraModeManager.CurrentCameraMode);
+
+            manager.ChangeCameraMode(CameraMode.Authority);
+            Assert.Same(authority, CameraModeManager.GetCurrentCameraModeInstance());
+            Assert.True(authority.gameObject.activeSelf);
+            Assert.True(manager.isCameraChanging);
+            EngineLoop.RunFrames(2);
+            Assert.False(manager.isCameraChanging);
+            Assert.True(brain.enabled);
+
+            manager.ChangeCameraMode(CameraMode.NoMove);
+            Assert.True(authority.gameObject.activeSelf);   // until the brain has taken the new camera
+            EngineLoop.RunFrames(2);
+            Assert.False(authority.gameObject.activeSelf);
+            Assert.True(noMove.gameObject.activeSelf);
+            Assert.True(brain.enabled);
+
+            manager.ChangeToNormalCameraMode();
+            Assert.Equal(CameraMode.Normal, CameraModeManager.CurrentCameraMode);
+            Assert.Null(manager.CurrentCameraModeInstance);
         }
     }
 }
