@@ -19,7 +19,8 @@ namespace UnityEngine
         public bool playOnAwake { get; set; } = true;
         public float spatialBlend { get; set; }
         public float maxDistance { get; set; } = 500f;
-        public AudioMixerGroup outputAudioMixerGroup { get; set; }
+        private AudioMixerGroup m_OutputAudioMixerGroup;
+        public AudioMixerGroup outputAudioMixerGroup { get { return m_OutputAudioMixerGroup; } set { m_OutputAudioMixerGroup = value; } }
 
         private long Played { get { return m_startSample + (long)((Time.time - m_startTime) * m_clip.frequency); } }
 

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Resources (Unity engine asset loading) from the Resources folders the repo ships.
 // A path loads, without extension: NAME.txt/.json/.bytes/.csv/.xml → TextAsset; NAME.prefab.json → GameObject
 // ({"name", "active", "components": [{"type", "fields": {...}}], "children": [...]}); NAME.asset.json → ScriptableObject
-// ({"type", "fields": {...}}). A field given a string where it wants a UnityEngine.Object loads that path. Missing → null.
+// ({"type", "fields": {...}}); NAME.mixer.json → AudioMixer ({"groups": ["Master", "Master/SE", ...]}); NAME.wav → AudioClip.
+// A field given a string where it wants a UnityEngine.Object loads that path ("MIXERPATH#GROUP": a mixer's group). Missing → null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -58,7 +59,7 @@ namespace UnityEngine
         static string Stem(string file)
         {
             var n = Path.GetFileName(file);
-            foreach (var s in new[] { ".prefab.json", ".asset.json" }) if (n.EndsWith(s)) return n[..^s.Length];
+            foreach (var s in new[] { ".prefab.json", ".asset.json", ".mixer.json" }) if (n.EndsWith(s)) return n[..^s.Length];
             return Path.GetFileNameWithoutExtension(n);
         }
 
@@ -69,6 +70,8 @@ namespace UnityEngine
                 string name = Stem(file);
                 if (file.EndsWith(".prefab.json")) asset = Prefab(JsonDocument.Parse(File.ReadAllText(file)).RootElement, null);
                 else if (file.EndsWith(".asset.json")) asset = Asset(JsonDocument.Parse(File.ReadAllText(file)).RootElement);
+                else if (file.EndsWith(".mixer.json")) asset = Audio.AudioMixer.FromJson(File.ReadAllText(file));
+                else if (file.EndsWith(".wav")) asset = WavUtility.ToAudioClip(File.ReadAllBytes(file));
                 else if (textExts.Contains(Path.GetExtension(file).ToLowerInvariant())) asset = new TextAsset(File.ReadAllBytes(file));
                 else return null;
                 if (asset is null) return null;
@@ -84,6 +87,8 @@ namespace UnityEngine
         [ThreadStatic] static List<Action<GameObject>> pendingRefs;
         static object Ref(string path, Type type, GameObject root)
         {
+            if (type == typeof(Audio.AudioMixerGroup) && path.Contains('#'))
+                return Load<Audio.AudioMixer>(path.Split('#')[0])?.FindMatchingGroups(path.Split('#')[1]).FirstOrDefault();
             if (!path.StartsWith("./") || root is null)
             {
                 var outer = pendingRefs;

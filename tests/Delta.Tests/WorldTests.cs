@@ -12,6 +12,7 @@ using Delta.Device;
 using Delta.DummyClient;
 using Delta.Network.WebRequest;
 using Delta.SaveData;
+using Delta.Sound;
 using Delta.Webview;
 using Firebase.Storage;
 using Servers;
@@ -356,6 +357,27 @@ namespace Delta.Tests
             manager.ChangeToNormalCameraMode();
             Assert.Equal(CameraMode.Normal, CameraModeManager.CurrentCameraMode);
             Assert.Null(manager.CurrentCameraModeInstance);
+        }
+
+        [Fact]
+        public void SoundPlaysAnSeByItsMixerGroupOnceAFrameFromThePoolAndSetsClampedVolumes()
+        {
+            var audio = IWAudioManager.Instance;
+            IWSound.PlaySe("se_applause_8_people");
+            IWSound.PlaySe("se_applause_8_people");   // the same SE again in the same frames is dropped
+            var played = Assert.Single(audio.seIWAudioPlayer);
+            Assert.True(played.audioSource.isPlaying);
+            Assert.Equal(AudioType.SE, audio.GetAudioType(played.audioSource));
+
+            EngineLoop.RunFrames(4);   // the 0.5 s clip ends: the player goes back to the pool
+            Assert.Empty(audio.seIWAudioPlayer);
+            Assert.False(played.gameObject.activeSelf);
+            IWSound.PlaySe("se_applause_8_people");
+            Assert.Same(played, Assert.Single(audio.seIWAudioPlayer));
+
+            IWSound.SetMixerVolume(AudioType.SE, 50);
+            IWSound.SetMixerVolume(AudioType.Master, -100);
+            Assert.Equal((20f, -80f, -100f), (IWSound.GetMixerVolume(AudioType.SE), IWSound.GetMixerVolume(AudioType.Master), audio.MasterVolume));
         }
     }
 }

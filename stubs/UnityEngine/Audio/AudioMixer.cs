@@ -10,6 +10,16 @@ namespace UnityEngine.Audio
         internal readonly List<AudioMixerGroup> groups = new List<AudioMixerGroup>();
         private readonly Dictionary<string, float> exposed = new Dictionary<string, float>();
 
+        // A mixer read from {"groups": ["Master", "Master/SE", ...]} (group names are their paths).
+        internal static AudioMixer FromJson(string json)
+        {
+            var m = new AudioMixer();
+            using (var doc = System.Text.Json.JsonDocument.Parse(json))
+                foreach (var g in doc.RootElement.GetProperty("groups").EnumerateArray())
+                    m.groups.Add(new AudioMixerGroup { name = g.GetString(), audioMixer = m });
+            return m;
+        }
+
         public bool SetFloat(string name, float value) { exposed[name] = value; return true; }
 
         public bool GetFloat(string name, out float value) { return exposed.TryGetValue(name, out value); }
