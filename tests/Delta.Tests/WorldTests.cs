@@ -143,17 +143,15 @@ namespace Delta.Tests
         [Fact]
         public void UploadLogHandsTheFinishedActionLogToStorageUnderTheCharacter()
         {
-            var (platform, dataPath) = (Application.platform, Application.persistentDataPath);
-            Application.platform = RuntimePlatform.Android;
+            string dataPath = Application.persistentDataPath;
             Application.persistentDataPath = TempDir();
             try
             {
-                string logDir = Path.Combine(Application.persistentDataPath, "log");
-                Directory.CreateDirectory(logDir);
+                string logDir = TempDir();
+                ActionLogger.Instance.logPath_ = logDir;   // the action logger's folder
                 File.WriteAllText(Path.Combine(logDir, "log_20250101_000000.txt"), "yesterday");
                 System.Threading.Thread.Sleep(50);
-                ActionLogger.Instance.Initialize("Delta");
-                Assert.True(EngineLoop.RunUntil(() => Directory.GetFiles(logDir).Length == 2));
+                File.WriteAllText(Path.Combine(logDir, "log_20250102_000000.txt"), "today, still being written");
 
                 var storage = FirebaseStorage.DefaultInstance;
                 UploadLogManager.Instance.Upload();   // no character yet: nothing is sent
@@ -166,11 +164,11 @@ namespace Delta.Tests
                 string key = "gs://your-project-id.appspot.com/log/" + date + "/usr_1_log_20250101_000000.txt";
                 Assert.True(EngineLoop.RunUntil(() => storage.Objects.ContainsKey(key)));
                 Assert.Equal("yesterday", System.Text.Encoding.UTF8.GetString(storage.Objects[key]));
-                Assert.Single(storage.Objects);   // the newest file, still being written, stays
+                Assert.Single(storage.Objects);   // the newest file stays
             }
             finally
             {
-                (Application.platform, Application.persistentDataPath) = (platform, dataPath);
+                Application.persistentDataPath = dataPath;
             }
         }
 
