@@ -35,7 +35,6 @@ namespace Delta.Tests
             EngineLoop.Reset();
             IWClient.OnConnect = IWClient.OnConnectionNotFound = null;
             IWClient.OnEntityCreate = null;
-            IWClient.OnHolder = null;
             IWClient.OnEntityRemove = null;
             WorldServer.Stop();
             WebApiServer.Stop();
@@ -234,40 +233,39 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void SharedObjectIsCreatedHeldByOneReleasedAndRemoved()
+        public void SharedObjectsAreCreatedHeldByOneAtATimeAndRemoved()
         {
             Enter();
+            CreateAvatar(Vector3.zero);
+            Delta.VtClient.IW_Bridge.Instance.Initialize();
             var client = IWClient.Instance;
-            ulong created = 0, holder = 99, removed = 0;
+            var lamp = new GameObject("lamp").AddComponent<IwSdk.Component.Gimmick.IW_GimmickSynchronize>();
+            lamp.UUID = 4321;
+            ulong created = 0, removed = 0;
             IWClient.OnEntityCreate += (eid, time, len) => created = eid;
-            IWClient.OnHolder += (eid, h) => holder = h;
             IWClient.OnEntityRemove += eid => removed = eid;
             using (var peer = new Peer(WorldServer.Port))
             {
+                // A placed gimmick gets its entity by its uuid; who holds it reaches the gimmick.
+                IWEntityQuery.QueryEntity(lamp);
+                Assert.True(EngineLoop.RunUntil(() => lamp.EntityID != 0));
+                peer.Send(18, lamp.EntityID);
+                Assert.True(EngineLoop.RunUntil(() => lamp.HolderID == peer.EntityId));
+                peer.Send(19, lamp.EntityID);
+                Assert.True(EngineLoop.RunUntil(() => lamp.HolderID == 0));
+                client.SetEntityHolder(lamp.EntityID);
+                Assert.True(EngineLoop.RunUntil(() => lamp.HolderID == client.PlayerEntityID));
+                // Held by the app: the peer's claim is refused and it is told who holds it.
+                peer.Send(18, lamp.EntityID);
+                var seen = Enumerable.Range(0, 4).Select(_ => peer.Next(20)).Select(r => r.ReadUInt64() == lamp.EntityID ? r.ReadUInt64() : 99ul).ToList();
+                Assert.Equal(new ulong[] { peer.EntityId, 0, client.PlayerEntityID, client.PlayerEntityID }, seen);
+                client.ReleaseHolder(lamp.EntityID);
+                Assert.True(EngineLoop.RunUntil(() => lamp.HolderID == 0));
+
                 client.CreateEntity(0f, 10, 20, 30, new byte[] { 1, 2, 3 }, 16);
                 Assert.True(EngineLoop.RunUntil(() => created != 0));
                 var p = peer.Next(4);
                 Assert.Equal(new[] { created, 10ul, 20ul, 30ul }, new[] { p.ReadUInt64(), (ulong)p.ReadInt32(), (ulong)p.ReadInt32(), (ulong)p.ReadInt32() });
-
-                client.SetEntityHolder(created);
-                Assert.True(EngineLoop.RunUntil(() => holder == client.PlayerEntityID));
-                peer.Next(20);
-                // Held by the app: the peer's claim is refused and it is told who holds it.
-                peer.Send(18, created);
-                var h = peer.Next(20);
-                Assert.Equal(created, h.ReadUInt64());
-                Assert.Equal(client.PlayerEntityID, h.ReadUInt64());
-
-                client.ReleaseHolder(created);
-                Assert.True(EngineLoop.RunUntil(() => holder == 0));
-                peer.Send(23, created);
-                var q = peer.Next(25);
-                Assert.Equal(created, q.ReadUInt64());
-                q.ReadUInt64();
-                Assert.Equal(0ul, q.ReadUInt64());
-                q.ReadInt32();
-                Assert.Equal(new byte[] { 1, 2, 3 }, q.ReadBytes(q.ReadInt32()).Take(3));
-
                 client.RemoveEntity(created);
                 Assert.True(EngineLoop.RunUntil(() => removed == created));
                 Assert.Equal(created, peer.Next(16).ReadUInt64());
