@@ -12,7 +12,6 @@ using Delta.Network.RealTime;
 using Servers;
 using UnityEngine;
 using Xunit;
-using ResultCode = iw.ResultCode;
 using State = Delta.Network.RealTime.RealtimeConst.CONNECTION_STATE;
 
 namespace Delta.Tests
@@ -38,6 +37,7 @@ namespace Delta.Tests
             IWClient.OnEntityRemove = null;
             WorldServer.Stop();
             WebApiServer.Stop();
+            WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_77");
         }
 
         static PortData Tcp(int port) { return new PortData(Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP, (ushort)port); }
@@ -355,6 +355,5 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => notFound));
             Assert.False(client.isConnect);
         }
-
     }
 }
