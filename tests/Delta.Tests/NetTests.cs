@@ -32,7 +32,8 @@ namespace Delta.Tests
         public void Dispose()
         {
             EngineLoop.Reset();
-            IWClient.OnConnect = IWClient.OnConnectionNotFound = null;
+            IWClient.OnConnect = IWClient.OnConnectionNotFound = IWClient.OnInvalidDisconnected = null;
+            IWClient.OnRecconectTry = null;
             IWClient.OnEntityCreate = null;
             IWClient.OnEntityRemove = null;
             WorldServer.Stop();
@@ -130,6 +131,7 @@ namespace Delta.Tests
             var login = new LoginInfomation { characterId = 77, characterUuid = account.characterUuid, accountToken = account.accountToken, accessKey = account.accessKey };
             UserInfoManager.Instance.UserInfo.SetLoginData(login);
             Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/PopUp/PopupManager") as GameObject);
             var network = new GameObject("FrontierNetworkManager").AddComponent<FrontierNetworkManager>();
             typeof(FrontierNetworkManager).GetField("networkJoin", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(network, true);
             EngineLoop.Tick();
@@ -200,6 +202,30 @@ namespace Delta.Tests
             network.Connection("1");
             Assert.True(EngineLoop.RunUntil(() => client.isConnect && client.UserID == 0));
             Assert.False(client.inRoom);
+        }
+
+        [Fact]
+        public void ALostRoomIsJoinedAgainAndGivenUpAfterThreeTries()
+        {
+            Enter();
+            var client = IWClient.Instance;
+            var tries = new System.Collections.Generic.List<uint>();
+            bool givenUp = false;
+            IWClient.OnRecconectTry += n => tries.Add(n);
+            IWClient.OnInvalidDisconnected += () => givenUp = true;
+            ulong first = client.PlayerEntityID;
+            // The world server goes down and comes back on its port.
+            WorldServer.Stop();
+            WorldServer.Start(worldPort);
+            WorldServer.Allow(1, 77, 4242);
+            Assert.True(EngineLoop.RunUntil(() => client.inRoom && client.PlayerEntityID != first));
+            Assert.Equal(new uint[] { 0 }, tries);
+
+            // Down for good: three tries, then the player is told.
+            WorldServer.Stop();
+            Assert.True(EngineLoop.RunUntil(() => givenUp));
+            Assert.Equal(new uint[] { 0, 0, 1, 2 }, tries);
+            Assert.False(client.isConnect);
         }
 
         [Fact]
