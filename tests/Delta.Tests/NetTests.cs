@@ -122,7 +122,10 @@ namespace Delta.Tests
         FrontierNetworkManager Enter()
         {
             WebApiServer.Start(0);
-            System.Net.Http.HttpClient.DefaultProxy = new WebProxy(WebApiServer.BaseUrl);
+            // The client's HTTP keeps the proxy it first met, so the one proxy is pointed anew.
+            var proxy = System.Net.Http.HttpClient.DefaultProxy as WebProxy ?? new WebProxy();
+            proxy.Address = new Uri(WebApiServer.BaseUrl);
+            System.Net.Http.HttpClient.DefaultProxy = proxy;
             WebRequestManager.SSLEnabled = false;
             var account = new WebApiServer.Account { characterId = 77, characterUuid = "usr_77", accountToken = "tok77", accessKey = 4242 };
             WebApiServer.Accounts.Add(account);
@@ -339,14 +342,21 @@ namespace Delta.Tests
                 Assert.Equal(IWClient.Instance.PlayerEntityID, u.ReadUInt64());
                 ushort offset = u.ReadUInt16();
                 var transform = u.ReadBytes(u.ReadInt32());
+                u.BaseStream.Position = 10;
                 Assert.Equal(1.5f, BitConverter.ToSingle(transform, 0));
                 Assert.Equal(2.5f, BitConverter.ToSingle(transform, 8));
+                var uuid = System.Text.Encoding.UTF8.GetBytes("usr_77");
+                // Who it is comes in a later update of its own.
+                while (u.ReadBytes(u.ReadInt32()).AsSpan().IndexOf(uuid) < 0)
+                {
+                    u = peer.Next(3);
+                    u.ReadBytes(10);
+                }
                 peer.Send(23, IWClient.Instance.PlayerEntityID);
                 var q = peer.Next(25);
                 q.ReadBytes(28);
                 var avatar = q.ReadBytes(q.ReadInt32());
-                var uuid = System.Text.Encoding.UTF8.GetBytes("usr_77");
-                int at = Enumerable.Range(0, avatar.Length - uuid.Length).First(n => avatar.Skip(n).Take(uuid.Length).SequenceEqual(uuid));
+                int at = avatar.AsSpan().IndexOf(uuid);
 
                 // The peer's avatar in the same layout, as user usr_90, comes to the app as
                 // another user's, and moves where the peer says.
