@@ -122,10 +122,7 @@ namespace Delta.Tests
         FrontierNetworkManager Enter()
         {
             WebApiServer.Start(0);
-            // The client's HTTP keeps the proxy it first met, so the one proxy is pointed anew.
-            var proxy = System.Net.Http.HttpClient.DefaultProxy as WebProxy ?? new WebProxy();
-            proxy.Address = new Uri(WebApiServer.BaseUrl);
-            System.Net.Http.HttpClient.DefaultProxy = proxy;
+            System.Net.Http.HttpClient.DefaultProxy = new WebProxy(WebApiServer.BaseUrl);
             WebRequestManager.SSLEnabled = false;
             var account = new WebApiServer.Account { characterId = 77, characterUuid = "usr_77", accountToken = "tok77", accessKey = 4242 };
             WebApiServer.Accounts.Add(account);

@@ -14,7 +14,14 @@ namespace UnityEngine.Networking
         public const string kHttpVerbGET = "GET", kHttpVerbHEAD = "HEAD", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbCREATE = "CREATE", kHttpVerbDELETE = "DELETE";
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
-        private static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true }) { Timeout = Timeout.InfiniteTimeSpan };
+        // The proxy is asked at each request, so a later HttpClient.DefaultProxy is honoured too (the handler would keep the first).
+        private static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true, Proxy = new DefaultProxyNow() }) { Timeout = Timeout.InfiniteTimeSpan };
+        private sealed class DefaultProxyNow : System.Net.IWebProxy
+        {
+            public System.Net.ICredentials Credentials { get; set; }
+            public Uri GetProxy(Uri destination) => HttpClient.DefaultProxy.GetProxy(destination);
+            public bool IsBypassed(Uri host) => HttpClient.DefaultProxy.IsBypassed(host);
+        }
         private readonly Dictionary<string, string> requestHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private Dictionary<string, string> responseHeaders;
         private readonly CancellationTokenSource cancel = new CancellationTokenSource();
