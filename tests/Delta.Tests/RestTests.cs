@@ -20,6 +20,7 @@ using IwSdk.Component.Gimmick.Action;
 using IwSdk.Component.SaveData;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
+using NORMEREL.ReuseScroll;
 using Servers;
 using cyvevik;
 using ImageDistribution;
@@ -142,19 +143,9 @@ namespace Delta.Tests
             Assert.ThrowsAny<Exception>(() => AesManager.Decrypt(Convert.ToBase64String(new byte[16])));
         }
 
-        [Fact]
-        public void GridScrollViewLaysOutVisibleRowsAndReusesCellsAsItScrolls()
+        /// <summary>A vertical scroll view 200x300 (inactive until its list component is set) with its content at the top.</summary>
+        static ScrollRect ScrollFrame()
         {
-            // the cell prefab: a NodeShareScreen with its thumbnail, frame, title and fitted view
-            var prefab = Ui("cell", null, typeof(NodeShareScreen));
-            var node = prefab.GetComponent<NodeShareScreen>();
-            Set(node, "mRectTransform", prefab.GetComponent<RectTransform>());
-            Set(node, "thumbnailImage", Ui("thumb", prefab.transform, typeof(Image)).GetComponent<Image>());
-            Set(node, "selectedFrame", Ui("frame", prefab.transform));
-            Set(node, "title", Ui("title", prefab.transform, typeof(Text)).GetComponent<Text>());
-            Set(node, "viewObject", Ui("view", prefab.transform, typeof(AspectRatioFitter)));
-
-            // a vertical view 300 high showing two 100x100 cells a row
             var view = Ui("scroll", null, typeof(ScrollRect));
             view.SetActive(false);
             view.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 300);
@@ -164,31 +155,61 @@ namespace Delta.Tests
             content.anchorMin = content.anchorMax = content.pivot = new Vector2(0.5f, 1);
             content.anchoredPosition = Vector2.zero;
             scroll.content = content;
-            var grid = view.AddComponent<ShareScreenGridScrollView>();
-            Set(grid, "mBasePrefab", prefab);
-            Set(grid, "mScrollRect", scroll);
-            Set(grid, "mPadding", new RectOffset());
-            Set(grid, "mCellSize", new Vector2(100, 100));
-            Set(grid, "mFixedCount", 2);
-            view.SetActive(true);
+            return scroll;
+        }
+
+        static T ListView<T>(ScrollRect scroll, GameObject prefab, params (string, object)[] fields) where T : Component
+        {
+            var list = scroll.gameObject.AddComponent<T>();
+            foreach (var (field, value) in fields.Append(("mBasePrefab", prefab)).Append(("mScrollRect", scroll)).Append(("mPadding", new RectOffset())))
+                Set(list, field, value);
+            scroll.gameObject.SetActive(true);
+            return list;
+        }
+
+        [Fact]
+        public void ScrollViewsLayOutTheCellsInViewAndReuseThemAsTheyScroll()
+        {
+            // the grid: NodeShareScreen cells 100x100, two a row
+            var prefab = Ui("cell", null, typeof(NodeShareScreen));
+            var node = prefab.GetComponent<NodeShareScreen>();
+            Set(node, "mRectTransform", prefab.GetComponent<RectTransform>());
+            Set(node, "thumbnailImage", Ui("thumb", prefab.transform, typeof(Image)).GetComponent<Image>());
+            Set(node, "selectedFrame", Ui("frame", prefab.transform));
+            Set(node, "title", Ui("title", prefab.transform, typeof(Text)).GetComponent<Text>());
+            Set(node, "viewObject", Ui("view", prefab.transform, typeof(AspectRatioFitter)));
+            var scroll = ScrollFrame();
+            var grid = ListView<ShareScreenGridScrollView>(scroll, prefab, ("mCellSize", new Vector2(100, 100)), ("mFixedCount", 2));
 
             grid.Initialize(Enumerable.Range(0, 20).Select(i => new NodeShareScreenGridScrollData { id = (uint)i }).ToList());
-            var cells = content.GetComponentsInChildren<NodeShareScreen>();
+            var cells = scroll.content.GetComponentsInChildren<NodeShareScreen>();
             // ten rows of content; the three rows in view and two more are built, not twenty cells
-            Assert.Equal(1000f, content.sizeDelta.y);
+            Assert.Equal(1000f, scroll.content.sizeDelta.y);
             Assert.Equal(Enumerable.Range(0, 10), cells.Select(c => c.index));
             Assert.Equal(new Vector3(150, -450, 0), cells[9].position);
 
             scroll.verticalNormalizedPosition = 1f - 250f / 700f; // down two and a half rows
-            var moved = content.GetComponentsInChildren<NodeShareScreen>();
+            var moved = scroll.content.GetComponentsInChildren<NodeShareScreen>();
             Assert.Equal(cells.ToHashSet(), moved.ToHashSet()); // the same ten cells, rebound
             Assert.Equal(Enumerable.Range(4, 10), moved.Select(c => c.index).OrderBy(i => i));
             var last = moved.Single(c => c.index == 13);
             Assert.Same(cells[3], last);
             Assert.Equal(new Vector3(150, -650, 0), last.position);
-
             grid.SetSelected(13, true);
             Assert.Equal(new[] { 13 }, moved.Where(c => c.data.selected).Select(c => c.index));
+
+            // the variable list: rows 200 wide of the heights their data give
+            var row = Ui("row", null, typeof(VariableScrollCell<VariableScrollData>));
+            Set(row.GetComponent<VariableScrollCell<VariableScrollData>>(), "mRectTransform", row.GetComponent<RectTransform>());
+            scroll = ScrollFrame();
+            var list = ListView<VariableScrollView<VariableScrollCell<VariableScrollData>, VariableScrollData>>(scroll, row, ("mFixedCellSize", 200f));
+            list.Initialize(new[] { 100f, 250, 50, 100, 200, 100, 150, 50 }.Select(h => new VariableScrollData { size = h }).ToList());
+            var rows = scroll.content.GetComponentsInChildren<VariableScrollCell<VariableScrollData>>();
+            Assert.Equal(new[] { 0, 1 }, rows.Select(r => r.index)); // 0-100 and 100-350 reach into the 300 in view
+            scroll.verticalNormalizedPosition = 1f - 360f / 700f;     // in view: 360-660
+            var shown = scroll.content.GetComponentsInChildren<VariableScrollCell<VariableScrollData>>();
+            Assert.Equal(new[] { 2, 3, 4 }, shown.Select(r => r.index).OrderBy(i => i));
+            Assert.Equal((2, new Vector2(200, 50), new Vector3(100, -375, 0)), (rows[0].index, rows[0].rectTransform.sizeDelta, rows[0].position));
         }
 
         static void Press(Key key)
