@@ -289,6 +289,33 @@ namespace Delta.Tests
             Assert.Contains("In the hall.", talked);
         }
 
+        [Fact]
+        public void VirtualHumanApologisesAndStaysSilentWhenTheRelaysFail()
+        {
+            StartWebApi();
+            LogIn();
+            WebApiServer.CharacterPrompts["guide"] = "You are the hall's guide.";
+            WebApiServer.Errors["morika_talk/get_text"] = new WebApiError(503, "model busy");
+            WebApiServer.Errors["azuretts/get"] = new WebApiError(503, "voice busy");
+            var bot = new GameObject("bot");
+            var chat = bot.AddComponent<VirtualHumanChatRequest>();
+            var voice = bot.AddComponent<ClientVoiceEngineWebAPI>();
+            string answer = null;
+            bool spoken = false;
+            AudioClip clip = null;
+            chat.GetChatResponse += text => answer = text;
+            voice.SetRespAudioClipVE += c => { spoken = true; clip = c; };
+
+            chat.Initialize("[guide]");
+            Assert.True(EngineLoop.RunUntil(() => WebRequestManager.Instance.JsonText?.Contains("listCharacterPrompt") == true, 10));
+            chat.RequestChat("Where am I?");
+            Assert.True(EngineLoop.RunUntil(() => answer != null, 10));
+            Assert.Equal("すみません、適切な返答を思いつきませんでした。", answer);
+            voice.GetVoiceAudioClip(answer, VoiceEngine.AzureTTS, voice);
+            Assert.True(EngineLoop.RunUntil(() => spoken, 10));
+            Assert.Null(clip);
+        }
+
         class Listener : IVoiceTarget { public bool IsLocal { get; set; } public NormerelPlayer TargetPlayer { get; set; } }
 
         static NormerelVoiceWrapper Voice(bool local)
