@@ -30,7 +30,8 @@ using Xunit;
 namespace Delta.Tests
 {
     /// <summary>
-    /// 004's remaining jobs: timeline playables, scroll views, VR keyboard, voice wrapper, virtual human, ranking, AES.
+    /// 004's remaining jobs: timeline playables, scroll views, VR keyboard, virtual human, voice wrapper and voice chat,
+    /// ranking, shared screen viewing, AES.
     /// </summary>
     [Collection("engine")]
     public class RestTests : IDisposable
