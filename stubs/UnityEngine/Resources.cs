@@ -156,7 +156,7 @@ namespace UnityEngine
                 for (var t = target.GetType(); t is not null && f is null; t = t.BaseType) f = t.GetField(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) ?? t.GetField("<" + p.Name + ">k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
                 if (f is null) continue;
                 var v = p.Value;
-                var et = f.FieldType.IsArray ? f.FieldType.GetElementType() : null;
+                var et = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>) ? f.FieldType.GetGenericArguments()[0] : null;
                 Action<GameObject> set = null;
                 if (typeof(Object).IsAssignableFrom(f.FieldType) && v.ValueKind == JsonValueKind.String)
                     set = root => f.SetValue(target, Ref(v.GetString(), f.FieldType, root));
@@ -166,7 +166,7 @@ namespace UnityEngine
                         var items = v.EnumerateArray().Select(i => i.ValueKind == JsonValueKind.String ? Ref(i.GetString(), et, root) : null).ToArray();
                         var arr = Array.CreateInstance(et, items.Length);
                         for (int i = 0; i < items.Length; i++) arr.SetValue(items[i], i);
-                        f.SetValue(target, arr);
+                        f.SetValue(target, f.FieldType.IsArray ? arr : Activator.CreateInstance(f.FieldType, arr));
                     };
                 else if (Nested(f.FieldType) is Type nt && v.ValueKind is JsonValueKind.Object or JsonValueKind.Array)
                 {

@@ -89,7 +89,7 @@ namespace Delta.Tests
         }
 
         /// <summary>A uGUI button press on a UiColliderButton: pointer down and up, then the Button's click.</summary>
-        static void Click(Component button)
+        internal static void Click(Component button)
         {
             button.GetComponent<UiColliderButton>().OnPointerDown(null);
             button.GetComponent<UiColliderButton>().OnPointerUp(null);

@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using Delta.Avatar;
+using Delta.Core.Utility;
+using Delta.Device;
+using Delta.Ui.Common;
+using Delta.Ui.GameMenu;
+using Delta.Ui.GameMenu.ShareContent;
+using Delta.VtClient;
+using Paroxe.PdfRenderer;
+using Servers;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Delta.Tests
+{
+    /// <summary>
+    /// The share-content screens of 004 (the PDF viewer of a shared document, the share picker) and the item pages,
+    /// driven through their own controllers.
+    /// </summary>
+    [Collection("engine")]
+    public class UiShareTests : IDisposable
+    {
+        public UiShareTests()
+        {
+            EngineLoop.Reset();
+            WebApiServer.Start(0);
+            HttpClient.DefaultProxy = new WebProxy(new Uri(WebApiServer.BaseUrl));
+            Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
+            UserInfoManager.Instance.enabled = true;
+            EngineLoop.Tick();
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
+            Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+            EngineLoop.RunFrames(2);
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            WebApiServer.Stop();
+        }
+
+        /// <summary>A PDF of the given number of empty 200x100 pages, with its cross-reference table.</summary>
+        static byte[] Pdf(int pages)
+        {
+            var objects = new List<string> { "<< /Type /Catalog /Pages 2 0 R >>",
+                "<< /Type /Pages /Kids [" + string.Join(" ", Enumerable.Range(3, pages).Select(i => i + " 0 R")) + "] /Count " + pages + " >>" };
+            objects.AddRange(Enumerable.Repeat("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 100] >>", pages));
+            var pdf = new StringBuilder("%PDF-1.4\n");
+            var offsets = new List<int>();
+            for (int i = 0; i < objects.Count; i++)
+            {
+                offsets.Add(pdf.Length);
+                pdf.Append(i + 1).Append(" 0 obj\n").Append(objects[i]).Append("\nendobj\n");
+            }
+            int xref = pdf.Length;
+            pdf.Append("xref\n0 ").Append(objects.Count + 1).Append("\n0000000000 65535 f \n");
+            foreach (int o in offsets) pdf.Append(o.ToString("D10")).Append(" 00000 n \n");
+            pdf.Append("trailer\n<< /Size ").Append(objects.Count + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(xref).Append("\n%%EOF\n");
+            return Encoding.ASCII.GetBytes(pdf.ToString());
+        }
+
+        [Fact]
+        public void ShareContentShowsAPdfWithItsPageCountAndThePickerOffersCameraAndScreenHoldingMovementUntilCancelled()
+        {
+            // The share picker a desktop sender gets: both kinds of content offered, movement held until it is cancelled.
+            ImageDistribution.ImageDistributionServiceManager.Instance.PlayShareWebCamSender(new GameObject("Viewing"), 500);
+            var picker = (SelectShareContentPopup)PopupManager.Instance.GetPopup();
+            Assert.Equal(new[] { "ライブカメラの開始 (β)", "画面共有の開始 (β)" }, new[] { "Button1", "Button2" }.Select(b => picker.transform.Find(b + "/Text").GetComponent<Text>().text));
+            Assert.True(MoveController.Instance.EnableControlStacker.Contains("SelectShareContentPopup"));
+            Assert.True(EngineLoop.RunUntil(() => picker.phase == PopupBase.Phase.View, 5));
+            UiListTests.Click(picker.transform.Find("Cancel"));
+            Assert.False(MoveController.Instance.EnableControlStacker.Contains("SelectShareContentPopup"));
+            Assert.True(EngineLoop.RunUntil(() => !picker, 5));
+            EngineLoop.RunFrames(2);    // the popup group's close ends the frame after
+
+            // A document of the world's PDF bank, opened full screen as the bridge does for a general viewer.
+            SingletonMonoBehaviour<IW_Bridge>.Instance.Initialize();
+            SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.pdfEmbededList.Add(new Delta.VtClient.Gimmick.IW_BridgeGimmick.BuildedPDF { bytes_ = Pdf(2) });
+            var document = new PDFDocument(SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.pdfEmbededList[0].bytes_);
+            ShareContentManager.Instance.CreateShareContentPopup(new ShareContentManager.ContentParam(ShareContentManager.ContentType.Pdf, PdfContentViewer.uiType.General,
+                new PdfContentViewer.PdfParam(document, 0, 0), new PdfContentViewer.ScreenParam(Vector2.zero, 1f), new PdfContentViewer.RayPointerParam(Vector2.zero)));
+            var popup = (ShareContentPopup)PopupManager.Instance.GetPopup();
+            Text Shown(string name) => popup.transform.Find("Pdf/Menu/" + name).GetComponent<Text>();
+            Assert.Equal("2", Shown("MaxPage").text);
+            Assert.Equal("1", Shown("CurPage").text);
+            Assert.False(popup.transform.Find("Pdf/Menu/ShareStart").gameObject.activeSelf);
+            Assert.Equal(200f / 100f, popup.transform.Find("Pdf/Screen").GetComponent<Image>().sprite.rect.width / 1024f);
+            popup.PdfContentViewer.OnClickedNext();
+            Assert.Equal("2", Shown("CurPage").text);
+            popup.PdfContentViewer.OnClickedNext();
+            Assert.Equal("1", Shown("CurPage").text);
+            Assert.True(MoveController.Instance.EnableControlStacker.Contains("ShareContentsPopup"));
+            Assert.True(EngineLoop.RunUntil(() => popup.phase == PopupBase.Phase.View, 5));
+            popup.PdfContentViewer.OnClickedClose();
+            Assert.False(MoveController.Instance.EnableControlStacker.Contains("ShareContentsPopup"));
+            Assert.True(EngineLoop.RunUntil(() => !popup, 5));
+        }
+    }
+}
