@@ -59,7 +59,7 @@ namespace Delta.Tests
         }
 
         /// <summary>Sets a serialized field as the scene or prefab would.</summary>
-        static T Set<T>(T target, string field, object value) where T : Component
+        internal static T Set<T>(T target, string field, object value) where T : Component
         {
             FieldInfo f = null;
             for (var t = target.GetType(); f == null; t = t.BaseType) f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
@@ -81,7 +81,7 @@ namespace Delta.Tests
             return c;
         }
 
-        static T Make<T>(string name, Transform parent = null) where T : Component
+        internal static T Make<T>(string name, Transform parent = null) where T : Component
         {
             var go = new GameObject(name);
             go.AddComponent<RectTransform>().SetParent(parent, false);
@@ -97,7 +97,7 @@ namespace Delta.Tests
         }
 
         /// <summary>A vertical grid of the given view (the scroll view and its cell template as the prefab holds them).</summary>
-        static V Grid<V, C>(Transform parent, Action<C> cell) where V : Component where C : Component
+        internal static V Grid<V, C>(Transform parent, Action<C> cell) where V : Component where C : Component
         {
             var scroll = Make<ScrollRect>("Grid", parent);
             ((RectTransform)scroll.transform).sizeDelta = new Vector2(600, 600);
@@ -118,7 +118,7 @@ namespace Delta.Tests
             return view;
         }
 
-        static string[] Shown<C>(Component view) where C : Component
+        internal static string[] Shown<C>(Component view) where C : Component
         {
             return view.GetComponent<ScrollRect>().content.Cast<Transform>().Select(t => t.name).ToArray();
         }

@@ -5,8 +5,10 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using Delta.Avatar;
+using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Device;
+using Delta.Ui;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
 using Delta.Ui.GameMenu.ShareContent;
@@ -41,6 +43,9 @@ namespace Delta.Tests
 
         public void Dispose()
         {
+            WebApiServer.Emotes.Clear();
+            WebApiServer.EmoteShortcuts.Clear();
+            (Delta.Network.Container.EmoteList.once, Delta.Network.Container.EmoteList.jsonData) = (false, "");
             EngineLoop.Reset();
             WebApiServer.Stop();
         }
@@ -100,6 +105,61 @@ namespace Delta.Tests
             popup.PdfContentViewer.OnClickedClose();
             Assert.False(MoveController.Instance.EnableControlStacker.Contains("ShareContentsPopup"));
             Assert.True(EngineLoop.RunUntil(() => !popup, 5));
+        }
+        /// <summary>The emote master as served: one row per emote, no icon (nothing to load from a bundle).</summary>
+        static byte[] EmoteDb(params (int id, string name, int sort)[] emotes)
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mst_emote-" + Guid.NewGuid().ToString("N") + ".db");
+            using (var db = new SQLite.SQLiteConnection(path))
+            {
+                db.Execute("create table mst_emote (emote_id integer primary key, name text, icon_name text, asset_bundle_name text, sort_no integer)");
+                foreach (var (id, name, sort) in emotes)
+                    db.Execute("insert into mst_emote (emote_id, name, icon_name, asset_bundle_name, sort_no) values (?, ?, '', ?, ?)", id, name, "emote_" + id, sort);
+            }
+            var bytes = System.IO.File.ReadAllBytes(path);
+            System.IO.File.Delete(path);
+            return bytes;
+        }
+
+        [Fact]
+        public void EmotesListTheHeldEmotesOfTheMasterWithTheShortcutOnesFirst()
+        {
+            var me = new WebApiServer.Account { characterId = 100 + WebApiServer.Accounts.Count, characterUuid = "usr_" + Guid.NewGuid(), accountToken = Guid.NewGuid().ToString("N"), name = "me" };
+            WebApiServer.Accounts.Add(me);
+            var login = UserInfoManager.Instance.UserInfo.LoginInfo;
+            (login.characterId, login.characterUuid, login.accountToken) = (me.characterId, me.characterUuid, me.accountToken);
+            WebApiServer.Emotes.AddRange(new[] { 1, 2, 10001 }.Select(id => new WebApiServer.HeldEmote { owner = me.characterUuid, emoteId = id }));
+            WebApiServer.Emotes.Add(new WebApiServer.HeldEmote { owner = "usr_other", emoteId = 3 });
+            WebApiServer.EmoteShortcuts[me.characterUuid] = new[] { 2, 0, 0 };
+            var masters = Delta.Network.Master.MasterDataManager.Instance;
+            masters.Init(Delta.Core.Language.ApplicationLanguage.Instance.Language);
+            masters.GetMasterData<Delta.Network.Master.EmoteMaster>().LoadDB(EmoteDb((1, "wave", 1), (2, "bow", 2), (3, "clap", 3), (10001, "hello", 4)), 1, 0, Application.temporaryCachePath + "/tmp_master/");
+            Delta.Avatar.Emote.EmoteMasterData.Initialize();    // as the main scene does once the masters are in
+
+            // The emote page of the main menu: its grid, the footer it closes into, no shortcut slots.
+            UiListTests.Make<MainMenu>("MainMenu");
+            new GameObject("Camera").AddComponent<Camera>();
+            var footer = new GameObject("Bottom");
+            footer.SetActive(false);
+            MainMenu.Instance.Bottom = UiListTests.Set(footer.AddComponent<HUDBottom>(), "uis", new UiColliderCallbacker[Enum.GetValues(typeof(HUDBottom.FooterType)).Length]);
+            var menu = UiListTests.Make<MenuEmote>("Emote");
+            UiListTests.Set(menu, "close", UiListTests.Make<UiColliderCallbacker>("Close", menu.transform));
+            UiListTests.Set(menu, "mShortcutController", UiListTests.Set(UiListTests.Make<EmoteShortcutController>("Shortcuts", menu.transform), "mShortcuts", new EmoteShortcut[0]));
+            var grid = UiListTests.Grid<EmoteScrollView, EmoteScrollCell>(menu.transform, c =>
+            {
+                UiListTests.Set(c, "mCollider", UiListTests.Make<UiColliderCallbacker>("Icon", c.transform));
+                UiListTests.Set(c, "mIcon", UiListTests.Make<Image>("Image", c.transform));
+                var name = UiListTests.Make<TextUILocalizer>("Name", c.transform);
+                name.text = name.gameObject.AddComponent<Text>();
+                UiListTests.Set(c, "mName", name);
+            });
+            UiListTests.Set(menu, "mView", grid);
+
+            menu.Initialize();
+            string[] Listed() => grid.GetComponent<ScrollRect>().content.Cast<Transform>().Select(t => t.Find("Name").GetComponent<Text>().text).ToArray();
+            Assert.True(EngineLoop.RunUntil(() => Listed().Length > 0, 5));
+            Assert.Equal(new[] { "bow", "wave" }, Listed());
+            Assert.Equal(new[] { "wave", "bow" }, menu.emoteDatas.Select(e => e.Name));
         }
     }
 }
