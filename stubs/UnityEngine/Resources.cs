@@ -83,7 +83,7 @@ namespace UnityEngine
         }
 
         // A reference inside a prefab: "./" and a child path from the prefab's root ("./" alone: the root); set once the
-        // whole prefab is built. Fields of Object arrays take a JSON array of such strings or Resources paths.
+        // whole prefab is built. Fields of Object arrays or lists take a JSON array of such strings or Resources paths.
         [ThreadStatic] static List<Action<GameObject>> pendingRefs;
         static object Ref(string path, Type type, GameObject root)
         {

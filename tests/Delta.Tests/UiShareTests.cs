@@ -22,7 +22,7 @@ using Xunit;
 namespace Delta.Tests
 {
     /// <summary>
-    /// The share-content screens of 004 (the PDF viewer of a shared document, the share picker) and the item pages,
+    /// The share-content screens of 004 (the PDF viewer of a shared document, the share picker, the camera setup) and the emote page,
     /// driven through their own controllers.
     /// </summary>
     [Collection("engine")]
@@ -71,17 +71,24 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void ShareContentShowsAPdfWithItsPageCountAndThePickerOffersCameraAndScreenHoldingMovementUntilCancelled()
+        public void ShareContentShowsAPdfWithItsPageCountAndThePickerOpensTheCameraSetupHoldingMovementWhileUp()
         {
-            // The share picker a desktop sender gets: both kinds of content offered, movement held until it is cancelled.
+            // The share picker a desktop sender gets: both kinds of content offered, movement held while it is up; the live
+            // camera opens the camera setup, whose OK waits for a working camera (none is attached) and whose cancel closes it.
             ImageDistribution.ImageDistributionServiceManager.Instance.PlayShareWebCamSender(new GameObject("Viewing"), 500);
             var picker = (SelectShareContentPopup)PopupManager.Instance.GetPopup();
             Assert.Equal(new[] { "ライブカメラの開始 (β)", "画面共有の開始 (β)" }, new[] { "Button1", "Button2" }.Select(b => picker.transform.Find(b + "/Text").GetComponent<Text>().text));
             Assert.True(MoveController.Instance.EnableControlStacker.Contains("SelectShareContentPopup"));
             Assert.True(EngineLoop.RunUntil(() => picker.phase == PopupBase.Phase.View, 5));
-            UiListTests.Click(picker.transform.Find("Cancel"));
+            UiListTests.Click(picker.transform.Find("Button1"));
             Assert.False(MoveController.Instance.EnableControlStacker.Contains("SelectShareContentPopup"));
-            Assert.True(EngineLoop.RunUntil(() => !picker, 5));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is SetupShareCameraPopup s && s.phase == PopupBase.Phase.View, 5));
+            var camera = (SetupShareCameraPopup)PopupManager.Instance.GetPopup();
+            Assert.False(camera.transform.Find("Button1").GetComponent<Button>().interactable);
+            Assert.True(MoveController.Instance.EnableControlStacker.Contains("SetupShareCameraPopup"));
+            UiListTests.Click(camera.transform.Find("Button2"));
+            Assert.False(MoveController.Instance.EnableControlStacker.Contains("SetupShareCameraPopup"));
+            Assert.True(EngineLoop.RunUntil(() => !camera, 5));
             EngineLoop.RunFrames(2);    // the popup group's close ends the frame after
 
             // A document of the world's PDF bank, opened full screen as the bridge does for a general viewer.
