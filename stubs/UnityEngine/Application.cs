@@ -16,7 +16,8 @@ namespace UnityEngine
         internal static void RaiseLog(string message, string stack, LogType type) { logMessageReceivedThreaded?.Invoke(message, stack, type); logMessageReceived?.Invoke(message, stack, type); }
         internal static void RaiseQuitting() => quitting?.Invoke();
 
-        static readonly string root = Path.Combine(Path.GetTempPath(), "UnityStandIn");
+        // Beside the program, so two programs (or test assemblies run side by side) keep their data apart.
+        static readonly string root = Path.Combine(AppContext.BaseDirectory, "UnityStandIn");
         static string persistent = Path.Combine(root, "persistent"), cache = Path.Combine(root, "cache"), data = Path.Combine(root, "data"), streaming;
         static string Dir(string p) { Directory.CreateDirectory(p); return p; }
         /// <summary>Real folders; tests may point them elsewhere.</summary>
