@@ -168,6 +168,7 @@ namespace Delta.Tests
             }
             finally
             {
+                SaveDataManager.SetString_Environment("CharacterUuid", "");
                 Application.persistentDataPath = dataPath;
             }
         }
