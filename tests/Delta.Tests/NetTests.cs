@@ -56,7 +56,7 @@ namespace Delta.Tests
         /// A second user of the world, as a raw client of the world server: writes records in the
         /// layout of iw/Client_out.cs and keeps what the server sends it.
         /// </summary>
-        class Peer : IDisposable
+        internal class Peer : IDisposable
         {
             public const ulong World = 1, UserId = 900, Key = 9009;
             readonly MrsLink link;
@@ -119,7 +119,7 @@ namespace Delta.Tests
         /// the world scene is loaded: room/allow through the app's request, then
         /// FrontierNetworkManager.Connection.
         /// </summary>
-        FrontierNetworkManager Enter()
+        internal static FrontierNetworkManager Enter()
         {
             WebApiServer.Start(0);
             System.Net.Http.HttpClient.DefaultProxy = new WebProxy(WebApiServer.BaseUrl);
@@ -159,7 +159,7 @@ namespace Delta.Tests
         /// with what the main scene and the login leave behind: the move objects, the list other
         /// avatars hang under, the profile, the ticket and area.
         /// </summary>
-        static void CreateAvatar(Vector3 at)
+        internal static void CreateAvatar(Vector3 at)
         {
             var move = Delta.Device.MoveManager.Instance;
             move.MoveSimulateObjInstance();

@@ -3,6 +3,8 @@ using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Network.Container;
+using Delta.Network.RealTime;
+using Servers;
 using Delta.VtClient;
 using UnityEngine;
 using Xunit;
@@ -21,12 +23,16 @@ namespace Delta.Tests
         public World2Tests()
         {
             EngineLoop.Reset();
-            EngineLoop.TimeStep = 0.25f;
         }
 
         public void Dispose()
         {
             Input.ResetInputAxes();
+            IWClient.OnConnect = IWClient.OnConnectionNotFound = IWClient.OnInvalidDisconnected = null;
+            IWClient.OnRecconectTry = null;
+            WorldServer.Stop();
+            WebApiServer.Stop();
+            WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_77");
             EngineLoop.TimeStep = 0f;
             EngineLoop.Reset();
             AppStarter.device = startDevice;
@@ -37,6 +43,7 @@ namespace Delta.Tests
         {
             // The PC rig of the device manager, the player's move objects and avatar, and what the
             // bridge and the room set once the world is entered and faded in.
+            EngineLoop.TimeStep = 0.25f;
             AppStarter.device = DeviceTypeManager.Device.Pc;
             _ = DeviceTypeManager.Instance;
             _ = UserInfoManager.Instance;
@@ -64,6 +71,73 @@ namespace Delta.Tests
             Assert.True(right.x > 0.1f, right.ToString());
             // The main scene's menus and AR service, which the avatar's animation asks after, are not here.
             Assert.DoesNotContain(EngineLoop.Errors, e => e.StackTrace.Contains("Delta.Device."));
+        }
+
+        static void SceneValue(object target, string field, object value)
+        {
+            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+        }
+
+        /// <summary>
+        /// The app's avatar record as another client of the world gets it (its transform's first
+        /// update, then the whole record by query), made into another user's standing elsewhere.
+        /// </summary>
+        static byte[] OtherAvatar(NetTests.Peer peer, out ushort offset)
+        {
+            var mine = System.Text.Encoding.UTF8.GetBytes("usr_77");
+            var u = peer.Next(3);
+            u.ReadUInt64();
+            offset = u.ReadUInt16();
+            while (u.ReadBytes(u.ReadInt32()).AsSpan().IndexOf(mine) < 0)
+            {
+                u = peer.Next(3);
+                u.ReadBytes(10);
+            }
+            peer.Send(23, IWClient.Instance.PlayerEntityID);
+            var q = peer.Next(25);
+            q.ReadBytes(28);
+            return q.ReadBytes(q.ReadInt32());
+        }
+
+        /// <summary>Sends the peer's avatar as user UUID standing at X (on the line z = 0).</summary>
+        static void Stand(NetTests.Peer peer, byte[] avatar, ushort offset, string uuid, float x)
+        {
+            var record = (byte[])avatar.Clone();
+            int at = record.AsSpan().IndexOf(System.Text.Encoding.UTF8.GetBytes("usr_77"));
+            System.Text.Encoding.UTF8.GetBytes(uuid).CopyTo(record, at);
+            BitConverter.GetBytes(x).CopyTo(record, offset);
+            BitConverter.GetBytes(0f).CopyTo(record, offset + 8);
+            peer.Send(8, peer.EntityId, (int)(x * 10), 0, 0, (ushort)0, 0f, (byte)0, record);
+        }
+
+        [Fact]
+        public void OtherPlayersComeMoveAndGoInTheOtherPlayerList()
+        {
+            WorldServer.Start(0);
+            NetTests.Enter();
+            _ = NetworkPlayerManager.Instance;
+            using (var near = new NetTests.Peer(WorldServer.Port))
+            {
+                NetTests.CreateAvatar(Vector3.zero);
+                var list = OtherAvatarManager.Instance;
+                var avatar = OtherAvatar(near, out ushort offset);
+                using (var far = new NetTests.Peer(WorldServer.Port))
+                {
+                    Stand(near, avatar, offset, "usr_90", 2f);
+                    Stand(far, avatar, offset, "usr_91", 20f);
+                    Assert.True(EngineLoop.RunUntil(() => list.GetAvatarObject("usr_90") != null && list.GetAvatarObject("usr_91") != null));
+                    var other = list.OtherList.UserDic["usr_91"];
+                    Assert.Same(other, list.GetAvatarObjectByEntityId(far.EntityId));
+                    Assert.Same(list.OtherList, other.transform.parent.GetComponent<OtherPlayerList>());
+
+                    // It moves where its user says.
+                    Stand(far, avatar, offset, "usr_91", 1f);
+                    Assert.True(EngineLoop.RunUntil(() => other.transform.position == new Vector3(1f, 0f, 0f)));
+                }
+                // Its user leaves: it goes from the list; the other stays.
+                Assert.True(EngineLoop.RunUntil(() => !list.OtherList.UserDic.ContainsKey("usr_91")));
+                Assert.Equal(new[] { "usr_90" }, list.OtherList.UserDic.Keys);
+            }
         }
     }
 }
