@@ -6,6 +6,8 @@ using Delta.Network.Container;
 using Delta.Network.RealTime;
 using Servers;
 using Delta.VtClient;
+using Delta.WaitingLine;
+using IwSdk.Component.Area;
 using UnityEngine;
 using Xunit;
 
@@ -137,6 +139,43 @@ namespace Delta.Tests
                 // Its user leaves: it goes from the list; the other stays.
                 Assert.True(EngineLoop.RunUntil(() => !list.OtherList.UserDic.ContainsKey("usr_91")));
                 Assert.Equal(new[] { "usr_90" }, list.OtherList.UserDic.Keys);
+            }
+        }
+
+        [Fact]
+        public void EnteringTheWaitingLineTakesATicketNumberFromTheWorldServerAndTheFirstPlace()
+        {
+            WorldServer.Start(0);
+            NetTests.Enter();
+            _ = NetworkPlayerManager.Instance;
+            NetTests.CreateAvatar(Vector3.zero);
+            // A waiting line of the world scene: its entrance, its line area and two places.
+            IW_AvatarDetectionArea Area(string name) => new GameObject(name).AddComponent<IW_AvatarDetectionArea>();
+            var line = new GameObject("WaitingLine").AddComponent<IW_WaitingLineSpindle>();
+            line._entranceArea = Area("Entrance");
+            line._waitingLineArea = Area("Line");
+            line._exitColliderObj = new GameObject("Exit");
+            line._areaVoiceChatObj = new GameObject("VoiceChat");
+            foreach (var z in new[] { 5f, 7f })
+            {
+                line._playerWaitPosList.Add(new GameObject("Place").transform);
+                line._playerWaitPosList[line._playerWaitPosList.Count - 1].position = new Vector3(3f, 0f, z);
+            }
+            var waiting = WaitingLineManager.Instance;
+            waiting.WorldJoinSetUp();
+
+            // The player, on the layer its avatar puts it on (UserInfoManager.SetupAvatar), walks into the entrance.
+            var player = Delta.Device.MoveManager.Instance.AvatarPosTransform;
+            player.gameObject.layer = LayerMask.NameToLayer("Delta_Player");
+            line._entranceArea.OnTriggerEnter(player.GetComponent<Collider>());
+            Assert.True(EngineLoop.RunUntil(() => player.position == new Vector3(3f, 0f, 5f)));
+            Assert.False(line._entranceArea.gameObject.activeSelf);
+            Assert.True(line._waitingLineArea._getdetectionFlag);
+            ulong ticket = (ulong)typeof(WaitingLineManager).GetField("_naw_referenceID", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(waiting);
+            using (var peer = new NetTests.Peer(WorldServer.Port))
+            {
+                peer.Send(38);
+                Assert.Equal(ticket + 1, peer.Next(39).ReadUInt64());
             }
         }
     }
