@@ -125,6 +125,13 @@ namespace UnityEngine
             }
             g.components.Add(c);
             if (c is MonoBehaviour m && !g.isAsset) behaviours.Add(m);
+            // As the engine's serializer does, a serialized field of a [Serializable] class of the project's is never null.
+            for (var t = type; t is not null && !stopTypes.Contains(t); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if ((f.IsPublic && !f.IsDefined(typeof(NonSerializedAttribute)) || f.IsDefined(typeof(SerializeFieldAttribute))) && f.GetValue(c) is null
+                        && f.FieldType.IsClass && !f.FieldType.IsAbstract && !f.FieldType.IsGenericType && f.FieldType.IsDefined(typeof(SerializableAttribute), false)
+                        && !typeof(Object).IsAssignableFrom(f.FieldType) && f.FieldType.Namespace?.StartsWith("System") != true && f.FieldType.Assembly != typeof(Object).Assembly)
+                        f.SetValue(c, New(f.FieldType));
             return c;
         }
 

@@ -108,12 +108,13 @@ namespace Delta.Tests
             int at = record.AsSpan().IndexOf(System.Text.Encoding.UTF8.GetBytes("usr_77"));
             System.Text.Encoding.UTF8.GetBytes(uuid).CopyTo(record, at);
             BitConverter.GetBytes(x).CopyTo(record, offset);
+            BitConverter.GetBytes(0f).CopyTo(record, offset + 4);
             BitConverter.GetBytes(0f).CopyTo(record, offset + 8);
             peer.Send(8, peer.EntityId, (int)(x * 10), 0, 0, (ushort)0, 0f, (byte)0, record);
         }
 
         [Fact]
-        public void OtherPlayersComeMoveAndGoInTheOtherPlayerList()
+        public void OtherPlayersComeMoveAndGoAndOnlyTheNearestAreShown()
         {
             WorldServer.Start(0);
             NetTests.Enter();
@@ -128,17 +129,39 @@ namespace Delta.Tests
                     Stand(near, avatar, offset, "usr_90", 2f);
                     Stand(far, avatar, offset, "usr_91", 20f);
                     Assert.True(EngineLoop.RunUntil(() => list.GetAvatarObject("usr_90") != null && list.GetAvatarObject("usr_91") != null));
-                    var other = list.OtherList.UserDic["usr_91"];
-                    Assert.Same(other, list.GetAvatarObjectByEntityId(far.EntityId));
-                    Assert.Same(list.OtherList, other.transform.parent.GetComponent<OtherPlayerList>());
+                    OtherPlayer P(string uuid) => list.OtherList.UserDic[uuid];
+                    Assert.Same(P("usr_91"), list.GetAvatarObjectByEntityId(far.EntityId));
+                    Assert.Same(list.OtherList, P("usr_91").transform.parent.GetComponent<OtherPlayerList>());
+                    // Their models, as OtherAvatarManager makes them once the bridge has one loaded; a
+                    // model asks the main menu what the player last bought.
+                    var menu = new GameObject("MainMenu").AddComponent<Delta.Ui.GameMenu.MainMenu>();
+                    menu.purchaseHistory = new GameObject("PurchaseHistory").AddComponent<Delta.Ui.GameMenu.MenuPurchaseHistory>();
+                    var model = new GameObject("Model", typeof(Animator));
+                    foreach (var uuid in new[] { "usr_90", "usr_91" })
+                    {
+                        P(uuid).AvatarObj = model;
+                        P(uuid).CreateAvatar(P(uuid).transform, true);
+                    }
+                    var limit = AvatarDisplayLimit.Instance;
+                    // As the scene sets it: a plain limit of one shown avatar, checked every frame.
+                    SceneValue(limit, "limitIndicator", AvatarDisplayLimit.LimitIndicator.Basic);
+                    SceneValue(limit, "maxPlayers", 1);
+                    SceneValue(limit, "updateFrameInterval", 1);
+                    Assert.True(limit.BeginDisplayLimit(Delta.Device.MoveManager.Instance.AvatarPosObject));
+                    EngineLoop.RunFrames(2);
+                    Assert.Equal((true, false), (P("usr_90").munObjavatarObj.activeSelf, P("usr_91").munObjavatarObj.activeSelf));
 
-                    // It moves where its user says.
+                    // The far one comes nearer than the near one: it moves there and the two swap.
                     Stand(far, avatar, offset, "usr_91", 1f);
-                    Assert.True(EngineLoop.RunUntil(() => other.transform.position == new Vector3(1f, 0f, 0f)));
+                    Assert.True(EngineLoop.RunUntil(() => P("usr_91").transform.position.x == 1f));
+                    EngineLoop.RunFrames(2);
+                    Assert.Equal((false, true), (P("usr_90").munObjavatarObj.activeSelf, P("usr_91").munObjavatarObj.activeSelf));
                 }
-                // Its user leaves: it goes from the list; the other stays.
+                // The shown one leaves: it goes from the list and the other is shown again.
                 Assert.True(EngineLoop.RunUntil(() => !list.OtherList.UserDic.ContainsKey("usr_91")));
                 Assert.Equal(new[] { "usr_90" }, list.OtherList.UserDic.Keys);
+                EngineLoop.RunFrames(2);
+                Assert.True(list.OtherList.UserDic["usr_90"].munObjavatarObj.activeSelf);
             }
         }
 
