@@ -7,6 +7,7 @@ using Delta.Avatar;
 using Delta.Network.Container;
 using Delta.Network.Thumbnail;
 using Delta.Ui.Common;
+using Delta.Ui.Common.NetworkTest;
 using Delta.Ui.GameMenu;
 using Delta.Ui.World;
 using Servers;
@@ -40,14 +41,21 @@ namespace Delta.Tests
             UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
             ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
             Make<MainMenu>("MainMenu");
+            // The word lists the text checks use, loaded at the start as AppStarter does.
+            _ = (bool)Delta.Core.Utility.WordChecker.Instance;
+            EngineLoop.RunUntil(() => WebApiServer.Received.Count(r => r.Api.StartsWith("csv/")) == 2, 5);
+            EngineLoop.RunFrames(2);
         }
 
         public void Dispose()
         {
             WebApiServer.Rooms.RemoveAll(r => r.roomId > 1);
             RoomManager.Reset();
+            WebApiServer.Tickets.Clear();
+            WebApiServer.BenchmarkResults.Clear();
             EngineLoop.Reset();
             WebApiServer.Stop();
+            WorldServer.Stop();
         }
 
         /// <summary>Sets a serialized field as the scene or prefab would.</summary>
@@ -57,6 +65,20 @@ namespace Delta.Tests
             for (var t = target.GetType(); f == null; t = t.BaseType) f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
             f.SetValue(target, value);
             return target;
+        }
+
+        /// <summary>Gives each unset Text, Image, GameObject, InputField and button field of a screen a child of its own, as its prefab holds.</summary>
+        static T Fill<T>(T c) where T : Component
+        {
+            for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.GetValue(c) is UnityEngine.Object o && o) continue;
+                    if (f.FieldType == typeof(GameObject)) f.SetValue(c, Make<Button>(f.Name, c.transform).gameObject);
+                    else if (new[] { typeof(Text), typeof(Image), typeof(InputField), typeof(UiColliderCallbacker) }.Contains(f.FieldType))
+                        f.SetValue(c, Make<RectTransform>(f.Name, c.transform).gameObject.AddComponent(f.FieldType));
+                }
+            return c;
         }
 
         static T Make<T>(string name, Transform parent = null) where T : Component
@@ -134,6 +156,98 @@ namespace Delta.Tests
             ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
             Assert.True(EngineLoop.RunUntil(() => RoomManager.NowRequestJoin(), 5));
             Assert.Equal("room_0003", RoomManager.NextRoomInfo.roomUuid);
+        }
+
+        static string[] Texts(Component view, string child)
+        {
+            return view.GetComponent<ScrollRect>().content.Cast<Transform>().Select(t => t.Find(child).GetComponent<Text>().text).ToArray();
+        }
+
+        [Fact]
+        public void DirectMessagesSendALineListItAndListTheConversationsRefusingAnEmptyLine()
+        {
+            var friend = new WebApiServer.Account { characterId = 900, characterUuid = "usr_friend" + Guid.NewGuid(), accountToken = "t", name = "friend" };
+            WebApiServer.Accounts.Add(friend);
+
+            PopupDirectMessage.Open(friend.name, friend.characterUuid, false);
+            var popup = (PopupDirectMessage)PopupManager.Instance.GetPopup();
+            var grid = popup.GetComponentInChildren<DirectMessageGridScrollView>();
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "direct_message/list"), 5));
+            popup.transform.Find("Input").GetComponent<InputField>().text = "hello there";
+            popup.OnSend();
+            Assert.True(EngineLoop.RunUntil(() => Texts(grid, "Body").SequenceEqual(new[] { "hello there" }), 5));
+            Assert.Equal("", popup.transform.Find("Input").GetComponent<InputField>().text);
+
+            popup.OnSend();
+            Assert.True(EngineLoop.RunUntil(() => ErrorPopup.IsShowErrorPopup(), 5));
+            Assert.Single(WebApiServer.Received, r => r.Api == "direct_message/send");
+
+            PopupDMLog.Open();
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupDMLog, 5));
+            var log = PopupManager.Instance.GetPopup().GetComponentInChildren<DMLogGridScrollView>();
+            Assert.True(EngineLoop.RunUntil(() => Texts(log, "Uuid").SequenceEqual(new[] { friend.characterUuid }), 5));
+            Assert.Equal(new[] { "hello there" }, Texts(log, "Body"));
+        }
+
+        [Fact]
+        public void TicketsListTheHeldTicketsShowingOfficialOnesOnlyWhenUsable()
+        {
+            WebApiServer.Tickets.AddRange(new[]
+            {
+                new WebApiServer.Ticket { owner = me.characterUuid, kind = 0, eventId = 1, name = "Concert" },
+                new WebApiServer.Ticket { owner = me.characterUuid, kind = 0, eventId = 2, name = "Sold out", eventStatus = 1 },
+                new WebApiServer.Ticket { owner = me.characterUuid, kind = 1, eventId = 3, name = "Club", eventStatus = 1 },
+                new WebApiServer.Ticket { owner = "usr_other", kind = 0, eventId = 4, name = "Not mine" },
+            });
+            var menu = Fill(Make<MenuTicket>("Ticket"));
+            menu.ticketContentInfo = new MenuTicket.TicketContentInfo { title = Make<Text>("Title", menu.transform), root = menu.gameObject,
+                gridScroll = Grid<TicketGridScrollView, NodeTicket>(menu.transform, n => Fill(n)), uis = new[] { Make<UiColliderCallbacker>("Filter", menu.transform), Make<UiColliderCallbacker>("Sort", menu.transform) } };
+            menu.areaContentInfo = new MenuTicket.AreaContentInfo { root = new GameObject("Area"), gridScroll = Grid<AreaGridScrollView, NodeArea>(menu.transform, n => Fill(n)), uis = new[] { Make<UiColliderCallbacker>("Return", menu.transform) } };
+            menu.folderContentInfo = new MenuTicket.AreaContentInfo { root = new GameObject("Folder"), gridScroll = Grid<AreaGridScrollView, NodeArea>(menu.transform, n => Fill(n)), uis = new[] { Make<UiColliderCallbacker>("Return", menu.transform) } };
+            menu.parallelAreaContentInfo = new MenuTicket.ParallelAreaContentInfo { root = new GameObject("Parallel"), gridScroll = Grid<ParallelAreaGridScrollView, NodeParallelArea>(menu.transform, n => Fill(n)), uis = new[] { Make<UiColliderCallbacker>("Return", menu.transform) } };
+
+            menu.Initialize();
+            Assert.True(EngineLoop.RunUntil(() => menu.isEndInitTicketList_, 5));
+            Assert.Equal(new[] { "Concert", "Club" }, Shown<NodeTicket>(menu.ticketContentInfo.gridScroll));
+        }
+
+        static int DeadPort()
+        {
+            var l = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void NetworkTestReachesTheWorldServerAndReportsWhatItCannotReach()
+        {
+            // As the title opens it: the server list lives on a CDN over HTTPS, which nothing here serves.
+            var popup = PopupManager.Instance.OpenPopup<NetworkTestPopup>("Prefab/Menu/PopUp/NetworkTestPopup");
+            popup.Initialize("接続テスト", new NetworkTestPopup.Param("閉じる", NetworkTestPopup.CloseTest, false, ""), BenchmarkBase.TestType.SIMPLE);
+            var progress = popup.transform.Find("Progress/Text").GetComponent<Text>();
+            Assert.True(EngineLoop.RunUntil(() => progress.text == "接続テストを完了しました。", 10));
+            Assert.Contains(popup.GetComponentsInChildren<Text>(), t => t.text == "FAQ");
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.BenchmarkResults.Count == 1, 5));
+            Assert.Equal("Error00", System.Text.Json.JsonDocument.Parse(WebApiServer.BenchmarkResults[0]).RootElement.GetProperty("getServerList").GetString());
+
+            // The list as the CDN gives it, naming the world server stand-in and a port nothing listens on.
+            int worldPort = WorldServer.Start(0);
+            var test = popup.GetComponentInChildren<SimpleTestController>();
+            var content = popup.transform.Find("Scroll/Viewport/Content");
+            foreach (Transform row in content) UnityEngine.Object.DestroyImmediate(row.gameObject);
+            test.Initialize(popup.transform.Find("Progress").gameObject, content.parent.parent.gameObject, content.gameObject, BenchmarkBase.TestType.SIMPLE);
+            test.StopAllCoroutines();
+            test.serverData_.Add(new BenchmarkBase.ServerData { id = "1", name = "Proxy", address = "127.0.0.1", ports = new[] { DeadPort().ToString() }, protocols = "MRS_CONNECTION_TYPE_TCP", type = "3" });
+            test.serverData_.Add(new BenchmarkBase.ServerData { id = "2", name = "World", address = "127.0.0.1", ports = new[] { worldPort.ToString() }, protocols = "MRS_CONNECTION_TYPE_TCP", type = "5" });
+            test.SuccessGetServer();
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.BenchmarkResults.Count == 2, 20));
+            string Result(string name) => content.Cast<Transform>().First(r => r.childCount == 3 && r.GetChild(0).GetComponentInChildren<Text>().text == name + "接続テスト").GetChild(2).GetComponentInChildren<Text>().text;
+            Assert.Contains("NG", Result("Proxy"));
+            Assert.Contains("OK", Result("World"));
+            var sent = System.Text.Json.JsonDocument.Parse(WebApiServer.BenchmarkResults[1]).RootElement.GetProperty("serverData").EnumerateArray();
+            Assert.Contains(worldPort + " OK", sent.Select(e => e.GetProperty("port").GetString() + " " + e.GetProperty("status").GetString()));
         }
     }
 }
