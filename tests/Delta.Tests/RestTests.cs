@@ -1,10 +1,29 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using PelnoTia.VoiceChat;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
 using UnityEngine.UI;
+using Delta.Avatar;
+using Delta.Core.Utility;
+using Delta.Network.Container;
+using Delta.Network.RealTime;
+using Delta.Network.Thumbnail;
+using Delta.Network.WebRequest;
+using Delta.VtClient;
+using Delta.VtClient.Gimmick;
+using IwSdk.Component.Gimmick;
+using IwSdk.Component.Gimmick.Action;
+using IwSdk.Component.SaveData;
+using Delta.Ui.Common;
+using Delta.Ui.GameMenu;
+using Servers;
+using cyvevik;
+using ImageDistribution;
+using VRUIParts;
 using Xunit;
 
 namespace Delta.Tests
@@ -16,7 +35,30 @@ namespace Delta.Tests
     public class RestTests : IDisposable
     {
         public RestTests() { EngineLoop.Reset(); }
-        public void Dispose() { EngineLoop.Reset(); }
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            WebApiServer.Stop();
+            WebApiServer.ChatReply = message => message;
+        }
+
+        /// <summary>The web API stand-in on a free port, reached as the client's HTTP proxy (as start/ does).</summary>
+        static void StartWebApi()
+        {
+            WebApiServer.Start(0);
+            var proxy = HttpClient.DefaultProxy as WebProxy ?? new WebProxy();
+            proxy.Address = new Uri(WebApiServer.BaseUrl);
+            HttpClient.DefaultProxy = proxy;
+            WebRequestManager.SSLEnabled = false;
+        }
+
+        /// <summary>The state a login leaves: the user's character and token, which every web API call sends.</summary>
+        static void LogIn()
+        {
+            var users = UserInfoManager.Instance;
+            EngineLoop.Tick();
+            users.UserInfo.SetLoginData(new LoginInfomation { characterUuid = "c-1", accountToken = "t-1" });
+        }
 
         static T Clip<T>(TrackAsset track, double start, double ease = 1) where T : PlayableAsset
         {
@@ -25,6 +67,23 @@ namespace Delta.Tests
             c.duration = 2;
             c.easeInDuration = c.easeOutDuration = ease;
             return (T)c.asset;
+        }
+
+        static void Set(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                if (f != null) { f.SetValue(target, value); return; }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
+        static GameObject Ui(string name, Transform parent, params Type[] components)
+        {
+            var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
+            if (parent != null) go.transform.SetParent(parent, false);
+            return go;
         }
 
         [Fact]
@@ -81,6 +140,280 @@ namespace Delta.Tests
             Assert.NotEqual(secret, sealedText);
             Assert.Equal(secret, AesManager.Decrypt(sealedText));
             Assert.ThrowsAny<Exception>(() => AesManager.Decrypt(Convert.ToBase64String(new byte[16])));
+        }
+
+        [Fact]
+        public void GridScrollViewLaysOutVisibleRowsAndReusesCellsAsItScrolls()
+        {
+            // the cell prefab: a NodeShareScreen with its thumbnail, frame, title and fitted view
+            var prefab = Ui("cell", null, typeof(NodeShareScreen));
+            var node = prefab.GetComponent<NodeShareScreen>();
+            Set(node, "mRectTransform", prefab.GetComponent<RectTransform>());
+            Set(node, "thumbnailImage", Ui("thumb", prefab.transform, typeof(Image)).GetComponent<Image>());
+            Set(node, "selectedFrame", Ui("frame", prefab.transform));
+            Set(node, "title", Ui("title", prefab.transform, typeof(Text)).GetComponent<Text>());
+            Set(node, "viewObject", Ui("view", prefab.transform, typeof(AspectRatioFitter)));
+
+            // a vertical view 300 high showing two 100x100 cells a row
+            var view = Ui("scroll", null, typeof(ScrollRect));
+            view.SetActive(false);
+            view.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 300);
+            var scroll = view.GetComponent<ScrollRect>();
+            scroll.horizontal = false;
+            var content = Ui("content", view.transform).GetComponent<RectTransform>();
+            content.anchorMin = content.anchorMax = content.pivot = new Vector2(0.5f, 1);
+            content.anchoredPosition = Vector2.zero;
+            scroll.content = content;
+            var grid = view.AddComponent<ShareScreenGridScrollView>();
+            Set(grid, "mBasePrefab", prefab);
+            Set(grid, "mScrollRect", scroll);
+            Set(grid, "mPadding", new RectOffset());
+            Set(grid, "mCellSize", new Vector2(100, 100));
+            Set(grid, "mFixedCount", 2);
+            view.SetActive(true);
+
+            grid.Initialize(Enumerable.Range(0, 20).Select(i => new NodeShareScreenGridScrollData { id = (uint)i }).ToList());
+            var cells = content.GetComponentsInChildren<NodeShareScreen>();
+            // ten rows of content; the three rows in view and two more are built, not twenty cells
+            Assert.Equal(1000f, content.sizeDelta.y);
+            Assert.Equal(Enumerable.Range(0, 10), cells.Select(c => c.index));
+            Assert.Equal(new Vector3(150, -450, 0), cells[9].position);
+
+            scroll.verticalNormalizedPosition = 1f - 250f / 700f; // down two and a half rows
+            var moved = content.GetComponentsInChildren<NodeShareScreen>();
+            Assert.Equal(cells.ToHashSet(), moved.ToHashSet()); // the same ten cells, rebound
+            Assert.Equal(Enumerable.Range(4, 10), moved.Select(c => c.index).OrderBy(i => i));
+            var last = moved.Single(c => c.index == 13);
+            Assert.Same(cells[3], last);
+            Assert.Equal(new Vector3(150, -650, 0), last.position);
+
+            grid.SetSelected(13, true);
+            Assert.Equal(new[] { 13 }, moved.Where(c => c.data.selected).Select(c => c.index));
+        }
+
+        static void Press(Key key)
+        {
+            UiColliderBase ui = null;
+            UI3DColChecker.ActionUp(ref ui, ref key);
+        }
+
+        [Fact]
+        public void VrKeyboardTypesIntoItsFieldAndConvertsTheComposition()
+        {
+            StartWebApi();
+            var field = new GameObject("field").AddComponent<InputField>();
+            field.text = "ID ";
+            string submitted = null;
+            field.onSubmit.AddListener(t => submitted = t);
+            var keyboard = SingletonMonoBehaviour<UI_Keyboard>.Instance;
+            var presenter = keyboard.gameObject.AddComponent<KanjiConvertionPresenter>();
+            presenter.conversionUrl = "http://conversion.example/transliterate";
+            presenter.candidateButtons = Enumerable.Range(0, 3).Select(i =>
+            {
+                var button = new GameObject("candidate" + i, typeof(Image), typeof(ClickCandidate));
+                new GameObject("Text", typeof(Text)).transform.SetParent(button.transform);
+                button.SetActive(false);
+                return button.GetComponent<Image>();
+            }).ToArray();
+            var convert = new GameObject("convert").AddComponent<ConcersionKey>();
+            convert.KanjiConvertionPresenter = presenter;
+
+            keyboard.Activate(field, false); // as UiColliderInputField opens it
+            foreach (var key in new[] { "か", "な", "x" }) keyboard.Input(key);
+            Press(new GameObject("bs").AddComponent<BackspaceKey>());
+            Assert.Equal(("ID かな", "かな"), (field.text, keyboard.Composition));
+
+            Press(convert);
+            Assert.True(EngineLoop.RunUntil(() => presenter.candidateButtons[0].gameObject.activeSelf, 10));
+            Assert.Equal(new[] { true, true, false }, presenter.candidateButtons.Select(b => b.gameObject.activeSelf));
+            Press(presenter.candidateButtons[1].GetComponent<ClickCandidate>());
+            Assert.Equal(("ID カナ", ""), (field.text, keyboard.Composition));
+            Assert.False(presenter.candidateButtons[0].gameObject.activeSelf);
+
+            Press(new GameObject("enter").AddComponent<EnterKey>());
+            Assert.Equal("ID カナ", submitted);
+            Assert.False(keyboard.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void VirtualHumanAsksTheChatRelayAndSpeaksTheAnswer()
+        {
+            StartWebApi();
+            LogIn();
+            WebApiServer.CharacterPrompts["guide"] = "You are the hall's guide.";
+            WebApiServer.ChatReply = message => message.EndsWith("Where am I?") ? "In the hall." : "Pardon?";
+            var bot = new GameObject("bot");
+            var chat = bot.AddComponent<VirtualHumanChatRequest>();
+            var voice = bot.AddComponent<ClientVoiceEngineWebAPI>();
+            string answer = null;
+            AudioClip spoken = null;
+            // as DF2ClientDelta joins them: the chat's answer is spoken by the voice engine
+            chat.GetChatResponse += text => { answer = text; voice.GetVoiceAudioClip(text, VoiceEngine.AzureTTS, bot.GetComponent<MonoBehaviour>()); };
+            voice.SetRespAudioClipVE += clip => spoken = clip;
+
+            chat.Initialize("[guide]");
+            Assert.True(EngineLoop.RunUntil(() => WebRequestManager.Instance.JsonText?.Contains("listCharacterPrompt") == true, 10));
+            chat.RequestChat("Where am I?");
+            Assert.True(EngineLoop.RunUntil(() => spoken != null, 10));
+            Assert.Equal("In the hall.", answer);
+            Assert.Equal((16000, 12 * 1600), (spoken.frequency, spoken.samples)); // 0.1 s a character
+            var asked = WebApiServer.Received.Single(r => r.Api == "morika_talk/get_text")["messages"];
+            Assert.Contains("You are the hall's guide.", asked);
+
+            string talked = null;
+            var talker = bot.AddComponent<ClientGeneralTalker>();
+            talker.GetRespGT = text => talked = text;
+            talker.GeneralTalkerDeltaAPI("Where am I?");
+            Assert.True(EngineLoop.RunUntil(() => talked != null, 10));
+            Assert.Contains("In the hall.", talked);
+        }
+
+        class Listener : IVoiceTarget { public bool IsLocal { get; set; } public NormerelPlayer TargetPlayer { get; set; } }
+
+        static NormerelVoiceWrapper Voice(bool local)
+        {
+            var go = new GameObject("voice", typeof(NormerelMicrophone), typeof(AudioSource), typeof(NormerelStreamingPlayer));
+            var voice = go.AddComponent<NormerelVoiceWrapper>();
+            voice.VoiceTarget = new Listener { IsLocal = local, TargetPlayer = new NormerelPlayer { ID = local ? 1 : 2 } };
+            EngineLoop.Tick();
+            return voice;
+        }
+
+        [Fact]
+        public void VoiceWrapperMetersAndRelaysFramesAndNormalChatJoinsTheVoiceServer()
+        {
+            EngineLoop.TimeStep = 0.02f;
+            NormerelMicrophone.MicrophoneDeviceName = null;
+            Microphone.devices = new[] { "mic" };
+            var tx = Voice(true);
+            var rx = Voice(false);
+            int frames = 0;
+            tx.onSendVoice = (who, to, ids, reliable, encrypt, header, data, size) => { frames++; rx.OnRecievedVoice(header, data, size); };
+            var mic = tx.GetAudioClip(); // a tone of amplitude 0.1: RMS 0.0707, 17 dB over 0.01
+            mic.SetData(Enumerable.Range(0, mic.samples).Select(i => 0.1f * Mathf.Sin(2 * Mathf.PI * 400 * i / 16000f)).ToArray(), 0);
+            Assert.True(EngineLoop.RunUntil(() => rx.StreamingPlayer.isPlaying)); // the receiver plays what was sent
+            Assert.True(frames > 0 && rx.RemainSamples > 0);
+            Assert.Equal(17f, tx.MicVolume, 0);
+
+            int port = VoiceServer.Start(0);
+            try
+            {
+                AppConfig.VoiceChatEnabled = true;
+                LogIn();
+                var service = MMVVServiceManager.Instance;
+                EngineLoop.Tick();
+                Assert.True(service.Login("c-1", "room-1"));
+                // as the room's allow answer sets it: the spatial voice server's address
+                service.SetServerInfos(MMVVServiceManager.ConnectionType.Normal, new[,] { { new ServerInfo("127.0.0.1", (ushort)port, Mrs3.MrsConnectionType.TCP) } });
+                NormalVoiceChatManager.Instance.WorldJoinSetUp();
+                Assert.True(EngineLoop.RunUntil(() => service.IsConnected(MMVVServiceManager.ConnectionType.Normal), 10));
+                Assert.Equal(service.MakeChannelName("Normal"), VoiceServer.Joined.Single().room);
+            }
+            finally
+            {
+                EngineLoop.Reset(); // logs the voice engine out while voice chat is still on
+                AppConfig.VoiceChatEnabled = false;
+                VoiceServer.Stop();
+            }
+        }
+
+        [Fact]
+        public void RankingActionShowsTheRankingTheApiAnswers()
+        {
+            StartWebApi();
+            LogIn();
+            UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo { eventId = 7 };
+            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(new RoomInfo { roomId = 3 });
+            WebApiServer.Rankings["7/3/score"] = new[]
+            {
+                new WebApiServer.RankingEntry { CharacterUuid = "c-2", Name = "Bo", Point = 20 },
+                new WebApiServer.RankingEntry { CharacterUuid = "c-1", Name = "Me", Point = 5 },
+                new WebApiServer.RankingEntry { CharacterUuid = "c-3", Name = "Al", Point = 30 },
+                new WebApiServer.RankingEntry { CharacterUuid = "c-4", Name = "Cy", Point = 20 },
+            };
+            int worldPort = WorldServer.Start(0);
+            try
+            {
+                // in the world: joined on the world server, the popup host up as AppStarter makes it
+                WorldServer.Allow(1, 5, 9);
+                var client = IWClient.Instance;
+                client.ConnectServer(new[] { new PortData(Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP, (ushort)worldPort) }, "127.0.0.1", 2000);
+                Assert.True(EngineLoop.RunUntil(() => client.isConnect));
+                client.Join(1, 5, 9, 0, 64);
+                Assert.True(EngineLoop.RunUntil(() => client.inRoom));
+                UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
+                ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+
+                // the world's gimmick: a ranking and the action that shows it
+                var world = new GameObject("world");
+                var ranking = world.AddComponent<IW_SaveRanking>();
+                Set(ranking, "rankingKey_", "score");
+                var gimmick = world.AddComponent<IW_GimmickBase>();
+                var show = world.AddComponent<IW_GimmickAction_SaveDataRanking>();
+                Set(show, "rankType_", IW_GimmickAction_SaveDataRanking.RankingType.Update);
+                Set(show, "saveRanking_", ranking);
+                SingletonMonoBehaviour<IW_Bridge>.Instance.Initialize(); // the world's bridge, as MainScene starts it
+                var bridge = IW_BridgeGimmick.instance;
+                bridge.OnSetupExec(world, new[] { world });
+
+                Assert.True(bridge.ExecuteTriggerEntry(gimmick, new IW_GimmickActionCluster[] { show }));
+                Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<RankingWindow>()?.titleText.text == "score", 10));
+                var window = UnityEngine.Object.FindObjectOfType<RankingWindow>();
+                Assert.Equal(new[] { "1  Al  30", "2  Bo  20", "2  Cy  20", "4  Me  5" },
+                    window.content.GetComponentsInChildren<RankingIcon>().Select(i => i.boothText.text));
+                Assert.Equal("4  Me  5", window.myselfIcon.GetComponent<RankingIcon>().boothText.text);
+                Assert.True(window.myselfIcon.activeSelf);
+            }
+            finally
+            {
+                EngineLoop.Reset();
+                WorldServer.Stop();
+            }
+        }
+
+        [Fact]
+        public void SharedScreenViewerJoinsTheShareRoomAndReceivesTheSharersFrames()
+        {
+            int port = VoiceServer.Start(0);
+            try
+            {
+                AppConfig.VoiceChatEnabled = true;
+                LogIn();
+                var service = MMVVServiceManager.Instance;
+                var sharing = ImageDistributionServiceManager.Instance;
+                SingletonMonoBehaviour<IW_Bridge>.Instance.Initialize(); // the world's bridge, as MainScene starts it
+                EngineLoop.Tick();
+                Assert.True(service.Login("c-1", "room-1"));
+                sharing.WorldJoinSetUp();
+                // as the room's allow answer sets it: the share camera relay's address
+                var relay = new[,] { { new ServerInfo("127.0.0.1", (ushort)port, Mrs3.MrsConnectionType.TCP) } };
+                service.SetServerInfos(MMVVServiceManager.ConnectionType.WebCameraForShare, relay);
+
+                // a screen in the world shows what user c-2 shares
+                var screen = new GameObject("screen", typeof(RectTransform), typeof(Image), typeof(AspectRatioFitter));
+                sharing.PlayShareMonitorScreenReceiver("c-2", screen, 64, 36, false);
+                Assert.True(EngineLoop.RunUntil(() => VoiceServer.Joined.Count == 1, 10));
+                string room = VoiceServer.Joined[0].room;
+                Assert.StartsWith(service.MakeChannelName("WebCameraForShare+"), room);
+
+                // c-2's client casts its encoded frames into that room (its encoder is the native library not served here)
+                var sharer = MMVVEngineManager.Instance.CreateMMVVEngine("WebCameraForShare", "c-2", MMVVEngine.UseMode.Video, relay);
+                sharer.ConnectToRoom(room, "c-2", (uint)"c-2".GetHashCode());
+                Assert.True(EngineLoop.RunUntil(() => sharer.CompareState(MMVVEngine.State.JOIN_SUCCESS), 10));
+                var frame = Enumerable.Range(0, 200).Select(i => (byte)i).ToArray();
+                for (int i = 0; i < 3; i++) sharer.CastBytesWithLock(frame, 0, 64, 36);
+
+                ViewingController viewer = null;
+                Assert.True(EngineLoop.RunUntil(() => (viewer = ImageDistributionManager.Instance.GetForShareViewingController((uint)"c-2".GetHashCode()))?.GetImageInfosCount() == 3, 10));
+                Assert.Equal((64, 36), (screen.GetComponent<Image>().sprite.texture.width, screen.GetComponent<Image>().sprite.texture.height));
+                Assert.Equal(64f / 36f, screen.GetComponent<AspectRatioFitter>().aspectRatio, 3);
+            }
+            finally
+            {
+                EngineLoop.Reset(); // logs the voice engine out while voice chat is still on
+                AppConfig.VoiceChatEnabled = false;
+                VoiceServer.Stop();
+            }
         }
     }
 }

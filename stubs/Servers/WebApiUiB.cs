@@ -1,0 +1,43 @@
+// Stands in for the game web API's endpoints the 004 list screens call beyond WebApiNet's (the word lists are WebApiStart's): the event tickets an account holds (ticket/bought_list), the
+// network test's result report (benchmark/send/result).
+// State lives in memory for the run.
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace Servers
+{
+    public static partial class WebApiServer
+    {
+        /// <summary>An event ticket an account holds. kind: 0 official, 1 organization, 2 exam, 3 bought.</summary>
+        public class Ticket
+        {
+            public string owner, name, startDate = "", endDate = "", thumbnailBinaryCode = "";
+            public int kind, eventId, periodSetting = 2, eventStatus = 3;
+        }
+
+        public static readonly List<Ticket> Tickets = new List<Ticket>();
+
+        [WebApi("ticket/bought_list")]
+        static object TicketBoughtList(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate)
+            {
+                object[] Of(int kind) => Tickets.Where(t => t.owner == a.characterUuid && t.kind == kind)
+                    .Select(t => new { t.eventId, t.name, t.startDate, t.endDate, t.thumbnailBinaryCode, t.periodSetting, t.eventStatus, ticketType = t.kind }).ToArray<object>();
+                return new { eventTicketOfficialInfos = Of(0), eventTicketOrganizationInfos = Of(1), eventTicketExamInfos = Of(2), eventTicketBoughtInfos = Of(3) };
+            }
+        }
+
+        /// <summary>Network test reports as sent (JSON text), oldest first.</summary>
+        public static readonly List<string> BenchmarkResults = new List<string>();
+
+        [WebApi("benchmark/send/result")]
+        static object BenchmarkSendResult(WebApiRequest req)
+        {
+            lock (netGate) BenchmarkResults.Add(req["meta_data"] ?? "");
+            return new { };
+        }
+    }
+}

@@ -1,0 +1,292 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Delta.Avatar;
+using Delta.Core.Utility;
+using Delta.Device;
+using Delta.Core.Language;
+using Delta.Network;
+using Delta.Network.Container;
+using Delta.Network.Master;
+using Delta.Network.RealTime;
+using Delta.Network.Thumbnail;
+using Delta.Network.WebRequest;
+using Delta.Ui.Common;
+using Delta.Ui.GameMenu;
+using Servers;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Delta.Tests
+{
+    /// <summary>
+    /// The web API jobs of 004's networking against the web API stand-in, which the client reaches as its HTTP proxy:
+    /// login, master data, the world list, thumbnails and direct messages.
+    /// </summary>
+    [Collection("engine")]
+    public class NetWebTests : IDisposable
+    {
+        static readonly WebProxy proxy = new WebProxy();
+
+        public NetWebTests()
+        {
+            EngineLoop.Reset();
+            WebApiServer.Start(0);
+            proxy.Address = new Uri(WebApiServer.BaseUrl);
+            HttpClient.DefaultProxy = proxy;
+            WebRequestManager.SSLEnabled = false;
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            WebApiServer.Stop();
+        }
+
+        /// <summary>The managers the main scene finds in place when it starts.</summary>
+        static void StartApp()
+        {
+            AppStarter.device = DeviceTypeManager.Device.Smartphone;
+            AppConfig.flowType = AppConfig.FlowType.Default;
+            _ = DeviceTypeManager.Instance;
+            SaveData.SaveDataManager.Initialize();
+            SaveData.SaveDataManager.DeleteAll_Environment();
+            ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+            // The thumbnails outlive the scenes; the app cleans them when it goes back to the title.
+            ThumbnailManager.Instance.ThumbnailManageClean();
+            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/PopUp/PopupManager"));
+            _ = UserInfoManager.Instance;
+            EngineLoop.Tick();
+        }
+
+        /// <summary>A master .db as the server serves it: the item table with the given rows.</summary>
+        static byte[] ItemDb(params (int id, string name)[] items)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "mst_item-" + Guid.NewGuid().ToString("N") + ".db");
+            using (var db = new SQLite.SQLiteConnection(path))
+            {
+                db.Execute("create table mst_item (item_id integer primary key, item_name text, sort_no integer)");
+                foreach (var (id, name) in items)
+                    db.Execute("insert into mst_item (item_id, item_name, sort_no) values (?, ?, ?)", id, name, id);
+            }
+            var bytes = File.ReadAllBytes(path);
+            File.Delete(path);
+            return bytes;
+        }
+
+        static readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
+        static NetWebTests() { Application.logMessageReceived += (m, st, t) => { lock (log) log.Add(t + ": " + m); }; }
+        static string Diag() => string.Join("\n", EngineLoop.Errors.Select(e => e.ToString()).Where(e => !e.Contains("PDF") && !e.Contains("PageGroup")).Distinct().Take(5)) + "\nAPI: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\nLOG:" + string.Join("\n", log.Where(l => !l.Contains("PDF")).Take(80));
+
+        /// <summary>Logs in through the main scene, which goes on with its start afterwards.</summary>
+        static MainScene LogIn()
+        {
+            StartApp();
+            var main = new GameObject("MainScene").AddComponent<MainScene>();
+            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(Login?.characterUuid), 20), Diag());
+            return main;
+        }
+
+        static LoginInfomation Login => UserInfoManager.Instance.UserInfo?.LoginInfo;
+
+        [Fact]
+        public void MainSceneCreatesAnAccountAndLogsIn()
+        {
+            StartApp();
+            new GameObject("MainScene").AddComponent<MainScene>();
+            bool ok = EngineLoop.RunUntil(() => !string.IsNullOrEmpty(Login?.characterUuid), 20);
+            Assert.True(ok, Diag());
+
+            var account = WebApiServer.Accounts.Last();
+            Assert.Equal(new[] { "account/create", "login" }, WebApiServer.Received.Select(r => r.Api).Where(a => a != "check_version").Take(2));
+            Assert.Equal(account.characterUuid, Login.characterUuid);
+            Assert.Equal(account.accountToken, Login.accountToken);
+            Assert.Equal(account.accessKey, Login.accessKey);
+            Assert.Equal("room_0001", UserInfoManager.Instance.UserInfo.DefaultInfo.DefaultRoomInfo.roomUuid);
+            Assert.Equal(3f, IWClient.NearDistance);
+        }
+
+        [Fact]
+        public void RefusedLoginShowsTheServersMessageAndLeavesTheUserLoggedOut()
+        {
+            WebApiServer.Errors["login"] = new WebApiError(WebApiServer.ErrorAuth, "login refused");
+            StartApp();
+            new GameObject("MainScene").AddComponent<MainScene>();
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<ErrorPopup>() != null, 20), Diag());
+
+            var popup = UnityEngine.Object.FindObjectOfType<ErrorPopup>();
+            Assert.Equal("login refused", popup.transform.Find("bg1/Body").GetComponent<Text>().text);
+            Assert.True(WebRequestManager.Instance.isErrorLoadStop);
+            EngineLoop.RunFrames(5);
+            Assert.Equal("", Login.characterUuid ?? "");
+            Assert.DoesNotContain(WebApiServer.Received, r => r.Api == "my/profile");
+        }
+
+        [Fact]
+        public void MasterDataDownloadsTheListedDbAndItsRowsReadBack()
+        {
+            var db = ItemDb((7, "lamp"), (9, "chair"));
+            WebApiServer.AddMaster("mst_item", 3, db);
+            using var listed = Listed("mst_item");
+            var main = LogIn();
+            // The main scene's own download check (check_download, then MasterDataManager.DownloadCheck).
+            var masters = MasterDataManager.Instance;
+            Assert.True(EngineLoop.RunUntil(() => Pending(masters) != null), Diag());
+            UnityEngine.Object.Destroy(main.gameObject);
+            Assert.Equal(1, Pending(masters));
+            Assert.Equal(db.Length, masters.GetNeedUpdateVersionsSize());
+
+            // The main scene's download step.
+            bool done = false;
+            masters.Init(ApplicationLanguage.Instance.Language);
+            masters.StartCoroutine(Then(masters.DownloadMasters(), () => done = true));
+            Assert.True(EngineLoop.RunUntil(() => done), Diag());
+
+            var call = WebApiServer.Received.Single(r => r.Api == "master_data/download/mst_item.db");
+            Assert.Equal(Login.characterUuid, call["character_uuid"]);
+            byte[] saved = File.ReadAllBytes(masters.MasterDataDir + "mst_item.db");
+            Assert.Equal(db, saved);
+            // The client's decryption key is a placeholder in this source, so the load after the save fails as it would.
+            Assert.True(masters.IsFailed);
+            var items = masters.GetMasterData<ItemMaster>();
+            Assert.False(items.IsLoaded);
+
+            // The saved .db read through the master's own load.
+            items.LoadDB(saved, 3, 0, Application.temporaryCachePath + "/tmp_master/");
+            Assert.Equal(3, items.Version);
+            Assert.Equal(new[] { (7, "lamp"), (9, "chair") }, items.GetRecordValues<ItemRecord>().Select(r => (r.id, r.name)));
+        }
+
+        [Fact]
+        public void WorldMenuListsTheServersWorldRooms()
+        {
+            var garden = new WebApiServer.Room { roomId = 2, roomUuid = "room_" + Guid.NewGuid(), roomName = "Garden", needPassword = true };
+            WebApiServer.Rooms.Add(garden);
+            try
+            {
+                UnityEngine.Object.Destroy(LogIn().gameObject);
+                // The world menu as the game menu makes and opens it.
+                var menu = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/MenuObj/Worlds"))).GetComponent<MenuWorlds>();
+                menu.Initialize();
+                Assert.True(EngineLoop.RunUntil(() => menu.GetComponentsInChildren<NodeRoom>().Length == 2), Diag());
+
+                var cells = menu.GetComponentsInChildren<NodeRoom>().OrderBy(c => c.index).ToArray();
+                Assert.Equal(new[] { "Lobby", "Garden" }, cells.Select(c => c.transform.Find("Name").GetComponent<Text>().text));
+                Assert.Equal(new[] { false, true }, cells.Select(c => c.transform.Find("Password").gameObject.activeSelf));
+                Assert.Equal(garden.roomUuid, cells[1].data.RoomInfo.roomUuid);
+                Assert.Equal(Login.characterUuid, WebApiServer.Received.Last(r => r.Api == "room/list")["character_uuid"]);
+            }
+            finally
+            {
+                WebApiServer.Rooms.Remove(garden);
+            }
+        }
+
+        [Fact]
+        public void ThumbnailsDownloadOnceForEveryImageAndAFailedOneLetsTheQueueGoOn()
+        {
+            StartApp();
+            var thumbnails = ThumbnailManager.Instance;
+            thumbnails.SetRequestMax(1);
+            var tex = new Texture2D(3, 2);
+            string good = "wrld_" + Guid.NewGuid().ToString("N"), missing = "wrld_" + Guid.NewGuid().ToString("N");
+            WebApiServer.AddThumbnail((int)ThumbnailManager.DownloadType.World, good, tex.EncodeToPNG());
+            Image Cell() => new GameObject("cell").AddComponent<Image>();
+            Image lost = Cell(), first = Cell(), second = Cell();
+
+            // One request at a time: the missing one goes first, the good one waits behind it.
+            Assert.True(thumbnails.StartRequest(ThumbnailManager.DownloadType.World, missing, lost));
+            Assert.True(thumbnails.StartRequest(ThumbnailManager.DownloadType.World, good, first));
+            Assert.True(thumbnails.StartRequest(ThumbnailManager.DownloadType.World, good, second));
+            Assert.True(EngineLoop.RunUntil(() => first.sprite != null && second.sprite != null), Diag());
+
+            Assert.Same(first.sprite, second.sprite);
+            Assert.Equal((3, 2), (first.sprite.texture.width, first.sprite.texture.height));
+            Assert.Null(lost.sprite);
+            Assert.False(thumbnails.IsExistThumbnailList(missing));
+            Assert.Equal(new[] { missing, good }, WebApiServer.Received.Where(r => r.Api.StartsWith("thumbnail/download/")).Select(r => r.Api.Split('/').Last()));
+        }
+
+        [Fact]
+        public void DirectMessagesAreSentListedPerConversationAndDeletedAndAnUnknownRecipientIsRefused()
+        {
+            UnityEngine.Object.Destroy(LogIn().gameObject);
+            var peer = new WebApiServer.Account { characterId = 900 + WebApiServer.Accounts.Count, characterUuid = "usr_" + Guid.NewGuid(), accountToken = "peer", name = "peer" };
+            WebApiServer.Accounts.Add(peer);
+            var dm = DirectMessage.Instance;
+
+            DirectMessageListDat list = null;
+            dm.Send(peer.characterUuid, "hello", sent => dm.MessageList(peer.characterUuid, l => list = l));
+            Assert.True(EngineLoop.RunUntil(() => list != null), Diag());
+            var message = Assert.Single(list.directMassageList);
+            Assert.Equal(("hello", true, 1), (message.directMessageText, message.isMyMessage, message.status));
+
+            DirectMessageUserListDat sessions = null;
+            dm.SessionList(s => sessions = s);
+            Assert.True(EngineLoop.RunUntil(() => sessions != null));
+            Assert.Equal(peer.characterUuid, Assert.Single(sessions.sessionList).sessionUser.characterUuid);
+
+            list = null;
+            dm.Delete(peer.characterUuid, message.dataDirectMessageId, deleted => dm.MessageList(peer.characterUuid, l => list = l));
+            Assert.True(EngineLoop.RunUntil(() => list != null));
+            Assert.Empty(list.directMassageList);
+
+            // A recipient the server does not know: its answer is shown, nothing is stored.
+            dm.Send("usr_nobody", "lost", sent => Assert.Fail("sent"));
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<ErrorPopup>() != null), Diag());
+            Assert.Equal("no such user", UnityEngine.Object.FindObjectOfType<ErrorPopup>().transform.Find("bg1/Body").GetComponent<Text>().text);
+        }
+
+        [Fact]
+        public void AMasterTheServerListsButCannotServeShowsTheErrorAndIsNotSaved()
+        {
+            WebApiServer.AddMaster("mst_color", 1, new byte[16]);
+            WebApiServer.Handlers.TryRemove("master_data/download/mst_color.db", out _);
+            using var listed = Listed("mst_color");
+            File.Delete(Application.persistentDataPath + "/master/mst_color.db");
+            var main = LogIn();
+            var masters = MasterDataManager.Instance;
+            Assert.True(EngineLoop.RunUntil(() => Pending(masters) != null), Diag());
+            UnityEngine.Object.Destroy(main.gameObject);
+
+            bool done = false;
+            masters.Init(ApplicationLanguage.Instance.Language);
+            masters.StartCoroutine(Then(masters.DownloadMasters(), () => done = true));
+            Assert.True(EngineLoop.RunUntil(() => done), Diag());
+
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<ErrorPopup>());
+            Assert.False(File.Exists(masters.MasterDataDir + "mst_color.db"));
+            Assert.False(masters.IsFailed);
+        }
+
+        /// <summary>Takes the master off the server's list when the test ends (the list lives for the run).</summary>
+        static IDisposable Listed(string name) => new Unlist(name);
+
+        sealed class Unlist : IDisposable
+        {
+            readonly string name;
+            public Unlist(string name) { this.name = name; }
+            public void Dispose()
+            {
+                WebApiServer.Masters.Remove(name);
+                WebApiServer.Handlers.TryRemove("master_data/download/" + name + ".db", out _);
+            }
+        }
+
+        /// <summary>The masters DownloadCheck found to download; null until it has run (the manager has no null check).</summary>
+        static int? Pending(MasterDataManager masters)
+        {
+            try { return masters.GetNeedUpdateVersionsCount(); } catch (NullReferenceException) { return null; }
+        }
+
+        static IEnumerator Then(IEnumerator routine, Action after)
+        {
+            yield return routine;
+            after();
+        }
+    }
+}
