@@ -91,7 +91,8 @@ namespace UnityEngine
         /// <summary>Destroys every object and clears the loop, time, scenes and quit state (for tests).</summary>
         public static void Reset()
         {
-            foreach (var g in objects.ToArray()) if (g.transform.parent is null) DestroyNow(g);
+            // Objects an OnDestroy makes during the sweep (a singleton asked for) are swept too, or they would outlive the reset.
+            for (int pass = 0; pass < 8 && objects.Count > 0; pass++) foreach (var g in objects.ToArray()) if (g.transform.parent is null) DestroyNow(g);
             objects.Clear(); behaviours.Clear(); coroutines.Clear(); operations.Clear(); invokes.Clear(); doomed.Clear(); Errors.Clear();
             afterFrame = null; quitDone = false; context.RunPending(true);
             Time.Reset(); Application.quitRequested = false; SceneManager.Reset(); Resources.cache.Clear();

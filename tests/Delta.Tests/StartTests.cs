@@ -27,7 +27,11 @@ namespace Delta.Tests
     [Collection("engine")]
     public class StartTests : IDisposable
     {
-        readonly string dataDir = Path.Combine(Path.GetTempPath(), "StartTests-" + Guid.NewGuid().ToString("N"));
+        readonly string dataDir = Path.Combine(Path.GetTempPath(), "StartTests-" + Guid.NewGuid().ToString("N")), dataPath = Application.persistentDataPath;
+
+        /// <summary>The app settings the start sets from its scene, put back afterwards for the other tests.</summary>
+        static readonly FieldInfo[] settings = typeof(AppConfig).GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => !f.IsLiteral && !f.IsInitOnly).ToArray();
+        readonly object[] settingValues = settings.Select(f => f.GetValue(null)).ToArray();
 
         public StartTests()
         {
@@ -44,6 +48,9 @@ namespace Delta.Tests
             EngineLoop.TimeStep = 0f;
             EngineLoop.Reset();
             WebApiServer.Stop();
+            Application.persistentDataPath = dataPath;
+            for (int i = 0; i < settings.Length; i++) settings[i].SetValue(null, settingValues[i]);
+            NewProcess();
             Directory.Delete(dataDir, true);
         }
 
