@@ -92,6 +92,7 @@ namespace Delta.Tests
             UnityEngine.Object.DontDestroyOnLoad(UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/PopUp/PopupManager") as GameObject));
             PopupManager.Instance.Initialize();
             _ = Delta.Avatar.UserInfoManager.Instance;
+            ErrorPopup.Clear(); // a fresh run has no error popup up
             EngineLoop.RunFrames(1);
             return PopupManager.Instance;
         }
