@@ -182,13 +182,22 @@ namespace Servers
         [WebApi("option/load")]
         static object OptionLoad(WebApiRequest req)
         {
-            Auth(req);
-            return new
+            var a = Auth(req);
+            // A new account's options, then what option/save stored (receive_to_all -> enableReceiveToAll, online_public_status -> onlinePublicStatus).
+            var options = new Dictionary<string, object>
             {
-                onlinePublicStatus = 1, friendPublicStatus = 1, enableReceiveToAll = 1, enableReceiveOpenRoom = 1, enableReceiveOpenTicketRoom = 1,
-                enableReceiveDirectMessage = 0, enableReceiveFriendRequest = 0, enableReceiveInviteRoom = 0, enableReceiveTicketLottery = 1,
-                enableReceiveInviteCircle = 1, enableReceiveCircleRequest = 1,
+                ["onlinePublicStatus"] = 1, ["friendPublicStatus"] = 1, ["enableReceiveToAll"] = 1, ["enableReceiveOpenRoom"] = 1, ["enableReceiveOpenTicketRoom"] = 1,
+                ["enableReceiveDirectMessage"] = 0, ["enableReceiveFriendRequest"] = 0, ["enableReceiveInviteRoom"] = 0, ["enableReceiveTicketLottery"] = 1,
+                ["enableReceiveInviteCircle"] = 1, ["enableReceiveCircleRequest"] = 1,
             };
+            lock (netGate)
+                if (SavedOptions.TryGetValue(a.characterUuid, out var saved))
+                    foreach (var f in saved)
+                    {
+                        string name = string.Concat(f.Key.Split('_').Select(w => char.ToUpper(w[0]) + w.Substring(1)));
+                        options[f.Key.StartsWith("receive_") ? "enable" + name : char.ToLower(name[0]) + name.Substring(1)] = int.Parse(f.Value);
+                    }
+            return options;
         }
 
         [WebApi("check_download")]
