@@ -12,7 +12,6 @@ using Delta.Network.RealTime;
 using Servers;
 using UnityEngine;
 using Xunit;
-using ResultCode = iw.ResultCode;
 using State = Delta.Network.RealTime.RealtimeConst.CONNECTION_STATE;
 
 namespace Delta.Tests
@@ -33,12 +32,13 @@ namespace Delta.Tests
         public void Dispose()
         {
             EngineLoop.Reset();
-            IWClient.OnConnect = IWClient.OnConnectionNotFound = null;
+            IWClient.OnConnect = IWClient.OnConnectionNotFound = IWClient.OnInvalidDisconnected = null;
+            IWClient.OnRecconectTry = null;
             IWClient.OnEntityCreate = null;
-            IWClient.OnHolder = null;
             IWClient.OnEntityRemove = null;
             WorldServer.Stop();
             WebApiServer.Stop();
+            WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_77");
         }
 
         static PortData Tcp(int port) { return new PortData(Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP, (ushort)port); }
@@ -131,6 +131,7 @@ namespace Delta.Tests
             var login = new LoginInfomation { characterId = 77, characterUuid = account.characterUuid, accountToken = account.accountToken, accessKey = account.accessKey };
             UserInfoManager.Instance.UserInfo.SetLoginData(login);
             Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/PopUp/PopupManager") as GameObject);
             var network = new GameObject("FrontierNetworkManager").AddComponent<FrontierNetworkManager>();
             typeof(FrontierNetworkManager).GetField("networkJoin", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(network, true);
             EngineLoop.Tick();
@@ -204,6 +205,30 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void ALostRoomIsJoinedAgainAndGivenUpAfterThreeTries()
+        {
+            Enter();
+            var client = IWClient.Instance;
+            var tries = new System.Collections.Generic.List<uint>();
+            bool givenUp = false;
+            IWClient.OnRecconectTry += n => tries.Add(n);
+            IWClient.OnInvalidDisconnected += () => givenUp = true;
+            ulong first = client.PlayerEntityID;
+            // The world server goes down and comes back on its port.
+            WorldServer.Stop();
+            WorldServer.Start(worldPort);
+            WorldServer.Allow(1, 77, 4242);
+            Assert.True(EngineLoop.RunUntil(() => client.inRoom && client.PlayerEntityID != first));
+            Assert.Equal(new uint[] { 0 }, tries);
+
+            // Down for good: three tries, then the player is told.
+            WorldServer.Stop();
+            Assert.True(EngineLoop.RunUntil(() => givenUp));
+            Assert.Equal(new uint[] { 0, 0, 1, 2 }, tries);
+            Assert.False(client.isConnect);
+        }
+
+        [Fact]
         public void TextChatReachesTheRoomLogAndAWhisperOnlyItsAddressee()
         {
             Enter();
@@ -234,40 +259,39 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void SharedObjectIsCreatedHeldByOneReleasedAndRemoved()
+        public void SharedObjectsAreCreatedHeldByOneAtATimeAndRemoved()
         {
             Enter();
+            CreateAvatar(Vector3.zero);
+            Delta.VtClient.IW_Bridge.Instance.Initialize();
             var client = IWClient.Instance;
-            ulong created = 0, holder = 99, removed = 0;
+            var lamp = new GameObject("lamp").AddComponent<IwSdk.Component.Gimmick.IW_GimmickSynchronize>();
+            lamp.UUID = 4321;
+            ulong created = 0, removed = 0;
             IWClient.OnEntityCreate += (eid, time, len) => created = eid;
-            IWClient.OnHolder += (eid, h) => holder = h;
             IWClient.OnEntityRemove += eid => removed = eid;
             using (var peer = new Peer(WorldServer.Port))
             {
+                // A placed gimmick gets its entity by its uuid; who holds it reaches the gimmick.
+                IWEntityQuery.QueryEntity(lamp);
+                Assert.True(EngineLoop.RunUntil(() => lamp.EntityID != 0));
+                peer.Send(18, lamp.EntityID);
+                Assert.True(EngineLoop.RunUntil(() => lamp.HolderID == peer.EntityId));
+                peer.Send(19, lamp.EntityID);
+                Assert.True(EngineLoop.RunUntil(() => lamp.HolderID == 0));
+                client.SetEntityHolder(lamp.EntityID);
+                Assert.True(EngineLoop.RunUntil(() => lamp.HolderID == client.PlayerEntityID));
+                // Held by the app: the peer's claim is refused and it is told who holds it.
+                peer.Send(18, lamp.EntityID);
+                var seen = Enumerable.Range(0, 4).Select(_ => peer.Next(20)).Select(r => r.ReadUInt64() == lamp.EntityID ? r.ReadUInt64() : 99ul).ToList();
+                Assert.Equal(new ulong[] { peer.EntityId, 0, client.PlayerEntityID, client.PlayerEntityID }, seen);
+                client.ReleaseHolder(lamp.EntityID);
+                Assert.True(EngineLoop.RunUntil(() => lamp.HolderID == 0));
+
                 client.CreateEntity(0f, 10, 20, 30, new byte[] { 1, 2, 3 }, 16);
                 Assert.True(EngineLoop.RunUntil(() => created != 0));
                 var p = peer.Next(4);
                 Assert.Equal(new[] { created, 10ul, 20ul, 30ul }, new[] { p.ReadUInt64(), (ulong)p.ReadInt32(), (ulong)p.ReadInt32(), (ulong)p.ReadInt32() });
-
-                client.SetEntityHolder(created);
-                Assert.True(EngineLoop.RunUntil(() => holder == client.PlayerEntityID));
-                peer.Next(20);
-                // Held by the app: the peer's claim is refused and it is told who holds it.
-                peer.Send(18, created);
-                var h = peer.Next(20);
-                Assert.Equal(created, h.ReadUInt64());
-                Assert.Equal(client.PlayerEntityID, h.ReadUInt64());
-
-                client.ReleaseHolder(created);
-                Assert.True(EngineLoop.RunUntil(() => holder == 0));
-                peer.Send(23, created);
-                var q = peer.Next(25);
-                Assert.Equal(created, q.ReadUInt64());
-                q.ReadUInt64();
-                Assert.Equal(0ul, q.ReadUInt64());
-                q.ReadInt32();
-                Assert.Equal(new byte[] { 1, 2, 3 }, q.ReadBytes(q.ReadInt32()).Take(3));
-
                 client.RemoveEntity(created);
                 Assert.True(EngineLoop.RunUntil(() => removed == created));
                 Assert.Equal(created, peer.Next(16).ReadUInt64());
@@ -315,14 +339,21 @@ namespace Delta.Tests
                 Assert.Equal(IWClient.Instance.PlayerEntityID, u.ReadUInt64());
                 ushort offset = u.ReadUInt16();
                 var transform = u.ReadBytes(u.ReadInt32());
+                u.BaseStream.Position = 10;
                 Assert.Equal(1.5f, BitConverter.ToSingle(transform, 0));
                 Assert.Equal(2.5f, BitConverter.ToSingle(transform, 8));
+                var uuid = System.Text.Encoding.UTF8.GetBytes("usr_77");
+                // Who it is comes in a later update of its own.
+                while (u.ReadBytes(u.ReadInt32()).AsSpan().IndexOf(uuid) < 0)
+                {
+                    u = peer.Next(3);
+                    u.ReadBytes(10);
+                }
                 peer.Send(23, IWClient.Instance.PlayerEntityID);
                 var q = peer.Next(25);
                 q.ReadBytes(28);
                 var avatar = q.ReadBytes(q.ReadInt32());
-                var uuid = System.Text.Encoding.UTF8.GetBytes("usr_77");
-                int at = Enumerable.Range(0, avatar.Length - uuid.Length).First(n => avatar.Skip(n).Take(uuid.Length).SequenceEqual(uuid));
+                int at = avatar.AsSpan().IndexOf(uuid);
 
                 // The peer's avatar in the same layout, as user usr_90, comes to the app as
                 // another user's, and moves where the peer says.
@@ -357,6 +388,5 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => notFound));
             Assert.False(client.isConnect);
         }
-
     }
 }

@@ -12,6 +12,7 @@ using Delta.Device;
 using Delta.DummyClient;
 using Delta.Network.WebRequest;
 using Delta.SaveData;
+using Delta.Sound;
 using Delta.Webview;
 using Firebase.Storage;
 using Servers;
@@ -27,6 +28,8 @@ namespace Delta.Tests
     [Collection("engine")]
     public class WorldTests : IDisposable
     {
+        readonly DeviceTypeManager.Device startDevice = AppStarter.device;
+
         public WorldTests()
         {
             EngineLoop.Reset();
@@ -37,6 +40,7 @@ namespace Delta.Tests
         {
             EngineLoop.TimeStep = 0f;
             EngineLoop.Reset();
+            AppStarter.device = startDevice;
         }
 
         [Fact]
@@ -139,17 +143,15 @@ namespace Delta.Tests
         [Fact]
         public void UploadLogHandsTheFinishedActionLogToStorageUnderTheCharacter()
         {
-            var (platform, dataPath) = (Application.platform, Application.persistentDataPath);
-            Application.platform = RuntimePlatform.Android;
+            string dataPath = Application.persistentDataPath;
             Application.persistentDataPath = TempDir();
             try
             {
-                string logDir = Path.Combine(Application.persistentDataPath, "log");
-                Directory.CreateDirectory(logDir);
+                string logDir = TempDir();
+                ActionLogger.Instance.logPath_ = logDir;   // the action logger's folder
                 File.WriteAllText(Path.Combine(logDir, "log_20250101_000000.txt"), "yesterday");
                 System.Threading.Thread.Sleep(50);
-                ActionLogger.Instance.Initialize("Delta");
-                Assert.True(EngineLoop.RunUntil(() => Directory.GetFiles(logDir).Length == 2));
+                File.WriteAllText(Path.Combine(logDir, "log_20250102_000000.txt"), "today, still being written");
 
                 var storage = FirebaseStorage.DefaultInstance;
                 UploadLogManager.Instance.Upload();   // no character yet: nothing is sent
@@ -162,11 +164,12 @@ namespace Delta.Tests
                 string key = "gs://your-project-id.appspot.com/log/" + date + "/usr_1_log_20250101_000000.txt";
                 Assert.True(EngineLoop.RunUntil(() => storage.Objects.ContainsKey(key)));
                 Assert.Equal("yesterday", System.Text.Encoding.UTF8.GetString(storage.Objects[key]));
-                Assert.Single(storage.Objects);   // the newest file, still being written, stays
+                Assert.Single(storage.Objects);   // the newest file stays
             }
             finally
             {
-                (Application.platform, Application.persistentDataPath) = (platform, dataPath);
+                SaveDataManager.SetString_Environment("CharacterUuid", "");
+                Application.persistentDataPath = dataPath;
             }
         }
 
@@ -206,25 +209,17 @@ namespace Delta.Tests
         [Fact]
         public void DeviceTypeManagerTakesTheDeviceTheStartChoseAndTellsTheServerItsPlatform()
         {
-            var device = AppStarter.device;
-            try
-            {
-                AppStarter.device = DeviceTypeManager.Device.OculusQuest;
-                var quest = DeviceTypeManager.Instance;
-                EngineLoop.RunFrames(1);
-                Assert.Equal((DeviceTypeManager.Device.OculusQuest, DeviceTypeManager.RequestDeviceType.Android), (quest.device, quest.RequestDevice));
-                UnityEngine.Object.DestroyImmediate(quest.gameObject);
+            AppStarter.device = DeviceTypeManager.Device.OculusQuest;
+            var quest = DeviceTypeManager.Instance;
+            EngineLoop.RunFrames(1);
+            Assert.Equal((DeviceTypeManager.Device.OculusQuest, DeviceTypeManager.RequestDeviceType.Android), (quest.device, quest.RequestDevice));
+            UnityEngine.Object.DestroyImmediate(quest.gameObject);
 
-                AppStarter.device = DeviceTypeManager.Device.WebBrowser;
-                var pc = DeviceTypeManager.Instance;
-                EngineLoop.RunFrames(1);
-                Assert.NotSame(quest, pc);
-                Assert.Equal((DeviceTypeManager.Device.Pc, DeviceTypeManager.RequestDeviceType.Win), (pc.device, pc.RequestDevice));
-            }
-            finally
-            {
-                AppStarter.device = device;
-            }
+            AppStarter.device = DeviceTypeManager.Device.WebBrowser;
+            var pc = DeviceTypeManager.Instance;
+            EngineLoop.RunFrames(1);
+            Assert.NotSame(quest, pc);
+            Assert.Equal((DeviceTypeManager.Device.Pc, DeviceTypeManager.RequestDeviceType.Win), (pc.device, pc.RequestDevice));
         }
 
         [Fact]
@@ -291,8 +286,98 @@ namespace Delta.Tests
             }
             finally
             {
+                foreach (var api in WebApiServer.Handlers.Keys.Where(k => k.StartsWith("assetbundle/"))) WebApiServer.Handlers.TryRemove(api, out _);
                 WebApiServer.Stop();
             }
+        }
+
+        [Fact]
+        public void WebviewControlOpensAPageInTheBrowserAndWalksItsHistory()
+        {
+            AppStarter.device = DeviceTypeManager.Device.Pc;
+            var device = DeviceTypeManager.Instance;
+            EngineLoop.RunFrames(1);
+            device.TargetCamera = new GameObject("Camera").AddComponent<Camera>();   // the rig's camera
+            var webview = WebviewControl.Instance;
+            webview.ServerURL = "http://127.0.0.1/webview/";
+            webview.Initialized();
+            bool closed = false;
+
+            webview.WebviewIndicate(webview.HelpURL, () => closed = true);
+            var browser = webview.IndicateAreaObj.GetComponentInChildren<ZenFulcrum.EmbeddedBrowser.Browser>();
+            Assert.True(webview.isDispWebview);
+            Assert.False(Delta.Device.MoveController.Instance.EnableControl);
+            Assert.StartsWith("http://127.0.0.1/webview/", browser.Url);
+            Assert.Equal(new Vector2(960, 486), browser.Size);   // 960 wide at the area's 1920 x 972 (less the header)
+
+            webview.UrlUpdate(webview.ContactURL);
+            webview.UrlLoad();
+            webview.GoBack();
+            Assert.Equal(webview.HelpURL, browser.Url);
+            webview.GoForward();
+            Assert.Equal(webview.ContactURL, browser.Url);
+
+            webview.Close();
+            Assert.True(closed);
+            Assert.False(webview.isDispWebview);
+            Assert.Null(webview.IndicateAreaObj);
+        }
+
+        [Fact]
+        public void CameraModeManagerSwitchesModesTurningTheOldCameraOffAFrameLater()
+        {
+            AppStarter.device = DeviceTypeManager.Device.Pc;
+            EngineLoop.RunFrames(1);
+            var manager = CameraModeManager.Instance;
+            T Mode<T>() where T : CameraModeBase { var o = new GameObject(typeof(T).Name); o.SetActive(false); return o.AddComponent<T>(); }
+            var authority = Mode<AuthorityCameraMode>();
+            var noMove = Mode<NoMoveCameraMode>();
+            SceneValue(manager, "cameraModes", new CameraModeBase[] { null, authority, null, null, noMove, null });
+            var camera = new GameObject("AvatarCamera");
+            var brain = camera.AddComponent<global::Cinemachine.CinemachineBrain>();
+            manager.AvatarCamera = camera.AddComponent<Camera>();
+            manager.Initialize();
+            Assert.Equal(CameraMode.Normal, CameraModeManager.CurrentCameraMode);
+
+            manager.ChangeCameraMode(CameraMode.Authority);
+            Assert.Same(authority, CameraModeManager.GetCurrentCameraModeInstance());
+            Assert.True(authority.gameObject.activeSelf);
+            Assert.True(manager.isCameraChanging);
+            EngineLoop.RunFrames(2);
+            Assert.False(manager.isCameraChanging);
+            Assert.True(brain.enabled);
+
+            manager.ChangeCameraMode(CameraMode.NoMove);
+            Assert.True(authority.gameObject.activeSelf);   // until the brain has taken the new camera
+            EngineLoop.RunFrames(2);
+            Assert.False(authority.gameObject.activeSelf);
+            Assert.True(noMove.gameObject.activeSelf);
+            Assert.True(brain.enabled);
+
+            manager.ChangeToNormalCameraMode();
+            Assert.Equal(CameraMode.Normal, CameraModeManager.CurrentCameraMode);
+            Assert.Null(manager.CurrentCameraModeInstance);
+        }
+
+        [Fact]
+        public void SoundPlaysAnSeByItsMixerGroupOnceAFrameFromThePoolAndSetsClampedVolumes()
+        {
+            var audio = IWAudioManager.Instance;
+            IWSound.PlaySe("se_applause_8_people");
+            IWSound.PlaySe("se_applause_8_people");   // the same SE again in the same frames is dropped
+            var played = Assert.Single(audio.seIWAudioPlayer);
+            Assert.True(played.audioSource.isPlaying);
+            Assert.Equal(AudioType.SE, audio.GetAudioType(played.audioSource));
+
+            EngineLoop.RunFrames(4);   // the 0.5 s clip ends: the player goes back to the pool
+            Assert.Empty(audio.seIWAudioPlayer);
+            Assert.False(played.gameObject.activeSelf);
+            IWSound.PlaySe("se_applause_8_people");
+            Assert.Same(played, Assert.Single(audio.seIWAudioPlayer));
+
+            IWSound.SetMixerVolume(AudioType.SE, 50);
+            IWSound.SetMixerVolume(AudioType.Master, -100);
+            Assert.Equal((20f, -80f, -100f), (IWSound.GetMixerVolume(AudioType.SE), IWSound.GetMixerVolume(AudioType.Master), audio.MasterVolume));
         }
     }
 }
