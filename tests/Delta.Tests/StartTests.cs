@@ -27,8 +27,11 @@ namespace Delta.Tests
     [Collection("engine")]
     public class StartTests : IDisposable
     {
-        readonly string dataDir = Path.Combine(Path.GetTempPath(), "StartTests-" + Guid.NewGuid().ToString("N"));
-        readonly string dataPath = Application.persistentDataPath;
+        readonly string dataDir = Path.Combine(Path.GetTempPath(), "StartTests-" + Guid.NewGuid().ToString("N")), dataPath = Application.persistentDataPath;
+
+        /// <summary>The app settings the start sets from its scene, put back afterwards for the other tests.</summary>
+        static readonly FieldInfo[] settings = typeof(AppConfig).GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => !f.IsLiteral && !f.IsInitOnly).ToArray();
+        readonly object[] settingValues = settings.Select(f => f.GetValue(null)).ToArray();
 
         public StartTests()
         {
@@ -46,7 +49,8 @@ namespace Delta.Tests
             EngineLoop.Reset();
             WebApiServer.Stop();
             Application.persistentDataPath = dataPath;
-            AppConfig.VoiceChatEnabled = AppConfig.DefaultAvatarEnabled = AppConfig.AutoConnectTest = false;
+            for (int i = 0; i < settings.Length; i++) settings[i].SetValue(null, settingValues[i]);
+            NewProcess();
             Directory.Delete(dataDir, true);
         }
 
