@@ -91,8 +91,8 @@ namespace UnityEngine
         /// <summary>Destroys every object and clears the loop, time, scenes and quit state (for tests).</summary>
         public static void Reset()
         {
-            // An OnDestroy may make new objects (a singleton asked for again): those go too.
-            for (int pass = 0; pass < 10 && objects.Count > 0; pass++) foreach (var g in objects.ToArray()) if (g.transform.parent is null) DestroyNow(g);
+            // Objects an OnDestroy makes during the sweep (a singleton asked for) are swept too, or they would outlive the reset.
+            for (int pass = 0; pass < 8 && objects.Count > 0; pass++) foreach (var g in objects.ToArray()) if (g.transform.parent is null) DestroyNow(g);
             objects.Clear(); behaviours.Clear(); coroutines.Clear(); operations.Clear(); invokes.Clear(); doomed.Clear(); Errors.Clear();
             afterFrame = null; quitDone = false; context.RunPending(true);
             Time.Reset(); Application.quitRequested = false; SceneManager.Reset(); Resources.cache.Clear();
@@ -125,6 +125,13 @@ namespace UnityEngine
             }
             g.components.Add(c);
             if (c is MonoBehaviour m && !g.isAsset) behaviours.Add(m);
+            // As the engine's serializer does, a serialized field of a [Serializable] class of the project's is never null.
+            for (var t = type; t is not null && !stopTypes.Contains(t); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if ((f.IsPublic && !f.IsDefined(typeof(NonSerializedAttribute)) || f.IsDefined(typeof(SerializeFieldAttribute))) && f.GetValue(c) is null
+                        && f.FieldType.IsClass && !f.FieldType.IsAbstract && !f.FieldType.IsGenericType && f.FieldType.IsDefined(typeof(SerializableAttribute), false)
+                        && !typeof(Object).IsAssignableFrom(f.FieldType) && f.FieldType.Namespace?.StartsWith("System") != true && f.FieldType.Assembly != typeof(Object).Assembly)
+                        f.SetValue(c, New(f.FieldType));
             return c;
         }
 

@@ -1,0 +1,205 @@
+using System;
+using Delta.Avatar;
+using Delta.Core.Utility;
+using Delta.Device;
+using Delta.Network.Container;
+using Delta.Network.RealTime;
+using Servers;
+using Delta.VtClient;
+using Delta.WaitingLine;
+using IwSdk.Component.Area;
+using UnityEngine;
+using Xunit;
+
+namespace Delta.Tests
+{
+    /// <summary>
+    /// The in-world jobs of 004 that run on the room's state: movement from the keyboard, other
+    /// players' avatars, the waiting line.
+    /// </summary>
+    [Collection("engine")]
+    public class World2Tests : IDisposable
+    {
+        readonly DeviceTypeManager.Device startDevice = AppStarter.device;
+
+        public World2Tests()
+        {
+            EngineLoop.Reset();
+        }
+
+        public void Dispose()
+        {
+            Input.ResetInputAxes();
+            IWClient.OnConnect = IWClient.OnConnectionNotFound = IWClient.OnInvalidDisconnected = null;
+            IWClient.OnRecconectTry = null;
+            WorldServer.Stop();
+            WebApiServer.Stop();
+            WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_77");
+            EngineLoop.TimeStep = 0f;
+            EngineLoop.Reset();
+            AppStarter.device = startDevice;
+        }
+
+        [Fact]
+        public void TheKeyboardMovesThePlayerOnPcOnceTheWorldIsEntered()
+        {
+            // The PC rig of the device manager, the player's move objects and avatar, and what the
+            // bridge and the room set once the world is entered and faded in.
+            EngineLoop.TimeStep = 0.25f;
+            AppStarter.device = DeviceTypeManager.Device.Pc;
+            _ = DeviceTypeManager.Instance;
+            _ = UserInfoManager.Instance;
+            var move = MoveManager.Instance;
+            EngineLoop.RunFrames(6);
+            move.MoveSimulateObjInstance();
+            var avatar = new GameObject("Avatar", typeof(Animator), typeof(Delta.Avatar.Emote.EmoteManager));
+            avatar.transform.SetParent(move.AvatarPosTransform);
+            UserInfoManager.Instance.SetupAvatar(avatar);
+            IW_Bridge.Instance.isFadeinFinishedEvent = IW_Bridge.Instance.isEndFinishInitializeWorldScene = true;
+            RoomInfoManager.Instance.roomInfo = new RoomInfo();
+            EngineLoop.RunFrames(2);
+            var start = move.AvatarPosTransform.position;
+
+            Input.SetKey(KeyCode.W, true);
+            EngineLoop.RunFrames(4);
+            Input.SetKey(KeyCode.W, false);
+            var forward = move.AvatarPosTransform.position - start;
+            Assert.True(forward.z > 0.1f, forward.ToString());
+            Assert.InRange(forward.x, -0.01f, 0.01f);
+
+            Input.SetKey(KeyCode.D, true);
+            EngineLoop.RunFrames(4);
+            var right = move.AvatarPosTransform.position - start - forward;
+            Assert.True(right.x > 0.1f, right.ToString());
+            // The main scene's menus and AR service, which the avatar's animation asks after, are not here.
+            Assert.DoesNotContain(EngineLoop.Errors, e => e.StackTrace.Contains("Delta.Device."));
+        }
+
+        static void SceneValue(object target, string field, object value)
+        {
+            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+        }
+
+        /// <summary>
+        /// The app's avatar record as another client of the world gets it (its transform's first
+        /// update, then the whole record by query), made into another user's standing elsewhere.
+        /// </summary>
+        static byte[] OtherAvatar(NetTests.Peer peer, out ushort offset)
+        {
+            var mine = System.Text.Encoding.UTF8.GetBytes("usr_77");
+            var u = peer.Next(3);
+            u.ReadUInt64();
+            offset = u.ReadUInt16();
+            while (u.ReadBytes(u.ReadInt32()).AsSpan().IndexOf(mine) < 0)
+            {
+                u = peer.Next(3);
+                u.ReadBytes(10);
+            }
+            peer.Send(23, IWClient.Instance.PlayerEntityID);
+            var q = peer.Next(25);
+            q.ReadBytes(28);
+            return q.ReadBytes(q.ReadInt32());
+        }
+
+        /// <summary>Sends the peer's avatar as user UUID standing at X (on the line z = 0).</summary>
+        static void Stand(NetTests.Peer peer, byte[] avatar, ushort offset, string uuid, float x)
+        {
+            var record = (byte[])avatar.Clone();
+            int at = record.AsSpan().IndexOf(System.Text.Encoding.UTF8.GetBytes("usr_77"));
+            System.Text.Encoding.UTF8.GetBytes(uuid).CopyTo(record, at);
+            BitConverter.GetBytes(x).CopyTo(record, offset);
+            BitConverter.GetBytes(0f).CopyTo(record, offset + 4);
+            BitConverter.GetBytes(0f).CopyTo(record, offset + 8);
+            peer.Send(8, peer.EntityId, (int)(x * 10), 0, 0, (ushort)0, 0f, (byte)0, record);
+        }
+
+        [Fact]
+        public void OtherPlayersComeMoveAndGoAndOnlyTheNearestAreShown()
+        {
+            WorldServer.Start(0);
+            NetTests.Enter();
+            _ = NetworkPlayerManager.Instance;
+            using (var near = new NetTests.Peer(WorldServer.Port))
+            {
+                NetTests.CreateAvatar(Vector3.zero);
+                var list = OtherAvatarManager.Instance;
+                var avatar = OtherAvatar(near, out ushort offset);
+                using (var far = new NetTests.Peer(WorldServer.Port))
+                {
+                    Stand(near, avatar, offset, "usr_90", 2f);
+                    Stand(far, avatar, offset, "usr_91", 20f);
+                    Assert.True(EngineLoop.RunUntil(() => list.GetAvatarObject("usr_90") != null && list.GetAvatarObject("usr_91") != null));
+                    OtherPlayer P(string uuid) => list.OtherList.UserDic[uuid];
+                    Assert.Same(P("usr_91"), list.GetAvatarObjectByEntityId(far.EntityId));
+                    Assert.Same(list.OtherList, P("usr_91").transform.parent.GetComponent<OtherPlayerList>());
+                    // Their models, as OtherAvatarManager makes them once the bridge has one loaded; a
+                    // model asks the main menu what the player last bought.
+                    var menu = new GameObject("MainMenu").AddComponent<Delta.Ui.GameMenu.MainMenu>();
+                    menu.purchaseHistory = new GameObject("PurchaseHistory").AddComponent<Delta.Ui.GameMenu.MenuPurchaseHistory>();
+                    var model = new GameObject("Model", typeof(Animator));
+                    foreach (var uuid in new[] { "usr_90", "usr_91" })
+                    {
+                        P(uuid).AvatarObj = model;
+                        P(uuid).CreateAvatar(P(uuid).transform, true);
+                    }
+                    var limit = AvatarDisplayLimit.Instance;
+                    // As the scene sets it: a plain limit of one shown avatar, checked every frame.
+                    SceneValue(limit, "limitIndicator", AvatarDisplayLimit.LimitIndicator.Basic);
+                    SceneValue(limit, "maxPlayers", 1);
+                    SceneValue(limit, "updateFrameInterval", 1);
+                    Assert.True(limit.BeginDisplayLimit(Delta.Device.MoveManager.Instance.AvatarPosObject));
+                    EngineLoop.RunFrames(2);
+                    Assert.Equal((true, false), (P("usr_90").munObjavatarObj.activeSelf, P("usr_91").munObjavatarObj.activeSelf));
+
+                    // The far one comes nearer than the near one: it moves there and the two swap.
+                    Stand(far, avatar, offset, "usr_91", 1f);
+                    Assert.True(EngineLoop.RunUntil(() => P("usr_91").transform.position.x == 1f));
+                    EngineLoop.RunFrames(2);
+                    Assert.Equal((false, true), (P("usr_90").munObjavatarObj.activeSelf, P("usr_91").munObjavatarObj.activeSelf));
+                }
+                // The shown one leaves: it goes from the list and the other is shown again.
+                Assert.True(EngineLoop.RunUntil(() => !list.OtherList.UserDic.ContainsKey("usr_91")));
+                Assert.Equal(new[] { "usr_90" }, list.OtherList.UserDic.Keys);
+                EngineLoop.RunFrames(2);
+                Assert.True(list.OtherList.UserDic["usr_90"].munObjavatarObj.activeSelf);
+            }
+        }
+
+        [Fact]
+        public void EnteringTheWaitingLineTakesATicketNumberFromTheWorldServerAndTheFirstPlace()
+        {
+            WorldServer.Start(0);
+            NetTests.Enter();
+            _ = NetworkPlayerManager.Instance;
+            NetTests.CreateAvatar(Vector3.zero);
+            // A waiting line of the world scene: its entrance, its line area and two places.
+            IW_AvatarDetectionArea Area(string name) => new GameObject(name).AddComponent<IW_AvatarDetectionArea>();
+            var line = new GameObject("WaitingLine").AddComponent<IW_WaitingLineSpindle>();
+            line._entranceArea = Area("Entrance");
+            line._waitingLineArea = Area("Line");
+            line._exitColliderObj = new GameObject("Exit");
+            line._areaVoiceChatObj = new GameObject("VoiceChat");
+            foreach (var z in new[] { 5f, 7f })
+            {
+                line._playerWaitPosList.Add(new GameObject("Place").transform);
+                line._playerWaitPosList[line._playerWaitPosList.Count - 1].position = new Vector3(3f, 0f, z);
+            }
+            var waiting = WaitingLineManager.Instance;
+            waiting.WorldJoinSetUp();
+
+            // The player, on the layer its avatar puts it on (UserInfoManager.SetupAvatar), walks into the entrance.
+            var player = Delta.Device.MoveManager.Instance.AvatarPosTransform;
+            player.gameObject.layer = LayerMask.NameToLayer("Delta_Player");
+            line._entranceArea.OnTriggerEnter(player.GetComponent<Collider>());
+            Assert.True(EngineLoop.RunUntil(() => player.position == new Vector3(3f, 0f, 5f)));
+            Assert.False(line._entranceArea.gameObject.activeSelf);
+            Assert.True(line._waitingLineArea._getdetectionFlag);
+            ulong ticket = (ulong)typeof(WaitingLineManager).GetField("_naw_referenceID", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(waiting);
+            using (var peer = new NetTests.Peer(WorldServer.Port))
+            {
+                peer.Send(38);
+                Assert.Equal(ticket + 1, peer.Next(39).ReadUInt64());
+            }
+        }
+    }
+}
