@@ -94,7 +94,10 @@ namespace IwSdk.Tests
                 IW_AsyncBundleLoader.AsyncDelegate note = (ok, req, asset, inst, obj, ctx) => got.Add(ok + " " + asset + " " + (obj as GameObject)?.name);
                 int downloads() => WebApiServer.Received.Count(r => r.Api == "binary/download");
                 loader.StartBundleLoad("bin_hall", CategoryId.World, IW_AsyncBundleLoader.EXTRA_VERSION_NOCOMPARE, note);
-                Assert.True(EngineLoop.RunUntil(() => got.Count == 1 && Directory.GetFiles(ThreadFileLoaderManager.GetBinaryFilePath()).Length == 1));
+                string dir = ThreadFileLoaderManager.GetBinaryFilePath();
+                // Loaded, and its cache file written to the end (a load while it is being saved is refused).
+                Assert.True(EngineLoop.RunUntil(() => got.Count == 1 && Directory.GetFiles(dir) is var files && files.Length == 1
+                    && !UnityEngine.Object.FindObjectOfType<ThreadFileLoaderManager>().IsSaving(Path.GetFileName(files[0]), dir)));
                 Assert.Equal("True hall.prefab hall", got[0]);
                 Assert.Contains(WebApiServer.Received, r => r.Api == "binary/key_list" && r["binary_codes"] == "bin_hall");
                 loader.StartBundleLoad("bin_hall", CategoryId.World, IW_AsyncBundleLoader.EXTRA_VERSION_NOCOMPARE, note);
