@@ -25,6 +25,7 @@ namespace Delta.Tests
     public class UiListTests : IDisposable
     {
         readonly WebApiServer.Account me;
+        internal WebApiServer.Account Me => me;
 
         public UiListTests()
         {

@@ -18,8 +18,14 @@ namespace Delta.Tests
         // The setup of the list screens: web API stand-in, logged-in user, popup manager, main menu and word lists.
         readonly UiListTests list = new UiListTests();
 
+        static readonly System.Reflection.FieldInfo phrases = typeof(FixedPhraseData).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        readonly object keptPhrases = phrases.GetValue(null);
+
         public void Dispose()
         {
+            phrases.SetValue(null, keptPhrases);
+            WebApiServer.Worlds.Clear();
+            WebApiServer.Presets.Clear();
             list.Dispose();
         }
 
@@ -46,6 +52,43 @@ namespace Delta.Tests
             view.StartCoroutine(view.Enter());
             Assert.True(EngineLoop.RunUntil(() => Shown<NodeRoom>(grid).Length == 2, 5));
             Assert.Equal(new[] { "Lobby", "Cafe" }, Shown<NodeRoom>(grid));
+        }
+    
+        [Fact]
+        public void RoomCreateRefusesAnEmptyNameAndCreatesTheNamedRoomInThePresetWorld()
+        {
+            // The room presets as the app's data asset holds them; the default is the second.
+            var data = ScriptableObject.CreateInstance<FixedPhraseData>();
+            data.fixedPhraseList.AddRange(new[] { new FixedPhrase { id = 1, maxJoin = 10 }, new FixedPhrase { id = 7, maxJoin = 20, minJoin = 2 } });
+            data.labelList.Add("Live"); data.titleList.Add("Live tonight"); data.profileList.Add("Come along");
+            phrases.SetValue(null, data);
+            WebApiServer.Worlds.Add(new WebApiServer.World { binaryId = 55, binaryCode = "bin_world55", binaryName = "Hall" });
+            WebApiServer.Presets[1] = "bin_other";
+            WebApiServer.Presets[7] = "bin_world55";
+
+            // The word lists in hand, as long before a user opens the popup.
+            Assert.True(EngineLoop.RunUntil(() => Delta.Core.Utility.WordChecker.Verify("Party"), 5));
+            // The main menu's game menu, closed.
+            var menu = new GameObject("GameMenu");
+            menu.SetActive(false);
+            MainMenu.Instance.GameMenu = menu.AddComponent<Delta.Ui.GameMenu.GameMenu>();
+            // As the worlds menu's create button opens it.
+            var popup = (RoomCreatePopup)PopupManager.Instance.OpenPopup("Prefab/Menu/PopUp/RoomCreatePopup", false, false);
+            popup.Initialize();
+            Assert.True(EngineLoop.RunUntil(() => popup.selectWorldInfo.binaryId == "55" && popup.phase == PopupBase.Phase.View, 5));
+            var name = popup.transform.Find("RoomName").GetComponent<InputField>();
+            var create = popup.transform.Find("CreatePrivate").GetComponent<Button>();
+            Assert.Equal("Live tonight", name.text);
+            Assert.True(create.interactable);
+
+            name.text = "";
+            Assert.False(create.interactable);
+            name.text = "Party";
+            Assert.True(create.interactable);
+            popup.EasyCreatePrivateRoom();
+            Assert.True(EngineLoop.RunUntil(() => !popup, 5));
+            var room = Assert.Single(WebApiServer.Rooms, r => r.roomName == "Party");
+            Assert.Equal(("bin_world55", list.Me.characterUuid, false), (room.binaryCode, room.ownerUuid, room.needPassword));
         }
     }
 }
