@@ -53,6 +53,7 @@ namespace Delta.Tests
             AppConfig.flowType = flowType;
             OSVersionChecker.versionChecked = osChecked;
             UnityEngine.SceneManagement.SceneManager.Scenes.Remove("Normerel_StartScene");
+            Singleton<ApplicationLanguage>.Instance.LanguageSetup();
         }
 
         /// <summary>The web API stand-in on a free port, reached as the client's HTTP proxy (the start's own), and the start's connection settings.</summary>
@@ -144,7 +145,7 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void TitleChecksVersionAndMaintenanceAndKeepsTheLoginModeChoice()
+        public void TitleChecksVersionAndMaintenanceKeepsTheLoginModeChoiceAndSwitchesTheLanguage()
         {
             StartWebApi();
             WebApiServer.MaintenanceTime = Tuple.Create(new DateTime(2026, 1, 2, 3, 0, 0), new DateTime(2026, 1, 2, 5, 30, 0));
@@ -186,12 +187,17 @@ namespace Delta.Tests
             Assert.Equal((int)DeviceTypeManager.AccountRegistrationMode.Manual, SaveDataManager.GetInt_Environment("DeltaAccountRegistrationMode", 1));
             Assert.Equal("LoginMode : Manual", TextAt(title, "LoginMode/Text").text);
 
+            // The language setting's English choice switches the title, and the texts read from Resources after it.
+            title.ChangeLanguageSetting();
+            Click(Showing<Common2ButtonPopup>(PopupManager.Instance).transform.Find("Button1").GetComponent<UiColliderCallbacker>());
+            Assert.True(EngineLoop.RunUntil(() => TextAt(title, "LanguageSetting/Text").text == "Language Setting", 5));
+
             // A check the server answers with an error shows it, with its code, and goes back to the start.
             WebApiServer.Errors["check_version"] = new WebApiError(-1234, "text_system_error_webrequestmanager_2_1");
             title.UpdateMaintenance();
             var error = Showing<ErrorPopup>(PopupManager.Instance);
-            Assert.Equal("エラー（-1234）", TextAt(error, "bg1/Title").text);
-            Assert.Equal("タイトルへ戻る", TextAt(error, "bg1/Button1/Text").text);
+            Assert.Equal("Error (-1234)", TextAt(error, "bg1/Title").text);
+            Assert.Equal("Back to title", TextAt(error, "bg1/Button1/Text").text);
             bool backToStart = false;
             UnityEngine.SceneManagement.SceneManager.Scenes["Normerel_StartScene"] = () => backToStart = true;
             Click(error.transform.Find("bg1/Button1"));
