@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Resources (Unity engine asset loading) from the Resources folders the repo ships.
 // A path loads, without extension: NAME.txt/.json/.bytes/.csv/.xml → TextAsset; NAME.prefab.json → GameObject
-// ({"name", "active", "components": [{"type", "fields": {...}}], "children": [...]}); NAME.asset.json → ScriptableObject
+// ({"name", "active", "tag", "components": [{"type", "fields": {...}}], "children": [...]}); NAME.asset.json → ScriptableObject
 // ({"type", "fields": {...}}); NAME.mixer.json → AudioMixer ({"groups": ["Master", "Master/SE", ...]}); NAME.wav → AudioClip.
 // A field given a string where it wants a UnityEngine.Object loads that path ("MIXERPATH#GROUP": a mixer's group). Missing → null.
 using System;
@@ -108,6 +108,7 @@ namespace UnityEngine
             {
                 var g = new GameObject(e.TryGetProperty("name", out var n) ? n.GetString() : "GameObject");
                 if (e.TryGetProperty("active", out var a)) g.SetActiveSilently(a.GetBoolean());
+                if (e.TryGetProperty("tag", out var tg)) g.tag = tg.GetString();
                 g.transform.SetParent(parent, false);
                 if (e.TryGetProperty("components", out var cs))
                     foreach (var c in cs.EnumerateArray())
