@@ -341,7 +341,7 @@ namespace UnityEngine
                     return nl;
             }
             var type = v.GetType();
-            if (depth >= 10 || type.IsValueType || !type.IsDefined(typeof(SerializableAttribute), false) || type.Namespace?.StartsWith("System") == true || typeof(Delegate).IsAssignableFrom(type)) return v;
+            if (depth >= 10 || type.IsValueType && (type.IsPrimitive || type.IsEnum || type.Assembly == typeof(Object).Assembly) || !type.IsDefined(typeof(SerializableAttribute), false) || type.Namespace?.StartsWith("System") == true || typeof(Delegate).IsAssignableFrom(type)) return v;
             var copy = New(type);
             CopyFields(v, copy, map, false, depth + 1);
             return copy;

@@ -143,6 +143,13 @@ namespace UnityEngine
             return et.IsClass && et != typeof(string) && !typeof(Object).IsAssignableFrom(et) && et.IsSerializable && !(et.Namespace ?? "").StartsWith("System") ? et : null;
         }
 
+        // The element type of a field holding a [Serializable] struct of the project's, or null.
+        static Type Struct(Type t)
+        {
+            var et = t.IsArray ? t.GetElementType() : t;
+            return et.IsValueType && !et.IsPrimitive && !et.IsEnum && et.IsDefined(typeof(SerializableAttribute), false) && et.Assembly != typeof(Object).Assembly && !(et.Namespace ?? "").StartsWith("System") ? et : null;
+        }
+
         static void SetFields(object target, JsonElement e)
         {
             if (e.TryGetProperty("fields", out var fs)) SetMembers(target, fs);
@@ -176,6 +183,17 @@ namespace UnityEngine
                     var arr = Array.CreateInstance(nt, items.Length);
                     for (int i = 0; i < items.Length; i++) arr.SetValue(items[i], i);
                     f.SetValue(target, f.FieldType.IsArray ? arr : items[0]);
+                }
+                else if (Struct(f.FieldType) is Type st && v.ValueKind is JsonValueKind.Object or JsonValueKind.Array)
+                {
+                    // A serializable struct of the project's (or an array of them): filled as boxes, copied in once their references are set.
+                    var boxes = (v.ValueKind == JsonValueKind.Array ? v.EnumerateArray().ToArray() : new[] { v }).Select(i => { var o = Activator.CreateInstance(st); SetMembers(o, i); return o; }).ToArray();
+                    set = root =>
+                    {
+                        var arr = Array.CreateInstance(st, boxes.Length);
+                        for (int i = 0; i < boxes.Length; i++) arr.SetValue(boxes[i], i);
+                        f.SetValue(target, f.FieldType.IsArray ? arr : boxes[0]);
+                    };
                 }
                 else f.SetValue(target, v.Deserialize(f.FieldType, json));
                 if (set is null) continue;

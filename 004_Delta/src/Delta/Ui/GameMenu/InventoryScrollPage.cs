@@ -64,6 +64,7 @@ namespace Delta.Ui.GameMenu
 
                         scrollData_notUsed.mstid = (uint)keyValue.Key;
                         scrollData_used.mstid = (uint)(INVENTORY_USED_INCREASE_ID + keyValue.Key);
+                        scrollData_used.used = true;
 
                         foreach (var item in keyValue.Value)
                         {

@@ -124,6 +124,7 @@ namespace Delta.Ui.GameMenu
 
             // インベントリのデータを取得
             InventoryManager.Initialize();
+            yield return StartCoroutine(InventoryManager.Instance.GetInventoryData());
             SingletonMonoBehaviour<LoadManager>.Instance.ProgressNext();
 
             // メニューオプションを取得する
@@ -353,6 +354,8 @@ namespace Delta.Ui.GameMenu
 
             // エモートマスターの初期化
             EmoteMasterData.Initialize();
+            // インベントリ用マスターの初期化
+            Singleton<InventoryMasterManager>.Instance.Initialize();
 
 
             SingletonMonoBehaviour<MoveManager>.Instance.GetVoiceData();
