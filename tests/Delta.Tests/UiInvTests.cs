@@ -1,14 +1,16 @@
 using System;
-using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
 using Delta.Avatar;
+using Delta.Core.Asset_Bundle;
 using Delta.Core.Language;
 using Delta.Core.Utility;
+using Delta.Device;
 using Delta.Network.Inventory;
 using Delta.Network.Master;
+using Delta.SaveData;
 using Delta.Ui;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
@@ -26,7 +28,8 @@ namespace Delta.Tests
     [Collection("engine")]
     public class UiInvTests : IDisposable
     {
-        readonly WebApiServer.Account me;
+        readonly DeviceTypeManager.Device device = AppStarter.device;
+        readonly AppConfig.FlowType flow = AppConfig.flowType;
 
         public UiInvTests()
         {
@@ -34,13 +37,6 @@ namespace Delta.Tests
             WebApiServer.Start(0);
             HttpClient.DefaultProxy = new WebProxy(new Uri(WebApiServer.BaseUrl));
             Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
-            me = new WebApiServer.Account { characterId = 100 + WebApiServer.Accounts.Count, characterUuid = "usr_" + Guid.NewGuid(), accountToken = Guid.NewGuid().ToString("N"), name = "me" };
-            WebApiServer.Accounts.Add(me);
-            UserInfoManager.Instance.enabled = true;
-            EngineLoop.Tick();
-            var login = UserInfoManager.Instance.UserInfo.LoginInfo;
-            (login.characterId, login.characterUuid, login.accountToken) = (me.characterId, me.characterUuid, me.accountToken);
-            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
         }
 
         public void Dispose()
@@ -51,6 +47,8 @@ namespace Delta.Tests
             PageGroup.ClearLog();
             EngineLoop.Reset();
             WebApiServer.Stop();
+            AppStarter.device = device;
+            AppConfig.flowType = flow;
         }
 
         /// <summary>A master .db as the server serves it: one table and its rows, values as parameters.</summary>
@@ -68,20 +66,37 @@ namespace Delta.Tests
         }
 
         /// <summary>
-        /// The masters and the held items as the main scene leaves them (inventory/list/all into InventoryManager, the
-        /// inventory master joined), then the my-info menu opened on its item tab by MenuInstance.
+        /// A first start of the main scene on a smartphone (the managers as NetWebTests.StartApp leaves them), which logs in
+        /// and takes the held items of inventory/list/all into InventoryManager; then the masters in and joined as the main
+        /// scene does once they are, and the my-info menu opened on its item tab by MenuInstance.
         /// </summary>
-        MonoBehaviour[] OpenInventory()
+        InventoryScrollCell[] OpenInventory()
         {
+            AppStarter.device = DeviceTypeManager.Device.Smartphone;
+            AppConfig.flowType = AppConfig.FlowType.Default;
+            _ = DeviceTypeManager.Instance;
+            SaveDataManager.Initialize();
+            SaveDataManager.DeleteAll_Environment();
+            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/PopUp/PopupManager"));
+            AssetBundleManager.Instance.URL = null;
+            _ = UserInfoManager.Instance;
+            EngineLoop.Tick();
+            var main = new GameObject("MainScene").AddComponent<MainScene>();
+            string me = null;
+            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(me = UserInfoManager.Instance.UserInfo?.LoginInfo?.characterUuid), 20));
             WebApiServer.Inventory.AddRange(new[]
             {
-                new WebApiServer.HeldItem { owner = me.characterUuid, instanceId = 1, mstId = 7 },
-                new WebApiServer.HeldItem { owner = me.characterUuid, instanceId = 2, mstId = 9, useStatus = 1 },
-                new WebApiServer.HeldItem { owner = me.characterUuid, instanceId = 3, mstId = 7 },
-                new WebApiServer.HeldItem { owner = me.characterUuid, instanceId = 4, mstId = 99 },
-                new WebApiServer.HeldItem { owner = me.characterUuid, instanceId = 6, mstId = 9 },
+                new WebApiServer.HeldItem { owner = me, instanceId = 1, mstId = 7 },
+                new WebApiServer.HeldItem { owner = me, instanceId = 2, mstId = 9, useStatus = 1 },
+                new WebApiServer.HeldItem { owner = me, instanceId = 3, mstId = 7 },
+                new WebApiServer.HeldItem { owner = me, instanceId = 4, mstId = 99 },
+                new WebApiServer.HeldItem { owner = me, instanceId = 6, mstId = 9 },
                 new WebApiServer.HeldItem { owner = "usr_other", instanceId = 5, mstId = 11 },
             });
+            Assert.True(EngineLoop.RunUntil(() => InventoryManager.Instance?.InventoryDicData.Count > 0, 20));
+            UnityEngine.Object.Destroy(main.gameObject);
+            Assert.Equal(me, WebApiServer.Received.Single(r => r.Api == "inventory/list/all")["character_uuid"]);
+
             var masters = MasterDataManager.Instance;
             masters.Init(ApplicationLanguage.Instance.Language);
             string tmp = Application.temporaryCachePath + "/tmp_master/";
@@ -92,10 +107,6 @@ namespace Delta.Tests
                 "insert into mst_category values (?, ?, ?, ?, ?)", new object[] { 21, 5, 1, 2, "Goods：Lamps" }, new object[] { 22, 5, 2, 2, "Goods：Chairs" }), 1, 0, tmp);
             ApplicationLanguage.Instance.SetMasterText(Localizer.Type.Master, masters.GetMasterData<LocalizeMasterTextMaster>());
             InventoryMasterManager.Instance.Initialize();
-            InventoryManager.Initialize();
-            bool held = false;
-            Delta.Network.WebRequest.WebRequestManager.Instance.StartCoroutine(Then(InventoryManager.Instance.GetInventoryData(), () => held = true));
-            Assert.True(EngineLoop.RunUntil(() => held, 5));
 
             // The menu of the scene: MenuInstance and its control group, which makes the my-info page.
             var menu = new GameObject("MenuInstance");
@@ -110,18 +121,11 @@ namespace Delta.Tests
             return Cells();
         }
 
-        static IEnumerator Then(IEnumerator routine, Action after)
-        {
-            yield return routine;
-            after();
-        }
-
         [Fact]
         public void InventoryListsTheHeldItemsOfTheApiByTheirMasterNamesUsedOnesFirst()
         {
             var cells = OpenInventory();
             Assert.Equal(new[] { "chair×1", "lamp×2", "chair×1" }, cells.Select(c => c.transform.Find("Info").GetComponent<Text>().text));
-            Assert.Equal(me.characterUuid, WebApiServer.Received.Single(r => r.Api == "inventory/list/all")["character_uuid"]);
         }
 
         [Fact]
