@@ -18,12 +18,8 @@ namespace Delta.Tests
         // The setup of the list screens: web API stand-in, logged-in user, popup manager, main menu and word lists.
         readonly UiListTests list = new UiListTests();
 
-        static readonly System.Reflection.FieldInfo phrases = typeof(FixedPhraseData).GetField("instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-        readonly object keptPhrases = phrases.GetValue(null);
-
         public void Dispose()
         {
-            phrases.SetValue(null, keptPhrases);
             WebApiServer.Worlds.Clear();
             WebApiServer.Presets.Clear();
             list.Dispose();
@@ -57,14 +53,10 @@ namespace Delta.Tests
         [Fact]
         public void RoomCreateRefusesAnEmptyNameAndCreatesTheNamedRoomInThePresetWorld()
         {
-            // The room presets as the app's data asset holds them; the default is the second.
-            var data = ScriptableObject.CreateInstance<FixedPhraseData>();
-            data.fixedPhraseList.AddRange(new[] { new FixedPhrase { id = 1, maxJoin = 10 }, new FixedPhrase { id = 7, maxJoin = 20, minJoin = 2 } });
-            data.labelList.Add("Live"); data.titleList.Add("Live tonight"); data.profileList.Add("Come along");
-            phrases.SetValue(null, data);
+            // The presets the app's shipped data asset names; the default is its second (id 2).
             WebApiServer.Worlds.Add(new WebApiServer.World { binaryId = 55, binaryCode = "bin_world55", binaryName = "Hall" });
             WebApiServer.Presets[1] = "bin_other";
-            WebApiServer.Presets[7] = "bin_world55";
+            WebApiServer.Presets[2] = "bin_world55";
 
             // The word lists in hand, as long before a user opens the popup.
             Assert.True(EngineLoop.RunUntil(() => Delta.Core.Utility.WordChecker.Verify("Party"), 5));
@@ -78,7 +70,7 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => popup.selectWorldInfo.binaryId == "55" && popup.phase == PopupBase.Phase.View, 5));
             var name = popup.transform.Find("RoomName").GetComponent<InputField>();
             var create = popup.transform.Find("CreatePrivate").GetComponent<Button>();
-            Assert.Equal("Live tonight", name.text);
+            Assert.Equal("My room", name.text);
             Assert.True(create.interactable);
 
             name.text = "";
