@@ -1,0 +1,145 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Delta.Avatar;
+using Delta.Core.Utility;
+using Delta.Device;
+using Delta.Network.Container;
+using Delta.Network.RealTime;
+using Delta.Ui;
+using Delta.Ui.Common;
+using Delta.Ui.GameMenu;
+using Delta.Ui.World;
+using Delta.VtClient;
+using Delta.VtClient.Gimmick;
+using ImageDistribution;
+using IwSdk.Component.Gimmick.Gadget;
+using Servers;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Delta.Tests
+{
+    /// <summary>
+    /// The room's video panels (VideoSelector against the web API's monitors and the world server's pushes) and the
+    /// screen-share setup popup, driven through their own controllers.
+    /// </summary>
+    [Collection("engine")]
+    public class UiVideoTests : IDisposable
+    {
+        public UiVideoTests()
+        {
+            EngineLoop.Reset();
+            WebApiServer.Start(0);
+            HttpClient.DefaultProxy = new WebProxy(new Uri(WebApiServer.BaseUrl));
+            Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
+            var me = new WebApiServer.Account { characterId = 100 + WebApiServer.Accounts.Count, characterUuid = "usr_" + Guid.NewGuid(), accountToken = Guid.NewGuid().ToString("N"), name = "me" };
+            WebApiServer.Accounts.Add(me);
+            UserInfoManager.Instance.enabled = true;
+            UserInfoManager.Instance.name = "UserInfoManager";
+            EngineLoop.Tick();
+            var login = UserInfoManager.Instance.UserInfo.LoginInfo;
+            (login.characterId, login.characterUuid, login.accountToken) = (me.characterId, me.characterUuid, me.accountToken);
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
+            Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+            EngineLoop.RunFrames(2);
+        }
+
+        public void Dispose()
+        {
+            if (IWClient.InstanceExist) IWClient.Instance.Disconnect();
+            WebApiServer.VideoMonitors.Clear();
+            VideoSelector.PlayersEx.Clear();
+            (VideoSelector.vmp, VideoSelector.tmpScreen, VideoSelector.fullsizeScreen, VideoSelector.daemon) = (null, null, null, null);
+            EngineLoop.Reset();
+            WebApiServer.Stop();
+            WorldServer.Stop();
+        }
+
+        [Fact]
+        public void VideoPanelsTakeTheRoomsMonitorsAndPlayTheirUrlsOnEntryOrWhenTheRoomPlaysThem()
+        {
+            // In room 5 (world 5 of the world server), which has an on-demand and a live monitor and one no panel shows.
+            int port = WorldServer.Start(0);
+            WorldServer.Allow(5, 7, 11);
+            IWClient.Instance.ConnectServer(new[] { new PortData(Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP, (ushort)port) }, "127.0.0.1", 2000);
+            Assert.True(EngineLoop.RunUntil(() => IWClient.Instance.isConnect, 5));
+            IWClient.Instance.Join(5, 7, 11, 0, 64);
+            Assert.True(EngineLoop.RunUntil(() => IWClient.Instance.inRoom, 5));
+            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(new RoomInfo { roomId = 5 });
+            UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo();
+            MoveManager.Instance.MoveSimulateObjInstance();
+            WebApiServer.VideoMonitors.AddRange(new[] {
+                new WebApiServer.VideoMonitor { roomId = 5, monitorId = "mon_a", streamType = 1, windowsUrl = "http://127.0.0.1/a.mp4" },
+                new WebApiServer.VideoMonitor { roomId = 5, monitorId = "mon_b", streamType = 0, windowsUrl = "http://127.0.0.1/b.m3u8" },
+                new WebApiServer.VideoMonitor { roomId = 5, monitorId = "mon_c", streamType = 1, windowsUrl = "http://127.0.0.1/c.mp4" } });
+
+            // Two panels the gimmick settings made video panels (as ChangeWildcardToADVPro does), then the world's start.
+            var bridge = SingletonMonoBehaviour<IW_Bridge>.Instance;
+            bridge.Initialize();
+            EngineLoop.RunFrames(1);
+            IW_WebVideoPlayer Panel(string monitor)
+            {
+                var thumbnail = new GameObject("Panel").AddComponent<IW_Thumbnail>();
+                var player = thumbnail.gameObject.AddComponent<IW_WebVideoPlayer>();
+                var screen = new GameObject("WebVideoScreen");
+                screen.transform.SetParent(thumbnail.transform);
+                player.SetMonitorMesh(screen.AddComponent<MeshRenderer>());
+                player.SetMonitorName(monitor);
+                player.AutoPlay = true;
+                VideoSelector.SetVideoLoop(monitor, false);
+                bridge.BridgeGimmick.WebVideoPlayerList.Add(player);
+                return player;
+            }
+            var panels = new[] { Panel("mon_a"), Panel("mon_b") };
+            bridge.videoSelectorInitCoroutine = bridge.StartCoroutine(VideoSelector.main(bridge));
+            Assert.True(EngineLoop.RunUntil(() => bridge.isEndMonitorSearch, 5));
+            Assert.Equal(new[] { "mon_a", "mon_b" }, VideoSelector.PlayersEx.Keys.OrderBy(k => k));
+
+            // Entering the on-demand panel's area plays its URL there for this user alone.
+            bridge.BridgeGimmick.StartPlayVideoSetup(panels[0]);
+            Assert.True(EngineLoop.RunUntil(() => VideoSelector.GetUMP("mon_a")?.IsPlaying() == true, 5));
+            Assert.Equal("http://127.0.0.1/a.mp4", VideoSelector.GetUMP("mon_a").MediaPath);
+            Assert.Same(VideoSelector.GetUMP("mon_a"), VideoSelector.PlayersEx["mon_a"].screen.Player);
+
+            // The live one waits for the room: entering asks its status (stopped), a play goes to the server, whose
+            // word to the room starts it on the panel; a stop takes its player away again.
+            bridge.BridgeGimmick.StartPlayVideoSetup(panels[1]);
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "monitor/status"), 5));
+            EngineLoop.RunFrames(5);
+            Assert.Null(VideoSelector.GetUMP("mon_b"));
+            VideoSelector.OnPlay("mon_b", false);
+            VideoSelector.LateUpdate();     // as MainScene does each frame
+            Assert.True(EngineLoop.RunUntil(() => VideoSelector.GetUMP("mon_b")?.IsPlaying() == true, 5));
+            Assert.Equal("http://127.0.0.1/b.m3u8", VideoSelector.GetUMP("mon_b").MediaPath);
+            VideoSelector.OnStop("mon_b", false);
+            Assert.True(EngineLoop.RunUntil(() => VideoSelector.GetUMP("mon_b") == null, 5));
+            Assert.True(VideoSelector.GetUMP("mon_a").IsPlaying());
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
+        public void ScreenShareSetupOffersNoScreenWithoutADisplayAndKeepsOkOffUntilCancelled()
+        {
+            // The share picker's screen share opens the setup, which captures the monitors, then the windows, for its
+            // previews; this machine has none, so nothing can be picked and OK stays off.
+            ImageDistributionServiceManager.Instance.PlayShareWebCamSender(new GameObject("Viewing"), 500);
+            var picker = (SelectShareContentPopup)PopupManager.Instance.GetPopup();
+            Assert.True(EngineLoop.RunUntil(() => picker.phase == PopupBase.Phase.View, 5));
+            UiListTests.Click(picker.transform.Find("Button2"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is SetupShareScreenPopup s && s.phase == PopupBase.Phase.View, 5));
+            var setup = (SetupShareScreenPopup)PopupManager.Instance.GetPopup();
+            Assert.True(MoveController.Instance.EnableControlStacker.Contains("SetupShareScreenPopup"));
+            EngineLoop.RunFrames(5);
+            Assert.Equal(0, setup.transform.Find("Grid/Content").childCount);
+            Assert.False(setup.transform.Find("Button1").GetComponent<Button>().interactable);
+
+            UiListTests.Click(setup.transform.Find("Button2"));
+            Assert.False(MoveController.Instance.EnableControlStacker.Contains("SetupShareScreenPopup"));
+            Assert.True(EngineLoop.RunUntil(() => !setup, 5));
+            Assert.All(EngineLoop.Errors, e => Assert.IsType<DllNotFoundException>(e));   // the image distribution's codec library alone
+        }
+    }
+}
