@@ -50,6 +50,7 @@ namespace Delta.Tests
         public void Dispose()
         {
             if (IWClient.InstanceExist) IWClient.Instance.Disconnect();
+            Input.SetKey(KeyCode.Mouse0, false);
             WebApiServer.VideoMonitors.Clear();
             VideoSelector.PlayersEx.Clear();
             (VideoSelector.vmp, VideoSelector.tmpScreen, VideoSelector.fullsizeScreen, VideoSelector.daemon) = (null, null, null, null);
@@ -61,6 +62,10 @@ namespace Delta.Tests
         [Fact]
         public void VideoPanelsTakeTheRoomsMonitorsAndPlayTheirUrlsOnEntryOrWhenTheRoomPlaysThem()
         {
+            // What the screens' coroutines throw is only logged.
+            var thrown = new System.Collections.Generic.List<string>();
+            Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception && stack.Contains("VideoSelector")) thrown.Add(message); };
+            Application.logMessageReceived += log;
             // In room 5 (world 5 of the world server), which has an on-demand and a live monitor and one no panel shows.
             int port = WorldServer.Start(0);
             WorldServer.Allow(5, 7, 11);
@@ -76,48 +81,72 @@ namespace Delta.Tests
                 new WebApiServer.VideoMonitor { roomId = 5, monitorId = "mon_b", streamType = 0, windowsUrl = "http://127.0.0.1/b.m3u8" },
                 new WebApiServer.VideoMonitor { roomId = 5, monitorId = "mon_c", streamType = 1, windowsUrl = "http://127.0.0.1/c.mp4" } });
 
-            // Two panels the gimmick settings made video panels (as ChangeWildcardToADVPro does), then the world's start.
+            // A panel the gimmick settings made a video panel (as ChangeWildcardToADVPro does) and a screen the world
+            // holds (the player over a child "Screen" taps can hit), then the world's start.
             var bridge = SingletonMonoBehaviour<IW_Bridge>.Instance;
             bridge.Initialize();
             EngineLoop.RunFrames(1);
-            IW_WebVideoPlayer Panel(string monitor)
-            {
-                var thumbnail = new GameObject("Panel").AddComponent<IW_Thumbnail>();
-                var player = thumbnail.gameObject.AddComponent<IW_WebVideoPlayer>();
-                var screen = new GameObject("WebVideoScreen");
-                screen.transform.SetParent(thumbnail.transform);
-                player.SetMonitorMesh(screen.AddComponent<MeshRenderer>());
-                player.SetMonitorName(monitor);
-                player.AutoPlay = true;
-                VideoSelector.SetVideoLoop(monitor, false);
-                bridge.BridgeGimmick.WebVideoPlayerList.Add(player);
-                return player;
-            }
-            var panels = new[] { Panel("mon_a"), Panel("mon_b") };
+            var thumbnail = new GameObject("Panel").AddComponent<IW_Thumbnail>();
+            var panel = thumbnail.gameObject.AddComponent<IW_WebVideoPlayer>();
+            var mesh = new GameObject("WebVideoScreen");
+            mesh.transform.SetParent(thumbnail.transform);
+            panel.SetMonitorMesh(mesh.AddComponent<MeshRenderer>());
+            panel.SetMonitorName("mon_a");
+            panel.AutoPlay = true;
+            VideoSelector.SetVideoLoop("mon_a", false);
+            var stage = new GameObject("Stage").AddComponent<IW_WebVideoPlayer>();
+            stage.SetMonitorName("mon_b");
+            var screen = new GameObject("Screen");
+            screen.transform.SetParent(stage.transform);
+            screen.AddComponent<MeshRenderer>();
+            screen.AddComponent<BoxCollider>();
+            stage.transform.position = new Vector3(0, 0, 5);
+            bridge.BridgeGimmick.WebVideoPlayerList.AddRange(new[] { panel, stage });
             bridge.videoSelectorInitCoroutine = bridge.StartCoroutine(VideoSelector.main(bridge));
             Assert.True(EngineLoop.RunUntil(() => bridge.isEndMonitorSearch, 5));
             Assert.Equal(new[] { "mon_a", "mon_b" }, VideoSelector.PlayersEx.Keys.OrderBy(k => k));
 
             // Entering the on-demand panel's area plays its URL there for this user alone.
-            bridge.BridgeGimmick.StartPlayVideoSetup(panels[0]);
+            bridge.BridgeGimmick.StartPlayVideoSetup(panel);
             Assert.True(EngineLoop.RunUntil(() => VideoSelector.GetUMP("mon_a")?.IsPlaying() == true, 5));
             Assert.Equal("http://127.0.0.1/a.mp4", VideoSelector.GetUMP("mon_a").MediaPath);
             Assert.Same(VideoSelector.GetUMP("mon_a"), VideoSelector.PlayersEx["mon_a"].screen.Player);
 
             // The live one waits for the room: entering asks its status (stopped), a play goes to the server, whose
-            // word to the room starts it on the panel; a stop takes its player away again.
-            bridge.BridgeGimmick.StartPlayVideoSetup(panels[1]);
+            // word to the room starts it on the screen.
+            bridge.BridgeGimmick.StartPlayVideoSetup(stage);
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "monitor/status"), 5));
             EngineLoop.RunFrames(5);
             Assert.Null(VideoSelector.GetUMP("mon_b"));
             VideoSelector.OnPlay("mon_b", false);
             VideoSelector.LateUpdate();     // as MainScene does each frame
             Assert.True(EngineLoop.RunUntil(() => VideoSelector.GetUMP("mon_b")?.IsPlaying() == true, 5));
-            Assert.Equal("http://127.0.0.1/b.m3u8", VideoSelector.GetUMP("mon_b").MediaPath);
+            var live = VideoSelector.GetUMP("mon_b");
+            Assert.Equal("http://127.0.0.1/b.m3u8", live.MediaPath);
+
+            // A tap on the playing screen takes its player full screen and holds movement; the exit puts it back.
+            DeviceTypeManager.Instance.Camera_ = new GameObject("Camera").AddComponent<Camera>();
+            Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f);
+            Input.SetKey(KeyCode.Mouse0, true);
+            EngineLoop.Tick();
+            Input.SetKey(KeyCode.Mouse0, false);
+            Assert.True(EngineLoop.RunUntil(() => VideoSelector.fullsizeScreen != null, 5));
+            Assert.Same(live, VideoSelector.fullsizeScreen.GetComponentInChildren<RenderHeads.Media.AVProVideo.DisplayUGUI>().Player);
+            Assert.Null(VideoSelector.PlayersEx["mon_b"].screen.Player);
+            Assert.True(MoveController.Instance.EnableControlStacker.Contains("VideoSelector"));
+            EngineLoop.RunFrames(1);
+            System.Threading.Thread.Sleep(350);     // the exit ignores taps in its first 300 ms
+            VideoSelector.fullsizeScreen.transform.Find("Exit").GetComponent<Button>().onClick.Invoke();
+            Assert.Null(VideoSelector.fullsizeScreen);
+            Assert.Same(live, VideoSelector.PlayersEx["mon_b"].screen.Player);
+            Assert.False(MoveController.Instance.EnableControlStacker.Contains("VideoSelector"));
+
+            // A stop goes the same way and takes its player away; the local one plays on.
             VideoSelector.OnStop("mon_b", false);
             Assert.True(EngineLoop.RunUntil(() => VideoSelector.GetUMP("mon_b") == null, 5));
             Assert.True(VideoSelector.GetUMP("mon_a").IsPlaying());
-            Assert.Empty(EngineLoop.Errors);
+            Application.logMessageReceived -= log;
+            Assert.Empty(thrown);
         }
 
         [Fact]

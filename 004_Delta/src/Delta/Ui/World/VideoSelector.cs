@@ -39,8 +39,8 @@ namespace Delta.Ui.World
         public static GameObject videoChangeButtonPreab = null;
         public static GameObject videoChangeButton = null;
         /// <summary>
-        /// Per-monitor loop flag. PlayDelay and OnPlaySync read it with the indexer, which throws
-        /// for an absent key, so SetVideoLoop must run for a monitor before it plays.
+        /// Per-monitor loop flag, set by the video panel gimmick's setup. OnPlaySync reads it for
+        /// panels only; PlayDelay applies it where set, so stage screens keep looping.
         /// </summary>
         private static Dictionary<string, bool> loopDic = new Dictionary<string, bool>();
 
@@ -1470,7 +1470,7 @@ namespace Delta.Ui.World
             SingletonMonoBehaviour<WorldSoundVolumeAutomaticController>.Instance.StartFade(false, true, false, WorldSoundVolumeAutomaticController.SoundType.MOVIE);
 
             Debug.Log("PLAYしました:start=" + position);
-            umpex.ump.Loop = loopDic[umpex.MonitorName];
+            if (loopDic.TryGetValue(umpex.MonitorName, out var loop)) umpex.ump.Loop = loop;
         }
 
         /// <summary>
