@@ -55,7 +55,7 @@ namespace UnityEngine
         public static bool GetButtonUp(string buttonName) { return buttons.TryGetValue(buttonName, out KeyCode k) && GetKeyUp(k); }
         public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out float v) ? v : 0f; }
         public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
-        public static void ResetInputAxes() { axes.Clear(); held.Clear(); }
+        public static void ResetInputAxes() { axes.Clear(); held.Clear(); downFrame.Clear(); upFrame.Clear(); }
     }
 
     public enum IMECompositionMode { Auto, On, Off }

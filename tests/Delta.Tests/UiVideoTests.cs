@@ -50,7 +50,8 @@ namespace Delta.Tests
         public void Dispose()
         {
             if (IWClient.InstanceExist) IWClient.Instance.Disconnect();
-            Input.SetKey(KeyCode.Mouse0, false);
+            Input.ResetInputAxes();
+            Input.mousePosition = Vector3.zero;
             WebApiServer.VideoMonitors.Clear();
             VideoSelector.PlayersEx.Clear();
             (VideoSelector.vmp, VideoSelector.tmpScreen, VideoSelector.fullsizeScreen, VideoSelector.daemon) = (null, null, null, null);
