@@ -101,7 +101,7 @@ namespace UnityEngine
         public bool IsInTransition(int layerIndex) { return false; }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            if (!states.TryGetValue(layerIndex, out var s)) s = (StringToHash("Idle"), 0f);
+            if (!states.TryGetValue(layerIndex, out var s)) s = (StringToHash(runtimeAnimatorController?.defaultState ?? "Idle"), 0f);
             return new AnimatorStateInfo(s.hash, (Time.time - s.start) * speed, 1f);
         }
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return default; }

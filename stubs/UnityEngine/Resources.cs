@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Resources (Unity engine asset loading) from the Resources folders the repo ships.
 // A path loads, without extension: NAME.txt/.json/.bytes/.csv/.xml → TextAsset; NAME.prefab.json → GameObject
 // ({"name", "active", "tag", "components": [{"type", "fields": {...}}], "children": [...]}); NAME.asset.json → ScriptableObject
-// ({"type", "fields": {...}}); NAME.mixer.json → AudioMixer ({"groups": ["Master", "Master/SE", ...]}); NAME.wav → AudioClip.
+// ({"type", "fields": {...}}; also other engine assets such as an AnimationClip or an animator controller, whose
+// arrays of engine objects may be written inline as their properties); NAME.mixer.json → AudioMixer ({"groups": ["Master", "Master/SE", ...]}); NAME.wav → AudioClip.
 // A field given a string where it wants a UnityEngine.Object loads that path ("MIXERPATH#GROUP": a mixer's group). Missing → null.
 using System;
 using System.Collections.Generic;
@@ -128,10 +129,10 @@ namespace UnityEngine
         static Object Asset(JsonElement e)
         {
             var t = EngineLoop.FindType(e.GetProperty("type").GetString());
-            if (t is null || !typeof(ScriptableObject).IsAssignableFrom(t)) return null;
-            var o = (ScriptableObject)Activator.CreateInstance(t, true);
+            if (t is null || !typeof(Object).IsAssignableFrom(t) || typeof(Component).IsAssignableFrom(t) || t == typeof(GameObject)) return null;
+            var o = (Object)Activator.CreateInstance(t, true);
             SetFields(o, e);
-            o.Awaken();
+            (o as ScriptableObject)?.Awaken();
             return o;
         }
 
@@ -164,7 +165,7 @@ namespace UnityEngine
                 else if (et is not null && typeof(Object).IsAssignableFrom(et) && v.ValueKind == JsonValueKind.Array)
                     set = root =>
                     {
-                        var items = v.EnumerateArray().Select(i => i.ValueKind == JsonValueKind.String ? Ref(i.GetString(), et, root) : null).ToArray();
+                        var items = v.EnumerateArray().Select(i => i.ValueKind == JsonValueKind.String ? Ref(i.GetString(), et, root) : i.ValueKind == JsonValueKind.Object ? i.Deserialize(et, json) : null).ToArray();
                         var arr = Array.CreateInstance(et, items.Length);
                         for (int i = 0; i < items.Length; i++) arr.SetValue(items[i], i);
                         f.SetValue(target, f.FieldType.IsArray ? arr : Activator.CreateInstance(f.FieldType, arr));

@@ -84,7 +84,7 @@ namespace Delta.Tests
         /// The app's avatar record as another client of the world gets it (its transform's first
         /// update, then the whole record by query), made into another user's standing elsewhere.
         /// </summary>
-        static byte[] OtherAvatar(NetTests.Peer peer, out ushort offset)
+        internal static byte[] OtherAvatar(NetTests.Peer peer, out ushort offset)
         {
             var mine = System.Text.Encoding.UTF8.GetBytes("usr_77");
             var u = peer.Next(3);
@@ -102,7 +102,7 @@ namespace Delta.Tests
         }
 
         /// <summary>Sends the peer's avatar as user UUID standing at X (on the line z = 0).</summary>
-        static void Stand(NetTests.Peer peer, byte[] avatar, ushort offset, string uuid, float x)
+        internal static void Stand(NetTests.Peer peer, byte[] avatar, ushort offset, string uuid, float x)
         {
             var record = (byte[])avatar.Clone();
             int at = record.AsSpan().IndexOf(System.Text.Encoding.UTF8.GetBytes("usr_77"));
