@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Animator: keeps parameters, the played state per layer and IK goals; moves no bones.
+// Stand-in for UnityEngine.Animator: keeps parameters, the played state per layer (at first its controller's starting state) and IK goals; moves no bones.
 using System.Collections.Generic;
 using System.Linq;
 

@@ -31,6 +31,7 @@ namespace Delta.Tests
         {
             IWClient.OnConnect = IWClient.OnConnectionNotFound = IWClient.OnInvalidDisconnected = null;
             IWClient.OnRecconectTry = null;
+            AssetBundleManager.Instance.URL = "";   // static: the bundle server named here would outlive the test
             foreach (var api in WebApiServer.Handlers.Keys) if (api.StartsWith("assetbundle/")) WebApiServer.Handlers.TryRemove(api, out _);
             WorldServer.Stop();
             WebApiServer.Stop();
