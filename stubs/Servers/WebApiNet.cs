@@ -96,7 +96,7 @@ namespace Servers
             {
                 r.roomId, r.roomName, r.roomUuid, r.binaryCode, r.binarySize, r.binaryVersion, r.needPassword, r.nearDistance, r.farDistance,
                 isOpen = true, character = new { characterUuid = r.ownerUuid, name = r.ownerName }, subBinaryInfo = new object[0], nearCastRanges = new object[0], staffCharacters = new object[0],
-                parallelCharacters = new string[0], ownerCharacterIds = new int[0],
+                parallelCharacters = new string[0], ownerCharacterIds = new int[0], attentionMessage = "",
             };
         }
 

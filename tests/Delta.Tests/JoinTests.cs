@@ -1,0 +1,113 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using Delta.Avatar;
+using Delta.Core.Utility;
+using Delta.Device;
+using Delta.Network.Container;
+using Delta.Network.RealTime;
+using Delta.Network.WebRequest;
+using Delta.Ui.GameMenu;
+using Delta.Ui.World;
+using Servers;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.XR.ARFoundation;
+using Xunit;
+
+namespace Delta.Tests
+{
+    /// <summary>Entering a world room the way the app does: RoomManager.Join against the web API and world server stand-ins.</summary>
+    [Collection("engine")]
+    public class JoinTests : IDisposable
+    {
+        readonly DeviceTypeManager.Device device = AppStarter.device;
+
+        public JoinTests()
+        {
+            EngineLoop.Reset();
+        }
+
+        public void Dispose()
+        {
+            RoomManager.Reset();
+            IWClient.OnConnect = IWClient.OnConnectionNotFound = IWClient.OnInvalidDisconnected = null;
+            IWClient.OnRecconectTry = null;
+            EngineLoop.Reset();
+            WorldServer.Stop();
+            WebApiServer.Stop();
+            WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_78");
+            AppStarter.device = device;
+        }
+
+        /// <summary>The main scene's AR objects that ARServiceManager holds: the cameras, the session origin with its managers, the marker, the debug panel.</summary>
+        static void BuildArScene()
+        {
+            var ar = new GameObject("ARServiceManager");
+            ar.SetActive(false);
+            var origin = new GameObject("AR Session Origin").AddComponent<ARSessionOrigin>();
+            origin.camera = new GameObject("AR Camera").AddComponent<Camera>();
+            var debug = new GameObject("DebugInfo").AddComponent<DebugInfo>();
+            debug.frame = new GameObject("Frame");
+            UiListTests.Set(UiListTests.Set(debug, "debugInfoText", UiListTests.Make<Text>("Text", debug.frame.transform)), "buttonBG", UiListTests.Make<Button>("BG", debug.frame.transform));
+            ar.AddComponent<ARServiceManager>().serialize = new ARServiceManager.Serialize
+            {
+                realWorldCamera = new GameObject("Real World Camera").AddComponent<Camera>(), arSessionOrigin = origin, scanARMarker = new GameObject("ScanARMarker"), debugInfo = debug,
+                arTrackedImageManager = origin.gameObject.AddComponent<ARTrackedImageManager>(), arPointCloudManager = origin.gameObject.AddComponent<ARPointCloudManager>(),
+            };
+            ar.SetActive(true);
+        }
+
+        [Fact]
+        public void JoinTakesThePlayerIntoTheRoomThatRoomAllowNamesWithTheMainMenuShowingIt()
+        {
+            // A smartphone (its flat loading screen), logged in, its profile fetched, holding a ticket whose area is the room.
+            AppStarter.device = DeviceTypeManager.Device.Smartphone;
+            _ = DeviceTypeManager.Instance;
+            WorldServer.Start(0);
+            WebApiServer.Start(0);
+            System.Net.Http.HttpClient.DefaultProxy = new WebProxy(WebApiServer.BaseUrl);
+            WebRequestManager.SSLEnabled = false;
+            var account = new WebApiServer.Account { characterId = 78, characterUuid = "usr_78", accountToken = "tok78", accessKey = 4343 };
+            WebApiServer.Accounts.Add(account);
+            _ = UserInfoManager.Instance;
+            EngineLoop.Tick();
+            UserInfoManager.Instance.UserInfo.SetLoginData(new LoginInfomation { characterId = 78, characterUuid = account.characterUuid, accountToken = account.accountToken, accessKey = account.accessKey });
+            UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo { eventAreaInfos = new[] { new EventAreaInfo { roomUuid = "room_0001", isScreenShotCameraEnabled = true } } };
+            bool profile = false;
+            UserInfoManager.Instance.GetMyProfileData(() => profile = true);
+            Assert.True(EngineLoop.RunUntil(() => profile, 5));
+            // What the main scene's load and start leave: its scene objects (move objects, avatar list, bridge, video
+            // sharing, AR, network manager joining the network) and the menu from its prefab. The video sharing's start
+            // makes the video engine, whose Awake fails here: no ffmpeg_extensions library (README).
+            Delta.Core.Utility.SceneManager.Instance.CurrentScene = Delta.Core.Utility.SceneManager.SceneName.Normerel_Main;
+            MoveManager.Instance.MoveSimulateObjInstance();
+            OtherAvatarManager.Instance.OtherList = new GameObject("OtherList").AddComponent<OtherPlayerList>();
+            Delta.VtClient.IW_Bridge.Instance.Initialize();
+            _ = ImageDistribution.ImageDistributionServiceManager.Instance;
+            BuildArScene();
+            var network = new GameObject("FrontierNetworkManager").AddComponent<FrontierNetworkManager>();
+            typeof(FrontierNetworkManager).GetField("networkJoin", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(network, true);
+            Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
+            var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MainMenu")).transform;
+            EngineLoop.Tick();
+
+            RoomManager.Join(new RoomInfo { roomId = 1, roomUuid = "room_0001", roomName = "Lobby", binaryCode = "" });
+            Assert.True(EngineLoop.RunUntil(() => !RoomManager.NowRequestJoin(), 5));
+            var login = UserInfoManager.Instance.UserInfo.LoginInfo;
+            Assert.Equal(("127.0.0.1", WorldServer.Port.ToString()), (login.accessHost, login.accessPort));
+            Assert.Equal("Lobby", menu.Find("HUDTop/RoomName").GetComponent<Text>().text);
+            Assert.Equal((false, true, false), (menu.Find("HUDMiddle/GrabRelease").gameObject.activeSelf, menu.Find("HUDBottom/Camera").gameObject.activeSelf, menu.Find("HUDBottom/AR").gameObject.activeSelf));
+
+            // The world scene is up: the bridge connects to the room's world, and the join's setup runs to its end (the room's users asked for).
+            network.Connection(UserInfoManager.Instance.UserInfo.JoinRoomInfo.roomId.ToString(), 20);
+            Assert.True(EngineLoop.RunUntil(() => IWClient.Instance.inRoom && WebApiServer.Received.Any(r => r.Api == "room/user_list"), 5));
+            Assert.Equal(78ul, IWClient.Instance.UserID);
+            Assert.Equal("usr_78", menu.Find("VoiceChatInfoManager/User/Uuid").GetComponent<Text>().text);
+            Assert.True(menu.Find("PileUp/Left/ChatLog").gameObject.activeInHierarchy);
+            Assert.All(EngineLoop.Errors, e => Assert.IsType<DllNotFoundException>(e));
+        }
+    }
+}
