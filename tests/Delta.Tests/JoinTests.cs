@@ -23,6 +23,7 @@ namespace Delta.Tests
     public class JoinTests : IDisposable
     {
         readonly DeviceTypeManager.Device device = AppStarter.device;
+        readonly bool footPos = IKController.updateFootPosEnabled;
 
         public JoinTests()
         {
@@ -31,7 +32,11 @@ namespace Delta.Tests
 
         public void Dispose()
         {
+            // The join's statics: its guard, its gimmick count hook and the gimmick start time it cleared, the foot IK it paused.
             RoomManager.Reset();
+            IWClient.OnEntityQuery = null;
+            IWTime.SetGimmickInitTime(true);
+            IKController.updateFootPosEnabled = footPos;
             IWClient.OnConnect = IWClient.OnConnectionNotFound = IWClient.OnInvalidDisconnected = null;
             IWClient.OnRecconectTry = null;
             EngineLoop.Reset();
