@@ -84,8 +84,7 @@ namespace Delta.Tests
             UserInfoManager.Instance.GetMyProfileData(() => profile = true);
             Assert.True(EngineLoop.RunUntil(() => profile, 5));
             // What the main scene's load and start leave: its scene objects (move objects, avatar list, bridge, video
-            // sharing, AR, network manager joining the network) and the menu from its prefab. The video sharing's start
-            // makes the video engine, whose Awake fails here: no ffmpeg_extensions library (README).
+            // sharing, AR, network manager joining the network) and the menu from its prefab.
             Delta.Core.Utility.SceneManager.Instance.CurrentScene = Delta.Core.Utility.SceneManager.SceneName.Normerel_Main;
             MoveManager.Instance.MoveSimulateObjInstance();
             OtherAvatarManager.Instance.OtherList = new GameObject("OtherList").AddComponent<OtherPlayerList>();
@@ -112,7 +111,7 @@ namespace Delta.Tests
             Assert.Equal(78ul, IWClient.Instance.UserID);
             Assert.Equal("usr_78", menu.Find("VoiceChatInfoManager/User/Uuid").GetComponent<Text>().text);
             Assert.True(menu.Find("PileUp/Left/ChatLog").gameObject.activeInHierarchy);
-            Assert.All(EngineLoop.Errors, e => Assert.IsType<DllNotFoundException>(e));
+            Assert.Empty(EngineLoop.Errors);
         }
     }
 }

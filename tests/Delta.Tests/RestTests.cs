@@ -434,6 +434,7 @@ namespace Delta.Tests
                 EngineLoop.Tick();
                 Assert.True(service.Login("c-1", "room-1"));
                 sharing.WorldJoinSetUp();
+                EngineLoop.Tick();   // the image distribution manager starts (its worker thread, paused until a share is set up)
                 // as the room's allow answer sets it: the share camera relay's address
                 var relay = new[,] { { new ServerInfo("127.0.0.1", (ushort)port, Mrs3.MrsConnectionType.TCP) } };
                 service.SetServerInfos(MMVVServiceManager.ConnectionType.WebCameraForShare, relay);
@@ -445,17 +446,30 @@ namespace Delta.Tests
                 string room = VoiceServer.Joined[0].room;
                 Assert.StartsWith(service.MakeChannelName("WebCameraForShare+"), room);
 
-                // c-2's client casts its encoded frames into that room (its encoder is the native library not served here)
+                // c-2's client encodes its screen (left half red, right half blue) and casts the frames into that room
                 var sharer = MMVVEngineManager.Instance.CreateMMVVEngine("WebCameraForShare", "c-2", MMVVEngine.UseMode.Video, relay);
                 sharer.ConnectToRoom(room, "c-2", (uint)"c-2".GetHashCode());
                 Assert.True(EngineLoop.RunUntil(() => sharer.CompareState(MMVVEngine.State.JOIN_SUCCESS), 10));
-                var frame = Enumerable.Range(0, 200).Select(i => (byte)i).ToArray();
-                for (int i = 0; i < 3; i++) sharer.CastBytesWithLock(frame, 0, 64, 36);
+                var picture = new Texture2D(64, 36, TextureFormat.RGBA32, false);
+                picture.SetPixels32(Enumerable.Range(0, 64 * 36).Select(i => i % 64 < 32 ? new Color32(200, 40, 60, 255) : new Color32(30, 60, 210, 255)).ToArray());
+                var cast = new CastController();
+                cast.Initialize(CastController.UseMode.Share, false, new Vector2Int(64, 36), 500);
+                cast.SetTexture(picture);
+                cast.mmvvEngine = sharer;
+                cast.encodeEnabled = true;
+                for (int i = 0; i < 60; i++) cast.Encode();   // the encoder holds its first frames back
+                Assert.True(cast.castCounter > 5);
 
-                ViewingController viewer = null;
-                Assert.True(EngineLoop.RunUntil(() => (viewer = ImageDistributionManager.Instance.GetForShareViewingController((uint)"c-2".GetHashCode()))?.GetImageInfosCount() == 3, 10));
-                Assert.Equal((64, 36), (screen.GetComponent<Image>().sprite.texture.width, screen.GetComponent<Image>().sprite.texture.height));
+                // the viewer decodes them into the screen's texture: the sharer's picture
+                Assert.True(EngineLoop.RunUntil(() => ImageDistributionManager.Instance.GetForShareViewingController((uint)"c-2".GetHashCode())?.decodeCounter > 0
+                    && ((Color32)screen.GetComponent<Image>().sprite.texture.GetPixel(16, 18)).r > 100, 10));
+                var texture = screen.GetComponent<Image>().sprite.texture;
+                Assert.Equal((64, 36), (texture.width, texture.height));
                 Assert.Equal(64f / 36f, screen.GetComponent<AspectRatioFitter>().aspectRatio, 3);
+                Color32 left = texture.GetPixel(16, 18), right = texture.GetPixel(48, 18);
+                Assert.All(new[] { (left.r, 200), (left.g, 40), (left.b, 60), (right.r, 30), (right.g, 60), (right.b, 210) }, c => Assert.InRange(c.Item1, c.Item2 - 16, c.Item2 + 16));
+                Assert.Empty(EngineLoop.Errors);
+                cast.Destroy();
             }
             finally
             {

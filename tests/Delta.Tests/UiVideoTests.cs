@@ -169,7 +169,7 @@ namespace Delta.Tests
             UiListTests.Click(setup.transform.Find("Button2"));
             Assert.False(MoveController.Instance.EnableControlStacker.Contains("SetupShareScreenPopup"));
             Assert.True(EngineLoop.RunUntil(() => !setup, 5));
-            Assert.All(EngineLoop.Errors, e => Assert.IsType<DllNotFoundException>(e));   // the image distribution's codec library alone
+            Assert.Empty(EngineLoop.Errors);
         }
     }
 }
