@@ -191,8 +191,8 @@ namespace Delta.Tests
             {
                 Assert.NotEqual(client.PlayerEntityID, peer.EntityId);
                 ulong me = client.PlayerEntityID;
-                // The world-leave steps after the leave may stop on the video engine, whose native
-                // library this machine lacks; the leave itself is done by then.
+                // The world-leave steps after the leave stop on the image distribution service, which
+                // this test does not start; the leave itself is done by then.
                 Record.Exception(network.DisConnection);
                 Assert.False(client.isConnect);
                 Assert.Equal(me, peer.Next(16).ReadUInt64());
