@@ -39,6 +39,9 @@ namespace Servers
         static uint nextId;
         static TcpListener listener;
 
+        /// <summary>The port it listens on while started, else 0.</summary>
+        public static int Port { get; private set; }
+
         /// <summary>The users in rooms now (a copy), for tests.</summary>
         public static List<User> Joined { get { lock (gate) return users.Where(u => u.room != null).ToList(); } }
 
@@ -58,13 +61,14 @@ namespace Servers
                     user.link = MrsLink.Accept(s, (link, kind, options, type, seq, payload) => OnLink(user, kind, type, payload));
                 }
             }) { IsBackground = true, Name = "VoiceServer" }.Start();
-            return ((IPEndPoint)l.LocalEndpoint).Port;
+            return Port = ((IPEndPoint)l.LocalEndpoint).Port;
         }
 
         public static void Stop()
         {
             listener?.Stop();
             listener = null;
+            Port = 0;
             lock (gate)
             {
                 foreach (var u in users.ToList()) u.link?.Close();

@@ -232,7 +232,8 @@ namespace Servers
 
         /// <summary>
         /// Lets the account into the room's world on the world server stand-in, which it names
-        /// as 127.0.0.1 and its own port.
+        /// as 127.0.0.1 and its own port; the voice server stand-in, while started, as the room's
+        /// spatial voice chat server.
         /// </summary>
         [WebApi("room/allow")]
         static object RoomAllow(WebApiRequest req)
@@ -245,6 +246,7 @@ namespace Servers
             {
                 allowJoin = allow ? "true" : "false", host = "127.0.0.1", port = WorldServer.Port.ToString(), wsHost = "127.0.0.1",
                 tipEquipmentList = new object[0], mstTipEquipmentList = new object[0], mstTipEquipmentLevelList = new object[0],
+                threeDVoiceChatServerInfos = VoiceServer.Port == 0 ? null : new[] { new { host = "127.0.0.1", port = VoiceServer.Port.ToString(), wsHost = "127.0.0.1" } },
             };
         }
 

@@ -40,6 +40,8 @@ namespace Delta.Tests
             IWClient.OnConnect = IWClient.OnConnectionNotFound = IWClient.OnInvalidDisconnected = null;
             IWClient.OnRecconectTry = null;
             EngineLoop.Reset();
+            AppConfig.VoiceChatEnabled = false;
+            VoiceServer.Stop();
             WorldServer.Stop();
             WebApiServer.Stop();
             WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_78");
@@ -72,6 +74,8 @@ namespace Delta.Tests
             _ = DeviceTypeManager.Instance;
             WorldServer.Start(0);
             WebApiServer.Start(0);
+            VoiceServer.Start(0);
+            AppConfig.VoiceChatEnabled = true;
             System.Net.Http.HttpClient.DefaultProxy = new WebProxy(WebApiServer.BaseUrl);
             WebRequestManager.SSLEnabled = false;
             var account = new WebApiServer.Account { characterId = 78, characterUuid = "usr_78", accountToken = "tok78", accessKey = 4343 };
@@ -111,6 +115,16 @@ namespace Delta.Tests
             Assert.Equal(78ul, IWClient.Instance.UserID);
             Assert.Equal("usr_78", menu.Find("VoiceChatInfoManager/User/Uuid").GetComponent<Text>().text);
             Assert.True(menu.Find("PileUp/Left/ChatLog").gameObject.activeInHierarchy);
+
+            // Voice chat logs in to the voice server the room's allow answer names and joins the room's normal channel; the
+            // menu's voice chat info turns to the open voice chat, with the player's mic as in it (not "other") and the player in its list.
+            Assert.True(EngineLoop.RunUntil(() => MMVVServiceManager.Instance.IsConnected(MMVVServiceManager.ConnectionType.Normal), 10));
+            Assert.Equal(MMVVServiceManager.Instance.MakeChannelName("Normal"), VoiceServer.Joined.Single().room);
+            EngineLoop.RunFrames(30);
+            var voice = menu.Find("VoiceChatInfoManager");
+            Assert.Equal((true, false, false), (voice.Find("Open").gameObject.activeSelf, voice.Find("Private").gameObject.activeSelf, voice.Find("Area").gameObject.activeSelf));
+            Assert.Equal((true, false), (voice.Find("User/MicSame").gameObject.activeSelf, voice.Find("User/MicOther").gameObject.activeSelf));
+            Assert.Equal("usr_78", voice.Find("Open/Users/List").GetComponentsInChildren<NodeVoiceChatUser>(true).Single().info.userBaseInfoDisplayController.uuid);
             Assert.Empty(EngineLoop.Errors);
         }
     }
