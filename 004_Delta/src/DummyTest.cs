@@ -356,8 +356,8 @@ public class DummyTest : MonoBehaviour
 
             // mapping only fills in OnJoinedRoom, which needs dummyJson, so dummyJson is not null
             // whenever this loop runs.
-            sync.RpcSend_TransformSync(sync.transform, dummyJson.settingData.height, MunObjSync.MoveType.Walk, false, false);
-            sync.RpcSend_IKSync(info.CameraObj.transform, null, null, null, null, false);
+            sync.RpcSend_TransformSync(sync.transform, dummyJson.settingData.height, MunObjSync.MoveType.Walk);
+            sync.RpcSend_IKSync(info.CameraObj.transform, null, null, null, null);
         }
 
         fpsCount++;

@@ -22,9 +22,6 @@ public partial class IWClient
 		public bool isSystemMessage;
 		public UiRTLogNode.SystemLogtype systemLogtype;
 
-		// Received lines are read back with JsonUtility.FromJson.
-		public TextChatMessage() { }
-
 		public TextChatMessage(string uuid, string text, string to_uuid, string send_uuid, string to_name, string my_name, bool isSystemMessage,
 			UiRTLogNode.SystemLogtype systemLogtype = UiRTLogNode.SystemLogtype.None)
 		{

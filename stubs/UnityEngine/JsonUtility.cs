@@ -96,7 +96,8 @@ namespace UnityEngine
             }
             WriteObject(w, v ?? Create(t));
         }
-        private static object Create(Type t) { return t.IsValueType ? Activator.CreateInstance(t) : Activator.CreateInstance(t, true); }
+        // A class without a parameterless constructor is made without running one, as Unity's serializer does.
+        private static object Create(Type t) { return t.IsValueType ? Activator.CreateInstance(t) : t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t); }
 
         public static T FromJson<T>(string json) { return (T)FromJson(json, typeof(T)); }
         public static object FromJson(string json, Type type)

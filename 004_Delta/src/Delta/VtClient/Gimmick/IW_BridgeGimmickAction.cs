@@ -225,15 +225,12 @@ namespace Delta.VtClient.Gimmick
             StartCoroutine("SitChairEndedCheck", targetGimmick);
         }
         /// <summary>
-        /// Ends sitting: stops the sit-end check and frees the chair held, if any.
+        /// Ends sitting: stops the sit-end check and frees the chair held.
         /// </summary>
         public void StopChairCoroutine()
         {
             StopCoroutine("SitChairEndedCheck");
-            if (onChairObject_ != null)
-            {
-                SendGimmick_ChairHolderCancel(onChairObject_);
-            }
+            SendGimmick_ChairHolderCancel(onChairObject_);
             onChairGimmick_ = false;
             onChairObject_ = null;
         }
