@@ -12,8 +12,6 @@ namespace UnityEngine
         public AnimationClip clip { get; set; }
         public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
-        public bool animatePhysics { get; set; }
-        public AnimationCullingType cullingType { get; set; }
         public bool isPlaying
         {
             get
@@ -24,10 +22,7 @@ namespace UnityEngine
                 return c == null || mode == WrapMode.Loop || mode == WrapMode.PingPong || mode == WrapMode.ClampForever || Time.time - started < c.length;
             }
         }
-        public void AddClip(AnimationClip clip, string newName) { clips[newName] = clip; }
-        public void RemoveClip(string clipName) { clips.Remove(clipName); }
         public AnimationClip GetClip(string name) { return clips.TryGetValue(name, out var c) ? c : clip != null && clip.name == name ? clip : null; }
-        public int GetClipCount() { return clips.Count; }
         public bool Play() { return clip != null && Play(clip.name); }
         public bool Play(string animation)
         {

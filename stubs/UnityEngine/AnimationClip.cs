@@ -9,8 +9,6 @@ namespace UnityEngine
         public bool legacy { get; set; }
         public bool isLooping { get; set; }
         public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
-        public void AddEvent(AnimationEvent evt) { var e = events; System.Array.Resize(ref e, e.Length + 1); e[e.Length - 1] = evt; events = e; }
-        public void SampleAnimation(GameObject go, float time) { }
     }
 
     public class Motion : Object { }
@@ -19,10 +17,6 @@ namespace UnityEngine
     {
         public string functionName { get; set; } = "";
         public float time { get; set; }
-        public float floatParameter { get; set; }
-        public int intParameter { get; set; }
-        public string stringParameter { get; set; } = "";
-        public Object objectReferenceParameter { get; set; }
     }
 
     public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }

@@ -15,18 +15,12 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public Avatar avatar { get; set; }
         public bool isHuman { get { return avatar != null && avatar.isHuman; } }
-        public bool hasBoundPlayables { get { return runtimeAnimatorController != null; } }
         public bool isInitialized { get { return runtimeAnimatorController != null; } }
         public float speed { get; set; } = 1f;
         public bool applyRootMotion { get; set; }
         public AnimatorUpdateMode updateMode { get; set; }
-        public AnimatorCullingMode cullingMode { get; set; }
-        public bool keepAnimatorStateOnDisable { get; set; }
-        public int layerCount { get { return 1 + layerWeights.Keys.DefaultIfEmpty(0).Max(); } }
         public Vector3 bodyPosition { get; set; }
-        public Quaternion bodyRotation { get; set; } = Quaternion.identity;
         public Vector3 deltaPosition { get { return Vector3.zero; } }
-        public Quaternion deltaRotation { get { return Quaternion.identity; } }
 
         public static int StringToHash(string name)
         {
@@ -90,21 +84,16 @@ namespace UnityEngine
             float n = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
             states[System.Math.Max(layer, 0)] = (stateNameHash, Time.time - n);
         }
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = 0f) { Play(stateName, layer, fixedTime); }
         public void CrossFade(string stateName, float transitionDuration, int layer = -1, float normalizedTimeOffset = 0f) { Play(stateName, layer, normalizedTimeOffset); }
         public void CrossFade(int stateHashName, float transitionDuration, int layer = -1, float normalizedTimeOffset = 0f) { Play(stateHashName, layer, normalizedTimeOffset); }
-        public void CrossFadeInFixedTime(string stateName, float transitionDuration, int layer = -1, float fixedTimeOffset = 0f) { Play(stateName, layer, fixedTimeOffset); }
         public void Rebind() { values.Clear(); states.Clear(); }
         public void Update(float deltaTime) { }
-        public void StopPlayback() { }
-        public bool HasState(int layerIndex, int stateID) { return true; }
         public bool IsInTransition(int layerIndex) { return false; }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             if (!states.TryGetValue(layerIndex, out var s)) s = (StringToHash(runtimeAnimatorController?.defaultState ?? "Idle"), 0f);
             return new AnimatorStateInfo(s.hash, (Time.time - s.start) * speed, 1f);
         }
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return default; }
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
             var clips = runtimeAnimatorController?.animationClips;
@@ -112,9 +101,6 @@ namespace UnityEngine
             var clip = clips.FirstOrDefault(c => c != null && StringToHash(c.name) == s.hash);
             return clip != null ? new[] { new AnimatorClipInfo(clip, 1f) } : new AnimatorClipInfo[0];
         }
-        public int GetLayerIndex(string layerName) { return 0; }
-        public float GetLayerWeight(int layerIndex) { return layerWeights.TryGetValue(layerIndex, out float w) ? w : (layerIndex == 0 ? 1f : 0f); }
-        public void SetLayerWeight(int layerIndex, float weight) { layerWeights[layerIndex] = weight; }
 
         // Finds the humanoid bone among the children by its name (e.g. "LeftHand", "mixamorig:LeftHand").
         public Transform GetBoneTransform(HumanBodyBones humanBoneId)
@@ -128,7 +114,6 @@ namespace UnityEngine
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) { var g = IK(goal); ik[goal] = (g.p, g.r, value, g.rw); }
         public void SetIKRotationWeight(AvatarIKGoal goal, float value) { var g = IK(goal); ik[goal] = (g.p, g.r, g.pw, value); }
         public Vector3 GetIKPosition(AvatarIKGoal goal) { return IK(goal).p; }
-        public Quaternion GetIKRotation(AvatarIKGoal goal) { return IK(goal).r; }
         private (Vector3 p, Quaternion r, float pw, float rw) IK(AvatarIKGoal goal) { return ik.TryGetValue(goal, out var g) ? g : (Vector3.zero, Quaternion.identity, 0f, 0f); }
         public Vector3 lookAtPosition { get; private set; }
         public void SetLookAtPosition(Vector3 lookAtPosition) { this.lookAtPosition = lookAtPosition; }
@@ -139,7 +124,6 @@ namespace UnityEngine
     {
         private readonly int hash;
         public AnimatorStateInfo(int hash, float normalizedTime, float length) { this.hash = hash; this.normalizedTime = normalizedTime; this.length = length; speed = 1f; loop = false; }
-        public int fullPathHash { get { return hash; } }
         public int shortNameHash { get { return hash; } }
         public int nameHash { get { return hash; } }
         public float normalizedTime { get; }
@@ -147,7 +131,6 @@ namespace UnityEngine
         public float speed { get; }
         public bool loop { get; }
         public bool IsName(string name) { return Animator.StringToHash(name) == hash || name != null && name.Contains('.') && Animator.StringToHash(name.Substring(name.LastIndexOf('.') + 1)) == hash; }
-        public bool IsTag(string tag) { return false; }
     }
 
     public struct AnimatorClipInfo

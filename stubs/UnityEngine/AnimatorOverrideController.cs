@@ -17,7 +17,6 @@ namespace UnityEngine
         public override string defaultState { get { return runtimeAnimatorController?.defaultState ?? base.defaultState; } set { base.defaultState = value; } }
         private AnimationClip Get(AnimationClip original) { return pairs.FirstOrDefault(p => p.Key == original).Value; }
         private void Set(AnimationClip original, AnimationClip clip) { pairs.RemoveAll(p => p.Key == original); pairs.Add(new KeyValuePair<AnimationClip, AnimationClip>(original, clip)); }
-        public int overridesCount { get { return Originals.Count(); } }
         public override AnimationClip[] animationClips { get { return Originals.Select(c => this[c]).ToArray(); } set { } }
         public AnimationClip this[AnimationClip original]
         {

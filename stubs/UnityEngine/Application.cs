@@ -25,7 +25,6 @@ namespace UnityEngine
         public static string temporaryCachePath { get => Dir(cache); set => cache = value; }
         public static string dataPath { get => Dir(data); set => data = value; }
         public static string streamingAssetsPath { get => Dir(streaming ?? Path.Combine(data, "StreamingAssets")); set => streaming = value; }
-        public static string consoleLogPath => Path.Combine(persistentDataPath, "Player.log");
 
         public static string version { get; set; } = "1.0.0";
         public static string productName { get; set; } = "Delta";
@@ -34,13 +33,11 @@ namespace UnityEngine
         public static string unityVersion => "2021.3.0f1";
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
         public static bool isEditor => platform == RuntimePlatform.WindowsEditor || platform == RuntimePlatform.OSXEditor || platform == RuntimePlatform.LinuxEditor;
-        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
         public static bool isPlaying => true;
         public static bool isFocused { get; set; } = true;
         public static bool isBatchMode { get; set; }
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.Japanese;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         /// <summary>Every URL OpenURL was given, in order.</summary>
         public static readonly List<string> OpenedUrls = new List<string>();

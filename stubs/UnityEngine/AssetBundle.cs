@@ -16,7 +16,6 @@ namespace UnityEngine
         private string[] files;
         private readonly List<Object> made = new List<Object>();
 
-        public bool isStreamedSceneAssetBundle { get { return GetAllScenePaths().Length > 0 && GetAllAssetNames().Length == 0; } }
 
         private static string AssetName(string rel)
         {
@@ -50,10 +49,6 @@ namespace UnityEngine
             if (b != null) b.name = Path.GetFileName(path);
             return b;
         }
-        public static AssetBundle LoadFromStream(Stream stream, uint crc = 0, uint managedReadBufferSize = 0)
-        {
-            using (var ms = new MemoryStream()) { stream.CopyTo(ms); return LoadFromMemory(ms.ToArray(), crc); }
-        }
         public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary, uint crc = 0)
         {
             var r = new AssetBundleCreateRequest();
@@ -67,7 +62,6 @@ namespace UnityEngine
             return r;
         }
         public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() { return loaded.ToArray(); }
-        public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (var b in loaded.ToArray()) b.Unload(unloadAllObjects); }
 
         public string[] GetAllAssetNames()
         {
@@ -137,7 +131,6 @@ namespace UnityEngine
             made.Clear();
             loaded.Remove(this);
         }
-        public AsyncOperation UnloadAsync(bool unloadAllLoadedObjects) { return new AsyncOperation(() => Unload(unloadAllLoadedObjects)); }
     }
 
     public class AssetBundleCreateRequest : AsyncOperation

@@ -23,8 +23,6 @@ namespace UnityEngine
                     }
             return m;
         }
-        public string[] GetAllAssetBundles() { return bundles.Keys.ToArray(); }
-        public string[] GetAllAssetBundlesWithVariant() { return bundles.Keys.Where(k => k.Contains('.')).ToArray(); }
         public Hash128 GetAssetBundleHash(string assetBundleName) { return bundles.TryGetValue(assetBundleName, out var b) ? b.hash : default; }
         public string[] GetDirectDependencies(string assetBundleName) { return bundles.TryGetValue(assetBundleName, out var b) ? b.deps.ToArray() : new string[0]; }
         public string[] GetAllDependencies(string assetBundleName)

@@ -4,6 +4,5 @@ namespace UnityEngine
     public class Avatar : Object
     {
         public bool isHuman { get; set; } = true;
-        public bool isValid { get { return true; } }
     }
 }

@@ -8,8 +8,6 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, List<Hash128>> versions = new Dictionary<string, List<Hash128>>();
         public static bool ready { get { return true; } }
-        public static bool compressionEnabled { get; set; } = true;
-        public static long maximumAvailableDiskSpace { get; set; } = long.MaxValue;
         internal static void Mark(string name, Hash128 hash)
         {
             if (!versions.TryGetValue(name, out var l)) versions[name] = l = new List<Hash128>();
@@ -20,8 +18,6 @@ namespace UnityEngine
             outCachedVersions.Clear();
             if (versions.TryGetValue(assetBundleName, out var l)) outCachedVersions.AddRange(l);
         }
-        public static bool IsVersionCached(string url, Hash128 hash) { return versions.Values.Any(l => l.Contains(hash)); }
-        public static bool IsVersionCached(CachedAssetBundle b) { return versions.TryGetValue(b.name, out var l) && l.Contains(b.hash); }
         public static bool ClearCache() { versions.Clear(); return true; }
         public static bool ClearAllCachedVersions(string assetBundleName) { return versions.Remove(assetBundleName); }
         public static bool ClearOtherCachedVersions(string assetBundleName, Hash128 hash)
@@ -29,6 +25,5 @@ namespace UnityEngine
             if (versions.TryGetValue(assetBundleName, out var l)) l.RemoveAll(h => h != hash);
             return true;
         }
-        public static bool ClearCachedVersion(string assetBundleName, Hash128 hash) { return versions.TryGetValue(assetBundleName, out var l) && l.Remove(hash); }
     }
 }

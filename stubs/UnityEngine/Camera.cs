@@ -28,20 +28,12 @@ namespace UnityEngine
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture { get; set; }
-        public int targetDisplay { get; set; }
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-        public bool allowHDR { get; set; } = true;
-        public bool allowMSAA { get; set; } = true;
-        public bool useOcclusionCulling { get; set; } = true;
         public StereoTargetEyeMask stereoTargetEye { get; set; } = StereoTargetEyeMask.Both;
         public bool stereoEnabled { get { return XR.XRSettings.enabled && stereoTargetEye != StereoTargetEyeMask.None; } }
-        public float stereoSeparation { get; set; } = 0.022f;
-        public DepthTextureMode depthTextureMode { get; set; }
         public CameraType cameraType { get; set; } = CameraType.Game;
         public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
         public Matrix4x4 worldToCameraMatrix { get; set; } = Matrix4x4.identity;
-        public void ResetProjectionMatrix() { projectionMatrix = Matrix4x4.identity; }
-        public void ResetWorldToCameraMatrix() { worldToCameraMatrix = Matrix4x4.identity; }
         public Matrix4x4 GetStereoProjectionMatrix(StereoscopicEye eye) { return projectionMatrix; }
         public Matrix4x4 GetStereoViewMatrix(StereoscopicEye eye) { return worldToCameraMatrix; }
 
@@ -87,7 +79,6 @@ namespace UnityEngine
         public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3((p.x - pixelRect.x) / pixelWidth, (p.y - pixelRect.y) / pixelHeight, p.z); }
         public Vector3 ViewportToScreenPoint(Vector3 p) { return new Vector3(p.x * pixelWidth + pixelRect.x, p.y * pixelHeight + pixelRect.y, p.z); }
         public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
-        public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
         public Ray ViewportPointToRay(Vector3 position)
         {
             Vector3 near = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));

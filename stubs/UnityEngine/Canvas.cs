@@ -15,12 +15,7 @@ namespace UnityEngine
         public float planeDistance { get; set; } = 100f;
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool overrideSorting { get; set; }
-        public bool pixelPerfect { get; set; }
-        public int targetDisplay { get; set; }
         public float referencePixelsPerUnit { get; set; } = 100f;
-        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
         public int renderOrder { get { return sortingOrder; } }
         public bool isRootCanvas { get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; } }
         public Canvas rootCanvas

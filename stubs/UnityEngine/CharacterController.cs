@@ -12,7 +12,6 @@ namespace UnityEngine
         public float stepOffset { get; set; } = 0.3f;
         public float minMoveDistance { get; set; } = 0.001f;
         public bool detectCollisions { get; set; } = true;
-        public bool enableOverlapRecovery { get; set; } = true;
         public bool isGrounded { get; private set; }
         public Vector3 velocity { get; private set; }
         public CollisionFlags collisionFlags { get; private set; }
@@ -41,7 +40,6 @@ namespace UnityEngine
             velocity = Time.deltaTime > 0f ? (transform.position - start) / Time.deltaTime : Vector3.zero;
             return collisionFlags;
         }
-        public bool SimpleMove(Vector3 speed) { Move((speed + Physics.gravity) * Time.deltaTime); return isGrounded; }
     }
 
     [System.Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }

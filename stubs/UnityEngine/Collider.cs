@@ -8,11 +8,9 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         public PhysicsMaterial sharedMaterial { get; set; }
         public PhysicsMaterial material { get; set; }
-        public float contactOffset { get; set; }
         public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
         public Vector3 ClosestPoint(Vector3 position) { return Vector3.Min(Vector3.Max(position, bounds.min), bounds.max); }
-        public Vector3 ClosestPointOnBounds(Vector3 position) { return ClosestPoint(position); }
         public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
     }
 }

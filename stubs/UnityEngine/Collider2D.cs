@@ -5,13 +5,10 @@ namespace UnityEngine
     {
         public bool isTrigger { get; set; }
         public Vector2 offset { get; set; }
-        public bool OverlapPoint(Vector2 point) { return false; }
     }
 
     public class BoxCollider2D : Collider2D
     {
         public Vector2 size { get; set; } = Vector2.one;
-        public float edgeRadius { get; set; }
-        public bool autoTiling { get; set; }
     }
 }

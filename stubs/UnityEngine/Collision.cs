@@ -8,10 +8,7 @@ namespace UnityEngine
         public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
         public Vector3 relativeVelocity { get; set; }
-        public Vector3 impulse { get; set; }
         public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
-        public int contactCount { get { return contacts.Length; } }
-        public ContactPoint GetContact(int index) { return contacts[index]; }
     }
 
     public struct ContactPoint
@@ -20,6 +17,5 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public Collider thisCollider { get; set; }
         public Collider otherCollider { get; set; }
-        public float separation { get; set; }
     }
 }

@@ -4,7 +4,6 @@ namespace UnityEngine
     public static class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
         public static Texture2D texture { get; private set; }
         public static void SetCursor(Texture2D tex, Vector2 hotspot, CursorMode cursorMode) { texture = tex; }
     }

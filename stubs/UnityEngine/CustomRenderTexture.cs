@@ -15,9 +15,7 @@ namespace UnityEngine
         public CustomRenderTextureUpdateMode initializationMode { get; set; } = CustomRenderTextureUpdateMode.OnLoad;
         public CustomRenderTextureUpdateMode updateMode { get; set; } = CustomRenderTextureUpdateMode.OnLoad;
         public bool doubleBuffered { get; set; }
-        public bool wrapUpdateZones { get; set; }
         public int shaderPass { get; set; }
-        public float updatePeriod { get; set; }
         public void Initialize()
         {
             if (initializationSource == CustomRenderTextureInitializationSource.TextureAndColor)
@@ -27,7 +25,6 @@ namespace UnityEngine
             }
         }
         public void Update(int count = 1) { }
-        public void ClearUpdateZones() { }
     }
 
     public enum CustomRenderTextureInitializationSource { TextureAndColor, Material }

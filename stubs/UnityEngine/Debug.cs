@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         static readonly Logger logger = new Logger();
         public static ILogger unityLogger => logger;
-        public static bool isDebugBuild { get; set; } = true;
 
         internal static void Write(LogType type, string message, string stack)
         {
@@ -34,10 +33,6 @@ namespace UnityEngine
         public static void Assert(bool condition) { if (!condition) W(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) W(LogType.Assert, message); }
         public static void Assert(bool condition, object message, Object context) => Assert(condition, message);
-        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) W(LogType.Assert, string.Format(format, args)); }
-        // Drawing helpers: nothing is drawn.
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0f, bool depthTest = true) { }
         public static void Break() { }
     }
 }

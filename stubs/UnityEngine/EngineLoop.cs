@@ -85,8 +85,6 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>Calls a message (e.g. OnApplicationPause with true) on every live MonoBehaviour.</summary>
-        public static void SendToAll(string message, object value = null) { foreach (var m in behaviours.ToArray()) if (!m.dead) Send(m, message, value); }
 
         /// <summary>Destroys every object and clears the loop, time, scenes and quit state (for tests).</summary>
         public static void Reset()

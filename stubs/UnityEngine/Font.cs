@@ -9,9 +9,6 @@ namespace UnityEngine
         public bool dynamic { get { return true; } }
         public string[] fontNames { get; set; } = new string[0];
         public Material material { get; set; }
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) { return new Font(fontname) { fontSize = size, fontNames = new[] { fontname } }; }
-        public static string[] GetOSInstalledFontNames() { return new string[0]; }
-        public bool HasCharacter(char c) { return true; }
         public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) { }
         // Glyph metrics estimated from the size: full width for wide (CJK) characters, 0.6 of it otherwise.
         public bool GetCharacterInfo(char ch, out CharacterInfo info, int size = 0, FontStyle style = FontStyle.Normal)
@@ -28,7 +25,5 @@ namespace UnityEngine
         public int size;
         public FontStyle style;
         public int advance { get; set; }
-        public int glyphWidth { get { return advance; } }
-        public int glyphHeight { get { return size; } }
     }
 }

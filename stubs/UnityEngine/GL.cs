@@ -3,10 +3,8 @@ namespace UnityEngine
 {
     public static class GL
     {
-        public const int LINES = 1, LINE_STRIP = 2, TRIANGLES = 4, TRIANGLE_STRIP = 5, QUADS = 7;
+        public const int QUADS = 7;
         public static bool invertCulling { get; set; }
-        public static bool wireframe { get; set; }
-        public static bool sRGBWrite { get; set; }
         // Clears the active render target's pixels to the colour, as a clear does.
         public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor, float depth = 1f)
         {
@@ -16,8 +14,6 @@ namespace UnityEngine
         public static void PushMatrix() { }
         public static void PopMatrix() { }
         public static void LoadOrtho() { }
-        public static void LoadIdentity() { }
-        public static void MultMatrix(Matrix4x4 m) { }
         public static void Begin(int mode) { }
         public static void End() { }
         public static void Color(Color c) { }
@@ -25,6 +21,5 @@ namespace UnityEngine
         public static void Vertex(Vector3 v) { }
         public static void TexCoord2(float x, float y) { }
         public static void Flush() { }
-        public static void IssuePluginEvent(System.IntPtr callback, int eventID) { }
     }
 }

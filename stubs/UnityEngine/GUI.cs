@@ -6,7 +6,6 @@ namespace UnityEngine
     {
         public static Color color { get; set; } = Color.white;
         public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
         public static bool enabled { get; set; } = true;
         public static int depth { get; set; }
         public static void Label(Rect position, string text) { }
@@ -21,7 +20,6 @@ namespace UnityEngine
         public static void EndGroup() { }
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) { return scrollPosition; }
         public static void EndScrollView() { }
-        public static void DrawTexture(Rect position, Texture image) { }
     }
 
     public static class GUILayout
@@ -30,8 +28,6 @@ namespace UnityEngine
         public static void EndArea() { }
         public static void BeginVertical(params GUILayoutOption[] options) { }
         public static void EndVertical() { }
-        public static void BeginHorizontal(params GUILayoutOption[] options) { }
-        public static void EndHorizontal() { }
         public static void Label(string text, params GUILayoutOption[] options) { }
         public static bool Button(string text, params GUILayoutOption[] options) { return false; }
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
@@ -43,7 +39,5 @@ namespace UnityEngine
     public static class GUIUtility
     {
         public static string systemCopyBuffer { get; set; } = "";
-        public static int hotControl { get; set; }
-        public static int keyboardControl { get; set; }
     }
 }

@@ -27,8 +27,5 @@ namespace UnityEngine
         public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1) { Blit(source, dest); }
         public static void Blit(Texture source, Material mat, int pass = -1) { Blit(source, (RenderTexture)null); }
         public static bool ConvertTexture(Texture src, Texture dst) { Copy(src, dst, Vector2.one, Vector2.zero); return true; }
-        public static void CopyTexture(Texture src, Texture dst) { Copy(src, dst, Vector2.one, Vector2.zero); }
-        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer) { }
-        public static void DrawTexture(Rect screenRect, Texture texture) { }
     }
 }

@@ -6,7 +6,6 @@ namespace UnityEngine
     {
         private ulong u0, u1;
         public Hash128(ulong u64_0, ulong u64_1) { u0 = u64_0; u1 = u64_1; }
-        public bool isValid { get { return u0 != 0 || u1 != 0; } }
         public static Hash128 Parse(string hashString)
         {
             string h = (hashString ?? "").PadRight(32, '0');

@@ -16,16 +16,9 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; set; }
         public static Vector2 mouseScrollDelta { get; set; }
-        public static bool mousePresent { get { return true; } }
         public static bool touchSupported { get; set; }
-        public static bool multiTouchEnabled { get; set; } = true;
         public static string compositionString { get; set; } = "";
         public static string inputString { get; set; } = "";
-        public static IMECompositionMode imeCompositionMode { get; set; }
-        public static Vector2 compositionCursorPos { get; set; }
-        public static bool anyKey { get { foreach (var v in held.Values) if (v) return true; return false; } }
-        public static bool anyKeyDown { get { foreach (var f in downFrame.Values) if (f == Time.frameCount) return true; return false; } }
-        public static Vector3 acceleration { get; set; }
         public static Touch[] touches { get { return (Touch[])touchList.Clone(); } }
         public static int touchCount { get { return touchList.Length; } }
         public static Touch GetTouch(int index) { return touchList[index]; }
@@ -37,7 +30,6 @@ namespace UnityEngine
             if (down && !was) downFrame[key] = Time.frameCount + 1;
             if (!down && was) upFrame[key] = Time.frameCount + 1;
         }
-        public static void SetAxis(string axisName, float value) { axes[axisName] = value; }
         public static void SetButton(string buttonName, KeyCode key) { buttons[buttonName] = key; }
         public static void SetTouches(params Touch[] list) { touchList = list ?? new Touch[0]; }
 
@@ -50,9 +42,7 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-        public static bool GetButton(string buttonName) { return buttons.TryGetValue(buttonName, out KeyCode k) && GetKey(k); }
         public static bool GetButtonDown(string buttonName) { return buttons.TryGetValue(buttonName, out KeyCode k) && GetKeyDown(k); }
-        public static bool GetButtonUp(string buttonName) { return buttons.TryGetValue(buttonName, out KeyCode k) && GetKeyUp(k); }
         public static float GetAxis(string axisName) { return axes.TryGetValue(axisName, out float v) ? v : 0f; }
         public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
         public static void ResetInputAxes() { axes.Clear(); held.Clear(); downFrame.Clear(); upFrame.Clear(); }

@@ -12,7 +12,6 @@ namespace UnityEngine
         public int value { get; set; }
         public static implicit operator int(LayerMask mask) { return mask.value; }
         public static implicit operator LayerMask(int intVal) { return new LayerMask { value = intVal }; }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < 32 ? layerNames[layer] ?? "" : ""; }
         public static int NameToLayer(string layerName)
         {
             if (string.IsNullOrEmpty(layerName)) return -1;

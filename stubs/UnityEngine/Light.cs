@@ -9,13 +9,9 @@ namespace UnityEngine
         public float bounceIntensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public float spotAngle { get; set; } = 30f;
-        public float innerSpotAngle { get; set; } = 21.8f;
         public LightShadows shadows { get; set; }
-        public float shadowStrength { get; set; } = 1f;
         public int cullingMask { get; set; } = -1;
         public LightRenderMode renderMode { get; set; }
-        public float colorTemperature { get; set; } = 6570f;
-        public Texture cookie { get; set; }
     }
 
     public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3, Rectangle = 3, Disc = 4 }

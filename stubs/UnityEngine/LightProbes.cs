@@ -4,10 +4,8 @@ namespace UnityEngine
     public sealed class LightProbes : Object
     {
         public static event System.Action tetrahedralizationCompleted;
-        public static event System.Action needsRetetrahedralization;
         public int count { get { return 0; } }
         public Vector3[] positions { get { return new Vector3[0]; } }
-        public static void Tetrahedralize() { tetrahedralizationCompleted?.Invoke(); }
         public static void TetrahedralizeAsync() { EngineLoop.afterFrame += () => tetrahedralizationCompleted?.Invoke(); }
     }
 }

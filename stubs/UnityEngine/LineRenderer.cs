@@ -5,16 +5,11 @@ namespace UnityEngine
     {
         private Vector3[] points = new Vector3[2];
         public int positionCount { get { return points.Length; } set { System.Array.Resize(ref points, value); } }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public float widthMultiplier { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public bool useWorldSpace { get; set; } = true;
         public bool loop { get; set; }
         public void SetPosition(int index, Vector3 position) { points[index] = position; }
         public Vector3 GetPosition(int index) { return points[index]; }
         public void SetPositions(Vector3[] positions) { points = (Vector3[])positions.Clone(); }
-        public int GetPositions(Vector3[] positions) { System.Array.Copy(points, positions, System.Math.Min(points.Length, positions.Length)); return points.Length; }
     }
 }

@@ -16,10 +16,7 @@ namespace UnityEngine
         }
         public Shader shader { get; set; }
         public bool enableInstancing { get; set; }
-        public int passCount { get { return 1; } }
-        public MaterialGlobalIlluminationFlags globalIlluminationFlags { get; set; }
         public int renderQueue { get { return queue >= 0 ? queue : (shader != null ? shader.renderQueue : 2000); } set { queue = value; } }
-        public string[] shaderKeywords { get { return new List<string>(keywords).ToArray(); } set { keywords = new HashSet<string>(value ?? new string[0]); } }
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
         public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
@@ -40,10 +37,6 @@ namespace UnityEngine
         public void SetInt(int id, int value) { SetFloat(id, value); }
         public int GetInt(string name) { return (int)GetFloat(name); }
         public int GetInt(int id) { return (int)GetFloat(id); }
-        public void SetVector(string name, Vector4 value) { props[Shader.PropertyToID(name)] = value; }
-        public void SetVector(int id, Vector4 value) { props[id] = value; }
-        public Vector4 GetVector(string name) { return Get(Shader.PropertyToID(name), Vector4.zero); }
-        public Vector4 GetVector(int id) { return Get(id, Vector4.zero); }
         public void SetTexture(string name, Texture value) { props[Shader.PropertyToID(name)] = value; }
         public void SetTexture(int id, Texture value) { props[id] = value; }
         public Texture GetTexture(string name) { return Get<Texture>(Shader.PropertyToID(name), null); }
@@ -52,21 +45,8 @@ namespace UnityEngine
         public Vector2 GetTextureScale(string name) { return Get(Shader.PropertyToID(name + "_ST.scale"), Vector2.one); }
         public void SetTextureOffset(string name, Vector2 value) { props[Shader.PropertyToID(name + "_ST.offset")] = value; }
         public Vector2 GetTextureOffset(string name) { return Get(Shader.PropertyToID(name + "_ST.offset"), Vector2.zero); }
-        public void SetMatrix(string name, Matrix4x4 value) { props[Shader.PropertyToID(name)] = value; }
         public void SetFloatArray(string name, float[] values) { props[Shader.PropertyToID(name)] = values; }
-        public void SetVectorArray(string name, Vector4[] values) { props[Shader.PropertyToID(name)] = values; }
         public void SetBuffer(string name, object buffer) { props[Shader.PropertyToID(name)] = buffer; }
-        public string[] GetTexturePropertyNames()
-        {
-            var list = new List<string>();
-            foreach (var kv in props) if (kv.Value is Texture) list.Add(Shader.IDToProperty(kv.Key));
-            return list.ToArray();
-        }
-        public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-        public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-        public bool IsKeywordEnabled(string keyword) { return keywords.Contains(keyword); }
-        public void SetOverrideTag(string tag, string val) { props[Shader.PropertyToID("tag:" + tag)] = val; }
-        public string GetTag(string tag, bool searchFallbacks, string defaultValue = "") { return Get(Shader.PropertyToID("tag:" + tag), defaultValue); }
         public bool SetPass(int pass) { return true; }
         public void CopyPropertiesFromMaterial(Material mat) { props = new Dictionary<int, object>(mat.props); keywords = new HashSet<string>(mat.keywords); }
         public void Lerp(Material start, Material end, float t) { color = Color.Lerp(start.color, end.color, t); }

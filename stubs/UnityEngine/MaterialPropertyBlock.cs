@@ -13,7 +13,6 @@ namespace UnityEngine
         public void SetColor(int id, Color value) { props[id] = value; }
         public void SetFloat(string name, float value) { props[Shader.PropertyToID(name)] = value; }
         public void SetFloat(int id, float value) { props[id] = value; }
-        public void SetVector(string name, Vector4 value) { props[Shader.PropertyToID(name)] = value; }
         public void SetTexture(string name, Texture value) { props[Shader.PropertyToID(name)] = value; }
         public void SetTexture(int id, Texture value) { props[id] = value; }
         public Color GetColor(string name) { return props.TryGetValue(Shader.PropertyToID(name), out object v) && v is Color c ? c : Color.clear; }

@@ -13,7 +13,6 @@ namespace UnityEngine
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Vector2[] uv2 { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
-        public Color32[] colors32 { get; set; } = new Color32[0];
         public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
         public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
         public int blendShapeCount { get; set; }
@@ -23,14 +22,8 @@ namespace UnityEngine
         public int subMeshCount { get { return subs.Count; } set { while (subs.Count < value) subs.Add(new int[0]); if (subs.Count > value) subs.RemoveRange(value, subs.Count - value); } }
         public int[] triangles { get { return subs.SelectMany(t => t).ToArray(); } set { subs = new List<int[]> { (int[])value.Clone() }; } }
         public int[] GetTriangles(int submesh) { return (int[])subs[submesh].Clone(); }
-        public int[] GetIndices(int submesh) { return GetTriangles(submesh); }
         public void SetTriangles(int[] tris, int submesh) { subMeshCount = System.Math.Max(subMeshCount, submesh + 1); subs[submesh] = (int[])tris.Clone(); }
         public void SetTriangles(List<int> tris, int submesh) { SetTriangles(tris.ToArray(), submesh); }
-        public void SetVertices(List<Vector3> v) { vertices = v.ToArray(); }
-        public void SetNormals(List<Vector3> n) { normals = n.ToArray(); }
-        public void SetUVs(int channel, List<Vector2> u) { if (channel == 0) uv = u.ToArray(); else uv2 = u.ToArray(); }
-        public void SetColors(List<Color> c) { colors = c.ToArray(); }
-        public void GetVertices(List<Vector3> v) { v.Clear(); v.AddRange(vertices); }
         public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; subs = new List<int[]> { new int[0] }; }
         public void RecalculateBounds()
         {
@@ -39,10 +32,6 @@ namespace UnityEngine
             foreach (var v in vertices) b.Encapsulate(v);
             bounds = b;
         }
-        public void RecalculateNormals() { normals = new Vector3[vertices.Length]; }
-        public void RecalculateTangents() { tangents = new Vector4[vertices.Length]; }
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
         public void CopyFrom(Mesh m)
         {
             name = m.name; vertices = (Vector3[])m.vertices.Clone(); normals = (Vector3[])m.normals.Clone(); tangents = (Vector4[])m.tangents.Clone();
@@ -57,9 +46,5 @@ namespace UnityEngine
         public int boneIndex1 { get; set; }
         public int boneIndex2 { get; set; }
         public int boneIndex3 { get; set; }
-        public float weight0 { get; set; }
-        public float weight1 { get; set; }
-        public float weight2 { get; set; }
-        public float weight3 { get; set; }
     }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool awoken, onEnabled, started;
-        public bool useGUILayout { get; set; } = true;
         public static void print(object message) => Debug.Log(message);
 
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -31,7 +30,6 @@ namespace UnityEngine
         public void StopAllCoroutines() => EngineLoop.StopCoroutines(this, c => true);
 
         public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => EngineLoop.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => EngineLoop.CancelInvoke(this, methodName);
         public bool IsInvoking() => EngineLoop.IsInvoking(this, null);

@@ -9,12 +9,7 @@ namespace UnityEngine
         private readonly MainModule mainModule;
         public ParticleSystem() { mainModule = new MainModule(this); }
         public MainModule main { get { return mainModule; } }
-        public EmissionModule emission { get; } = new EmissionModule();
         public bool isPlaying { get { return started >= 0f && !paused && (main.loop || Time.time - started < main.duration); } }
-        public bool isPaused { get { return paused; } }
-        public bool isStopped { get { return started < 0f; } }
-        public bool isEmitting { get { return isPlaying; } }
-        public int particleCount { get { return 0; } }
         public float time
         {
             get { float t = started < 0f ? 0f : (paused ? pausedAt : Time.time - started); return main.loop && main.duration > 0f ? t % main.duration : Mathf.Min(t, main.duration); }
@@ -30,7 +25,6 @@ namespace UnityEngine
         public void Clear(bool withChildren = true) { }
         public void Simulate(float t, bool withChildren = true, bool restart = true, bool fixedTimeStep = true) { foreach (var p in Family(withChildren)) { p.pausedAt = t; p.paused = true; p.started = Time.time - t; } }
         public void Emit(int count) { }
-        public bool IsAlive(bool withChildren = true) { foreach (var p in Family(withChildren)) if (p.isPlaying) return true; return false; }
 
         public class MainModule
         {
@@ -39,20 +33,11 @@ namespace UnityEngine
             public float duration { get; set; } = 5f;
             public bool loop { get; set; } = true;
             public bool playOnAwake { get; set; } = true;
-            public float simulationSpeed { get; set; } = 1f;
-            public int maxParticles { get; set; } = 1000;
-            public bool prewarm { get; set; }
             public MinMaxGradient startColor { get; set; } = new MinMaxGradient(Color.white);
-            public MinMaxCurve startSize { get; set; } = new MinMaxCurve(1f);
-            public MinMaxCurve startLifetime { get; set; } = new MinMaxCurve(5f);
-            public MinMaxCurve startSpeed { get; set; } = new MinMaxCurve(5f);
-            public MinMaxCurve startDelay { get; set; } = new MinMaxCurve(0f);
-            public ParticleSystemSimulationSpace simulationSpace { get; set; }
         }
         public class EmissionModule
         {
             public bool enabled { get; set; } = true;
-            public MinMaxCurve rateOverTime { get; set; } = new MinMaxCurve(10f);
         }
         public struct MinMaxCurve
         {

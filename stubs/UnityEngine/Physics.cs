@@ -145,9 +145,5 @@ namespace UnityEngine
             var box = new Bounds(center, halfExtents * 2f);
             return Colliders(layerMask, q).Where(c => c.bounds.Intersects(box)).ToArray();
         }
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            return Colliders(layerMask, q).Where(c => (c.ClosestPoint(position) - position).sqrMagnitude <= radius * radius).ToArray();
-        }
     }
 }

@@ -3,8 +3,5 @@ namespace UnityEngine
 {
     public class PhysicsMaterial : Object
     {
-        public float bounciness { get; set; }
-        public float dynamicFriction { get; set; }
-        public float staticFriction { get; set; }
     }
 }

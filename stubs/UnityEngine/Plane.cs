@@ -9,8 +9,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(normal, point) + distance; }
-        public bool GetSide(Vector3 point) { return GetDistanceToPoint(point) > 0f; }
-        public Vector3 ClosestPointOnPlane(Vector3 point) { return point - normal * GetDistanceToPoint(point); }
         public bool Raycast(Ray ray, out float enter)
         {
             float d = Vector3.Dot(ray.direction, normal), n = -Vector3.Dot(ray.origin, normal) - distance;

@@ -4,14 +4,10 @@ namespace UnityEngine
     public static class Random
     {
         static System.Random rng = new System.Random();
-        public static void InitState(int seed) => rng = new System.Random(seed);
         public static float value => (float)rng.NextDouble();
         public static float Range(float min, float max) => min + (max - min) * value;
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
-        public static Vector2 insideUnitCircle { get { Vector2 v; do v = new Vector2(Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1f); return v; } }
         public static Vector3 insideUnitSphere { get { Vector3 v; do v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1f); return v; } }
-        public static Vector3 onUnitSphere { get { Vector3 v; do v = insideUnitSphere; while (v.sqrMagnitude < 1E-06f); return v.normalized; } }
         public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
-        public static Color ColorHSV() => Color.HSVToRGB(value, value, value);
     }
 }

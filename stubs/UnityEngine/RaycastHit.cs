@@ -8,7 +8,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Vector2 textureCoord { get; set; }
-        public int triangleIndex { get; set; }
         public Transform transform { get { return collider != null ? collider.transform : null; } }
         public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
     }

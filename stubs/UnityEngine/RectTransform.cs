@@ -29,11 +29,6 @@ namespace UnityEngine
             get { Vector3 lp = localPosition; return new Vector2(lp.x, lp.y) - AnchorRef; }
             set { Vector2 p = AnchorRef + value; localPosition = new Vector3(p.x, p.y, localPosition.z); }
         }
-        public Vector3 anchoredPosition3D
-        {
-            get { Vector2 a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
-            set { anchoredPosition = new Vector2(value.x, value.y); localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
-        }
         public Vector2 offsetMin
         {
             get { return anchoredPosition - Vector2.Scale(size, piv); }
@@ -52,7 +47,6 @@ namespace UnityEngine
                 return new Rect(-piv.x * s.x, -piv.y * s.y, s.x, s.y);
             }
         }
-        public Object drivenByObject { get; set; }
 
         private void Changed()
         {
@@ -92,6 +86,5 @@ namespace UnityEngine
             GetLocalCorners(fourCornersArray);
             for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
         }
-        public void ForceUpdateRectTransforms() { reapplyDrivenProperties?.Invoke(this); }
     }
 }

@@ -36,8 +36,6 @@ namespace UnityEngine
         {
             return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 l) && rect.rect.Contains(l);
         }
-        public static Vector2 PixelAdjustPoint(Vector2 point, Transform elementTransform, Canvas canvas) { return point; }
-        public static Rect PixelAdjustRect(RectTransform rectTransform, Canvas canvas) { return rectTransform.rect; }
         public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
         {
             var corners = new Vector3[4];

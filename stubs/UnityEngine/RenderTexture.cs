@@ -23,13 +23,9 @@ namespace UnityEngine
         public int antiAliasing { get; set; } = 1;
         public bool useMipMap { get; set; }
         public bool autoGenerateMips { get; set; } = true;
-        public bool enableRandomWrite { get; set; }
         public Rendering.TextureDimension dimension { get; set; } = Rendering.TextureDimension.Tex2D;
-        public RenderTextureDescriptor descriptor { get { return new RenderTextureDescriptor(w, h, format, depth); } }
         public bool Create() { created = true; return true; }
-        public bool IsCreated() { return created; }
         public void Release() { created = false; }
-        public void DiscardContents() { }
         private bool created;
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default, int antiAliasing = 1)

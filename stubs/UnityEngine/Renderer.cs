@@ -8,19 +8,10 @@ namespace UnityEngine
         private Material[] shared = new Material[0];
         private bool instanced;
         public bool enabled { get; set; } = true;
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int rendererPriority { get; set; }
-        public uint renderingLayerMask { get; set; } = 1;
-        public LightProbeUsage lightProbeUsage { get; set; }
-        public ReflectionProbeUsage reflectionProbeUsage { get; set; }
-        public bool allowOcclusionWhenDynamic { get; set; } = true;
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.Scale(Vector3.one, transform.lossyScale)); } }
-        public virtual Bounds localBounds { get; set; } = new Bounds(Vector3.zero, Vector3.one);
 
         public Material sharedMaterial
         {
@@ -43,11 +34,6 @@ namespace UnityEngine
             }
             set { sharedMaterials = value; instanced = true; }
         }
-        public void GetSharedMaterials(System.Collections.Generic.List<Material> m) { m.Clear(); m.AddRange(shared); }
-        public void GetMaterials(System.Collections.Generic.List<Material> m) { m.Clear(); m.AddRange(materials); }
         private MaterialPropertyBlock block;
-        public void SetPropertyBlock(MaterialPropertyBlock properties) { block = properties; }
-        public void GetPropertyBlock(MaterialPropertyBlock dest) { if (block != null) dest.CopyFrom(block); }
-        public bool HasPropertyBlock() { return block != null; }
     }
 }

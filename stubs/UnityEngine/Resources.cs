@@ -55,7 +55,6 @@ namespace UnityEngine
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray();
         public static Object[] FindObjectsOfTypeAll(Type type) => EngineLoop.FindAll(type, true).Concat(cache.Values.Where(type.IsInstanceOfType)).ToArray();
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation(() => cache.Clear());
-        public static void UnloadAsset(Object assetToUnload) { foreach (var k in cache.Where(p => p.Value == assetToUnload).Select(p => p.Key).ToList()) cache.Remove(k); }
 
         static string Stem(string file)
         {

@@ -7,23 +7,15 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
         public bool detectCollisions { get; set; } = true;
-        public bool freezeRotation { get; set; }
         public float maxAngularVelocity { get; set; } = 7f;
         public RigidbodyConstraints constraints { get; set; }
-        public CollisionDetectionMode collisionDetectionMode { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
-        public Vector3 centerOfMass { get; set; }
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-        public bool IsSleeping() { return sleeping; }
         public void Sleep() { sleeping = true; }
-        public void WakeUp() { sleeping = false; }
-        public void MovePosition(Vector3 p) { transform.position = p; }
-        public void MoveRotation(Quaternion r) { transform.rotation = r; }
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             switch (mode)
@@ -35,13 +27,6 @@ namespace UnityEngine
             }
         }
         public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) { AddForce(new Vector3(x, y, z), mode); }
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) { AddForce(transform.rotation * force, mode); }
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) { angularVelocity += torque / mass; }
-        public void AddExplosionForce(float force, Vector3 position, float radius, float upwards = 0f, ForceMode mode = ForceMode.Force)
-        {
-            Vector3 d = this.position - position;
-            if (d.magnitude <= radius) AddForce(d.normalized * force, mode);
-        }
         private bool sleeping;
     }
 

@@ -10,10 +10,6 @@ namespace UnityEngine
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static bool autorotateToPortrait { get; set; }
-        public static bool autorotateToPortraitUpsideDown { get; set; }
-        public static bool autorotateToLandscapeLeft { get; set; } = true;
-        public static bool autorotateToLandscapeRight { get; set; } = true;
         public static Rect safeArea { get { return new Rect(0f, 0f, width, height); } }
         public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
         public static Resolution[] resolutions { get { return new[] { currentResolution }; } }

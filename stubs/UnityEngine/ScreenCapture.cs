@@ -13,10 +13,5 @@ namespace UnityEngine
             t.Apply();
             return t;
         }
-        public static void CaptureScreenshot(string filename, int superSize = 1)
-        {
-            System.IO.File.WriteAllBytes(filename, CaptureScreenshotAsTexture(superSize).EncodeToPNG());
-        }
-        public static void CaptureScreenshotIntoRenderTexture(RenderTexture renderTexture) { }
     }
 }

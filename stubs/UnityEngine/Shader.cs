@@ -24,15 +24,5 @@ namespace UnityEngine
             return id;
         }
         internal static string IDToProperty(int id) { return id >= 0 && id < names.Count ? names[id] : null; }
-        public static void SetGlobalFloat(string name, float value) { globals[PropertyToID(name)] = value; }
-        public static void SetGlobalFloat(int id, float value) { globals[id] = value; }
-        public static void SetGlobalColor(string name, Color value) { globals[PropertyToID(name)] = value; }
-        public static void SetGlobalVector(string name, Vector4 value) { globals[PropertyToID(name)] = value; }
-        public static void SetGlobalTexture(string name, Texture value) { globals[PropertyToID(name)] = value; }
-        public static void SetGlobalInt(string name, int value) { globals[PropertyToID(name)] = (float)value; }
-        public static float GetGlobalFloat(string name) { return globals.TryGetValue(PropertyToID(name), out object v) && v is float f ? f : 0f; }
-        public static void EnableKeyword(string keyword) { globals[PropertyToID("#" + keyword)] = true; }
-        public static void DisableKeyword(string keyword) { globals.Remove(PropertyToID("#" + keyword)); }
-        public static bool IsKeywordEnabled(string keyword) { return globals.ContainsKey(PropertyToID("#" + keyword)); }
     }
 }

@@ -12,8 +12,6 @@ namespace UnityEngine
             public string[] keywords;
         }
         private readonly List<ShaderVariant> variants = new List<ShaderVariant>();
-        public int shaderCount { get { var s = new HashSet<Shader>(); foreach (var v in variants) s.Add(v.shader); return s.Count; } }
-        public int variantCount { get { return variants.Count; } }
         public bool isWarmedUp { get; private set; }
         public bool Add(ShaderVariant variant) { if (Contains(variant)) return false; variants.Add(variant); isWarmedUp = false; return true; }
         public bool Remove(ShaderVariant variant) { return variants.RemoveAll(v => Same(v, variant)) > 0; }

@@ -9,11 +9,9 @@ namespace UnityEngine
         public Mesh sharedMesh { get; set; }
         public Transform rootBone { get; set; }
         public Transform[] bones { get; set; } = new Transform[0];
-        public bool updateWhenOffscreen { get; set; }
         public SkinQuality quality { get; set; }
         public float GetBlendShapeWeight(int index) { return weights.TryGetValue(index, out float w) ? w : 0f; }
         public void SetBlendShapeWeight(int index, float value) { weights[index] = value; }
-        public void BakeMesh(Mesh mesh) { if (sharedMesh != null) mesh.CopyFrom(sharedMesh); }
     }
 
     public enum SkinQuality { Auto = 0, Bone1 = 1, Bone2 = 2, Bone4 = 4 }

@@ -18,7 +18,6 @@ namespace UnityEngine
                 return new Bounds(center, size);
             }
         }
-        public Texture2D associatedAlphaSplitTexture { get { return null; } }
 
         // pivot is given relative to the rect (0..1) and kept in pixels, as the engine does.
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default)

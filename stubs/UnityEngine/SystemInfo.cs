@@ -14,12 +14,10 @@ namespace UnityEngine
         public static DeviceType deviceType => DeviceType.Desktop;
         public static string operatingSystem => RuntimeInformation.OSDescription;
         public static string processorType => RuntimeInformation.ProcessArchitecture.ToString();
-        public static int processorCount => Environment.ProcessorCount;
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
         public static bool supportsAsyncGPUReadback => false;
         public static BatteryStatus batteryStatus => BatteryStatus.Unknown;
         public static float batteryLevel => -1f;
-        public static string unsupportedIdentifier => "n/a";
         public static Rendering.GraphicsDeviceType graphicsDeviceType => Rendering.GraphicsDeviceType.Null;
     }
 }

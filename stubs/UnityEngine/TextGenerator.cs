@@ -7,9 +7,6 @@ namespace UnityEngine
         private readonly int size;
         private readonly float spacing;
         internal TextGenerator(string text, int size, float spacing) { this.text = text ?? ""; this.size = size; this.spacing = spacing; }
-        public int lineCount { get { return text.Split('\n').Length; } }
-        public int characterCount { get { return text.Length + 1; } }
-        public int characterCountVisible { get { return text.Length; } }
         public float GetPreferredWidth(string s, TextGenerationSettings settings) { return (s ?? "").Length * size * 0.6f; }
         public float GetPreferredHeight(string s, TextGenerationSettings settings) { return (s ?? "").Split('\n').Length * size * spacing * 1.15f; }
     }

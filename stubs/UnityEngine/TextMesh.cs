@@ -6,13 +6,11 @@ namespace UnityEngine
         public string text { get; set; } = "";
         public Color color { get; set; } = Color.white;
         public int fontSize { get; set; }
-        public float characterSize { get; set; } = 1f;
         public float lineSpacing { get; set; } = 1f;
         public FontStyle fontStyle { get; set; }
         public Font font { get; set; }
         public TextAnchor anchor { get; set; }
         public TextAlignment alignment { get; set; }
-        public bool richText { get; set; } = true;
     }
 
     public enum TextAlignment { Left, Center, Right }

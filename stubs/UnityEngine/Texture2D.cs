@@ -26,9 +26,6 @@ namespace UnityEngine
         public override int height { get { return h; } set { } }
         private int mips;
         public override int mipmapCount { get { return mips; } }
-        public bool alphaIsTransparency { get; set; }
-        public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); t.Fill(new Color32(255, 255, 255, 255)); return t; } }
-        public static Texture2D blackTexture { get { var t = new Texture2D(4, 4); t.Fill(new Color32(0, 0, 0, 255)); return t; } }
 
         private void Init(int width, int height, TextureFormat fmt)
         {
@@ -56,7 +53,6 @@ namespace UnityEngine
         public bool Resize(int width, int height, TextureFormat fmt, bool hasMipMap) { return Reinitialize(width, height, fmt, hasMipMap); }
         public void Apply() { updateCount++; }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { updateCount++; }
-        public void Compress(bool highQuality) { }
 
         public Color32[] GetPixels32(int miplevel = 0) { return (Color32[])pixels.Clone(); }
         public void SetPixels32(Color32[] colors, int miplevel = 0) { SetPixels32(0, 0, w, h, colors); }
@@ -87,7 +83,6 @@ namespace UnityEngine
         }
         public Color GetPixel(int x, int y) { return w * h == 0 ? Color.clear : (Color)pixels[Index(x, y)]; }
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < w && y < h) pixels[y * w + x] = color; }
-        public Color GetPixelBilinear(float u, float v) { return GetPixel((int)(u * w), (int)(v * h)); }
 
         // Copies from the active render target (RenderTexture.active) into this texture.
         public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)

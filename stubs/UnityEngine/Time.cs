@@ -11,18 +11,13 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float smoothDeltaTime => deltaTime;
-        public static float timeSinceLevelLoad => time - levelLoadTime;
         internal static float levelLoadTime;
         public static float fixedTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
-        public static double realtimeSinceStartupAsDouble => clock.Elapsed.TotalSeconds;
-        public static double timeAsDouble => time;
 
         internal static void Advance(float step)
         {

@@ -6,7 +6,6 @@ namespace UnityEngine
         public enum Status { Visible, Done, Canceled, LostFocus }
         public static bool isSupported { get { return false; } }
         public static bool visible { get { return open != null && open.status == Status.Visible; } }
-        public static bool hideInput { get; set; }
         public static Rect area { get { return new Rect(0f, 0f, 0f, 0f); } }
         private static TouchScreenKeyboard open;
         public string text { get; set; }

@@ -25,8 +25,6 @@ namespace UnityEngine
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
         public Matrix4x4 localToWorldMatrix => parentT is null ? Matrix4x4.TRS(lp, lr, ls) : parentT.localToWorldMatrix * Matrix4x4.TRS(lp, lr, ls);
         public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-        public void GetPositionAndRotation(out Vector3 position, out Quaternion rotation) { position = this.position; rotation = this.rotation; }
 
         public Vector3 TransformPoint(Vector3 p) { var v = lr * Vector3.Scale(p, ls) + lp; return parentT is null ? v : parentT.TransformPoint(v); }
         public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
@@ -34,7 +32,6 @@ namespace UnityEngine
         public Vector3 TransformVector(Vector3 v) { v = lr * Vector3.Scale(v, ls); return parentT is null ? v : parentT.TransformVector(v); }
         public Vector3 InverseTransformVector(Vector3 v) { v = parentT is null ? v : parentT.InverseTransformVector(v); return Div(Quaternion.Inverse(lr) * v, ls); }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         static Vector3 Div(Vector3 v, Vector3 s) => new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
 
         public void Translate(Vector3 t) => Translate(t, Space.Self);
@@ -48,7 +45,6 @@ namespace UnityEngine
         public void Rotate(Vector3 euler, Space space) { var q = Quaternion.Euler(euler); if (space == Space.Self) localRotation = lr * q; else rotation = q * rotation; }
         public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
         public void Rotate(Vector3 axis, float angle, Space space) { var q = Quaternion.AngleAxis(angle, axis); if (space == Space.Self) localRotation = lr * q; else rotation = q * rotation; }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle) { var q = Quaternion.AngleAxis(angle, axis); position = point + q * (position - point); rotation = q * rotation; }
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
         public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
@@ -70,7 +66,6 @@ namespace UnityEngine
             if (worldPositionStays) { rotation = wr; position = wp; localScale = p is null ? s : Div(s, p.lossyScale); }
             if (go is not null) EngineLoop.Refresh(go);
         }
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
         public bool IsChildOf(Transform p) { for (var t = this; t is not null; t = t.parentT) if (t == p) return true; return false; }
         public int GetSiblingIndex() => parentT?.children.IndexOf(this) ?? 0;
         public void SetSiblingIndex(int index) { if (parentT is null) return; var l = parentT.children; l.Remove(this); l.Insert(Mathf.Clamp(index, 0, l.Count), this); }
@@ -89,6 +84,5 @@ namespace UnityEngine
             }
             return t;
         }
-        public Transform FindChild(string n) => Find(n);
     }
 }

@@ -40,7 +40,6 @@ namespace UnityEngine
                 return tex;
             }
         }
-        public void LoadImageIntoTexture(Texture2D t) { t.LoadImage(bytes); }
         public AssetBundle assetBundle { get { return AssetBundle.LoadFromMemory(bytes); } }
         public static string EscapeURL(string s) { return UnityWebRequest.EscapeURL(s); }
         public static string UnEscapeURL(string s) { return UnityWebRequest.UnEscapeURL(s); }

@@ -20,8 +20,6 @@ namespace UnityEngine
         public int requestedHeight { get; set; }
         public float requestedFPS { get; set; }
         public bool isPlaying { get; private set; }
-        public bool didUpdateThisFrame { get { return isPlaying; } }
-        public int videoRotationAngle { get { return 0; } }
         public bool videoVerticallyMirrored { get { return false; } }
         public override int width { get { return isPlaying ? requestedWidth : 16; } set { } }
         public override int height { get { return isPlaying ? requestedHeight : 16; } set { } }
@@ -44,9 +42,7 @@ namespace UnityEngine
     public struct WebCamDevice
     {
         public string name { get; set; }
-        public bool isFrontFacing { get; set; }
         public WebCamKind kind { get; set; }
-        public string depthCameraName { get; set; }
     }
 
     public enum WebCamKind { WideAngle = 1, Telephoto = 2, ColorAndDepth = 3, UltraWideAngle = 4 }

@@ -12,7 +12,6 @@ namespace Unity.Collections
         public NativeArray(int length, Allocator allocator, NativeArrayOptions options = NativeArrayOptions.ClearMemory) { items = new T[length]; }
         public NativeArray(T[] array, Allocator allocator) { items = (T[])array.Clone(); }
         public int Length { get { return items?.Length ?? 0; } }
-        public bool IsCreated { get { return items != null; } }
         public T this[int index] { get { return items[index]; } set { items[index] = value; } }
         public T[] ToArray() { return (T[])items.Clone(); }
         public void CopyFrom(T[] array) { Array.Copy(array, items, items.Length); }

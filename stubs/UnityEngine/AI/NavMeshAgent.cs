@@ -6,22 +6,11 @@ namespace UnityEngine.AI
     {
         public Vector3 destination { get; set; }
         public float speed { get; set; } = 3.5f;
-        public float angularSpeed { get; set; } = 120f;
-        public float acceleration { get; set; } = 8f;
-        public float stoppingDistance { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public bool isStopped { get; set; }
-        public bool updatePosition { get; set; } = true;
-        public bool updateRotation { get; set; } = true;
-        public bool autoBraking { get; set; } = true;
         public bool isOnNavMesh { get { return false; } }
-        public bool hasPath { get { return false; } }
-        public bool pathPending { get { return false; } }
-        public float remainingDistance { get { return Vector3.Distance(transform.position, destination); } }
         public Vector3 velocity { get; set; }
         public bool SetDestination(Vector3 target) { destination = target; return isOnNavMesh; }
         public bool Warp(Vector3 newPosition) { transform.position = newPosition; return true; }
-        public void ResetPath() { destination = transform.position; }
     }
 }

@@ -11,11 +11,7 @@ namespace UnityEngine.Assertions
             Debug.LogError(m);
         }
         public static void IsTrue(bool condition, string message = null) { if (!condition) Fail("Value was False", message); }
-        public static void IsFalse(bool condition, string message = null) { if (condition) Fail("Value was True", message); }
         public static void IsNull(object value, string message = null) { if (!(value == null || value is Object o && o == null)) Fail("Value was not Null", message); }
-        public static void IsNotNull(object value, string message = null) { if (value == null || value is Object o && o == null) Fail("Value was Null", message); }
-        public static void AreEqual<T>(T expected, T actual, string message = null) { if (!Equals(expected, actual)) Fail("Values are not equal.\nExpected: " + expected + " == " + actual, message); }
-        public static void AreNotEqual<T>(T expected, T actual, string message = null) { if (Equals(expected, actual)) Fail("Values are equal.\nExpected: " + expected + " != " + actual, message); }
     }
 
     public class AssertionException : System.Exception

@@ -20,7 +20,6 @@ namespace UnityEngine.EventSystems
     public class AxisEventData : BaseEventData
     {
         public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 moveVector { get; set; }
         public MoveDirection moveDir { get; set; }
     }
 

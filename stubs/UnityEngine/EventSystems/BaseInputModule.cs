@@ -10,11 +10,6 @@ namespace UnityEngine.EventSystems
         protected EventSystem eventSystem { get { return GetComponent<EventSystem>(); } }
         public virtual bool IsPointerOverGameObject(int pointerId) { return false; }
         public virtual void Process() { }
-        public virtual bool IsModuleSupported() { return true; }
-        public virtual bool ShouldActivateModule() { return enabled && gameObject.activeInHierarchy; }
-        public virtual void ActivateModule() { }
-        public virtual void DeactivateModule() { }
-        public virtual void UpdateModule() { }
     }
 
     public abstract class PointerInputModule : BaseInputModule
@@ -34,10 +29,7 @@ namespace UnityEngine.EventSystems
         private readonly List<RaycastResult> hits = new List<RaycastResult>();
         public string horizontalAxis { get; set; } = "Horizontal";
         public string verticalAxis { get; set; } = "Vertical";
-        public string submitButton { get; set; } = "Submit";
         public string cancelButton { get; set; } = "Cancel";
-        public float inputActionsPerSecond { get; set; } = 10f;
-        public bool forceModuleActive { get; set; }
 
         private void Update() { if (eventSystem != null && EventSystem.current == eventSystem) Process(); }
 

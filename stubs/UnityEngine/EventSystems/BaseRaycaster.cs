@@ -10,7 +10,6 @@ namespace UnityEngine.EventSystems
         public abstract Camera eventCamera { get; }
         public virtual int sortOrderPriority { get { return int.MinValue; } }
         public virtual int renderOrderPriority { get { return int.MinValue; } }
-        public BaseRaycaster rootRaycaster { get { return this; } }
         protected override void OnEnable() { base.OnEnable(); if (!all.Contains(this)) all.Add(this); }
         protected override void OnDisable() { all.Remove(this); base.OnDisable(); }
     }
@@ -23,7 +22,6 @@ namespace UnityEngine.EventSystems
         public LayerMask eventMask { get; set; } = -1;
         public int depth { get { return eventCamera != null ? (int)eventCamera.depth : 0xFFFFFF; } }
         public int finalEventMask { get { return eventCamera != null ? eventCamera.cullingMask & eventMask : -1; } }
-        public int maxRayIntersections { get; set; }
         public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
             var c = eventCamera;

@@ -49,6 +49,5 @@ namespace UnityEngine.EventSystems
             var m = currentInputModule;
             return m != null && m.IsPointerOverGameObject(pointerId);
         }
-        public void UpdateModules() { }
     }
 }

@@ -13,7 +13,6 @@ namespace UnityEngine.EventSystems
         public GameObject lastPress { get; private set; }
         public GameObject rawPointerPress { get; set; }
         public GameObject pointerDrag { get; set; }
-        public GameObject pointerClick { get; set; }
         public GameObject pointerPress { get { return press; } set { if (press != value) { lastPress = press; press = value; } } }
         private GameObject press;
         public RaycastResult pointerCurrentRaycast { get; set; }
@@ -30,9 +29,6 @@ namespace UnityEngine.EventSystems
         public bool useDragThreshold { get; set; } = true;
         public bool dragging { get; set; }
         public InputButton button { get; set; }
-        public Camera enterEventCamera { get { return pointerCurrentRaycast.module != null ? pointerCurrentRaycast.module.eventCamera : null; } }
         public Camera pressEventCamera { get { return pointerPressRaycast.module != null ? pointerPressRaycast.module.eventCamera : null; } }
-        public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
-        public bool IsScrolling() { return scrollDelta.sqrMagnitude > 0f; }
     }
 }

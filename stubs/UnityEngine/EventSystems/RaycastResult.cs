@@ -13,8 +13,6 @@ namespace UnityEngine.EventSystems
         public Vector3 worldPosition { get; set; }
         public Vector3 worldNormal { get; set; }
         public Vector2 screenPosition { get; set; }
-        public int displayIndex { get; set; }
-        public bool isValid { get { return module != null && gameObject != null; } }
         public void Clear() { this = default; }
     }
 }

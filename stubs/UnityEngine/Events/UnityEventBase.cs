@@ -21,11 +21,6 @@ namespace UnityEngine.Events
             }
         }
         public void RemoveAllListeners() { listeners.Clear(); }
-        public int GetPersistentEventCount() { return 0; }
-        public string GetPersistentMethodName(int index) { return ""; }
-        public Object GetPersistentTarget(int index) { return null; }
-        public void SetPersistentListenerState(int index, UnityEventCallState state) { }
-        internal int ListenerCount { get { return listeners.Count; } }
     }
 
     public enum UnityEventCallState { Off, EditorAndRuntime, RuntimeOnly }

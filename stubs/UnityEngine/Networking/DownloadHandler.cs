@@ -35,7 +35,6 @@ namespace UnityEngine.Networking
     {
         private readonly string path;
         public DownloadHandlerFile(string path) { this.path = path; }
-        public bool removeFileOnAbort { get; set; }
         protected override void Complete(byte[] body) { System.IO.File.WriteAllBytes(path, body); }
         protected override byte[] GetData() { return null; }
     }

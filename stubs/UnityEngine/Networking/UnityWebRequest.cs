@@ -11,7 +11,7 @@ namespace UnityEngine.Networking
 {
     public class UnityWebRequest : IDisposable
     {
-        public const string kHttpVerbGET = "GET", kHttpVerbHEAD = "HEAD", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbCREATE = "CREATE", kHttpVerbDELETE = "DELETE";
+        public const string kHttpVerbGET = "GET", kHttpVerbHEAD = "HEAD", kHttpVerbPOST = "POST", kHttpVerbPUT = "PUT", kHttpVerbDELETE = "DELETE";
         public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
         private static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = true, Proxy = new CurrentProxy() }) { Timeout = Timeout.InfiniteTimeSpan };
@@ -45,9 +45,6 @@ namespace UnityEngine.Networking
         public UploadHandler uploadHandler { get; set; }
         public CertificateHandler certificateHandler { get; set; }
         public int timeout { get; set; }
-        public int redirectLimit { get; set; } = 32;
-        public bool chunkedTransfer { get; set; }
-        public bool useHttpContinue { get; set; } = true;
         public bool disposeDownloadHandlerOnDispose { get; set; } = true;
         public bool disposeUploadHandlerOnDispose { get; set; } = true;
         public bool disposeCertificateHandlerOnDispose { get; set; } = true;
@@ -57,11 +54,8 @@ namespace UnityEngine.Networking
         public bool isDone { get { return done; } }
         public bool isNetworkError { get { return result == Result.ConnectionError; } }
         public bool isHttpError { get { return result == Result.ProtocolError; } }
-        public bool isModifiable { get { return operation == null; } }
         public float downloadProgress { get { return done ? 1f : (expected > 0 ? (float)downloaded / expected : 0f); } }
-        public float uploadProgress { get { return operation == null ? 0f : (done || sentBody ? 1f : 0f); } }
         public ulong downloadedBytes { get { return (ulong)Interlocked.Read(ref downloaded); } }
-        public ulong uploadedBytes { get { return sentBody && uploadHandler != null ? (ulong)uploadHandler.data.Length : 0UL; } }
         private long downloaded, expected;
         private volatile bool sentBody;
 
@@ -194,16 +188,11 @@ namespace UnityEngine.Networking
             foreach (var kv in formFields) f.AddField(kv.Key, kv.Value);
             return Post(uri, f);
         }
-        public static UnityWebRequest PostWwwForm(string uri, string form) { return Post(uri, form); }
 
         public static string EscapeURL(string s) { return EscapeURL(s, System.Text.Encoding.UTF8); }
         public static string EscapeURL(string s, System.Text.Encoding e) { return s == null ? null : System.Web.HttpUtility.UrlEncode(s, e); }
         public static string UnEscapeURL(string s) { return UnEscapeURL(s, System.Text.Encoding.UTF8); }
         public static string UnEscapeURL(string s, System.Text.Encoding e) { return s == null ? null : System.Web.HttpUtility.UrlDecode(s, e); }
-        public static byte[] SerializeSimpleForm(Dictionary<string, string> formFields)
-        {
-            return System.Text.Encoding.UTF8.GetBytes(string.Join("&", formFields.Select(kv => EscapeURL(kv.Key) + "=" + EscapeURL(kv.Value))));
-        }
     }
 
     public class UnityWebRequestAsyncOperation : AsyncOperation

@@ -37,7 +37,6 @@ namespace UnityEngine.Playables
         public static bool IsValid<U>(this U playable) where U : struct, IPlayable { var h = playable.GetHandle(); return h != null && !h.destroyed; }
         public static bool IsNull<U>(this U playable) where U : struct, IPlayable { return !playable.IsValid(); }
         public static void Destroy<U>(this U playable) where U : struct, IPlayable { var h = playable.GetHandle(); if (h != null) h.destroyed = true; }
-        public static PlayableGraph GetGraph<U>(this U playable) where U : struct, IPlayable { return playable.GetHandle().graph; }
         public static int GetInputCount<U>(this U playable) where U : struct, IPlayable { return playable.GetHandle()?.inputs.Count ?? 0; }
         public static void SetInputCount<U>(this U playable, int value) where U : struct, IPlayable
         {
@@ -64,20 +63,10 @@ namespace UnityEngine.Playables
             h.inputs[inputIndex] = sourcePlayable.GetHandle();
             h.weights[inputIndex] = weight;
         }
-        public static int AddInput<U, V>(this U playable, V sourcePlayable, int sourceOutputIndex, float weight = 0f)
-            where U : struct, IPlayable where V : struct, IPlayable
-        {
-            int i = playable.GetInputCount();
-            playable.ConnectInput(i, sourcePlayable, sourceOutputIndex, weight);
-            return i;
-        }
         public static double GetTime<U>(this U playable) where U : struct, IPlayable { return playable.GetHandle().time; }
         public static void SetTime<U>(this U playable, double value) where U : struct, IPlayable { playable.GetHandle().time = value; }
         public static double GetDuration<U>(this U playable) where U : struct, IPlayable { return playable.GetHandle().duration; }
         public static void SetDuration<U>(this U playable, double value) where U : struct, IPlayable { playable.GetHandle().duration = value; }
-        public static float GetSpeed<U>(this U playable) where U : struct, IPlayable { return playable.GetHandle().speed; }
-        public static void SetSpeed<U>(this U playable, double value) where U : struct, IPlayable { playable.GetHandle().speed = (float)value; }
-        public static PlayState GetPlayState<U>(this U playable) where U : struct, IPlayable { return playable.GetHandle().state; }
         public static void Play<U>(this U playable) where U : struct, IPlayable { playable.GetHandle().state = PlayState.Playing; }
         public static void Pause<U>(this U playable) where U : struct, IPlayable { playable.GetHandle().state = PlayState.Paused; }
     }

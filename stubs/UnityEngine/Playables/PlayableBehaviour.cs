@@ -29,15 +29,10 @@ namespace UnityEngine.Playables
 
     public struct FrameData
     {
-        public ulong frameId { get; set; }
         public float deltaTime { get; set; }
         public float weight { get; set; }
         public float effectiveWeight { get; set; }
         public float effectiveSpeed { get; set; }
-        public EvaluationType evaluationType { get; set; }
-        public bool seekOccurred { get; set; }
-        public bool timeLooped { get; set; }
-        public bool timeHeld { get; set; }
         public enum EvaluationType { Evaluate, Playback }
     }
 }

@@ -84,7 +84,6 @@ namespace UnityEngine.Playables
             if (!playableGraph.IsValid() && playableAsset != null) RebuildGraph();
             Process(0f);
         }
-        public void DeferredEvaluate() { Evaluate(); }
 
         private FrameData Frame(float dt) { return new FrameData { deltaTime = dt, weight = 1f, effectiveWeight = 1f, effectiveSpeed = 1f }; }
         private void Each(System.Action<Playable> act)
@@ -136,7 +135,6 @@ namespace UnityEngine.Playables
 
         public void SetGenericBinding(Object key, Object value) { if (key != null) bindings[key] = value; }
         public Object GetGenericBinding(Object key) { return key != null && bindings.TryGetValue(key, out Object v) ? v : null; }
-        public void ClearGenericBinding(Object key) { if (key != null) bindings.Remove(key); }
         public void SetReferenceValue(PropertyName id, Object value) { references[id] = value; }
         public Object GetReferenceValue(PropertyName id, out bool idValid) { idValid = references.TryGetValue(id, out Object v); return v; }
         public void ClearReferenceValue(PropertyName id) { references.Remove(id); }

@@ -24,8 +24,6 @@ namespace UnityEngine.Playables
         }
         public bool IsValid() { return data != null && !data.destroyed; }
         public IExposedPropertyTable GetResolver() { return data?.resolver; }
-        public void SetResolver(IExposedPropertyTable resolver) { data.resolver = resolver; }
-        public int GetPlayableCount() { return data?.nodes.Count ?? 0; }
         public void Destroy()
         {
             if (data == null || data.destroyed) return;

@@ -9,8 +9,5 @@ namespace UnityEngine.Profiling
         public static long GetTotalAllocatedMemoryLong() { return System.GC.GetTotalAllocatedBytes(); }
         public static long GetTotalReservedMemoryLong() { return System.Diagnostics.Process.GetCurrentProcess().WorkingSet64; }
         public static long GetRuntimeMemorySizeLong(Object o) { return o is Texture2D t ? (long)t.width * t.height * 4 : o != null ? 64 : 0; }
-        public static void BeginSample(string name) { }
-        public static void BeginSample(string name, Object targetObject) { }
-        public static void EndSample() { }
     }
 }

@@ -13,9 +13,7 @@ namespace UnityEngine.Rendering
         public bool hasError { get { return bytes == null; } }
         public int width { get; internal set; }
         public int height { get; internal set; }
-        public int layerCount { get { return 1; } }
         public void Update() { }
-        public void WaitForCompletion() { }
         public NativeArray<T> GetData<T>(int layer = 0) where T : struct
         {
             var r = new NativeArray<T>(bytes.Length / Marshal.SizeOf<T>(), Allocator.None);

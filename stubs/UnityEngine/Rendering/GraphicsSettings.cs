@@ -4,7 +4,5 @@ namespace UnityEngine.Rendering
     public static class GraphicsSettings
     {
         public static RenderPipelineAsset renderPipelineAsset { get; set; }
-        public static RenderPipelineAsset defaultRenderPipeline { get { return renderPipelineAsset; } set { renderPipelineAsset = value; } }
-        public static RenderPipelineAsset currentRenderPipeline { get { return QualitySettings.renderPipeline ?? renderPipelineAsset; } }
     }
 }

@@ -15,7 +15,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex => entry?.buildIndex ?? -1;
         public bool isLoaded => entry?.loaded ?? false;
         public bool IsValid() => entry is not null;
-        public int rootCount => GetRootGameObjects().Length;
         public GameObject[] GetRootGameObjects() { int h = handleValue; return EngineLoop.objects.Where(g => g.transform.parent is null && g.sceneHandle == h).ToArray(); }
         public void GetRootGameObjects(List<GameObject> rootGameObjects) { rootGameObjects.Clear(); rootGameObjects.AddRange(GetRootGameObjects()); }
         public static bool operator ==(Scene a, Scene b) => a.handleValue == b.handleValue;

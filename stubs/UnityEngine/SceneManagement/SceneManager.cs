@@ -34,7 +34,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static int sceneCount => entries.Count;
-        public static int sceneCountInBuildSettings => Scenes.Count;
         public static Scene GetActiveScene() => new Scene(active);
         public static bool SetActiveScene(Scene scene)
         {

@@ -10,12 +10,7 @@ namespace UnityEngine.Timeline
         private readonly List<TrackAsset> tracks = new List<TrackAsset>();
         public double fixedDuration { get; set; }
         public override double duration { get { return fixedDuration > 0 ? fixedDuration : tracks.SelectMany(t => t.GetClips()).Select(c => c.end).DefaultIfEmpty(0d).Max(); } }
-        public int outputTrackCount { get { return tracks.Count; } }
-        public int rootTrackCount { get { return tracks.Count; } }
         public IEnumerable<TrackAsset> GetOutputTracks() { return tracks.ToArray(); }
-        public IEnumerable<TrackAsset> GetRootTracks() { return tracks.ToArray(); }
-        public TrackAsset GetOutputTrack(int index) { return tracks[index]; }
-        public TrackAsset GetRootTrack(int index) { return tracks[index]; }
         public T CreateTrack<T>(string name = null) where T : TrackAsset, new()
         {
             var t = CreateInstance<T>();
@@ -23,7 +18,6 @@ namespace UnityEngine.Timeline
             tracks.Add(t);
             return t;
         }
-        public bool DeleteTrack(TrackAsset track) { return tracks.Remove(track); }
         public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) { return Playable.Create(graph, tracks.Count); }
     }
 }

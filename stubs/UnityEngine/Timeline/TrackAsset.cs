@@ -10,7 +10,6 @@ namespace UnityEngine.Timeline
         private readonly List<TimelineClip> clips = new List<TimelineClip>();
         public bool muted { get; set; }
         public bool locked { get; set; }
-        public bool hasClips { get { return clips.Count > 0; } }
         public double start { get { return clips.Count > 0 ? clips[0].start : 0d; } }
         public double end { get { double e = 0; foreach (var c in clips) if (c.end > e) e = c.end; return e; } }
         public override double duration { get { return end - start; } }
@@ -24,7 +23,6 @@ namespace UnityEngine.Timeline
             c.duration = c.asset is IPlayableAsset a && a.duration < double.MaxValue ? a.duration : 5d;
             return c;
         }
-        public bool DeleteClip(TimelineClip clip) { return clips.Remove(clip); }
         public virtual Playable CreateTrackMixer(PlayableGraph graph, GameObject go, int inputCount) { return Playable.Create(graph, inputCount); }
         public virtual void GatherProperties(PlayableDirector director, IPropertyCollector driver) { }
         public override Playable CreatePlayable(PlayableGraph graph, GameObject owner) { return Playable.Create(graph); }

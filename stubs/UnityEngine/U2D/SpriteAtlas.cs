@@ -10,12 +10,7 @@ namespace UnityEngine.U2D
     {
         internal readonly List<Sprite> sprites = new List<Sprite>();
         public string tag { get; set; } = "";
-        public bool isVariant { get { return false; } }
-        public int spriteCount { get { return sprites.Count; } }
-        public bool CanBindTo(Sprite sprite) { return sprites.Contains(sprite); }
         public Sprite GetSprite(string name) { var s = sprites.FirstOrDefault(x => x.name == name); return s != null ? Object.Instantiate(s) : null; }
-        public int GetSprites(Sprite[] sprites) { int n = Math.Min(sprites.Length, this.sprites.Count); this.sprites.CopyTo(0, sprites, 0, n); return n; }
-        public int GetSprites(Sprite[] sprites, string name) { var m = this.sprites.Where(x => x.name == name).ToArray(); int n = Math.Min(sprites.Length, m.Length); Array.Copy(m, sprites, n); return n; }
     }
 
     public static class SpriteAtlasManager

@@ -34,7 +34,5 @@ namespace UnityEngine.UI
         protected override void OnRectTransformDimensionsChange() { if (mode == AspectMode.WidthControlsHeight || mode == AspectMode.HeightControlsWidth) Fit(); }
         public virtual void SetLayoutHorizontal() { }
         public virtual void SetLayoutVertical() { }
-        public bool IsComponentValidOnObject() { return true; }
-        public bool IsAspectModeValid() { return true; }
     }
 }

@@ -30,9 +30,6 @@ namespace UnityEngine.UI
         public RectTransform template { get; set; }
         public Text captionText { get; set; }
         public Image captionImage { get; set; }
-        public Text itemText { get; set; }
-        public Image itemImage { get; set; }
-        public float alphaFadeSpeed { get; set; } = 0.15f;
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
         public bool IsExpanded { get; private set; }
         public List<OptionData> options { get { return list; } set { list = value ?? new List<OptionData>(); RefreshShownValue(); } }

@@ -13,10 +13,8 @@ namespace UnityEngine.UI
         private Color col = Color.white;
         public virtual Color color { get { return col; } set { if (col != value) { col = value; SetVerticesDirty(); } } }
         public virtual bool raycastTarget { get; set; } = true;
-        public Vector4 raycastPadding { get; set; }
         public virtual Material material { get { return mat != null ? mat : defaultMaterial; } set { mat = value; SetMaterialDirty(); } }
         public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
-        public virtual Material materialForRendering { get { return material; } }
         public virtual Texture mainTexture { get { return null; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
@@ -32,10 +30,6 @@ namespace UnityEngine.UI
         public virtual void Rebuild(CanvasUpdate update) { }
         public virtual void LayoutComplete() { }
         public virtual void GraphicUpdateComplete() { }
-        public void RegisterDirtyLayoutCallback(UnityAction action) { }
-        public void UnregisterDirtyLayoutCallback(UnityAction action) { }
-        public void RegisterDirtyVerticesCallback(UnityAction action) { }
-        public void UnregisterDirtyVerticesCallback(UnityAction action) { }
         public virtual bool Raycast(Vector2 sp, Camera eventCamera)
         {
             if (!isActiveAndEnabled) return false;
@@ -49,22 +43,15 @@ namespace UnityEngine.UI
         }
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { canvasRenderer.SetColor(useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, canvasRenderer.GetAlpha())); }
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha, bool useRGB) { CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha); }
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { canvasRenderer.SetAlpha(alpha); }
-        public Vector2 PixelAdjustPoint(Vector2 point) { return point; }
-        public Rect GetPixelAdjustedRect() { return rectTransform.rect; }
         protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
     }
 
     public abstract class MaskableGraphic : Graphic, IClippable, IMaskable, IMaterialModifier
     {
         [System.Serializable] public class CullStateChangedEvent : UnityEvent<bool> { }
-        public CullStateChangedEvent onCullStateChanged { get; set; } = new CullStateChangedEvent();
-        public bool maskable { get; set; } = true;
-        public bool isMaskingGraphic { get; set; }
         public virtual Material GetModifiedMaterial(Material baseMaterial) { return baseMaterial; }
         public virtual void Cull(Rect clipRect, bool validRect) { }
         public virtual void SetClipRect(Rect value, bool validRect) { }
-        public virtual void SetClipSoftness(Vector2 clipSoftness) { }
         public virtual void RecalculateClipping() { }
         public virtual void RecalculateMasking() { }
     }

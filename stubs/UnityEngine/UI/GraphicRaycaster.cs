@@ -10,9 +10,6 @@ namespace UnityEngine.UI
     public class GraphicRaycaster : BaseRaycaster
     {
         public enum BlockingObjects { None, TwoD, ThreeD, All }
-        public bool ignoreReversedGraphics { get; set; } = true;
-        public BlockingObjects blockingObjects { get; set; }
-        public LayerMask blockingMask { get; set; } = -1;
         private Canvas Canvas { get { return GetComponent<Canvas>(); } }
         public override int sortOrderPriority { get { return Canvas != null && Canvas.renderMode == RenderMode.ScreenSpaceOverlay ? Canvas.sortingOrder : base.sortOrderPriority; } }
         public override int renderOrderPriority { get { return Canvas != null && Canvas.renderMode == RenderMode.ScreenSpaceOverlay ? Canvas.renderOrder : base.renderOrderPriority; } }

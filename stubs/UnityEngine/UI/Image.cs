@@ -17,15 +17,7 @@ namespace UnityEngine.UI
         public Sprite overrideSprite { get { return overrideSpr != null ? overrideSpr : spr; } set { overrideSpr = value; } }
         public Type type { get; set; }
         public bool preserveAspect { get; set; }
-        public bool fillCenter { get; set; } = true;
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
         public float fillAmount { get { return fill; } set { fill = Mathf.Clamp01(value); } }
-        public bool fillClockwise { get; set; } = true;
-        public int fillOrigin { get; set; }
-        public float alphaHitTestMinimumThreshold { get; set; }
-        public bool useSpriteMesh { get; set; }
-        public float pixelsPerUnitMultiplier { get; set; } = 1f;
-        public bool hasBorder { get { return spr != null && spr.border.sqrMagnitude > 0f; } }
         public override Texture mainTexture { get { return overrideSprite != null ? overrideSprite.texture : null; } }
         public float pixelsPerUnit { get { return overrideSprite != null ? overrideSprite.pixelsPerUnit / 100f : 1f; } }
         public override void SetNativeSize()

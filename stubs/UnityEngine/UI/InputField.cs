@@ -27,17 +27,11 @@ namespace UnityEngine.UI
         public CharacterValidation characterValidation { get; set; }
         public LineType lineType { get; set; }
         public TouchScreenKeyboardType keyboardType { get; set; }
-        public bool multiLine { get { return lineType != LineType.SingleLine; } }
         public int characterLimit { get { return limit; } set { limit = Mathf.Max(0, value); if (limit > 0 && this.value.Length > limit) text = this.value.Substring(0, limit); } }
         public bool readOnly { get; set; }
-        public bool shouldHideMobileInput { get; set; }
         public bool shouldActivateOnSelect { get; set; } = true;
         public char asteriskChar { get; set; } = '*';
-        public float caretBlinkRate { get; set; } = 0.85f;
-        public int caretWidth { get; set; } = 1;
-        public Color caretColor { get; set; } = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
         public Color selectionColor { get; set; } = new Color(168f / 255f, 206f / 255f, 1f, 192f / 255f);
-        public bool customCaretColor { get; set; }
         public int caretPosition { get; set; }
         public int selectionAnchorPosition { get; set; }
         public int selectionFocusPosition { get; set; }
@@ -48,10 +42,8 @@ namespace UnityEngine.UI
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public OnChangeEvent onValueChange { get { return onValueChanged; } set { onValueChanged = value; } }
 
         public string text { get { return value; } set { SetText(value, true); } }
-        public void SetTextWithoutNotify(string input) { SetText(input, false); }
         private void SetText(string input, bool sendCallback)
         {
             input = input ?? "";
@@ -106,7 +98,6 @@ namespace UnityEngine.UI
             focused = false;
             onEndEdit.Invoke(value);
         }
-        public void ForceLabelUpdate() { }
         public virtual float preferredWidth { get { return textComponent != null ? textComponent.preferredWidth : 0f; } }
         public virtual float preferredHeight { get { return textComponent != null ? textComponent.preferredHeight : 0f; } }
         public virtual float minWidth { get { return 0f; } }
@@ -117,7 +108,6 @@ namespace UnityEngine.UI
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
         public void MoveTextEnd(bool shift) { caretPosition = value.Length; }
-        public void MoveTextStart(bool shift) { caretPosition = 0; }
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); if (shouldActivateOnSelect) ActivateInputField(); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField(); }

@@ -73,8 +73,6 @@ namespace UnityEngine.UI
         public bool childForceExpandHeight { get; set; } = true;
         public bool childControlWidth { get; set; } = true;
         public bool childControlHeight { get; set; } = true;
-        public bool childScaleWidth { get; set; }
-        public bool childScaleHeight { get; set; }
         public bool reverseArrangement { get; set; }
 
         private float Size(RectTransform c, int axis, bool control, int which)

@@ -45,6 +45,5 @@ namespace UnityEngine.UI
             foreach (var e in elements) e.CalculateLayoutInputVertical();
             foreach (var c in controllers) c.SetLayoutVertical();
         }
-        public static void MarkLayoutForRebuild(RectTransform rect) { ForceRebuildLayoutImmediate(rect); }
     }
 }

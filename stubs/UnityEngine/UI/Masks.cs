@@ -6,10 +6,8 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class Mask : UIBehaviour
     {
-        public bool showMaskGraphic { get; set; } = true;
         public RectTransform rectTransform { get { return transform as RectTransform; } }
         public Graphic graphic { get { return GetComponent<Graphic>(); } }
-        public virtual bool MaskEnabled() { return IsActive() && graphic != null; }
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return !isActiveAndEnabled || RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera); }
     }
 
@@ -17,12 +15,7 @@ namespace UnityEngine.UI
     public class RectMask2D : UIBehaviour
     {
         public Vector4 padding { get; set; }
-        public Vector2Int softness { get; set; }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
-        public Rect canvasRect { get { return rectTransform.rect; } }
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return !isActiveAndEnabled || RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera); }
-        public void PerformClipping() { }
-        public void AddClippable(IClippable clippable) { }
-        public void RemoveClippable(IClippable clippable) { }
     }
 }

@@ -20,22 +20,11 @@ namespace UnityEngine.UI
         public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
         public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
         public MovementType movementType { get; set; } = MovementType.Elastic;
-        public float elasticity { get; set; } = 0.1f;
         public bool inertia { get; set; } = true;
-        public float decelerationRate { get; set; } = 0.135f;
         public float scrollSensitivity { get; set; } = 1f;
         public RectTransform viewport { get { return view; } set { view = value; } }
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
-        public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
-        public float horizontalScrollbarSpacing { get; set; }
-        public float verticalScrollbarSpacing { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
         public Vector2 velocity { get; set; }
-        public Scrollbar horizontalScrollbar
-        {
-            get { return hBar; }
-            set { hBar?.onValueChanged.RemoveListener(SetHorizontalNormalizedPosition); hBar = value; hBar?.onValueChanged.AddListener(SetHorizontalNormalizedPosition); }
-        }
         public Scrollbar verticalScrollbar
         {
             get { return vBar; }
@@ -101,7 +90,6 @@ namespace UnityEngine.UI
                 }
             Changed();
         }
-        public void StopMovement() { velocity = Vector2.zero; }
         public virtual void OnInitializePotentialDrag(PointerEventData eventData) { velocity = Vector2.zero; }
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { if (IsActive() && eventData.button == PointerEventData.InputButton.Left) MoveBy(eventData.delta); }

@@ -10,7 +10,6 @@ namespace UnityEngine.UI
         [System.Serializable] public class ScrollEvent : UnityEvent<float> { }
         private float v, sz = 0.2f;
         private int steps;
-        public RectTransform handleRect { get; set; }
         public Direction direction { get; set; }
         public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
         public float size { get { return sz; } set { sz = Mathf.Clamp01(value); } }
@@ -28,7 +27,6 @@ namespace UnityEngine.UI
             v = n;
             if (sendCallback) onValueChanged.Invoke(value);
         }
-        public void SetDirection(Direction direction, bool includeRectLayouts) { this.direction = direction; }
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData)
         {

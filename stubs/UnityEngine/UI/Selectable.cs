@@ -10,14 +10,11 @@ namespace UnityEngine.UI
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
         protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
         private static readonly List<Selectable> all = new List<Selectable>();
-        public static Selectable[] allSelectablesArray { get { return all.ToArray(); } }
-        public static int allSelectableCount { get { return all.Count; } }
 
         private bool interact = true, pointerInside, pointerDown, hasSelection;
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
         public Transition transition { get; set; } = Transition.ColorTint;
         public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
-        public SpriteState spriteState { get; set; }
         public AnimationTriggers animationTriggers { get; set; } = new AnimationTriggers();
         public Graphic targetGraphic { get; set; }
         public Image image { get { return targetGraphic as Image; } set { targetGraphic = value; } }
@@ -115,10 +112,6 @@ namespace UnityEngine.UI
     [System.Serializable]
     public struct SpriteState
     {
-        public Sprite highlightedSprite { get; set; }
-        public Sprite pressedSprite { get; set; }
-        public Sprite selectedSprite { get; set; }
-        public Sprite disabledSprite { get; set; }
     }
 
     [System.Serializable]
@@ -126,7 +119,6 @@ namespace UnityEngine.UI
     {
         [System.Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
         public Mode mode { get; set; }
-        public bool wrapAround { get; set; }
         public Selectable selectOnUp { get; set; }
         public Selectable selectOnDown { get; set; }
         public Selectable selectOnLeft { get; set; }
@@ -140,7 +132,6 @@ namespace UnityEngine.UI
         public string normalTrigger { get; set; } = "Normal";
         public string highlightedTrigger { get; set; } = "Highlighted";
         public string pressedTrigger { get; set; } = "Pressed";
-        public string selectedTrigger { get; set; } = "Selected";
         public string disabledTrigger { get; set; } = "Disabled";
     }
 }

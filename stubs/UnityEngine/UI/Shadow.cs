@@ -12,9 +12,6 @@ namespace UnityEngine.UI
 
     public class Shadow : BaseMeshEffect
     {
-        public Color effectColor { get; set; } = new Color(0f, 0f, 0f, 0.5f);
-        public Vector2 effectDistance { get; set; } = new Vector2(1f, -1f);
-        public bool useGraphicAlpha { get; set; } = true;
         public override void ModifyMesh(VertexHelper vh) { }
     }
 

@@ -10,13 +10,10 @@ namespace UnityEngine.UI
         [System.Serializable] public class SliderEvent : UnityEvent<float> { }
         private float min, max = 1f, v;
         private bool whole;
-        public RectTransform fillRect { get; set; }
-        public RectTransform handleRect { get; set; }
         public Direction direction { get; set; }
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
         public float minValue { get { return min; } set { min = value; Set(v, true); } }
         public float maxValue { get { return max; } set { max = value; Set(v, true); } }
-        public bool wholeNumbers { get { return whole; } set { whole = value; Set(v, true); } }
         public virtual float value { get { return whole ? Mathf.Round(v) : v; } set { Set(value, true); } }
         public float normalizedValue
         {
@@ -32,7 +29,6 @@ namespace UnityEngine.UI
             v = n;
             if (sendCallback) onValueChanged.Invoke(n);
         }
-        public void SetDirection(Direction direction, bool includeRectLayouts) { this.direction = direction; }
         public virtual void OnDrag(PointerEventData eventData)
         {
             if (!IsActive() || !IsInteractable() || !(transform is RectTransform rt)) return;

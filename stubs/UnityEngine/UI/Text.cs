@@ -9,18 +9,11 @@ namespace UnityEngine.UI
         public int fontSize { get; set; } = 14;
         public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
-        public bool alignByGeometry { get; set; }
         public bool supportRichText { get; set; } = true;
-        public bool resizeTextForBestFit { get; set; }
-        public int resizeTextMinSize { get; set; } = 10;
-        public int resizeTextMaxSize { get; set; } = 40;
-        public HorizontalWrapMode horizontalOverflow { get; set; }
-        public VerticalWrapMode verticalOverflow { get; set; }
         public float lineSpacing { get; set; } = 1f;
         public float pixelsPerUnit { get { return 1f; } }
         public override Texture mainTexture { get { return font?.material?.mainTexture; } }
         public TextGenerator cachedTextGenerator { get { return new TextGenerator(text, fontSize, lineSpacing); } }
-        public TextGenerator cachedTextGeneratorForLayout { get { return cachedTextGenerator; } }
 
         private string Plain { get { return supportRichText ? System.Text.RegularExpressions.Regex.Replace(text, "<[^>]+>", "") : text; } }
         private string[] Lines { get { return Plain.Split('\n'); } }
@@ -33,6 +26,5 @@ namespace UnityEngine.UI
         public virtual int layoutPriority { get { return 0; } }
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
-        public void FontTextureChanged() { }
     }
 }

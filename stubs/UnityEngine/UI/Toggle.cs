@@ -10,7 +10,6 @@ namespace UnityEngine.UI
         [System.Serializable] public class ToggleEvent : UnityEvent<bool> { }
         private bool on;
         private ToggleGroup grp;
-        public ToggleTransition toggleTransition { get; set; } = ToggleTransition.Fade;
         public Graphic graphic { get; set; }
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
         public ToggleGroup group

@@ -24,14 +24,6 @@ namespace UnityEngine.UI
         }
         public bool AnyTogglesOn() { return toggles.Any(t => t.isOn); }
         public IEnumerable<Toggle> ActiveToggles() { return toggles.Where(t => t.isOn).ToArray(); }
-        public Toggle GetFirstActiveToggle() { return toggles.FirstOrDefault(t => t.isOn); }
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = allowSwitchOff;
-            allowSwitchOff = true;
-            foreach (var t in toggles.ToArray()) { if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
-            allowSwitchOff = old;
-        }
         protected override void Start() { EnsureValidState(); }
     }
 }

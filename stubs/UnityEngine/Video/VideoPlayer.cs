@@ -15,7 +15,6 @@ namespace UnityEngine.Video
         public event EventHandler seekCompleted;
         public event ErrorEventHandler errorReceived;
         public event FrameReadyEventHandler frameReady;
-        public event TimeEventHandler clockResyncOccurred;
 
         private bool preparing, prepared, playing, paused, startRaised;
         private double t;
@@ -28,43 +27,28 @@ namespace UnityEngine.Video
         public bool playOnAwake { get; set; } = true;
         public bool waitForFirstFrame { get; set; } = true;
         public bool isLooping { get; set; }
-        public bool skipOnDrop { get; set; } = true;
         public float playbackSpeed { get; set; } = 1f;
         public VideoRenderMode renderMode { get; set; } = VideoRenderMode.MaterialOverride;
         public RenderTexture targetTexture { get; set; }
         public Camera targetCamera { get; set; }
-        public Renderer targetMaterialRenderer { get; set; }
-        public string targetMaterialProperty { get; set; } = "_MainTex";
-        public float targetCameraAlpha { get; set; } = 1f;
         public VideoAspectRatio aspectRatio { get; set; } = VideoAspectRatio.FitHorizontally;
         public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.Direct;
-        public VideoTimeReference timeReference { get; set; }
-        public ushort controlledAudioTrackCount { get; set; }
         public ushort audioTrackCount { get { return clip != null ? clip.audioTrackCount : (ushort)0; } }
         public bool sendFrameReadyEvents { get; set; }
         public bool canSetTime { get { return true; } }
-        public bool canSetPlaybackSpeed { get { return true; } }
-        public bool canStep { get { return true; } }
         public bool isPrepared { get { return prepared; } }
         public bool isPlaying { get { return playing && !paused; } }
-        public bool isPaused { get { return paused; } }
         public Texture texture { get; private set; }
         public double length { get { return source == VideoSource.VideoClip && clip != null ? clip.length : 0d; } }
         public float frameRate { get { return clip != null ? (float)clip.frameRate : 30f; } }
-        public float frameRateF { get { return (float)frameRate; } }
         public ulong frameCount { get { return (ulong)(length * frameRate); } }
         public long frame { get { return (long)(t * frameRate); } set { time = value / frameRate; } }
         public double time { get { return t; } set { t = value; seekCompleted?.Invoke(this); } }
-        public double clockTime { get { return t; } }
         public uint width { get { return clip != null ? clip.width : 0u; } }
         public uint height { get { return clip != null ? clip.height : 0u; } }
 
         public void EnableAudioTrack(ushort trackIndex, bool enabled) { tracks[trackIndex] = enabled; }
-        public bool IsAudioTrackEnabled(ushort trackIndex) { return !tracks.TryGetValue(trackIndex, out bool e) || e; }
         public void SetTargetAudioSource(ushort trackIndex, AudioSource source) { targets[trackIndex] = source; }
-        public AudioSource GetTargetAudioSource(ushort trackIndex) { return targets.TryGetValue(trackIndex, out var s) ? s : null; }
-        public void SetDirectAudioVolume(ushort trackIndex, float volume) { }
-        public void SetDirectAudioMute(ushort trackIndex, bool mute) { }
 
         private bool HasMedia { get { return source == VideoSource.VideoClip ? clip != null : !string.IsNullOrEmpty(url); } }
         public void Prepare() { if (!prepared) preparing = true; }
@@ -76,7 +60,6 @@ namespace UnityEngine.Video
         }
         public void Pause() { if (playing) paused = true; else { Prepare(); playing = true; paused = true; } }
         public void Stop() { playing = paused = prepared = preparing = startRaised = false; t = 0d; texture = null; }
-        public void StepForward() { t += 1d / frameRate; }
 
         private void Start() { if (playOnAwake) Play(); }
         private void Update()

@@ -7,11 +7,9 @@ namespace UnityEngine.XR
     public static class InputTracking
     {
         private static readonly Dictionary<XRNode, (Vector3 p, Quaternion r)> poses = new Dictionary<XRNode, (Vector3, Quaternion)>();
-        public static bool disablePositionalTracking { get; set; }
         public static event System.Action trackingRecentered;
         public static void SetLocalPose(XRNode node, Vector3 position, Quaternion rotation) { poses[node] = (position, rotation); }
         public static Vector3 GetLocalPosition(XRNode node) { return poses.TryGetValue(node, out var p) ? p.p : Vector3.zero; }
-        public static Quaternion GetLocalRotation(XRNode node) { return poses.TryGetValue(node, out var p) ? p.r : Quaternion.identity; }
         public static void Recenter() { poses.Clear(); trackingRecentered?.Invoke(); }
     }
 

@@ -7,10 +7,7 @@ namespace UnityEngine.XR
         public void Start() { running = true; }
         public void Stop() { running = false; }
         public void Destroy() { running = false; }
-        public bool TryRecenter() { InputTracking.Recenter(); return true; }
         public event System.Action<XRInputSubsystem> trackingOriginUpdated;
-        public TrackingOriginModeFlags GetTrackingOriginMode() { return mode; }
-        public bool TrySetTrackingOriginMode(TrackingOriginModeFlags origin) { mode = origin; trackingOriginUpdated?.Invoke(this); return true; }
         private TrackingOriginModeFlags mode = TrackingOriginModeFlags.Device;
     }
 
