@@ -7,7 +7,6 @@ namespace UnityEngine
         public Font(string name) { this.name = name; }
         public int fontSize { get; set; } = 16;
         public bool dynamic { get { return true; } }
-        public string[] fontNames { get; set; } = new string[0];
         public Material material { get; set; }
         public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) { }
         // Glyph metrics estimated from the size: full width for wide (CJK) characters, 0.6 of it otherwise.

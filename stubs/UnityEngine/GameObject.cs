@@ -100,7 +100,5 @@ namespace UnityEngine
             }
             return EngineLoop.objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject[] FindGameObjectsWithTag(string tag) => EngineLoop.objects.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
     }
 }

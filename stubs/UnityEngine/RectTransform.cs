@@ -7,7 +7,6 @@ namespace UnityEngine
         public enum Edge { Left, Right, Top, Bottom }
         public enum Axis { Horizontal, Vertical }
         public delegate void ReapplyDrivenProperties(RectTransform driven);
-        public static event ReapplyDrivenProperties reapplyDrivenProperties;
 
         private Vector2 aMin = new Vector2(0.5f, 0.5f), aMax = new Vector2(0.5f, 0.5f), piv = new Vector2(0.5f, 0.5f), size = new Vector2(100f, 100f);
 

@@ -23,6 +23,5 @@ namespace UnityEngine
             if (!ids.TryGetValue(name, out int id)) { id = names.Count; ids[name] = id; names.Add(name); }
             return id;
         }
-        internal static string IDToProperty(int id) { return id >= 0 && id < names.Count ? names[id] : null; }
     }
 }

@@ -3,6 +3,5 @@ namespace UnityEngine.Rendering
 {
     public static class GraphicsSettings
     {
-        public static RenderPipelineAsset renderPipelineAsset { get; set; }
     }
 }

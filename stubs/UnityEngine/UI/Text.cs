@@ -13,7 +13,6 @@ namespace UnityEngine.UI
         public float lineSpacing { get; set; } = 1f;
         public float pixelsPerUnit { get { return 1f; } }
         public override Texture mainTexture { get { return font?.material?.mainTexture; } }
-        public TextGenerator cachedTextGenerator { get { return new TextGenerator(text, fontSize, lineSpacing); } }
 
         private string Plain { get { return supportRichText ? System.Text.RegularExpressions.Regex.Replace(text, "<[^>]+>", "") : text; } }
         private string[] Lines { get { return Plain.Split('\n'); } }

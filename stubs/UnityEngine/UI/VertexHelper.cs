@@ -15,8 +15,7 @@ namespace UnityEngine.UI
     {
         public Vector3 position;
         public Vector3 normal;
-        public Vector4 tangent;
         public Color32 color;
-        public Vector4 uv0, uv2;
+        public Vector4 uv2;
     }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine.XR
         public void Start() { running = true; }
         public void Stop() { running = false; }
         public void Destroy() { running = false; }
-        public event System.Action<XRInputSubsystem> trackingOriginUpdated;
         private TrackingOriginModeFlags mode = TrackingOriginModeFlags.Device;
     }
 
