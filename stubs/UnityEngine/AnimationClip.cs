@@ -6,7 +6,6 @@ namespace UnityEngine
         public float length { get; set; } = 1f;
         public float frameRate { get; set; } = 60f;
         public WrapMode wrapMode { get; set; }
-        public bool legacy { get; set; }
         public bool isLooping { get; set; }
         public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
     }

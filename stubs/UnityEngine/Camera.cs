@@ -69,16 +69,7 @@ namespace UnityEngine
             return new Vector3((v.x - 0.5f) * 2f * t * aspect * v.z, (v.y - 0.5f) * 2f * t * v.z, v.z);
         }
         public Vector3 ViewportToWorldPoint(Vector3 position) { return transform.position + transform.rotation * ViewportToLocal(position); }
-        public Vector3 WorldToViewportPoint(Vector3 position)
-        {
-            Vector3 l = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            if (orthographic) return new Vector3(l.x / (2f * orthographicSize * aspect) + 0.5f, l.y / (2f * orthographicSize) + 0.5f, l.z);
-            float t = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad), z = Mathf.Abs(l.z) < 1e-6f ? 1e-6f : l.z;
-            return new Vector3(l.x / (2f * t * aspect * z) + 0.5f, l.y / (2f * t * z) + 0.5f, l.z);
-        }
         public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3((p.x - pixelRect.x) / pixelWidth, (p.y - pixelRect.y) / pixelHeight, p.z); }
-        public Vector3 ViewportToScreenPoint(Vector3 p) { return new Vector3(p.x * pixelWidth + pixelRect.x, p.y * pixelHeight + pixelRect.y, p.z); }
-        public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
         public Ray ViewportPointToRay(Vector3 position)
         {
             Vector3 near = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));

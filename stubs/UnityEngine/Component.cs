@@ -36,6 +36,5 @@ namespace UnityEngine
         public void SendMessage(string methodName) => go.SendMessage(methodName);
         public void SendMessage(string methodName, object value) => go.SendMessage(methodName, value);
         public void SendMessage(string methodName, object value, SendMessageOptions options) => go.SendMessage(methodName, value, options);
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => go.BroadcastMessage(methodName, value, options);
     }
 }

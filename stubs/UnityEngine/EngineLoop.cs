@@ -194,7 +194,6 @@ namespace UnityEngine
 
         internal static void AddInvoke(MonoBehaviour m, string name, float time, float rate) => invokes.Add((m, name, Time.time + time, rate));
         internal static void CancelInvoke(MonoBehaviour m, string name) => invokes.RemoveAll(i => i.m == (object)m && (name is null || i.name == name));
-        internal static bool IsInvoking(MonoBehaviour m, string name) => invokes.Any(i => i.m == (object)m && (name is null || i.name == name));
 
         static void RunInvokes()
         {

@@ -81,10 +81,6 @@ namespace UnityEngine
             foreach (var m in components.OfType<MonoBehaviour>().ToArray()) any |= EngineLoop.Send(m, methodName, value);
             if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError($"SendMessage {methodName} has no receiver!");
         }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var m in GetComponentsInChildren<MonoBehaviour>(true)) EngineLoop.Send(m, methodName, value);
-        }
 
         public static GameObject Find(string name)
         {

@@ -32,7 +32,5 @@ namespace UnityEngine
         public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time, -1f);
         public void CancelInvoke() => EngineLoop.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => EngineLoop.CancelInvoke(this, methodName);
-        public bool IsInvoking() => EngineLoop.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
     }
 }

@@ -72,18 +72,5 @@ namespace UnityEngine
             anchoredPosition = p;
             Changed();
         }
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            Rect r = rect;
-            fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
-            fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
-            fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
-            fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
-        }
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            GetLocalCorners(fourCornersArray);
-            for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-        }
     }
 }

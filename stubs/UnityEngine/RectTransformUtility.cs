@@ -4,12 +4,6 @@ namespace UnityEngine
 {
     public static class RectTransformUtility
     {
-        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
-        {
-            if (cam == null) return new Vector2(worldPoint.x, worldPoint.y);
-            Vector3 s = cam.WorldToScreenPoint(worldPoint);
-            return new Vector2(s.x, s.y);
-        }
         public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
         {
             worldPoint = Vector3.zero;
@@ -36,16 +30,5 @@ namespace UnityEngine
         {
             return ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 l) && rect.rect.Contains(l);
         }
-        public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
-        {
-            var corners = new Vector3[4];
-            var rt = child as RectTransform;
-            if (rt == null) return new Bounds(Vector3.zero, Vector3.zero);
-            rt.GetWorldCorners(corners);
-            var b = new Bounds(root.InverseTransformPoint(corners[0]), Vector3.zero);
-            for (int i = 1; i < 4; i++) b.Encapsulate(root.InverseTransformPoint(corners[i]));
-            return b;
-        }
-        public static Bounds CalculateRelativeRectTransformBounds(Transform trans) { return CalculateRelativeRectTransformBounds(trans, trans); }
     }
 }

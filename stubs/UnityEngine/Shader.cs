@@ -9,7 +9,6 @@ namespace UnityEngine
         private static readonly List<string> names = new List<string>();
         private static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
         private static readonly Dictionary<int, object> globals = new Dictionary<int, object>();
-        public int renderQueue { get; set; } = 2000;
         public bool isSupported { get { return true; } }
 
         public static Shader Find(string name)

@@ -30,7 +30,6 @@ namespace UnityEngine
         public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p) { var v = parentT is null ? p : parentT.InverseTransformPoint(p); return Div(Quaternion.Inverse(lr) * (v - lp), ls); }
         public Vector3 TransformVector(Vector3 v) { v = lr * Vector3.Scale(v, ls); return parentT is null ? v : parentT.TransformVector(v); }
-        public Vector3 InverseTransformVector(Vector3 v) { v = parentT is null ? v : parentT.InverseTransformVector(v); return Div(Quaternion.Inverse(lr) * v, ls); }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
         static Vector3 Div(Vector3 v, Vector3 s) => new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
 

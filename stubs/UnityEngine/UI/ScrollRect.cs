@@ -72,7 +72,6 @@ namespace UnityEngine.UI
             get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
             set { SetNormalized(value.x, 0); SetNormalized(value.y, 1); }
         }
-        private void SetHorizontalNormalizedPosition(float v) { SetNormalized(v, 0); }
         private void SetVerticalNormalizedPosition(float v) { SetNormalized(v, 1); }
 
         private void MoveBy(Vector2 d)

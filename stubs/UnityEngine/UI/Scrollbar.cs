@@ -13,7 +13,6 @@ namespace UnityEngine.UI
         public Direction direction { get; set; }
         public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
         public float size { get { return sz; } set { sz = Mathf.Clamp01(value); } }
-        public int numberOfSteps { get { return steps; } set { steps = value; Set(v, true); } }
         public float value
         {
             get { return steps > 1 ? Mathf.Round(v * (steps - 1)) / (steps - 1) : v; }

@@ -9,6 +9,5 @@ namespace UnityEngine.Video
         public ulong frameCount { get { return (ulong)(length * frameRate); } }
         public uint width { get; set; }
         public uint height { get; set; }
-        public ushort audioTrackCount { get; set; }
     }
 }

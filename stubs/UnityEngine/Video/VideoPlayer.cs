@@ -33,7 +33,6 @@ namespace UnityEngine.Video
         public Camera targetCamera { get; set; }
         public VideoAspectRatio aspectRatio { get; set; } = VideoAspectRatio.FitHorizontally;
         public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.Direct;
-        public ushort audioTrackCount { get { return clip != null ? clip.audioTrackCount : (ushort)0; } }
         public bool sendFrameReadyEvents { get; set; }
         public bool canSetTime { get { return true; } }
         public bool isPrepared { get { return prepared; } }

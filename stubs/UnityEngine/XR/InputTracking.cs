@@ -8,7 +8,6 @@ namespace UnityEngine.XR
     {
         private static readonly Dictionary<XRNode, (Vector3 p, Quaternion r)> poses = new Dictionary<XRNode, (Vector3, Quaternion)>();
         public static event System.Action trackingRecentered;
-        public static void SetLocalPose(XRNode node, Vector3 position, Quaternion rotation) { poses[node] = (position, rotation); }
         public static Vector3 GetLocalPosition(XRNode node) { return poses.TryGetValue(node, out var p) ? p.p : Vector3.zero; }
         public static void Recenter() { poses.Clear(); trackingRecentered?.Invoke(); }
     }
