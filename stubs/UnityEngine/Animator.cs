@@ -9,7 +9,6 @@ namespace UnityEngine
         private readonly Dictionary<int, object> values = new Dictionary<int, object>();
         private readonly Dictionary<int, string> names = new Dictionary<int, string>();
         private readonly Dictionary<int, (int hash, float start)> states = new Dictionary<int, (int, float)>();
-        private readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
         private readonly Dictionary<AvatarIKGoal, (Vector3 p, Quaternion r, float pw, float rw)> ik = new Dictionary<AvatarIKGoal, (Vector3, Quaternion, float, float)>();
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }

@@ -12,10 +12,8 @@ namespace UnityEngine
         public void SetMaterial(Material material, int index) { this.material = material; }
         public Material GetMaterial() { return material; }
         public void SetTexture(Texture texture) { this.texture = texture; }
-        public void Clear() { mesh = null; }
+        public void Clear() { }
         private Material material;
         private Texture texture;
-        private Mesh mesh;
-        private Rect? clipRect;
     }
 }

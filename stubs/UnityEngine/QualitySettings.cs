@@ -6,6 +6,5 @@ namespace UnityEngine
         public static int vSyncCount { get; set; } = 1;
         public static int antiAliasing { get; set; }
         public static string[] names { get; } = { "Low", "Medium", "High" };
-        private static int level = 2;
     }
 }

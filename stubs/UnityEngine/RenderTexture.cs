@@ -24,9 +24,8 @@ namespace UnityEngine
         public bool useMipMap { get; set; }
         public bool autoGenerateMips { get; set; } = true;
         public Rendering.TextureDimension dimension { get; set; } = Rendering.TextureDimension.Tex2D;
-        public bool Create() { created = true; return true; }
-        public void Release() { created = false; }
-        private bool created;
+        public bool Create() { return true; }
+        public void Release() { }
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default, RenderTextureReadWrite readWrite = RenderTextureReadWrite.Default, int antiAliasing = 1)
         {

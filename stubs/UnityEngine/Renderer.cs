@@ -34,6 +34,5 @@ namespace UnityEngine
             }
             set { sharedMaterials = value; instanced = true; }
         }
-        private MaterialPropertyBlock block;
     }
 }

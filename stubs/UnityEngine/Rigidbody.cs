@@ -15,7 +15,7 @@ namespace UnityEngine
         public RigidbodyInterpolation interpolation { get; set; }
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
-        public void Sleep() { sleeping = true; }
+        public void Sleep() { }
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             switch (mode)
@@ -27,7 +27,6 @@ namespace UnityEngine
             }
         }
         public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) { AddForce(new Vector3(x, y, z), mode); }
-        private bool sleeping;
     }
 
     [System.Flags]

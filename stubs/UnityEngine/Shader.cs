@@ -8,7 +8,6 @@ namespace UnityEngine
         private static readonly Dictionary<string, int> ids = new Dictionary<string, int>();
         private static readonly List<string> names = new List<string>();
         private static readonly Dictionary<string, Shader> found = new Dictionary<string, Shader>();
-        private static readonly Dictionary<int, object> globals = new Dictionary<int, object>();
         public bool isSupported { get { return true; } }
 
         public static Shader Find(string name)

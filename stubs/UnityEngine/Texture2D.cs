@@ -33,7 +33,6 @@ namespace UnityEngine
             pixels = new Color32[w * h];
             raw = null;
         }
-        private void Fill(Color32 c) { for (int i = 0; i < pixels.Length; i++) pixels[i] = c; }
         private static bool Compressed(TextureFormat f) { return Bpp(f) == 0; }
         private static int Bpp(TextureFormat f)
         {

@@ -57,7 +57,6 @@ namespace UnityEngine.Networking
         public float downloadProgress { get { return done ? 1f : (expected > 0 ? (float)downloaded / expected : 0f); } }
         public ulong downloadedBytes { get { return (ulong)Interlocked.Read(ref downloaded); } }
         private long downloaded, expected;
-        private volatile bool sentBody;
 
         public void SetRequestHeader(string name, string value) { requestHeaders[name] = value; }
         public string GetRequestHeader(string name) { return requestHeaders.TryGetValue(name, out string v) ? v : null; }
@@ -108,7 +107,6 @@ namespace UnityEngine.Networking
                     foreach (var h in requestHeaders)
                         if (!h.Key.Equals("Content-Type", StringComparison.OrdinalIgnoreCase) && !req.Headers.TryAddWithoutValidation(h.Key, h.Value) && req.Content != null)
                             req.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
-                    sentBody = true;
                     using (var resp = await client.SendAsync(req, HttpCompletionOption.ResponseHeadersRead, cancel.Token).ConfigureAwait(false))
                     {
                         responseCode = (long)resp.StatusCode;

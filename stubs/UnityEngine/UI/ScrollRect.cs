@@ -11,7 +11,7 @@ namespace UnityEngine.UI
         public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
         [System.Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
-        private Scrollbar hBar, vBar;
+        private Scrollbar vBar;
         private RectTransform view;
         // The serialized names Unity gives these, so a prefab sets them.
         [SerializeField] private RectTransform m_Content;
@@ -61,7 +61,6 @@ namespace UnityEngine.UI
         private void Changed()
         {
             var n = normalizedPosition;
-            hBar?.SetValueWithoutNotify(n.x);
             vBar?.SetValueWithoutNotify(n.y);
             onValueChanged.Invoke(n);
         }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Scrollbar: a 0..1 value (stepped when numberOfSteps > 1) raising onValueChanged.
+// Stand-in for UnityEngine.UI.Scrollbar: a 0..1 value raising onValueChanged.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -9,13 +9,12 @@ namespace UnityEngine.UI
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         [System.Serializable] public class ScrollEvent : UnityEvent<float> { }
         private float v, sz = 0.2f;
-        private int steps;
         public Direction direction { get; set; }
         public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
         public float size { get { return sz; } set { sz = Mathf.Clamp01(value); } }
         public float value
         {
-            get { return steps > 1 ? Mathf.Round(v * (steps - 1)) / (steps - 1) : v; }
+            get { return v; }
             set { Set(value, true); }
         }
         public virtual void SetValueWithoutNotify(float input) { Set(input, false); }

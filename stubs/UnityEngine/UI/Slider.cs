@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Slider: a clamped (optionally whole) value that raises onValueChanged.
+// Stand-in for UnityEngine.UI.Slider: a clamped value that raises onValueChanged.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -9,12 +9,11 @@ namespace UnityEngine.UI
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         [System.Serializable] public class SliderEvent : UnityEvent<float> { }
         private float min, max = 1f, v;
-        private bool whole;
         public Direction direction { get; set; }
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
         public float minValue { get { return min; } set { min = value; Set(v, true); } }
         public float maxValue { get { return max; } set { max = value; Set(v, true); } }
-        public virtual float value { get { return whole ? Mathf.Round(v) : v; } set { Set(value, true); } }
+        public virtual float value { get { return v; } set { Set(value, true); } }
         public float normalizedValue
         {
             get { return Mathf.Approximately(min, max) ? 0f : Mathf.InverseLerp(min, max, value); }
@@ -24,7 +23,6 @@ namespace UnityEngine.UI
         protected virtual void Set(float input, bool sendCallback)
         {
             float n = Mathf.Clamp(input, Mathf.Min(min, max), Mathf.Max(min, max));
-            if (whole) n = Mathf.Round(n);
             if (v == n) return;
             v = n;
             if (sendCallback) onValueChanged.Invoke(n);

@@ -7,7 +7,6 @@ namespace UnityEngine.XR
         public void Start() { running = true; }
         public void Stop() { running = false; }
         public void Destroy() { running = false; }
-        private TrackingOriginModeFlags mode = TrackingOriginModeFlags.Device;
     }
 
     [System.Flags] public enum TrackingOriginModeFlags { Unknown = 0, Device = 1, Floor = 2, TrackingReference = 4, Unbounded = 8 }
