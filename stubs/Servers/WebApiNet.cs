@@ -322,7 +322,7 @@ namespace Servers
             {
                 var sessions = Accounts.Where(o => o != a && Conversation(a, o.characterUuid).Any()).Select(o => new
                 {
-                    sessionUser = new { o.characterUuid, o.characterId, o.name, gender = 0, profile = "", avatarBinaryCode = "", friendStatus = 9 },
+                    sessionUser = new { o.characterUuid, o.characterId, o.name, gender = 0, ProfileOf(o).profile, avatarBinaryCode = "", friendStatus = 9 },
                     lastMessage = DirectMessageInfo(Conversation(a, o.characterUuid).Last(), a),
                 });
                 return new { sessionList = sessions.ToArray() };

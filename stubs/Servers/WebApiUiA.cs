@@ -55,9 +55,13 @@ namespace Servers
             lock (netGate) t = Accounts.FirstOrDefault(o => o.characterUuid == req["target_character_uuid"]);
             if (t == null) throw new WebApiError(ErrorAuth, "no such user");
             var (profile, comment) = ProfileOf(t);
+            // The target's friend_public_status as option/save stored it (public, 1, until saved).
+            int friendPublicStatus = 1;
+            lock (netGate)
+                if (SavedOptions.TryGetValue(t.characterUuid, out var saved) && saved.TryGetValue("friend_public_status", out var fps)) friendPublicStatus = int.Parse(fps);
             return new
             {
-                character = new { t.characterUuid, t.characterId, t.name, profile, comment, gender = 0, avatarBinaryCode = "", friendStatus = 0, friendPublicStatus = 1 },
+                character = new { t.characterUuid, t.characterId, t.name, profile, comment, gender = 0, avatarBinaryCode = "", friendStatus = 0, friendPublicStatus },
                 friendCount = 0, friendPendingCount = 0, circlePendingCount = 0, postExist = false,
             };
         }
