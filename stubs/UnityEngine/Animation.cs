@@ -37,6 +37,4 @@ namespace UnityEngine
         public void Rewind() { started = Time.time; }
         public void Sample() { }
     }
-
-    public enum AnimationCullingType { AlwaysAnimate, BasedOnRenderers }
 }

@@ -151,6 +151,5 @@ namespace UnityEngine
 
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
     public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
-    public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
     public enum AvatarIKGoal { LeftFoot, RightFoot, LeftHand, RightHand }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
         private string[] files;
         private readonly List<Object> made = new List<Object>();
 
-
         private static string AssetName(string rel)
         {
             rel = rel.Replace('\\', '/');

@@ -10,7 +10,6 @@ namespace UnityEngine
         public static CameraCallback onPreRender;
         public static CameraCallback onPostRender;
         public enum StereoscopicEye { Left, Right }
-        public enum MonoOrStereoscopicEye { Left, Right, Mono }
 
         public static Camera[] allCameras { get { return Object.FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).OrderBy(c => c.depth).ToArray(); } }
         public static int allCamerasCount { get { return allCameras.Length; } }
@@ -81,6 +80,5 @@ namespace UnityEngine
 
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
     public enum StereoTargetEyeMask { None, Left, Right, Both }
-    [System.Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
     public enum CameraType { Game = 1, SceneView = 2, Preview = 4, VR = 8, Reflection = 16 }
 }

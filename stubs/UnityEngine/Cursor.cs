@@ -8,6 +8,5 @@ namespace UnityEngine
         public static void SetCursor(Texture2D tex, Vector2 hotspot, CursorMode cursorMode) { texture = tex; }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
     public enum CursorMode { Auto, ForceSoftware }
 }

@@ -85,7 +85,6 @@ namespace UnityEngine
             return true;
         }
 
-
         /// <summary>Destroys every object and clears the loop, time, scenes and quit state (for tests).</summary>
         public static void Reset()
         {

@@ -47,6 +47,4 @@ namespace UnityEngine
         public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
         public static void ResetInputAxes() { axes.Clear(); held.Clear(); downFrame.Clear(); upFrame.Clear(); }
     }
-
-    public enum IMECompositionMode { Auto, On, Off }
 }

@@ -50,7 +50,4 @@ namespace UnityEngine
         public void CopyPropertiesFromMaterial(Material mat) { props = new Dictionary<int, object>(mat.props); keywords = new HashSet<string>(mat.keywords); }
         public void Lerp(Material start, Material end, float t) { color = Color.Lerp(start.color, end.color, t); }
     }
-
-    [System.Flags]
-    public enum MaterialGlobalIlluminationFlags { None = 0, RealtimeEmissive = 1, BakedEmissive = 2, EmissiveIsBlack = 4, AnyEmissive = 3 }
 }

@@ -35,10 +35,6 @@ namespace UnityEngine
             public bool playOnAwake { get; set; } = true;
             public MinMaxGradient startColor { get; set; } = new MinMaxGradient(Color.white);
         }
-        public class EmissionModule
-        {
-            public bool enabled { get; set; } = true;
-        }
         public struct MinMaxCurve
         {
             public MinMaxCurve(float constant) { this.constant = constant; }
@@ -54,5 +50,4 @@ namespace UnityEngine
     }
 
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
 }

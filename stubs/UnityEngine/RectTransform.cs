@@ -6,7 +6,6 @@ namespace UnityEngine
     {
         public enum Edge { Left, Right, Top, Bottom }
         public enum Axis { Horizontal, Vertical }
-        public delegate void ReapplyDrivenProperties(RectTransform driven);
 
         private Vector2 aMin = new Vector2(0.5f, 0.5f), aMax = new Vector2(0.5f, 0.5f), piv = new Vector2(0.5f, 0.5f), size = new Vector2(100f, 100f);
 

@@ -7,6 +7,4 @@ namespace UnityEngine
         public static Rendering.AmbientMode ambientMode { get; set; }
         public static Material skybox { get; set; }
     }
-
-    public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
 }

@@ -37,6 +37,5 @@ namespace UnityEngine
     }
 
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
-    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
     public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
 }

@@ -3,7 +3,6 @@ namespace UnityEngine
 {
     public static class ScreenCapture
     {
-        public enum StereoScreenCaptureMode { LeftEye = 1, RightEye = 2, BothEyes = 3 }
         public static Texture2D CaptureScreenshotAsTexture(int superSize = 1)
         {
             var t = new Texture2D(Screen.width * superSize, Screen.height * superSize, TextureFormat.RGBA32, false);

@@ -15,6 +15,4 @@ namespace UnityEngine
             }
         }
     }
-
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
 }

@@ -6,7 +6,6 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left, Right, Middle }
-        public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public GameObject pointerEnter { get; set; }

@@ -22,6 +22,4 @@ namespace UnityEngine.Events
         }
         public void RemoveAllListeners() { listeners.Clear(); }
     }
-
-    public enum UnityEventCallState { Off, EditorAndRuntime, RuntimeOnly }
 }

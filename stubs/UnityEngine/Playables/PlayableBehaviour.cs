@@ -33,6 +33,5 @@ namespace UnityEngine.Playables
         public float weight { get; set; }
         public float effectiveWeight { get; set; }
         public float effectiveSpeed { get; set; }
-        public enum EvaluationType { Evaluate, Playback }
     }
 }

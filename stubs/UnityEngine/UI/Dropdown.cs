@@ -18,11 +18,6 @@ namespace UnityEngine.UI
             public string text { get; set; }
             public Sprite image { get; set; }
         }
-        [System.Serializable]
-        public class OptionDataList
-        {
-            public List<OptionData> options { get; set; } = new List<OptionData>();
-        }
         [System.Serializable] public class DropdownEvent : UnityEvent<int> { }
 
         private List<OptionData> list = new List<OptionData>();

@@ -48,7 +48,6 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic, IClippable, IMaskable, IMaterialModifier
     {
-        [System.Serializable] public class CullStateChangedEvent : UnityEvent<bool> { }
         public virtual Material GetModifiedMaterial(Material baseMaterial) { return baseMaterial; }
         public virtual void Cull(Rect clipRect, bool validRect) { }
         public virtual void SetClipRect(Rect value, bool validRect) { }

@@ -9,7 +9,6 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects { None, TwoD, ThreeD, All }
         private Canvas Canvas { get { return GetComponent<Canvas>(); } }
         public override int sortOrderPriority { get { return Canvas != null && Canvas.renderMode == RenderMode.ScreenSpaceOverlay ? Canvas.sortingOrder : base.sortOrderPriority; } }
         public override int renderOrderPriority { get { return Canvas != null && Canvas.renderMode == RenderMode.ScreenSpaceOverlay ? Canvas.renderOrder : base.renderOrderPriority; } }

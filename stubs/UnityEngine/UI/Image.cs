@@ -4,12 +4,6 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic, ILayoutElement
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-        public enum OriginHorizontal { Left, Right }
-        public enum OriginVertical { Bottom, Top }
-        public enum Origin90 { BottomLeft, TopLeft, TopRight, BottomRight }
-        public enum Origin180 { Bottom, Left, Top, Right }
-        public enum Origin360 { Bottom, Right, Top, Left }
 
         private Sprite spr, overrideSpr;
         private float fill = 1f;

@@ -14,7 +14,6 @@ namespace UnityEngine.UI
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         [System.Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [System.Serializable] public class EndEditEvent : UnityEvent<string> { }
         [System.Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
         private string value = "";

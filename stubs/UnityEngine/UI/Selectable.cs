@@ -110,11 +110,6 @@ namespace UnityEngine.UI
     }
 
     [System.Serializable]
-    public struct SpriteState
-    {
-    }
-
-    [System.Serializable]
     public struct Navigation
     {
         [System.Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }

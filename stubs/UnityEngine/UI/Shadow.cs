@@ -16,5 +16,4 @@ namespace UnityEngine.UI
     }
 
     public class Outline : Shadow { }
-    public class PositionAsUV1 : BaseMeshEffect { public override void ModifyMesh(VertexHelper vh) { } }
 }

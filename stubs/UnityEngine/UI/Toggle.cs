@@ -6,7 +6,6 @@ namespace UnityEngine.UI
 {
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler, ICanvasElement
     {
-        public enum ToggleTransition { None, Fade }
         [System.Serializable] public class ToggleEvent : UnityEvent<bool> { }
         private bool on;
         private ToggleGroup grp;

@@ -8,7 +8,6 @@ namespace UnityEngine.Video
         public delegate void EventHandler(VideoPlayer source);
         public delegate void ErrorEventHandler(VideoPlayer source, string message);
         public delegate void FrameReadyEventHandler(VideoPlayer source, long frameIdx);
-        public delegate void TimeEventHandler(VideoPlayer source, double seconds);
         public event EventHandler prepareCompleted;
         public event EventHandler started;
         public event EventHandler loopPointReached;
@@ -90,5 +89,4 @@ namespace UnityEngine.Video
     public enum VideoRenderMode { CameraFarPlane, CameraNearPlane, RenderTexture, MaterialOverride, APIOnly }
     public enum VideoAudioOutputMode { None, AudioSource, Direct, APIOnly }
     public enum VideoAspectRatio { NoScaling, FitVertically, FitHorizontally, FitInside, FitOutside, Stretch }
-    public enum VideoTimeReference { Freerun, InternalTime, ExternalTime }
 }

@@ -8,6 +8,4 @@ namespace UnityEngine.XR
         public void Stop() { running = false; }
         public void Destroy() { running = false; }
     }
-
-    [System.Flags] public enum TrackingOriginModeFlags { Unknown = 0, Device = 1, Floor = 2, TrackingReference = 4, Unbounded = 8 }
 }
