@@ -19,7 +19,6 @@ namespace UnityEngine
         public static void Color(Color c) { }
         public static void Vertex3(float x, float y, float z) { }
         public static void Vertex(Vector3 v) { }
-        public static void TexCoord2(float x, float y) { }
         public static void Flush() { }
     }
 }
