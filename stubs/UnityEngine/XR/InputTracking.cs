@@ -1,15 +1,13 @@
-// Stand-in for UnityEngine.XR.InputTracking, XRNode and InputDeviceRole: no tracked device; node poses are kept
-// as set (SetLocalPose) and read back.
-using System.Collections.Generic;
+// Stand-in for UnityEngine.XR.InputTracking, XRNode and InputDeviceRole: no tracked device, so every node
+// sits at the origin.
 
 namespace UnityEngine.XR
 {
     public static class InputTracking
     {
-        private static readonly Dictionary<XRNode, (Vector3 p, Quaternion r)> poses = new Dictionary<XRNode, (Vector3, Quaternion)>();
         public static event System.Action trackingRecentered;
-        public static Vector3 GetLocalPosition(XRNode node) { return poses.TryGetValue(node, out var p) ? p.p : Vector3.zero; }
-        public static void Recenter() { poses.Clear(); trackingRecentered?.Invoke(); }
+        public static Vector3 GetLocalPosition(XRNode node) { return Vector3.zero; }
+        public static void Recenter() { trackingRecentered?.Invoke(); }
     }
 
     public enum XRNode { LeftEye, RightEye, CenterEye, Head, LeftHand, RightHand, GameController, TrackingReference, HardwareTracker }
