@@ -10,7 +10,6 @@ namespace UnityEngine
         public static CameraCallback onPreRender;
         public static CameraCallback onPostRender;
         public enum StereoscopicEye { Left, Right }
-        public enum MonoOrStereoscopicEye { Left, Right, Mono }
 
         public static Camera[] allCameras { get { return Object.FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).OrderBy(c => c.depth).ToArray(); } }
         public static int allCamerasCount { get { return allCameras.Length; } }
@@ -28,20 +27,12 @@ namespace UnityEngine
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture { get; set; }
-        public int targetDisplay { get; set; }
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-        public bool allowHDR { get; set; } = true;
-        public bool allowMSAA { get; set; } = true;
-        public bool useOcclusionCulling { get; set; } = true;
         public StereoTargetEyeMask stereoTargetEye { get; set; } = StereoTargetEyeMask.Both;
         public bool stereoEnabled { get { return XR.XRSettings.enabled && stereoTargetEye != StereoTargetEyeMask.None; } }
-        public float stereoSeparation { get; set; } = 0.022f;
-        public DepthTextureMode depthTextureMode { get; set; }
         public CameraType cameraType { get; set; } = CameraType.Game;
         public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
         public Matrix4x4 worldToCameraMatrix { get; set; } = Matrix4x4.identity;
-        public void ResetProjectionMatrix() { projectionMatrix = Matrix4x4.identity; }
-        public void ResetWorldToCameraMatrix() { worldToCameraMatrix = Matrix4x4.identity; }
         public Matrix4x4 GetStereoProjectionMatrix(StereoscopicEye eye) { return projectionMatrix; }
         public Matrix4x4 GetStereoViewMatrix(StereoscopicEye eye) { return worldToCameraMatrix; }
 
@@ -77,17 +68,7 @@ namespace UnityEngine
             return new Vector3((v.x - 0.5f) * 2f * t * aspect * v.z, (v.y - 0.5f) * 2f * t * v.z, v.z);
         }
         public Vector3 ViewportToWorldPoint(Vector3 position) { return transform.position + transform.rotation * ViewportToLocal(position); }
-        public Vector3 WorldToViewportPoint(Vector3 position)
-        {
-            Vector3 l = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-            if (orthographic) return new Vector3(l.x / (2f * orthographicSize * aspect) + 0.5f, l.y / (2f * orthographicSize) + 0.5f, l.z);
-            float t = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad), z = Mathf.Abs(l.z) < 1e-6f ? 1e-6f : l.z;
-            return new Vector3(l.x / (2f * t * aspect * z) + 0.5f, l.y / (2f * t * z) + 0.5f, l.z);
-        }
         public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3((p.x - pixelRect.x) / pixelWidth, (p.y - pixelRect.y) / pixelHeight, p.z); }
-        public Vector3 ViewportToScreenPoint(Vector3 p) { return new Vector3(p.x * pixelWidth + pixelRect.x, p.y * pixelHeight + pixelRect.y, p.z); }
-        public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
-        public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
         public Ray ViewportPointToRay(Vector3 position)
         {
             Vector3 near = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
@@ -99,6 +80,5 @@ namespace UnityEngine
 
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
     public enum StereoTargetEyeMask { None, Left, Right, Both }
-    [System.Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2, MotionVectors = 4 }
     public enum CameraType { Game = 1, SceneView = 2, Preview = 4, VR = 8, Reflection = 16 }
 }

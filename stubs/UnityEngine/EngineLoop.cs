@@ -85,9 +85,6 @@ namespace UnityEngine
             return true;
         }
 
-        /// <summary>Calls a message (e.g. OnApplicationPause with true) on every live MonoBehaviour.</summary>
-        public static void SendToAll(string message, object value = null) { foreach (var m in behaviours.ToArray()) if (!m.dead) Send(m, message, value); }
-
         /// <summary>Destroys every object and clears the loop, time, scenes and quit state (for tests).</summary>
         public static void Reset()
         {
@@ -196,7 +193,6 @@ namespace UnityEngine
 
         internal static void AddInvoke(MonoBehaviour m, string name, float time, float rate) => invokes.Add((m, name, Time.time + time, rate));
         internal static void CancelInvoke(MonoBehaviour m, string name) => invokes.RemoveAll(i => i.m == (object)m && (name is null || i.name == name));
-        internal static bool IsInvoking(MonoBehaviour m, string name) => invokes.Any(i => i.m == (object)m && (name is null || i.name == name));
 
         static void RunInvokes()
         {

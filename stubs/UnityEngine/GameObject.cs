@@ -14,7 +14,6 @@ namespace UnityEngine
         bool active = true;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public bool isStatic { get; set; }
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, Type.EmptyTypes) { }
@@ -82,10 +81,6 @@ namespace UnityEngine
             foreach (var m in components.OfType<MonoBehaviour>().ToArray()) any |= EngineLoop.Send(m, methodName, value);
             if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError($"SendMessage {methodName} has no receiver!");
         }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var m in GetComponentsInChildren<MonoBehaviour>(true)) EngineLoop.Send(m, methodName, value);
-        }
 
         public static GameObject Find(string name)
         {
@@ -101,8 +96,5 @@ namespace UnityEngine
             }
             return EngineLoop.objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-        public static GameObject[] FindGameObjectsWithTag(string tag) => EngineLoop.objects.Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
     }
 }

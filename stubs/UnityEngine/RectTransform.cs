@@ -6,8 +6,6 @@ namespace UnityEngine
     {
         public enum Edge { Left, Right, Top, Bottom }
         public enum Axis { Horizontal, Vertical }
-        public delegate void ReapplyDrivenProperties(RectTransform driven);
-        public static event ReapplyDrivenProperties reapplyDrivenProperties;
 
         private Vector2 aMin = new Vector2(0.5f, 0.5f), aMax = new Vector2(0.5f, 0.5f), piv = new Vector2(0.5f, 0.5f), size = new Vector2(100f, 100f);
 
@@ -29,11 +27,6 @@ namespace UnityEngine
             get { Vector3 lp = localPosition; return new Vector2(lp.x, lp.y) - AnchorRef; }
             set { Vector2 p = AnchorRef + value; localPosition = new Vector3(p.x, p.y, localPosition.z); }
         }
-        public Vector3 anchoredPosition3D
-        {
-            get { Vector2 a = anchoredPosition; return new Vector3(a.x, a.y, localPosition.z); }
-            set { anchoredPosition = new Vector2(value.x, value.y); localPosition = new Vector3(localPosition.x, localPosition.y, value.z); }
-        }
         public Vector2 offsetMin
         {
             get { return anchoredPosition - Vector2.Scale(size, piv); }
@@ -52,7 +45,6 @@ namespace UnityEngine
                 return new Rect(-piv.x * s.x, -piv.y * s.y, s.x, s.y);
             }
         }
-        public Object drivenByObject { get; set; }
 
         private void Changed()
         {
@@ -79,19 +71,5 @@ namespace UnityEngine
             anchoredPosition = p;
             Changed();
         }
-        public void GetLocalCorners(Vector3[] fourCornersArray)
-        {
-            Rect r = rect;
-            fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
-            fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
-            fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
-            fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
-        }
-        public void GetWorldCorners(Vector3[] fourCornersArray)
-        {
-            GetLocalCorners(fourCornersArray);
-            for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-        }
-        public void ForceUpdateRectTransforms() { reapplyDrivenProperties?.Invoke(this); }
     }
 }

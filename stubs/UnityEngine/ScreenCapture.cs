@@ -3,7 +3,6 @@ namespace UnityEngine
 {
     public static class ScreenCapture
     {
-        public enum StereoScreenCaptureMode { LeftEye = 1, RightEye = 2, BothEyes = 3 }
         public static Texture2D CaptureScreenshotAsTexture(int superSize = 1)
         {
             var t = new Texture2D(Screen.width * superSize, Screen.height * superSize, TextureFormat.RGBA32, false);
@@ -13,10 +12,5 @@ namespace UnityEngine
             t.Apply();
             return t;
         }
-        public static void CaptureScreenshot(string filename, int superSize = 1)
-        {
-            System.IO.File.WriteAllBytes(filename, CaptureScreenshotAsTexture(superSize).EncodeToPNG());
-        }
-        public static void CaptureScreenshotIntoRenderTexture(RenderTexture renderTexture) { }
     }
 }

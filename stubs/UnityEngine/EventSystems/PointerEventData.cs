@@ -6,14 +6,12 @@ namespace UnityEngine.EventSystems
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left, Right, Middle }
-        public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public GameObject pointerEnter { get; set; }
         public GameObject lastPress { get; private set; }
         public GameObject rawPointerPress { get; set; }
         public GameObject pointerDrag { get; set; }
-        public GameObject pointerClick { get; set; }
         public GameObject pointerPress { get { return press; } set { if (press != value) { lastPress = press; press = value; } } }
         private GameObject press;
         public RaycastResult pointerCurrentRaycast { get; set; }
@@ -30,9 +28,6 @@ namespace UnityEngine.EventSystems
         public bool useDragThreshold { get; set; } = true;
         public bool dragging { get; set; }
         public InputButton button { get; set; }
-        public Camera enterEventCamera { get { return pointerCurrentRaycast.module != null ? pointerCurrentRaycast.module.eventCamera : null; } }
         public Camera pressEventCamera { get { return pointerPressRaycast.module != null ? pointerPressRaycast.module.eventCamera : null; } }
-        public bool IsPointerMoving() { return delta.sqrMagnitude > 0f; }
-        public bool IsScrolling() { return scrollDelta.sqrMagnitude > 0f; }
     }
 }

@@ -18,11 +18,6 @@ namespace UnityEngine.UI
             public string text { get; set; }
             public Sprite image { get; set; }
         }
-        [System.Serializable]
-        public class OptionDataList
-        {
-            public List<OptionData> options { get; set; } = new List<OptionData>();
-        }
         [System.Serializable] public class DropdownEvent : UnityEvent<int> { }
 
         private List<OptionData> list = new List<OptionData>();
@@ -30,9 +25,6 @@ namespace UnityEngine.UI
         public RectTransform template { get; set; }
         public Text captionText { get; set; }
         public Image captionImage { get; set; }
-        public Text itemText { get; set; }
-        public Image itemImage { get; set; }
-        public float alphaFadeSpeed { get; set; } = 0.15f;
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
         public bool IsExpanded { get; private set; }
         public List<OptionData> options { get { return list; } set { list = value ?? new List<OptionData>(); RefreshShownValue(); } }

@@ -8,10 +8,9 @@ namespace UnityEngine.UI
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IEndDragHandler, IDragHandler, IScrollHandler, ICanvasElement, ILayoutGroup
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
-        public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
         [System.Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
-        private Scrollbar hBar, vBar;
+        private Scrollbar vBar;
         private RectTransform view;
         // The serialized names Unity gives these, so a prefab sets them.
         [SerializeField] private RectTransform m_Content;
@@ -20,22 +19,11 @@ namespace UnityEngine.UI
         public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
         public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
         public MovementType movementType { get; set; } = MovementType.Elastic;
-        public float elasticity { get; set; } = 0.1f;
         public bool inertia { get; set; } = true;
-        public float decelerationRate { get; set; } = 0.135f;
         public float scrollSensitivity { get; set; } = 1f;
         public RectTransform viewport { get { return view; } set { view = value; } }
-        public ScrollbarVisibility horizontalScrollbarVisibility { get; set; }
-        public ScrollbarVisibility verticalScrollbarVisibility { get; set; }
-        public float horizontalScrollbarSpacing { get; set; }
-        public float verticalScrollbarSpacing { get; set; }
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
         public Vector2 velocity { get; set; }
-        public Scrollbar horizontalScrollbar
-        {
-            get { return hBar; }
-            set { hBar?.onValueChanged.RemoveListener(SetHorizontalNormalizedPosition); hBar = value; hBar?.onValueChanged.AddListener(SetHorizontalNormalizedPosition); }
-        }
         public Scrollbar verticalScrollbar
         {
             get { return vBar; }
@@ -72,7 +60,6 @@ namespace UnityEngine.UI
         private void Changed()
         {
             var n = normalizedPosition;
-            hBar?.SetValueWithoutNotify(n.x);
             vBar?.SetValueWithoutNotify(n.y);
             onValueChanged.Invoke(n);
         }
@@ -83,7 +70,6 @@ namespace UnityEngine.UI
             get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
             set { SetNormalized(value.x, 0); SetNormalized(value.y, 1); }
         }
-        private void SetHorizontalNormalizedPosition(float v) { SetNormalized(v, 0); }
         private void SetVerticalNormalizedPosition(float v) { SetNormalized(v, 1); }
 
         private void MoveBy(Vector2 d)
@@ -101,7 +87,6 @@ namespace UnityEngine.UI
                 }
             Changed();
         }
-        public void StopMovement() { velocity = Vector2.zero; }
         public virtual void OnInitializePotentialDrag(PointerEventData eventData) { velocity = Vector2.zero; }
         public virtual void OnBeginDrag(PointerEventData eventData) { }
         public virtual void OnDrag(PointerEventData eventData) { if (IsActive() && eventData.button == PointerEventData.InputButton.Left) MoveBy(eventData.delta); }

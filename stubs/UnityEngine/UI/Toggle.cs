@@ -6,11 +6,9 @@ namespace UnityEngine.UI
 {
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler, ICanvasElement
     {
-        public enum ToggleTransition { None, Fade }
         [System.Serializable] public class ToggleEvent : UnityEvent<bool> { }
         private bool on;
         private ToggleGroup grp;
-        public ToggleTransition toggleTransition { get; set; } = ToggleTransition.Fade;
         public Graphic graphic { get; set; }
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
         public ToggleGroup group
