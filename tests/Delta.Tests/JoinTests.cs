@@ -1,13 +1,11 @@
 using System;
 using System.Linq;
-using System.Net;
 using System.Reflection;
 using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Network.Container;
 using Delta.Network.RealTime;
-using Delta.Network.WebRequest;
 using Delta.Ui.GameMenu;
 using Delta.Ui.World;
 using Servers;
@@ -73,11 +71,9 @@ namespace Delta.Tests
             AppStarter.device = DeviceTypeManager.Device.Smartphone;
             _ = DeviceTypeManager.Instance;
             WorldServer.Start(0);
-            WebApiServer.Start(0);
+            Setup.StartTheWebApi();
             VoiceServer.Start(0);
             AppConfig.VoiceChatEnabled = true;
-            System.Net.Http.HttpClient.DefaultProxy = new WebProxy(WebApiServer.BaseUrl);
-            WebRequestManager.SSLEnabled = false;
             var account = new WebApiServer.Account { characterId = 78, characterUuid = "usr_78", accountToken = "tok78", accessKey = 4343 };
             WebApiServer.Accounts.Add(account);
             _ = UserInfoManager.Instance;
@@ -97,8 +93,7 @@ namespace Delta.Tests
             BuildArScene();
             var network = new GameObject("FrontierNetworkManager").AddComponent<FrontierNetworkManager>();
             typeof(FrontierNetworkManager).GetField("networkJoin", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(network, true);
-            Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
-            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
+            Setup.PopupsAndThumbnails();
             var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MainMenu")).transform;
             EngineLoop.Tick();
 

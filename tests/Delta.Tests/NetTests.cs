@@ -121,17 +121,14 @@ namespace Delta.Tests
         /// </summary>
         internal static FrontierNetworkManager Enter()
         {
-            WebApiServer.Start(0);
-            System.Net.Http.HttpClient.DefaultProxy = new WebProxy(WebApiServer.BaseUrl);
-            WebRequestManager.SSLEnabled = false;
+            Setup.StartTheWebApi();
             var account = new WebApiServer.Account { characterId = 77, characterUuid = "usr_77", accountToken = "tok77", accessKey = 4242 };
             WebApiServer.Accounts.Add(account);
             _ = UserInfoManager.Instance;
             EngineLoop.Tick();
             var login = new LoginInfomation { characterId = 77, characterUuid = account.characterUuid, accountToken = account.accountToken, accessKey = account.accessKey };
             UserInfoManager.Instance.UserInfo.SetLoginData(login);
-            Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
-            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/PopUp/PopupManager") as GameObject);
+            Setup.PopupsAndThumbnails();
             var network = new GameObject("FrontierNetworkManager").AddComponent<FrontierNetworkManager>();
             typeof(FrontierNetworkManager).GetField("networkJoin", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(network, true);
             EngineLoop.Tick();

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using Delta.Avatar;
 using Delta.Core.Asset_Bundle;
 using Delta.Core.Utility;
@@ -31,17 +29,13 @@ namespace Delta.Tests
     [Collection("engine")]
     public class NetWebTests : IDisposable
     {
-        static readonly WebProxy proxy = new WebProxy();
         readonly DeviceTypeManager.Device device = AppStarter.device;
         readonly AppConfig.FlowType flow = AppConfig.flowType;
 
         public NetWebTests()
         {
             EngineLoop.Reset();
-            WebApiServer.Start(0);
-            proxy.Address = new Uri(WebApiServer.BaseUrl);
-            HttpClient.DefaultProxy = proxy;
-            WebRequestManager.SSLEnabled = false;
+            Setup.StartTheWebApi();
         }
 
         public void Dispose()

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using PelnoTia.VoiceChat;
 using UnityEngine;
 using UnityEngine.Playables;
@@ -11,7 +9,6 @@ using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.Network.Container;
 using Delta.Network.RealTime;
-using Delta.Network.Thumbnail;
 using Delta.Network.WebRequest;
 using Delta.VtClient;
 using Delta.VtClient.Gimmick;
@@ -42,16 +39,6 @@ namespace Delta.Tests
             EngineLoop.Reset();
             WebApiServer.Stop();
             WebApiServer.ChatReply = message => message;
-        }
-
-        /// <summary>The web API stand-in on a free port, reached as the client's HTTP proxy (as start/ does).</summary>
-        static void StartWebApi()
-        {
-            WebApiServer.Start(0);
-            var proxy = HttpClient.DefaultProxy as WebProxy ?? new WebProxy();
-            proxy.Address = new Uri(WebApiServer.BaseUrl);
-            HttpClient.DefaultProxy = proxy;
-            WebRequestManager.SSLEnabled = false;
         }
 
         /// <summary>The state a login leaves: the user's character and token, which every web API call sends.</summary>
@@ -222,7 +209,7 @@ namespace Delta.Tests
         [Fact]
         public void VrKeyboardTypesIntoItsFieldAndConvertsTheComposition()
         {
-            StartWebApi();
+            Setup.StartTheWebApi();
             var field = new GameObject("field").AddComponent<InputField>();
             field.text = "ID ";
             string submitted = null;
@@ -260,7 +247,7 @@ namespace Delta.Tests
         [Fact]
         public void VirtualHumanAsksTheChatRelayAndSpeaksTheAnswer()
         {
-            StartWebApi();
+            Setup.StartTheWebApi();
             LogIn();
             WebApiServer.CharacterPrompts["guide"] = "You are the hall's guide.";
             WebApiServer.ChatReply = message => message.EndsWith("Where am I?") ? "In the hall." : "Pardon?";
@@ -293,7 +280,7 @@ namespace Delta.Tests
         [Fact]
         public void VirtualHumanApologisesAndStaysSilentWhenTheRelaysFail()
         {
-            StartWebApi();
+            Setup.StartTheWebApi();
             LogIn();
             WebApiServer.CharacterPrompts["guide"] = "You are the hall's guide.";
             WebApiServer.Errors["morika_talk/get_text"] = new WebApiError(503, "model busy");
@@ -369,7 +356,7 @@ namespace Delta.Tests
         [Fact]
         public void RankingActionShowsTheRankingTheApiAnswers()
         {
-            StartWebApi();
+            Setup.StartTheWebApi();
             LogIn();
             UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo { eventId = 7 };
             UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(new RoomInfo { roomId = 3 });
@@ -390,8 +377,7 @@ namespace Delta.Tests
                 Assert.True(EngineLoop.RunUntil(() => client.isConnect));
                 client.Join(1, 5, 9, 0, 64);
                 Assert.True(EngineLoop.RunUntil(() => client.inRoom));
-                UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
-                ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+                Setup.PopupsAndThumbnails();
 
                 // the world's gimmick: a ranking and the action that shows it
                 var world = new GameObject("world");

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using Delta.Avatar;
 using Delta.Core.Asset_Bundle;
 using Delta.Core.Language;
@@ -34,9 +32,7 @@ namespace Delta.Tests
         public UiInvTests()
         {
             EngineLoop.Reset();
-            WebApiServer.Start(0);
-            HttpClient.DefaultProxy = new WebProxy(new Uri(WebApiServer.BaseUrl));
-            Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
+            Setup.StartTheWebApi();
         }
 
         public void Dispose()

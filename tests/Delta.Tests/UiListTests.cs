@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
 using System.Reflection;
 using Delta.Avatar;
 using Delta.Network.Container;
-using Delta.Network.Thumbnail;
 using Delta.Ui.Common;
 using Delta.Ui.Common.NetworkTest;
 using Delta.Ui.GameMenu;
@@ -30,17 +28,11 @@ namespace Delta.Tests
         public UiListTests()
         {
             EngineLoop.Reset();
-            WebApiServer.Start(0);
-            HttpClient.DefaultProxy = new WebProxy(new Uri(WebApiServer.BaseUrl));
-            Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
-            me = new WebApiServer.Account { characterId = 100 + WebApiServer.Accounts.Count, characterUuid = "usr_" + Guid.NewGuid(), accountToken = Guid.NewGuid().ToString("N"), name = "me" };
-            WebApiServer.Accounts.Add(me);
+            Setup.StartTheWebApi();
             UserInfoManager.Instance.enabled = true;
             EngineLoop.Tick();
-            var login = UserInfoManager.Instance.UserInfo.LoginInfo;
-            (login.characterId, login.characterUuid, login.accountToken) = (me.characterId, me.characterUuid, me.accountToken);
-            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
-            ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+            me = Setup.LogInAFreshAccount();
+            Setup.PopupsAndThumbnails();
             Make<MainMenu>("MainMenu");
             // The word lists the text checks use, loaded at the start as AppStarter does.
             _ = (bool)Delta.Core.Utility.WordChecker.Instance;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using System.Text;
 using Delta.Avatar;
 using Delta.Core.Language;
@@ -31,13 +29,10 @@ namespace Delta.Tests
         public UiShareTests()
         {
             EngineLoop.Reset();
-            WebApiServer.Start(0);
-            HttpClient.DefaultProxy = new WebProxy(new Uri(WebApiServer.BaseUrl));
-            Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
+            Setup.StartTheWebApi();
             UserInfoManager.Instance.enabled = true;
             EngineLoop.Tick();
-            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
-            Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+            Setup.PopupsAndThumbnails();
             EngineLoop.RunFrames(2);
         }
 
@@ -131,10 +126,7 @@ namespace Delta.Tests
         [Fact]
         public void EmotesListTheHeldEmotesOfTheMasterWithTheShortcutOnesFirst()
         {
-            var me = new WebApiServer.Account { characterId = 100 + WebApiServer.Accounts.Count, characterUuid = "usr_" + Guid.NewGuid(), accountToken = Guid.NewGuid().ToString("N"), name = "me" };
-            WebApiServer.Accounts.Add(me);
-            var login = UserInfoManager.Instance.UserInfo.LoginInfo;
-            (login.characterId, login.characterUuid, login.accountToken) = (me.characterId, me.characterUuid, me.accountToken);
+            var me = Setup.LogInAFreshAccount();
             WebApiServer.Emotes.AddRange(new[] { 1, 2, 10001 }.Select(id => new WebApiServer.HeldEmote { owner = me.characterUuid, emoteId = id }));
             WebApiServer.Emotes.Add(new WebApiServer.HeldEmote { owner = "usr_other", emoteId = 3 });
             WebApiServer.EmoteShortcuts[me.characterUuid] = new[] { 2, 0, 0 };

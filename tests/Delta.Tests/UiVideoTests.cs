@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.Device;
@@ -32,18 +30,12 @@ namespace Delta.Tests
         public UiVideoTests()
         {
             EngineLoop.Reset();
-            WebApiServer.Start(0);
-            HttpClient.DefaultProxy = new WebProxy(new Uri(WebApiServer.BaseUrl));
-            Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
-            var me = new WebApiServer.Account { characterId = 100 + WebApiServer.Accounts.Count, characterUuid = "usr_" + Guid.NewGuid(), accountToken = Guid.NewGuid().ToString("N"), name = "me" };
-            WebApiServer.Accounts.Add(me);
+            Setup.StartTheWebApi();
             UserInfoManager.Instance.enabled = true;
             UserInfoManager.Instance.name = "UserInfoManager";
             EngineLoop.Tick();
-            var login = UserInfoManager.Instance.UserInfo.LoginInfo;
-            (login.characterId, login.characterUuid, login.accountToken) = (me.characterId, me.characterUuid, me.accountToken);
-            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
-            Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+            Setup.LogInAFreshAccount();
+            Setup.PopupsAndThumbnails();
             EngineLoop.RunFrames(2);
         }
 

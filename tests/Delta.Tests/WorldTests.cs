@@ -134,10 +134,8 @@ namespace Delta.Tests
         /// <summary>Points the client's HTTP at the web API stand-in (as start/Program.cs does).</summary>
         static void StartWebApi()
         {
-            WebApiServer.Start(0);
-            System.Net.Http.HttpClient.DefaultProxy = new System.Net.WebProxy(WebApiServer.BaseUrl);
+            Setup.StartTheWebApi();
             WebRequestManager.URLtype = WebRequestManager.ConnectURLtype.Dev;
-            WebRequestManager.SSLEnabled = false;
         }
 
         [Fact]

@@ -1,0 +1,44 @@
+using System;
+using Delta.Avatar;
+using System.Net;
+using System.Net.Http;
+using Delta.Network.WebRequest;
+using Servers;
+using UnityEngine;
+
+namespace Delta.Tests
+{
+    /// <summary>The setup steps several test files share.</summary>
+    internal static class Setup
+    {
+        /// <summary>
+        /// The web API stand-in on a free port, reached as the client's HTTP proxy (as start/ does; the proxy
+        /// object in place is kept, so a client made earlier follows it), SSL off.
+        /// </summary>
+        internal static void StartTheWebApi()
+        {
+            WebApiServer.Start(0);
+            var proxy = HttpClient.DefaultProxy as WebProxy ?? new WebProxy();
+            proxy.Address = new Uri(WebApiServer.BaseUrl);
+            HttpClient.DefaultProxy = proxy;
+            WebRequestManager.SSLEnabled = false;
+        }
+
+        /// <summary>A new account of the web API stand-in, named "me", as the login leaves it in the user's login info.</summary>
+        internal static WebApiServer.Account LogInAFreshAccount()
+        {
+            var me = new WebApiServer.Account { characterId = 100 + WebApiServer.Accounts.Count, characterUuid = "usr_" + Guid.NewGuid(), accountToken = Guid.NewGuid().ToString("N"), name = "me" };
+            WebApiServer.Accounts.Add(me);
+            var login = UserInfoManager.Instance.UserInfo.LoginInfo;
+            (login.characterId, login.characterUuid, login.accountToken) = (me.characterId, me.characterUuid, me.accountToken);
+            return me;
+        }
+
+        /// <summary>The popup manager from its prefab and the thumbnail cache, as the app's start leaves them.</summary>
+        internal static void PopupsAndThumbnails()
+        {
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
+            Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+        }
+    }
+}
