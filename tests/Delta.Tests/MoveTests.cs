@@ -1,11 +1,6 @@
 using System;
-using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.Device;
-using Delta.Network.Container;
-using Delta.Network.RealTime;
-using Delta.VtClient;
-using IwSdk.Component.Area;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -36,22 +31,10 @@ namespace Delta.Tests
         [Fact]
         public void DraggingTheJoystickMovesThePlayerOnASmartphoneUntilReleased()
         {
-            // The smartphone rig of the device manager, the scene's event system, the player's move
-            // objects and avatar, the world entered and faded in, and the joystick shown as the main
-            // scene shows it.
-            EngineLoop.TimeStep = 0.25f;
-            AppStarter.device = DeviceTypeManager.Device.Smartphone;
-            _ = DeviceTypeManager.Instance;
-            _ = UserInfoManager.Instance;
+            // The scene's event system, the world entered on a smartphone, and the joystick shown as
+            // the main scene shows it.
             new GameObject("EventSystem", typeof(EventSystem));
-            var move = MoveManager.Instance;
-            EngineLoop.RunFrames(6);
-            move.MoveSimulateObjInstance();
-            var avatar = new GameObject("Avatar", typeof(Animator), typeof(Delta.Avatar.Emote.EmoteManager));
-            avatar.transform.SetParent(move.AvatarPosTransform);
-            UserInfoManager.Instance.SetupAvatar(avatar);
-            IW_Bridge.Instance.isFadeinFinishedEvent = IW_Bridge.Instance.isEndFinishInitializeWorldScene = true;
-            RoomInfoManager.Instance.roomInfo = new RoomInfo();
+            var move = Setup.EnterTheWorldOn(DeviceTypeManager.Device.Smartphone);
             SceneManager.Instance.CurrentScene = SceneManager.SceneName.Normerel_Main;
             MoveController.Instance.SetActiveObject(true);
             EngineLoop.RunFrames(2);

@@ -1,5 +1,10 @@
 using System;
 using Delta.Avatar;
+using Delta.Core.Utility;
+using Delta.Device;
+using Delta.Network.Container;
+using Delta.Network.RealTime;
+using Delta.VtClient;
 using System.Net;
 using System.Net.Http;
 using Delta.Network.WebRequest;
@@ -32,6 +37,27 @@ namespace Delta.Tests
             var login = UserInfoManager.Instance.UserInfo.LoginInfo;
             (login.characterId, login.characterUuid, login.accountToken) = (me.characterId, me.characterUuid, me.accountToken);
             return me;
+        }
+
+        /// <summary>
+        /// The world entered on the device: its rig of the device manager, the player's move objects and avatar,
+        /// and what the bridge and the room set once the world is entered and faded in; frames run a quarter second.
+        /// </summary>
+        internal static MoveManager EnterTheWorldOn(DeviceTypeManager.Device device)
+        {
+            EngineLoop.TimeStep = 0.25f;
+            AppStarter.device = device;
+            _ = DeviceTypeManager.Instance;
+            _ = UserInfoManager.Instance;
+            var move = MoveManager.Instance;
+            EngineLoop.RunFrames(6);
+            move.MoveSimulateObjInstance();
+            var avatar = new GameObject("Avatar", typeof(Animator), typeof(Delta.Avatar.Emote.EmoteManager));
+            avatar.transform.SetParent(move.AvatarPosTransform);
+            UserInfoManager.Instance.SetupAvatar(avatar);
+            IW_Bridge.Instance.isFadeinFinishedEvent = IW_Bridge.Instance.isEndFinishInitializeWorldScene = true;
+            RoomInfoManager.Instance.roomInfo = new RoomInfo();
+            return move;
         }
 
         /// <summary>The popup manager from its prefab and the thumbnail cache, as the app's start leaves them.</summary>

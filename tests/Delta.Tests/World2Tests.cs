@@ -43,20 +43,8 @@ namespace Delta.Tests
         [Fact]
         public void TheKeyboardMovesThePlayerOnPcOnceTheWorldIsEntered()
         {
-            // The PC rig of the device manager, the player's move objects and avatar, and what the
-            // bridge and the room set once the world is entered and faded in.
-            EngineLoop.TimeStep = 0.25f;
-            AppStarter.device = DeviceTypeManager.Device.Pc;
-            _ = DeviceTypeManager.Instance;
-            _ = UserInfoManager.Instance;
-            var move = MoveManager.Instance;
-            EngineLoop.RunFrames(6);
-            move.MoveSimulateObjInstance();
-            var avatar = new GameObject("Avatar", typeof(Animator), typeof(Delta.Avatar.Emote.EmoteManager));
-            avatar.transform.SetParent(move.AvatarPosTransform);
-            UserInfoManager.Instance.SetupAvatar(avatar);
-            IW_Bridge.Instance.isFadeinFinishedEvent = IW_Bridge.Instance.isEndFinishInitializeWorldScene = true;
-            RoomInfoManager.Instance.roomInfo = new RoomInfo();
+            // The world entered on a PC.
+            var move = Setup.EnterTheWorldOn(DeviceTypeManager.Device.Pc);
             EngineLoop.RunFrames(2);
             var start = move.AvatarPosTransform.position;
 
