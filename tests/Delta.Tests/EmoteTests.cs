@@ -50,7 +50,7 @@ namespace Delta.Tests
                 foreach (var (id, name, motion) in emotes)
                 {
                     db.Execute("insert into mst_emote (emote_id, name, icon_name, asset_bundle_name, motion_name, effect_name, sort_no) values (?, ?, '', ?, ?, '', ?)", id, name, "Emote_" + id, motion, id);
-                    WebApiServer.AddAssetBundle("Windows", "emote/emote_" + id, Zip(motion + ".asset.json", "{\"type\": \"UnityEngine.AnimationClip\"}"));
+                    WebApiServer.AddAssetBundle("Windows", "emote/emote_" + id, Setup.Zip(motion + ".asset.json", "{\"type\": \"UnityEngine.AnimationClip\"}"));
                 }
             }
             var masters = Delta.Network.Master.MasterDataManager.Instance;
@@ -58,21 +58,12 @@ namespace Delta.Tests
             masters.GetMasterData<Delta.Network.Master.EmoteMaster>().LoadDB(File.ReadAllBytes(path), 1, 0, Application.temporaryCachePath + "/tmp_master/");
             File.Delete(path);
             EmoteMasterData.Initialize();    // as the main scene does once the masters are in
-            WebApiServer.AddAssetBundle("Windows", "Windows", Zip("AssetBundleManifest.json", "{\"bundles\": {" + string.Join(", ", Array.ConvertAll(emotes, e => "\"emote/emote_" + e.id + "\": {}")) + "}}"));
+            WebApiServer.AddAssetBundle("Windows", "Windows", Setup.Zip("AssetBundleManifest.json", "{\"bundles\": {" + string.Join(", ", Array.ConvertAll(emotes, e => "\"emote/emote_" + e.id + "\": {}")) + "}}"));
             var bundles = AssetBundleManager.Instance;
             bundles.URL = WebApiServer.BaseUrl + "assetbundle/";
             bool? ready = null;
             bundles.StartCoroutine(bundles.Initialize(ok => ready = ok));
             Assert.True(EngineLoop.RunUntil(() => ready == true));
-        }
-
-        static byte[] Zip(string entry, string text)
-        {
-            var ms = new MemoryStream();
-            using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Create, true))
-            using (var w = new StreamWriter(zip.CreateEntry(entry).Open()))
-                w.Write(text);
-            return ms.ToArray();
         }
 
         /// <summary>The emote clip in the avatar's animator and whether the emote was triggered.</summary>

@@ -1,15 +1,18 @@
 using System;
+using System.IO;
 using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Network.Container;
 using Delta.Network.RealTime;
+using Delta.Ui.GameMenu;
 using Delta.VtClient;
 using System.Net;
 using System.Net.Http;
 using Delta.Network.WebRequest;
 using Servers;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Delta.Tests
 {
@@ -58,6 +61,30 @@ namespace Delta.Tests
             IW_Bridge.Instance.isFadeinFinishedEvent = IW_Bridge.Instance.isEndFinishInitializeWorldScene = true;
             RoomInfoManager.Instance.roomInfo = new RoomInfo();
             return move;
+        }
+
+        /// <summary>A grid of rooms under the parent: its room cell template with the cell's name, count and icons, as the prefab holds them.</summary>
+        internal static RoomGridScrollView RoomGrid(Transform parent)
+        {
+            RoomGridScrollView grid = UiListTests.Grid<RoomGridScrollView, NodeRoom>(parent, n =>
+            {
+                UiListTests.Set(n, "roomName", UiListTests.Make<Text>("Name", n.transform));
+                UiListTests.Set(n, "joinNum", UiListTests.Make<Text>("Num", n.transform));
+                UiListTests.Set(n, "passwordIcon", new GameObject("Password"));
+                UiListTests.Set(n, "ticketIcon", new GameObject("Ticket"));
+            });
+            grid.transform.parent.Find("Cell").gameObject.AddComponent<Image>();
+            return grid;
+        }
+
+        /// <summary>A zip archive holding one text entry.</summary>
+        internal static byte[] Zip(string entry, string text)
+        {
+            var ms = new MemoryStream();
+            using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Create, true))
+            using (var w = new StreamWriter(zip.CreateEntry(entry).Open()))
+                w.Write(text);
+            return ms.ToArray();
         }
 
         /// <summary>The popup manager from its prefab and the thumbnail cache, as the app's start leaves them.</summary>

@@ -124,14 +124,7 @@ namespace Delta.Tests
             UserInfoManager.Instance.UserInfo.BlockUserDic["usr_blocked"] = new CharacterData { characterUuid = "usr_blocked" };
 
             var worlds = Make<MenuWorlds>("Worlds");
-            RoomGridScrollView grid = Grid<RoomGridScrollView, NodeRoom>(worlds.transform, n =>
-            {
-                Set(n, "roomName", Make<Text>("Name", n.transform));
-                Set(n, "joinNum", Make<Text>("Num", n.transform));
-                Set(n, "passwordIcon", new GameObject("Password"));
-                Set(n, "ticketIcon", new GameObject("Ticket"));
-            });
-            grid.transform.parent.Find("Cell").gameObject.AddComponent<Image>();
+            RoomGridScrollView grid = Setup.RoomGrid(worlds.transform);
             Set(worlds, "gridScroll", grid);
             Set(worlds, "nodeParent", grid.gameObject);
             Set(worlds, "uis", new[] { Make<UiColliderCallbacker>("Search", worlds.transform), Make<UiColliderCallbacker>("Create", worlds.transform) });

@@ -30,14 +30,7 @@ namespace Delta.Tests
         {
             WebApiServer.Rooms.Add(new WebApiServer.Room { roomId = 2, roomUuid = "room_0002", roomName = "Cafe", ownerUuid = "usr_x" });
             var view = Make<PopupAreaListView>("AreaList");
-            RoomGridScrollView grid = Grid<RoomGridScrollView, NodeRoom>(view.transform, n =>
-            {
-                Set(n, "roomName", Make<Text>("Name", n.transform));
-                Set(n, "joinNum", Make<Text>("Num", n.transform));
-                Set(n, "passwordIcon", new GameObject("Password"));
-                Set(n, "ticketIcon", new GameObject("Ticket"));
-            });
-            grid.transform.parent.Find("Cell").gameObject.AddComponent<Image>();
+            RoomGridScrollView grid = Setup.RoomGrid(view.transform);
             Set(view, "gridScroll", grid);
             EngineLoop.Tick();
 

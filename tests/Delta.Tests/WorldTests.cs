@@ -246,15 +246,6 @@ namespace Delta.Tests
             }
         }
 
-        static byte[] Zip(string entry, string text)
-        {
-            var ms = new MemoryStream();
-            using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Create, true))
-            using (var w = new StreamWriter(zip.CreateEntry(entry).Open()))
-                w.Write(text);
-            return ms.ToArray();
-        }
-
         [Fact]
         public void AssetBundleManagerLoadsABundleFromTheServerCheckVersionNamesOrReportsAMissingManifest()
         {
@@ -268,8 +259,8 @@ namespace Delta.Tests
                 Assert.True(EngineLoop.RunUntil(() => ready != null));
                 Assert.False(ready);   // no manifest on the server
 
-                WebApiServer.AddAssetBundle("Windows", "Windows", Zip("AssetBundleManifest.json", "{\"bundles\": {\"avatar/hat\": {}}}"));
-                WebApiServer.AddAssetBundle("Windows", "avatar/hat", Zip("hat.txt", "a red hat"));
+                WebApiServer.AddAssetBundle("Windows", "Windows", Setup.Zip("AssetBundleManifest.json", "{\"bundles\": {\"avatar/hat\": {}}}"));
+                WebApiServer.AddAssetBundle("Windows", "avatar/hat", Setup.Zip("hat.txt", "a red hat"));
                 ready = null;
                 manager.StartCoroutine(manager.Initialize(ok => ready = ok));
                 Assert.True(EngineLoop.RunUntil(() => ready != null));
