@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.Device;
@@ -74,11 +73,7 @@ namespace Delta.Tests
             Setup.StartTheWebApi();
             VoiceServer.Start(0);
             AppConfig.VoiceChatEnabled = true;
-            var account = new WebApiServer.Account { characterId = 78, characterUuid = "usr_78", accountToken = "tok78", accessKey = 4343 };
-            WebApiServer.Accounts.Add(account);
-            _ = UserInfoManager.Instance;
-            EngineLoop.Tick();
-            UserInfoManager.Instance.UserInfo.SetLoginData(new LoginInfomation { characterId = 78, characterUuid = account.characterUuid, accountToken = account.accountToken, accessKey = account.accessKey });
+            Setup.LogInAs(78, 4343);
             UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo { eventAreaInfos = new[] { new EventAreaInfo { roomUuid = "room_0001", isScreenShotCameraEnabled = true } } };
             bool profile = false;
             UserInfoManager.Instance.GetMyProfileData(() => profile = true);
@@ -91,8 +86,7 @@ namespace Delta.Tests
             Delta.VtClient.IW_Bridge.Instance.Initialize();
             _ = ImageDistribution.ImageDistributionServiceManager.Instance;
             BuildArScene();
-            var network = new GameObject("FrontierNetworkManager").AddComponent<FrontierNetworkManager>();
-            typeof(FrontierNetworkManager).GetField("networkJoin", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(network, true);
+            var network = Setup.JoiningNetworkManager();
             Setup.PopupsAndThumbnails();
             var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MainMenu")).transform;
             EngineLoop.Tick();

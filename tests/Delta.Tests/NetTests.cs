@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using Delta.Avatar;
 using Delta.Network.Container;
-using Delta.Network.WebRequest;
 using System.Net;
 using System.Net.Sockets;
 using Delta.Network.RealTime;
@@ -122,32 +121,11 @@ namespace Delta.Tests
         internal static FrontierNetworkManager Enter()
         {
             Setup.StartTheWebApi();
-            var account = new WebApiServer.Account { characterId = 77, characterUuid = "usr_77", accountToken = "tok77", accessKey = 4242 };
-            WebApiServer.Accounts.Add(account);
-            _ = UserInfoManager.Instance;
-            EngineLoop.Tick();
-            var login = new LoginInfomation { characterId = 77, characterUuid = account.characterUuid, accountToken = account.accountToken, accessKey = account.accessKey };
-            UserInfoManager.Instance.UserInfo.SetLoginData(login);
+            var login = Setup.LogInAs(77, 4242);
             Setup.PopupsAndThumbnails();
-            var network = new GameObject("FrontierNetworkManager").AddComponent<FrontierNetworkManager>();
-            typeof(FrontierNetworkManager).GetField("networkJoin", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(network, true);
+            var network = Setup.JoiningNetworkManager();
             EngineLoop.Tick();
-
-            var room = new RoomInfo { roomId = 1, roomUuid = "room_0001", roomName = "Lobby", binaryCode = "" };
-            var web = WebRequestManager.Instance;
-            bool allowed = false;
-            web.StartRequest(apiName: "room/allow", type: WebRequestManager.ReceiveType.Json, data: RoomAllowContainer.GetRequestData(room.roomUuid, null, null), success: () =>
-            {
-                var response = RoomAllowContainer.GetResponse(web.JsonText);
-                login.accessHost = response.__dat.host;
-                login.accessPort = response.__dat.port;
-                allowed = response.__dat.allowJoin == "true";
-            });
-            Assert.True(EngineLoop.RunUntil(() => allowed, 5));
-            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(room, null);
-            RoomInfoManager.Instance.roomInfo = room;
-            network.Connection(room.roomId.ToString());
-            Assert.True(EngineLoop.RunUntil(() => IWClient.Instance.inRoom, 5));
+            Setup.EnterRoomOne(network, login);
             return network;
         }
 

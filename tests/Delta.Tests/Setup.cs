@@ -42,6 +42,49 @@ namespace Delta.Tests
             return me;
         }
 
+        /// <summary>The account usr_ID (token tokID, the world server's access key) of the web API stand-in, logged in as the login leaves it.</summary>
+        internal static LoginInfomation LogInAs(int id, ulong accessKey)
+        {
+            var account = new WebApiServer.Account { characterId = id, characterUuid = "usr_" + id, accountToken = "tok" + id, accessKey = accessKey };
+            WebApiServer.Accounts.Add(account);
+            _ = UserInfoManager.Instance;
+            EngineLoop.Tick();
+            var login = new LoginInfomation { characterId = id, characterUuid = account.characterUuid, accountToken = account.accountToken, accessKey = account.accessKey };
+            UserInfoManager.Instance.UserInfo.SetLoginData(login);
+            return login;
+        }
+
+        /// <summary>The scene's network manager, set to join the network.</summary>
+        internal static FrontierNetworkManager JoiningNetworkManager()
+        {
+            var network = new GameObject("FrontierNetworkManager").AddComponent<FrontierNetworkManager>();
+            typeof(FrontierNetworkManager).GetField("networkJoin", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(network, true);
+            return network;
+        }
+
+        /// <summary>
+        /// Enters room 1 as the app does once the world scene is loaded: room/allow through the app's request (its
+        /// answer's host and port go to the login), then FrontierNetworkManager.Connection, until the client is in the room.
+        /// </summary>
+        internal static void EnterRoomOne(FrontierNetworkManager network, LoginInfomation login)
+        {
+            var room = new RoomInfo { roomId = 1, roomUuid = "room_0001", roomName = "Lobby", binaryCode = "" };
+            var web = WebRequestManager.Instance;
+            bool allowed = false;
+            web.StartRequest(apiName: "room/allow", type: WebRequestManager.ReceiveType.Json, data: RoomAllowContainer.GetRequestData(room.roomUuid, null, null), success: () =>
+            {
+                var response = RoomAllowContainer.GetResponse(web.JsonText);
+                login.accessHost = response.__dat.host;
+                login.accessPort = response.__dat.port;
+                allowed = response.__dat.allowJoin == "true";
+            });
+            Xunit.Assert.True(EngineLoop.RunUntil(() => allowed, 5));
+            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(room, null);
+            RoomInfoManager.Instance.roomInfo = room;
+            network.Connection(room.roomId.ToString());
+            Xunit.Assert.True(EngineLoop.RunUntil(() => IWClient.Instance.inRoom, 5));
+        }
+
         /// <summary>
         /// The world entered on the device: its rig of the device manager, the player's move objects and avatar,
         /// and what the bridge and the room set once the world is entered and faded in; frames run a quarter second.

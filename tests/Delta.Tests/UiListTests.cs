@@ -255,30 +255,8 @@ namespace Delta.Tests
             me.accessKey = 4242;
             var login = UserInfoManager.Instance.UserInfo.LoginInfo;
             login.accessKey = me.accessKey;
-            var network = new GameObject("FrontierNetworkManager").AddComponent<Delta.Network.RealTime.FrontierNetworkManager>();
-            typeof(Delta.Network.RealTime.FrontierNetworkManager).GetField("networkJoin", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(network, true);
-            var room = new RoomInfo { roomId = 1, roomUuid = "room_0001", roomName = "Lobby", binaryCode = "" };
-            var web = Delta.Network.WebRequest.WebRequestManager.Instance;
-            bool allowed = false;
-            web.StartRequest("room/allow", Delta.Network.WebRequest.WebRequestManager.ReceiveType.Json, RoomAllowContainer.GetRequestData(room.roomUuid, null, null), () =>
-            {
-                var response = RoomAllowContainer.GetResponse(web.JsonText);
-                (login.accessHost, login.accessPort) = (response.__dat.host, response.__dat.port);
-                allowed = response.__dat.allowJoin == "true";
-            });
-            Assert.True(EngineLoop.RunUntil(() => allowed, 5));
-            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(room, null);
-            RoomInfoManager.Instance.roomInfo = room;
-            network.Connection(room.roomId.ToString());
-            Assert.True(EngineLoop.RunUntil(() => IWClient.Instance.inRoom, 5));
-            Delta.Device.MoveManager.Instance.MoveSimulateObjInstance();
-            OtherAvatarManager.Instance.OtherList = new GameObject("OtherList").AddComponent<OtherPlayerList>();
-            bool profile = false;
-            UserInfoManager.Instance.GetMyProfileData(() => profile = true);
-            Assert.True(EngineLoop.RunUntil(() => profile, 5));
-            UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo();
-            RoomInfoManager.Instance._nowEventAreaInfo = new EventAreaInfo();
-            Delta.Network.RealTime.NetworkPlayerManager.Instance.CreateVcObj();
+            Setup.EnterRoomOne(Setup.JoiningNetworkManager(), login);
+            NetTests.CreateAvatar(Vector3.zero);
         }
 
         [Fact]
