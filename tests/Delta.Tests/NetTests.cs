@@ -319,15 +319,7 @@ namespace Delta.Tests
                 Assert.Equal(2.5f, BitConverter.ToSingle(transform, 8));
                 var uuid = System.Text.Encoding.UTF8.GetBytes("usr_77");
                 // Who it is comes in a later update of its own.
-                while (u.ReadBytes(u.ReadInt32()).AsSpan().IndexOf(uuid) < 0)
-                {
-                    u = peer.Next(3);
-                    u.ReadBytes(10);
-                }
-                peer.Send(23, IWClient.Instance.PlayerEntityID);
-                var q = peer.Next(25);
-                q.ReadBytes(28);
-                var avatar = q.ReadBytes(q.ReadInt32());
+                var avatar = World2Tests.AvatarRecord(peer, u);
                 int at = avatar.AsSpan().IndexOf(uuid);
 
                 // The peer's avatar in the same layout, as user usr_90, comes to the app as

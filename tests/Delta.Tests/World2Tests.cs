@@ -74,10 +74,19 @@ namespace Delta.Tests
         /// </summary>
         internal static byte[] OtherAvatar(NetTests.Peer peer, out ushort offset)
         {
-            var mine = System.Text.Encoding.UTF8.GetBytes("usr_77");
             var u = peer.Next(3);
             u.ReadUInt64();
             offset = u.ReadUInt16();
+            return AvatarRecord(peer, u);
+        }
+
+        /// <summary>
+        /// The app's whole avatar record, asked for by query once its transform update U (read up to its
+        /// transform) or a later one names the player.
+        /// </summary>
+        internal static byte[] AvatarRecord(NetTests.Peer peer, System.IO.BinaryReader u)
+        {
+            var mine = System.Text.Encoding.UTF8.GetBytes("usr_77");
             while (u.ReadBytes(u.ReadInt32()).AsSpan().IndexOf(mine) < 0)
             {
                 u = peer.Next(3);
