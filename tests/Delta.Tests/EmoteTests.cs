@@ -43,20 +43,13 @@ namespace Delta.Tests
         /// <summary>The emote master as served, and the bundle of each emote's motion clip on the server.</summary>
         static void Emotes(params (int id, string name, string motion)[] emotes)
         {
-            string path = Path.Combine(Path.GetTempPath(), "mst_emote-" + Guid.NewGuid().ToString("N") + ".db");
-            using (var db = new SQLite.SQLiteConnection(path))
-            {
-                db.Execute("create table mst_emote (emote_id integer primary key, name text, icon_name text, asset_bundle_name text, motion_name text, effect_name text, sort_no integer)");
-                foreach (var (id, name, motion) in emotes)
-                {
-                    db.Execute("insert into mst_emote (emote_id, name, icon_name, asset_bundle_name, motion_name, effect_name, sort_no) values (?, ?, '', ?, ?, '', ?)", id, name, "Emote_" + id, motion, id);
-                    WebApiServer.AddAssetBundle("Windows", "emote/emote_" + id, Setup.Zip(motion + ".asset.json", "{\"type\": \"UnityEngine.AnimationClip\"}"));
-                }
-            }
+            var db = Setup.MasterDb("create table mst_emote (emote_id integer primary key, name text, icon_name text, asset_bundle_name text, motion_name text, effect_name text, sort_no integer)",
+                "insert into mst_emote (emote_id, name, icon_name, asset_bundle_name, motion_name, effect_name, sort_no) values (?, ?, '', ?, ?, '', ?)", Array.ConvertAll(emotes, e => new object[] { e.id, e.name, "Emote_" + e.id, e.motion, e.id }));
+            foreach (var (id, name, motion) in emotes)
+                WebApiServer.AddAssetBundle("Windows", "emote/emote_" + id, Setup.Zip(motion + ".asset.json", "{\"type\": \"UnityEngine.AnimationClip\"}"));
             var masters = Delta.Network.Master.MasterDataManager.Instance;
             masters.Init(Delta.Core.Language.ApplicationLanguage.Instance.Language);
-            masters.GetMasterData<Delta.Network.Master.EmoteMaster>().LoadDB(File.ReadAllBytes(path), 1, 0, Application.temporaryCachePath + "/tmp_master/");
-            File.Delete(path);
+            masters.GetMasterData<Delta.Network.Master.EmoteMaster>().LoadDB(db, 1, 0, Application.temporaryCachePath + "/tmp_master/");
             EmoteMasterData.Initialize();    // as the main scene does once the masters are in
             WebApiServer.AddAssetBundle("Windows", "Windows", Setup.Zip("AssetBundleManifest.json", "{\"bundles\": {" + string.Join(", ", Array.ConvertAll(emotes, e => "\"emote/emote_" + e.id + "\": {}")) + "}}"));
             var bundles = AssetBundleManager.Instance;

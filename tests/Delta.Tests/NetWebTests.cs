@@ -71,16 +71,8 @@ namespace Delta.Tests
         /// <summary>A master .db as the server serves it: the item table with the given rows.</summary>
         static byte[] ItemDb(params (int id, string name)[] items)
         {
-            string path = Path.Combine(Path.GetTempPath(), "mst_item-" + Guid.NewGuid().ToString("N") + ".db");
-            using (var db = new SQLite.SQLiteConnection(path))
-            {
-                db.Execute("create table mst_item (item_id integer primary key, item_name text, sort_no integer)");
-                foreach (var (id, name) in items)
-                    db.Execute("insert into mst_item (item_id, item_name, sort_no) values (?, ?, ?)", id, name, id);
-            }
-            var bytes = File.ReadAllBytes(path);
-            File.Delete(path);
-            return bytes;
+            return Setup.MasterDb("create table mst_item (item_id integer primary key, item_name text, sort_no integer)",
+                "insert into mst_item (item_id, item_name, sort_no) values (?, ?, ?)", items.Select(i => new object[] { i.id, i.name, i.id }).ToArray());
         }
 
         static readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();

@@ -120,6 +120,20 @@ namespace Delta.Tests
             return grid;
         }
 
+        /// <summary>A master .db as the server serves it: one table and its rows, values as parameters.</summary>
+        internal static byte[] MasterDb(string create, string insert, params object[][] rows)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "mst-" + Guid.NewGuid().ToString("N") + ".db");
+            using (var db = new SQLite.SQLiteConnection(path))
+            {
+                db.Execute(create);
+                foreach (var row in rows) db.Execute(insert, row);
+            }
+            var bytes = File.ReadAllBytes(path);
+            File.Delete(path);
+            return bytes;
+        }
+
         /// <summary>A zip archive holding one text entry.</summary>
         internal static byte[] Zip(string entry, string text)
         {

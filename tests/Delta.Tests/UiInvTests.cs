@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Delta.Avatar;
 using Delta.Core.Asset_Bundle;
@@ -47,20 +46,6 @@ namespace Delta.Tests
             AppConfig.flowType = flow;
         }
 
-        /// <summary>A master .db as the server serves it: one table and its rows, values as parameters.</summary>
-        static byte[] Db(string create, string insert, params object[][] rows)
-        {
-            string path = Path.Combine(Path.GetTempPath(), "mst-" + Guid.NewGuid().ToString("N") + ".db");
-            using (var db = new SQLite.SQLiteConnection(path))
-            {
-                db.Execute(create);
-                foreach (var row in rows) db.Execute(insert, row);
-            }
-            var bytes = File.ReadAllBytes(path);
-            File.Delete(path);
-            return bytes;
-        }
-
         /// <summary>
         /// A first start of the main scene on a smartphone (the managers as NetWebTests.StartApp leaves them), which logs in
         /// and takes the held items of inventory/list/all into InventoryManager; then the masters in and joined as the main
@@ -96,10 +81,10 @@ namespace Delta.Tests
             var masters = MasterDataManager.Instance;
             masters.Init(ApplicationLanguage.Instance.Language);
             string tmp = Application.temporaryCachePath + "/tmp_master/";
-            masters.GetMasterData<ItemMaster>().LoadDB(Db("create table mst_item (item_id integer primary key, item_category integer, item_name text, profile text, icon_name text)",
+            masters.GetMasterData<ItemMaster>().LoadDB(Setup.MasterDb("create table mst_item (item_id integer primary key, item_category integer, item_name text, profile text, icon_name text)",
                 "insert into mst_item values (?, ?, ?, ?, ?)", new object[] { 7, 21, "lamp", "A desk lamp", "" }, new object[] { 9, 22, "chair", "A wooden chair", "" },
                 new object[] { 11, 21, "vase", "A vase", "" }), 1, 0, tmp);
-            masters.GetMasterData<CategoryMaster>().LoadDB(Db("create table mst_category (mst_category_id integer primary key, category_large_id integer, category_small_id integer, public_grade integer, name text)",
+            masters.GetMasterData<CategoryMaster>().LoadDB(Setup.MasterDb("create table mst_category (mst_category_id integer primary key, category_large_id integer, category_small_id integer, public_grade integer, name text)",
                 "insert into mst_category values (?, ?, ?, ?, ?)", new object[] { 21, 5, 1, 2, "Goods：Lamps" }, new object[] { 22, 5, 2, 2, "Goods：Chairs" }), 1, 0, tmp);
             ApplicationLanguage.Instance.SetMasterText(Localizer.Type.Master, masters.GetMasterData<LocalizeMasterTextMaster>());
             InventoryMasterManager.Instance.Initialize();

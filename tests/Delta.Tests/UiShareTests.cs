@@ -111,16 +111,8 @@ namespace Delta.Tests
         /// <summary>The emote master as served: one row per emote, no icon (nothing to load from a bundle).</summary>
         static byte[] EmoteDb(params (int id, string name, int sort)[] emotes)
         {
-            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mst_emote-" + Guid.NewGuid().ToString("N") + ".db");
-            using (var db = new SQLite.SQLiteConnection(path))
-            {
-                db.Execute("create table mst_emote (emote_id integer primary key, name text, icon_name text, asset_bundle_name text, sort_no integer)");
-                foreach (var (id, name, sort) in emotes)
-                    db.Execute("insert into mst_emote (emote_id, name, icon_name, asset_bundle_name, sort_no) values (?, ?, '', ?, ?)", id, name, "emote_" + id, sort);
-            }
-            var bytes = System.IO.File.ReadAllBytes(path);
-            System.IO.File.Delete(path);
-            return bytes;
+            return Setup.MasterDb("create table mst_emote (emote_id integer primary key, name text, icon_name text, asset_bundle_name text, sort_no integer)",
+                "insert into mst_emote (emote_id, name, icon_name, asset_bundle_name, sort_no) values (?, ?, '', ?, ?)", emotes.Select(e => new object[] { e.id, e.name, "emote_" + e.id, e.sort }).ToArray());
         }
 
         [Fact]
