@@ -81,7 +81,7 @@ namespace Delta.Tests
         static string Diag() => "calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Where(l => !l.StartsWith("Log")).Distinct().Take(40));
 
         /// <summary>Logs in through the main scene, which goes on with its start afterwards.</summary>
-        static MainScene LogIn()
+        internal static MainScene LogIn()
         {
             StartApp();
             var main = new GameObject("MainScene").AddComponent<MainScene>();

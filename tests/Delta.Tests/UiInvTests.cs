@@ -1,13 +1,11 @@
 using System;
 using System.Linq;
 using Delta.Avatar;
-using Delta.Core.Asset_Bundle;
 using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Network.Inventory;
 using Delta.Network.Master;
-using Delta.SaveData;
 using Delta.Ui;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
@@ -53,18 +51,8 @@ namespace Delta.Tests
         /// </summary>
         InventoryScrollCell[] OpenInventory()
         {
-            AppStarter.device = DeviceTypeManager.Device.Smartphone;
-            AppConfig.flowType = AppConfig.FlowType.Default;
-            _ = DeviceTypeManager.Instance;
-            SaveDataManager.Initialize();
-            SaveDataManager.DeleteAll_Environment();
-            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/PopUp/PopupManager"));
-            AssetBundleManager.Instance.URL = null;
-            _ = UserInfoManager.Instance;
-            EngineLoop.Tick();
-            var main = new GameObject("MainScene").AddComponent<MainScene>();
-            string me = null;
-            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(me = UserInfoManager.Instance.UserInfo?.LoginInfo?.characterUuid), 20));
+            var main = NetWebTests.LogIn();
+            string me = UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid;
             WebApiServer.Inventory.AddRange(new[]
             {
                 new WebApiServer.HeldItem { owner = me, instanceId = 1, mstId = 7 },
