@@ -5,8 +5,6 @@ using System.Linq;
 using System.Threading;
 using Delta.Avatar;
 using Delta.Network.Container;
-using System.Net;
-using System.Net.Sockets;
 using Delta.Network.RealTime;
 using Servers;
 using UnityEngine;
@@ -41,15 +39,6 @@ namespace Delta.Tests
         }
 
         static PortData Tcp(int port) { return new PortData(Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP, (ushort)port); }
-
-        static int DeadPort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
 
         /// <summary>
         /// A second user of the world, as a raw client of the world server: writes records in the
@@ -342,7 +331,7 @@ namespace Delta.Tests
             IWClient.OnConnect = () => connected = true;
             IWClient.OnConnectionNotFound = () => notFound = true;
             var client = IWClient.Instance;
-            int dead = DeadPort();
+            int dead = Setup.DeadPort();
 
             client.ConnectServer(new[] { Tcp(dead), Tcp(worldPort) }, "127.0.0.1", 2000);
             Assert.True(EngineLoop.RunUntil(() => connected));

@@ -120,6 +120,16 @@ namespace Delta.Tests
             return grid;
         }
 
+        /// <summary>A port of 127.0.0.1 that nothing listens on.</summary>
+        internal static int DeadPort()
+        {
+            var l = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
         /// <summary>A master .db as the server serves it: one table and its rows, values as parameters.</summary>
         internal static byte[] MasterDb(string create, string insert, params object[][] rows)
         {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
 using System.Reflection;
 using Delta.Avatar;
 using Delta.Network.Container;
@@ -206,15 +205,6 @@ namespace Delta.Tests
             Assert.Equal(new[] { "Concert", "Club" }, Shown<NodeTicket>(menu.ticketContentInfo.gridScroll));
         }
 
-        static int DeadPort()
-        {
-            var l = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         [Fact]
         public void NetworkTestReachesTheWorldServerAndReportsWhatItCannotReach()
         {
@@ -234,7 +224,7 @@ namespace Delta.Tests
             foreach (Transform row in content) UnityEngine.Object.DestroyImmediate(row.gameObject);
             test.Initialize(popup.transform.Find("Progress").gameObject, content.parent.parent.gameObject, content.gameObject, BenchmarkBase.TestType.SIMPLE);
             test.StopAllCoroutines();
-            test.serverData_.Add(new BenchmarkBase.ServerData { id = "1", name = "Proxy", address = "127.0.0.1", ports = new[] { DeadPort().ToString() }, protocols = "MRS_CONNECTION_TYPE_TCP", type = "3" });
+            test.serverData_.Add(new BenchmarkBase.ServerData { id = "1", name = "Proxy", address = "127.0.0.1", ports = new[] { Setup.DeadPort().ToString() }, protocols = "MRS_CONNECTION_TYPE_TCP", type = "3" });
             test.serverData_.Add(new BenchmarkBase.ServerData { id = "2", name = "World", address = "127.0.0.1", ports = new[] { worldPort.ToString() }, protocols = "MRS_CONNECTION_TYPE_TCP", type = "5" });
             test.SuccessGetServer();
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.BenchmarkResults.Count == 2, 20));
