@@ -58,16 +58,6 @@ namespace Delta.Tests
             return (T)c.asset;
         }
 
-        static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
         static GameObject Ui(string name, Transform parent, params Type[] components)
         {
             var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
@@ -150,7 +140,7 @@ namespace Delta.Tests
         {
             var list = scroll.gameObject.AddComponent<T>();
             foreach (var (field, value) in fields.Append(("mBasePrefab", prefab)).Append(("mScrollRect", scroll)).Append(("mPadding", new RectOffset())))
-                Set(list, field, value);
+                Setup.SceneValue(list, field, value);
             scroll.gameObject.SetActive(true);
             return list;
         }
@@ -161,11 +151,11 @@ namespace Delta.Tests
             // the grid: NodeShareScreen cells 100x100, two a row
             var prefab = Ui("cell", null, typeof(NodeShareScreen));
             var node = prefab.GetComponent<NodeShareScreen>();
-            Set(node, "mRectTransform", prefab.GetComponent<RectTransform>());
-            Set(node, "thumbnailImage", Ui("thumb", prefab.transform, typeof(Image)).GetComponent<Image>());
-            Set(node, "selectedFrame", Ui("frame", prefab.transform));
-            Set(node, "title", Ui("title", prefab.transform, typeof(Text)).GetComponent<Text>());
-            Set(node, "viewObject", Ui("view", prefab.transform, typeof(AspectRatioFitter)));
+            Setup.SceneValue(node, "mRectTransform", prefab.GetComponent<RectTransform>());
+            Setup.SceneValue(node, "thumbnailImage", Ui("thumb", prefab.transform, typeof(Image)).GetComponent<Image>());
+            Setup.SceneValue(node, "selectedFrame", Ui("frame", prefab.transform));
+            Setup.SceneValue(node, "title", Ui("title", prefab.transform, typeof(Text)).GetComponent<Text>());
+            Setup.SceneValue(node, "viewObject", Ui("view", prefab.transform, typeof(AspectRatioFitter)));
             var scroll = ScrollFrame();
             var grid = ListView<ShareScreenGridScrollView>(scroll, prefab, ("mCellSize", new Vector2(100, 100)), ("mFixedCount", 2));
 
@@ -188,7 +178,7 @@ namespace Delta.Tests
 
             // the variable list: rows 200 wide of the heights their data give
             var row = Ui("row", null, typeof(VariableScrollCell<VariableScrollData>));
-            Set(row.GetComponent<VariableScrollCell<VariableScrollData>>(), "mRectTransform", row.GetComponent<RectTransform>());
+            Setup.SceneValue(row.GetComponent<VariableScrollCell<VariableScrollData>>(), "mRectTransform", row.GetComponent<RectTransform>());
             scroll = ScrollFrame();
             var list = ListView<VariableScrollView<VariableScrollCell<VariableScrollData>, VariableScrollData>>(scroll, row, ("mFixedCellSize", 200f));
             list.Initialize(new[] { 100f, 250, 50, 100, 200, 100, 150, 50 }.Select(h => new VariableScrollData { size = h }).ToList());
@@ -382,11 +372,11 @@ namespace Delta.Tests
                 // the world's gimmick: a ranking and the action that shows it
                 var world = new GameObject("world");
                 var ranking = world.AddComponent<IW_SaveRanking>();
-                Set(ranking, "rankingKey_", "score");
+                Setup.SceneValue(ranking, "rankingKey_", "score");
                 var gimmick = world.AddComponent<IW_GimmickBase>();
                 var show = world.AddComponent<IW_GimmickAction_SaveDataRanking>();
-                Set(show, "rankType_", IW_GimmickAction_SaveDataRanking.RankingType.Update);
-                Set(show, "saveRanking_", ranking);
+                Setup.SceneValue(show, "rankType_", IW_GimmickAction_SaveDataRanking.RankingType.Update);
+                Setup.SceneValue(show, "saveRanking_", ranking);
                 SingletonMonoBehaviour<IW_Bridge>.Instance.Initialize(); // the world's bridge, as MainScene starts it
                 var bridge = IW_BridgeGimmick.instance;
                 bridge.OnSetupExec(world, new[] { world });

@@ -120,6 +120,17 @@ namespace Delta.Tests
             return grid;
         }
 
+        /// <summary>Sets a serialized field (the target's own or a base class's) as the scene sets it.</summary>
+        internal static void SceneValue(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                if (f != null) { f.SetValue(target, value); return; }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
+        }
+
         /// <summary>A port of 127.0.0.1 that nothing listens on.</summary>
         internal static int DeadPort()
         {

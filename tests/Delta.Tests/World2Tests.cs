@@ -63,11 +63,6 @@ namespace Delta.Tests
             Assert.DoesNotContain(EngineLoop.Errors, e => e.StackTrace.Contains("Delta.Device."));
         }
 
-        static void SceneValue(object target, string field, object value)
-        {
-            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
-        }
-
         /// <summary>
         /// The app's avatar record as another client of the world gets it (its transform's first
         /// update, then the whole record by query), made into another user's standing elsewhere.
@@ -141,9 +136,9 @@ namespace Delta.Tests
                     }
                     var limit = AvatarDisplayLimit.Instance;
                     // As the scene sets it: a plain limit of one shown avatar, checked every frame.
-                    SceneValue(limit, "limitIndicator", AvatarDisplayLimit.LimitIndicator.Basic);
-                    SceneValue(limit, "maxPlayers", 1);
-                    SceneValue(limit, "updateFrameInterval", 1);
+                    Setup.SceneValue(limit, "limitIndicator", AvatarDisplayLimit.LimitIndicator.Basic);
+                    Setup.SceneValue(limit, "maxPlayers", 1);
+                    Setup.SceneValue(limit, "updateFrameInterval", 1);
                     Assert.True(limit.BeginDisplayLimit(Delta.Device.MoveManager.Instance.AvatarPosObject));
                     EngineLoop.RunFrames(2);
                     Assert.Equal((true, false), (P("usr_90").munObjavatarObj.activeSelf, P("usr_91").munObjavatarObj.activeSelf));

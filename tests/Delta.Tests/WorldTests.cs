@@ -125,12 +125,6 @@ namespace Delta.Tests
             return dir;
         }
 
-        /// <summary>Sets a serialized field as the scene sets it.</summary>
-        static void SceneValue(object target, string field, object value)
-        {
-            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
-        }
-
         /// <summary>Points the client's HTTP at the web API stand-in (as start/Program.cs does).</summary>
         static void StartWebApi()
         {
@@ -184,8 +178,8 @@ namespace Delta.Tests
                 var gui = dummy.AddComponent<DummyGUI>();
                 dummy.AddComponent<DummyJsonData>();
                 var login = dummy.AddComponent<DummyAccountLogin>();
-                SceneValue(gui, "dummyTest", test);
-                SceneValue(gui, "loginIndo", login);
+                Setup.SceneValue(gui, "dummyTest", test);
+                Setup.SceneValue(gui, "loginIndo", login);
                 login.requestDevice = Delta.Device.DeviceTypeManager.RequestDeviceType.Mac;
 
                 Assert.True(EngineLoop.RunUntil(() => gui.mrsConnectFlag));
@@ -321,7 +315,7 @@ namespace Delta.Tests
             T Mode<T>() where T : CameraModeBase { var o = new GameObject(typeof(T).Name); o.SetActive(false); return o.AddComponent<T>(); }
             var authority = Mode<AuthorityCameraMode>();
             var noMove = Mode<NoMoveCameraMode>();
-            SceneValue(manager, "cameraModes", new CameraModeBase[] { null, authority, null, null, noMove, null });
+            Setup.SceneValue(manager, "cameraModes", new CameraModeBase[] { null, authority, null, null, noMove, null });
             var camera = new GameObject("AvatarCamera");
             var brain = camera.AddComponent<global::Cinemachine.CinemachineBrain>();
             manager.AvatarCamera = camera.AddComponent<Camera>();
