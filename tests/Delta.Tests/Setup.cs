@@ -1,18 +1,19 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Http;
 using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Network.Container;
 using Delta.Network.RealTime;
+using Delta.Network.WebRequest;
 using Delta.Ui.GameMenu;
 using Delta.VtClient;
-using System.Net;
-using System.Net.Http;
-using Delta.Network.WebRequest;
 using Servers;
 using UnityEngine;
 using UnityEngine.UI;
+using Xunit;
 
 namespace Delta.Tests
 {
@@ -58,7 +59,7 @@ namespace Delta.Tests
         internal static FrontierNetworkManager JoiningNetworkManager()
         {
             var network = new GameObject("FrontierNetworkManager").AddComponent<FrontierNetworkManager>();
-            typeof(FrontierNetworkManager).GetField("networkJoin", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(network, true);
+            SceneValue(network, "networkJoin", true);
             return network;
         }
 
@@ -78,11 +79,11 @@ namespace Delta.Tests
                 login.accessPort = response.__dat.port;
                 allowed = response.__dat.allowJoin == "true";
             });
-            Xunit.Assert.True(EngineLoop.RunUntil(() => allowed, 5));
+            Assert.True(EngineLoop.RunUntil(() => allowed, 5));
             UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(room, null);
             RoomInfoManager.Instance.roomInfo = room;
             network.Connection(room.roomId.ToString());
-            Xunit.Assert.True(EngineLoop.RunUntil(() => IWClient.Instance.inRoom, 5));
+            Assert.True(EngineLoop.RunUntil(() => IWClient.Instance.inRoom, 5));
         }
 
         /// <summary>
