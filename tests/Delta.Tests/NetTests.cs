@@ -5,9 +5,6 @@ using System.Linq;
 using System.Threading;
 using Delta.Avatar;
 using Delta.Network.Container;
-using Delta.Network.WebRequest;
-using System.Net;
-using System.Net.Sockets;
 using Delta.Network.RealTime;
 using Servers;
 using UnityEngine;
@@ -42,15 +39,6 @@ namespace Delta.Tests
         }
 
         static PortData Tcp(int port) { return new PortData(Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP, (ushort)port); }
-
-        static int DeadPort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
 
         /// <summary>
         /// A second user of the world, as a raw client of the world server: writes records in the
@@ -121,36 +109,12 @@ namespace Delta.Tests
         /// </summary>
         internal static FrontierNetworkManager Enter()
         {
-            WebApiServer.Start(0);
-            System.Net.Http.HttpClient.DefaultProxy = new WebProxy(WebApiServer.BaseUrl);
-            WebRequestManager.SSLEnabled = false;
-            var account = new WebApiServer.Account { characterId = 77, characterUuid = "usr_77", accountToken = "tok77", accessKey = 4242 };
-            WebApiServer.Accounts.Add(account);
-            _ = UserInfoManager.Instance;
+            Setup.StartTheWebApi();
+            var login = Setup.LogInAs(77, 4242);
+            Setup.PopupsAndThumbnails();
+            var network = Setup.JoiningNetworkManager();
             EngineLoop.Tick();
-            var login = new LoginInfomation { characterId = 77, characterUuid = account.characterUuid, accountToken = account.accountToken, accessKey = account.accessKey };
-            UserInfoManager.Instance.UserInfo.SetLoginData(login);
-            Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
-            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/PopUp/PopupManager") as GameObject);
-            var network = new GameObject("FrontierNetworkManager").AddComponent<FrontierNetworkManager>();
-            typeof(FrontierNetworkManager).GetField("networkJoin", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(network, true);
-            EngineLoop.Tick();
-
-            var room = new RoomInfo { roomId = 1, roomUuid = "room_0001", roomName = "Lobby", binaryCode = "" };
-            var web = WebRequestManager.Instance;
-            bool allowed = false;
-            web.StartRequest(apiName: "room/allow", type: WebRequestManager.ReceiveType.Json, data: RoomAllowContainer.GetRequestData(room.roomUuid, null, null), success: () =>
-            {
-                var response = RoomAllowContainer.GetResponse(web.JsonText);
-                login.accessHost = response.__dat.host;
-                login.accessPort = response.__dat.port;
-                allowed = response.__dat.allowJoin == "true";
-            });
-            Assert.True(EngineLoop.RunUntil(() => allowed, 5));
-            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(room, null);
-            RoomInfoManager.Instance.roomInfo = room;
-            network.Connection(room.roomId.ToString());
-            Assert.True(EngineLoop.RunUntil(() => IWClient.Instance.inRoom, 5));
+            Setup.EnterRoomOne(network, login);
             return network;
         }
 
@@ -344,15 +308,7 @@ namespace Delta.Tests
                 Assert.Equal(2.5f, BitConverter.ToSingle(transform, 8));
                 var uuid = System.Text.Encoding.UTF8.GetBytes("usr_77");
                 // Who it is comes in a later update of its own.
-                while (u.ReadBytes(u.ReadInt32()).AsSpan().IndexOf(uuid) < 0)
-                {
-                    u = peer.Next(3);
-                    u.ReadBytes(10);
-                }
-                peer.Send(23, IWClient.Instance.PlayerEntityID);
-                var q = peer.Next(25);
-                q.ReadBytes(28);
-                var avatar = q.ReadBytes(q.ReadInt32());
+                var avatar = World2Tests.AvatarRecord(peer, u);
                 int at = avatar.AsSpan().IndexOf(uuid);
 
                 // The peer's avatar in the same layout, as user usr_90, comes to the app as
@@ -375,7 +331,7 @@ namespace Delta.Tests
             IWClient.OnConnect = () => connected = true;
             IWClient.OnConnectionNotFound = () => notFound = true;
             var client = IWClient.Instance;
-            int dead = DeadPort();
+            int dead = Setup.DeadPort();
 
             client.ConnectServer(new[] { Tcp(dead), Tcp(worldPort) }, "127.0.0.1", 2000);
             Assert.True(EngineLoop.RunUntil(() => connected));

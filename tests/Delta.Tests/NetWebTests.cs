@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using Delta.Avatar;
 using Delta.Core.Asset_Bundle;
 using Delta.Core.Utility;
@@ -31,17 +29,13 @@ namespace Delta.Tests
     [Collection("engine")]
     public class NetWebTests : IDisposable
     {
-        static readonly WebProxy proxy = new WebProxy();
         readonly DeviceTypeManager.Device device = AppStarter.device;
         readonly AppConfig.FlowType flow = AppConfig.flowType;
 
         public NetWebTests()
         {
             EngineLoop.Reset();
-            WebApiServer.Start(0);
-            proxy.Address = new Uri(WebApiServer.BaseUrl);
-            HttpClient.DefaultProxy = proxy;
-            WebRequestManager.SSLEnabled = false;
+            Setup.StartTheWebApi();
         }
 
         public void Dispose()
@@ -77,16 +71,8 @@ namespace Delta.Tests
         /// <summary>A master .db as the server serves it: the item table with the given rows.</summary>
         static byte[] ItemDb(params (int id, string name)[] items)
         {
-            string path = Path.Combine(Path.GetTempPath(), "mst_item-" + Guid.NewGuid().ToString("N") + ".db");
-            using (var db = new SQLite.SQLiteConnection(path))
-            {
-                db.Execute("create table mst_item (item_id integer primary key, item_name text, sort_no integer)");
-                foreach (var (id, name) in items)
-                    db.Execute("insert into mst_item (item_id, item_name, sort_no) values (?, ?, ?)", id, name, id);
-            }
-            var bytes = File.ReadAllBytes(path);
-            File.Delete(path);
-            return bytes;
+            return Setup.MasterDb("create table mst_item (item_id integer primary key, item_name text, sort_no integer)",
+                "insert into mst_item (item_id, item_name, sort_no) values (?, ?, ?)", items.Select(i => new object[] { i.id, i.name, i.id }).ToArray());
         }
 
         static readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
@@ -95,7 +81,7 @@ namespace Delta.Tests
         static string Diag() => "calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Where(l => !l.StartsWith("Log")).Distinct().Take(40));
 
         /// <summary>Logs in through the main scene, which goes on with its start afterwards.</summary>
-        static MainScene LogIn()
+        internal static MainScene LogIn()
         {
             StartApp();
             var main = new GameObject("MainScene").AddComponent<MainScene>();

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using PelnoTia.VoiceChat;
 using UnityEngine;
 using UnityEngine.Playables;
@@ -11,7 +9,6 @@ using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.Network.Container;
 using Delta.Network.RealTime;
-using Delta.Network.Thumbnail;
 using Delta.Network.WebRequest;
 using Delta.VtClient;
 using Delta.VtClient.Gimmick;
@@ -44,16 +41,6 @@ namespace Delta.Tests
             WebApiServer.ChatReply = message => message;
         }
 
-        /// <summary>The web API stand-in on a free port, reached as the client's HTTP proxy (as start/ does).</summary>
-        static void StartWebApi()
-        {
-            WebApiServer.Start(0);
-            var proxy = HttpClient.DefaultProxy as WebProxy ?? new WebProxy();
-            proxy.Address = new Uri(WebApiServer.BaseUrl);
-            HttpClient.DefaultProxy = proxy;
-            WebRequestManager.SSLEnabled = false;
-        }
-
         /// <summary>The state a login leaves: the user's character and token, which every web API call sends.</summary>
         static void LogIn()
         {
@@ -69,16 +56,6 @@ namespace Delta.Tests
             c.duration = 2;
             c.easeInDuration = c.easeOutDuration = ease;
             return (T)c.asset;
-        }
-
-        static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                if (f != null) { f.SetValue(target, value); return; }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
         }
 
         static GameObject Ui(string name, Transform parent, params Type[] components)
@@ -163,7 +140,7 @@ namespace Delta.Tests
         {
             var list = scroll.gameObject.AddComponent<T>();
             foreach (var (field, value) in fields.Append(("mBasePrefab", prefab)).Append(("mScrollRect", scroll)).Append(("mPadding", new RectOffset())))
-                Set(list, field, value);
+                Setup.SceneValue(list, field, value);
             scroll.gameObject.SetActive(true);
             return list;
         }
@@ -174,11 +151,11 @@ namespace Delta.Tests
             // the grid: NodeShareScreen cells 100x100, two a row
             var prefab = Ui("cell", null, typeof(NodeShareScreen));
             var node = prefab.GetComponent<NodeShareScreen>();
-            Set(node, "mRectTransform", prefab.GetComponent<RectTransform>());
-            Set(node, "thumbnailImage", Ui("thumb", prefab.transform, typeof(Image)).GetComponent<Image>());
-            Set(node, "selectedFrame", Ui("frame", prefab.transform));
-            Set(node, "title", Ui("title", prefab.transform, typeof(Text)).GetComponent<Text>());
-            Set(node, "viewObject", Ui("view", prefab.transform, typeof(AspectRatioFitter)));
+            Setup.SceneValue(node, "mRectTransform", prefab.GetComponent<RectTransform>());
+            Setup.SceneValue(node, "thumbnailImage", Ui("thumb", prefab.transform, typeof(Image)).GetComponent<Image>());
+            Setup.SceneValue(node, "selectedFrame", Ui("frame", prefab.transform));
+            Setup.SceneValue(node, "title", Ui("title", prefab.transform, typeof(Text)).GetComponent<Text>());
+            Setup.SceneValue(node, "viewObject", Ui("view", prefab.transform, typeof(AspectRatioFitter)));
             var scroll = ScrollFrame();
             var grid = ListView<ShareScreenGridScrollView>(scroll, prefab, ("mCellSize", new Vector2(100, 100)), ("mFixedCount", 2));
 
@@ -201,7 +178,7 @@ namespace Delta.Tests
 
             // the variable list: rows 200 wide of the heights their data give
             var row = Ui("row", null, typeof(VariableScrollCell<VariableScrollData>));
-            Set(row.GetComponent<VariableScrollCell<VariableScrollData>>(), "mRectTransform", row.GetComponent<RectTransform>());
+            Setup.SceneValue(row.GetComponent<VariableScrollCell<VariableScrollData>>(), "mRectTransform", row.GetComponent<RectTransform>());
             scroll = ScrollFrame();
             var list = ListView<VariableScrollView<VariableScrollCell<VariableScrollData>, VariableScrollData>>(scroll, row, ("mFixedCellSize", 200f));
             list.Initialize(new[] { 100f, 250, 50, 100, 200, 100, 150, 50 }.Select(h => new VariableScrollData { size = h }).ToList());
@@ -222,7 +199,7 @@ namespace Delta.Tests
         [Fact]
         public void VrKeyboardTypesIntoItsFieldAndConvertsTheComposition()
         {
-            StartWebApi();
+            Setup.StartTheWebApi();
             var field = new GameObject("field").AddComponent<InputField>();
             field.text = "ID ";
             string submitted = null;
@@ -260,7 +237,7 @@ namespace Delta.Tests
         [Fact]
         public void VirtualHumanAsksTheChatRelayAndSpeaksTheAnswer()
         {
-            StartWebApi();
+            Setup.StartTheWebApi();
             LogIn();
             WebApiServer.CharacterPrompts["guide"] = "You are the hall's guide.";
             WebApiServer.ChatReply = message => message.EndsWith("Where am I?") ? "In the hall." : "Pardon?";
@@ -293,7 +270,7 @@ namespace Delta.Tests
         [Fact]
         public void VirtualHumanApologisesAndStaysSilentWhenTheRelaysFail()
         {
-            StartWebApi();
+            Setup.StartTheWebApi();
             LogIn();
             WebApiServer.CharacterPrompts["guide"] = "You are the hall's guide.";
             WebApiServer.Errors["morika_talk/get_text"] = new WebApiError(503, "model busy");
@@ -369,7 +346,7 @@ namespace Delta.Tests
         [Fact]
         public void RankingActionShowsTheRankingTheApiAnswers()
         {
-            StartWebApi();
+            Setup.StartTheWebApi();
             LogIn();
             UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo { eventId = 7 };
             UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(new RoomInfo { roomId = 3 });
@@ -390,17 +367,16 @@ namespace Delta.Tests
                 Assert.True(EngineLoop.RunUntil(() => client.isConnect));
                 client.Join(1, 5, 9, 0, 64);
                 Assert.True(EngineLoop.RunUntil(() => client.inRoom));
-                UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
-                ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+                Setup.PopupsAndThumbnails();
 
                 // the world's gimmick: a ranking and the action that shows it
                 var world = new GameObject("world");
                 var ranking = world.AddComponent<IW_SaveRanking>();
-                Set(ranking, "rankingKey_", "score");
+                Setup.SceneValue(ranking, "rankingKey_", "score");
                 var gimmick = world.AddComponent<IW_GimmickBase>();
                 var show = world.AddComponent<IW_GimmickAction_SaveDataRanking>();
-                Set(show, "rankType_", IW_GimmickAction_SaveDataRanking.RankingType.Update);
-                Set(show, "saveRanking_", ranking);
+                Setup.SceneValue(show, "rankType_", IW_GimmickAction_SaveDataRanking.RankingType.Update);
+                Setup.SceneValue(show, "saveRanking_", ranking);
                 SingletonMonoBehaviour<IW_Bridge>.Instance.Initialize(); // the world's bridge, as MainScene starts it
                 var bridge = IW_BridgeGimmick.instance;
                 bridge.OnSetupExec(world, new[] { world });

@@ -1,11 +1,8 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using System.Reflection;
 using Delta.Avatar;
 using Delta.Network.Container;
-using Delta.Network.Thumbnail;
 using Delta.Ui.Common;
 using Delta.Ui.Common.NetworkTest;
 using Delta.Ui.GameMenu;
@@ -30,17 +27,11 @@ namespace Delta.Tests
         public UiListTests()
         {
             EngineLoop.Reset();
-            WebApiServer.Start(0);
-            HttpClient.DefaultProxy = new WebProxy(new Uri(WebApiServer.BaseUrl));
-            Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
-            me = new WebApiServer.Account { characterId = 100 + WebApiServer.Accounts.Count, characterUuid = "usr_" + Guid.NewGuid(), accountToken = Guid.NewGuid().ToString("N"), name = "me" };
-            WebApiServer.Accounts.Add(me);
+            Setup.StartTheWebApi();
             UserInfoManager.Instance.enabled = true;
             EngineLoop.Tick();
-            var login = UserInfoManager.Instance.UserInfo.LoginInfo;
-            (login.characterId, login.characterUuid, login.accountToken) = (me.characterId, me.characterUuid, me.accountToken);
-            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
-            ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+            me = Setup.LogInAFreshAccount();
+            Setup.PopupsAndThumbnails();
             Make<MainMenu>("MainMenu");
             // The word lists the text checks use, loaded at the start as AppStarter does.
             _ = (bool)Delta.Core.Utility.WordChecker.Instance;
@@ -132,14 +123,7 @@ namespace Delta.Tests
             UserInfoManager.Instance.UserInfo.BlockUserDic["usr_blocked"] = new CharacterData { characterUuid = "usr_blocked" };
 
             var worlds = Make<MenuWorlds>("Worlds");
-            RoomGridScrollView grid = Grid<RoomGridScrollView, NodeRoom>(worlds.transform, n =>
-            {
-                Set(n, "roomName", Make<Text>("Name", n.transform));
-                Set(n, "joinNum", Make<Text>("Num", n.transform));
-                Set(n, "passwordIcon", new GameObject("Password"));
-                Set(n, "ticketIcon", new GameObject("Ticket"));
-            });
-            grid.transform.parent.Find("Cell").gameObject.AddComponent<Image>();
+            RoomGridScrollView grid = Setup.RoomGrid(worlds.transform);
             Set(worlds, "gridScroll", grid);
             Set(worlds, "nodeParent", grid.gameObject);
             Set(worlds, "uis", new[] { Make<UiColliderCallbacker>("Search", worlds.transform), Make<UiColliderCallbacker>("Create", worlds.transform) });
@@ -221,15 +205,6 @@ namespace Delta.Tests
             Assert.Equal(new[] { "Concert", "Club" }, Shown<NodeTicket>(menu.ticketContentInfo.gridScroll));
         }
 
-        static int DeadPort()
-        {
-            var l = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         [Fact]
         public void NetworkTestReachesTheWorldServerAndReportsWhatItCannotReach()
         {
@@ -249,7 +224,7 @@ namespace Delta.Tests
             foreach (Transform row in content) UnityEngine.Object.DestroyImmediate(row.gameObject);
             test.Initialize(popup.transform.Find("Progress").gameObject, content.parent.parent.gameObject, content.gameObject, BenchmarkBase.TestType.SIMPLE);
             test.StopAllCoroutines();
-            test.serverData_.Add(new BenchmarkBase.ServerData { id = "1", name = "Proxy", address = "127.0.0.1", ports = new[] { DeadPort().ToString() }, protocols = "MRS_CONNECTION_TYPE_TCP", type = "3" });
+            test.serverData_.Add(new BenchmarkBase.ServerData { id = "1", name = "Proxy", address = "127.0.0.1", ports = new[] { Setup.DeadPort().ToString() }, protocols = "MRS_CONNECTION_TYPE_TCP", type = "3" });
             test.serverData_.Add(new BenchmarkBase.ServerData { id = "2", name = "World", address = "127.0.0.1", ports = new[] { worldPort.ToString() }, protocols = "MRS_CONNECTION_TYPE_TCP", type = "5" });
             test.SuccessGetServer();
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.BenchmarkResults.Count == 2, 20));
@@ -270,30 +245,8 @@ namespace Delta.Tests
             me.accessKey = 4242;
             var login = UserInfoManager.Instance.UserInfo.LoginInfo;
             login.accessKey = me.accessKey;
-            var network = new GameObject("FrontierNetworkManager").AddComponent<Delta.Network.RealTime.FrontierNetworkManager>();
-            typeof(Delta.Network.RealTime.FrontierNetworkManager).GetField("networkJoin", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(network, true);
-            var room = new RoomInfo { roomId = 1, roomUuid = "room_0001", roomName = "Lobby", binaryCode = "" };
-            var web = Delta.Network.WebRequest.WebRequestManager.Instance;
-            bool allowed = false;
-            web.StartRequest("room/allow", Delta.Network.WebRequest.WebRequestManager.ReceiveType.Json, RoomAllowContainer.GetRequestData(room.roomUuid, null, null), () =>
-            {
-                var response = RoomAllowContainer.GetResponse(web.JsonText);
-                (login.accessHost, login.accessPort) = (response.__dat.host, response.__dat.port);
-                allowed = response.__dat.allowJoin == "true";
-            });
-            Assert.True(EngineLoop.RunUntil(() => allowed, 5));
-            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(room, null);
-            RoomInfoManager.Instance.roomInfo = room;
-            network.Connection(room.roomId.ToString());
-            Assert.True(EngineLoop.RunUntil(() => IWClient.Instance.inRoom, 5));
-            Delta.Device.MoveManager.Instance.MoveSimulateObjInstance();
-            OtherAvatarManager.Instance.OtherList = new GameObject("OtherList").AddComponent<OtherPlayerList>();
-            bool profile = false;
-            UserInfoManager.Instance.GetMyProfileData(() => profile = true);
-            Assert.True(EngineLoop.RunUntil(() => profile, 5));
-            UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo();
-            RoomInfoManager.Instance._nowEventAreaInfo = new EventAreaInfo();
-            Delta.Network.RealTime.NetworkPlayerManager.Instance.CreateVcObj();
+            Setup.EnterRoomOne(Setup.JoiningNetworkManager(), login);
+            NetTests.CreateAvatar(Vector3.zero);
         }
 
         [Fact]

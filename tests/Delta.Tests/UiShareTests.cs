@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using System.Text;
 using Delta.Avatar;
 using Delta.Core.Language;
@@ -31,13 +29,10 @@ namespace Delta.Tests
         public UiShareTests()
         {
             EngineLoop.Reset();
-            WebApiServer.Start(0);
-            HttpClient.DefaultProxy = new WebProxy(new Uri(WebApiServer.BaseUrl));
-            Delta.Network.WebRequest.WebRequestManager.SSLEnabled = false;
+            Setup.StartTheWebApi();
             UserInfoManager.Instance.enabled = true;
             EngineLoop.Tick();
-            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PopUp/PopupManager"));
-            Delta.Network.Thumbnail.ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
+            Setup.PopupsAndThumbnails();
             EngineLoop.RunFrames(2);
         }
 
@@ -116,25 +111,14 @@ namespace Delta.Tests
         /// <summary>The emote master as served: one row per emote, no icon (nothing to load from a bundle).</summary>
         static byte[] EmoteDb(params (int id, string name, int sort)[] emotes)
         {
-            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "mst_emote-" + Guid.NewGuid().ToString("N") + ".db");
-            using (var db = new SQLite.SQLiteConnection(path))
-            {
-                db.Execute("create table mst_emote (emote_id integer primary key, name text, icon_name text, asset_bundle_name text, sort_no integer)");
-                foreach (var (id, name, sort) in emotes)
-                    db.Execute("insert into mst_emote (emote_id, name, icon_name, asset_bundle_name, sort_no) values (?, ?, '', ?, ?)", id, name, "emote_" + id, sort);
-            }
-            var bytes = System.IO.File.ReadAllBytes(path);
-            System.IO.File.Delete(path);
-            return bytes;
+            return Setup.MasterDb("create table mst_emote (emote_id integer primary key, name text, icon_name text, asset_bundle_name text, sort_no integer)",
+                "insert into mst_emote (emote_id, name, icon_name, asset_bundle_name, sort_no) values (?, ?, '', ?, ?)", emotes.Select(e => new object[] { e.id, e.name, "emote_" + e.id, e.sort }).ToArray());
         }
 
         [Fact]
         public void EmotesListTheHeldEmotesOfTheMasterWithTheShortcutOnesFirst()
         {
-            var me = new WebApiServer.Account { characterId = 100 + WebApiServer.Accounts.Count, characterUuid = "usr_" + Guid.NewGuid(), accountToken = Guid.NewGuid().ToString("N"), name = "me" };
-            WebApiServer.Accounts.Add(me);
-            var login = UserInfoManager.Instance.UserInfo.LoginInfo;
-            (login.characterId, login.characterUuid, login.accountToken) = (me.characterId, me.characterUuid, me.accountToken);
+            var me = Setup.LogInAFreshAccount();
             WebApiServer.Emotes.AddRange(new[] { 1, 2, 10001 }.Select(id => new WebApiServer.HeldEmote { owner = me.characterUuid, emoteId = id }));
             WebApiServer.Emotes.Add(new WebApiServer.HeldEmote { owner = "usr_other", emoteId = 3 });
             WebApiServer.EmoteShortcuts[me.characterUuid] = new[] { 2, 0, 0 };

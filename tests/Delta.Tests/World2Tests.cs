@@ -43,20 +43,8 @@ namespace Delta.Tests
         [Fact]
         public void TheKeyboardMovesThePlayerOnPcOnceTheWorldIsEntered()
         {
-            // The PC rig of the device manager, the player's move objects and avatar, and what the
-            // bridge and the room set once the world is entered and faded in.
-            EngineLoop.TimeStep = 0.25f;
-            AppStarter.device = DeviceTypeManager.Device.Pc;
-            _ = DeviceTypeManager.Instance;
-            _ = UserInfoManager.Instance;
-            var move = MoveManager.Instance;
-            EngineLoop.RunFrames(6);
-            move.MoveSimulateObjInstance();
-            var avatar = new GameObject("Avatar", typeof(Animator), typeof(Delta.Avatar.Emote.EmoteManager));
-            avatar.transform.SetParent(move.AvatarPosTransform);
-            UserInfoManager.Instance.SetupAvatar(avatar);
-            IW_Bridge.Instance.isFadeinFinishedEvent = IW_Bridge.Instance.isEndFinishInitializeWorldScene = true;
-            RoomInfoManager.Instance.roomInfo = new RoomInfo();
+            // The world entered on a PC.
+            var move = Setup.EnterTheWorldOn(DeviceTypeManager.Device.Pc);
             EngineLoop.RunFrames(2);
             var start = move.AvatarPosTransform.position;
 
@@ -75,21 +63,25 @@ namespace Delta.Tests
             Assert.DoesNotContain(EngineLoop.Errors, e => e.StackTrace.Contains("Delta.Device."));
         }
 
-        static void SceneValue(object target, string field, object value)
-        {
-            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
-        }
-
         /// <summary>
         /// The app's avatar record as another client of the world gets it (its transform's first
         /// update, then the whole record by query), made into another user's standing elsewhere.
         /// </summary>
         internal static byte[] OtherAvatar(NetTests.Peer peer, out ushort offset)
         {
-            var mine = System.Text.Encoding.UTF8.GetBytes("usr_77");
             var u = peer.Next(3);
             u.ReadUInt64();
             offset = u.ReadUInt16();
+            return AvatarRecord(peer, u);
+        }
+
+        /// <summary>
+        /// The app's whole avatar record, asked for by query once its transform update U (read up to its
+        /// transform) or a later one names the player.
+        /// </summary>
+        internal static byte[] AvatarRecord(NetTests.Peer peer, System.IO.BinaryReader u)
+        {
+            var mine = System.Text.Encoding.UTF8.GetBytes("usr_77");
             while (u.ReadBytes(u.ReadInt32()).AsSpan().IndexOf(mine) < 0)
             {
                 u = peer.Next(3);
@@ -144,9 +136,9 @@ namespace Delta.Tests
                     }
                     var limit = AvatarDisplayLimit.Instance;
                     // As the scene sets it: a plain limit of one shown avatar, checked every frame.
-                    SceneValue(limit, "limitIndicator", AvatarDisplayLimit.LimitIndicator.Basic);
-                    SceneValue(limit, "maxPlayers", 1);
-                    SceneValue(limit, "updateFrameInterval", 1);
+                    Setup.SceneValue(limit, "limitIndicator", AvatarDisplayLimit.LimitIndicator.Basic);
+                    Setup.SceneValue(limit, "maxPlayers", 1);
+                    Setup.SceneValue(limit, "updateFrameInterval", 1);
                     Assert.True(limit.BeginDisplayLimit(Delta.Device.MoveManager.Instance.AvatarPosObject));
                     EngineLoop.RunFrames(2);
                     Assert.Equal((true, false), (P("usr_90").munObjavatarObj.activeSelf, P("usr_91").munObjavatarObj.activeSelf));

@@ -125,19 +125,11 @@ namespace Delta.Tests
             return dir;
         }
 
-        /// <summary>Sets a serialized field as the scene sets it.</summary>
-        static void SceneValue(object target, string field, object value)
-        {
-            target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).SetValue(target, value);
-        }
-
         /// <summary>Points the client's HTTP at the web API stand-in (as start/Program.cs does).</summary>
         static void StartWebApi()
         {
-            WebApiServer.Start(0);
-            System.Net.Http.HttpClient.DefaultProxy = new System.Net.WebProxy(WebApiServer.BaseUrl);
+            Setup.StartTheWebApi();
             WebRequestManager.URLtype = WebRequestManager.ConnectURLtype.Dev;
-            WebRequestManager.SSLEnabled = false;
         }
 
         [Fact]
@@ -186,8 +178,8 @@ namespace Delta.Tests
                 var gui = dummy.AddComponent<DummyGUI>();
                 dummy.AddComponent<DummyJsonData>();
                 var login = dummy.AddComponent<DummyAccountLogin>();
-                SceneValue(gui, "dummyTest", test);
-                SceneValue(gui, "loginIndo", login);
+                Setup.SceneValue(gui, "dummyTest", test);
+                Setup.SceneValue(gui, "loginIndo", login);
                 login.requestDevice = Delta.Device.DeviceTypeManager.RequestDeviceType.Mac;
 
                 Assert.True(EngineLoop.RunUntil(() => gui.mrsConnectFlag));
@@ -248,15 +240,6 @@ namespace Delta.Tests
             }
         }
 
-        static byte[] Zip(string entry, string text)
-        {
-            var ms = new MemoryStream();
-            using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Create, true))
-            using (var w = new StreamWriter(zip.CreateEntry(entry).Open()))
-                w.Write(text);
-            return ms.ToArray();
-        }
-
         [Fact]
         public void AssetBundleManagerLoadsABundleFromTheServerCheckVersionNamesOrReportsAMissingManifest()
         {
@@ -270,8 +253,8 @@ namespace Delta.Tests
                 Assert.True(EngineLoop.RunUntil(() => ready != null));
                 Assert.False(ready);   // no manifest on the server
 
-                WebApiServer.AddAssetBundle("Windows", "Windows", Zip("AssetBundleManifest.json", "{\"bundles\": {\"avatar/hat\": {}}}"));
-                WebApiServer.AddAssetBundle("Windows", "avatar/hat", Zip("hat.txt", "a red hat"));
+                WebApiServer.AddAssetBundle("Windows", "Windows", Setup.Zip("AssetBundleManifest.json", "{\"bundles\": {\"avatar/hat\": {}}}"));
+                WebApiServer.AddAssetBundle("Windows", "avatar/hat", Setup.Zip("hat.txt", "a red hat"));
                 ready = null;
                 manager.StartCoroutine(manager.Initialize(ok => ready = ok));
                 Assert.True(EngineLoop.RunUntil(() => ready != null));
@@ -332,7 +315,7 @@ namespace Delta.Tests
             T Mode<T>() where T : CameraModeBase { var o = new GameObject(typeof(T).Name); o.SetActive(false); return o.AddComponent<T>(); }
             var authority = Mode<AuthorityCameraMode>();
             var noMove = Mode<NoMoveCameraMode>();
-            SceneValue(manager, "cameraModes", new CameraModeBase[] { null, authority, null, null, noMove, null });
+            Setup.SceneValue(manager, "cameraModes", new CameraModeBase[] { null, authority, null, null, noMove, null });
             var camera = new GameObject("AvatarCamera");
             var brain = camera.AddComponent<global::Cinemachine.CinemachineBrain>();
             manager.AvatarCamera = camera.AddComponent<Camera>();
