@@ -121,6 +121,10 @@ namespace Delta.Tests
             WebApiServer.Rooms.Add(new WebApiServer.Room { roomId = 2, roomUuid = "room_0002", roomName = "Cafe", ownerUuid = "usr_blocked" });
             WebApiServer.Rooms.Add(new WebApiServer.Room { roomId = 3, roomUuid = "room_0003", roomName = "Stage", ownerUuid = me.characterUuid });
             UserInfoManager.Instance.UserInfo.BlockUserDic["usr_blocked"] = new CharacterData { characterUuid = "usr_blocked" };
+            // The player stands in the Lobby, as the main scene leaves it.
+            var lobby = new RoomInfo { roomId = 1, roomUuid = "room_0001", roomName = "Lobby" };
+            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(lobby);
+            RoomInfoManager.Instance.roomInfo = lobby;
 
             var worlds = Make<MenuWorlds>("Worlds");
             RoomGridScrollView grid = Setup.RoomGrid(worlds.transform);

@@ -77,10 +77,11 @@ namespace Delta.Ui.World
             isMoveBetweenAreas = false;
             if (SingletonMonoBehaviour<RoomInfoManager>.HasInstance)
             {
-                // int.Parse throws FormatException if event_id is not a whole number, and
-                // ArgumentNullException if it is null. This runs after nextRoomInfo is set, so a
-                // throw here leaves the guard set and blocks every later Join until Reset.
-                if (SingletonMonoBehaviour<RoomInfoManager>.Instance.IsEnteredRoom && SingletonMonoBehaviour<RoomInfoManager>.Instance.roomInfo.eventId == int.Parse(nextEventId))
+                // int.Parse throws FormatException if event_id is not a whole number. This runs
+                // after nextRoomInfo is set, so a throw here leaves the guard set and blocks every
+                // later Join until Reset. A null event_id (a world room, the default room) is no
+                // move between areas.
+                if (SingletonMonoBehaviour<RoomInfoManager>.Instance.IsEnteredRoom && nextEventId != null && SingletonMonoBehaviour<RoomInfoManager>.Instance.roomInfo.eventId == int.Parse(nextEventId))
                 {
                     isMoveBetweenAreas = true;
                 }
