@@ -8,11 +8,9 @@ using Delta.Device;
 using Delta.Network.Container;
 using Delta.Network.RealTime;
 using Delta.Network.WebRequest;
-using Delta.Ui.GameMenu;
 using Delta.VtClient;
 using Servers;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Delta.Tests
@@ -105,20 +103,6 @@ namespace Delta.Tests
             IW_Bridge.Instance.isFadeinFinishedEvent = IW_Bridge.Instance.isEndFinishInitializeWorldScene = true;
             RoomInfoManager.Instance.roomInfo = new RoomInfo();
             return move;
-        }
-
-        /// <summary>A grid of rooms under the parent: its room cell template with the cell's name, count and icons, as the prefab holds them.</summary>
-        internal static RoomGridScrollView RoomGrid(Transform parent)
-        {
-            RoomGridScrollView grid = UiListTests.Grid<RoomGridScrollView, NodeRoom>(parent, n =>
-            {
-                UiListTests.Set(n, "roomName", UiListTests.Make<Text>("Name", n.transform));
-                UiListTests.Set(n, "joinNum", UiListTests.Make<Text>("Num", n.transform));
-                UiListTests.Set(n, "passwordIcon", new GameObject("Password"));
-                UiListTests.Set(n, "ticketIcon", new GameObject("Ticket"));
-            });
-            grid.transform.parent.Find("Cell").gameObject.AddComponent<Image>();
-            return grid;
         }
 
         /// <summary>Sets a serialized field (the target's own or a base class's) as the scene sets it.</summary>

@@ -59,20 +59,6 @@ namespace Delta.Tests
             return target;
         }
 
-        /// <summary>Gives each unset Text, Image, GameObject, InputField and button field of a screen a child of its own, as its prefab holds.</summary>
-        static T Fill<T>(T c) where T : Component
-        {
-            for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (f.GetValue(c) is UnityEngine.Object o && o) continue;
-                    if (f.FieldType == typeof(GameObject)) f.SetValue(c, Make<Button>(f.Name, c.transform).gameObject);
-                    else if (new[] { typeof(Text), typeof(Image), typeof(InputField), typeof(UiColliderCallbacker) }.Contains(f.FieldType))
-                        f.SetValue(c, Make<RectTransform>(f.Name, c.transform).gameObject.AddComponent(f.FieldType));
-                }
-            return c;
-        }
-
         internal static T Make<T>(string name, Transform parent = null) where T : Component
         {
             var go = new GameObject(name);
@@ -126,13 +112,9 @@ namespace Delta.Tests
             UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(lobby);
             RoomInfoManager.Instance.roomInfo = lobby;
 
-            var worlds = Make<MenuWorlds>("Worlds");
-            RoomGridScrollView grid = Setup.RoomGrid(worlds.transform);
-            Set(worlds, "gridScroll", grid);
-            Set(worlds, "nodeParent", grid.gameObject);
-            Set(worlds, "uis", new[] { Make<UiColliderCallbacker>("Search", worlds.transform), Make<UiColliderCallbacker>("Create", worlds.transform) });
-            Set(worlds, "tags", new[] { Make<Toggle>("Event", worlds.transform), Make<Toggle>("World", worlds.transform) }.Select(t => t.gameObject.AddComponent<UiColliderToggleCallbacker>()).ToArray());
-            EngineLoop.Tick();
+            // The worlds page as the game menu makes it.
+            var worlds = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/MenuObj/Worlds"))).GetComponent<MenuWorlds>();
+            var grid = worlds.GetComponentInChildren<RoomGridScrollView>();
 
             worlds.Initialize();
             Assert.True(EngineLoop.RunUntil(() => Shown<NodeRoom>(grid).Length == 2, 5));
@@ -197,13 +179,8 @@ namespace Delta.Tests
                 new WebApiServer.Ticket { owner = me.characterUuid, kind = 1, eventId = 3, name = "Club", eventStatus = 1 },
                 new WebApiServer.Ticket { owner = "usr_other", kind = 0, eventId = 4, name = "Not mine" },
             });
-            var menu = Fill(Make<MenuTicket>("Ticket"));
-            menu.ticketContentInfo = new MenuTicket.TicketContentInfo { title = Make<Text>("Title", menu.transform), root = menu.gameObject,
-                gridScroll = Grid<TicketGridScrollView, NodeTicket>(menu.transform, n => Fill(n)), uis = new[] { Make<UiColliderCallbacker>("Filter", menu.transform), Make<UiColliderCallbacker>("Sort", menu.transform) } };
-            menu.areaContentInfo = new MenuTicket.AreaContentInfo { root = new GameObject("Area"), gridScroll = Grid<AreaGridScrollView, NodeArea>(menu.transform, n => Fill(n)), uis = new[] { Make<UiColliderCallbacker>("Return", menu.transform) } };
-            menu.folderContentInfo = new MenuTicket.AreaContentInfo { root = new GameObject("Folder"), gridScroll = Grid<AreaGridScrollView, NodeArea>(menu.transform, n => Fill(n)), uis = new[] { Make<UiColliderCallbacker>("Return", menu.transform) } };
-            menu.parallelAreaContentInfo = new MenuTicket.ParallelAreaContentInfo { root = new GameObject("Parallel"), gridScroll = Grid<ParallelAreaGridScrollView, NodeParallelArea>(menu.transform, n => Fill(n)), uis = new[] { Make<UiColliderCallbacker>("Return", menu.transform) } };
-
+            // The ticket page as the game menu makes it in the ticket flow.
+            var menu = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/MenuObj/Ticket"))).GetComponent<MenuTicket>();
             menu.Initialize();
             Assert.True(EngineLoop.RunUntil(() => menu.isEndInitTicketList_, 5));
             Assert.Equal(new[] { "Concert", "Club" }, Shown<NodeTicket>(menu.ticketContentInfo.gridScroll));

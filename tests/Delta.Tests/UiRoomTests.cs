@@ -29,16 +29,11 @@ namespace Delta.Tests
         public void AreaListViewListsTheRoomsOfRoomListOnceOpened()
         {
             WebApiServer.Rooms.Add(new WebApiServer.Room { roomId = 2, roomUuid = "room_0002", roomName = "Cafe", ownerUuid = "usr_x" });
-            var view = Make<PopupAreaListView>("AreaList");
-            RoomGridScrollView grid = Setup.RoomGrid(view.transform);
-            Set(view, "gridScroll", grid);
-            EngineLoop.Tick();
-
+            // As the app opens a popup: the popup manager loads it and plays its open animation, then its entry lists the rooms.
+            var view = (PopupAreaListView)PopupManager.Instance.OpenPopup(UIPrefabPath.AreaListViewPopup);
             view.Initialize();
+            var grid = view.GetComponentInChildren<RoomGridScrollView>();
             Assert.Empty(Shown<NodeRoom>(grid));
-            // As the popup manager shows a popup: its open animation, then its entry.
-            view.OpenAnimation();
-            view.StartCoroutine(view.Enter());
             Assert.True(EngineLoop.RunUntil(() => Shown<NodeRoom>(grid).Length == 2, 5));
             Assert.Equal(new[] { "Lobby", "Cafe" }, Shown<NodeRoom>(grid));
         }
