@@ -399,16 +399,24 @@ namespace Delta.Tests
             Popups();
             var account = LoggedIn("user@example.com", "secret1");
             AppConfig.Instance.RestoreEnvSetting(); // the logged-in user's settings, as after login
-            var option = new GameObject("MenuOption").AddComponent<MenuOption>();
+            // The options page as the game menu makes and shows it.
+            var option = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/PileUp/Option"))).GetComponent<MenuOption>();
+            option.Initialize();
+            option.ViewSetting();
+            EngineLoop.RunFrames(1);
+            Transform Row(string name) => option.transform.Find("OptionMenu/Content/" + name);
 
-            // Reversed camera Y: the camera follows at once and the setting is written to this user's save data.
-            option.OnClickReverseCameraY(true);
+            // Reversed camera Y, on the camera tab: the camera follows at once and the setting is written to this user's save data.
+            Click(option.transform.Find("OptionMenu/Tabs/Camera"));
+            EngineLoop.RunFrames(1);
+            Click(Row("cam_CameraYReverse/On"));
             Assert.Equal(-1f, MoveController.Instance.ReverseCam.y);
             SaveDataManager.GetBool_UserData("usr_other", "OptionCameraYReverse"); // another user's data in between: ours comes back from its file
             Assert.True(SaveDataManager.GetBool_UserData(account.characterUuid, "OptionCameraYReverse"));
 
             // Online status hidden: kept locally, and sent to the server when the settings view is saved.
-            option.OnClickOnlineStatusDisp(false);
+            Click(option.transform.Find("OptionMenu/Tabs/System"));
+            Click(Row("sys_OnlineStatus/Off"));
             bool saved = false;
             MenuOption.SaveViewSetting(() => saved = true);
             Assert.True(EngineLoop.RunUntil(() => saved, 5), Log);
