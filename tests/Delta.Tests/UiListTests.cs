@@ -74,28 +74,6 @@ namespace Delta.Tests
             button.GetComponent<Button>().onClick.Invoke();
         }
 
-        /// <summary>A vertical grid of the given view (the scroll view and its cell template as the prefab holds them).</summary>
-        internal static V Grid<V, C>(Transform parent, Action<C> cell) where V : Component where C : Component
-        {
-            var scroll = Make<ScrollRect>("Grid", parent);
-            ((RectTransform)scroll.transform).sizeDelta = new Vector2(600, 600);
-            scroll.horizontal = false;
-            scroll.content = Make<RectTransform>("Content", scroll.transform);
-            var template = Make<RectTransform>("Cell", parent);
-            template.gameObject.SetActive(false);
-            var c = template.gameObject.AddComponent<C>();
-            Set(c, "mRectTransform", template);
-            cell(c);
-            scroll.gameObject.SetActive(false);
-            var view = scroll.gameObject.AddComponent<V>();
-            Set(view, "mBasePrefab", template.gameObject);
-            Set(view, "mScrollRect", scroll);
-            Set(view, "mPadding", new RectOffset());
-            Set(view, "mCellSize", new Vector2(100, 100));
-            scroll.gameObject.SetActive(true);
-            return view;
-        }
-
         internal static string[] Shown<C>(Component view) where C : Component
         {
             return view.GetComponent<ScrollRect>().content.Cast<Transform>().Select(t => t.name).ToArray();

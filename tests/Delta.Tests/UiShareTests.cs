@@ -127,30 +127,20 @@ namespace Delta.Tests
             masters.GetMasterData<Delta.Network.Master.EmoteMaster>().LoadDB(EmoteDb((1, "wave", 1), (2, "bow", 2), (3, "clap", 3), (10001, "hello", 4)), 1, 0, Application.temporaryCachePath + "/tmp_master/");
             Delta.Avatar.Emote.EmoteMasterData.Initialize();    // as the main scene does once the masters are in
 
-            // The emote page of the main menu: its grid, the footer it closes into, no shortcut slots.
-            UiListTests.Make<MainMenu>("MainMenu");
+            // The main menu from its prefab, its emote page set up as the menu's Initialize does: the page lists the held emotes, then closes.
             new GameObject("Camera").AddComponent<Camera>();
-            var footer = new GameObject("Bottom");
-            footer.SetActive(false);
-            MainMenu.Instance.Bottom = UiListTests.Set(footer.AddComponent<HUDBottom>(), "uis", new UiColliderCallbacker[Enum.GetValues(typeof(HUDBottom.FooterType)).Length]);
-            var menu = UiListTests.Make<MenuEmote>("Emote");
-            UiListTests.Set(menu, "close", UiListTests.Make<UiColliderCallbacker>("Close", menu.transform));
-            UiListTests.Set(menu, "mShortcutController", UiListTests.Set(UiListTests.Make<EmoteShortcutController>("Shortcuts", menu.transform), "mShortcuts", new EmoteShortcut[0]));
-            var grid = UiListTests.Grid<EmoteScrollView, EmoteScrollCell>(menu.transform, c =>
-            {
-                UiListTests.Set(c, "mCollider", UiListTests.Make<UiColliderCallbacker>("Icon", c.transform));
-                UiListTests.Set(c, "mIcon", UiListTests.Make<Image>("Image", c.transform));
-                var name = UiListTests.Make<TextUILocalizer>("Name", c.transform);
-                name.text = name.gameObject.AddComponent<Text>();
-                UiListTests.Set(c, "mName", name);
-            });
-            UiListTests.Set(menu, "mView", grid);
+            var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MainMenu")).transform;
+            MainMenu.Instance.Emote.Initialize();
+            Assert.True(EngineLoop.RunUntil(() => !MainMenu.Instance.Emote.gameObject.activeSelf, 5));
 
-            menu.Initialize();
+            // The footer's emote button opens it.
+            MainMenu.Instance.Bottom.OnSelectEmote();
+            Assert.True(MainMenu.Instance.Emote.gameObject.activeSelf);
+            var grid = menu.Find("Emote/Window/Grid");
             string[] Listed() => grid.GetComponent<ScrollRect>().content.Cast<Transform>().Select(t => t.Find("Name").GetComponent<Text>().text).ToArray();
-            Assert.True(EngineLoop.RunUntil(() => Listed().Length > 0, 5));
             Assert.Equal(new[] { "bow", "wave" }, Listed());
-            Assert.Equal(new[] { "wave", "bow" }, menu.emoteDatas.Select(e => e.Name));
+            var emotes = MainMenu.Instance.Emote;
+            Assert.Equal(new[] { "wave", "bow" }, emotes.emoteDatas.Select(e => e.Name));
         }
     }
 }
