@@ -77,13 +77,9 @@ namespace Delta.Tests
             ApplicationLanguage.Instance.SetMasterText(Localizer.Type.Master, masters.GetMasterData<LocalizeMasterTextMaster>());
             InventoryMasterManager.Instance.Initialize();
 
-            // The menu of the scene: MenuInstance and its control group, which makes the my-info page.
-            var menu = new GameObject("MenuInstance");
-            menu.SetActive(false);
-            var control = UiListTests.Set(UiListTests.Make<MenuControlGroup>("Control", menu.transform), "pageSetting", new PageGroup.Page[0]);
-            UiListTests.Set(menu.AddComponent<MenuInstance>(), "menuController", control);
-            menu.SetActive(true);
-            control.Initialize();
+            // The menu of the scene from its prefab: MenuInstance and its control group, which makes the my-info page.
+            var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MenuInstance"));
+            menu.GetComponentInChildren<MenuControlGroup>().Initialize();
             MenuInstance.Instance.OpenMyInfo(MyInfoGroup.MyInfoType.MyItem);
             InventoryScrollCell[] Cells() => menu.GetComponentsInChildren<InventoryScrollCell>().OrderBy(c => c.index).ToArray();
             Assert.True(EngineLoop.RunUntil(() => Cells().Length == 3, 5));
