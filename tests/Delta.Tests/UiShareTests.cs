@@ -136,6 +136,7 @@ namespace Delta.Tests
             // The footer's emote button opens it.
             MainMenu.Instance.Bottom.OnSelectEmote();
             Assert.True(MainMenu.Instance.Emote.gameObject.activeSelf);
+            EngineLoop.RunFrames(1);    // the cells its open's relayout replaced are gone at the frame's end
             var grid = menu.Find("Emote/Window/Grid");
             string[] Listed() => grid.GetComponent<ScrollRect>().content.Cast<Transform>().Select(t => t.Find("Name").GetComponent<Text>().text).ToArray();
             Assert.Equal(new[] { "bow", "wave" }, Listed());
