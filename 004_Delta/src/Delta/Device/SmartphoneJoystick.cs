@@ -63,7 +63,7 @@ namespace Delta.Device
 
         public void OnPointerUp()
         {
-            transform.position = startPos;
+            transform.position = startPos = initPos;
             UpdateAxes(Vector2.zero);
         }
 
