@@ -325,14 +325,19 @@ namespace Servers
 
         /// <summary>
         /// Takes the user out of its world: its avatar and the entities it made to die with it go,
-        /// and everyone there (the user too) gets their remove notices.
+        /// and everyone there (the user too) gets their remove notices; what it held is freed, and
+        /// the others are told so as on a release.
         /// </summary>
         static void Leave(User u)
         {
             if (u.entity == 0) return;
             var gone = entities.Values.Where(e => e.owner == u && (e.type == ET_AVATAR || e.logoutDestroy)).Select(e => e.id).ToList();
             foreach (var e in entities.Values.Where(e => e.owner == u)) e.owner = null;
-            foreach (var e in entities.Values.Where(e => e.holder == u.entity)) e.holder = 0;
+            foreach (var e in entities.Values.Where(e => e.holder == u.entity))
+            {
+                e.holder = 0;
+                Send(users.Where(o => o != u && o.entity != 0 && o.world == e.world), ENTITY_HOLDER, Rec().U64(e.id).U64(0));
+            }
             foreach (var id in gone) Remove(id);
             u.entity = 0;
         }

@@ -259,7 +259,12 @@ namespace Delta.Tests
                 client.RemoveEntity(created);
                 Assert.True(EngineLoop.RunUntil(() => removed == created));
                 Assert.Equal(created, peer.Next(16).ReadUInt64());
+
+                // The peer holds the lamp and goes: the lamp is freed for the app.
+                peer.Send(18, lamp.EntityID);
+                Assert.True(EngineLoop.RunUntil(() => lamp.HolderID == peer.EntityId));
             }
+            Assert.True(EngineLoop.RunUntil(() => lamp.HolderID == 0));
         }
 
         [Fact]
