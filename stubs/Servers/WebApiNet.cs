@@ -1,5 +1,6 @@
-// Stands in for the game web API's account, login, profile, option, master data, room, thumbnail and
-// direct message endpoints the 004 client's networking calls. State lives in memory for the run.
+// Stands in for the game web API's account, login, profile, option, master data, room (its users read from the
+// world server stand-in), thumbnail and direct message endpoints the 004 client's networking calls. State lives in
+// memory for the run.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -248,6 +249,24 @@ namespace Servers
                 tipEquipmentList = new object[0], mstTipEquipmentList = new object[0], mstTipEquipmentLevelList = new object[0],
                 threeDVoiceChatServerInfos = VoiceServer.Port == 0 ? null : new[] { new { host = "127.0.0.1", port = VoiceServer.Port.ToString(), wsHost = "127.0.0.1" } },
             };
+        }
+
+        /// <summary>The accounts that have joined the room's world on the world server stand-in.</summary>
+        [WebApi("room/user_list")]
+        static object RoomUserList(WebApiRequest req)
+        {
+            Auth(req);
+            var r = FindRoom(req);
+            var joined = WorldServer.Joined(r.roomId);
+            lock (netGate)
+                return new
+                {
+                    characterList = Accounts.Where(a => joined.Contains((ulong)a.characterId)).Select(a => new
+                    {
+                        isOwner = a.characterUuid == r.ownerUuid, isInternalUser = false, a.characterId, a.name, gender = "0", ProfileOf(a).profile, userIcon = "",
+                        a.characterUuid, avatarBinaryCode = "", isBlocked = false, isOnline = true, isOfficial = false,
+                    }).ToArray(),
+                };
         }
 
         static object DirectMessageInfo(DirectMessageData m, Account me)

@@ -103,6 +103,14 @@ namespace Servers
         }
 
         /// <summary>
+        /// The user ids that have joined the world; the web API's room/user_list answers their accounts.
+        /// </summary>
+        public static ulong[] Joined(ulong world)
+        {
+            lock (gate) return users.Where(u => u.entity != 0 && u.world == world).Select(u => u.userId).Distinct().ToArray();
+        }
+
+        /// <summary>
         /// Pushes a world message (record 40) to everyone in the world.
         /// </summary>
         public static void PushWorldMessage(ulong world, ushort type, string message)

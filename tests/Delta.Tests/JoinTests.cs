@@ -41,7 +41,7 @@ namespace Delta.Tests
             VoiceServer.Stop();
             WorldServer.Stop();
             WebApiServer.Stop();
-            WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_78");
+            WebApiServer.Accounts.RemoveAll(a => a.characterUuid is "usr_78" or "usr_79" or "usr_80");
             AppStarter.device = device;
         }
 
@@ -91,6 +91,11 @@ namespace Delta.Tests
             var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MainMenu")).transform;
             EngineLoop.Tick();
 
+            // Two others already stand in the room.
+            WebApiServer.Accounts.AddRange(new[] { new WebApiServer.Account { characterId = 79, characterUuid = "usr_79", name = "Aki" }, new WebApiServer.Account { characterId = 80, characterUuid = "usr_80", name = "Mio" } });
+            using var aki = new NetTests.Peer(WorldServer.Port, 79);
+            using var mio = new NetTests.Peer(WorldServer.Port, 80);
+
             RoomManager.Join(new RoomInfo { roomId = 1, roomUuid = "room_0001", roomName = "Lobby", binaryCode = "" });
             Assert.True(EngineLoop.RunUntil(() => !RoomManager.NowRequestJoin(), 5));
             var login = UserInfoManager.Instance.UserInfo.LoginInfo;
@@ -98,10 +103,14 @@ namespace Delta.Tests
             Assert.Equal("Lobby", menu.Find("HUDTop/RoomName").GetComponent<Text>().text);
             Assert.Equal((false, true, false), (menu.Find("HUDMiddle/GrabRelease").gameObject.activeSelf, menu.Find("HUDBottom/Camera").gameObject.activeSelf, menu.Find("HUDBottom/AR").gameObject.activeSelf));
 
-            // The world scene is up: the bridge connects to the room's world, and the join's setup runs to its end (the room's users asked for).
+            // The world scene is up: the bridge connects to the room's world, and the join's setup runs to its end: the
+            // room's users, the player and the two others, come to the client with no error popup.
             network.Connection(UserInfoManager.Instance.UserInfo.JoinRoomInfo.roomId.ToString(), 20);
-            Assert.True(EngineLoop.RunUntil(() => IWClient.Instance.inRoom && WebApiServer.Received.Any(r => r.Api == "room/user_list"), 5));
+            Assert.True(EngineLoop.RunUntil(() => IWClient.Instance.inRoom && RoomInfoManager.Instance.joinUserList.Count == 3, 5));
             Assert.Equal(78ul, IWClient.Instance.UserID);
+            Assert.Equal(new[] { "usr_78", "usr_79", "usr_80" }, RoomInfoManager.Instance.joinUserList.Select(u => u.characterUuid).OrderBy(u => u));
+            Assert.Equal("Mio", RoomInfoManager.Instance.GetRoomUserinfo("usr_80").name);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<Delta.Ui.Common.ErrorPopup>());
             Assert.Equal("usr_78", menu.Find("VoiceChatInfoManager/User/Uuid").GetComponent<Text>().text);
             Assert.True(menu.Find("PileUp/Left/ChatLog").gameObject.activeInHierarchy);
 
@@ -114,6 +123,13 @@ namespace Delta.Tests
             Assert.Equal((true, false, false), (voice.Find("Open").gameObject.activeSelf, voice.Find("Private").gameObject.activeSelf, voice.Find("Area").gameObject.activeSelf));
             Assert.Equal((true, false), (voice.Find("User/MicSame").gameObject.activeSelf, voice.Find("User/MicOther").gameObject.activeSelf));
             Assert.Equal("usr_78", voice.Find("Open/Users/List").GetComponentsInChildren<NodeVoiceChatUser>(true).Single().info.userBaseInfoDisplayController.uuid);
+
+            // A gimmick content change pushed to the world: the client fetches the room's gimmick list.
+            int asked = WebApiServer.Received.Count(r => r.Api == "gimmick_content/list");
+            WorldServer.PushWorldMessage(1, 6, "{}");
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Count(r => r.Api == "gimmick_content/list") > asked, 5));
+            EngineLoop.RunFrames(5);
+            Assert.Null(UnityEngine.Object.FindObjectOfType<Delta.Ui.Common.ErrorPopup>());
             Assert.Empty(EngineLoop.Errors);
         }
     }

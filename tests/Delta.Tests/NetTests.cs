@@ -41,8 +41,8 @@ namespace Delta.Tests
         static PortData Tcp(int port) { return new PortData(Mrs.MrsConnectionType.MRS_CONNECTION_TYPE_TCP, (ushort)port); }
 
         /// <summary>
-        /// A second user of the world, as a raw client of the world server: writes records in the
-        /// layout of iw/Client_out.cs and keeps what the server sends it.
+        /// A second user of the world (user 900 unless given), as a raw client of the world server: writes
+        /// records in the layout of iw/Client_out.cs and keeps what the server sends it.
         /// </summary>
         internal class Peer : IDisposable
         {
@@ -51,9 +51,9 @@ namespace Delta.Tests
             readonly ConcurrentQueue<Tuple<ushort, byte[]>> got = new ConcurrentQueue<Tuple<ushort, byte[]>>();
             public ulong EntityId;
 
-            public Peer(int port)
+            public Peer(int port, ulong userId = UserId)
             {
-                WorldServer.Allow(World, UserId, Key);
+                WorldServer.Allow(World, userId, Key);
                 var up = new ManualResetEventSlim();
                 link = MrsLink.Connect("127.0.0.1", port, 2000, (l, kind, options, type, seq, payload) =>
                 {
@@ -61,7 +61,7 @@ namespace Delta.Tests
                     else if (kind == MrsLink.Kind.Record) got.Enqueue(Tuple.Create(type, payload));
                 });
                 Assert.True(up.Wait(2000));
-                Send(1, World, UserId, Key, (ushort)0, (ushort)64);
+                Send(1, World, userId, Key, (ushort)0, (ushort)64);
                 var r = Next(2);
                 Assert.Equal(0, r.ReadInt32());
                 EntityId = r.ReadUInt64();
