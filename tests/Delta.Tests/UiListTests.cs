@@ -45,6 +45,7 @@ namespace Delta.Tests
             RoomManager.Reset();
             WebApiServer.Tickets.Clear();
             WebApiServer.BenchmarkResults.Clear();
+            WebApiServer.NetworkTestServers.Clear();
             EngineLoop.Reset();
             WebApiServer.Stop();
             WorldServer.Stop();
@@ -206,32 +207,26 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void NetworkTestReachesTheWorldServerAndReportsWhatItCannotReach()
+        public void NetworkTestOpenedOnTheTitleFetchesTheServerListAndReachesTheWorldServerButNotADeadOne()
         {
-            // As the title opens it: the server list lives on a CDN over HTTPS, which nothing here serves.
-            var popup = PopupManager.Instance.OpenPopup<NetworkTestPopup>("Prefab/Menu/PopUp/NetworkTestPopup");
-            popup.Initialize("接続テスト", new NetworkTestPopup.Param("閉じる", NetworkTestPopup.CloseTest, false, ""), BenchmarkBase.TestType.SIMPLE);
-            var progress = popup.transform.Find("Progress/Text").GetComponent<Text>();
-            Assert.True(EngineLoop.RunUntil(() => progress.text == "接続テストを完了しました。", 10));
-            Assert.Contains(popup.GetComponentsInChildren<Text>(), t => t.text == "FAQ");
-            Assert.True(EngineLoop.RunUntil(() => WebApiServer.BenchmarkResults.Count == 1, 5));
-            Assert.Equal("Error00", System.Text.Json.JsonDocument.Parse(WebApiServer.BenchmarkResults[0]).RootElement.GetProperty("getServerList").GetString());
-
-            // The list as the CDN gives it, naming the world server stand-in and a port nothing listens on.
+            // The content host's list names the world server stand-in and, before it, a proxy on a port nothing listens on.
             int worldPort = WorldServer.Start(0);
-            var test = popup.GetComponentInChildren<SimpleTestController>();
+            WebApiServer.NetworkTestServers.Add(new WebApiServer.NetworkTestServer { name = "Proxy", port = Setup.DeadPort(), type = 3 });
+
+            // The title's network test button: its start popup, then OK opens the test.
+            var title = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Title/Title 2d")).GetComponent<Delta.Ui.Title.TitleUi>();
+            title.NetworkTest();
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is TestStartPopup p && p.phase == PopupBase.Phase.View, 5));
+            Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<NetworkTestPopup>() != null, 5));
+            var popup = UnityEngine.Object.FindObjectOfType<NetworkTestPopup>();
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.BenchmarkResults.Count == 1, 20));
+            Assert.Equal("OK", System.Text.Json.JsonDocument.Parse(WebApiServer.BenchmarkResults[0]).RootElement.GetProperty("getServerList").GetString());
             var content = popup.transform.Find("Scroll/Viewport/Content");
-            foreach (Transform row in content) UnityEngine.Object.DestroyImmediate(row.gameObject);
-            test.Initialize(popup.transform.Find("Progress").gameObject, content.parent.parent.gameObject, content.gameObject, BenchmarkBase.TestType.SIMPLE);
-            test.StopAllCoroutines();
-            test.serverData_.Add(new BenchmarkBase.ServerData { id = "1", name = "Proxy", address = "127.0.0.1", ports = new[] { Setup.DeadPort().ToString() }, protocols = "MRS_CONNECTION_TYPE_TCP", type = "3" });
-            test.serverData_.Add(new BenchmarkBase.ServerData { id = "2", name = "World", address = "127.0.0.1", ports = new[] { worldPort.ToString() }, protocols = "MRS_CONNECTION_TYPE_TCP", type = "5" });
-            test.SuccessGetServer();
-            Assert.True(EngineLoop.RunUntil(() => WebApiServer.BenchmarkResults.Count == 2, 20));
             string Result(string name) => content.Cast<Transform>().First(r => r.childCount == 3 && r.GetChild(0).GetComponentInChildren<Text>().text == name + "接続テスト").GetChild(2).GetComponentInChildren<Text>().text;
             Assert.Contains("NG", Result("Proxy"));
             Assert.Contains("OK", Result("World"));
-            var sent = System.Text.Json.JsonDocument.Parse(WebApiServer.BenchmarkResults[1]).RootElement.GetProperty("serverData").EnumerateArray();
+            var sent = System.Text.Json.JsonDocument.Parse(WebApiServer.BenchmarkResults[0]).RootElement.GetProperty("serverData").EnumerateArray();
             Assert.Contains(worldPort + " OK", sent.Select(e => e.GetProperty("port").GetString() + " " + e.GetProperty("status").GetString()));
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Networking.UnityWebRequest: real HTTP through HttpClient, by the proxy that
-// HttpClient.DefaultProxy (HTTP_PROXY / http_proxy) names at each request, file:// URLs read from disk. SendWebRequest's operation completes on the frame loop after the reply.
+// HttpClient.DefaultProxy (HTTP_PROXY / http_proxy) names at each request (an https URL it covers goes to it as plain
+// HTTP does, not tunnelled), file:// URLs read from disk. SendWebRequest's operation completes on the frame loop after the reply.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -97,7 +98,7 @@ namespace UnityEngine.Networking
                 }
                 else
                 {
-                    var req = new HttpRequestMessage(new HttpMethod(method), url);
+                    var req = new HttpRequestMessage(new HttpMethod(method), ThroughProxy(new Uri(url)));
                     if (uploadHandler != null && uploadHandler.data != null)
                     {
                         req.Content = new ByteArrayContent(uploadHandler.data);
@@ -137,6 +138,14 @@ namespace UnityEngine.Networking
             if (result == Result.InProgress) result = Result.Success;
             done = true;
             operation.allowSceneActivation = true;
+        }
+        // An https URL that the proxy setting covers is asked of the proxy as an http one is (its absolute URL in the
+        // request line), so it reaches the proxy as plain HTTP does rather than through a CONNECT tunnel.
+        private static Uri ThroughProxy(Uri u)
+        {
+            var proxy = HttpClient.DefaultProxy;
+            if (u.Scheme != Uri.UriSchemeHttps || proxy.IsBypassed(u) || proxy.GetProxy(u) is not Uri p || p == u) return u;
+            return new UriBuilder(u) { Scheme = Uri.UriSchemeHttp, Port = u.IsDefaultPort ? -1 : u.Port }.Uri;
         }
         private void Fail(Result r, string message) { if (result == Result.InProgress) { result = r; error = message; } }
 
