@@ -1,6 +1,7 @@
 // Stands in for Mrs3, the voice engine's binding of the native record library: numbered connections
 // in a context, carrying records (options byte, payload type, payload) over the Mrs replacement's
-// TCP link (MrsLink). Every connection type connects over TCP. Callbacks fire from mrs_update.
+// TCP link (MrsLink). Every connection type connects over TCP. Callbacks fire from mrs_update; a connection is
+// connected (writable) from the mrs_update that reports it, as a network connect is.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -25,6 +26,7 @@ public static class Mrs3
         public MrsDisconnectCallback onDisconnect;
         public MrsErrorCallback onError;
         public MrsReadRecordCallback onRead;
+        public volatile bool connected;
     }
 
     static readonly Dictionary<long, Conn> conns = new Dictionary<long, Conn>();
@@ -58,7 +60,7 @@ public static class Mrs3
         {
             switch (kind)
             {
-                case MrsLink.Kind.Connected: events.Enqueue(() => c.onConnect?.Invoke(id)); break;
+                case MrsLink.Kind.Connected: events.Enqueue(() => { c.connected = true; c.onConnect?.Invoke(id); }); break;
                 case MrsLink.Kind.Disconnected: events.Enqueue(() => { Forget(id); c.onDisconnect?.Invoke(id); }); break;
                 case MrsLink.Kind.Error: events.Enqueue(() => { Forget(id); c.onError?.Invoke(id, (MrsErrorCode)options); }); break;
                 case MrsLink.Kind.Record: events.Enqueue(() => Deliver(c, id, (byte)options, payloadType, payload)); break;
@@ -103,12 +105,12 @@ public static class Mrs3
         return c != null && c.link.Write(options, payload_type, payload, (int)payload_len);
     }
 
-    /// <summary>Greater than 0 when a record of the given size can be sent now, 0 while connecting, less than 0
-    /// when there is no such connection (never made, closed or lost).</summary>
+    /// <summary>Greater than 0 when a record of the given size can be sent now, 0 while connecting (until an
+    /// mrs_update has reported the connection), less than 0 when there is no such connection (never made, closed or lost).</summary>
     public static int mrs_connection_is_writable(long conn, int size)
     {
         var c = Get(conn);
-        return c == null ? -1 : c.link.IsConnected ? 1 : 0;
+        return c == null ? -1 : c.connected && c.link.IsConnected ? 1 : 0;
     }
 
     public static void mrs_connection_close(long conn)

@@ -807,9 +807,6 @@ public class MMVVEngine
 
     public void TryEnsureConnection()
     {
-        // The network thread polls an engine from its construction; connecting waits for ConnectToRoom's room, or a
-        // quick connection would join the room "".
-        if (string.IsNullOrEmpty(appRoomId)) return;
         foreach (ConnectionInfo conn in connectionInfos_) {
             if ((elapsedTime > conn.lastConnectTrialAt + 2.0f) || !conn.firstConnectTry) {
                 conn.firstConnectTry = true;
