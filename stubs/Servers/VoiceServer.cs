@@ -20,13 +20,14 @@ namespace Servers
         // Record types, server to client.
         const ushort PONG = 2, JOIN_RESULT = 4, CAST = 10, USER_JOINED = 11, USER_LEFT = 12, USER_LIST_ENTRY = 14, MIC_HOLDER_LIST = 18,
             POSITION_CHANGED = 20, COUNT_RESULT = 23, APP_DATA_UPDATED = 28;
+        // The audio format a relayed cast names: the client's cast frames name none, and are Opus (40 ms, 24 kHz, mono).
+        const byte AUDIOFORMAT_OPUS_40MS_24KHZ_MONO = 0;
 
         public class User
         {
             public MrsLink link;
             public uint id, appIntId;
             public string room, appStrId;
-            public byte codec;
             public byte[] appData = new byte[0];
             public int x, y, z;
             public readonly List<string> config = new List<string>();
@@ -106,7 +107,7 @@ namespace Servers
                 u.room = Encoding.UTF8.GetString(Bytes(r));
                 u.appStrId = Encoding.UTF8.GetString(Bytes(r));
                 u.appIntId = r.ReadUInt32();
-                u.codec = r.ReadByte();
+                r.ReadByte(); // the join's option bits (member events, nearcast flags)
                 u.appData = Bytes(r);
                 Send(new[] { u }, JOIN_RESULT, new Rec().I32((int)u.appIntId).I32(0));
                 Send(Room(u).Where(o => o != u), USER_JOINED, Entry(u));
@@ -124,7 +125,7 @@ namespace Servers
                     uint to = type == UNICAST ? r.ReadUInt32() : 0;
                     byte[] data = Bytes(r);
                     var dest = type == BROADCAST ? room : type == ECHOBACK ? new[] { u } : type == UNICAST ? room.Where(o => o.id == to) : room.Where(o => o != u);
-                    Send(dest, CAST, new Rec().I32((int)u.id).I32((int)u.appIntId).U16(0).U16(seq).U16(sub).U16(w).U16(h).U8(u.codec).Bytes(data));
+                    Send(dest, CAST, new Rec().I32((int)u.id).I32((int)u.appIntId).U16(0).U16(seq).U16(sub).U16(w).U16(h).U8(AUDIOFORMAT_OPUS_40MS_24KHZ_MONO).Bytes(data));
                     break;
                 }
                 case REQUEST_USER_LIST:
