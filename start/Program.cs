@@ -22,12 +22,14 @@ namespace Start
         /// <summary>The proxy every HTTP call of the client goes through; its address is the web API stand-in.</summary>
         public static readonly WebProxy Proxy = new WebProxy();
 
-        /// <summary>Starts the web API stand-in on a free port and sends the client's HTTP to it; returns the port.</summary>
+        /// <summary>Starts the web API and voice server stand-ins on free ports, sends the client's HTTP to the one and the voice
+        /// engine's connections to the other (the Mrs3 stand-in's redirect setting); returns the web API's port.</summary>
         public static int StartWebApi()
         {
             int port = Servers.WebApiServer.Start(0);
             Proxy.Address = new Uri(Servers.WebApiServer.BaseUrl);
             HttpClient.DefaultProxy = Proxy;
+            Mrs3.Redirect = new IPEndPoint(IPAddress.Loopback, Servers.VoiceServer.Start(0));
             return port;
         }
 

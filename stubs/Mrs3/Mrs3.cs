@@ -1,7 +1,8 @@
 // Stands in for Mrs3, the voice engine's binding of the native record library: numbered connections
 // in a context, carrying records (options byte, payload type, payload) over the Mrs replacement's
 // TCP link (MrsLink). Every connection type connects over TCP. Callbacks fire from mrs_update; a connection is
-// connected (writable) from the mrs_update that reports it, as a network connect is.
+// connected (writable) from the mrs_update that reports it, as a network connect is. Redirect sends every connection
+// to one endpoint (the voice server stand-in on 127.0.0.1), as the proxy setting does for HTTP.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -33,6 +34,9 @@ public static class Mrs3
     static readonly ConcurrentQueue<Action> events = new ConcurrentQueue<Action>();
     static long nextId;
 
+    /// <summary>Where every connection goes in place of the address and port it names; null: the address named.</summary>
+    public static System.Net.IPEndPoint Redirect;
+
     public static void mrs_initialize() { }
 
     public static void mrs_finalize()
@@ -56,7 +60,8 @@ public static class Mrs3
             id = ++nextId;
             conns[id] = c;
         }
-        c.link = MrsLink.Connect(addr, port, (uint)timeout_msec, (link, kind, options, payloadType, seq, payload) =>
+        var to = Redirect;
+        c.link = MrsLink.Connect(to != null ? to.Address.ToString() : addr, to != null ? to.Port : port, (uint)timeout_msec, (link, kind, options, payloadType, seq, payload) =>
         {
             switch (kind)
             {

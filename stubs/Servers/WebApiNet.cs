@@ -233,20 +233,21 @@ namespace Servers
         /// <summary>
         /// Lets the account into the room's world on the world server stand-in, which it names
         /// as 127.0.0.1 and its own port; the voice server stand-in, while started, as the room's
-        /// spatial voice chat server.
+        /// spatial, loudspeaker and private voice chat server.
         /// </summary>
         [WebApi("room/allow")]
         static object RoomAllow(WebApiRequest req)
         {
             var a = Auth(req);
             var r = FindRoom(req);
+            var voice = VoiceServer.Port == 0 ? null : new[] { new { host = "127.0.0.1", port = VoiceServer.Port.ToString(), wsHost = "127.0.0.1" } };
             bool allow = !r.needPassword || req["room_password"] == r.roomPassword;
             if (allow) WorldServer.Allow(r.roomId, (ulong)a.characterId, a.accessKey);
             return new
             {
                 allowJoin = allow ? "true" : "false", host = "127.0.0.1", port = WorldServer.Port.ToString(), wsHost = "127.0.0.1",
                 tipEquipmentList = new object[0], mstTipEquipmentList = new object[0], mstTipEquipmentLevelList = new object[0],
-                threeDVoiceChatServerInfos = VoiceServer.Port == 0 ? null : new[] { new { host = "127.0.0.1", port = VoiceServer.Port.ToString(), wsHost = "127.0.0.1" } },
+                threeDVoiceChatServerInfos = voice, loudspeakerVoiceChatServerInfos = voice, pvcVoiceChatServerInfos = voice,
             };
         }
 

@@ -71,7 +71,7 @@ namespace Delta.Tests
             _ = DeviceTypeManager.Instance;
             WorldServer.Start(0);
             Setup.StartTheWebApi();
-            VoiceServer.Start(0);
+            Setup.StartTheVoiceServer();
             AppConfig.VoiceChatEnabled = true;
             Setup.LogInAs(78, 4343);
             UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo { eventAreaInfos = new[] { new EventAreaInfo { roomUuid = "room_0001", isScreenShotCameraEnabled = true } } };
@@ -98,22 +98,34 @@ namespace Delta.Tests
             Assert.Equal("Lobby", menu.Find("HUDTop/RoomName").GetComponent<Text>().text);
             Assert.Equal((false, true, false), (menu.Find("HUDMiddle/GrabRelease").gameObject.activeSelf, menu.Find("HUDBottom/Camera").gameObject.activeSelf, menu.Find("HUDBottom/AR").gameObject.activeSelf));
 
-            // The world scene is up: the bridge connects to the room's world, and the join's setup runs to its end (the room's users asked for).
+            // The world scene is up (initialized): the bridge connects to the room's world, and the join's setup runs to its end (the room's users asked for).
+            Delta.VtClient.IW_Bridge.Instance.isEndFinishInitializeWorldScene = true;
             network.Connection(UserInfoManager.Instance.UserInfo.JoinRoomInfo.roomId.ToString(), 20);
             Assert.True(EngineLoop.RunUntil(() => IWClient.Instance.inRoom && WebApiServer.Received.Any(r => r.Api == "room/user_list"), 5));
             Assert.Equal(78ul, IWClient.Instance.UserID);
             Assert.Equal("usr_78", menu.Find("VoiceChatInfoManager/User/Uuid").GetComponent<Text>().text);
             Assert.True(menu.Find("PileUp/Left/ChatLog").gameObject.activeInHierarchy);
 
-            // Voice chat logs in to the voice server the room's allow answer names and joins the room's normal channel; the
-            // menu's voice chat info turns to the open voice chat, with the player's mic as in it (not "other") and the player in its list.
-            Assert.True(EngineLoop.RunUntil(() => MMVVServiceManager.Instance.IsConnected(MMVVServiceManager.ConnectionType.Normal), 10));
-            Assert.Equal(MMVVServiceManager.Instance.MakeChannelName("Normal"), VoiceServer.Joined.Single().room);
+            // Voice chat logs in to the voice server the room's allow answer names and joins the room's normal channel and its
+            // loudspeaker channel (the room has no loudspeaker areas); the menu's voice chat info turns to the open voice chat,
+            // with the player's mic as in it (not "other") and the player in its list.
+            var service = MMVVServiceManager.Instance;
+            Assert.True(EngineLoop.RunUntil(() => service.IsConnected(MMVVServiceManager.ConnectionType.Normal) && service.IsConnected(MMVVServiceManager.ConnectionType.LoudspeakerWorld), 10));
+            Assert.Contains(VoiceServer.Joined, u => u.room == service.MakeChannelName("Normal"));
+            Assert.Contains(VoiceServer.Joined, u => u.room == "room_0001_LoudspeakerWorld");
             EngineLoop.RunFrames(30);
             var voice = menu.Find("VoiceChatInfoManager");
             Assert.Equal((true, false, false), (voice.Find("Open").gameObject.activeSelf, voice.Find("Private").gameObject.activeSelf, voice.Find("Area").gameObject.activeSelf));
             Assert.Equal((true, false), (voice.Find("User/MicSame").gameObject.activeSelf, voice.Find("User/MicOther").gameObject.activeSelf));
             Assert.Equal("usr_78", voice.Find("Open/Users/List").GetComponentsInChildren<NodeVoiceChatUser>(true).Single().info.userBaseInfoDisplayController.uuid);
+
+            // A private voice chat, connected as the private chat manager does once its channel is joined, reaches it too;
+            // each at the address room/allow names.
+            service.Connect(MMVVServiceManager.ConnectionType.PrivateWorld, service.MakeChannelName("room_0001", "pvc-1"));
+            Assert.True(EngineLoop.RunUntil(() => service.IsConnected(MMVVServiceManager.ConnectionType.PrivateWorld), 10));
+            Assert.Contains(VoiceServer.Joined, u => u.room == service.MakeChannelName("room_0001", "pvc-1"));
+            Assert.All(new[] { MMVVServiceManager.ConnectionType.Normal, MMVVServiceManager.ConnectionType.LoudspeakerWorld, MMVVServiceManager.ConnectionType.PrivateWorld }.Select(t => service.GetMMVVEngine(t).sendConnectionInfo),
+                c => Assert.Equal("127.0.0.1:" + VoiceServer.Port, c.currentIpAddress + ":" + c.currentPortNumber));
             Assert.Empty(EngineLoop.Errors);
         }
     }

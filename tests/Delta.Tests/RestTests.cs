@@ -306,7 +306,7 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void VoiceWrapperMetersAndRelaysFramesAndNormalChatJoinsTheVoiceServer()
+        public void VoiceWrapperRelaysFramesNormalChatRelaysAToneAndTheMicTestReachesTheVoiceServer()
         {
             EngineLoop.TimeStep = 0.02f;
             NormerelMicrophone.MicrophoneDeviceName = null;
@@ -321,19 +321,53 @@ namespace Delta.Tests
             Assert.True(frames > 0 && rx.RemainSamples > 0);
             Assert.Equal(17f, tx.MicVolume, 0);
 
-            int port = VoiceServer.Start(0);
+            Setup.StartTheVoiceServer();
             try
             {
+                // c-1 speaks a 440 Hz tone in the normal chat channel; c-2 and c-3 (engines of their own) listen in it
                 AppConfig.VoiceChatEnabled = true;
                 LogIn();
                 var service = MMVVServiceManager.Instance;
                 EngineLoop.Tick();
                 Assert.True(service.Login("c-1", "room-1"));
-                // as the room's allow answer sets it: the spatial voice server's address
-                service.SetServerInfos(MMVVServiceManager.ConnectionType.Normal, new[,] { { new ServerInfo("127.0.0.1", (ushort)port, Mrs3.MrsConnectionType.TCP) } });
+                bool micOn = false;
+                // c-1's microphone as the options set it (device, sensitivity 50) and the mic button turns it on
+                service.SetMicDeviceChange("mic", true, () => micOn = true);
+                service.SetMicLevel(0.5f);
+                service.SetMicIsMute(false);
                 NormalVoiceChatManager.Instance.WorldJoinSetUp();
-                Assert.True(EngineLoop.RunUntil(() => service.IsConnected(MMVVServiceManager.ConnectionType.Normal), 10));
-                Assert.Equal(service.MakeChannelName("Normal"), VoiceServer.Joined.Single().room);
+                string channel = service.MakeChannelName("Normal");
+                var listeners = new[] { "c-2", "c-3" }.Select(id => MMVVEngineManager.Instance.CreateMMVVEngine("Normal", id, MMVVEngine.UseMode.Sound, null)).ToArray();
+                listeners[0].ConnectToRoom(channel, "c-2", 2);
+                listeners[1].ConnectToRoom(channel, "c-3", 3);
+                Assert.True(EngineLoop.RunUntil(() => VoiceServer.Joined.Where(u => u.room == channel).Select(u => u.appStrId).Distinct().Count() == 3 && micOn, 10));
+                var clip = MMVVEngine.GetAudioClip();
+                clip.SetData(Enumerable.Range(0, clip.samples).Select(i => 0.3f * Mathf.Sin(2 * Mathf.PI * 440 * i / clip.frequency)).ToArray(), 0);
+                // each listener plays it: 0.1 s of its output (read once 0.2 s more has come) has most of its power at 440 Hz
+                foreach (var l in listeners)
+                {
+                    uint seen = 0;
+                    Assert.True(EngineLoop.RunUntil(() =>
+                    {
+                        if (l.totalCastReceived < seen + 5) return false;
+                        seen = l.totalCastReceived;
+                        var heard = new float[AudioSettings.outputSampleRate / 10];
+                        l.ReadMixedPlaybackSamples(heard, 1);
+                        double w = 2 * Math.PI * 440 / AudioSettings.outputSampleRate, re = heard.Select((v, i) => v * Math.Cos(w * i)).Sum(), im = heard.Select((v, i) => v * Math.Sin(w * i)).Sum();
+                        return heard.Max() > 0.05f && 2 * (re * re + im * im) / heard.Length > 0.5 * heard.Sum(v => v * v);
+                    }, 10));
+                }
+
+                // the options' microphone test (no room entered; its button holds its enabled sprite): its engine names the
+                // code's own server, and its connection reaches the voice server stand-in
+                var soundTest = new GameObject("SoundTest", typeof(Image), typeof(Button));
+                var option = soundTest.AddComponent<UiColliderOption>();
+                Setup.SceneValue(option, "buttonState", UiColliderOption.State.Tab_SoundTest);
+                Setup.SceneValue(option, "sprInfo", new[] { new UiColliderOption.SPRITE_INFO { image = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero) }, new UiColliderOption.SPRITE_INFO() });
+                UiListTests.Click(soundTest.transform);
+                Assert.True(EngineLoop.RunUntil(() => service.IsConnected(MMVVServiceManager.ConnectionType.Echo), 10));
+                Assert.Contains(VoiceServer.Joined, u => u.room == service.MakeChannelName("echo"));
+                Assert.Equal("203.0.113.10", service.GetMMVVEngine(MMVVServiceManager.ConnectionType.Echo).sendConnectionInfo.currentIpAddress);
             }
             finally
             {
@@ -399,7 +433,7 @@ namespace Delta.Tests
         [Fact]
         public void SharedScreenViewerJoinsTheShareRoomAndReceivesTheSharersFrames()
         {
-            int port = VoiceServer.Start(0);
+            int port = Setup.StartTheVoiceServer();
             try
             {
                 AppConfig.VoiceChatEnabled = true;

@@ -33,6 +33,14 @@ namespace Delta.Tests
             WebRequestManager.SSLEnabled = false;
         }
 
+        /// <summary>The voice server stand-in on a free port, where the voice engine's connections go (the Mrs3 stand-in's redirect, as start/ sets it).</summary>
+        internal static int StartTheVoiceServer()
+        {
+            int port = VoiceServer.Start(0);
+            Mrs3.Redirect = new IPEndPoint(IPAddress.Loopback, port);
+            return port;
+        }
+
         /// <summary>A new account of the web API stand-in, named "me", as the login leaves it in the user's login info.</summary>
         internal static WebApiServer.Account LogInAFreshAccount()
         {

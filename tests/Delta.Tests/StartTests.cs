@@ -48,6 +48,7 @@ namespace Delta.Tests
             EngineLoop.TimeStep = 0f;
             EngineLoop.Reset();
             WebApiServer.Stop();
+            VoiceServer.Stop();
             Application.persistentDataPath = dataPath;
             for (int i = 0; i < settings.Length; i++) settings[i].SetValue(null, settingValues[i]);
             NewProcess();

@@ -49,6 +49,7 @@ namespace Delta.Tests
             WebApiServer.SavedOptions.Clear();
             WebApiServer.MaintenanceTime = null;
             WebApiServer.Stop();
+            VoiceServer.Stop();
             Application.persistentDataPath = persistentDataPath;
             AppConfig.flowType = flowType;
             OSVersionChecker.versionChecked = osChecked;
