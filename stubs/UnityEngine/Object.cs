@@ -51,9 +51,10 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => EngineLoop.FindAll(typeof(T), includeInactive).Cast<T>().ToArray();
         public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
         /// <summary>As in Unity, the array is of the asked type, so callers may cast it to that type's array.</summary>
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive)
+        public static Object[] FindObjectsOfType(Type type, bool includeInactive) => ArrayOf(type, EngineLoop.FindAll(type, includeInactive));
+        internal static Object[] ArrayOf(Type type, IEnumerable<Object> objects)
         {
-            var found = EngineLoop.FindAll(type, includeInactive).ToArray();
+            var found = objects.ToArray();
             var array = (Object[])Array.CreateInstance(typeof(Object).IsAssignableFrom(type) ? type : typeof(Object), found.Length);
             found.CopyTo(array, 0);
             return array;

@@ -53,7 +53,8 @@ namespace UnityEngine
             Roots.Select(r => Path.Combine(r, path)).Where(Directory.Exists).SelectMany(d => Directory.GetFiles(d, "*", SearchOption.AllDirectories).OrderBy(f => f))
                 .Select(f => FromFile(f, systemTypeInstance)).Where(o => o is not null).ToArray();
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => FindObjectsOfTypeAll(typeof(T)).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfTypeAll(Type type) => EngineLoop.FindAll(type, true).Concat(cache.Values.Where(type.IsInstanceOfType)).ToArray();
+        /// <summary>As in Unity, the array is of the asked type, so callers may cast it to that type's array.</summary>
+        public static Object[] FindObjectsOfTypeAll(Type type) => Object.ArrayOf(type, EngineLoop.FindAll(type, true).Concat(cache.Values.Where(type.IsInstanceOfType)));
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation(() => cache.Clear());
 
         static string Stem(string file)
