@@ -1,6 +1,6 @@
 // Stands in for the game web API's binary endpoints the world SDK (003) calls: SDK login, binary
-// registration and check, key list, upload, download and thumbnail upload. Binaries and their AES keys
-// live in memory for the run.
+// registration and check, key list, upload, download and thumbnail upload; and the resource server's download
+// of a binary the app (004) makes. Binaries and their AES keys live in memory for the run.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -147,6 +147,17 @@ namespace Servers
                 if (Binaries.TryGetValue(req["binary_code"] ?? "", out var b) && b.file != null) return b.file;
             }
             throw new FileNotFoundException("no such binary: " + req["binary_code"]);
+        }
+
+        /// <summary>The app's download of a binary from the resource server (check_version's res/): res/binary/download/PLATFORM/CATEGORY/CODE, the uploaded file as sent.</summary>
+        [WebApi("res/binary/download/*")]
+        static object ResBinaryDownload(WebApiRequest req)
+        {
+            lock (netGate)
+            {
+                if (Binaries.TryGetValue(req.Api.Substring(req.Api.LastIndexOf('/') + 1), out var b) && b.file != null) return b.file;
+            }
+            throw new FileNotFoundException("no such binary: " + req.Api);
         }
 
         [WebApi("thumbnail/upload")]

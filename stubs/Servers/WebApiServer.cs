@@ -2,7 +2,8 @@
 // Plain HTTP/1.1 over a TcpListener. The client reaches it as its HTTP proxy (requests come in absolute
 // form, "POST http://host/api HTTP/1.1") or directly ("POST /api"); CONNECT is refused, so nothing leaves.
 // Answers in the form the client's WebRequest reads: {"__bas":{...},"__err":{...},"__dat":{...}}.
-// Endpoints: a static method marked [WebApi("name")] in any partial file of WebApiServer, or an entry in Handlers.
+// Endpoints: a static method marked [WebApi("name")] in any partial file of WebApiServer, or an entry in Handlers
+// (a name "PATH/*" answers every path under PATH).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -147,7 +148,8 @@ namespace Servers
                 {
                     throw err;
                 }
-                if (!Handlers.TryGetValue(req.Api, out var handler))
+                var handler = Handler(req.Api);
+                if (handler == null)
                 {
                     status = 404;
                     answer = Encoding.UTF8.GetBytes("no such api: " + req.Api);
@@ -180,6 +182,15 @@ namespace Servers
             bool keep = !(headers.TryGetValue("Connection", out var conn) && conn.Equals("close", StringComparison.OrdinalIgnoreCase));
             Write(stream, status, type, answer, keep);
             return keep;
+        }
+
+        /// <summary>The api's handler, else that of "PATH/*" for the nearest PATH above it (files served by path).</summary>
+        static Func<WebApiRequest, object> Handler(string api)
+        {
+            if (Handlers.TryGetValue(api, out var handler)) return handler;
+            for (int i = api.LastIndexOf('/'); i > 0; i = api.LastIndexOf('/', i - 1))
+                if (Handlers.TryGetValue(api.Substring(0, i) + "/*", out handler)) return handler;
+            return null;
         }
 
         static readonly JsonSerializerOptions json = new JsonSerializerOptions { IncludeFields = true };

@@ -118,6 +118,8 @@ namespace UnityEngine
         private static JsonDocument Parse(string json)
         {
             JsonDocument doc;
+            // As the engine's native reader, the text ends at its first NUL (decrypted text keeps its zero padding).
+            if (json.IndexOf('\0') is int end and >= 0) json = json.Substring(0, end);
             try { doc = JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip }); }
             catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message); }
             if (doc.RootElement.ValueKind != JsonValueKind.Object) { doc.Dispose(); throw new ArgumentException("JSON must represent an object type."); }

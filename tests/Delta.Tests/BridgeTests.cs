@@ -6,12 +6,16 @@ using System.Reflection;
 using System.Threading;
 using Delta.Avatar;
 using Delta.Core.Utility;
+using Delta.Device;
+using Delta.Network.Container;
 using Delta.Network.RealTime;
+using Delta.Network.WebRequest;
 using Delta.Ui.World;
 using Delta.VtClient;
 using Delta.VtClient.Gimmick;
 using Delta.VtClient.Gimmick.AddOn.WebPage.WebPageDisplay;
 using Delta.VtClient.Gimmick.VideoPlayerAction;
+using IwSdk.Common;
 using IwSdk.Common.Constant;
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
@@ -28,11 +32,13 @@ namespace Delta.Tests
 {
     /// <summary>
     /// 004's gimmick bridge carrying out 003's gimmicks: gimmick trees built as a world holds them,
-    /// run through IW_BridgeGimmick as the app installs it.
+    /// loaded through the app's world load and run through IW_BridgeGimmick as the app installs it.
     /// </summary>
     [Collection("engine")]
     public class BridgeTests : IDisposable
     {
+        readonly DeviceTypeManager.Device device = AppStarter.device;
+
         public BridgeTests()
         {
             EngineLoop.Reset();
@@ -43,6 +49,8 @@ namespace Delta.Tests
             if (IWClient.InstanceExist) IWClient.Instance.Disconnect();
             IW_BridgeGimmick.ServerTimeStep = IW_BridgeGimmick.ServerTimerCheckStep.Join;   // as RoomManager does on leaving
             WorldServer.Stop();
+            WebApiServer.Stop();
+            AppStarter.device = device;
             Application.platform = RuntimePlatform.LinuxPlayer;
             EngineLoop.TimeStep = 0f;
             EngineLoop.Reset();
@@ -56,6 +64,28 @@ namespace Delta.Tests
             SingletonMonoBehaviour<IW_Bridge>.Instance.Initialize();
             EngineLoop.RunFrames(1);
             return SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick;
+        }
+
+        // The world scene the build makes, as the app loads a room's world (IW_Bridge.RequestWorldAsync, as RoomManager
+        // calls it): its bundle (a zip holding world.unity), sealed as the SDK uploads it, downloaded from the resource
+        // server with its key; the scene, its world root and what the build adds, then goes through the bridge's world scan.
+        // On a smartphone (its flat loading screen).
+        static void LoadWorld(Action build)
+        {
+            AppStarter.device = DeviceTypeManager.Device.Smartphone;
+            _ = DeviceTypeManager.Instance;
+            Setup.StartTheWebApi();
+            Setup.LogInAFreshAccount();
+            WebRequestManager.SetResourceURL(WebApiServer.BaseUrl + "res/");   // as check_version answers
+            byte[] key = Enumerable.Range(1, 32).Select(i => (byte)i).ToArray(), iv = new byte[16];
+            WebApiServer.Binaries["bin_world"] = new WebApiServer.Binary { code = "bin_world", key = key,
+                file = IW_BinaryConstant.TreatUploadByte(IW_CryptManager.Encrypt(Setup.Zip("world.unity", ""), iv, key), iv) };
+            UnityEngine.SceneManagement.SceneManager.Scenes["world"] = () => { new GameObject("World", typeof(IW_World), typeof(IW_WorldParameter)); build(); };
+            new GameObject("FrontierNetworkManager").AddComponent<FrontierNetworkManager>();
+            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(new RoomInfo { binaryCode = "bin_world" }, null);
+            GameObject[] roots = null;
+            _ = IW_Bridge.Instance.RequestWorldAsync("bin_world", -1, r => roots = r);
+            Assert.True(EngineLoop.RunUntil(() => roots != null, 5));
         }
 
         static IW_GimmickBase Gimmick(string name, out IW_GimmickTriggerCluster trigger, IW_GimmickTriggerType type)
@@ -180,31 +210,36 @@ namespace Delta.Tests
         [Fact]
         public void FlagStoreChangesTheFlagsAndOnValueFiresOnThem()
         {
-            var bridge = Bridge();
-            var flagsObj = new GameObject("flags"); flagsObj.SetActive(false);
-            var flags = flagsObj.AddComponent<IW_ValueCheckFlagStore>();
-            JsonUtility.FromJsonOverwrite("{\"totalByte_\":8,\"intFlag_\":[{\"flagName_\":\"count\"},{\"flagName_\":\"other\"}],"
-                + "\"execute_\":[{\"targetId_\":9,\"condition_\":[{\"checkTarget_\":1,\"checkFlagAssign_\":0,\"compareInt_\":2,\"operate_\":2}]}]}", flags);
-            flagsObj.SetActive(true);
+            Bridge();
+            IW_ValueCheckFlagStore flags = null;
+            IW_GimmickBase counter = null;
+            GameObject prize = null;
+            LoadWorld(() =>
+            {
+                var flagsObj = new GameObject("flags"); flagsObj.SetActive(false);
+                flags = flagsObj.AddComponent<IW_ValueCheckFlagStore>();
+                JsonUtility.FromJsonOverwrite("{\"totalByte_\":8,\"intFlag_\":[{\"flagName_\":\"count\"},{\"flagName_\":\"other\"}],"
+                    + "\"execute_\":[{\"targetId_\":9,\"condition_\":[{\"checkTarget_\":1,\"checkFlagAssign_\":0,\"compareInt_\":2,\"operate_\":2}]}]}", flags);
+                flagsObj.SetActive(true);
 
-            // Each interact adds 1 to the flag "count".
-            var counter = Gimmick("counter", out var t, IW_GimmickTriggerType.OnInteract);
-            JsonUtility.FromJsonOverwrite("{\"targetType_\":1,\"operate_\":1,\"intValue_\":1}", Action<IW_GimmickAction_FlagStore>(t, flagsObj));
+                // Each interact adds 1 to the flag "count".
+                counter = Gimmick("counter", out var t, IW_GimmickTriggerType.OnInteract);
+                JsonUtility.FromJsonOverwrite("{\"targetType_\":1,\"operate_\":1,\"intValue_\":1}", Action<IW_GimmickAction_FlagStore>(t, flagsObj));
 
-            // The OnValue gimmick: when "count" is 2 (check 9) its element shows the prize.
-            var prize = new GameObject("prize"); prize.SetActive(false);
-            Gimmick("watcher", out var vt, IW_GimmickTriggerType.OnValue);
-            var onValue = (IW_GimmickTrigger_OnValue)vt;
-            onValue.watchingValue_.Add(flags);
-            var element = new GameObject("element").AddComponent<IW_GimmickTrigger_ValueElement>();
-            element.transform.parent = vt.transform;
-            element.id_ = 9;
-            var run = new GameObject("run").AddComponent<IW_GimmickTrigger_None>();
-            run.transform.parent = element.transform;
-            element.gimmickTrigger_ = run.gameObject;
-            onValue.targetAction_.Add(element.gameObject);
-            Action<IW_GimmickAction_SetActive>(run, prize).isEnable_ = true;
-            bridge.valueTriggers_.Add(onValue);     // as IW_Bridge's world scan registers it
+                // The OnValue gimmick: when "count" is 2 (check 9) its element shows the prize.
+                prize = new GameObject("prize"); prize.SetActive(false);
+                Gimmick("watcher", out var vt, IW_GimmickTriggerType.OnValue);
+                var onValue = (IW_GimmickTrigger_OnValue)vt;
+                onValue.watchingValue_.Add(flags);
+                var element = new GameObject("element").AddComponent<IW_GimmickTrigger_ValueElement>();
+                element.transform.parent = vt.transform;
+                element.id_ = 9;
+                var run = new GameObject("run").AddComponent<IW_GimmickTrigger_None>();
+                run.transform.parent = element.transform;
+                element.gimmickTrigger_ = run.gameObject;
+                onValue.targetAction_.Add(element.gameObject);
+                Action<IW_GimmickAction_SetActive>(run, prize).isEnable_ = true;
+            });
 
             counter.Interact();
             EngineLoop.RunFrames(2);
@@ -325,38 +360,40 @@ namespace Delta.Tests
         [Fact]
         public void TimerAndScheduleTriggersFireOnTheServersClock()
         {
-            var bridge = Bridge();
-            var ball = new GameObject("ball");
-            var g = Gimmick("ticker", out var t, IW_GimmickTriggerType.OnTimer);
-            var timer = (IW_GimmickTrigger_OnTimer)t;
-            timer.Interval = 0.5f; timer.Repeat = true;
-            Action<IW_GimmickAction_AddPos>(t, ball).addPosValue_ = Vector3.up;
-
-            // A schedule by server time: it opened a minute ago, its second element shows the banner.
-            var banner = new GameObject("banner"); banner.SetActive(false);
-            var clock = Gimmick("clock", out var st, IW_GimmickTriggerType.OnSchedule);
-            var schedule = (IW_GimmickTrigger_OnSchedule)st;
-            JsonUtility.FromJsonOverwrite("{\"designation_\":true}", schedule);
-            var elements = new IW_GimmickTrigger_ScheduleElement[2];
-            for (int i = 0; i < 2; i++)
+            Bridge();
+            GameObject ball = null, banner = null;
+            IW_GimmickTrigger_ScheduleElement at = null;
+            LoadWorld(() =>
             {
-                var element = schedule.MakeNewElement();
-                element.transform.parent = schedule.transform;
-                schedule.AddNewScheduleElement(element);
-                elements[i] = element.GetComponent<IW_GimmickTrigger_ScheduleElement>();
-            }
-            var at = elements[1];
-            Action<IW_GimmickAction_SetActive>(at.gimmickTrigger_.GetComponent<IW_GimmickTriggerCluster>(), banner).isEnable_ = true;
+                ball = new GameObject("ball");
+                var g = Gimmick("ticker", out var t, IW_GimmickTriggerType.OnTimer);
+                var timer = (IW_GimmickTrigger_OnTimer)t;
+                timer.Interval = 0.5f; timer.Repeat = true;
+                Action<IW_GimmickAction_AddPos>(t, ball).addPosValue_ = Vector3.up;
+
+                // A schedule by server time: it opened a minute ago, its second element, in three seconds, shows the banner.
+                banner = new GameObject("banner"); banner.SetActive(false);
+                var clock = Gimmick("clock", out var st, IW_GimmickTriggerType.OnSchedule);
+                var schedule = (IW_GimmickTrigger_OnSchedule)st;
+                JsonUtility.FromJsonOverwrite("{\"designation_\":true}", schedule);
+                var elements = new IW_GimmickTrigger_ScheduleElement[2];
+                for (int i = 0; i < 2; i++)
+                {
+                    var element = schedule.MakeNewElement();
+                    element.transform.parent = schedule.transform;
+                    schedule.AddNewScheduleElement(element);
+                    elements[i] = element.GetComponent<IW_GimmickTrigger_ScheduleElement>();
+                }
+                at = elements[1];
+                Action<IW_GimmickAction_SetActive>(at.gimmickTrigger_.GetComponent<IW_GimmickTriggerCluster>(), banner).isEnable_ = true;
+                elements[0].timing_ = DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60;
+                at.timing_ = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 3;
+            });
 
             EngineLoop.TimeStep = 0.25f;
             EngineLoop.RunFrames(4);
             Assert.Equal(0f, ball.transform.position.y);    // no server time yet: the timer waits
             JoinWorld();
-            elements[0].timing_ = (long)IWTime.CurrentTime - 60;
-            at.timing_ = (long)IWTime.CurrentTime + 2;
-            bridge.scheduleTriggers_.Add(schedule);         // as IW_Bridge's world scan registers it
-            schedule.IsReady = true;
-            bridge.RegistScheduleBaseTime();
 
             float y = ball.transform.position.y;
             EngineLoop.RunFrames(5);
@@ -370,46 +407,50 @@ namespace Delta.Tests
         [Fact]
         public void MediaActionsReachTheirControllers()
         {
-            var bridge = Bridge();
-            var world = new GameObject("world");
-            var g = Gimmick("remote", out var t, IW_GimmickTriggerType.OnInteract);
-            g.transform.parent = world.transform;
+            Bridge();
+            IW_GimmickBase g = null;
+            IW_VideoPlayer player = null;
+            IW_WebPageDisplay board = null;
+            MeshRenderer mesh = null, sheet = null;
+            IW_PDFDisplay pdf = null;
+            Application.platform = RuntimePlatform.WindowsPlayer;   // a Windows desktop
+            LoadWorld(() =>
+            {
+                var world = new GameObject("world");
+                g = Gimmick("remote", out var t, IW_GimmickTriggerType.OnInteract);
+                g.transform.parent = world.transform;
 
-            // A video player as the world load sets it up: its controller added, its list made playable.
-            var screen = new GameObject("screen");
-            screen.transform.parent = world.transform;
-            var player = screen.AddComponent<IW_VideoPlayer>();
-            player.videoType = IW_VideoPlayer.VideoType.Url;
-            player.videoUrlArray = new[] { "https://127.0.0.1/a.mp4", "https://127.0.0.1/b.mp4" };
-            var video = screen.AddComponent<IW_VideoController>();
-            video.SetVideoClip();
-            var play = Action<IW_GimmickAction_VideoPlayerControl>(t);
-            play.ControlVideoPlayer = player; play.ControlType = IW_VideoPlayer.ControlType.Play; play.PlayClipIdx = 1;
+                // A video player playing a list of two.
+                var screen = new GameObject("screen");
+                screen.transform.parent = world.transform;
+                player = screen.AddComponent<IW_VideoPlayer>();
+                player.videoType = IW_VideoPlayer.VideoType.Url;
+                player.videoUrlArray = new[] { "https://127.0.0.1/a.mp4", "https://127.0.0.1/b.mp4" };
+                var play = Action<IW_GimmickAction_VideoPlayerControl>(t);
+                play.ControlVideoPlayer = player; play.ControlType = IW_VideoPlayer.ControlType.Play; play.PlayClipIdx = 1;
 
-            // A web page display on a panel.
-            var panel = new GameObject("panel");
-            panel.transform.parent = world.transform;
-            var board = panel.AddComponent<IW_WebPageDisplay>();
-            board.URLList.Add("https://127.0.0.1/news"); board.URLList.Add("https://127.0.0.1/map");
-            var mesh = panel.AddComponent<MeshRenderer>();
-            board.GetDisplayTargetList().Add(new IW_WebPageDisplay.WebPageDisplayTargetData { displayMesh_ = mesh });
-            JsonUtility.FromJsonOverwrite("{\"URLAssign_\":1,\"operation_\":2}", Action<IW_GimmickAction_WebPageDisplay>(t, panel));
-            // A slide display showing the world's first embedded PDF (one page), on a Windows desktop.
-            Application.platform = RuntimePlatform.WindowsPlayer;
-            var bank = new GameObject(IW_BinaryConstant.IW_WORLD_STATIC_OBJECT).AddComponent<IW_PDFBank>();
-            bank.PDFList_.Add(new IW_PDFBank.FileBuffer { fileName_ = "guide.pdf", path_ = "", buff_ = new TextAsset("%PDF-1.4\n1 0 obj<</Type/Catalog/Pages 2 0 R>>endobj\n"
-                + "2 0 obj<</Type/Pages/Kids[3 0 R]/Count 1>>endobj\n3 0 obj<</Type/Page/Parent 2 0 R/MediaBox[0 0 200 100]>>endobj\ntrailer<</Root 1 0 R>>\n%%EOF\n") });
-            var slides = new GameObject("slides");
-            slides.transform.parent = world.transform;
-            var sheet = slides.AddComponent<MeshRenderer>();
-            sheet.sharedMaterial = new Material(Shader.Find("Standard"));
-            var pdf = slides.AddComponent<IW_PDFDisplay>();
-            pdf.Index = new List<int> { 0 };
-            pdf.GetDisplayTargetList().Add(new IW_PDFDisplayBase.PDFDisplayTargetData { displayMesh_ = sheet });
-            JsonUtility.FromJsonOverwrite("{\"listId_\":0,\"page_\":0,\"operation_\":2}", Action<IW_GimmickAction_PDFDisplay>(t, slides));
-            bridge.MakeBuildedPDFList(bank);    // as IW_Bridge's world load does
-            bridge.FindStaticInWorld();
-            bridge.OnSetupExec(world, new GameObject[0]);
+                // A web page display on a panel.
+                var panel = new GameObject("panel");
+                panel.transform.parent = world.transform;
+                board = panel.AddComponent<IW_WebPageDisplay>();
+                board.URLList.Add("https://127.0.0.1/news"); board.URLList.Add("https://127.0.0.1/map");
+                mesh = panel.AddComponent<MeshRenderer>();
+                board.GetDisplayTargetList().Add(new IW_WebPageDisplay.WebPageDisplayTargetData { displayMesh_ = mesh });
+                JsonUtility.FromJsonOverwrite("{\"URLAssign_\":1,\"operation_\":2}", Action<IW_GimmickAction_WebPageDisplay>(t, panel));
+                // A slide display showing the world's first embedded PDF (one page).
+                var bank = new GameObject(IW_BinaryConstant.IW_WORLD_STATIC_OBJECT).AddComponent<IW_PDFBank>();
+                bank.PDFList_.Add(new IW_PDFBank.FileBuffer { fileName_ = "guide.pdf", path_ = "", buff_ = new TextAsset("%PDF-1.4\n1 0 obj<</Type/Catalog/Pages 2 0 R>>endobj\n"
+                    + "2 0 obj<</Type/Pages/Kids[3 0 R]/Count 1>>endobj\n3 0 obj<</Type/Page/Parent 2 0 R/MediaBox[0 0 200 100]>>endobj\ntrailer<</Root 1 0 R>>\n%%EOF\n") });
+                var slides = new GameObject("slides");
+                slides.transform.parent = world.transform;
+                sheet = slides.AddComponent<MeshRenderer>();
+                sheet.sharedMaterial = new Material(Shader.Find("Standard"));
+                pdf = slides.AddComponent<IW_PDFDisplay>();
+                pdf.Index = new List<int> { 0 };
+                pdf.GetDisplayTargetList().Add(new IW_PDFDisplayBase.PDFDisplayTargetData { displayMesh_ = sheet });
+                JsonUtility.FromJsonOverwrite("{\"listId_\":0,\"page_\":0,\"operation_\":2}", Action<IW_GimmickAction_PDFDisplay>(t, slides));
+            });
+            var video = player.GetComponent<IW_VideoController>();     // added by the world load
 
             g.Interact();
             EngineLoop.RunFrames(3);

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.SceneManagement.SceneManager (Unity engine scene loading). Scenes are a registry
-// name → builder (filled by the start project and tests; build index = order added). Loading runs the builder
-// after the current frame; Single loads destroy every object not kept by DontDestroyOnLoad.
+// name → builder (filled by the start project and tests; build index = order added); a scene is loaded by name or
+// by path (an asset bundle's NAME.unity: the builder NAME). Loading runs the builder after the current frame;
+// Single loads destroy every object not kept by DontDestroyOnLoad.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -50,11 +51,11 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex) => LoadScene(NameOf(sceneBuildIndex), LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadScene(NameOf(sceneBuildIndex), mode);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { if (Known(sceneName)) EngineLoop.afterFrame += () => Load(sceneName, mode); }
+        public static void LoadScene(string sceneName, LoadSceneMode mode) { if (Known(sceneName = Named(sceneName))) EngineLoop.afterFrame += () => Load(sceneName, mode); }
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(NameOf(sceneBuildIndex), LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(NameOf(sceneBuildIndex), mode);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Known(sceneName) ? new AsyncOperation(() => Load(sceneName, mode)) : null;
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Known(sceneName = Named(sceneName)) ? new AsyncOperation(() => Load(sceneName, mode)) : null;
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
         public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
         public static AsyncOperation UnloadSceneAsync(Scene scene)
@@ -63,6 +64,8 @@ namespace UnityEngine.SceneManagement
             return new AsyncOperation(() => Unload(scene));
         }
 
+        // A scene is loaded by its name or by its path (as an asset bundle's GetAllScenePaths gives it): the path's file name without .unity.
+        static string Named(string nameOrPath) => nameOrPath is not null && nameOrPath.EndsWith(".unity") ? System.IO.Path.GetFileNameWithoutExtension(nameOrPath) : nameOrPath;
         static string NameOf(int index) => index >= 0 && index < Scenes.Count ? Scenes.GetAt(index).Key : index.ToString();
         static bool Known(string name)
         {
