@@ -181,7 +181,7 @@ namespace Servers
                         e.x = x; e.y = y; e.z = z;
                         Send(others, ENTITY_POSITION, Rec().U64(e.id).I32(x).I32(y).I32(z));
                     }
-                    Send(others, ENTITY_UPDATE, Rec().U64(e.id).U16(offset).Bytes(data));
+                    Send(world_users, ENTITY_UPDATE, Rec().U64(e.id).U16(offset).Bytes(data));
                     break;
                 }
                 case USER_UNICAST:
@@ -209,7 +209,7 @@ namespace Servers
                     e.logoutDestroy = option != 0;
                     Send(u, ENTITY_CREATE_RESULT, Rec().U64(e.id).F64(Now).U16(maxLen));
                     Send(others, ENTITY_POSITION, Rec().U64(e.id).I32(x).I32(y).I32(z));
-                    Send(others, ENTITY_UPDATE, Rec().U64(e.id).U16(0).Bytes(data));
+                    Send(world_users, ENTITY_UPDATE, Rec().U64(e.id).U16(0).Bytes(data));
                     if (lifetime > 0)
                     {
                         ulong id = e.id;

@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -81,11 +83,13 @@ namespace Delta.Tests
             WebApiServer.Binaries["bin_world"] = new WebApiServer.Binary { code = "bin_world", key = key,
                 file = IW_BinaryConstant.TreatUploadByte(IW_CryptManager.Encrypt(Setup.Zip("world.unity", ""), iv, key), iv) };
             UnityEngine.SceneManagement.SceneManager.Scenes["world"] = () => { new GameObject("World", typeof(IW_World), typeof(IW_WorldParameter)); build(); };
-            new GameObject("FrontierNetworkManager").AddComponent<FrontierNetworkManager>();
+            var network = new GameObject("FrontierNetworkManager").AddComponent<FrontierNetworkManager>();   // the main scene's, not joining
             UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(new RoomInfo { binaryCode = "bin_world" }, null);
             GameObject[] roots = null;
-            _ = IW_Bridge.Instance.RequestWorldAsync("bin_world", -1, r => roots = r);
+            IEnumerator Request() { yield return null; _ = IW_Bridge.Instance.RequestWorldAsync("bin_world", -1, r => roots = r); }
+            IW_Bridge.Instance.StartCoroutine(Request());   // in a frame, as RoomManager asks: the load's awaits go on in frames
             Assert.True(EngineLoop.RunUntil(() => roots != null, 5));
+            UnityEngine.Object.Destroy(network.gameObject);     // JoinWorld joins the room without it (its join sets up the main scene's menus)
         }
 
         static IW_GimmickBase Gimmick(string name, out IW_GimmickTriggerCluster trigger, IW_GimmickTriggerType type)
@@ -122,10 +126,11 @@ namespace Delta.Tests
         }
 
         // Another player in world 5: a raw client of the world server writing the records of
-        // iw/Client_out.cs (join, nearcast).
+        // iw/Client_out.cs (join, nearcast), keeping the entities of the entity updates it gets.
         sealed class Peer : IDisposable
         {
             readonly MrsLink link;
+            public readonly ConcurrentDictionary<ulong, bool> Updated = new ConcurrentDictionary<ulong, bool>();
 
             public Peer()
             {
@@ -135,6 +140,7 @@ namespace Delta.Tests
                 {
                     if (kind == MrsLink.Kind.Connected) Send(l, 1, w => { w.Write(5ul); w.Write(8ul); w.Write(12ul); w.Write((ushort)0); w.Write((ushort)64); });
                     else if (kind == MrsLink.Kind.Record && type == 2) joined.Set();
+                    else if (kind == MrsLink.Kind.Record && type == 3) Updated[BitConverter.ToUInt64(payload, 0)] = true;
                 });
                 Assert.True(joined.Wait(2000));
             }
@@ -305,38 +311,47 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void SyncDataFromAnotherClientReplaysTheActions()
+        public void InARoomAnInteractShowsForBothPlayersAndTheOtherPlayersSyncDataReplays()
         {
             Bridge();
+            IW_GimmickBase g = null;
+            GameObject lamp = null, door = null;
+            TextMesh sign = null;
+            LoadWorld(() =>
+            {
+                var world = new GameObject("world");
+                g = Gimmick("switch", out var t, IW_GimmickTriggerType.OnInteract);
+                g.transform.parent = world.transform;
+                lamp = new GameObject("lamp"); lamp.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+                door = new GameObject("door"); door.SetActive(false);
+                sign = new GameObject("sign").AddComponent<TextMesh>();
+                foreach (var o in new[] { lamp, door, sign.gameObject }) o.transform.parent = world.transform;
+                Action<IW_GimmickAction_SetActive>(t, door).isEnable_ = true;
+                Action<IW_GimmickAction_SetColor>(t, lamp).color = Color.red;
+                Action<IW_GimmickAction_Pos>(t, door);
+                Action<IW_GimmickAction_SetText>(t, sign.gameObject).text_ = "open";
+                IW_GimmickBase.BuildSynchronize(world);
+                foreach (var (o, uuid) in new[] { (door, 30ul), (lamp, 31ul), (sign.gameObject, 32ul) })
+                    o.GetComponent<IW_GimmickSynchronize>().UUID = uuid;    // the numbers the world's build gave them
+            });
             JoinWorld();
             new GameObject("NetworkPlayerManager").AddComponent<NetworkPlayerManager>();
             EngineLoop.Tick();
-            var world = new GameObject("world");
-            var g = Gimmick("switch", out var t, IW_GimmickTriggerType.OnInteract);
-            g.transform.parent = world.transform;
-            var lamp = new GameObject("lamp"); lamp.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
-            var door = new GameObject("door"); door.SetActive(false);
-            var sign = new GameObject("sign").AddComponent<TextMesh>();
-            foreach (var o in new[] { lamp, door, sign.gameObject }) o.transform.parent = world.transform;
-            Action<IW_GimmickAction_SetActive>(t, door);
-            Action<IW_GimmickAction_SetColor>(t, lamp);
-            Action<IW_GimmickAction_Pos>(t, door);
-            Action<IW_GimmickAction_SetText>(t, sign.gameObject);
-            IW_GimmickBase.BuildSynchronize(world);
-            // As IW_Bridge's world load lists them, inactive ones too.
-            Array.ForEach(world.GetComponentsInChildren<IW_GimmickSynchronize>(true), s => s.CheckInList());
             var syncs = new[] { door, lamp, sign.gameObject }.Select(o => o.GetComponent<IW_GimmickSynchronize>()).ToArray();
-            for (int i = 0; i < syncs.Length; i++)
-            {
-                syncs[i].UUID = 30ul + (ulong)i;    // the numbers the world's build gave them
-                IWEntityQuery.QueryEntity(syncs[i]);
-            }
+            Array.ForEach(syncs, s => IWEntityQuery.QueryEntity(s));   // as the network manager asks for gimmicks in reach
             Assert.True(EngineLoop.RunUntil(() => syncs.All(s => s.EntityID > 0)));
 
-            // What the other player's bridge sends through the world server.
             using (var peer = new Peer())
             {
-                var active = new byte[2]; MrsGen.set_bool(active, 0, true); MrsGen.set_bool(active, 1, true);
+                // The player's interact goes to the room through the world server: it shows on the player's own
+                // screen once the server's updates come back, and the other player gets the same updates.
+                g.Interact();
+                Assert.True(EngineLoop.RunUntil(() => sign.text == "open" && syncs.All(s => peer.Updated.ContainsKey(s.EntityID))));
+                Assert.True(door.activeSelf);
+                Assert.Equal(Color.red, lamp.GetComponent<MeshRenderer>().material.color);
+
+                // What the other player's bridge sends through the world server replays here.
+                var active = new byte[2]; MrsGen.set_bool(active, 0, true); MrsGen.set_bool(active, 1, false);
                 peer.Nearcast(syncs[0].EntityID, syncs[0].GetOffset(IW_GimmickActionType.SetActive), active);
                 var pos = new byte[14]; MrsGen.set_bool(pos, 0, true); MrsGen.set_f32(pos, 2, 1); MrsGen.set_f32(pos, 6, 2); MrsGen.set_f32(pos, 10, 3);
                 peer.Nearcast(syncs[0].EntityID, syncs[0].GetOffset(IW_GimmickActionType.SetPos), pos);
@@ -346,7 +361,7 @@ namespace Delta.Tests
                 peer.Nearcast(syncs[2].EntityID, syncs[2].GetOffset(IW_GimmickActionType.SetText), text);
                 Assert.True(EngineLoop.RunUntil(() => sign.text == "closed"));
             }
-            Assert.True(door.activeSelf);
+            Assert.False(door.activeSelf);
             Assert.Equal(new Vector3(1, 2, 3), door.transform.position);
             Assert.Equal(Color.green, lamp.GetComponent<MeshRenderer>().material.color);
 
