@@ -1,17 +1,24 @@
 // The program's start: does the engine's part. It starts the game web API stand-in on 127.0.0.1, points the
 // client's HTTP at it (the proxy setting the stand-in engine's HttpClient honours, so no address the code names is
-// called), registers the scenes, loads the first one (Normerel_StartScene: the AppStarter object with its scene
-// values) and runs the frame loop until the program quits, the next scene has loaded, or FRAMES frames have run.
+// called), registers the scenes (each a builder of the scene's root objects), loads the first one
+// (Normerel_StartScene: the AppStarter object with its scene values) and runs the frame loop until the program
+// quits, the next scene has loaded, or FRAMES frames have run.
 // dotnet run --project start [-- FRAMES]
 using System;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
+using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.Device;
+using Delta.Network.RealTime;
 using Delta.Network.WebRequest;
+using Delta.Ui.GameMenu;
+using Delta.Ui.Title;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using SceneManager = UnityEngine.SceneManagement.SceneManager;
+using SceneName = Delta.Core.Utility.SceneManager.SceneName;
 
 namespace Start
 {
@@ -31,14 +38,13 @@ namespace Start
             return port;
         }
 
-        /// <summary>Puts the scenes in the build: the first scene's objects, and the scenes it moves on to (their objects are theirs).</summary>
+        /// <summary>Puts the scenes in the build, in the app's order, each with the builder of its objects.</summary>
         public static void RegisterScenes()
         {
             SceneManager.Scenes[FirstScene] = () => BuildStartScene();
-            foreach (var name in Enum.GetNames(typeof(Delta.Core.Utility.SceneManager.SceneName)))
-            {
-                SceneManager.Scenes.TryAdd(name, () => { });
-            }
+            SceneManager.Scenes[SceneName.Normerel_Title.ToString()] = () => BuildTitleScene();
+            SceneManager.Scenes[SceneName.Normerel_Main.ToString()] = () => BuildMainScene();
+            SceneManager.Scenes[SceneName.Normerel_WorldCheck.ToString()] = () => BuildWorldCheckScene();
         }
 
         /// <summary>The first scene: the AppStarter object with the values the scene sets on it.</summary>
@@ -54,6 +60,50 @@ namespace Start
             starter.VoiceChatEnabled = true;
             starter.DefaultAvatarEnabled = true;
             return starter;
+        }
+
+        /// <summary>The title scene: the TitleScene object, which opens the title screen from its prefab.</summary>
+        public static TitleScene BuildTitleScene()
+        {
+            return new GameObject("TitleScene").AddComponent<TitleScene>();
+        }
+
+        /// <summary>The main scene: its managers, and the MainScene object with the light the menu turns on and off.</summary>
+        public static MainScene BuildMainScene()
+        {
+            BuildMainSceneManagers();
+            var main = new GameObject("MainScene").AddComponent<MainScene>();
+            main.defaultLight = new GameObject("Default Light", typeof(Light));
+            return main;
+        }
+
+        /// <summary>
+        /// The main scene's managers: the other avatars' manager with the list their objects go under, and the network
+        /// manager, set to join the network (returned).
+        /// </summary>
+        public static FrontierNetworkManager BuildMainSceneManagers()
+        {
+            new GameObject("OtherAvatarManager").AddComponent<OtherAvatarManager>().OtherList = new GameObject("OtherList").AddComponent<OtherPlayerList>();
+            var network = new GameObject("FrontierNetworkManager").AddComponent<FrontierNetworkManager>();
+            SceneValue(network, "networkJoin", true);
+            return network;
+        }
+
+        /// <summary>The world check scene: the IW_WorldCheckScene object (the world to check comes from the "ch" link).</summary>
+        public static IW_WorldCheckScene BuildWorldCheckScene()
+        {
+            return new GameObject("IW_WorldCheckScene").AddComponent<IW_WorldCheckScene>();
+        }
+
+        /// <summary>Sets a serialized field (the target's own or a base class's, private ones too) as the scene file sets it.</summary>
+        public static void SceneValue(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (f != null) { f.SetValue(target, value); return; }
+            }
+            throw new MissingFieldException(target.GetType().Name, field);
         }
 
         public static int Main(string[] args)

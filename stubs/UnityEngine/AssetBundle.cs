@@ -35,6 +35,8 @@ namespace UnityEngine
             string dir = Path.Combine(Path.GetTempPath(), "assetbundles", Guid.NewGuid().ToString("N"));
             try
             {
+                // An archive with no entries is an empty bundle.
+                Directory.CreateDirectory(dir);
                 using (var zip = new ZipArchive(new MemoryStream(binary), ZipArchiveMode.Read)) zip.ExtractToDirectory(dir);
             }
             catch (InvalidDataException) { Debug.LogError("Failed to decompress data for the AssetBundle 'Memory'."); return null; }

@@ -2,7 +2,8 @@
 // A path loads, without extension: NAME.txt/.json/.bytes/.csv/.xml → TextAsset; NAME.prefab.json → GameObject
 // ({"name", "active", "tag", "components": [{"type", "fields": {...}}], "children": [...]}); NAME.asset.json → ScriptableObject
 // ({"type", "fields": {...}}; also other engine assets such as an AnimationClip or an animator controller, whose
-// arrays of engine objects may be written inline as their properties); NAME.mixer.json → AudioMixer ({"groups": ["Master", "Master/SE", ...]}); NAME.wav → AudioClip.
+// arrays of engine objects may be written inline as their properties); NAME.mixer.json → AudioMixer ({"groups": ["Master", "Master/SE", ...]}); NAME.wav → AudioClip;
+// NAME.png/.jpg → Texture2D (a Sprite of the whole image where a Sprite is asked for).
 // A field given a string where it wants a UnityEngine.Object loads that path ("MIXERPATH#GROUP": a mixer's group). Missing → null.
 using System;
 using System.Collections.Generic;
@@ -72,6 +73,7 @@ namespace UnityEngine
                 else if (file.EndsWith(".asset.json")) asset = Asset(JsonDocument.Parse(File.ReadAllText(file)).RootElement);
                 else if (file.EndsWith(".mixer.json")) asset = Audio.AudioMixer.FromJson(File.ReadAllText(file));
                 else if (file.EndsWith(".wav")) asset = WavUtility.ToAudioClip(File.ReadAllBytes(file));
+                else if (file.EndsWith(".png") || file.EndsWith(".jpg")) { var t = new Texture2D(2, 2); asset = t.LoadImage(File.ReadAllBytes(file)) ? t : null; }
                 else if (textExts.Contains(Path.GetExtension(file).ToLowerInvariant())) asset = new TextAsset(File.ReadAllBytes(file));
                 else return null;
                 if (asset is null) return null;
@@ -79,6 +81,11 @@ namespace UnityEngine
                 cache[file] = asset;
             }
             if (type.IsInstanceOfType(asset)) return asset;
+            if (type == typeof(Sprite) && asset is Texture2D tex)
+            {
+                if (!cache.TryGetValue(file + "#Sprite", out var sprite)) cache[file + "#Sprite"] = sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f));
+                return sprite;
+            }
             return typeof(Component).IsAssignableFrom(type) && asset is GameObject g ? g.GetComponent(type) : null;
         }
 

@@ -78,8 +78,7 @@ namespace Delta.Tests
             Emotes((9, "bow", "EMOTE_09_anim"));
             _ = NetworkPlayerManager.Instance;
             IW_Bridge.Instance.Initialize();
-            var menu = new GameObject("MainMenu").AddComponent<Delta.Ui.GameMenu.MainMenu>();
-            menu.purchaseHistory = new GameObject("PurchaseHistory").AddComponent<Delta.Ui.GameMenu.MenuPurchaseHistory>();
+            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/_Main/MainMenu"));
             using (var peer = new NetTests.Peer(WorldServer.Port))
             {
                 NetTests.CreateAvatar(Vector3.zero);

@@ -10,7 +10,6 @@ using Delta.Ui.World;
 using Servers;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.XR.ARFoundation;
 using Xunit;
 
 namespace Delta.Tests
@@ -45,24 +44,6 @@ namespace Delta.Tests
             AppStarter.device = device;
         }
 
-        /// <summary>The main scene's AR objects that ARServiceManager holds: the cameras, the session origin with its managers, the marker, the debug panel.</summary>
-        static void BuildArScene()
-        {
-            var ar = new GameObject("ARServiceManager");
-            ar.SetActive(false);
-            var origin = new GameObject("AR Session Origin").AddComponent<ARSessionOrigin>();
-            origin.camera = new GameObject("AR Camera").AddComponent<Camera>();
-            var debug = new GameObject("DebugInfo").AddComponent<DebugInfo>();
-            debug.frame = new GameObject("Frame");
-            UiListTests.Set(UiListTests.Set(debug, "debugInfoText", UiListTests.Make<Text>("Text", debug.frame.transform)), "buttonBG", UiListTests.Make<Button>("BG", debug.frame.transform));
-            ar.AddComponent<ARServiceManager>().serialize = new ARServiceManager.Serialize
-            {
-                realWorldCamera = new GameObject("Real World Camera").AddComponent<Camera>(), arSessionOrigin = origin, scanARMarker = new GameObject("ScanARMarker"), debugInfo = debug,
-                arTrackedImageManager = origin.gameObject.AddComponent<ARTrackedImageManager>(), arPointCloudManager = origin.gameObject.AddComponent<ARPointCloudManager>(),
-            };
-            ar.SetActive(true);
-        }
-
         [Fact]
         public void JoinTakesThePlayerIntoTheRoomThatRoomAllowNamesWithTheMainMenuShowingIt()
         {
@@ -78,18 +59,19 @@ namespace Delta.Tests
             bool profile = false;
             UserInfoManager.Instance.GetMyProfileData(() => profile = true);
             Assert.True(EngineLoop.RunUntil(() => profile, 5));
-            // What the main scene's load and start leave: its scene objects (move objects, avatar list, bridge, video
-            // sharing, AR, network manager joining the network) and the menu from its prefab.
+            // What the main scene's load and start leave: its move objects, its managers from start/'s builder (the
+            // avatar list, the network manager joining the network), bridge, video sharing, the AR service the app's
+            // start made from its prefab, and the menu from its prefab.
             Delta.Core.Utility.SceneManager.Instance.CurrentScene = Delta.Core.Utility.SceneManager.SceneName.Normerel_Main;
             MoveManager.Instance.MoveSimulateObjInstance();
-            OtherAvatarManager.Instance.OtherList = new GameObject("OtherList").AddComponent<OtherPlayerList>();
+            var network = Start.Program.BuildMainSceneManagers();
             Delta.VtClient.IW_Bridge.Instance.Initialize();
             _ = ImageDistribution.ImageDistributionServiceManager.Instance;
-            BuildArScene();
-            var network = Setup.JoiningNetworkManager();
+            ARServiceManager.Setup();
             Setup.PopupsAndThumbnails();
             var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MainMenu")).transform;
-            EngineLoop.Tick();
+            // The move system sets itself up a second after it starts (the rig's head goes to MoveManager).
+            Assert.True(EngineLoop.RunUntil(() => MoveManager.Instance.HeadObj != null, 5));
 
             RoomManager.Join(new RoomInfo { roomId = 1, roomUuid = "room_0001", roomName = "Lobby", binaryCode = "" });
             Assert.True(EngineLoop.RunUntil(() => !RoomManager.NowRequestJoin(), 5));

@@ -105,14 +105,14 @@ namespace Delta.Tests
         /// <summary>
         /// Logs in as a new account of the web API stand-in and enters room 1 as the app does once
         /// the world scene is loaded: room/allow through the app's request, then
-        /// FrontierNetworkManager.Connection.
+        /// FrontierNetworkManager.Connection (the main scene's managers from start/'s builder).
         /// </summary>
         internal static FrontierNetworkManager Enter()
         {
             Setup.StartTheWebApi();
             var login = Setup.LogInAs(77, 4242);
             Setup.PopupsAndThumbnails();
-            var network = Setup.JoiningNetworkManager();
+            var network = Start.Program.BuildMainSceneManagers();
             EngineLoop.Tick();
             Setup.EnterRoomOne(network, login);
             return network;
@@ -120,14 +120,12 @@ namespace Delta.Tests
 
         /// <summary>
         /// Makes the player's avatar where it stands, as the join does (NetworkPlayerManager.CreateVcObj),
-        /// with what the main scene and the login leave behind: the move objects, the list other
-        /// avatars hang under, the profile, the ticket and area.
+        /// with what the main scene and the login leave behind: the move objects, the profile, the ticket and area.
         /// </summary>
         internal static void CreateAvatar(Vector3 at)
         {
             var move = Delta.Device.MoveManager.Instance;
             move.MoveSimulateObjInstance();
-            OtherAvatarManager.Instance.OtherList = new GameObject("OtherList").AddComponent<OtherPlayerList>();
             bool profile = false;
             UserInfoManager.Instance.GetMyProfileData(() => profile = true);
             Assert.True(EngineLoop.RunUntil(() => profile));

@@ -29,8 +29,7 @@ namespace Delta.Tests
     [Collection("engine")]
     public class NetWebTests : IDisposable
     {
-        readonly DeviceTypeManager.Device device = AppStarter.device;
-        readonly AppConfig.FlowType flow = AppConfig.flowType;
+        readonly Setup.NewRun run = new Setup.NewRun();
 
         public NetWebTests()
         {
@@ -42,30 +41,19 @@ namespace Delta.Tests
         {
             EngineLoop.Reset();
             WebApiServer.Stop();
-            AppStarter.device = device;
-            AppConfig.flowType = flow;
+            run.Dispose();
         }
 
         /// <summary>
-        /// The managers the main scene finds in place when it starts (as the app's start leaves them), on a smartphone
-        /// (its flat loading screen) that has not been used before.
+        /// The app's start as start/ runs it (in a Setup.NewRun): its first scene (AppStarter, the version check naming the
+        /// bundle server), then the title scene; the calls it made are cleared.
         /// </summary>
         static void StartApp()
         {
-            AppStarter.device = DeviceTypeManager.Device.Smartphone;
-            AppConfig.flowType = AppConfig.FlowType.Default;
-            _ = DeviceTypeManager.Instance;
-            SaveData.SaveDataManager.Initialize();
-            SaveData.SaveDataManager.DeleteAll_Environment();
-            ThumbnailManager.Initialize(100, "Texture/Loading_Thumbnail");
-            // The thumbnails outlive the scenes; the app cleans them when it goes back to the title.
-            ThumbnailManager.Instance.ThumbnailManageClean();
-            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/PopUp/PopupManager"));
-            // No version check runs here, so no bundle server is named (the name is static: another test's may linger);
-            // the main scene's bundle step then gives up and it goes on to its download check.
-            AssetBundleManager.Instance.URL = null;
-            _ = UserInfoManager.Instance;
-            EngineLoop.Tick();
+            Start.Program.RegisterScenes();
+            UnityEngine.SceneManagement.SceneManager.LoadScene(Start.Program.FirstScene);
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Normerel_Title", 20), Diag());
+            WebApiServer.Received.Clear();
         }
 
         /// <summary>A master .db as the server serves it: the item table with the given rows.</summary>
@@ -80,19 +68,19 @@ namespace Delta.Tests
         /// <summary>What a failed wait shows: the calls the server got and the warnings and errors logged.</summary>
         static string Diag() => "calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Where(l => !l.StartsWith("Log")).Distinct().Take(40));
 
-        /// <summary>Logs in through the main scene, which goes on with its start afterwards.</summary>
+        /// <summary>Goes on to the main scene as the title's start does; the main scene logs in and goes on with its start afterwards.</summary>
         internal static MainScene LogIn()
         {
             StartApp();
-            var main = new GameObject("MainScene").AddComponent<MainScene>();
+            SingletonMonoBehaviour<SceneManager>.Instance.ChangeScene(SceneManager.SceneName.Normerel_Main);
             Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(Login?.characterUuid), 20), Diag());
-            return main;
+            return MainScene.Instance;
         }
 
         static LoginInfomation Login => UserInfoManager.Instance.UserInfo?.LoginInfo;
 
         [Fact]
-        public void MainSceneCreatesAnAccountAndLogsIn()
+        public void MainSceneCreatesAnAccountLogsInLoadsItsBundlesAndShowsTheMainMenu()
         {
             LogIn();
 
@@ -103,6 +91,15 @@ namespace Delta.Tests
             Assert.Equal(account.accessKey, Login.accessKey);
             Assert.Equal("room_0001", UserInfoManager.Instance.UserInfo.DefaultInfo.DefaultRoomInfo.roomUuid);
             Assert.Equal(3f, IWClient.NearDistance);
+
+            // Its bundle step reads the bundle server's manifest and the avatar shader package of its StreamingAssets, then
+            // the main menu comes up (the common menu from its prefab), closed, and no error was shown.
+            Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.IsInitialized, 20), Diag());
+            Assert.Contains(WebApiServer.Received, r => r.Api == "assetbundle/asset_bundle/download/Windows/Windows");
+            Assert.Same(MenuSingleton<CommonMenu>.Instance.transform, MainMenu.Instance.transform.parent);
+            Assert.True(MainMenu.Instance.Top.gameObject.activeInHierarchy);
+            Assert.False(MainMenu.Instance.GameMenu.IsMenuActive());
+            Assert.Null(UnityEngine.Object.FindObjectOfType<ErrorPopup>());
         }
 
         [Fact]
@@ -110,7 +107,7 @@ namespace Delta.Tests
         {
             WebApiServer.Errors["login"] = new WebApiError(WebApiServer.ErrorAuth, "login refused");
             StartApp();
-            new GameObject("MainScene").AddComponent<MainScene>();
+            SingletonMonoBehaviour<SceneManager>.Instance.ChangeScene(SceneManager.SceneName.Normerel_Main);
             Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<ErrorPopup>() != null, 20), Diag());
 
             var popup = UnityEngine.Object.FindObjectOfType<ErrorPopup>();
@@ -186,6 +183,8 @@ namespace Delta.Tests
         {
             StartApp();
             var thumbnails = ThumbnailManager.Instance;
+            // The thumbnails outlive the scenes (and this process's earlier runs); the app cleans them when it goes back to the title.
+            thumbnails.ThumbnailManageClean();
             thumbnails.SetRequestMax(1);
             var tex = new Texture2D(3, 2);
             string good = "wrld_" + Guid.NewGuid().ToString("N"), missing = "wrld_" + Guid.NewGuid().ToString("N");
@@ -193,15 +192,17 @@ namespace Delta.Tests
             Image Cell() => new GameObject("cell").AddComponent<Image>();
             Image lost = Cell(), first = Cell(), second = Cell();
 
-            // One request at a time: the missing one goes first, the good one waits behind it.
+            // One request at a time: the missing one goes first, the good one waits behind it; each shows the loading image meanwhile.
+            var loading = thumbnails.GetLoadingImage();
             Assert.True(thumbnails.StartRequest(ThumbnailManager.DownloadType.World, missing, lost));
             Assert.True(thumbnails.StartRequest(ThumbnailManager.DownloadType.World, good, first));
             Assert.True(thumbnails.StartRequest(ThumbnailManager.DownloadType.World, good, second));
-            Assert.True(EngineLoop.RunUntil(() => first.sprite != null && second.sprite != null), Diag());
+            Assert.Same(loading, first.sprite);
+            Assert.True(EngineLoop.RunUntil(() => first.sprite != loading && second.sprite != loading), Diag());
 
             Assert.Same(first.sprite, second.sprite);
             Assert.Equal((3, 2), (first.sprite.texture.width, first.sprite.texture.height));
-            Assert.Null(lost.sprite);
+            Assert.Same(loading, lost.sprite);
             Assert.False(thumbnails.IsExistThumbnailList(missing));
             Assert.Equal(new[] { missing, good }, WebApiServer.Received.Where(r => r.Api.StartsWith("thumbnail/download/")).Select(r => r.Api.Split('/').Last()));
         }
@@ -242,7 +243,6 @@ namespace Delta.Tests
             WebApiServer.AddMaster("mst_color", 1, new byte[16]);
             WebApiServer.Handlers.TryRemove("master_data/download/mst_color.db", out _);
             using var listed = Listed("mst_color");
-            File.Delete(Application.persistentDataPath + "/master/mst_color.db");
             var main = LogIn();
             var masters = MasterDataManager.Instance;
             Assert.True(EngineLoop.RunUntil(() => Pending(masters) != null), Diag());

@@ -140,7 +140,7 @@ namespace Delta.Tests
         {
             var list = scroll.gameObject.AddComponent<T>();
             foreach (var (field, value) in fields.Append(("mBasePrefab", prefab)).Append(("mScrollRect", scroll)).Append(("mPadding", new RectOffset())))
-                Setup.SceneValue(list, field, value);
+                Start.Program.SceneValue(list, field, value);
             scroll.gameObject.SetActive(true);
             return list;
         }
@@ -151,11 +151,11 @@ namespace Delta.Tests
             // the grid: NodeShareScreen cells 100x100, two a row
             var prefab = Ui("cell", null, typeof(NodeShareScreen));
             var node = prefab.GetComponent<NodeShareScreen>();
-            Setup.SceneValue(node, "mRectTransform", prefab.GetComponent<RectTransform>());
-            Setup.SceneValue(node, "thumbnailImage", Ui("thumb", prefab.transform, typeof(Image)).GetComponent<Image>());
-            Setup.SceneValue(node, "selectedFrame", Ui("frame", prefab.transform));
-            Setup.SceneValue(node, "title", Ui("title", prefab.transform, typeof(Text)).GetComponent<Text>());
-            Setup.SceneValue(node, "viewObject", Ui("view", prefab.transform, typeof(AspectRatioFitter)));
+            Start.Program.SceneValue(node, "mRectTransform", prefab.GetComponent<RectTransform>());
+            Start.Program.SceneValue(node, "thumbnailImage", Ui("thumb", prefab.transform, typeof(Image)).GetComponent<Image>());
+            Start.Program.SceneValue(node, "selectedFrame", Ui("frame", prefab.transform));
+            Start.Program.SceneValue(node, "title", Ui("title", prefab.transform, typeof(Text)).GetComponent<Text>());
+            Start.Program.SceneValue(node, "viewObject", Ui("view", prefab.transform, typeof(AspectRatioFitter)));
             var scroll = ScrollFrame();
             var grid = ListView<ShareScreenGridScrollView>(scroll, prefab, ("mCellSize", new Vector2(100, 100)), ("mFixedCount", 2));
 
@@ -178,7 +178,7 @@ namespace Delta.Tests
 
             // the variable list: rows 200 wide of the heights their data give
             var row = Ui("row", null, typeof(VariableScrollCell<VariableScrollData>));
-            Setup.SceneValue(row.GetComponent<VariableScrollCell<VariableScrollData>>(), "mRectTransform", row.GetComponent<RectTransform>());
+            Start.Program.SceneValue(row.GetComponent<VariableScrollCell<VariableScrollData>>(), "mRectTransform", row.GetComponent<RectTransform>());
             scroll = ScrollFrame();
             var list = ListView<VariableScrollView<VariableScrollCell<VariableScrollData>, VariableScrollData>>(scroll, row, ("mFixedCellSize", 200f));
             list.Initialize(new[] { 100f, 250, 50, 100, 200, 100, 150, 50 }.Select(h => new VariableScrollData { size = h }).ToList());
@@ -372,11 +372,11 @@ namespace Delta.Tests
                 // the world's gimmick: a ranking and the action that shows it
                 var world = new GameObject("world");
                 var ranking = world.AddComponent<IW_SaveRanking>();
-                Setup.SceneValue(ranking, "rankingKey_", "score");
+                Start.Program.SceneValue(ranking, "rankingKey_", "score");
                 var gimmick = world.AddComponent<IW_GimmickBase>();
                 var show = world.AddComponent<IW_GimmickAction_SaveDataRanking>();
-                Setup.SceneValue(show, "rankType_", IW_GimmickAction_SaveDataRanking.RankingType.Update);
-                Setup.SceneValue(show, "saveRanking_", ranking);
+                Start.Program.SceneValue(show, "rankType_", IW_GimmickAction_SaveDataRanking.RankingType.Update);
+                Start.Program.SceneValue(show, "saveRanking_", ranking);
                 SingletonMonoBehaviour<IW_Bridge>.Instance.Initialize(); // the world's bridge, as MainScene starts it
                 var bridge = IW_BridgeGimmick.instance;
                 bridge.OnSetupExec(world, new[] { world });

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using Delta.Avatar;
 using Delta.Core.Utility;
 using Delta.Device;
@@ -53,14 +55,6 @@ namespace Delta.Tests
             var login = new LoginInfomation { characterId = id, characterUuid = account.characterUuid, accountToken = account.accountToken, accessKey = account.accessKey };
             UserInfoManager.Instance.UserInfo.SetLoginData(login);
             return login;
-        }
-
-        /// <summary>The scene's network manager, set to join the network.</summary>
-        internal static FrontierNetworkManager JoiningNetworkManager()
-        {
-            var network = new GameObject("FrontierNetworkManager").AddComponent<FrontierNetworkManager>();
-            SceneValue(network, "networkJoin", true);
-            return network;
         }
 
         /// <summary>
@@ -121,15 +115,43 @@ namespace Delta.Tests
             return grid;
         }
 
-        /// <summary>Sets a serialized field (the target's own or a base class's) as the scene sets it.</summary>
-        internal static void SceneValue(object target, string field, object value)
+        /// <summary>The app settings (AppConfig's statics) as they are now; the start sets them from its scene, Restore puts them back.</summary>
+        internal sealed class AppSettings
         {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
+            static readonly FieldInfo[] fields = typeof(AppConfig).GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => !f.IsLiteral && !f.IsInitOnly).ToArray();
+            readonly object[] values = fields.Select(f => f.GetValue(null)).ToArray();
+            internal void Restore() { for (int i = 0; i < fields.Length; i++) fields[i].SetValue(null, values[i]); }
+        }
+
+        /// <summary>What a new process starts with: AppStarter's once-per-process flag and the save data read from disk cleared.</summary>
+        internal static void NewProcess()
+        {
+            typeof(AppStarter).GetField("initialized_", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            typeof(SaveData.SaveDataManager).GetField("environmentData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
+        /// <summary>
+        /// The app run as a new process on a device not used before (a fresh data folder); disposing puts back what the
+        /// start set, for the tests that follow: the app settings, the data folder, the once-per-process state.
+        /// </summary>
+        internal sealed class NewRun : IDisposable
+        {
+            readonly AppSettings settings = new AppSettings();
+            readonly string dataDir = Path.Combine(Path.GetTempPath(), "run-" + Guid.NewGuid().ToString("N")), dataPath = Application.persistentDataPath;
+
+            internal NewRun()
             {
-                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                if (f != null) { f.SetValue(target, value); return; }
+                Application.persistentDataPath = dataDir;
+                NewProcess();
             }
-            throw new MissingFieldException(target.GetType().Name, field);
+
+            public void Dispose()
+            {
+                Application.persistentDataPath = dataPath;
+                settings.Restore();
+                NewProcess();
+                Directory.Delete(dataDir, true);
+            }
         }
 
         /// <summary>A port of 127.0.0.1 that nothing listens on.</summary>

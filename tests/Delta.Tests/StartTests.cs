@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using Delta.Core.Asset_Bundle;
 using Delta.Core.Language;
 using Delta.Core.Utility;
@@ -29,16 +28,14 @@ namespace Delta.Tests
     {
         readonly string dataDir = Path.Combine(Path.GetTempPath(), "StartTests-" + Guid.NewGuid().ToString("N")), dataPath = Application.persistentDataPath;
 
-        /// <summary>The app settings the start sets from its scene, put back afterwards for the other tests.</summary>
-        static readonly FieldInfo[] settings = typeof(AppConfig).GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => !f.IsLiteral && !f.IsInitOnly).ToArray();
-        readonly object[] settingValues = settings.Select(f => f.GetValue(null)).ToArray();
+        readonly Setup.AppSettings settings = new Setup.AppSettings();
 
         public StartTests()
         {
             EngineLoop.Reset();
             EngineLoop.TimeStep = 0.1f;
             Application.persistentDataPath = dataDir;
-            NewProcess();
+            Setup.NewProcess();
             Start.Program.StartWebApi();
             Start.Program.RegisterScenes();
         }
@@ -49,16 +46,9 @@ namespace Delta.Tests
             EngineLoop.Reset();
             WebApiServer.Stop();
             Application.persistentDataPath = dataPath;
-            for (int i = 0; i < settings.Length; i++) settings[i].SetValue(null, settingValues[i]);
-            NewProcess();
+            settings.Restore();
+            Setup.NewProcess();
             Directory.Delete(dataDir, true);
-        }
-
-        /// <summary>What a new process starts with: AppStarter's once-per-process flag and the save data read from disk cleared.</summary>
-        static void NewProcess()
-        {
-            typeof(AppStarter).GetField("initialized_", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            typeof(SaveDataManager).GetField("environmentData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
         /// <summary>Loads the first scene and runs frames until the start has moved on, shown an error, or quit.</summary>
@@ -99,7 +89,7 @@ namespace Delta.Tests
             Assert.False(NextSceneLoaded());
 
             EngineLoop.Reset();
-            NewProcess();
+            Setup.NewProcess();
             var dead = new TcpListener(IPAddress.Loopback, 0);
             dead.Start();
             Start.Program.Proxy.Address = new Uri("http://" + dead.LocalEndpoint + "/");
@@ -128,7 +118,7 @@ namespace Delta.Tests
             SaveDataManager.Save_Environment();
 
             EngineLoop.Reset();
-            NewProcess();
+            Setup.NewProcess();
             RunStart(NextSceneLoaded);
             Assert.True(AppConfig.debugModeEnabled);
             Assert.Equal(DeviceTypeManager.AccountRegistrationMode.Manual, SingletonMonoBehaviour<DeviceTypeManager>.Instance.accountRegistrationMode);

@@ -23,8 +23,7 @@ namespace Delta.Tests
     [Collection("engine")]
     public class UiInvTests : IDisposable
     {
-        readonly DeviceTypeManager.Device device = AppStarter.device;
-        readonly AppConfig.FlowType flow = AppConfig.flowType;
+        readonly Setup.NewRun run = new Setup.NewRun();
 
         public UiInvTests()
         {
@@ -40,12 +39,11 @@ namespace Delta.Tests
             PageGroup.ClearLog();
             EngineLoop.Reset();
             WebApiServer.Stop();
-            AppStarter.device = device;
-            AppConfig.flowType = flow;
+            run.Dispose();
         }
 
         /// <summary>
-        /// A first start of the main scene on a smartphone (the managers as NetWebTests.StartApp leaves them), which logs in
+        /// A first start of the main scene after the app's start (NetWebTests.LogIn), which logs in
         /// and takes the held items of inventory/list/all into InventoryManager; then the masters in and joined as the main
         /// scene does once they are, and the my-info menu opened on its item tab by MenuInstance.
         /// </summary>

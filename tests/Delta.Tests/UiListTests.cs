@@ -245,7 +245,7 @@ namespace Delta.Tests
             me.accessKey = 4242;
             var login = UserInfoManager.Instance.UserInfo.LoginInfo;
             login.accessKey = me.accessKey;
-            Setup.EnterRoomOne(Setup.JoiningNetworkManager(), login);
+            Setup.EnterRoomOne(Start.Program.BuildMainSceneManagers(), login);
             NetTests.CreateAvatar(Vector3.zero);
         }
 

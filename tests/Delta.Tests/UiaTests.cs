@@ -155,7 +155,7 @@ namespace Delta.Tests
             Delta.Avatar.UserInfoManager.Instance.UserInfo.DeviceInfo.SavePrefs(); // a device that has agreed to the terms before
 
             // The title scene opens its screen and checks the version: under maintenance it says so, with the times.
-            new GameObject("TitleScene").AddComponent<TitleScene>();
+            Start.Program.BuildTitleScene();
             Assert.True(EngineLoop.RunUntil(() => TitleUi.Instance && TitleUi.Instance.GetComponent<Canvas>().enabled, 10), Log);
             var title = TitleUi.Instance;
             Assert.Contains(WebApiServer.Received, r => r.Api == "check_version");

@@ -114,6 +114,8 @@ namespace Delta.Tests
             using (var near = new NetTests.Peer(WorldServer.Port))
             {
                 NetTests.CreateAvatar(Vector3.zero);
+                // The main menu from its prefab: another player's query result updates it, and a model asks it what the player last bought.
+                UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/_Main/MainMenu"));
                 var list = OtherAvatarManager.Instance;
                 var avatar = OtherAvatar(near, out ushort offset);
                 using (var far = new NetTests.Peer(WorldServer.Port))
@@ -124,10 +126,7 @@ namespace Delta.Tests
                     OtherPlayer P(string uuid) => list.OtherList.UserDic[uuid];
                     Assert.Same(P("usr_91"), list.GetAvatarObjectByEntityId(far.EntityId));
                     Assert.Same(list.OtherList, P("usr_91").transform.parent.GetComponent<OtherPlayerList>());
-                    // Their models, as OtherAvatarManager makes them once the bridge has one loaded; a
-                    // model asks the main menu what the player last bought.
-                    var menu = new GameObject("MainMenu").AddComponent<Delta.Ui.GameMenu.MainMenu>();
-                    menu.purchaseHistory = new GameObject("PurchaseHistory").AddComponent<Delta.Ui.GameMenu.MenuPurchaseHistory>();
+                    // Their models, as OtherAvatarManager makes them once the bridge has one loaded.
                     var model = new GameObject("Model", typeof(Animator));
                     foreach (var uuid in new[] { "usr_90", "usr_91" })
                     {
@@ -136,9 +135,9 @@ namespace Delta.Tests
                     }
                     var limit = AvatarDisplayLimit.Instance;
                     // As the scene sets it: a plain limit of one shown avatar, checked every frame.
-                    Setup.SceneValue(limit, "limitIndicator", AvatarDisplayLimit.LimitIndicator.Basic);
-                    Setup.SceneValue(limit, "maxPlayers", 1);
-                    Setup.SceneValue(limit, "updateFrameInterval", 1);
+                    Start.Program.SceneValue(limit, "limitIndicator", AvatarDisplayLimit.LimitIndicator.Basic);
+                    Start.Program.SceneValue(limit, "maxPlayers", 1);
+                    Start.Program.SceneValue(limit, "updateFrameInterval", 1);
                     Assert.True(limit.BeginDisplayLimit(Delta.Device.MoveManager.Instance.AvatarPosObject));
                     EngineLoop.RunFrames(2);
                     Assert.Equal((true, false), (P("usr_90").munObjavatarObj.activeSelf, P("usr_91").munObjavatarObj.activeSelf));
@@ -154,6 +153,13 @@ namespace Delta.Tests
                 Assert.Equal(new[] { "usr_90" }, list.OtherList.UserDic.Keys);
                 EngineLoop.RunFrames(2);
                 Assert.True(list.OtherList.UserDic["usr_90"].munObjavatarObj.activeSelf);
+
+                // A newcomer while the player stands still: the player's answer to its query result tells it where the player is.
+                using (var late = new NetTests.Peer(WorldServer.Port))
+                {
+                    Stand(late, avatar, offset, "usr_92", 4f);
+                    Assert.Equal(IWClient.Instance.PlayerEntityID, late.Next(4).ReadUInt64());
+                }
             }
         }
 

@@ -178,8 +178,8 @@ namespace Delta.Tests
                 var gui = dummy.AddComponent<DummyGUI>();
                 dummy.AddComponent<DummyJsonData>();
                 var login = dummy.AddComponent<DummyAccountLogin>();
-                Setup.SceneValue(gui, "dummyTest", test);
-                Setup.SceneValue(gui, "loginIndo", login);
+                Start.Program.SceneValue(gui, "dummyTest", test);
+                Start.Program.SceneValue(gui, "loginIndo", login);
                 login.requestDevice = Delta.Device.DeviceTypeManager.RequestDeviceType.Mac;
 
                 Assert.True(EngineLoop.RunUntil(() => gui.mrsConnectFlag));
@@ -249,6 +249,7 @@ namespace Delta.Tests
                 var manager = AssetBundleManager.Instance;
                 bool? ready = null;
                 manager.URL = WebApiServer.BaseUrl + "assetbundle/";   // as check_version answers
+                WebApiServer.Handlers.TryRemove("assetbundle/asset_bundle/download/Windows/Windows", out _);
                 manager.StartCoroutine(manager.Initialize(ok => ready = ok));
                 Assert.True(EngineLoop.RunUntil(() => ready != null));
                 Assert.False(ready);   // no manifest on the server
@@ -315,7 +316,7 @@ namespace Delta.Tests
             T Mode<T>() where T : CameraModeBase { var o = new GameObject(typeof(T).Name); o.SetActive(false); return o.AddComponent<T>(); }
             var authority = Mode<AuthorityCameraMode>();
             var noMove = Mode<NoMoveCameraMode>();
-            Setup.SceneValue(manager, "cameraModes", new CameraModeBase[] { null, authority, null, null, noMove, null });
+            Start.Program.SceneValue(manager, "cameraModes", new CameraModeBase[] { null, authority, null, null, noMove, null });
             var camera = new GameObject("AvatarCamera");
             var brain = camera.AddComponent<global::Cinemachine.CinemachineBrain>();
             manager.AvatarCamera = camera.AddComponent<Camera>();

@@ -21,7 +21,8 @@ namespace UnityEngine.SceneManagement
         public static event Action<Scene, Scene> activeSceneChanged;
 
         static SceneManager() => Reset();
-        internal static void Reset() { entries.Clear(); active = loading = 0; active = Add("", -1).handle; }
+        // As a new run: one empty scene, and no one listening to scene changes (the objects that listened are gone).
+        internal static void Reset() { entries.Clear(); active = loading = 0; active = Add("", -1).handle; sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null; }
         static Entry Add(string name, int index) { var e = new Entry { handle = ++lastHandle, name = name, buildIndex = index, loaded = true }; entries.Add(e); return e; }
         internal static int CurrentHandle => loading != 0 ? loading : active;
 
