@@ -1,5 +1,6 @@
-// Stands in for the game web API's account, login, profile, option, master data, room, thumbnail and
-// direct message endpoints the 004 client's networking calls. State lives in memory for the run.
+// Stands in for the game web API's account, login, profile, option, master data, room (its users read from the
+// world server stand-in), thumbnail and direct message endpoints the 004 client's networking calls. State lives in
+// memory for the run.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -233,21 +234,40 @@ namespace Servers
         /// <summary>
         /// Lets the account into the room's world on the world server stand-in, which it names
         /// as 127.0.0.1 and its own port; the voice server stand-in, while started, as the room's
-        /// spatial voice chat server.
+        /// spatial, loudspeaker and private voice chat server.
         /// </summary>
         [WebApi("room/allow")]
         static object RoomAllow(WebApiRequest req)
         {
             var a = Auth(req);
             var r = FindRoom(req);
+            var voice = VoiceServer.Port == 0 ? null : new[] { new { host = "127.0.0.1", port = VoiceServer.Port.ToString(), wsHost = "127.0.0.1" } };
             bool allow = !r.needPassword || req["room_password"] == r.roomPassword;
             if (allow) WorldServer.Allow(r.roomId, (ulong)a.characterId, a.accessKey);
             return new
             {
                 allowJoin = allow ? "true" : "false", host = "127.0.0.1", port = WorldServer.Port.ToString(), wsHost = "127.0.0.1",
                 tipEquipmentList = new object[0], mstTipEquipmentList = new object[0], mstTipEquipmentLevelList = new object[0],
-                threeDVoiceChatServerInfos = VoiceServer.Port == 0 ? null : new[] { new { host = "127.0.0.1", port = VoiceServer.Port.ToString(), wsHost = "127.0.0.1" } },
+                threeDVoiceChatServerInfos = voice, loudspeakerVoiceChatServerInfos = voice, pvcVoiceChatServerInfos = voice,
             };
+        }
+
+        /// <summary>The accounts that have joined the room's world on the world server stand-in.</summary>
+        [WebApi("room/user_list")]
+        static object RoomUserList(WebApiRequest req)
+        {
+            Auth(req);
+            var r = FindRoom(req);
+            var joined = WorldServer.Joined(r.roomId);
+            lock (netGate)
+                return new
+                {
+                    characterList = Accounts.Where(a => joined.Contains((ulong)a.characterId)).Select(a => new
+                    {
+                        isOwner = a.characterUuid == r.ownerUuid, isInternalUser = false, a.characterId, a.name, gender = "0", ProfileOf(a).profile, userIcon = "",
+                        a.characterUuid, avatarBinaryCode = "", isBlocked = false, isOnline = true, isOfficial = false,
+                    }).ToArray(),
+                };
         }
 
         static object DirectMessageInfo(DirectMessageData m, Account me)

@@ -45,6 +45,7 @@ namespace Delta.Tests
             EngineLoop.TimeStep = 0f;
             EngineLoop.Reset();
             WebApiServer.Stop();
+            VoiceServer.Stop();
             Application.persistentDataPath = dataPath;
             settings.Restore();
             Setup.NewProcess();
