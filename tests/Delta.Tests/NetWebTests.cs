@@ -93,13 +93,16 @@ namespace Delta.Tests
             Assert.Equal(3f, IWClient.NearDistance);
 
             // Its bundle step reads the bundle server's manifest and the avatar shader package of its StreamingAssets, then
-            // the main menu comes up (the common menu from its prefab), closed, and no error was shown.
+            // the main menu comes up (the common menu from its prefab), closed; 30 frames on, its avatar step (default avatars on,
+            // as the app's start sets them: default_avatar/detail, none saved yet) has shown no error.
             Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.IsInitialized, 20), Diag());
             Assert.Contains(WebApiServer.Received, r => r.Api == "assetbundle/asset_bundle/download/Windows/Windows");
             Assert.Same(MenuSingleton<CommonMenu>.Instance.transform, MainMenu.Instance.transform.parent);
             Assert.True(MainMenu.Instance.Top.gameObject.activeInHierarchy);
             Assert.False(MainMenu.Instance.GameMenu.IsMenuActive());
-            Assert.Null(UnityEngine.Object.FindObjectOfType<ErrorPopup>());
+            EngineLoop.RunFrames(30);
+            Assert.Contains(WebApiServer.Received, r => r.Api == "default_avatar/detail" && r["target_character_uuids"] == account.characterUuid);
+            Assert.True(UnityEngine.Object.FindObjectOfType<ErrorPopup>() == null, Diag());
         }
 
         [Fact]
