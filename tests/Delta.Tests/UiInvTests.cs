@@ -75,9 +75,9 @@ namespace Delta.Tests
             ApplicationLanguage.Instance.SetMasterText(Localizer.Type.Master, masters.GetMasterData<LocalizeMasterTextMaster>());
             InventoryMasterManager.Instance.Initialize();
 
-            // The menu of the scene from its prefab: MenuInstance and its control group, which makes the my-info page.
+            // The my-info menu from its prefab, set up by its Initialize: its control group makes the my-info page, its HUD its buttons.
             var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MenuInstance"));
-            menu.GetComponentInChildren<MenuControlGroup>().Initialize();
+            MenuInstance.Instance.Initialize();
             MenuInstance.Instance.OpenMyInfo(MyInfoGroup.MyInfoType.MyItem);
             InventoryScrollCell[] Cells() => menu.GetComponentsInChildren<InventoryScrollCell>().OrderBy(c => c.index).ToArray();
             Assert.True(EngineLoop.RunUntil(() => Cells().Length == 3, 5));
