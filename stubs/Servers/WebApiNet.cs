@@ -172,6 +172,14 @@ namespace Servers
             }
         }
 
+        /// <summary>The account's mail link: 0 none, 1 an address registered but not validated, 2 validated.</summary>
+        [WebApi("account/mail_link_check")]
+        static object AccountMailLinkCheck(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate) return new { mailStatus = a.mail == null ? 0 : a.mailValidated ? 2 : 1, mail = a.mail ?? "" };
+        }
+
         [WebApi("my/profile")]
         static object MyProfile(WebApiRequest req)
         {

@@ -39,6 +39,7 @@ namespace Delta.Tests
 
         public void Dispose()
         {
+            WebApiServer.Tickets.Clear();
             EngineLoop.Reset();
             WebApiServer.Stop();
             run.Dispose();
@@ -179,6 +180,30 @@ namespace Delta.Tests
             {
                 WebApiServer.Rooms.Remove(garden);
             }
+        }
+
+        [Fact]
+        public void TicketFlowMainSceneOpensTheTicketPageWithTheHeldTicketsShowingOfficialOnesOnlyWhenUsable()
+        {
+            // A ticket-flow build (its start scene's flow), logging in by device as the title's login mode Auto leaves it.
+            StartApp();
+            AppConfig.flowType = AppConfig.FlowType.Ticket;
+            AppConfig.AutoLoginEnabled = true;
+            SingletonMonoBehaviour<SceneManager>.Instance.ChangeScene(SceneManager.SceneName.Normerel_Main);
+            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(Login?.characterUuid), 20), Diag());
+            WebApiServer.Tickets.AddRange(new[]
+            {
+                new WebApiServer.Ticket { owner = Login.characterUuid, kind = 0, eventId = 1, name = "Concert" },
+                new WebApiServer.Ticket { owner = Login.characterUuid, kind = 0, eventId = 2, name = "Sold out", eventStatus = 1 },
+                new WebApiServer.Ticket { owner = Login.characterUuid, kind = 1, eventId = 3, name = "Club", eventStatus = 1 },
+                new WebApiServer.Ticket { owner = "usr_other", kind = 0, eventId = 4, name = "Not mine" },
+            });
+
+            // Out of a room, the main scene opens the game menu on its ticket page, which lists ticket/bought_list's answer.
+            Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance?.GameMenu?.menuTicketIns?.isEndInitTicketList_ == true, 20), Diag());
+            var page = MainMenu.Instance.GameMenu.menuTicketIns;
+            Assert.True(page.gameObject.activeInHierarchy);
+            Assert.Equal(new[] { "Concert", "Club" }, page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.Cast<Transform>().Select(t => t.name));
         }
 
         [Fact]

@@ -15,7 +15,7 @@ using Xunit;
 namespace Delta.Tests
 {
     /// <summary>
-    /// The list screens of 004 (worlds, text chat, private chat invites, direct messages, tickets, the full-screen
+    /// The list screens of 004 (worlds, text chat, private chat invites, direct messages, the full-screen
     /// image, network test) driven through their own controllers against the web API and world server stand-ins.
     /// </summary>
     [Collection("engine")]
@@ -43,7 +43,6 @@ namespace Delta.Tests
         {
             WebApiServer.Rooms.RemoveAll(r => r.roomId > 1);
             RoomManager.Reset();
-            WebApiServer.Tickets.Clear();
             WebApiServer.BenchmarkResults.Clear();
             WebApiServer.NetworkTestServers.Clear();
             EngineLoop.Reset();
@@ -146,23 +145,6 @@ namespace Delta.Tests
             var log = PopupManager.Instance.GetPopup().GetComponentInChildren<DMLogGridScrollView>();
             Assert.True(EngineLoop.RunUntil(() => Texts(log, "Uuid").SequenceEqual(new[] { friend.characterUuid }), 5));
             Assert.Equal(new[] { "hello there" }, Texts(log, "Body"));
-        }
-
-        [Fact]
-        public void TicketsListTheHeldTicketsShowingOfficialOnesOnlyWhenUsable()
-        {
-            WebApiServer.Tickets.AddRange(new[]
-            {
-                new WebApiServer.Ticket { owner = me.characterUuid, kind = 0, eventId = 1, name = "Concert" },
-                new WebApiServer.Ticket { owner = me.characterUuid, kind = 0, eventId = 2, name = "Sold out", eventStatus = 1 },
-                new WebApiServer.Ticket { owner = me.characterUuid, kind = 1, eventId = 3, name = "Club", eventStatus = 1 },
-                new WebApiServer.Ticket { owner = "usr_other", kind = 0, eventId = 4, name = "Not mine" },
-            });
-            // The ticket page as the game menu makes it in the ticket flow.
-            var menu = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/MenuObj/Ticket"))).GetComponent<MenuTicket>();
-            menu.Initialize();
-            Assert.True(EngineLoop.RunUntil(() => menu.isEndInitTicketList_, 5));
-            Assert.Equal(new[] { "Concert", "Club" }, Shown<NodeTicket>(menu.ticketContentInfo.gridScroll));
         }
 
         [Fact]
