@@ -118,29 +118,30 @@ namespace Delta.Tests
         [Fact]
         public void EmotesListTheHeldEmotesOfTheMasterWithTheShortcutOnesFirst()
         {
-            var me = Setup.LogInAFreshAccount();
-            WebApiServer.Emotes.AddRange(new[] { 1, 2, 10001 }.Select(id => new WebApiServer.HeldEmote { owner = me.characterUuid, emoteId = id }));
+            // The main scene after the app's start, logged in, its menu up; its emote page waits for the emote master.
+            using var run = new Setup.NewRun();
+            EngineLoop.Reset();     // none of this class's own setup: the app makes its objects
+            NetWebTests.LogIn();
+            Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.IsInitialized, 20));
+            string me = UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid;
+            WebApiServer.Emotes.AddRange(new[] { 1, 2, 10001 }.Select(id => new WebApiServer.HeldEmote { owner = me, emoteId = id }));
             WebApiServer.Emotes.Add(new WebApiServer.HeldEmote { owner = "usr_other", emoteId = 3 });
-            WebApiServer.EmoteShortcuts[me.characterUuid] = new[] { 2, 0, 0 };
+            WebApiServer.EmoteShortcuts[me] = new[] { 2, 0, 0 };
+            // The emote master in (the served ones do not decode with this source's placeholder key), as the main scene takes it.
             var masters = Delta.Network.Master.MasterDataManager.Instance;
-            masters.Init(Delta.Core.Language.ApplicationLanguage.Instance.Language);
             masters.GetMasterData<Delta.Network.Master.EmoteMaster>().LoadDB(EmoteDb((1, "wave", 1), (2, "bow", 2), (3, "clap", 3), (10001, "hello", 4)), 1, 0, Application.temporaryCachePath + "/tmp_master/");
-            Delta.Avatar.Emote.EmoteMasterData.Initialize();    // as the main scene does once the masters are in
+            Delta.Avatar.Emote.EmoteMasterData.Initialize();
+            var emotes = MainMenu.Instance.Emote;
+            Assert.True(EngineLoop.RunUntil(() => !emotes.gameObject.activeSelf, 5));
 
-            // The main menu from its prefab, its emote page set up as the menu's Initialize does: the page lists the held emotes, then closes.
-            new GameObject("Camera").AddComponent<Camera>();
-            var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MainMenu")).transform;
-            MainMenu.Instance.Emote.Initialize();
-            Assert.True(EngineLoop.RunUntil(() => !MainMenu.Instance.Emote.gameObject.activeSelf, 5));
-
-            // The footer's emote button opens it.
-            MainMenu.Instance.Bottom.OnSelectEmote();
-            Assert.True(MainMenu.Instance.Emote.gameObject.activeSelf);
+            // The footer's emote button opens the page: the held emotes of the master, the shortcut one first.
+            var menu = MainMenu.Instance.transform;
+            UiListTests.Click(menu.Find("HUDBottom/Emote"));
+            Assert.True(emotes.gameObject.activeSelf);
             EngineLoop.RunFrames(1);    // the cells its open's relayout replaced are gone at the frame's end
             var grid = menu.Find("Emote/Window/Grid");
             string[] Listed() => grid.GetComponent<ScrollRect>().content.Cast<Transform>().Select(t => t.Find("Name").GetComponent<Text>().text).ToArray();
             Assert.Equal(new[] { "bow", "wave" }, Listed());
-            var emotes = MainMenu.Instance.Emote;
             Assert.Equal(new[] { "wave", "bow" }, emotes.emoteDatas.Select(e => e.Name));
         }
     }

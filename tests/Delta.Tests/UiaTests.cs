@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Device;
@@ -396,14 +397,15 @@ namespace Delta.Tests
         [Fact]
         public void OptionsChangeASettingThatSaveDataKeeps()
         {
+            // The main scene after the app's start, logged in, its menu up; the game menu opened on its options page by the app's call.
+            using var run = new Setup.NewRun();
             StartWebApi();
-            Popups();
-            var account = LoggedIn("user@example.com", "secret1");
-            AppConfig.Instance.RestoreEnvSetting(); // the logged-in user's settings, as after login
-            // The options page as the game menu makes and shows it.
-            var option = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/PileUp/Option"))).GetComponent<MenuOption>();
-            option.Initialize();
-            option.ViewSetting();
+            NetWebTests.LogIn();
+            Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.IsInitialized, 20), Log);
+            var account = WebApiServer.Accounts.Single(a => a.characterUuid == Delta.Avatar.UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid);
+            MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Option);
+            var option = (MenuOption)MainMenu.Instance.GameMenu.GetMenuObj(UiColliderMenu.MenuObjectType.Option);
+            Assert.True(option.gameObject.activeInHierarchy);
             EngineLoop.RunFrames(1);
             Transform Row(string name) => option.transform.Find("OptionMenu/Content/" + name);
 
