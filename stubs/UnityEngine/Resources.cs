@@ -4,6 +4,7 @@
 // ({"type", "fields": {...}}; also other engine assets such as an AnimationClip or an animator controller, whose
 // arrays of engine objects may be written inline as their properties); NAME.mixer.json → AudioMixer ({"groups": ["Master", "Master/SE", ...]}); NAME.wav → AudioClip.
 // A field given a string where it wants a UnityEngine.Object loads that path ("MIXERPATH#GROUP": a mixer's group). Missing → null.
+// A UnityEvent field takes its persistent calls: {"calls": [{"target": "./PATH", "method": "NAME", "argument": VALUE}]} (argument optional).
 using System;
 using System.Collections.Generic;
 using System.IO;

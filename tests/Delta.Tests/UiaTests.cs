@@ -172,8 +172,9 @@ namespace Delta.Tests
             Assert.Equal("メンテナンスは終了しました。", TextAt(over, "Body").text);
             Click(over.transform.Find("Ok").GetComponent<UiColliderCallbacker>());
             Assert.True(EngineLoop.RunUntil(() => over == null, 5));
+            EngineLoop.RunFrames(1); // the popup layer ends its close
 
-            // The login mode choice flips the mode and is kept in the saved settings.
+            // The login mode choice (its button hidden in this flow) flips the mode and is kept in the saved settings.
             var devices = DeviceTypeManager.Instance;
             devices.accountRegistrationMode = DeviceTypeManager.AccountRegistrationMode.Auto;
             title.ChangeLoginMode();
@@ -181,16 +182,23 @@ namespace Delta.Tests
             // A device new to this mode is asked to agree to the terms again before it may log in.
             var terms = Assert.IsType<PopupCheckTermsOfService>(PopupManager.Instance.GetPopup());
             Assert.False(title.startLoginButton.activeSelf);
-            terms.Agree();
+            Click(terms.transform.Find("ServiceCheck"));
+            Click(terms.transform.Find("Ok"));
             Assert.True(EngineLoop.RunUntil(() => title.startLoginButton.activeSelf, 5), Log);
             Assert.Equal(DeviceTypeManager.AccountRegistrationMode.Manual, devices.accountRegistrationMode);
             Assert.Equal((int)DeviceTypeManager.AccountRegistrationMode.Manual, SaveDataManager.GetInt_Environment("DeltaAccountRegistrationMode", 1));
             Assert.Equal("LoginMode : Manual", TextAt(title, "LoginMode/Text").text);
 
-            // The language setting's English choice switches the title, and the texts read from Resources after it.
+            // The language setting's English choice switches the title, and the texts read from Resources after it;
+            // asked again in English, the choice lays its text out in English lines (by its text's font) and opens.
             title.ChangeLanguageSetting();
             Click(Showing<Common2ButtonPopup>(PopupManager.Instance).transform.Find("Button1").GetComponent<UiColliderCallbacker>());
             Assert.True(EngineLoop.RunUntil(() => TextAt(title, "LanguageSetting/Text").text == "Language Setting", 5));
+            title.ChangeLanguageSetting();
+            var again = Showing<Common2ButtonPopup>(PopupManager.Instance);
+            Assert.StartsWith("Please select your language.", TextAt(again, "Body").text);
+            Click(again.transform.Find("Button1").GetComponent<UiColliderCallbacker>());
+            Assert.True(EngineLoop.RunUntil(() => again == null, 5));
 
             // A check the server answers with an error shows it, with its code, and goes back to the start.
             WebApiServer.Errors["check_version"] = new WebApiError(-1234, "text_system_error_webrequestmanager_2_1");

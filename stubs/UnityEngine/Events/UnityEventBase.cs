@@ -1,19 +1,44 @@
-// Stand-in for UnityEngine.Events.UnityEventBase: the listener list every UnityEvent keeps (runtime listeners only;
-// no inspector-set ones).
+// Stand-in for UnityEngine.Events.UnityEventBase: the listener list every UnityEvent keeps, and its persistent calls
+// (the inspector-set ones, as a prefab holds them: {"calls": [{"target": "./PATH", "method": "NAME", "argument": VALUE}]}).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
     [Serializable]
     public abstract class UnityEventBase
     {
+        /// <summary>A persistent call: the method of that name on the target object or the first of its components that has it; its argument, if given, is the method's one parameter (else the event's own arguments are passed).</summary>
+        [Serializable]
+        public class PersistentCall
+        {
+            public GameObject target;
+            public string method;
+            public object argument;
+        }
+
+        [SerializeField] private PersistentCall[] calls;
         [NonSerialized] private readonly List<Delegate> listeners = new List<Delegate>();
         protected void Add(Delegate d) { if (d != null) listeners.Add(d); }
         protected void Remove(Delegate d) { int i = listeners.LastIndexOf(d); if (i >= 0) listeners.RemoveAt(i); }
-        // Each listener runs even when an earlier one throws; the exception is logged, as the engine does.
-        protected void Each<T>(Action<T> call) where T : Delegate
+        // The persistent calls run first, then the listeners; each runs even when an earlier one throws, the exception
+        // logged, as the engine does. A call whose target is gone or has no such method is skipped.
+        protected void Each<T>(Action<T> call, params object[] args) where T : Delegate
         {
+            foreach (var c in calls ?? Array.Empty<PersistentCall>())
+            {
+                if (c.target == null) continue;
+                var a = c.argument is null ? args : new[] { c.argument };
+                var found = new Object[] { c.target }.Concat(c.target.GetComponents<Component>())
+                    .Select(o => (o, m: o.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault(m => m.Name == c.method && m.GetParameters().Length == a.Length)))
+                    .FirstOrDefault(x => x.m != null);
+                if (found.m is null) continue;
+                try { found.m.Invoke(found.o, c.argument is null ? a : new[] { Convert.ChangeType(c.argument.ToString(), found.m.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) }); }
+                catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+            }
             foreach (var d in listeners.ToArray())
             {
                 try { call((T)d); }
