@@ -1,7 +1,7 @@
 // The program's start: does the engine's part. It starts the game web API stand-in on 127.0.0.1, points the
 // client's HTTP at it (the proxy setting the stand-in engine's HttpClient honours, so no address the code names is
 // called), registers the scenes, loads the first one (Normerel_StartScene: the AppStarter object with its scene
-// values) and runs the frame loop until the program quits, the next scene has loaded, or FRAMES frames have run.
+// values) and runs the frame loop until the program quits, the title screen is up, or FRAMES frames have run.
 // dotnet run --project start [-- FRAMES]
 using System;
 using System.Net;
@@ -9,6 +9,7 @@ using System.Net.Http;
 using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Network.WebRequest;
+using Delta.Ui.Title;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using SceneManager = UnityEngine.SceneManagement.SceneManager;
@@ -35,6 +36,7 @@ namespace Start
         public static void RegisterScenes()
         {
             SceneManager.Scenes[FirstScene] = () => BuildStartScene();
+            SceneManager.Scenes["Normerel_Title"] = () => new GameObject("TitleScene").AddComponent<TitleScene>();
             foreach (var name in Enum.GetNames(typeof(Delta.Core.Utility.SceneManager.SceneName)))
             {
                 SceneManager.Scenes.TryAdd(name, () => { });
@@ -56,38 +58,38 @@ namespace Start
             return starter;
         }
 
+        /// <summary>Whether the title screen is up: TitleUi's canvas shown.</summary>
+        public static bool TitleScreenUp() => TitleUi.Instance && TitleUi.Instance.GetComponent<Canvas>().enabled;
+
         public static int Main(string[] args)
         {
             int frames = args.Length > 0 ? int.Parse(args[0]) : 2000;
             Console.WriteLine("[start] web API stand-in on 127.0.0.1:" + StartWebApi());
             RegisterScenes();
-            string loaded = null;
             bool quit = false;
-            SceneManager.sceneLoaded += (scene, mode) =>
-            {
-                Console.WriteLine("[start] scene loaded: " + scene.name);
-                loaded = scene.name;
-            };
+            SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("[start] scene loaded: " + scene.name);
             Application.quitting += () => quit = true;
             SceneManager.LoadScene(FirstScene);
             int frame = 0;
-            for (; frame < frames && !quit && (loaded == null || loaded == FirstScene); frame++)
+            bool titleUp = false;
+            for (; frame < frames && !quit && !titleUp; frame++)
             {
                 EngineLoop.Tick();
                 System.Threading.Thread.Sleep(1);
+                titleUp = TitleScreenUp();
             }
             foreach (var call in Servers.WebApiServer.Received)
             {
                 Console.WriteLine("[start] web API call: " + call.Api + " (app_version " + call["app_version"] + ")");
             }
-            Console.WriteLine("[start] stopped after " + frame + " frames: " + (quit ? "the program quit" : loaded != FirstScene && loaded != null ? "next scene " + loaded : "frame limit"));
+            Console.WriteLine("[start] stopped after " + frame + " frames: " + (titleUp ? "the title screen is open" : quit ? "the program quit" : "frame limit"));
             // The player's exit: every object is told the application quits and is unloaded (OnApplicationQuit,
             // OnDestroy), which ends the threads the app started (the voice engine's network thread).
             Application.Quit();
             EngineLoop.Tick();
             EngineLoop.Reset();
             Servers.WebApiServer.Stop();
-            return loaded != null && loaded != FirstScene ? 0 : 1;
+            return titleUp ? 0 : 1;
         }
     }
 }

@@ -11,7 +11,9 @@ using Delta.Device;
 using Delta.Network.WebRequest;
 using Delta.SaveData;
 using Delta.Ui.Common;
+using Delta.Ui.GameMenu;
 using Delta.Ui.Login;
+using Delta.Ui.Title;
 using Delta.Webview;
 using Servers;
 using UnityEngine;
@@ -54,11 +56,18 @@ namespace Delta.Tests
             Directory.Delete(dataDir, true);
         }
 
-        /// <summary>What a new process starts with: AppStarter's once-per-process flag and the save data read from disk cleared.</summary>
+        /// <summary>
+        /// What a new process starts with: AppStarter's once-per-process flag and the save data read from disk cleared,
+        /// and no scene-loaded listener of the last run's objects (its scene manager would set up the next start's first
+        /// scene as if it had loaded later).
+        /// </summary>
         static void NewProcess()
         {
             typeof(AppStarter).GetField("initialized_", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             typeof(SaveDataManager).GetField("environmentData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            var loaded = typeof(SceneManager).GetField("sceneLoaded", BindingFlags.NonPublic | BindingFlags.Static);
+            var listeners = ((Delegate)loaded.GetValue(null))?.GetInvocationList().Where(d => !(d.Target is UnityEngine.Object o && o == null));
+            loaded.SetValue(null, listeners == null ? null : Delegate.Combine(listeners.ToArray()));
         }
 
         /// <summary>Loads the first scene and runs frames until the start has moved on, shown an error, or quit.</summary>
@@ -72,10 +81,21 @@ namespace Delta.Tests
 
         static ErrorPopup Popup() { return UnityEngine.Object.FindObjectOfType<ErrorPopup>(); }
 
-        [Fact]
-        public void StartRunsToTheVersionCheckAppliesTheServerUrlsAndAsksForTheNextScene()
+        /// <summary>The terms popup a new device is shown, ticked and agreed to through its buttons; the title's start button then shows.</summary>
+        static void AgreeToTheTerms()
         {
-            RunStart(NextSceneLoaded);
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCheckTermsOfService p && p.isActiveAndEnabled, 10), string.Join("\n", EngineLoop.Errors));
+            var terms = PopupManager.Instance.GetPopup();
+            UiaTests.Click(terms.transform.Find("ServiceCheck"));
+            UiaTests.Click(terms.transform.Find("Ok"));
+            Assert.True(EngineLoop.RunUntil(() => TitleUi.Instance.startLoginButton.activeInHierarchy, 10), string.Join("\n", EngineLoop.Errors));
+        }
+
+        [Fact]
+        public void StartRunsToTheVersionCheckAppliesTheServerUrlsOpensTheTitleAndItsButtonsEnterTheMainScene()
+        {
+            RunStart(Start.Program.TitleScreenUp);
+            Assert.True(NextSceneLoaded());
 
             Assert.StartsWith(dataDir, SaveDataManager.EnvironmentDataPath);
             Assert.True(Directory.Exists(SaveDataManager.EnvironmentDataPath) && Directory.Exists(SaveDataManager.UserDataPath));
@@ -86,6 +106,15 @@ namespace Delta.Tests
             Assert.Equal(WebApiServer.BaseUrl + "webview/", SingletonMonoBehaviour<WebviewControl>.Instance.ServerURL);
             Assert.Equal(WebApiServer.BaseUrl + "res/", WebRequestManager.GetResourceURL());
             Assert.Null(Popup());
+
+            // The title's buttons only, pressed as the event system gives them: the terms agreed to, the login mode
+            // (Auto, the start's own), start.
+            var title = TitleUi.Instance;
+            AgreeToTheTerms();
+            Assert.Equal("LoginMode : Auto", title.transform.Find("LoginMode/Text").GetComponent<Text>().text);
+            UiaTests.Click(title.startLoginButton.transform);
+            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Normerel_Main", 10), string.Join("\n", EngineLoop.Errors));
+            Assert.True(SaveDataManager.GetBool_Environment("AutoLoginEnabled", false));
         }
 
         [Fact]
@@ -121,10 +150,12 @@ namespace Delta.Tests
         [Fact]
         public void SaveDataKeepsEnvironmentValuesAcrossTwoStarts()
         {
-            RunStart(NextSceneLoaded);
+            // The title's login mode button switches to Manual and saves it.
+            RunStart(Start.Program.TitleScreenUp);
             Assert.False(AppConfig.debugModeEnabled);
+            AgreeToTheTerms();
+            UiaTests.Click(TitleUi.Instance.transform.Find("LoginMode"));
             SaveDataManager.SetBool_Environment("DeltaDebugModeEnabled", true);
-            SaveDataManager.SetInt_Environment("DeltaAccountRegistrationMode", (int)DeviceTypeManager.AccountRegistrationMode.Manual);
             SaveDataManager.Save_Environment();
 
             EngineLoop.Reset();

@@ -68,7 +68,7 @@ namespace Delta.Tests
         static Text TextAt(Component root, string path) => root.transform.Find(path).GetComponent<Text>();
 
         /// <summary>A press as the event system gives it: pointer down, up, click on the object.</summary>
-        static void Click(Component c)
+        internal static void Click(Component c)
         {
             var data = new PointerEventData(EventSystem.current);
             ExecuteEvents.Execute(c.gameObject, data, ExecuteEvents.pointerDownHandler);
