@@ -32,7 +32,7 @@ namespace Start
             return port;
         }
 
-        /// <summary>Puts the scenes in the build: the first scene's objects, and the scenes it moves on to (their objects are theirs).</summary>
+        /// <summary>Puts the scenes in the build: the first scene's objects, the title scene's TitleScene, and the other scenes it moves on to.</summary>
         public static void RegisterScenes()
         {
             SceneManager.Scenes[FirstScene] = () => BuildStartScene();
