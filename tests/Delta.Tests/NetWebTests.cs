@@ -15,6 +15,7 @@ using Delta.Network.Thumbnail;
 using Delta.Network.WebRequest;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
+using Delta.Ui.Title;
 using Servers;
 using UnityEngine;
 using UnityEngine.UI;
@@ -68,11 +69,22 @@ namespace Delta.Tests
         /// <summary>What a failed wait shows: the calls the server got and the warnings and errors logged.</summary>
         static string Diag() => "calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Where(l => !l.StartsWith("Log")).Distinct().Take(40));
 
-        /// <summary>Goes on to the main scene as the title's start does; the main scene logs in and goes on with its start afterwards.</summary>
+        /// <summary>
+        /// The title's buttons only, pressed as the event system gives them: the terms agreed to, the login mode left at Auto
+        /// (the start's own), start; the calls made before the start (the terms' text) are cleared.
+        /// </summary>
+        static void PressStartOnTheTitle()
+        {
+            Setup.AgreeToTheTerms();
+            WebApiServer.Received.Clear();
+            UiaTests.Click(TitleUi.Instance.startLoginButton.transform);
+        }
+
+        /// <summary>Goes on to the main scene through the title's start button; the main scene logs in and goes on with its start afterwards.</summary>
         internal static MainScene LogIn()
         {
             StartApp();
-            SingletonMonoBehaviour<SceneManager>.Instance.ChangeScene(SceneManager.SceneName.Normerel_Main);
+            PressStartOnTheTitle();
             Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(Login?.characterUuid), 20), Diag());
             return MainScene.Instance;
         }
@@ -107,7 +119,7 @@ namespace Delta.Tests
         {
             WebApiServer.Errors["login"] = new WebApiError(WebApiServer.ErrorAuth, "login refused");
             StartApp();
-            SingletonMonoBehaviour<SceneManager>.Instance.ChangeScene(SceneManager.SceneName.Normerel_Main);
+            PressStartOnTheTitle();
             Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<ErrorPopup>() != null, 20), Diag());
 
             var popup = UnityEngine.Object.FindObjectOfType<ErrorPopup>();

@@ -10,7 +10,9 @@ using Delta.Device;
 using Delta.Network.Container;
 using Delta.Network.RealTime;
 using Delta.Network.WebRequest;
+using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
+using Delta.Ui.Title;
 using Delta.VtClient;
 using Servers;
 using UnityEngine;
@@ -160,6 +162,19 @@ namespace Delta.Tests
                 NewProcess();
                 Directory.Delete(dataDir, true);
             }
+        }
+
+        /// <summary>
+        /// The terms popup the title shows a device not used before, ticked and agreed to through its buttons (pressed as the
+        /// event system gives them); the title's start button then shows.
+        /// </summary>
+        internal static void AgreeToTheTerms()
+        {
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCheckTermsOfService p && p.isActiveAndEnabled, 10), string.Join("\n", EngineLoop.Errors));
+            var terms = PopupManager.Instance.GetPopup();
+            UiaTests.Click(terms.transform.Find("ServiceCheck"));
+            UiaTests.Click(terms.transform.Find("Ok"));
+            Assert.True(EngineLoop.RunUntil(() => TitleUi.Instance.startLoginButton.activeInHierarchy, 10), string.Join("\n", EngineLoop.Errors));
         }
 
         /// <summary>A port of 127.0.0.1 that nothing listens on.</summary>

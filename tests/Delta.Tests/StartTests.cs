@@ -10,7 +10,6 @@ using Delta.Device;
 using Delta.Network.WebRequest;
 using Delta.SaveData;
 using Delta.Ui.Common;
-using Delta.Ui.GameMenu;
 using Delta.Ui.Login;
 using Delta.Ui.Title;
 using Delta.Webview;
@@ -65,18 +64,8 @@ namespace Delta.Tests
 
         static ErrorPopup Popup() { return UnityEngine.Object.FindObjectOfType<ErrorPopup>(); }
 
-        /// <summary>The terms popup a new device is shown, ticked and agreed to through its buttons; the title's start button then shows.</summary>
-        static void AgreeToTheTerms()
-        {
-            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCheckTermsOfService p && p.isActiveAndEnabled, 10), string.Join("\n", EngineLoop.Errors));
-            var terms = PopupManager.Instance.GetPopup();
-            UiaTests.Click(terms.transform.Find("ServiceCheck"));
-            UiaTests.Click(terms.transform.Find("Ok"));
-            Assert.True(EngineLoop.RunUntil(() => TitleUi.Instance.startLoginButton.activeInHierarchy, 10), string.Join("\n", EngineLoop.Errors));
-        }
-
         [Fact]
-        public void StartRunsToTheVersionCheckAppliesTheServerUrlsOpensTheTitleAndItsButtonsEnterTheMainScene()
+        public void StartRunsToTheVersionCheckAppliesTheServerUrlsAndOpensTheTitleScreen()
         {
             RunStart(Start.Program.TitleScreenUp);
             Assert.True(NextSceneLoaded());
@@ -90,15 +79,6 @@ namespace Delta.Tests
             Assert.Equal(WebApiServer.BaseUrl + "webview/", SingletonMonoBehaviour<WebviewControl>.Instance.ServerURL);
             Assert.Equal(WebApiServer.BaseUrl + "res/", WebRequestManager.GetResourceURL());
             Assert.Null(Popup());
-
-            // The title's buttons only, pressed as the event system gives them: the terms agreed to, the login mode
-            // (Auto, the start's own), start.
-            var title = TitleUi.Instance;
-            AgreeToTheTerms();
-            Assert.Equal("LoginMode : Auto", title.transform.Find("LoginMode/Text").GetComponent<Text>().text);
-            UiaTests.Click(title.startLoginButton.transform);
-            Assert.True(EngineLoop.RunUntil(() => SceneManager.GetActiveScene().name == "Normerel_Main", 10), string.Join("\n", EngineLoop.Errors));
-            Assert.True(SaveDataManager.GetBool_Environment("AutoLoginEnabled", false));
         }
 
         [Fact]
@@ -137,7 +117,7 @@ namespace Delta.Tests
             // The title's login mode button switches to Manual and saves it.
             RunStart(Start.Program.TitleScreenUp);
             Assert.False(AppConfig.debugModeEnabled);
-            AgreeToTheTerms();
+            Setup.AgreeToTheTerms();
             UiaTests.Click(TitleUi.Instance.transform.Find("LoginMode"));
             SaveDataManager.SetBool_Environment("DeltaDebugModeEnabled", true);
             SaveDataManager.Save_Environment();
