@@ -5,6 +5,7 @@
 // arrays of engine objects may be written inline as their properties); NAME.mixer.json → AudioMixer ({"groups": ["Master", "Master/SE", ...]}); NAME.wav → AudioClip;
 // NAME.png/.jpg → Texture2D (a Sprite of the whole image where a Sprite is asked for).
 // A field given a string where it wants a UnityEngine.Object loads that path ("MIXERPATH#GROUP": a mixer's group). Missing → null.
+// A UnityEvent field takes its persistent calls: {"calls": [{"target": "./PATH", "method": "NAME", "argument": VALUE}]} (argument optional).
 using System;
 using System.Collections.Generic;
 using System.IO;

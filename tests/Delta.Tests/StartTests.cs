@@ -11,6 +11,7 @@ using Delta.Network.WebRequest;
 using Delta.SaveData;
 using Delta.Ui.Common;
 using Delta.Ui.Login;
+using Delta.Ui.Title;
 using Delta.Webview;
 using Servers;
 using UnityEngine;
@@ -64,9 +65,10 @@ namespace Delta.Tests
         static ErrorPopup Popup() { return UnityEngine.Object.FindObjectOfType<ErrorPopup>(); }
 
         [Fact]
-        public void StartRunsToTheVersionCheckAppliesTheServerUrlsAndAsksForTheNextScene()
+        public void StartRunsToTheVersionCheckAppliesTheServerUrlsAndOpensTheTitleScreen()
         {
-            RunStart(NextSceneLoaded);
+            RunStart(Start.Program.TitleScreenUp);
+            Assert.True(NextSceneLoaded());
 
             Assert.StartsWith(dataDir, SaveDataManager.EnvironmentDataPath);
             Assert.True(Directory.Exists(SaveDataManager.EnvironmentDataPath) && Directory.Exists(SaveDataManager.UserDataPath));
@@ -112,10 +114,12 @@ namespace Delta.Tests
         [Fact]
         public void SaveDataKeepsEnvironmentValuesAcrossTwoStarts()
         {
-            RunStart(NextSceneLoaded);
+            // The title's login mode button switches to Manual and saves it.
+            RunStart(Start.Program.TitleScreenUp);
             Assert.False(AppConfig.debugModeEnabled);
+            Setup.AgreeToTheTerms();
+            UiaTests.Click(TitleUi.Instance.transform.Find("LoginMode"));
             SaveDataManager.SetBool_Environment("DeltaDebugModeEnabled", true);
-            SaveDataManager.SetInt_Environment("DeltaAccountRegistrationMode", (int)DeviceTypeManager.AccountRegistrationMode.Manual);
             SaveDataManager.Save_Environment();
 
             EngineLoop.Reset();
