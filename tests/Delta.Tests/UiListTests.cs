@@ -106,7 +106,7 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "room/search/world_rooms") && Shown<NodeRoom>(grid).Length == 1, 5));
             Assert.Equal(new[] { "Stage" }, Shown<NodeRoom>(grid));
 
-            grid.GetComponent<ScrollRect>().content.Find("Stage").GetComponent<NodeRoom>().OnSelectCell();
+            Click(grid.GetComponent<ScrollRect>().content.Find("Stage"));
             var detail = (WorldDetail)PopupManager.Instance.GetPopup();
             Assert.Equal(me.characterUuid, detail.transform.Find("CreaterUUID").GetComponent<Text>().text);
             Click(detail.transform.Find("Go"));

@@ -36,6 +36,8 @@ namespace Delta.Tests
             Assert.Empty(Shown<NodeRoom>(grid));
             Assert.True(EngineLoop.RunUntil(() => Shown<NodeRoom>(grid).Length == 2, 5));
             Assert.Equal(new[] { "Lobby", "Cafe" }, Shown<NodeRoom>(grid));
+            Click(view.transform.Find("Cancel"));
+            Assert.True(EngineLoop.RunUntil(() => !view, 5));
         }
     
         [Fact]
