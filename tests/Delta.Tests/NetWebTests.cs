@@ -116,6 +116,8 @@ namespace Delta.Tests
             EngineLoop.RunFrames(30);
             Assert.Contains(WebApiServer.Received, r => r.Api == "default_avatar/detail" && r["target_character_uuids"] == account.characterUuid);
             Assert.True(UnityEngine.Object.FindObjectOfType<ErrorPopup>() == null, Diag());
+            // Then it takes the player into its default room: room/allow lets it in (no ticket held in this flow) and the join names the Lobby.
+            Assert.True(EngineLoop.RunUntil(() => UserInfoManager.Instance.UserInfo.JoinRoomInfo.roomUuid == "room_0001", 10), Diag());
         }
 
         [Fact]

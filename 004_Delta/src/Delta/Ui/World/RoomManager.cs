@@ -234,10 +234,10 @@ namespace Delta.Ui.World
                                     SingletonMonoBehaviour<MoveManager>.Instance.AvatarPosObject?.SetActive(true);
                                 }
 
-                                // If no area matches the roomUuid, _nowEventAreaInfo keeps the
-                                // previous area. That value is then used for the AR and camera
-                                // buttons below.
-                                foreach (EventAreaInfo eventAreaInfo in SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo.eventAreaInfos)
+                                // If no area matches the roomUuid (or no ticket is held, as in the
+                                // default flow), _nowEventAreaInfo keeps the previous area. That
+                                // value is then used for the AR and camera buttons below.
+                                foreach (EventAreaInfo eventAreaInfo in SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo?.eventAreaInfos ?? new EventAreaInfo[0])
                                 {
                                     if (eventAreaInfo.roomUuid == info.roomUuid)
                                     {
