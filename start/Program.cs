@@ -80,12 +80,13 @@ namespace Start
         }
 
         /// <summary>
-        /// The main scene's managers: the other avatars' manager with the list their objects go under, and the network
-        /// manager, set to join the network (returned).
+        /// The main scene's managers: the other avatars' manager with the list their objects go under, the video sharing
+        /// service (it starts up in the scene, before a room is left), and the network manager, set to join the network (returned).
         /// </summary>
         public static FrontierNetworkManager BuildMainSceneManagers()
         {
             new GameObject("OtherAvatarManager").AddComponent<OtherAvatarManager>().OtherList = new GameObject("OtherList").AddComponent<OtherPlayerList>();
+            new GameObject("ImageDistributionServiceManager").AddComponent<ImageDistribution.ImageDistributionServiceManager>();
             var network = new GameObject("FrontierNetworkManager").AddComponent<FrontierNetworkManager>();
             SceneValue(network, "networkJoin", true);
             return network;

@@ -62,13 +62,12 @@ namespace Delta.Tests
             UserInfoManager.Instance.GetMyProfileData(() => profile = true);
             Assert.True(EngineLoop.RunUntil(() => profile, 5));
             // What the main scene's load and start leave: its move objects, its managers from start/'s builder (the
-            // avatar list, the network manager joining the network), bridge, video sharing, the AR service the app's
+            // avatar list, video sharing, the network manager joining the network), bridge, the AR service the app's
             // start made from its prefab, and the menu from its prefab.
             Delta.Core.Utility.SceneManager.Instance.CurrentScene = Delta.Core.Utility.SceneManager.SceneName.Normerel_Main;
             MoveManager.Instance.MoveSimulateObjInstance();
             var network = Start.Program.BuildMainSceneManagers();
             Delta.VtClient.IW_Bridge.Instance.Initialize();
-            _ = ImageDistribution.ImageDistributionServiceManager.Instance;
             ARServiceManager.Setup();
             Setup.PopupsAndThumbnails();
             var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MainMenu")).transform;

@@ -153,8 +153,8 @@ namespace Delta.Tests
             {
                 Assert.NotEqual(client.PlayerEntityID, peer.EntityId);
                 ulong me = client.PlayerEntityID;
-                // The world-leave steps after the leave stop on the image distribution service, which
-                // this test does not start; the leave itself is done by then.
+                // The world-leave steps after the leave stop on the AR service, which the app's start
+                // makes and this test does not; the leave itself is done by then.
                 Record.Exception(network.DisConnection);
                 Assert.False(client.isConnect);
                 Assert.Equal(me, peer.Next(16).ReadUInt64());
