@@ -43,13 +43,14 @@ namespace Delta.Tests
         }
 
         /// <summary>
-        /// A first start of the main scene after the app's start (NetWebTests.LogIn), which logs in
-        /// and takes the held items of inventory/list/all into InventoryManager; then the masters in and joined as the main
-        /// scene does once they are, and the my-info menu opened on its item tab by MenuInstance.
+        /// A first start of the main scene after the app's start (NetWebTests.LogIn), which logs in, takes the held items
+        /// of inventory/list/all into InventoryManager, sets up its menus (the scene's my-info menu with them) and joins its
+        /// default room; then the masters in and joined as the main scene does once they are, and the my-info menu opened by
+        /// the HUD's my-info button and turned to its item tab.
         /// </summary>
         InventoryScrollCell[] OpenInventory()
         {
-            var main = NetWebTests.LogIn();
+            NetWebTests.LogIn();
             string me = UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid;
             WebApiServer.Inventory.AddRange(new[]
             {
@@ -60,8 +61,7 @@ namespace Delta.Tests
                 new WebApiServer.HeldItem { owner = me, instanceId = 6, mstId = 9 },
                 new WebApiServer.HeldItem { owner = "usr_other", instanceId = 5, mstId = 11 },
             });
-            Assert.True(EngineLoop.RunUntil(() => InventoryManager.Instance?.InventoryDicData.Count > 0, 20));
-            UnityEngine.Object.Destroy(main.gameObject);
+            Assert.True(EngineLoop.RunUntil(() => InventoryManager.Instance?.InventoryDicData.Count > 0 && UserInfoManager.Instance.UserInfo.JoinRoomInfo.roomUuid == "room_0001", 20));
             Assert.Equal(me, WebApiServer.Received.Single(r => r.Api == "inventory/list/all")["character_uuid"]);
 
             var masters = MasterDataManager.Instance;
@@ -75,10 +75,12 @@ namespace Delta.Tests
             ApplicationLanguage.Instance.SetMasterText(Localizer.Type.Master, masters.GetMasterData<LocalizeMasterTextMaster>());
             InventoryMasterManager.Instance.Initialize();
 
-            // The my-info menu from its prefab, set up by its Initialize: its control group makes the my-info page, its HUD its buttons.
-            var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MenuInstance"));
-            MenuInstance.Instance.Initialize();
-            MenuInstance.Instance.OpenMyInfo(MyInfoGroup.MyInfoType.MyItem);
+            // The HUD's my-info button opens the my-info page (on its profile tab); its item tab button turns it to the items.
+            var menu = MenuInstance.Instance;
+            UiaTests.Click(menu.transform.Find("HUD/MyInfo"));
+            Assert.True(EngineLoop.RunUntil(() => menu.MyInfo.gameObject.activeInHierarchy, 5));
+            EngineLoop.RunFrames(2);
+            UiaTests.Click(menu.MyInfo.transform.Find("Tabs/MyItemTab"));
             InventoryScrollCell[] Cells() => menu.GetComponentsInChildren<InventoryScrollCell>().OrderBy(c => c.index).ToArray();
             Assert.True(EngineLoop.RunUntil(() => Cells().Length == 3, 5));
             return Cells();

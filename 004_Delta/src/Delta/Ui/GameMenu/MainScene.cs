@@ -384,6 +384,8 @@ namespace Delta.Ui.GameMenu
 
                 MenuSingleton<CommonMenu>.Instance.Initialize();
             }
+            // The scene's my-info menu (its pages and HUD buttons).
+            MenuInstance.Instance?.Initialize();
 
             MainMenu.Instance.GameMenu.HeaderObj.ViewUpdate();
             SingletonMonoBehaviour<MoveController>.Instance.SetActiveObject(true);
