@@ -358,13 +358,11 @@ namespace Delta.Tests
                     }, 10));
                 }
 
-                // the options' microphone test (no room entered; its button holds its enabled sprite): its engine names the
+                // the options' microphone test button (the options page from its prefab; no room entered): its engine names the
                 // code's own server, and its connection reaches the voice server stand-in
-                var soundTest = new GameObject("SoundTest", typeof(Image), typeof(Button));
-                var option = soundTest.AddComponent<UiColliderOption>();
-                Start.Program.SceneValue(option, "buttonState", UiColliderOption.State.Tab_SoundTest);
-                Start.Program.SceneValue(option, "sprInfo", new[] { new UiColliderOption.SPRITE_INFO { image = Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero) }, new UiColliderOption.SPRITE_INFO() });
-                UiListTests.Click(soundTest.transform);
+                var option = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PileUp/Option"));
+                EngineLoop.Tick();
+                UiListTests.Click(option.transform.Find("OptionMenu/Content/snd_SoundTest"));
                 Assert.True(EngineLoop.RunUntil(() => service.IsConnected(MMVVServiceManager.ConnectionType.Echo), 10));
                 Assert.Contains(VoiceServer.Joined, u => u.room == service.MakeChannelName("echo"));
                 Assert.Equal("203.0.113.10", service.GetMMVVEngine(MMVVServiceManager.ConnectionType.Echo).sendConnectionInfo.currentIpAddress);

@@ -424,6 +424,10 @@ namespace Delta.Tests
             Assert.Equal(-1f, MoveController.Instance.ReverseCam.y);
             SaveDataManager.GetBool_UserData("usr_other", "OptionCameraYReverse"); // another user's data in between: ours comes back from its file
             Assert.True(SaveDataManager.GetBool_UserData(account.characterUuid, "OptionCameraYReverse"));
+            // Its angle speed slider moved to half: the camera turns at that speed, shown and written to this user's save data.
+            Row("cam_AngleSpeed/Slider").GetComponent<Slider>().value = 0.5f;
+            Assert.Equal((0.5f, "0.50"), (MoveManager.Instance.mouseSpeed, Row("cam_AngleSpeed/Value").GetComponent<Text>().text));
+            Assert.Equal(50, SaveDataManager.GetInt_UserData(account.characterUuid, "OptionCameraAngleSpeed", 100));
 
             // Online status hidden: kept locally, and sent to the server when the settings view is saved.
             Click(option.transform.Find("OptionMenu/Tabs/System"));

@@ -11,7 +11,7 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        /// <summary>A persistent call: the method of that name on the target object or the first of its components that has it; its argument, if given, is the method's one parameter (else the event's own arguments are passed).</summary>
+        /// <summary>A persistent call: the method of that name on the target object or the first of its components that has it; its argument, if given, is the method's one parameter (else the event's own arguments are passed, or none to a method that takes none).</summary>
         [Serializable]
         public class PersistentCall
         {
@@ -32,9 +32,12 @@ namespace UnityEngine.Events
             {
                 if (c.target == null) continue;
                 var a = c.argument is null ? args : new[] { c.argument };
-                var found = new Object[] { c.target }.Concat(c.target.GetComponents<Component>())
-                    .Select(o => (o, m: o.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault(m => m.Name == c.method && m.GetParameters().Length == a.Length)))
+                (Object o, MethodInfo m) Find(int n) => new Object[] { c.target }.Concat(c.target.GetComponents<Component>())
+                    .Select(o => (o, m: o.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault(m => m.Name == c.method && m.GetParameters().Length == n)))
                     .FirstOrDefault(x => x.m != null);
+                var found = Find(a.Length);
+                // With no argument given, a method that takes none is called without the event's values (the inspector's void call).
+                if (found.m is null && c.argument is null && a.Length > 0) (a, found) = (Array.Empty<object>(), Find(0));
                 if (found.m is null) continue;
                 try { found.m.Invoke(found.o, c.argument is null ? a : new[] { Convert.ChangeType(c.argument.ToString(), found.m.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) }); }
                 catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
