@@ -1,4 +1,4 @@
-// Stands in for the game web API's account, login, profile, option, master data, room (its users read from the
+// Stands in for the game web API's account (its token check), login, profile, option, master data, room (its users read from the
 // world server stand-in), thumbnail and direct message endpoints the 004 client's networking calls. State lives in
 // memory for the run.
 using System;
@@ -170,6 +170,13 @@ namespace Servers
                 a.mailValidated = true;
                 return new { };
             }
+        }
+
+        /// <summary>Whether the character and account token the title sends name an account (the client's saved ones; none before a login saved them).</summary>
+        [WebApi("account/token_check")]
+        static object AccountTokenCheck(WebApiRequest req)
+        {
+            lock (netGate) return new { enable = Accounts.Any(o => o.characterUuid == req["character_uuid"] && o.accountToken == req["account_token"]) };
         }
 
         /// <summary>The account's mail link: 0 none, 1 an address registered but not validated, 2 validated.</summary>

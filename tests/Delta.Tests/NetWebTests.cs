@@ -48,11 +48,12 @@ namespace Delta.Tests
 
         /// <summary>
         /// The app's start as start/ runs it (in a Setup.NewRun): its first scene (AppStarter, the version check naming the
-        /// bundle server), then the title scene; the calls it made are cleared.
+        /// bundle server; the build's flow set on it as a scene value), then the title scene; the calls it made are cleared.
         /// </summary>
-        static void StartApp()
+        static void StartApp(AppConfig.FlowType flow = AppConfig.FlowType.Default)
         {
             Start.Program.RegisterScenes();
+            UnityEngine.SceneManagement.SceneManager.Scenes[Start.Program.FirstScene] = () => Start.Program.BuildStartScene().flowType = flow;
             UnityEngine.SceneManagement.SceneManager.LoadScene(Start.Program.FirstScene);
             Assert.True(EngineLoop.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Normerel_Title", 20), Diag());
             WebApiServer.Received.Clear();
@@ -199,12 +200,13 @@ namespace Delta.Tests
         [Fact]
         public void TicketFlowMainSceneOpensTheTicketPageWithTheHeldTicketsShowingOfficialOnesOnlyWhenUsable()
         {
-            // A ticket-flow build (its start scene's flow), logging in by device as the title's login mode Auto leaves it.
-            StartApp();
-            AppConfig.flowType = AppConfig.FlowType.Ticket;
+            // A ticket-flow build (its start scene's flow) on a device that came in as a guest before (auto login saved): the
+            // title's start asks account/token_check (no token saved: not valid) and, with auto login, goes on to the main scene.
+            StartApp(AppConfig.FlowType.Ticket);
             AppConfig.AutoLoginEnabled = true;
-            SingletonMonoBehaviour<SceneManager>.Instance.ChangeScene(SceneManager.SceneName.Normerel_Main);
+            PressStartOnTheTitle();
             Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(Login?.characterUuid), 20), Diag());
+            Assert.Equal("account/token_check", WebApiServer.Received.First().Api);
             WebApiServer.Tickets.AddRange(new[]
             {
                 new WebApiServer.Ticket { owner = Login.characterUuid, kind = 0, eventId = 1, name = "Concert" },
