@@ -36,6 +36,7 @@ namespace Delta.Tests
         {
             EngineLoop.Reset();
             Setup.StartTheWebApi();
+            lock (log) log.Clear();
         }
 
         public void Dispose()
@@ -118,6 +119,12 @@ namespace Delta.Tests
             Assert.True(UnityEngine.Object.FindObjectOfType<ErrorPopup>() == null, Diag());
             // Then it takes the player into its default room: room/allow lets it in (no ticket held in this flow) and the join names the Lobby.
             Assert.True(EngineLoop.RunUntil(() => UserInfoManager.Instance.UserInfo.JoinRoomInfo.roomUuid == "room_0001", 10), Diag());
+            // A few hundred frames on, and through the player's exit (every object unloaded), no exception was logged.
+            EngineLoop.RunFrames(300);
+            Application.Quit();
+            EngineLoop.Tick();
+            EngineLoop.Reset();
+            Assert.DoesNotContain(log, l => l.StartsWith("Exception"));
         }
 
         [Fact]
