@@ -310,9 +310,12 @@ namespace Delta.Tests
         [Fact]
         public void CameraModeManagerSwitchesModesTurningTheOldCameraOffAFrameLater()
         {
+            // The PC rig, which holds the camera mode manager.
             AppStarter.device = DeviceTypeManager.Device.Pc;
+            _ = DeviceTypeManager.Instance;
             EngineLoop.RunFrames(1);
             var manager = CameraModeManager.Instance;
+            Assert.Same(DeviceTypeManager.Instance.transform, manager.transform.root);
             T Mode<T>() where T : CameraModeBase { var o = new GameObject(typeof(T).Name); o.SetActive(false); return o.AddComponent<T>(); }
             var authority = Mode<AuthorityCameraMode>();
             var noMove = Mode<NoMoveCameraMode>();
