@@ -23,7 +23,31 @@ namespace Servers
             public byte[] key, file, thumbnail;
         }
 
-        public static readonly Dictionary<string, Binary> Binaries = new Dictionary<string, Binary>();
+        /// <summary>The world every room names unless it is given another, and an avatar an account may have (NewAccountAvatar):
+        /// the plainest ones the app's loads accept.</summary>
+        public const string PlainWorldCode = "bin_plain", PlainAvatarCode = "bin_plain_avatar";
+        public static readonly Dictionary<string, Binary> Binaries = new Dictionary<string, Binary>
+        {
+            [PlainWorldCode] = SealedBundle(PlainWorldCode, 0, "Plain.unity", "[{\"name\": \"World\", \"components\": [{\"type\": \"IW_World\"}, {\"type\": \"IW_WorldParameter\"}]}]"),
+            [PlainAvatarCode] = SealedBundle(PlainAvatarCode, 1, "Plain.prefab.json", "{\"name\": \"Avatar\", \"components\": [{\"type\": \"UnityEngine.Animator\"}, {\"type\": \"IW_AvatarParameter\"}]}"),
+        };
+
+        /// <summary>
+        /// A binary as the SDK uploads it: a bundle (a zip, as the stand-in engine reads one) holding one asset (a world's scene
+        /// NAME.unity, its root objects written as prefabs are; an avatar's NAME.prefab.json), sealed under a new key in the SDK's
+        /// upload format: AES-256-CBC (PKCS7) under a new IV, after "MBVT", the IV's length and the IV.
+        /// </summary>
+        public static Binary SealedBundle(string code, int category, string entry, string text)
+        {
+            var zip = new MemoryStream();
+            using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+            using (var w = archive.CreateEntry(entry).Open())
+                w.Write(Encoding.UTF8.GetBytes(text));
+            using var aes = Aes.Create();
+            aes.GenerateKey();
+            var sealedBundle = Encoding.ASCII.GetBytes("MBVT").Concat(BitConverter.GetBytes(aes.IV.Length)).Concat(aes.IV).Concat(aes.EncryptCbc(zip.ToArray(), aes.IV)).ToArray();
+            return new Binary { code = code, name = Path.GetFileNameWithoutExtension(entry), category = category, version = 1, key = aes.Key, file = sealedBundle };
+        }
 
         static Binary Owned(WebApiRequest req, string code)
         {

@@ -17,7 +17,7 @@ namespace Servers
         public class Account
         {
             public int characterId;
-            public string characterUuid, accountToken, deviceUuid, devicePassword, mail, password, name = "";
+            public string characterUuid, accountToken, deviceUuid, devicePassword, mail, password, name = "", avatarCode = "";
             public ulong accessKey;
             public bool mailValidated;
         }
@@ -25,7 +25,7 @@ namespace Servers
         public class Room
         {
             public ulong roomId;
-            public string roomUuid, roomName, binaryCode = "", roomPassword, ownerUuid = "", ownerName = "";
+            public string roomUuid, roomName, binaryCode = PlainWorldCode, roomPassword, ownerUuid = "", ownerName = "";
             public int binarySize, binaryVersion = 1, nearDistance = 30, farDistance = 200;
             public bool needPassword;
         }
@@ -57,10 +57,14 @@ namespace Servers
             Handlers["thumbnail/download/" + category + "/" + code] = req => png;
         }
 
+        /// <summary>The original avatar a new account is given ("": none, the default avatars' way; a service for builds with default avatars off gives one, e.g. PlainAvatarCode).</summary>
+        public static string NewAccountAvatar = "";
+
         static Account NewAccount()
         {
             var a = new Account
             {
+                avatarCode = NewAccountAvatar,
                 characterId = Accounts.Count + 1,
                 characterUuid = "usr_" + Guid.NewGuid(),
                 accountToken = Guid.NewGuid().ToString("N"),
@@ -107,7 +111,7 @@ namespace Servers
             {
                 a.characterId, a.characterUuid, a.accessKey, a.accountToken, accountMail = a.mail ?? "", accountGrade = 0,
                 isMaintenanceAccount = false, nearDistance = 30, farDistance = 200, defaultAvatarSlotNo = 0, defaultRoom = RoomInfo(Rooms[0]),
-                originalAvatar = new { binaryCode = "", binaryVersion = 0 },
+                originalAvatar = new { binaryCode = a.avatarCode, binaryVersion = a.avatarCode == "" ? 0 : 1 },
             };
         }
 

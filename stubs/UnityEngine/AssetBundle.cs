@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.AssetBundle: a bundle is a zip archive (or a folder) of assets written as the
 // stand-in Resources folders write them (NAME.prefab.json, NAME.asset.json, text files; PNG/JPG images load as
-// Texture2D/Sprite). Entries are named by their path in the archive. Data that is no such archive loads as null.
+// Texture2D/Sprite; a scene NAME.unity holds its root objects as prefabs are written, loaded by SceneManager). Entries are named by their path in the archive. Data that is no such archive loads as null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -70,6 +70,8 @@ namespace UnityEngine
         }
         public string[] GetAllScenePaths() { return files.Select(f => AssetName(Path.GetRelativePath(root, f))).Where(n => n.EndsWith(".unity")).ToArray(); }
         public bool Contains(string name) { return Find(name) != null; }
+        /// <summary>The file of a loaded bundle's scene of that path or name (NAME.unity), or null.</summary>
+        internal static string SceneFile(string path) { return loaded.Select(b => b.Find(path.EndsWith(".unity") ? path : path + ".unity")).FirstOrDefault(f => f != null); }
 
         private string Find(string name)
         {

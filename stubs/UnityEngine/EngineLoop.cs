@@ -182,8 +182,16 @@ namespace UnityEngine
             foreach (var c in coroutines.ToArray())
             {
                 if (c.done || c.owner.dead || !c.owner.go.activeInHierarchy) { c.done = true; coroutines.Remove(c); continue; }
-                if (due(c) && !c.Step()) coroutines.Remove(c);
+                if (due(c) && !c.Step()) Finished(c);
             }
+        }
+
+        // As in Unity, a coroutine waiting on one that has just finished goes on at once, in the same frame.
+        static void Finished(Coroutine c)
+        {
+            coroutines.Remove(c);
+            foreach (var w in coroutines.ToArray())
+                if (w.wait == (object)c && !w.done && !w.owner.dead && w.owner.go.activeInHierarchy && !w.Step()) Finished(w);
         }
 
         internal static void StopCoroutines(MonoBehaviour m, Func<Coroutine, bool> match)

@@ -3,7 +3,8 @@
 // ({"name", "active", "tag", "components": [{"type", "fields": {...}}], "children": [...]}); NAME.asset.json → ScriptableObject
 // ({"type", "fields": {...}}; also other engine assets such as an AnimationClip or an animator controller, whose
 // arrays of engine objects may be written inline as their properties); NAME.mixer.json → AudioMixer ({"groups": ["Master", "Master/SE", ...]}); NAME.wav → AudioClip;
-// NAME.png/.jpg → Texture2D (a Sprite of the whole image where a Sprite is asked for).
+// NAME.png/.jpg → Texture2D (a Sprite of the whole image where a Sprite is asked for). An asset bundle's scene NAME.unity holds its
+// root objects in the prefab form (a JSON array of them), made in the scene when SceneManager loads it.
 // A field given a string where it wants a UnityEngine.Object loads that path ("MIXERPATH#GROUP": a mixer's group). Missing → null.
 // A UnityEvent field takes its persistent calls: {"calls": [{"target": "./PATH", "method": "NAME", "argument": VALUE}]} (argument optional).
 using System;
@@ -132,6 +133,17 @@ namespace UnityEngine
                 return g;
             }
             finally { EngineLoop.buildingAsset = was; if (root) pendingRefs = null; }
+        }
+
+        /// <summary>A scene file's root objects (a JSON array of objects written as a prefab is, or one such object) made in the scene being loaded.</summary>
+        internal static void SceneRoots(string file)
+        {
+            var e = JsonDocument.Parse(File.ReadAllText(file)).RootElement;
+            foreach (var r in e.ValueKind == JsonValueKind.Array ? e.EnumerateArray().ToArray() : new[] { e })
+            {
+                var made = Prefab(r, null);
+                Object.Instantiate(made).name = made.name;
+            }
         }
 
         static Object Asset(JsonElement e)

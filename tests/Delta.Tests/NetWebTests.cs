@@ -14,6 +14,8 @@ using Delta.Network.RealTime;
 using Delta.Network.Thumbnail;
 using Delta.Network.WebRequest;
 using Delta.Ui.Common;
+using Delta.Ui.Common.Loading;
+using Delta.Ui.World;
 using Delta.Ui.GameMenu;
 using Delta.Ui.Title;
 using Servers;
@@ -172,27 +174,58 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void WorldMenuListsTheServersWorldRooms()
+        public void WorldMenuListsTheServersWorldRoomsAndAPickedRoomJoins()
         {
             var garden = new WebApiServer.Room { roomId = 2, roomUuid = "room_" + Guid.NewGuid(), roomName = "Garden", needPassword = true };
-            WebApiServer.Rooms.Add(garden);
+            var cafe = new WebApiServer.Room { roomId = 3, roomUuid = "room_" + Guid.NewGuid(), roomName = "Cafe" };
+            WebApiServer.Rooms.AddRange(new[] { garden, cafe });
+            WorldServer.Start(0);
+            int logged;
+            lock (log) logged = log.Count;
             try
             {
-                UnityEngine.Object.Destroy(LogIn().gameObject);
-                // The world menu as the game menu makes and opens it.
-                var menu = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/MenuObj/Worlds"))).GetComponent<MenuWorlds>();
-                menu.Initialize();
-                Assert.True(EngineLoop.RunUntil(() => menu.GetComponentsInChildren<NodeRoom>().Length == 2), Diag());
+                // A build with default avatars off (their masters cannot be read here, so a new account's first avatar step would stop
+                // at the masters' error), whose service gives a new account an avatar: the main scene takes the player into its
+                // default room, its world loaded, the loading screen gone.
+                StartApp();
+                AppConfig.DefaultAvatarEnabled = false;
+                WebApiServer.NewAccountAvatar = WebApiServer.PlainAvatarCode;
+                PressStartOnTheTitle();
+                Assert.True(EngineLoop.RunUntil(() => UserInfoManager.Instance.UserInfo.JoinRoomInfo.roomUuid == "room_0001" && !RoomManager.NowRequestJoin() && !LoadManager.HasInstance && IWClient.Instance.inRoom, 30), Diag());
+                // A new player's first world shows the tutorial; its close button closes it.
+                Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupTutrial t && t.phase == PopupBase.Phase.View, 5), Diag());
+                UiListTests.Click(PopupManager.Instance.GetPopup().transform.Find("Close"));
+                Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() == null, 5), Diag());
 
+                // The worlds page as its menu button opens it.
+                MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Room);
+                var menu = UnityEngine.Object.FindObjectOfType<MenuWorlds>();
+                Assert.True(EngineLoop.RunUntil(() => menu.GetComponentsInChildren<NodeRoom>().Length == 3), Diag());
                 var cells = menu.GetComponentsInChildren<NodeRoom>().OrderBy(c => c.index).ToArray();
-                Assert.Equal(new[] { "Lobby", "Garden" }, cells.Select(c => c.transform.Find("Name").GetComponent<Text>().text));
-                Assert.Equal(new[] { false, true }, cells.Select(c => c.transform.Find("Password").gameObject.activeSelf));
-                Assert.Equal(garden.roomUuid, cells[1].data.RoomInfo.roomUuid);
+                Assert.Equal(new[] { "Lobby", "Garden", "Cafe" }, cells.Select(c => c.transform.Find("Name").GetComponent<Text>().text));
+                Assert.Equal(new[] { false, true, false }, cells.Select(c => c.transform.Find("Password").gameObject.activeSelf));
                 Assert.Equal(Login.characterUuid, WebApiServer.Received.Last(r => r.Api == "room/list")["character_uuid"]);
+
+                // The Cafe picked: its detail's Go, then the confirmation's OK.
+                UiListTests.Click(cells[2].transform);
+                Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is WorldDetail d && d.phase == PopupBase.Phase.View, 5), Diag());
+                UiListTests.Click(PopupManager.Instance.GetPopup().transform.Find("Go"));
+                Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
+                ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
+                Assert.True(EngineLoop.RunUntil(() => RoomInfoManager.Instance.roomInfo?.roomUuid == cafe.roomUuid && !RoomManager.NowRequestJoin() && !LoadManager.HasInstance && IWClient.Instance.inRoom, 30), Diag());
+                Assert.Equal(cafe.roomUuid, WebApiServer.Received.Last(r => r.Api == "room/allow")["room_uuid"]);
+                Assert.Equal("Cafe", MainMenu.Instance.Top.transform.Find("RoomName").GetComponent<Text>().text);
+                Assert.Contains((ulong)Login.characterId, WorldServer.Joined(cafe.roomId));
+                Assert.True(UnityEngine.Object.FindObjectOfType<ErrorPopup>() == null, Diag());
+                lock (log) Assert.DoesNotContain(log.Skip(logged), l => l.StartsWith("Exception"));
             }
             finally
             {
                 WebApiServer.Rooms.Remove(garden);
+                WebApiServer.Rooms.Remove(cafe);
+                WebApiServer.NewAccountAvatar = "";
+                RoomManager.Reset();
+                WorldServer.Stop();
             }
         }
 

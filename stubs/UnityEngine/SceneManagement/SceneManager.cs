@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.SceneManagement.SceneManager (Unity engine scene loading). Scenes are a registry
 // name → builder (filled by the start project and tests; build index = order added); a scene is loaded by name or
-// by path (an asset bundle's NAME.unity: the builder NAME). Loading runs the builder after the current frame;
+// by path (an asset bundle's NAME.unity: the builder NAME, else the loaded bundle's NAME.unity file, its root objects
+// written as prefabs are: see Resources). Loading runs the builder after the current frame;
 // Single loads destroy every object not kept by DontDestroyOnLoad.
 using System;
 using System.Collections.Generic;
@@ -52,11 +53,11 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex) => LoadScene(NameOf(sceneBuildIndex), LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => LoadScene(NameOf(sceneBuildIndex), mode);
-        public static void LoadScene(string sceneName, LoadSceneMode mode) { if (Known(sceneName = Named(sceneName))) EngineLoop.afterFrame += () => Load(sceneName, mode); }
+        public static void LoadScene(string sceneName, LoadSceneMode mode) { if (Builder(sceneName, out var name) is Action build) EngineLoop.afterFrame += () => Load(name, mode, build); }
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(NameOf(sceneBuildIndex), LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) => LoadSceneAsync(NameOf(sceneBuildIndex), mode);
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Known(sceneName = Named(sceneName)) ? new AsyncOperation(() => Load(sceneName, mode)) : null;
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => Builder(sceneName, out var name) is Action build ? new AsyncOperation(() => Load(name, mode, build)) : null;
         public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
         public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
         public static AsyncOperation UnloadSceneAsync(Scene scene)
@@ -65,17 +66,19 @@ namespace UnityEngine.SceneManagement
             return new AsyncOperation(() => Unload(scene));
         }
 
-        // A scene is loaded by its name or by its path (as an asset bundle's GetAllScenePaths gives it): the path's file name without .unity.
-        static string Named(string nameOrPath) => nameOrPath is not null && nameOrPath.EndsWith(".unity") ? System.IO.Path.GetFileNameWithoutExtension(nameOrPath) : nameOrPath;
-        static string NameOf(int index) => index >= 0 && index < Scenes.Count ? Scenes.GetAt(index).Key : index.ToString();
-        static bool Known(string name)
+        // A scene is loaded by its name or by its path (as an asset bundle's GetAllScenePaths gives it), named by the path's
+        // file name without .unity: the builder of that name, else a loaded bundle's scene file of that path.
+        static Action Builder(string nameOrPath, out string name)
         {
-            if (name is not null && Scenes.ContainsKey(name)) return true;
+            name = nameOrPath is not null && nameOrPath.EndsWith(".unity") ? System.IO.Path.GetFileNameWithoutExtension(nameOrPath) : nameOrPath;
+            if (name is not null && Scenes.TryGetValue(name, out var build)) return build;
+            if (name is not null && AssetBundle.SceneFile(nameOrPath) is string file) return () => Resources.SceneRoots(file);
             Debug.LogError($"Scene '{name}' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
-            return false;
+            return null;
         }
+        static string NameOf(int index) => index >= 0 && index < Scenes.Count ? Scenes.GetAt(index).Key : index.ToString();
 
-        static void Load(string name, LoadSceneMode mode)
+        static void Load(string name, LoadSceneMode mode, Action build)
         {
             var old = GetActiveScene();
             if (mode == LoadSceneMode.Single)
@@ -86,7 +89,7 @@ namespace UnityEngine.SceneManagement
             var entry = Add(name, Scenes.IndexOf(name));
             if (mode == LoadSceneMode.Single) { active = entry.handle; Time.levelLoadTime = Time.time; }
             loading = entry.handle;
-            try { Scenes[name](); } finally { loading = 0; }
+            try { build(); } finally { loading = 0; }
             sceneLoaded?.Invoke(new Scene(entry.handle), mode);
             if (mode == LoadSceneMode.Single) activeSceneChanged?.Invoke(old, new Scene(entry.handle));
         }

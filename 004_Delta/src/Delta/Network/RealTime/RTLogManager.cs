@@ -154,7 +154,7 @@ namespace Delta.Network.RealTime
 		{
 			RTLogLoggerMasterData ret = null;
 
-			int eventid = SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo.eventId;
+			int eventid = SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo?.eventId ?? 0;
 			ulong areaid = SingletonMonoBehaviour<RoomInfoManager>.Instance._nowEventAreaInfo.id;
 
 			for(int i = 0; i < rtLogLoggers.Count; i++)
@@ -825,7 +825,7 @@ namespace Delta.Network.RealTime
 		{
 			RTPrivateLogLoggerMasterData ret = null;
 
-			int eventid = SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo.eventId;
+			int eventid = SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo?.eventId ?? 0;
 			ulong areaid = SingletonMonoBehaviour<RoomInfoManager>.Instance._nowEventAreaInfo.id;
 
 			for(int i = 0; i < rtPrivateLogLoggers.Count; i++)

@@ -86,7 +86,7 @@ namespace Delta.VtClient.Gimmick
             if (AppConfig.flowType == AppFlowType.local) return;
 
             var roomIdTxt = SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.JoinRoomInfo.roomId.ToString();
-            var requestData = MissionListContainer.GetRequestData(SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo.eventId, (int)SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.JoinRoomInfo.roomId);
+            var requestData = MissionListContainer.GetRequestData(SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo?.eventId ?? 0, (int)SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.JoinRoomInfo.roomId);
             SingletonMonoBehaviour<WebRequestManager>.Instance.StartRequest(
                 "mission/list",
                 WebRequestManager.ReceiveType.Json,

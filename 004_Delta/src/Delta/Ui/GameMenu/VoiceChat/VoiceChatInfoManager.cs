@@ -193,7 +193,7 @@ namespace Delta.Ui.GameMenu.VoiceChat
 			webCameraObject.SetActive(true);
 			voiceChatSwitcherMic.gameObject.SetActive(true);
 			voiceChatSwitcherLoudspeaker.gameObject.SetActive(true);
-			voiceChatSwitcherCam.gameObject.SetActive(AppConfig.WebCameraForChatEnabled && SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo.isUseCamera);
+			voiceChatSwitcherCam.gameObject.SetActive(AppConfig.WebCameraForChatEnabled && SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo?.isUseCamera == true);
 			if (AppConfig.IsCloudGaming)
 			{
 				voiceChatSwitcherCam.gameObject.SetActive(false);
@@ -202,7 +202,7 @@ namespace Delta.Ui.GameMenu.VoiceChat
 			{
 				if (button != null)
 				{
-					button.SetActive(AppConfig.WebCameraForChatEnabled && SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo.isPicInPicList);
+					button.SetActive(AppConfig.WebCameraForChatEnabled && SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo?.isPicInPicList == true);
 				}
 			}
 
@@ -350,7 +350,7 @@ namespace Delta.Ui.GameMenu.VoiceChat
 
 				if (AppConfig.WebCameraForChatEnabled)
 				{
-					if (SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo.isPicInPicList)
+					if (SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo?.isPicInPicList == true)
 					{
 						bool enableButton = SingletonMonoBehaviour<ImageDistributionServiceManager>.Instance.IsChatWebCamUse(type);
 						Button[] buttons = this.buttons[(int)type].GetComponentsInChildren<Button>();
@@ -363,7 +363,7 @@ namespace Delta.Ui.GameMenu.VoiceChat
 						}
 					}
 
-					if (SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo.isUseCamera)
+					if (SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo?.isUseCamera == true)
 					{
 						string characterUuid = SingletonMonoBehaviour<UserInfoManager>.Instance?.UserInfo?.LoginInfo?.characterUuid ?? "";
 						// The camera toggle stays usable when self has a mic in the relevant
@@ -528,7 +528,7 @@ namespace Delta.Ui.GameMenu.VoiceChat
 					visibleButton.plus.gameObject.SetActive(false);
 					if (button != null)
 					{
-						button.SetActive(AppConfig.WebCameraForChatEnabled && SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo.isPicInPicList);
+						button.SetActive(AppConfig.WebCameraForChatEnabled && SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo?.isPicInPicList == true);
 					}
 					userList.transform.parent.gameObject.SetActive(true);
 				}
