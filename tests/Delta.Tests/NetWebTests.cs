@@ -200,13 +200,19 @@ namespace Delta.Tests
         [Fact]
         public void TicketFlowMainSceneOpensTheTicketPageWithTheHeldTicketsShowingOfficialOnesOnlyWhenUsable()
         {
-            // A ticket-flow build (its start scene's flow) on a device that came in as a guest before (auto login saved): the
-            // title's start asks account/token_check (no token saved: not valid) and, with auto login, goes on to the main scene.
+            // A ticket-flow build (its start scene's flow) on a new device: the title's start asks account/token_check (no token
+            // saved: not valid) and opens the login popup; its Guest login goes on to the main scene, which creates the account.
             StartApp(AppConfig.FlowType.Ticket);
-            AppConfig.AutoLoginEnabled = true;
             PressStartOnTheTitle();
-            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(Login?.characterUuid), 20), Diag());
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupLoginAccount p && p.isActiveAndEnabled, 20), Diag());
             Assert.Equal("account/token_check", WebApiServer.Received.First().Api);
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Mail/Guest/Login"));
+            // It logs in and, the name not yet set, opens the first-start name popup; the name given is saved by profile/edit.
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupFirstStartNameSet p && p.isActiveAndEnabled, 20), Diag());
+            Assert.Equal("account/create", WebApiServer.Received.Skip(1).First().Api);
+            var popup = PopupManager.Instance.GetPopup();
+            popup.transform.Find("Input").GetComponent<InputField>().text = "Mika";
+            UiaTests.Click(popup.transform.Find("Ok"));
             WebApiServer.Tickets.AddRange(new[]
             {
                 new WebApiServer.Ticket { owner = Login.characterUuid, kind = 0, eventId = 1, name = "Concert" },
@@ -219,6 +225,7 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance?.GameMenu?.menuTicketIns?.isEndInitTicketList_ == true, 20), Diag());
             var page = MainMenu.Instance.GameMenu.menuTicketIns;
             Assert.True(page.gameObject.activeInHierarchy);
+            Assert.Equal("Mika", WebApiServer.Accounts.Single(a => a.characterUuid == Login.characterUuid).name);
             Assert.Equal(new[] { "Concert", "Club" }, page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.Cast<Transform>().Select(t => t.name));
         }
 
