@@ -24,15 +24,20 @@ namespace Delta.Tests
     public class UiInvTests : IDisposable
     {
         readonly Setup.NewRun run = new Setup.NewRun();
+        /// <summary>What a page group logs when asked to open a page it does not hold.</summary>
+        readonly System.Collections.Generic.List<string> pageErrors = new System.Collections.Generic.List<string>();
+        void OnLog(string message, string stack, LogType type) { if (message.Contains("ERROR OpenCroutine")) pageErrors.Add(message); }
 
         public UiInvTests()
         {
+            Application.logMessageReceived += OnLog;
             EngineLoop.Reset();
             Setup.StartTheWebApi();
         }
 
         public void Dispose()
         {
+            Application.logMessageReceived -= OnLog;
             WebApiServer.Inventory.Clear();
             InventoryManager.Instance?.Clear();
             InventoryMasterManager.Instance.CacheClear();
@@ -75,14 +80,18 @@ namespace Delta.Tests
             ApplicationLanguage.Instance.SetMasterText(Localizer.Type.Master, masters.GetMasterData<LocalizeMasterTextMaster>());
             InventoryMasterManager.Instance.Initialize();
 
-            // The HUD's my-info button opens the my-info page (on its profile tab); its item tab button turns it to the items.
+            // The HUD's my-info button opens the my-info page on its profile tab, showing the account's profile/detail; its
+            // item tab button turns it to the items.
             var menu = MenuInstance.Instance;
             UiaTests.Click(menu.transform.Find("HUD/MyInfo"));
             Assert.True(EngineLoop.RunUntil(() => menu.MyInfo.gameObject.activeInHierarchy, 5));
-            EngineLoop.RunFrames(2);
+            string Shown(string child) => menu.MyInfo.GetComponentInChildren<ProfileContentPage>()?.transform.Find(child).GetComponent<Text>().text;
+            Assert.True(EngineLoop.RunUntil(() => Shown("UserID") == me, 5), string.Join("\n", EngineLoop.Errors));
+            Assert.Equal(WebApiServer.Accounts.Single(a => a.characterUuid == me).name, Shown("UserName"));
             UiaTests.Click(menu.MyInfo.transform.Find("Tabs/MyItemTab"));
             InventoryScrollCell[] Cells() => menu.GetComponentsInChildren<InventoryScrollCell>().OrderBy(c => c.index).ToArray();
             Assert.True(EngineLoop.RunUntil(() => Cells().Length == 3, 5));
+            Assert.Empty(pageErrors);
             return Cells();
         }
 
