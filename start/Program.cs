@@ -60,7 +60,9 @@ namespace Start
             starter.projectId = AppConfig.ProjectId.Delta;
             starter.flowType = AppConfig.FlowType.Default;
             starter.VoiceChatEnabled = true;
-            starter.DefaultAvatarEnabled = true;
+            // Default avatars off: they are built from master data, which cannot be read here (the source's master key is a
+            // placeholder), so a new user's first avatar step would stop at the masters' error.
+            starter.DefaultAvatarEnabled = false;
             return starter;
         }
 

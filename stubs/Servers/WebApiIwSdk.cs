@@ -23,7 +23,7 @@ namespace Servers
             public byte[] key, file, thumbnail;
         }
 
-        /// <summary>The world every room names unless it is given another, and an avatar an account may have (NewAccountAvatar):
+        /// <summary>The world every room names unless it is given another, and the avatar a new account is given:
         /// the plainest ones the app's loads accept.</summary>
         public const string PlainWorldCode = "bin_plain", PlainAvatarCode = "bin_plain_avatar";
         public static readonly Dictionary<string, Binary> Binaries = new Dictionary<string, Binary>

@@ -57,14 +57,12 @@ namespace Servers
             Handlers["thumbnail/download/" + category + "/" + code] = req => png;
         }
 
-        /// <summary>The original avatar a new account is given ("": none, the default avatars' way; a service for builds with default avatars off gives one, e.g. PlainAvatarCode).</summary>
-        public static string NewAccountAvatar = "";
-
         static Account NewAccount()
         {
             var a = new Account
             {
-                avatarCode = NewAccountAvatar,
+                // The service of a build with default avatars off (as start/ builds it) gives a new account an original avatar: the plain one it holds.
+                avatarCode = PlainAvatarCode,
                 characterId = Accounts.Count + 1,
                 characterUuid = "usr_" + Guid.NewGuid(),
                 accountToken = Guid.NewGuid().ToString("N"),

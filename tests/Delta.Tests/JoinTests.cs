@@ -37,7 +37,6 @@ namespace Delta.Tests
             IWClient.OnRecconectTry = null;
             EngineLoop.Reset();
             AppConfig.VoiceChatEnabled = false;
-            AppConfig.DefaultAvatarEnabled = false;
             VoiceServer.Stop();
             WorldServer.Stop();
             WebApiServer.Stop();
@@ -55,7 +54,6 @@ namespace Delta.Tests
             Setup.StartTheWebApi();
             Setup.StartTheVoiceServer();
             AppConfig.VoiceChatEnabled = true;
-            AppConfig.DefaultAvatarEnabled = true;      // as the app's start scene sets it
             Setup.LogInAs(78, 4343);
             UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo { eventAreaInfos = new[] { new EventAreaInfo { roomUuid = "room_0001", isScreenShotCameraEnabled = true } } };
             bool profile = false;

@@ -46,6 +46,7 @@ namespace Delta.Tests
             WebApiServer.Tickets.Clear();
             EngineLoop.Reset();
             WebApiServer.Stop();
+            WorldServer.Stop();
             run.Dispose();
         }
 
@@ -85,9 +86,13 @@ namespace Delta.Tests
             UiaTests.Click(TitleUi.Instance.startLoginButton.transform);
         }
 
-        /// <summary>Goes on to the main scene through the title's start button; the main scene logs in and goes on with its start afterwards.</summary>
+        /// <summary>
+        /// Goes on to the main scene through the title's start button; the main scene logs in and goes on with its start afterwards,
+        /// taking the player into its default room on the world server stand-in (started here, stopped by the caller's Dispose).
+        /// </summary>
         internal static MainScene LogIn()
         {
+            WorldServer.Start(0);
             StartApp();
             PressStartOnTheTitle();
             Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(Login?.characterUuid), 20), Diag());
@@ -110,15 +115,15 @@ namespace Delta.Tests
             Assert.Equal(3f, IWClient.NearDistance);
 
             // Its bundle step reads the bundle server's manifest and the avatar shader package of its StreamingAssets, then
-            // the main menu comes up (the common menu from its prefab), closed; 30 frames on, its avatar step (default avatars on,
-            // as the app's start sets them: default_avatar/detail, none saved yet) has shown no error.
+            // the main menu comes up (the common menu from its prefab), closed; 30 frames on, its avatar step (default avatars off,
+            // as the app's start sets them) has loaded the original avatar the service gave the account and shown no error.
             Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.IsInitialized, 20), Diag());
             Assert.Contains(WebApiServer.Received, r => r.Api == "assetbundle/asset_bundle/download/Windows/Windows");
             Assert.Same(MenuSingleton<CommonMenu>.Instance.transform, MainMenu.Instance.transform.parent);
             Assert.True(MainMenu.Instance.Top.gameObject.activeInHierarchy);
             Assert.False(MainMenu.Instance.GameMenu.IsMenuActive());
             EngineLoop.RunFrames(30);
-            Assert.Contains(WebApiServer.Received, r => r.Api == "default_avatar/detail" && r["target_character_uuids"] == account.characterUuid);
+            Assert.Contains(WebApiServer.Received, r => r.Api.StartsWith("res/binary/download/") && r.Api.EndsWith("/" + account.avatarCode));
             Assert.True(UnityEngine.Object.FindObjectOfType<ErrorPopup>() == null, Diag());
             // Then it takes the player into its default room: room/allow lets it in (no ticket held in this flow) and the join names the Lobby.
             Assert.True(EngineLoop.RunUntil(() => UserInfoManager.Instance.UserInfo.JoinRoomInfo.roomUuid == "room_0001", 10), Diag());
@@ -192,12 +197,9 @@ namespace Delta.Tests
             lock (log) logged = log.Count;
             try
             {
-                // A build with default avatars off (their masters cannot be read here, so a new account's first avatar step would stop
-                // at the masters' error), whose service gives a new account an avatar: the main scene takes the player into its
-                // default room, its world loaded, the loading screen gone.
+                // The main scene takes the new player, with the avatar the service gave the account, into its default room, its
+                // world loaded, the loading screen gone.
                 StartApp();
-                AppConfig.DefaultAvatarEnabled = false;
-                WebApiServer.NewAccountAvatar = WebApiServer.PlainAvatarCode;
                 PressStartOnTheTitle();
                 Assert.True(EngineLoop.RunUntil(() => UserInfoManager.Instance.UserInfo.JoinRoomInfo.roomUuid == "room_0001" && !RoomManager.NowRequestJoin() && !LoadManager.HasInstance && IWClient.Instance.inRoom, 30), Diag());
                 // A new player's first world shows the tutorial; its close button closes it.
@@ -231,7 +233,6 @@ namespace Delta.Tests
             {
                 WebApiServer.Rooms.Remove(garden);
                 WebApiServer.Rooms.Remove(cafe);
-                WebApiServer.NewAccountAvatar = "";
                 RoomManager.Reset();
                 WorldServer.Stop();
             }

@@ -44,6 +44,7 @@ namespace Delta.Tests
             PageGroup.ClearLog();
             EngineLoop.Reset();
             WebApiServer.Stop();
+            WorldServer.Stop();
             run.Dispose();
         }
 

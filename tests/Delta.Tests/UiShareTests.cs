@@ -43,6 +43,7 @@ namespace Delta.Tests
             (Delta.Network.Container.EmoteList.once, Delta.Network.Container.EmoteList.jsonData) = (false, "");
             EngineLoop.Reset();
             WebApiServer.Stop();
+            WorldServer.Stop();
         }
 
         /// <summary>A PDF of the given number of empty 200x100 pages, with its cross-reference table.</summary>

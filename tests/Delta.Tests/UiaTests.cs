@@ -50,6 +50,7 @@ namespace Delta.Tests
             WebApiServer.SavedOptions.Clear();
             WebApiServer.MaintenanceTime = null;
             WebApiServer.Stop();
+            WorldServer.Stop();
             VoiceServer.Stop();
             Application.persistentDataPath = persistentDataPath;
             AppConfig.flowType = flowType;
