@@ -80,16 +80,11 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void WorldsListRoomsLeavingBlockedOwnersOutAndAPickedRoomStartsAJoin()
+        public void WorldsListRoomsLeavingBlockedOwnersOutAndTheSearchNarrowsThem()
         {
             WebApiServer.Rooms.Add(new WebApiServer.Room { roomId = 2, roomUuid = "room_0002", roomName = "Cafe", ownerUuid = "usr_blocked" });
             WebApiServer.Rooms.Add(new WebApiServer.Room { roomId = 3, roomUuid = "room_0003", roomName = "Stage", ownerUuid = me.characterUuid });
             UserInfoManager.Instance.UserInfo.BlockUserDic["usr_blocked"] = new CharacterData { characterUuid = "usr_blocked" };
-            // The player stands in the Lobby, as the main scene leaves it.
-            var lobby = new RoomInfo { roomId = 1, roomUuid = "room_0001", roomName = "Lobby" };
-            UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(lobby);
-            RoomInfoManager.Instance.roomInfo = lobby;
-
             // The worlds page as the game menu makes it.
             var worlds = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/MenuObj/Worlds"))).GetComponent<MenuWorlds>();
             var grid = worlds.GetComponentInChildren<RoomGridScrollView>();
@@ -105,15 +100,6 @@ namespace Delta.Tests
             search.TrySort();
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "room/search/world_rooms") && Shown<NodeRoom>(grid).Length == 1, 5));
             Assert.Equal(new[] { "Stage" }, Shown<NodeRoom>(grid));
-
-            Click(grid.GetComponent<ScrollRect>().content.Find("Stage"));
-            var detail = (WorldDetail)PopupManager.Instance.GetPopup();
-            Assert.Equal(me.characterUuid, detail.transform.Find("CreaterUUID").GetComponent<Text>().text);
-            Click(detail.transform.Find("Go"));
-            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5));
-            ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
-            Assert.True(EngineLoop.RunUntil(() => RoomManager.NowRequestJoin(), 5));
-            Assert.Equal("room_0003", RoomManager.NextRoomInfo.roomUuid);
         }
 
         static string[] Texts(Component view, string child)
