@@ -240,9 +240,16 @@ namespace Delta.Tests
         [Fact]
         public void TicketFlowMainSceneOpensTheTicketPageWithTheHeldTicketsShowingOfficialOnesOnlyWhenUsable()
         {
-            // A ticket-flow build (its start scene's flow) on a new device: the title's start asks account/token_check (no token
-            // saved: not valid) and opens the login popup; its Guest login goes on to the main scene, which creates the account.
+            // A ticket-flow build (its start scene's flow) on a new device, on this machine's OS (not the Windows it asks for): the
+            // title, its screen hidden, warns first and waits for its OK (pressed a while later), then checks the version and shows
+            // its screen. Its start asks account/token_check (no token saved: not valid) and opens the login popup; its Guest login
+            // goes on to the main scene, which creates the account.
             StartApp(AppConfig.FlowType.Ticket);
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common3ButtonPopup, 20), Diag());
+            EngineLoop.RunFrames(10);
+            UiaTests.Click(Assert.IsType<Common3ButtonPopup>(PopupManager.Instance.GetPopup()).transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(Start.Program.TitleScreenUp, 20), Diag());
+            Assert.Contains(WebApiServer.Received, r => r.Api == "check_version");
             PressStartOnTheTitle();
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupLoginAccount p && p.isActiveAndEnabled, 20), Diag());
             Assert.Equal("account/token_check", WebApiServer.Received.First().Api);

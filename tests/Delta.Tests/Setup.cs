@@ -118,10 +118,11 @@ namespace Delta.Tests
             internal void Restore() { for (int i = 0; i < fields.Length; i++) fields[i].SetValue(null, values[i]); }
         }
 
-        /// <summary>What a new process starts with: AppStarter's once-per-process flag, the save data read from disk and the profiles the menus cached cleared.</summary>
+        /// <summary>What a new process starts with: AppStarter's and the OS check's once-per-process flags, the save data read from disk and the profiles the menus cached cleared.</summary>
         internal static void NewProcess()
         {
             typeof(AppStarter).GetField("initialized_", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            OSVersionChecker.versionChecked = false;
             typeof(SaveData.SaveDataManager).GetField("environmentData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(Singleton<ProfilePageDataManager>).GetField("_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }

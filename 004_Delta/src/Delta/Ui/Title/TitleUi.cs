@@ -419,13 +419,15 @@ namespace Delta.Ui.Title
         }
 
         /// <summary>
-        /// Waits one frame, then asks for terms-of-service consent unless an event-code launch
+        /// Waits one frame and while another popup is up (the ticket flow's OS warning goes on only
+        /// from its own OK), then asks for terms-of-service consent unless an event-code launch
         /// handles it; after first activation it asks again only when the connection test was
         /// skipped.
         /// </summary>
         private IEnumerator InitTeamsOfService()
         {
             yield return null;
+            yield return new WaitWhile(() => PopupManager.Instance.GetPopup());
 
             if (!UniversalDeepLinkManager.IsLaunchWithEventCode)
             {
