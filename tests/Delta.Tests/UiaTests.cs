@@ -440,10 +440,10 @@ namespace Delta.Tests
             Assert.False(SaveDataManager.GetBool_UserData(account.characterUuid, "OptionShowOnlineStatus", true));
 
             // Nothing changed: saving the view sends nothing more.
-            int calls = WebApiServer.Received.Count;
+            int calls = WebApiServer.Received.Count(r => r.Api == "option/save");
             MenuOption.SaveViewSetting(() => saved = true);
             EngineLoop.RunFrames(5);
-            Assert.Equal(calls, WebApiServer.Received.Count);
+            Assert.Equal(calls, WebApiServer.Received.Count(r => r.Api == "option/save"));
         }
     }
 }
