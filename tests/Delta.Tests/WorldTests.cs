@@ -279,9 +279,8 @@ namespace Delta.Tests
         public void WebviewControlOpensAPageInTheBrowserAndWalksItsHistory()
         {
             AppStarter.device = DeviceTypeManager.Device.Pc;
-            var device = DeviceTypeManager.Instance;
-            EngineLoop.RunFrames(1);
-            device.TargetCamera = new GameObject("Camera").AddComponent<Camera>();   // the rig's camera
+            _ = DeviceTypeManager.Instance;
+            EngineLoop.RunFrames(2);   // the rig starts and points the device manager at its camera
             var webview = WebviewControl.Instance;
             webview.ServerURL = "http://127.0.0.1/webview/";
             webview.Initialized();
@@ -310,20 +309,16 @@ namespace Delta.Tests
         [Fact]
         public void CameraModeManagerSwitchesModesTurningTheOldCameraOffAFrameLater()
         {
-            // The PC rig, which holds the camera mode manager.
+            // The PC rig, which holds the camera mode manager with its modes; the move manager sets it up on the rig's camera a second on.
             AppStarter.device = DeviceTypeManager.Device.Pc;
             _ = DeviceTypeManager.Instance;
-            EngineLoop.RunFrames(1);
+            _ = MoveManager.Instance;
+            EngineLoop.RunFrames(6);
             var manager = CameraModeManager.Instance;
             Assert.Same(DeviceTypeManager.Instance.transform, manager.transform.root);
-            T Mode<T>() where T : CameraModeBase { var o = new GameObject(typeof(T).Name); o.SetActive(false); return o.AddComponent<T>(); }
-            var authority = Mode<AuthorityCameraMode>();
-            var noMove = Mode<NoMoveCameraMode>();
-            Start.Program.SceneValue(manager, "cameraModes", new CameraModeBase[] { null, authority, null, null, noMove, null });
-            var camera = new GameObject("AvatarCamera");
-            var brain = camera.AddComponent<global::Cinemachine.CinemachineBrain>();
-            manager.AvatarCamera = camera.AddComponent<Camera>();
-            manager.Initialize();
+            var authority = manager.transform.Find("AuthorityCameraMode").GetComponent<AuthorityCameraMode>();
+            var noMove = manager.transform.Find("NoMoveCameraMode").GetComponent<NoMoveCameraMode>();
+            var brain = manager.AvatarCamera.GetComponent<global::Cinemachine.CinemachineBrain>();
             Assert.Equal(CameraMode.Normal, CameraModeManager.CurrentCameraMode);
 
             manager.ChangeCameraMode(CameraMode.Authority);
