@@ -78,7 +78,7 @@ namespace Delta.Tests
             Emotes((9, "bow", "EMOTE_09_anim"));
             _ = NetworkPlayerManager.Instance;
             IW_Bridge.Instance.Initialize();
-            UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/_Main/MainMenu"));
+            var menu = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Prefab/Menu/_Main/MainMenu"));
             using (var peer = new NetTests.Peer(WorldServer.Port))
             {
                 NetTests.CreateAvatar(Vector3.zero);
@@ -96,9 +96,9 @@ namespace Delta.Tests
                 UserInfoManager.Instance.SetupAvatar(model);
                 EngineLoop.RunFrames(2);
 
-                // The emote shortcut plays the bow (id 9) on the player's avatar and sends its id to the world.
+                // The emote page's shortcut plays the bow (id 9) on the player's avatar and sends its id to the world.
                 EmoteMasterData.Get(9, out EmoteData bow);
-                new GameObject("Shortcuts").AddComponent<EmoteShortcutController>().DoEmote(bow);
+                menu.transform.Find("Emote/Window/Shortcuts").GetComponent<EmoteShortcutController>().DoEmote(bow);
                 Assert.True(EngineLoop.RunUntil(() => Playing(model) == ("EMOTE_09_anim", true)));
                 BinaryReader update;
                 do { update = peer.Next(3); update.ReadUInt64(); } while (update.ReadUInt16() != (ushort)MunObjSync.NearcastType.EMOTE_MOTION);

@@ -27,9 +27,12 @@ namespace Delta.Tests
     [Collection("engine")]
     public class UiVideoTests : IDisposable
     {
+        readonly DeviceTypeManager.Device startDevice = AppStarter.device;
+
         public UiVideoTests()
         {
             EngineLoop.Reset();
+            AppStarter.device = DeviceTypeManager.Device.Pc;   // its rig: the camera a tap on a screen is seen through
             Setup.StartTheWebApi();
             UserInfoManager.Instance.enabled = true;
             UserInfoManager.Instance.name = "UserInfoManager";
@@ -50,6 +53,7 @@ namespace Delta.Tests
             EngineLoop.Reset();
             WebApiServer.Stop();
             WorldServer.Stop();
+            AppStarter.device = startDevice;
         }
 
         [Fact]
@@ -118,7 +122,6 @@ namespace Delta.Tests
             Assert.Equal("http://127.0.0.1/b.m3u8", live.MediaPath);
 
             // A tap on the playing screen takes its player full screen and holds movement; the exit puts it back.
-            DeviceTypeManager.Instance.Camera_ = new GameObject("Camera").AddComponent<Camera>();
             Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f);
             Input.SetKey(KeyCode.Mouse0, true);
             EngineLoop.Tick();
