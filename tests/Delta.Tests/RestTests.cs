@@ -204,32 +204,26 @@ namespace Delta.Tests
             field.text = "ID ";
             string submitted = null;
             field.onSubmit.AddListener(t => submitted = t);
-            var keyboard = SingletonMonoBehaviour<UI_Keyboard>.Instance;
-            var presenter = keyboard.gameObject.AddComponent<KanjiConvertionPresenter>();
-            presenter.conversionUrl = "http://conversion.example/transliterate";
-            presenter.candidateButtons = Enumerable.Range(0, 3).Select(i =>
-            {
-                var button = new GameObject("candidate" + i, typeof(Image), typeof(ClickCandidate));
-                new GameObject("Text", typeof(Text)).transform.SetParent(button.transform);
-                button.SetActive(false);
-                return button.GetComponent<Image>();
-            }).ToArray();
-            var convert = new GameObject("convert").AddComponent<ConcersionKey>();
-            convert.KanjiConvertionPresenter = presenter;
+            // the keyboard as the main scene loads it on a VR device
+            var keyboard = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("JapaneseEnglishKeyboard"))).GetComponent<UI_Keyboard>();
+            keyboard.gameObject.SetActive(false);
+            Assert.Same(keyboard, SingletonMonoBehaviour<UI_Keyboard>.Instance);
+            var presenter = keyboard.GetComponent<KanjiConvertionPresenter>();
+            Key Key(string name) => keyboard.transform.Find("Keys/" + name).GetComponent<Key>();
 
             keyboard.Activate(field, false); // as UiColliderInputField opens it
             foreach (var key in new[] { "か", "な", "x" }) keyboard.Input(key);
-            Press(new GameObject("bs").AddComponent<BackspaceKey>());
+            Press(Key("Backspace"));
             Assert.Equal(("ID かな", "かな"), (field.text, keyboard.Composition));
 
-            Press(convert);
+            Press(Key("Conversion"));
             Assert.True(EngineLoop.RunUntil(() => presenter.candidateButtons[0].gameObject.activeSelf, 10));
             Assert.Equal(new[] { true, true, false }, presenter.candidateButtons.Select(b => b.gameObject.activeSelf));
             Press(presenter.candidateButtons[1].GetComponent<ClickCandidate>());
             Assert.Equal(("ID カナ", ""), (field.text, keyboard.Composition));
             Assert.False(presenter.candidateButtons[0].gameObject.activeSelf);
 
-            Press(new GameObject("enter").AddComponent<EnterKey>());
+            Press(Key("Enter"));
             Assert.Equal("ID カナ", submitted);
             Assert.False(keyboard.gameObject.activeSelf);
         }
