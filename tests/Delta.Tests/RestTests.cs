@@ -148,33 +148,27 @@ namespace Delta.Tests
         [Fact]
         public void ScrollViewsLayOutTheCellsInViewAndReuseThemAsTheyScroll()
         {
-            // the grid: NodeShareScreen cells 100x100, two a row
-            var prefab = Ui("cell", null, typeof(NodeShareScreen));
-            var node = prefab.GetComponent<NodeShareScreen>();
-            Start.Program.SceneValue(node, "mRectTransform", prefab.GetComponent<RectTransform>());
-            Start.Program.SceneValue(node, "thumbnailImage", Ui("thumb", prefab.transform, typeof(Image)).GetComponent<Image>());
-            Start.Program.SceneValue(node, "selectedFrame", Ui("frame", prefab.transform));
-            Start.Program.SceneValue(node, "title", Ui("title", prefab.transform, typeof(Text)).GetComponent<Text>());
-            Start.Program.SceneValue(node, "viewObject", Ui("view", prefab.transform, typeof(AspectRatioFitter)));
-            var scroll = ScrollFrame();
-            var grid = ListView<ShareScreenGridScrollView>(scroll, prefab, ("mCellSize", new Vector2(100, 100)), ("mFixedCount", 2));
+            // the grid of the screen share setup popup (from its prefab): cells 426x270, two a row, two rows in view
+            var popup = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/Popup/SetupShareScreenPopup"));
+            var grid = popup.transform.Find("Grid").GetComponent<ShareScreenGridScrollView>();
+            var scroll = grid.GetComponent<ScrollRect>();
 
             grid.Initialize(Enumerable.Range(0, 20).Select(i => new NodeShareScreenGridScrollData { id = (uint)i }).ToList());
             var cells = scroll.content.GetComponentsInChildren<NodeShareScreen>();
-            // ten rows of content; the three rows in view and two more are built, not twenty cells
-            Assert.Equal(1000f, scroll.content.sizeDelta.y);
-            Assert.Equal(Enumerable.Range(0, 10), cells.Select(c => c.index));
-            Assert.Equal(new Vector3(150, -450, 0), cells[9].position);
+            // ten rows of content; the two rows in view and two more are built, not twenty cells
+            Assert.Equal(2700f, scroll.content.sizeDelta.y);
+            Assert.Equal(Enumerable.Range(0, 8), cells.Select(c => c.index));
+            Assert.Equal(new Vector3(639, -945, 0), cells[7].position);
 
-            scroll.verticalNormalizedPosition = 1f - 250f / 700f; // down two and a half rows
+            scroll.verticalNormalizedPosition = 1f - 675f / 2160f; // down two and a half rows
             var moved = scroll.content.GetComponentsInChildren<NodeShareScreen>();
-            Assert.Equal(cells.ToHashSet(), moved.ToHashSet()); // the same ten cells, rebound
-            Assert.Equal(Enumerable.Range(4, 10), moved.Select(c => c.index).OrderBy(i => i));
-            var last = moved.Single(c => c.index == 13);
+            Assert.Equal(cells.ToHashSet(), moved.ToHashSet()); // the same eight cells, rebound
+            Assert.Equal(Enumerable.Range(4, 8), moved.Select(c => c.index).OrderBy(i => i));
+            var last = moved.Single(c => c.index == 11);
             Assert.Same(cells[3], last);
-            Assert.Equal(new Vector3(150, -650, 0), last.position);
-            grid.SetSelected(13, true);
-            Assert.Equal(new[] { 13 }, moved.Where(c => c.data.selected).Select(c => c.index));
+            Assert.Equal(new Vector3(639, -1485, 0), last.position);
+            grid.SetSelected(11, true);
+            Assert.Equal(new[] { 11 }, moved.Where(c => c.data.selected).Select(c => c.index));
 
             // the variable list: rows 200 wide of the heights their data give
             var row = Ui("row", null, typeof(VariableScrollCell<VariableScrollData>));
