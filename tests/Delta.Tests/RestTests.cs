@@ -286,8 +286,8 @@ namespace Delta.Tests
 
         static NormerelVoiceWrapper Voice(bool local)
         {
-            var go = new GameObject("voice", typeof(NormerelMicrophone), typeof(AudioSource), typeof(NormerelStreamingPlayer));
-            var voice = go.AddComponent<NormerelVoiceWrapper>();
+            // a user's object as the network player manager makes it, with its voice
+            var voice = ((GameObject)UnityEngine.Object.Instantiate(Resources.Load("Mun/munobj vc"))).GetComponent<NormerelVoiceWrapper>();
             voice.VoiceTarget = new Listener { IsLocal = local, TargetPlayer = new NormerelPlayer { ID = local ? 1 : 2 } };
             EngineLoop.Tick();
             return voice;
