@@ -353,10 +353,14 @@ namespace UnityEngine
 
         static object New(Type t) => t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) is not null ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
 
+        static readonly ConcurrentDictionary<string, Type> foundTypes = new ConcurrentDictionary<string, Type>();
         internal static Type FindType(string name)
         {
+            if (foundTypes.TryGetValue(name, out var found)) return found;
             var types = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException ex) { return ex.Types.Where(t => t is not null); } }).ToList();
-            return types.FirstOrDefault(t => t.FullName == name) ?? types.FirstOrDefault(t => t.Name == name);
+            found = types.FirstOrDefault(t => t.FullName == name) ?? types.FirstOrDefault(t => t.Name == name);
+            if (found is not null) foundTypes[name] = found;
+            return found;
         }
 
         sealed class MainThreadContext : SynchronizationContext

@@ -32,7 +32,7 @@ namespace Delta.Tests
             EngineLoop.Tick();
             me = Setup.LogInAFreshAccount();
             Setup.PopupsAndThumbnails();
-            Make<MainMenu>("MainMenu");
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>(UIPrefabPath.MainMenu));
             // The word lists the text checks use, loaded at the start as AppStarter does.
             _ = (bool)Delta.Core.Utility.WordChecker.Instance;
             EngineLoop.RunUntil(() => WebApiServer.Received.Count(r => r.Api.StartsWith("csv/")) == 2, 5);
