@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using Delta.Avatar;
 using Delta.Network.Container;
 using Delta.Ui.Common;
@@ -48,22 +47,6 @@ namespace Delta.Tests
             EngineLoop.Reset();
             WebApiServer.Stop();
             WorldServer.Stop();
-        }
-
-        /// <summary>Sets a serialized field as the scene or prefab would.</summary>
-        internal static T Set<T>(T target, string field, object value) where T : Component
-        {
-            FieldInfo f = null;
-            for (var t = target.GetType(); f == null; t = t.BaseType) f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            f.SetValue(target, value);
-            return target;
-        }
-
-        internal static T Make<T>(string name, Transform parent = null) where T : Component
-        {
-            var go = new GameObject(name);
-            go.AddComponent<RectTransform>().SetParent(parent, false);
-            return go.GetComponent<T>() ?? go.AddComponent<T>();
         }
 
         /// <summary>A uGUI button press on a UiColliderButton: pointer down and up, then the Button's click.</summary>
@@ -175,32 +158,14 @@ namespace Delta.Tests
         public void TextChatInputSendsALineThroughTheWorldServerAndTheRoomLogShowsItComingBack()
         {
             EnterWorld();
-            // The room log of the chat panel, its node template and the panel's jump-to-latest button.
-            MainMenu.Instance.PileUp = Make<PileUpArea>("PileUp");
-            MainMenu.Instance.PileUp.toLastest = new GameObject("ToLastest");
-            var scroll = Make<ScrollRect>("Log");
-            scroll.content = Make<RectTransform>("Content", scroll.transform);
-            scroll.verticalScrollbar = Make<Scrollbar>("Bar", scroll.transform);
-            var node = Make<UiRTLogNode>("Node");
-            node.gameObject.SetActive(false);
-            Set(node, "ui_comment", new UiRTLogNode.UIComment { NodeParent = node.transform, BodyOf = Make<Text>("Body", node.transform) });
-            var log = new GameObject("RTLog");
-            log.SetActive(false);
-            Set(Set(log.AddComponent<UiRTLog>(), "originRTLogNode", node.gameObject), "scrollView", scroll);
-            log.SetActive(true);
-
-            var input = new GameObject("TextChatInput");
-            input.SetActive(false);
-            var field = Make<InputField>("Message", input.transform);
-            Set(Set(input.AddComponent<NodeTextChatInput>(), "textChatInput", new NodeTextChatInput.TCInputUIRef { ifMessage = field }), "viewObject", new GameObject("View"));
-            input.SetActive(true);
-            EngineLoop.Tick();
-            var chat = input.GetComponent<NodeTextChatInput>();
-            chat.OpenTextChatInput(ClientReceiver.ChannelType.C_WORLD);
-            field.text = "hello world";
-            chat.OnSend(null);
-            Assert.Equal("", field.text);
-            string[] Lines() => scroll.content.GetComponentsInChildren<Text>(true).Select(t => t.text).ToArray();
+            // The main menu's chat panel: its text chat input, and its chat log that the room's join opened.
+            var pileUp = MainMenu.Instance.PileUp;
+            var log = pileUp.GetPileUpLeftUI(PileUpArea.Type.ChatLog, PileUpArea.SubType.Area).transform.Find("RTLog/Scroll/Content");
+            pileUp.nodeTextChatInput.OpenTextChatInput(ClientReceiver.ChannelType.C_WORLD);
+            pileUp.inputField.text = "hello world";
+            pileUp.nodeTextChatInput.OnSend(null);
+            Assert.Equal("", pileUp.inputField.text);
+            string[] Lines() => log.GetComponentsInChildren<Text>(true).Select(t => t.text).ToArray();
             Assert.True(EngineLoop.RunUntil(() => Lines().Any(l => l.EndsWith(" hello world")), 5));
         }
 

@@ -32,12 +32,10 @@ namespace Delta.Tests
         {
             WebApiServer.BoothItems.Add(new WebApiServer.BoothItem { itemId = 5, imageUrl = "http://127.0.0.1/5.png", imageId = "img_5" });
             WebApiServer.BoothItems.Add(new WebApiServer.BoothItem { itemId = 9, imageUrl = "http://127.0.0.1/9.png", imageId = "img_9" });
-            // In room 1 of event 3, watching a booth's page, with the main menu the main scene loads.
+            // In room 1 of event 3, watching a booth's page, with the main menu from its prefab.
             UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo { eventId = 3 };
             UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(new RoomInfo { roomId = 1, roomUuid = "room_0001", roomName = "Lobby" }, null);
             new GameObject("World").AddComponent<IW_World>();
-            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MainMenu"));
-            EngineLoop.Tick();
             ShareContentManager.Instance.curWatchGimmickName = "Booth";
 
             // As the bridge does once the world scene is up; the page starts hidden.

@@ -50,10 +50,8 @@ namespace Delta.Tests
 
             // The word lists in hand, as long before a user opens the popup.
             Assert.True(EngineLoop.RunUntil(() => Delta.Core.Utility.WordChecker.Verify("Party"), 5));
-            // The main menu's game menu, closed.
-            var menu = new GameObject("GameMenu");
-            menu.SetActive(false);
-            MainMenu.Instance.GameMenu = menu.AddComponent<Delta.Ui.GameMenu.GameMenu>();
+            // The main menu's game menu, closed as the main scene's start leaves it.
+            MainMenu.Instance.GameMenu.gameObject.SetActive(false);
             // As the worlds menu's create button opens it.
             var popup = (RoomCreatePopup)PopupManager.Instance.OpenPopup("Prefab/Menu/PopUp/RoomCreatePopup", false, false);
             popup.Initialize();

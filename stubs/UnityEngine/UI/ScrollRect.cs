@@ -10,10 +10,10 @@ namespace UnityEngine.UI
         public enum MovementType { Unrestricted, Elastic, Clamped }
         [System.Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
-        private Scrollbar vBar;
         private RectTransform view;
         // The serialized names Unity gives these, so a prefab sets them.
         [SerializeField] private RectTransform m_Content;
+        [SerializeField] private Scrollbar m_VerticalScrollbar;
         [SerializeField] private bool m_Horizontal = true, m_Vertical = true;
         public RectTransform content { get { return m_Content; } set { m_Content = value; } }
         public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
@@ -26,9 +26,10 @@ namespace UnityEngine.UI
         public Vector2 velocity { get; set; }
         public Scrollbar verticalScrollbar
         {
-            get { return vBar; }
-            set { vBar?.onValueChanged.RemoveListener(SetVerticalNormalizedPosition); vBar = value; vBar?.onValueChanged.AddListener(SetVerticalNormalizedPosition); }
+            get { return m_VerticalScrollbar; }
+            set { m_VerticalScrollbar?.onValueChanged.RemoveListener(SetVerticalNormalizedPosition); m_VerticalScrollbar = value; m_VerticalScrollbar?.onValueChanged.AddListener(SetVerticalNormalizedPosition); }
         }
+        protected override void Awake() { base.Awake(); verticalScrollbar = m_VerticalScrollbar; }    // a prefab's bar
         private RectTransform View { get { return view != null ? view : transform as RectTransform; } }
 
         // Room the content has to move along an axis, and where it is within that room (0 = left/bottom).
@@ -60,7 +61,7 @@ namespace UnityEngine.UI
         private void Changed()
         {
             var n = normalizedPosition;
-            vBar?.SetValueWithoutNotify(n.y);
+            m_VerticalScrollbar?.SetValueWithoutNotify(n.y);
             onValueChanged.Invoke(n);
         }
         public float horizontalNormalizedPosition { get { return GetNormalized(0); } set { SetNormalized(value, 0); } }
