@@ -250,9 +250,9 @@ public class MrsGen
 	
 	/// <summary>
 	/// Sizes in bytes of the fields the sync records lay out. STR_LEN is a fixed string slot: a u32
-	/// length and up to 124 UTF-8 bytes.
+	/// length and up to 60 UTF-8 bytes.
 	/// </summary>
-	public const int BOOL_LEN = 1, I16_LEN = 2, U16_LEN = 2, I32_LEN = 4, U32_LEN = 4, F32_LEN = 4, I64_LEN = 8, STR_LEN = 128;
+	public const int BOOL_LEN = 1, I16_LEN = 2, U16_LEN = 2, I32_LEN = 4, U32_LEN = 4, F32_LEN = 4, I64_LEN = 8, STR_LEN = 64;
 
 	//正常に読めたら"読んだバイト数" をリターンする 失敗すると 0 
 	public static readonly UTF8Encoding UTF8 = new UTF8Encoding(false); 

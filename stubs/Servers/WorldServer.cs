@@ -182,6 +182,8 @@ namespace Servers
                     r.ReadByte();
                     var data = r.ReadBytes(r.ReadInt32());
                     if (e == null) return;
+                    // An avatar's record keeps the size it joined with: a write past its end is dropped.
+                    if (offset + data.Length > e.buffer.Length && e.type == ET_AVATAR) return;
                     if (offset + data.Length > e.buffer.Length) Array.Resize(ref e.buffer, offset + data.Length);
                     Buffer.BlockCopy(data, 0, e.buffer, offset, data.Length);
                     if (type == NEARCAST_POS)

@@ -61,7 +61,7 @@ namespace Delta.Tests
                     else if (kind == MrsLink.Kind.Record) got.Enqueue(Tuple.Create(type, payload));
                 });
                 Assert.True(up.Wait(2000));
-                Send(1, World, userId, Key, (ushort)0, (ushort)64);
+                Send(1, World, userId, Key, (ushort)172, (ushort)954);   // the sizes the app joins with
                 var r = Next(2);
                 Assert.Equal(0, r.ReadInt32());
                 EntityId = r.ReadUInt64();
