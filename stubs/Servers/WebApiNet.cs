@@ -22,7 +22,7 @@ namespace Servers
             public bool mailValidated;
         }
 
-        public class Room
+        public partial class Room
         {
             public ulong roomId;
             public string roomUuid, roomName, binaryCode = PlainWorldCode, roomPassword, ownerUuid = "", ownerName = "";
@@ -79,7 +79,7 @@ namespace Servers
             {
                 var a = Accounts.FirstOrDefault(o => o.characterUuid == req["character_uuid"] && o.accountToken == req["account_token"]);
                 if (a == null) throw new WebApiError(ErrorAuth, "not logged in");
-                return a;
+                return caller = a;
             }
         }
 
@@ -98,6 +98,7 @@ namespace Servers
             return new
             {
                 r.roomId, r.roomName, r.roomUuid, r.binaryCode, r.binarySize, r.binaryVersion, r.needPassword, r.nearDistance, r.farDistance,
+                r.roomProfile, r.roomJoinMaxNum, r.publicGrade, r.publicStarted, roomPassword = r.ownerUuid == caller?.characterUuid ? r.roomPassword : null,
                 isOpen = true, character = new { characterUuid = r.ownerUuid, name = r.ownerName }, subBinaryInfo = new object[0], nearCastRanges = new object[0], staffCharacters = new object[0],
                 parallelCharacters = new string[0], ownerCharacterIds = new int[0], attentionMessage = "",
             };

@@ -15,10 +15,10 @@ namespace Servers
             public string binaryCode, binaryName;
         }
 
-        public static readonly List<World> Worlds = new List<World>();
+        public static readonly List<World> Worlds = new List<World> { new World { binaryId = 1, binaryCode = PlainWorldCode, binaryName = "Plain" } };
 
-        /// <summary>Room presets: preset id to the binary code of its world.</summary>
-        public static readonly Dictionary<int, string> Presets = new Dictionary<int, string>();
+        /// <summary>Room presets: preset id to the binary code of its world (the shipped fixed phrases' ids 1 and 2: the plain world).</summary>
+        public static readonly Dictionary<int, string> Presets = new Dictionary<int, string> { [1] = PlainWorldCode, [2] = PlainWorldCode };
 
         [WebApi("room/preset")]
         static object RoomPreset(WebApiRequest req)
@@ -52,6 +52,7 @@ namespace Servers
                 ulong id = Rooms.Max(r => r.roomId) + 1;
                 var r = new Room { roomId = id, roomUuid = "room_" + id.ToString("D4"), roomName = req["room_name"], binaryCode = w.binaryCode, ownerUuid = a.characterUuid, ownerName = a.name,
                     roomPassword = req["room_password"], needPassword = (req["room_password"] ?? "-1") != "-1" };
+                Kept(r, req);
                 Rooms.Add(r);
                 return new { room = RoomInfo(r) };
             }

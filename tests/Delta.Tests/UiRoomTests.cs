@@ -20,8 +20,8 @@ namespace Delta.Tests
 
         public void Dispose()
         {
-            WebApiServer.Worlds.Clear();
-            WebApiServer.Presets.Clear();
+            WebApiServer.Worlds.RemoveAll(w => w.binaryId == 55);
+            WebApiServer.Presets[1] = WebApiServer.Presets[2] = WebApiServer.PlainWorldCode;
             list.Dispose();
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Events.UnityEventBase: the listener list every UnityEvent keeps, and its persistent calls
-// (the inspector-set ones, as a prefab holds them: {"calls": [{"target": "./PATH", "method": "NAME", "argument": VALUE}]}).
+// (the inspector-set ones, as a prefab holds them: {"calls": [{"target": "./PATH", "method": "NAME", "argument": VALUE}]}; an object
+// argument: "objectArgument": "./PATH", the object or its component of the parameter's type).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -18,6 +19,7 @@ namespace UnityEngine.Events
             public GameObject target;
             public string method;
             public object argument;
+            public GameObject objectArgument;
         }
 
         [SerializeField] private PersistentCall[] calls;
@@ -31,7 +33,7 @@ namespace UnityEngine.Events
             foreach (var c in calls ?? Array.Empty<PersistentCall>())
             {
                 if (c.target == null) continue;
-                var a = c.argument is null ? args : new[] { c.argument };
+                var a = c.objectArgument != null ? new object[] { c.objectArgument } : c.argument is null ? args : new[] { c.argument };
                 (Object o, MethodInfo m) Find(int n) => new Object[] { c.target }.Concat(c.target.GetComponents<Component>())
                     .Select(o => (o, m: o.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).FirstOrDefault(m => m.Name == c.method && m.GetParameters().Length == n)))
                     .FirstOrDefault(x => x.m != null);
@@ -39,6 +41,8 @@ namespace UnityEngine.Events
                 // With no argument given, a method that takes none is called without the event's values (the inspector's void call).
                 if (found.m is null && c.argument is null && a.Length > 0) (a, found) = (Array.Empty<object>(), Find(0));
                 if (found.m is null) continue;
+                var pt = found.m.GetParameters().FirstOrDefault()?.ParameterType;
+                if (c.objectArgument != null && typeof(Component).IsAssignableFrom(pt)) a = new object[] { c.objectArgument.GetComponent(pt) };
                 try { found.m.Invoke(found.o, c.argument is null ? a : new[] { Convert.ChangeType(c.argument.ToString(), found.m.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) }); }
                 catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
             }

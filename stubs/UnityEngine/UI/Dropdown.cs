@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Dropdown: a list of options and the chosen index, raising onValueChanged; the caption
+// Stand-in for UnityEngine.UI.Dropdown: a list of options (m_Options, as a prefab sets them) and the chosen index, raising onValueChanged; the caption
 // shows the chosen option. Show/Hide only keep whether the list is open.
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -20,34 +20,34 @@ namespace UnityEngine.UI
         }
         [System.Serializable] public class DropdownEvent : UnityEvent<int> { }
 
-        private List<OptionData> list = new List<OptionData>();
+        private List<OptionData> m_Options = new List<OptionData>();
         private int v;
         public RectTransform template { get; set; }
         public Text captionText { get; set; }
         public Image captionImage { get; set; }
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
         public bool IsExpanded { get; private set; }
-        public List<OptionData> options { get { return list; } set { list = value ?? new List<OptionData>(); RefreshShownValue(); } }
+        public List<OptionData> options { get { return m_Options; } set { m_Options = value ?? new List<OptionData>(); RefreshShownValue(); } }
         public int value { get { return v; } set { Set(value, true); } }
         public void SetValueWithoutNotify(int input) { Set(input, false); }
         private void Set(int input, bool sendCallback)
         {
-            if (list.Count == 0 || input == v) return;
-            int n = Mathf.Clamp(input, 0, list.Count - 1);
+            if (m_Options.Count == 0 || input == v) return;
+            int n = Mathf.Clamp(input, 0, m_Options.Count - 1);
             v = n;
             RefreshShownValue();
             if (sendCallback) onValueChanged.Invoke(v);
         }
         public void RefreshShownValue()
         {
-            var d = v >= 0 && v < list.Count ? list[v] : new OptionData();
+            var d = v >= 0 && v < m_Options.Count ? m_Options[v] : new OptionData();
             if (captionText != null) captionText.text = d.text ?? "";
             if (captionImage != null) { captionImage.sprite = d.image; captionImage.enabled = d.image != null; }
         }
-        public void AddOptions(List<OptionData> options) { list.AddRange(options); RefreshShownValue(); }
-        public void AddOptions(List<string> options) { foreach (var s in options) list.Add(new OptionData(s)); RefreshShownValue(); }
-        public void AddOptions(List<Sprite> options) { foreach (var s in options) list.Add(new OptionData(s)); RefreshShownValue(); }
-        public void ClearOptions() { list.Clear(); v = 0; RefreshShownValue(); }
+        public void AddOptions(List<OptionData> options) { m_Options.AddRange(options); RefreshShownValue(); }
+        public void AddOptions(List<string> options) { foreach (var s in options) m_Options.Add(new OptionData(s)); RefreshShownValue(); }
+        public void AddOptions(List<Sprite> options) { foreach (var s in options) m_Options.Add(new OptionData(s)); RefreshShownValue(); }
+        public void ClearOptions() { m_Options.Clear(); v = 0; RefreshShownValue(); }
         public void Show() { if (IsActive() && IsInteractable()) IsExpanded = true; }
         public void Hide() { IsExpanded = false; }
         public virtual void OnPointerClick(PointerEventData eventData) { Show(); }

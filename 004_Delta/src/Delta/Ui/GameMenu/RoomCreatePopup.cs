@@ -337,7 +337,6 @@ namespace Delta.Ui.GameMenu
 
                     if (response.__bas.result == "OK")
                     {
-                        this.Close();
                         // Joins right away only if the room is already public. A future start time
                         // creates the room without joining it.
                         this.afterCloseAnimationCallback = () => {
@@ -345,6 +344,7 @@ namespace Delta.Ui.GameMenu
                                 StartJoinRoom (response.__dat.room);
                             }
                         };
+                        this.Close();
 
                         // Switches an open Rooms menu to its Event tab so the new room is listed.
                         if (MainMenu.HasInstance && MainMenu.Instance.GameMenu.gameObject.activeSelf)
