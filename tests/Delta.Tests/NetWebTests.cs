@@ -54,7 +54,7 @@ namespace Delta.Tests
         /// The app's start as start/ runs it (in a Setup.NewRun): its first scene (AppStarter, the version check naming the
         /// bundle server; the build's flow set on it as a scene value), then the title scene; the calls it made are cleared.
         /// </summary>
-        static void StartApp(AppConfig.FlowType flow = AppConfig.FlowType.Default)
+        internal static void StartApp(AppConfig.FlowType flow = AppConfig.FlowType.Default)
         {
             Start.Program.RegisterScenes();
             UnityEngine.SceneManagement.SceneManager.Scenes[Start.Program.FirstScene] = () => Start.Program.BuildStartScene().flowType = flow;
@@ -73,13 +73,13 @@ namespace Delta.Tests
         static readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
         static NetWebTests() { Application.logMessageReceived += (m, st, t) => { lock (log) log.Add(t + ": " + m); }; }
         /// <summary>What a failed wait shows: the calls the server got and the warnings and errors logged.</summary>
-        static string Diag() => "calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Where(l => !l.StartsWith("Log")).Distinct().Take(40));
+        internal static string Diag() => "calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Where(l => !l.StartsWith("Log")).Distinct().Take(40));
 
         /// <summary>
         /// The title's buttons only, pressed as the event system gives them: the terms agreed to, the login mode left at Auto
         /// (the start's own), start; the calls made before the start (the terms' text) are cleared.
         /// </summary>
-        static void PressStartOnTheTitle()
+        internal static void PressStartOnTheTitle()
         {
             Setup.AgreeToTheTerms();
             WebApiServer.Received.Clear();
@@ -99,7 +99,7 @@ namespace Delta.Tests
             return MainScene.Instance;
         }
 
-        static LoginInfomation Login => UserInfoManager.Instance.UserInfo?.LoginInfo;
+        internal static LoginInfomation Login => UserInfoManager.Instance.UserInfo?.LoginInfo;
 
         [Fact]
         public void MainSceneCreatesAnAccountLogsInLoadsItsBundlesAndShowsTheMainMenu()
