@@ -137,25 +137,16 @@ namespace Servers
         }
 
         /// <summary>
-        /// The first login with a new mail address registers it and answers a validation URL in
-        /// place of the account; once account/validate is called with that address, logins pass.
+        /// A login with the mail address and password of an account (sign-up: account/create_link); an address not yet validated
+        /// (account/validate) is refused with the error the client handles.
         /// </summary>
         [WebApi("login_pc")]
         static object LoginPc(WebApiRequest req)
         {
             lock (netGate)
             {
-                string mail = req["account_name"];
-                var a = Accounts.FirstOrDefault(o => o.mail == mail);
-                if (a == null)
-                {
-                    a = NewAccount();
-                    a.mail = mail;
-                    a.password = req["account_password"];
-                }
-                if (a.password != req["account_password"]) throw new WebApiError(ErrorAuth, "login refused");
-                if (!a.mailValidated)
-                    return new { characterUuid = "", validateUrl = BaseUrl + "account/validate?account_name=" + Uri.EscapeDataString(mail) };
+                var a = ByMail(req["account_name"], req["account_password"]);
+                if (!a.mailValidated) throw new WebApiError(ErrorMailNotValidated, "the mail address is not validated yet");
                 a.deviceUuid = req["device_uuid"];
                 a.devicePassword = req["device_password"];
                 return LoginData(a);

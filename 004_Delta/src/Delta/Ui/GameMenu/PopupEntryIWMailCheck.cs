@@ -43,8 +43,11 @@ namespace Delta.Ui.GameMenu
         public void OKButton()
         {
             // Opens the login popup and closes this one. The local is unused.
-            var loginPopup = (PopupLoginAccount)PopupManager.Instance.OpenPopup("Prefab/Menu/PopUp/AccountLoginPopup");
-            this.Close();
+            // Opened once this one has closed: closed after the open, the manager closed its current popup, the login popup.
+            this.Close(() =>
+            {
+                var loginPopup = (PopupLoginAccount)PopupManager.Instance.OpenPopup("Prefab/Menu/PopUp/AccountLoginPopup");
+            });
         }
 
         // 確認メ-ル再要求
