@@ -98,7 +98,7 @@ namespace Servers
             return new
             {
                 r.roomId, r.roomName, r.roomUuid, r.binaryCode, r.binarySize, r.binaryVersion, r.needPassword, r.nearDistance, r.farDistance,
-                isOpen = true, character = new { characterUuid = r.ownerUuid, name = r.ownerName }, subBinaryInfo = new object[0], nearCastRanges = new object[0], staffCharacters = new object[0],
+                isOpen = true, character = new { characterUuid = r.ownerUuid, name = r.ownerName }, subBinaryInfo = new object[0], nearCastRanges = new object[0], staffCharacters = r.ownerUuid == "" ? new object[0] : new object[] { new { uuid = r.ownerUuid, role = 0, grade = 9999, name = r.ownerName } },
                 parallelCharacters = new string[0], ownerCharacterIds = new int[0], attentionMessage = "",
             };
         }
