@@ -95,7 +95,7 @@ namespace Delta.Tests
             TicketTitle();
             UiaTests.Click(TitleUi.Instance.signinButton.transform);
             var check = SignUp<PopupEntryIWMailCheck>("mika@example.com", "secret1");
-            var account = Assert.Single(WebApiServer.Accounts);
+            var account = Assert.Single(WebApiServer.Accounts, a => a.mail == "mika@example.com");
             Assert.Equal(("mika@example.com", "secret1", false), (account.mail, account.password, account.mailValidated));
 
             UiaTests.Click(check.transform.Find("Resend"));

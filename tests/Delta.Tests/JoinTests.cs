@@ -55,6 +55,9 @@ namespace Delta.Tests
             Setup.StartTheVoiceServer();
             AppConfig.VoiceChatEnabled = true;
             Setup.LogInAs(78, 4343);
+            // The ticket flow's main scene logs in again with the mail login the player holds.
+            (WebApiServer.Accounts.Last().mail, WebApiServer.Accounts.Last().password, WebApiServer.Accounts.Last().mailValidated) = ("aki@example.com", "pw78", true);
+            (UserInfoManager.Instance.UserInfo.linkLoginData.accountName, UserInfoManager.Instance.UserInfo.linkLoginData.accountPassword) = ("aki@example.com", "pw78");
             UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo { eventAreaInfos = new[] { new EventAreaInfo { roomUuid = "room_0001", isScreenShotCameraEnabled = true } } };
             bool profile = false;
             UserInfoManager.Instance.GetMyProfileData(() => profile = true);

@@ -148,7 +148,7 @@ namespace Delta.Tests
                 var storage = FirebaseStorage.DefaultInstance;
                 UploadLogManager.Instance.Upload();   // no character yet: nothing is sent
                 System.Threading.Thread.Sleep(300);
-                Assert.Empty(storage.Objects);
+                Assert.DoesNotContain(storage.Objects.Keys, k => k.Contains("log_2025"));   // (an earlier test's main scene may have sent its own log)
                 SaveDataManager.SetString_Environment("CharacterUuid", "usr_1");
                 UploadLogManager.Instance.Upload();
 
@@ -156,7 +156,7 @@ namespace Delta.Tests
                 string key = "gs://your-project-id.appspot.com/log/" + date + "/usr_1_log_20250101_000000.txt";
                 Assert.True(EngineLoop.RunUntil(() => storage.Objects.ContainsKey(key)));
                 Assert.Equal("yesterday", System.Text.Encoding.UTF8.GetString(storage.Objects[key]));
-                Assert.Single(storage.Objects);   // the newest file stays
+                Assert.Single(storage.Objects.Keys, k => k.Contains("log_2025"));   // the newest file stays
             }
             finally
             {
