@@ -261,6 +261,7 @@ namespace Servers
             var r = FindRoom(req);
             var voice = VoiceServer.Port == 0 ? null : new[] { new { host = "127.0.0.1", port = VoiceServer.Port.ToString(), wsHost = "127.0.0.1" } };
             bool allow = !r.needPassword || req["room_password"] == r.roomPassword;
+            if (!allow) throw new WebApiError(ErrorRoomLocked, "the room is locked");
             if (allow) WorldServer.Allow(r.roomId, (ulong)a.characterId, a.accessKey);
             return new
             {

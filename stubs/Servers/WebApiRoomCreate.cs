@@ -1,5 +1,5 @@
 // Stands in for the game web API's room settings that room/create keeps (profile, capacity, public grade, public
-// start), the room answers' password for its owner only, and the endpoints of the room create popup's sub-screens,
+// start), the room answers' password for its owner only, room/allow's refusal of a locked room's missing or wrong password, and the endpoints of the room create popup's sub-screens,
 // password rooms, event rooms, ticket areas and ticket codes. State lives in memory for the run.
 using System;
 using System.Collections.Generic;
@@ -9,6 +9,9 @@ namespace Servers
 {
     public static partial class WebApiServer
     {
+        /// <summary>Error code of room/allow for a locked room's missing or wrong password (ServerError.ERROR_WORLD_CAN_NOT_JOIN).</summary>
+        public const int ErrorRoomLocked = -25005;
+
         public partial class Room
         {
             public string roomProfile = "", publicStarted = "";

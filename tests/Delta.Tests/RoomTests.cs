@@ -83,5 +83,35 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => page.GetComponentsInChildren<NodeRoom>().Any(n => n.transform.Find("Name").GetComponent<Text>().text == "Party"), 5), Diag());
             lock (log) Assert.False(log.Any(l => l.StartsWith("Exception")), Diag());
         }
+
+        [Fact]
+        public void ALockedRoomAsksAgainForAWrongPasswordAndTheRightOneEnters()
+        {
+            var garden = new WebApiServer.Room { roomId = 9, roomUuid = "room_0009", roomName = "Garden", needPassword = true, roomPassword = "1234" };
+            WebApiServer.Rooms.Add(garden);
+            var page = WorldsPage();
+            Assert.True(EngineLoop.RunUntil(() => page.GetComponentsInChildren<NodeRoom>().Length == 2, 5), Diag());
+            Click(page.GetComponentsInChildren<NodeRoom>().Single(n => n.index == 1).transform);
+            Assert.True(EngineLoop.RunUntil(() => Viewed<WorldDetail>(), 5), Diag());
+            Click(Popup<WorldDetail>().transform.Find("Go"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<Common2ButtonPopup>(), 5), Diag());
+            Click(Popup<Common2ButtonPopup>().transform.Find("Button1"));
+            foreach (var password in new[] { "9999", "1234" })
+            {
+                // Asked once the loading screen of a refused try has faded out.
+                Assert.True(EngineLoop.RunUntil(() => Viewed<PopupCommonInput>() && !LoadManager.HasInstance, 5), Diag());
+                Popup<PopupCommonInput>().transform.Find("Input").GetComponent<InputField>().text = password;
+                Click(Popup<PopupCommonInput>().transform.Find("Button1"));
+                // Refused: the locked room's notice, whose first button asks for the password again.
+                if (password == "9999")
+                {
+                    Assert.True(EngineLoop.RunUntil(() => Viewed<Common2ButtonPopup>(), 5), Diag());
+                    Click(Popup<Common2ButtonPopup>().transform.Find("Button1"));
+                }
+            }
+            Assert.True(EngineLoop.RunUntil(() => InRoom(garden.roomUuid), 30), Diag());
+            Assert.Equal(new[] { "9999", "1234" }, WebApiServer.Received.Where(r => r.Api == "room/allow" && r["room_uuid"] == garden.roomUuid).Select(r => r["room_password"]));
+            Assert.Equal("Garden", MainMenu.Instance.Top.transform.Find("RoomName").GetComponent<Text>().text);
+        }
     }
 }
