@@ -99,7 +99,7 @@ namespace Servers
             {
                 r.roomId, r.roomName, r.roomUuid, r.binaryCode, r.binarySize, r.binaryVersion, r.needPassword, r.nearDistance, r.farDistance,
                 r.roomProfile, r.roomJoinMaxNum, r.publicGrade, r.publicStarted, roomPassword = r.ownerUuid == caller?.characterUuid ? r.roomPassword : null,
-                isOpen = true, character = new { characterUuid = r.ownerUuid, name = r.ownerName }, subBinaryInfo = new object[0], nearCastRanges = new object[0], staffCharacters = new object[0],
+                isOpen = true, character = new { characterUuid = r.ownerUuid, name = r.ownerName }, subBinaryInfo = new object[0], nearCastRanges = new object[0], staffCharacters = r.ownerUuid == "" ? new object[0] : new object[] { new { uuid = r.ownerUuid, role = 0, grade = 9999, name = r.ownerName } },
                 parallelCharacters = new string[0], ownerCharacterIds = new int[0], attentionMessage = "",
             };
         }
@@ -138,25 +138,16 @@ namespace Servers
         }
 
         /// <summary>
-        /// The first login with a new mail address registers it and answers a validation URL in
-        /// place of the account; once account/validate is called with that address, logins pass.
+        /// A login with the mail address and password of an account (sign-up: account/create_link); an address not yet validated
+        /// (account/validate) is refused with the error the client handles.
         /// </summary>
         [WebApi("login_pc")]
         static object LoginPc(WebApiRequest req)
         {
             lock (netGate)
             {
-                string mail = req["account_name"];
-                var a = Accounts.FirstOrDefault(o => o.mail == mail);
-                if (a == null)
-                {
-                    a = NewAccount();
-                    a.mail = mail;
-                    a.password = req["account_password"];
-                }
-                if (a.password != req["account_password"]) throw new WebApiError(ErrorAuth, "login refused");
-                if (!a.mailValidated)
-                    return new { characterUuid = "", validateUrl = BaseUrl + "account/validate?account_name=" + Uri.EscapeDataString(mail) };
+                var a = ByMail(req["account_name"], req["account_password"]);
+                if (!a.mailValidated) throw new WebApiError(ErrorMailNotValidated, "the mail address is not validated yet");
                 a.deviceUuid = req["device_uuid"];
                 a.devicePassword = req["device_password"];
                 return LoginData(a);
