@@ -1,6 +1,7 @@
 // Stands in for the game web API's room settings that room/create keeps (profile, capacity, public grade, public
-// start), the room answers' password for its owner only, room/allow's refusal of a locked room's missing or wrong password, and the endpoints of the room create popup's sub-screens,
-// password rooms, event rooms, ticket areas and ticket codes. State lives in memory for the run.
+// start), the room answers' password for its owner only, room/allow's refusal of a locked room's missing or wrong password,
+// the areas of event tickets (each a room, its joined count from the world server stand-in) and ticket codes
+// (ticket/code/link). State lives in memory for the run.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,6 +30,65 @@ namespace Servers
             r.publicGrade = int.Parse(req["public_grade"] ?? "30");
             if (long.TryParse(req["public_started_timestamp"], out var t))
                 r.publicStarted = DateTimeOffset.FromUnixTimeSeconds(t).ToOffset(TimeSpan.FromHours(9)).ToString("yyyy-MM-dd HH:mm:ss");
+        }
+
+        /// <summary>Error codes of ticket/code/link: a code already linked, an unknown code (the client's messages for them).</summary>
+        public const int ErrorTicketCodeUsed = -35012, ErrorTicketCodeUnknown = -35013;
+
+        /// <summary>An area of an event ticket: a room entered with the ticket's event id.</summary>
+        public class Area
+        {
+            public string roomUuid, name, description = "";
+            public int joinMax = 30;
+        }
+
+        public partial class Ticket
+        {
+            public List<Area> areas = new List<Area>();
+        }
+
+        /// <summary>A ticket code: the ticket it links to the account that enters it (once), and the room it leads to.</summary>
+        public class TicketCode
+        {
+            public Ticket ticket;
+            public string loginRoomUuid = "", linkedBy;
+        }
+
+        public static readonly Dictionary<string, TicketCode> TicketCodes = new Dictionary<string, TicketCode>();
+
+        static object TicketInfo(Ticket t) => new
+        {
+            t.eventId, t.name, t.startDate, t.endDate, t.thumbnailBinaryCode, t.periodSetting, t.eventStatus, ticketType = t.kind,
+            eventAreaInfos = t.areas.Select(a => Rooms.FirstOrDefault(r => r.roomUuid == a.roomUuid) is Room r ? AreaInfo(a, r) : null).Where(o => o != null).ToArray(),
+        };
+
+        /// <summary>An area as the ticket answers name it: its room, and how many have joined it on the world server stand-in.</summary>
+        static object AreaInfo(Area a, Room r)
+        {
+            int joined = WorldServer.Joined(r.roomId).Length;
+            return new
+            {
+                id = r.roomId, r.roomId, a.name, a.description, thumbnailBinaryCode = "", r.roomUuid, r.binaryCode, r.binaryVersion, r.binarySize, r.needPassword,
+                joinNum = joined, joinRealNum = joined, a.joinMax, startDate = "", endDate = "", isPutInRoom = true, r.nearDistance, r.farDistance,
+                subBinaryInfo = new object[0], parallelInfos = new object[0], eventAvatarInfos = new object[0], nearCastRanges = new object[0],
+            };
+        }
+
+        /// <summary>Links the ticket of ticket_code to the caller: it shows in ticket/bought_list from then on.</summary>
+        [WebApi("ticket/code/link")]
+        static object TicketCodeLink(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate)
+            {
+                if (!TicketCodes.TryGetValue(req["ticket_code"] ?? "", out var code)) throw new WebApiError(ErrorTicketCodeUnknown, "no such ticket code");
+                if (code.linkedBy != null) throw new WebApiError(ErrorTicketCodeUsed, "the ticket code is already linked");
+                code.linkedBy = a.characterUuid;
+                var t = code.ticket;
+                Tickets.Add(new Ticket { owner = a.characterUuid, name = t.name, kind = t.kind, eventId = t.eventId, startDate = t.startDate, endDate = t.endDate, areas = t.areas });
+                var room = Rooms.FirstOrDefault(r => r.roomUuid == code.loginRoomUuid);
+                return new { eventTicketInfo = TicketInfo(t), loginRoomId = room?.roomId.ToString() ?? "", loginRoomUuid = room?.roomUuid ?? "" };
+            }
         }
     }
 }

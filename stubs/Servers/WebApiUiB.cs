@@ -11,7 +11,7 @@ namespace Servers
     public static partial class WebApiServer
     {
         /// <summary>An event ticket an account holds. kind: 0 official, 1 organization, 2 exam, 3 bought.</summary>
-        public class Ticket
+        public partial class Ticket
         {
             public string owner, name, startDate = "", endDate = "", thumbnailBinaryCode = "";
             public int kind, eventId, periodSetting = 2, eventStatus = 3;
@@ -26,7 +26,7 @@ namespace Servers
             lock (netGate)
             {
                 object[] Of(int kind) => Tickets.Where(t => t.owner == a.characterUuid && t.kind == kind)
-                    .Select(t => new { t.eventId, t.name, t.startDate, t.endDate, t.thumbnailBinaryCode, t.periodSetting, t.eventStatus, ticketType = t.kind }).ToArray<object>();
+                    .Select(TicketInfo).ToArray();
                 return new { eventTicketOfficialInfos = Of(0), eventTicketOrganizationInfos = Of(1), eventTicketExamInfos = Of(2), eventTicketBoughtInfos = Of(3) };
             }
         }

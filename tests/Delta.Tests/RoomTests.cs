@@ -31,6 +31,7 @@ namespace Delta.Tests
         {
             WebApiServer.Rooms.RemoveRange(rooms, WebApiServer.Rooms.Count - rooms);
             WebApiServer.Tickets.Clear();
+            WebApiServer.TicketCodes.Clear();
             RoomManager.Reset();
             EngineLoop.Reset();
             WebApiServer.Stop();
@@ -112,6 +113,46 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => InRoom(garden.roomUuid), 30), Diag());
             Assert.Equal(new[] { "9999", "1234" }, WebApiServer.Received.Where(r => r.Api == "room/allow" && r["room_uuid"] == garden.roomUuid).Select(r => r["room_password"]));
             Assert.Equal("Garden", MainMenu.Instance.Top.transform.Find("RoomName").GetComponent<Text>().text);
+        }
+
+        /// <summary>The ticket flow's main scene as a new guest reaches it (as the ticket page test runs it): its ticket page, listing the tickets the guest holds.</summary>
+        static MenuTicket TicketPage(Action<string> holding)
+        {
+            WorldServer.Start(0);
+            NetWebTests.StartApp(Delta.Core.Utility.AppConfig.FlowType.Ticket);
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common3ButtonPopup, 20), Diag());
+            EngineLoop.RunFrames(10);
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(Start.Program.TitleScreenUp, 20), Diag());
+            NetWebTests.PressStartOnTheTitle();
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupLoginAccount p && p.isActiveAndEnabled, 20), Diag());
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Mail/Guest/Login"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupFirstStartNameSet p && p.isActiveAndEnabled, 20), Diag());
+            PopupManager.Instance.GetPopup().transform.Find("Input").GetComponent<InputField>().text = "Mika";
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
+            holding(Login.characterUuid);
+            Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance?.GameMenu?.menuTicketIns?.isEndInitTicketList_ == true, 20), Diag());
+            return MainMenu.Instance.GameMenu.menuTicketIns;
+        }
+
+        [Fact]
+        public void AHeldTicketListsItsAreasAndAnAreaShowsItsRoom()
+        {
+            var hall = new WebApiServer.Room { roomId = 7, roomUuid = "room_0007", roomName = "Hall" };
+            WebApiServer.Rooms.Add(hall);
+            var page = TicketPage(me =>
+            {
+                var live = new WebApiServer.Ticket { owner = me, eventId = 5, name = "Live" };
+                live.areas.Add(new WebApiServer.Area { roomUuid = hall.roomUuid, name = "Stage", description = "The main stage" });
+                WebApiServer.Tickets.Add(live);
+            });
+            UiaTests.Click(page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0).Find("Entry"));
+            Assert.True(EngineLoop.RunUntil(() => page.isEndInitAreaList_ && page.areaContentInfo.root.activeInHierarchy, 10), Diag());
+            Assert.Equal(new[] { "Stage" }, Shown<NodeArea>(page.areaContentInfo.gridScroll));
+            UiaTests.Click(page.areaContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<AreaDetail>(), 5), Diag());
+            var detail = Popup<AreaDetail>().transform;
+            Assert.Equal(("Stage", "The main stage", "0/30"), (detail.Find("RoomName").GetComponent<Text>().text, detail.Find("Detail").GetComponent<Text>().text, detail.Find("Member/JoinMember").GetComponent<Text>().text));
         }
     }
 }
