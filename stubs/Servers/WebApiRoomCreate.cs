@@ -90,5 +90,24 @@ namespace Servers
                 return new { eventTicketInfo = TicketInfo(t), loginRoomId = room?.roomId.ToString() ?? "", loginRoomUuid = room?.roomUuid ?? "" };
             }
         }
+
+        /// <summary>
+        /// Rooms whose name holds the keyword (any case), open (public_start 1: started, 2: not yet) and of the public grade
+        /// asked for; limit rooms from offset, roomCount counting every match.
+        /// </summary>
+        [WebApi("room/search/event_rooms")]
+        static object RoomSearchEvent(WebApiRequest req)
+        {
+            Auth(req);
+            string now = DateTimeOffset.UtcNow.ToOffset(TimeSpan.FromHours(9)).ToString("yyyy-MM-dd HH:mm:ss");
+            lock (netGate)
+            {
+                var found = Rooms.Where(r => r.roomName.IndexOf(req["keyword"] ?? "", StringComparison.OrdinalIgnoreCase) >= 0
+                    && (req["public_start"] == "1" ? string.CompareOrdinal(r.publicStarted, now) <= 0 : req["public_start"] != "2" || string.CompareOrdinal(r.publicStarted, now) > 0)
+                    && (string.IsNullOrEmpty(req["public_grade"]) || r.publicGrade.ToString() == req["public_grade"])).ToList();
+                int offset = int.TryParse(req["offset"], out var o) ? o : 0, limit = int.TryParse(req["limit"], out var l) ? l : 100;
+                return new { roomCount = found.Count, roomList = found.Skip(offset).Take(limit).Select(RoomInfo).ToArray() };
+            }
+        }
     }
 }

@@ -115,6 +115,32 @@ namespace Delta.Tests
             Assert.Equal("Garden", MainMenu.Instance.Top.transform.Find("RoomName").GetComponent<Text>().text);
         }
 
+        [Fact]
+        public void TheEventTabsSearchFindsTheStartedRoomsWhoseNameHoldsTheKeyword()
+        {
+            WebApiServer.Rooms.AddRange(new[]
+            {
+                new WebApiServer.Room { roomId = 11, roomUuid = "room_0011", roomName = "Party" },
+                new WebApiServer.Room { roomId = 12, roomUuid = "room_0012", roomName = "Parade", publicStarted = "2999-01-01 00:00:00" },
+                new WebApiServer.Room { roomId = 13, roomUuid = "room_0013", roomName = "Cafe" },
+            });
+            var page = WorldsPage();
+            string[] Names() => page.GetComponentsInChildren<NodeRoom>().OrderBy(c => c.index).Select(c => c.transform.Find("Name").GetComponent<Text>().text).ToArray();
+            Assert.True(EngineLoop.RunUntil(() => Names().Length == 4, 5), Diag());
+            // The Event tab lists the rooms under its category tags.
+            UiaTests.Click(page.transform.Find("EventTab"));
+            Assert.True(EngineLoop.RunUntil(() => page.transform.Find("Tags").childCount == 26 && Names().Length == 4, 5), Diag());
+            Click(page.transform.Find("Search"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<RoomSearchPopup>(), 5), Diag());
+            var sort = Popup<RoomSearchPopup>().transform;
+            sort.Find("Keyword").GetComponent<InputField>().text = "pa";
+            UiaTests.Click(sort.Find("EventOpen/Opened"));
+            Click(sort.Find("Search"));
+            Assert.True(EngineLoop.RunUntil(() => Names().SequenceEqual(new[] { "Party" }), 5), string.Join(",", Names()) + Diag());
+            var call = WebApiServer.Received.Last(r => r.Api == "room/search/event_rooms");
+            Assert.Equal(("pa", "1"), (call["keyword"], call["public_start"]));
+        }
+
         /// <summary>The ticket flow's main scene as a new guest reaches it (as the ticket page test runs it): its ticket page, listing the tickets the guest holds.</summary>
         static MenuTicket TicketPage(Action<string> holding)
         {
