@@ -1,6 +1,8 @@
 // Stands in for the game web API's account endpoints beyond WebApiNet's: the terms of service texts the terms popup
 // reads from its content host (txt/terms-of-serviceview-LANG.json); the sign-up with a mail address (account/create_link, its
-// validation mail sent again by account/create_link_retry). State lives in memory for the run.
+// validation mail sent again by account/create_link_retry); the sign-in services' link (social/url/get, social/get,
+// social/create_link: a plain sign-in service, its user the device's) and login_social; the saved login (login_account_token).
+// State lives in memory for the run.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,6 +62,77 @@ namespace Servers
         static object AccountCreateLinkRetry(WebApiRequest req)
         {
             lock (netGate) return new { validateUrl = ValidateUrl(ByMail(req["mail"], req["password"])) };
+        }
+
+        /// <summary>Sign-ins started (social/url/get), by state: the sign-in service's type and its user's id (plain: the device's).</summary>
+        static readonly Dictionary<string, (string type, string id)> socialSignIns = new Dictionary<string, (string, string)>();
+        /// <summary>"TYPE/ID" of a sign-in service's user -> the account it is linked to.</summary>
+        public static readonly Dictionary<string, Account> SocialLinks = new Dictionary<string, Account>();
+
+        [WebApi("social/url/get/*")]
+        static object SocialUrlGet(WebApiRequest req)
+        {
+            string type = req.Api.Split('/').Last(), state = Guid.NewGuid().ToString("N");
+            lock (netGate) socialSignIns[state] = (type, type + "-" + req["device_uuid"]);
+            return new { url = "https://signin.example/" + type + "?state=" + state, state, hash = state };
+        }
+
+        static (string type, string id) SocialSignIn(WebApiRequest req)
+        {
+            if (!socialSignIns.TryGetValue(req["state"] ?? "", out var s) || req["hash"] != req["state"]) throw new WebApiError(ErrorAuth, "no such sign-in");
+            return s;
+        }
+
+        /// <summary>The signed-in user of the sign-in service and whether an account is linked to it.</summary>
+        [WebApi("social/get/*")]
+        static object SocialGet(WebApiRequest req)
+        {
+            lock (netGate)
+            {
+                var s = SocialSignIn(req);
+                return new { s.type, s.id, isLinked = SocialLinks.ContainsKey(s.type + "/" + s.id) };
+            }
+        }
+
+        /// <summary>Links the signed-in user to this device's account (a new one if the device has none).</summary>
+        [WebApi("social/create_link/*")]
+        static object SocialCreateLink(WebApiRequest req)
+        {
+            lock (netGate)
+            {
+                var s = SocialSignIn(req);
+                var a = Accounts.FirstOrDefault(o => o.deviceUuid != null && o.deviceUuid == req["device_uuid"]);
+                if (a == null)
+                {
+                    a = NewAccount();
+                    (a.deviceUuid, a.devicePassword) = (req["device_uuid"], req["device_password"]);
+                }
+                SocialLinks[s.type + "/" + s.id] = a;
+                return new { status = 1 };
+            }
+        }
+
+        /// <summary>The login of the account linked to the sign-in service's user; an unlinked one gets the error the client handles (-32007).</summary>
+        [WebApi("login_social")]
+        static object LoginSocial(WebApiRequest req)
+        {
+            lock (netGate)
+            {
+                if (!SocialLinks.TryGetValue(req["social_type"] + "/" + req["social_id"], out var a)) throw new WebApiError(-32007, "no account is linked");
+                return LoginData(a);
+            }
+        }
+
+        /// <summary>The saved login: the account of the saved character and account token; an unknown pair is refused.</summary>
+        [WebApi("login_account_token")]
+        static object LoginAccountToken(WebApiRequest req)
+        {
+            lock (netGate)
+            {
+                var a = Accounts.FirstOrDefault(o => o.characterUuid == req["character_uuid"] && o.accountToken == req["account_token"]);
+                if (a == null) throw new WebApiError(ErrorAuth, "login refused");
+                return LoginData(a);
+            }
         }
     }
 }

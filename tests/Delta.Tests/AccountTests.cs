@@ -45,13 +45,31 @@ namespace Delta.Tests
 
         static void Type(Component popup, string path, string text) => popup.transform.Find(path).GetComponent<InputField>().text = text;
 
-        /// <summary>A ticket-flow build's title on a new device: its OS warning's OK pressed, the terms agreed to.</summary>
+        /// <summary>A ticket-flow build's title screen up: its OS warning's OK pressed (the first title of the process warns).</summary>
+        static void TicketTitleUp()
+        {
+            Assert.True(EngineLoop.RunUntil(() => Popup is Common3ButtonPopup p && p.phase == PopupBase.Phase.View || Start.Program.TitleScreenUp(), 20), Diag());
+            if (Popup is Common3ButtonPopup warning) UiaTests.Click(warning.transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(Start.Program.TitleScreenUp, 20), Diag());
+        }
+
+        /// <summary>A ticket-flow build's start on a new device, the terms agreed to on its title.</summary>
         static void TicketTitle()
         {
             NetWebTests.StartApp(AppConfig.FlowType.Ticket);
-            UiaTests.Click(Showing<Common3ButtonPopup>().transform.Find("Button1"));
-            Assert.True(EngineLoop.RunUntil(Start.Program.TitleScreenUp, 20), Diag());
+            TicketTitleUp();
             Setup.AgreeToTheTerms();
+        }
+
+        static string NewMail() => Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+
+        /// <summary>The login popup's mail login with the password (the address as given, else as the popup keeps it).</summary>
+        static void MailLogin(string password, string mail = null)
+        {
+            var login = Showing<PopupLoginAccount>();
+            if (mail != null) Type(login, "Mail/Address", mail);
+            Type(login, "Mail/Password", password);
+            UiaTests.Click(login.transform.Find("Mail/Login"));
         }
 
         /// <summary>The sign-up popup filled in and sent; the mail check popup it leads to.</summary>
@@ -94,14 +112,40 @@ namespace Delta.Tests
         {
             TicketTitle();
             UiaTests.Click(TitleUi.Instance.signinButton.transform);
-            var check = SignUp<PopupEntryIWMailCheck>("mika@example.com", "secret1");
-            var account = Assert.Single(WebApiServer.Accounts);
-            Assert.Equal(("mika@example.com", "secret1", false), (account.mail, account.password, account.mailValidated));
+            string mail = NewMail();
+            var check = SignUp<PopupEntryIWMailCheck>(mail, "secret1");
+            var account = WebApiServer.Accounts.Single(a => a.mail == mail);
+            Assert.Equal(("secret1", false), (account.password, account.mailValidated));
 
             UiaTests.Click(check.transform.Find("Resend"));
-            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "account/create_link_retry" && r["mail"] == "mika@example.com"), 5), Diag());
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "account/create_link_retry" && r["mail"] == mail), 5), Diag());
             UiaTests.Click(check.transform.Find("Ok"));
             Showing<PopupLoginAccount>();
+        }
+
+        [Fact]
+        public void MailLoginIsRefusedUntilTheAddressIsValidatedThenLogsInAsItsCharacter()
+        {
+            var account = new WebApiServer.Account { characterId = 9100, characterUuid = "usr_" + Guid.NewGuid(), accountToken = "tok", mail = NewMail(), password = "secret1" };
+            WebApiServer.Accounts.Add(account);
+            WorldServer.Start(0);
+            NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+            TicketTitleUp();
+            NetWebTests.PressStartOnTheTitle();
+            // Saved (its check), the address not yet validated: the main scene's login is refused and its notice shown; cancel goes back to the title.
+            UiaTests.Click(Showing<PopupLoginAccount>().transform.Find("Mail/Save"));
+            MailLogin("secret1", account.mail);
+            var notice = Showing<Common2ButtonPopup>();
+            Assert.True(EngineLoop.RunUntil(() => !Delta.Ui.Common.Loading.LoadManager.HasInstance, 10), Diag());
+            UiaTests.Click(notice.transform.Find("Button2"));
+            Assert.Contains(WebApiServer.Received, r => r.Api == "login_pc" && r["account_name"] == account.mail);
+            TicketTitleUp();
+
+            // The mail's validation link opened; the login popup keeps the saved address.
+            new System.Net.Http.HttpClient().GetStringAsync(WebApiServer.BaseUrl + "account/validate?account_name=" + account.mail).Wait();
+            UiaTests.Click(TitleUi.Instance.startLoginButton.transform);
+            MailLogin("secret1");
+            Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == account.characterUuid, 20), Diag());
         }
     }
 }
