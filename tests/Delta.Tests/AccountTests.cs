@@ -147,5 +147,28 @@ namespace Delta.Tests
             MailLogin("secret1");
             Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == account.characterUuid, 20), Diag());
         }
+
+        [Fact]
+        public void AStartWithTheSavedLoginLogsInAgainAsTheSameCharacter()
+        {
+            // A guest login of a ticket-flow build saves its character and account token.
+            NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+            TicketTitleUp();
+            NetWebTests.PressStartOnTheTitle();
+            UiaTests.Click(Showing<PopupLoginAccount>().transform.Find("Mail/Guest/Login"));
+            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(NetWebTests.Login?.characterUuid), 20), Diag());
+            string character = NetWebTests.Login.characterUuid;
+
+            // Started again on the device: the title's token check passes and the main scene logs in with the saved pair.
+            EngineLoop.Reset();
+            Setup.NewProcess();
+            NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+            TicketTitleUp();
+            Assert.True(EngineLoop.RunUntil(() => TitleUi.Instance.startLoginButton.activeInHierarchy, 10), Diag());
+            UiaTests.Click(TitleUi.Instance.startLoginButton.transform);
+            Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == character, 20), Diag());
+            var call = WebApiServer.Received.Single(r => r.Api == "login_account_token");
+            Assert.Equal(character, call["character_uuid"]);
+        }
     }
 }
