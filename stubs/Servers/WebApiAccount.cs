@@ -1,7 +1,8 @@
 // Stands in for the game web API's account endpoints beyond WebApiNet's: the terms of service texts the terms popup
 // reads from its content host (txt/terms-of-serviceview-LANG.json); the sign-up with a mail address (account/create_link, its
 // validation mail sent again by account/create_link_retry); the sign-in services' link (social/url/get, social/get,
-// social/create_link: a plain sign-in service, its user the device's) and login_social; the saved login (login_account_token).
+// social/create_link: a plain sign-in service, its user the device's) and login_social; the saved login (login_account_token); a
+// logged-in account's mail link (account/mail_link, account/mail_link_retry).
 // State lives in memory for the run.
 using System;
 using System.Collections.Generic;
@@ -133,6 +134,29 @@ namespace Servers
                 if (a == null) throw new WebApiError(ErrorAuth, "login refused");
                 return LoginData(a);
             }
+        }
+
+        /// <summary>Links the address to the logged-in account, not validated until account/validate; one another account uses is refused (-32004).</summary>
+        [WebApi("account/mail_link")]
+        static object AccountMailLink(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate)
+            {
+                if (Accounts.Any(o => o != a && o.mail == req["mail"])) throw new WebApiError(-32004, "another account has linked this mail address");
+                (a.mail, a.password, a.mailValidated) = (req["mail"], req["password"], false);
+                return new { };
+            }
+        }
+
+        /// <summary>The validation mail of the logged-in account's link again (its address and password).</summary>
+        [WebApi("account/mail_link_retry")]
+        static object AccountMailLinkRetry(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate)
+                if (ByMail(req["mail"], req["password"]) != a) throw new WebApiError(ErrorMailPassword, "mail address and password do not match");
+            return new { };
         }
     }
 }

@@ -83,6 +83,16 @@ namespace Delta.Tests
             return Showing<T>();
         }
 
+        /// <summary>A ticket-flow build's guest login from its title's login popup: logged in (the main scene then asks the name).</summary>
+        static void GuestLogin()
+        {
+            NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+            TicketTitleUp();
+            NetWebTests.PressStartOnTheTitle();
+            UiaTests.Click(Showing<PopupLoginAccount>().transform.Find("Mail/Guest/Login"));
+            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(NetWebTests.Login?.characterUuid), 20), Diag());
+        }
+
         /// <summary>The web page open (its URL) closed by its Close button: the page goes.</summary>
         static void CloseTheWebPage(string url)
         {
@@ -152,11 +162,7 @@ namespace Delta.Tests
         public void AStartWithTheSavedLoginLogsInAgainAsTheSameCharacter()
         {
             // A guest login of a ticket-flow build saves its character and account token.
-            NetWebTests.StartApp(AppConfig.FlowType.Ticket);
-            TicketTitleUp();
-            NetWebTests.PressStartOnTheTitle();
-            UiaTests.Click(Showing<PopupLoginAccount>().transform.Find("Mail/Guest/Login"));
-            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(NetWebTests.Login?.characterUuid), 20), Diag());
+            GuestLogin();
             string character = NetWebTests.Login.characterUuid;
 
             // Started again on the device: the title's token check passes and the main scene logs in with the saved pair.
@@ -169,6 +175,32 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == character, 20), Diag());
             var call = WebApiServer.Received.Single(r => r.Api == "login_account_token");
             Assert.Equal(character, call["character_uuid"]);
+        }
+
+        [Fact]
+        public void AGuestLinksAMailFromTheMainMenuAndAfterItsValidationLogsInWithItAsTheSameCharacter()
+        {
+            GuestLogin();
+            var name = Showing<PopupFirstStartNameSet>();
+            Type(name, "Input", "Mika");
+            UiaTests.Click(name.transform.Find("Ok"));
+            Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance?.GameMenu?.menuTicketIns?.isEndInitTicketList_ == true, 20), Diag());
+            var account = WebApiServer.Accounts.Single(a => a.characterUuid == NetWebTests.Login.characterUuid);
+            // The main menu's ticket link (a guest: the mail link first) opens the link's entry popup; its mail check's OK logs in, refused
+            // until the address is validated (the notice's OK logs in again).
+            UiaTests.Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/LinkTicketCode"));
+            UiaTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
+            string mail = NewMail();
+            UiaTests.Click(SignUp<PopupLinkAccountEntryMailCheck>(mail, "secret1").transform.Find("Ok"));
+            var notice = Showing<Common3ButtonPopup>();
+            Assert.Equal("PopupCommon_3Button2", notice.keyName);
+            Assert.Equal((mail, false), (account.mail, account.mailValidated));
+            new System.Net.Http.HttpClient().GetStringAsync(WebApiServer.BaseUrl + "account/validate?account_name=" + mail).Wait();
+            UiaTests.Click(notice.transform.Find("Button1"));
+            Showing<PopupCommonOk>();
+            Assert.Equal(account.characterUuid, NetWebTests.Login.characterUuid);
+            Assert.Equal(2, WebApiServer.Received.Count(r => r.Api == "login_pc" && r["account_name"] == mail));
+            Assert.True(account.mailValidated);
         }
     }
 }
