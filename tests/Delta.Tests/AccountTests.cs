@@ -93,6 +93,27 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(NetWebTests.Login?.characterUuid), 20), Diag());
         }
 
+        /// <summary>A guest logged in, its name given: the main scene's game menu on its ticket page.</summary>
+        static void GuestInTheMenu()
+        {
+            GuestLogin();
+            var name = Showing<PopupFirstStartNameSet>();
+            Type(name, "Input", "Mika");
+            UiaTests.Click(name.transform.Find("Ok"));
+            Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance?.GameMenu?.menuTicketIns?.isEndInitTicketList_ == true, 20), Diag());
+        }
+
+        /// <summary>A guest's game menu (as GuestInTheMenu), its options' product page open; the page's rows.</summary>
+        static Transform OptionsProductPage()
+        {
+            GuestInTheMenu();
+            UiaTests.Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/Option"));
+            var option = UnityEngine.Object.FindObjectOfType<MenuOption>().transform;
+            EngineLoop.RunFrames(2);
+            UiaTests.Click(option.Find("OptionMenu/Tabs/Product"));
+            return option.GetComponentsInChildren<Transform>().First(t => t.name == "prd_TermsOfService").parent;
+        }
+
         /// <summary>The web page open (its URL) closed by its Close button: the page goes.</summary>
         static void CloseTheWebPage(string url)
         {
@@ -180,11 +201,7 @@ namespace Delta.Tests
         [Fact]
         public void AGuestLinksAMailFromTheMainMenuAndAfterItsValidationLogsInWithItAsTheSameCharacter()
         {
-            GuestLogin();
-            var name = Showing<PopupFirstStartNameSet>();
-            Type(name, "Input", "Mika");
-            UiaTests.Click(name.transform.Find("Ok"));
-            Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance?.GameMenu?.menuTicketIns?.isEndInitTicketList_ == true, 20), Diag());
+            GuestInTheMenu();
             var account = WebApiServer.Accounts.Single(a => a.characterUuid == NetWebTests.Login.characterUuid);
             // The main menu's ticket link (a guest: the mail link first) opens the link's entry popup; its mail check's OK logs in, refused
             // until the address is validated (the notice's OK logs in again).
@@ -201,6 +218,25 @@ namespace Delta.Tests
             Assert.Equal(account.characterUuid, NetWebTests.Login.characterUuid);
             Assert.Equal(2, WebApiServer.Received.Count(r => r.Api == "login_pc" && r["account_name"] == mail));
             Assert.True(account.mailValidated);
+        }
+
+        [Fact]
+        public void DeleteOnTheOptionsProductPageRemovesTheAccountAndTheSavedLogin()
+        {
+            var product = OptionsProductPage();
+            var account = WebApiServer.Accounts.Single(a => a.characterUuid == NetWebTests.Login.characterUuid);
+            UiaTests.Click(product.Find("prd_Delete"));
+            var delete = Showing<PopupDeleteAccount>();
+            Type(delete, "Pass1", account.devicePassword);
+            Type(delete, "Pass2", account.devicePassword);
+            EngineLoop.RunFrames(1);
+            UiaTests.Click(delete.transform.Find("Delete"));
+            UiaTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
+            // Deleted: the account is gone and the device keeps no saved login (the OK's way back to the title ends at the main scene's
+            // camera UI, which the main scene built here lacks).
+            Showing<PopupCommonOk>();
+            Assert.DoesNotContain(account, WebApiServer.Accounts);
+            Assert.Equal("", Delta.SaveData.SaveDataManager.GetString_Environment("AccountToken", ""));
         }
     }
 }

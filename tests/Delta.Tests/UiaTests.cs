@@ -298,7 +298,7 @@ namespace Delta.Tests
             Assert.Equal("manual", mode);
 
             // Account deletion: nothing typed or two different passwords leave the button off; a wrong password is refused by the server.
-            var delete = popups.OpenPopup<PopupDeleteAccount>("Prefab/Menu/PopUp/DeleteAccountPopup");
+            var delete = popups.OpenPopup<PopupDeleteAccount>("Prefab/Menu/PopUp/AccountDeletePopup");
             var button = delete.transform.Find("Delete").GetComponent<Button>();
             InputField pass1 = delete.transform.Find("Pass1").GetComponent<InputField>(), pass2 = delete.transform.Find("Pass2").GetComponent<InputField>();
             Showing<PopupDeleteAccount>(popups);
