@@ -238,5 +238,25 @@ namespace Delta.Tests
             Assert.DoesNotContain(account, WebApiServer.Accounts);
             Assert.Equal("", Delta.SaveData.SaveDataManager.GetString_Environment("AccountToken", ""));
         }
+
+        [Fact]
+        public void TheNoticeAndTheOptionsTermsOpenTheWebPageWhoseButtonsGoBackAndForthAndClose()
+        {
+            var product = OptionsProductPage();
+            UiaTests.Click(product.Find("prd_TermsOfService"));
+            CloseTheWebPage(ProductURL.Instance.TermsOfService);
+
+            UiaTests.Click(MainMenu.Instance.Top.transform.Find("Notice"));
+            Assert.True(EngineLoop.RunUntil(() => WebviewControl.Instance.IndicateAreaObj != null, 5), Diag());
+            var page = WebviewControl.Instance.IndicateAreaObj.transform;
+            var browser = page.GetComponentInChildren<Browser>();
+            browser.Url = "https://news.example/1";   // a link of the notice page followed
+            UiaTests.Click(page.Find("Head/Title/ButtonArea/Left"));
+            Assert.Equal(WebviewControl.Instance.NoticeURL, browser.Url);
+            UiaTests.Click(page.Find("Head/Title/ButtonArea/Right"));
+            Assert.Equal("https://news.example/1", browser.Url);
+            UiaTests.Click(page.Find("Head/Title/ButtonArea/Left"));
+            CloseTheWebPage(WebviewControl.Instance.NoticeURL);
+        }
     }
 }
