@@ -1,14 +1,142 @@
 // Stands in for the game web API's endpoints by which a room's owner or staff change the contents of the room's world
-// gimmicks: the voice chat (no-speaker) areas switched on or off (gimmick_content/voice_chat/update), each change kept in
-// the room's gimmick content list (WebApiJoin.cs) and told to the room through the world server's message 8, as the
-// client's ClientReceiver reads it. State lives in memory for the run.
+// gimmicks: whether the caller may edit a gimmick (gimmick_content/permission: the room's owner may), a thumbnail
+// gimmick's content set (gimmick_content/upload, multipart: its type, URL, files and thumbnail image; a movie also
+// becomes the room's video monitor of that name, WebApiVideo.cs) or cleared (gimmick_content/reset), the files served
+// back (res/gimmick_content/download/{thumbnail/1,pdf,image}/PATH), and the voice chat (no-speaker) areas switched on
+// or off (gimmick_content/voice_chat/update). Each change is kept for the room's gimmick content list (WebApiJoin.cs)
+// and told to the room through the world server's message the client's ClientReceiver reads (6 for a thumbnail's
+// content, 8 for voice areas). State lives in memory for the run.
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Text.Json;
 
 namespace Servers
 {
     public static partial class WebApiServer
     {
+        /// <summary>A thumbnail gimmick's content in a room; gimmickType as the client's GimmickSettingPopup.GimmickType (1 PDF ... 7 share camera).</summary>
+        public class GimmickContent
+        {
+            public int roomId, gimmickType, contentNumber, playMovieAreaType, shareCameraBitrate;
+            public string gimmickName, path = "", fileName = "", thumbnailFileName = "", thumbnailPath = "";
+            public bool isPdfDownload, isPdfSync, isPdfSyncAvailableToAllUsers, isMovieSync, isMovieLoop, isMovieAutoPlay, isImageFullScreen, isShareCameraAvailableToAllUsers;
+            public float playMovieRange, rectangleWidthPlayMovieRange, rectangleDepthPlayMovieRange, playShareCameraRange;
+        }
+
+        public static readonly List<GimmickContent> GimmickContents = new List<GimmickContent>();
+        /// <summary>Uploaded files by their path under res/gimmick_content/download/.</summary>
+        static readonly Dictionary<string, byte[]> contentFiles = new Dictionary<string, byte[]>();
+
+        /// <summary>The room's contents of one type, in the form of the client's GimmickContentListInfo.</summary>
+        static object[] ContentsOf(int roomId, int type, string listName)
+        {
+            return GimmickContents.Where(c => c.roomId == roomId && c.gimmickType == type)
+                .Select(c => (object)new Dictionary<string, object> { ["gimmickName"] = c.gimmickName, [listName] = new[] { c } }).ToArray();
+        }
+
+        /// <summary>The file name of a multipart file part, as the client escaped it.</summary>
+        static string PartFileName(WebApiRequest req, string name)
+        {
+            var text = Encoding.Latin1.GetString(req.Body);
+            int at = text.IndexOf("name=\"" + name + "\"; filename=\"");
+            if (at < 0) return null;
+            at += name.Length + 19;
+            return Uri.UnescapeDataString(text.Substring(at, text.IndexOf('"', at) - at));
+        }
+
+        /// <summary>Keeps an uploaded file under KIND/ and answers its path there, or "" with none sent.</summary>
+        static string KeepFile(WebApiRequest req, string part, string kind, out string fileName)
+        {
+            fileName = PartFileName(req, part) ?? "";
+            var bytes = Part(req, part);
+            if (bytes == null) return "";
+            string path = Guid.NewGuid().ToString("N") + System.IO.Path.GetExtension(fileName);
+            lock (netGate) contentFiles[kind + path] = bytes;
+            return path;
+        }
+
+        static void PushContent(GimmickContent c, object extra = null)
+        {
+            var message = JsonSerializer.SerializeToNode(c, json).AsObject();
+            message["url"] = c.path;
+            if (extra != null) message["isReset"] = true;
+            WorldServer.PushWorldMessage((ulong)c.roomId, 6, message.ToJsonString());
+        }
+
+        [WebApi("gimmick_content/permission")]
+        static object GimmickContentPermission(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate)
+            {
+                var room = Rooms.FirstOrDefault(r => r.roomId.ToString() == req["room_id"]);
+                return new { result = "OK", serverTime = VideoNow, roomId = int.Parse(req["room_id"]), gimmickName = req["gimmick_name"], isPermission = room != null && room.ownerUuid == a.characterUuid };
+            }
+        }
+
+        [WebApi("gimmick_content/upload")]
+        static object GimmickContentUpload(WebApiRequest req)
+        {
+            Auth(req);
+            float F(string k) => float.TryParse(req[k], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float v) ? v : 0f;
+            bool B(string k) => req[k] == "1";
+            var c = new GimmickContent
+            {
+                roomId = int.Parse(req["room_id"]), gimmickType = int.Parse(req["gimmick_type"]), gimmickName = req["gimmick_name"],
+                isPdfDownload = B("is_pdf_download"), isPdfSync = B("is_pdf_sync"), isPdfSyncAvailableToAllUsers = B("is_pdf_sync_available_to_all_users"),
+                isMovieSync = B("is_movie_sync"), isMovieLoop = B("is_movie_loop"), isMovieAutoPlay = B("is_movie_auto_play"), isImageFullScreen = B("is_image_full_screen"),
+                isShareCameraAvailableToAllUsers = B("is_share_camera_available_to_all_users"), playMovieAreaType = int.Parse(req["play_movie_area_type"] ?? "0"),
+                playMovieRange = F("play_movie_range"), rectangleWidthPlayMovieRange = F("rectangle_width_play_movie_range"), rectangleDepthPlayMovieRange = F("rectangle_depth_play_movie_range"),
+                playShareCameraRange = F("play_share_camera_range"), shareCameraBitrate = (int)F("share_camera_bitrate"),
+            };
+            lock (netGate)
+            {
+                var old = GimmickContents.FirstOrDefault(o => o.roomId == c.roomId && o.gimmickName == c.gimmickName);
+                c.contentNumber = GimmickContents.Count + 1;
+                c.thumbnailPath = KeepFile(req, "thumbnail_byte_file", "thumbnail/1/", out c.thumbnailFileName);
+                if (c.thumbnailPath == "" && old != null) (c.thumbnailPath, c.thumbnailFileName) = (old.thumbnailPath, old.thumbnailFileName);
+                switch (c.gimmickType)
+                {
+                    case 1: c.path = KeepFile(req, "pdf_byte_file", "pdf/", out c.fileName); break;
+                    case 2: case 3: c.path = req["movie_url"] ?? ""; break;
+                    case 4: c.path = req["webview_url"] ?? ""; break;
+                    case 5: c.path = req["browser_url"] ?? ""; break;
+                    case 6: c.path = KeepFile(req, "image_byte_file", "image/", out c.fileName); break;
+                }
+                if (old != null && c.path == "" && (c.gimmickType == 1 || c.gimmickType == 6)) (c.path, c.fileName) = (old.path, old.fileName);
+                GimmickContents.Remove(old);
+                GimmickContents.Add(c);
+                VideoMonitors.RemoveAll(m => m.roomId == (ulong)c.roomId && m.monitorId == c.gimmickName);
+                if (c.gimmickType == 2 || c.gimmickType == 3)
+                    VideoMonitors.Add(new VideoMonitor { roomId = (ulong)c.roomId, monitorId = c.gimmickName, streamType = c.gimmickType == 3 ? 0 : 1, windowsUrl = c.path, macUrl = c.path, iosUrl = c.path, androidUrl = c.path });
+            }
+            PushContent(c);
+            return new { result = "OK", serverTime = VideoNow, c.roomId, c.contentNumber, c.gimmickName, c.path, c.thumbnailPath };
+        }
+
+        [WebApi("gimmick_content/reset")]
+        static object GimmickContentReset(WebApiRequest req)
+        {
+            Auth(req);
+            var c = new GimmickContent { roomId = int.Parse(req["room_id"]), gimmickName = req["gimmick_name"] };
+            lock (netGate)
+            {
+                GimmickContents.RemoveAll(o => o.roomId == c.roomId && o.gimmickName == c.gimmickName);
+                VideoMonitors.RemoveAll(m => m.roomId == (ulong)c.roomId && m.monitorId == c.gimmickName);
+            }
+            PushContent(c, true);
+            return new { result = "OK", serverTime = VideoNow };
+        }
+
+        [WebApi("res/gimmick_content/download/*")]
+        static object GimmickContentDownload(WebApiRequest req)
+        {
+            lock (netGate)
+                return contentFiles.TryGetValue(req.Api.Substring("res/gimmick_content/download/".Length), out var bytes) ? bytes : throw new WebApiError(ErrorNoRoom, "no such content");
+        }
+
         [WebApi("gimmick_content/voice_chat/update")]
         static object GimmickVoiceChatUpdate(WebApiRequest req)
         {

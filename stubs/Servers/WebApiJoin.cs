@@ -1,7 +1,7 @@
 // Stands in for the game web API's calls 004 makes on entering a room's world: the gimmick content list
-// (gimmick_content/list: the contents set on a room's gimmicks; only the voice chat (no-speaker) areas are kept here,
-// the other content lists are empty), the event's web filtering of the room (event/gimmick_detail: its black and white
-// lists of URLs) and the player's mission progress there (mission/list). State per room in memory for the run.
+// (gimmick_content/list: the contents set on a room's gimmicks, WebApiContent.cs, and its voice chat (no-speaker)
+// areas), the event's web filtering of the room (event/gimmick_detail: its black and white lists of URLs) and the
+// player's mission progress there (mission/list). State per room in memory for the run.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -44,11 +44,12 @@ namespace Servers
             int roomId = int.Parse(req["room_id"]);
             lock (netGate)
             {
-                var none = new object[0];
                 return new
                 {
-                    gimmickPdf = none, gimmickMovieOnDemand = none, gimmickMovieLive = none, gimmickWebview = none, gimmickBrowser = none, gimmickImage = none,
-                    gimmickShareCamera = none,
+                    gimmickPdf = ContentsOf(roomId, 1, "gimmickPdfContentList"), gimmickMovieOnDemand = ContentsOf(roomId, 2, "gimmickMovieOnDemandContentList"),
+                    gimmickMovieLive = ContentsOf(roomId, 3, "gimmickMovieLiveContentList"), gimmickWebview = ContentsOf(roomId, 4, "gimmickWebviewContentList"),
+                    gimmickBrowser = ContentsOf(roomId, 5, "gimmickBrowserContentList"), gimmickImage = ContentsOf(roomId, 6, "gimmickImageContentList"),
+                    gimmickShareCamera = ContentsOf(roomId, 7, "gimmickShareCameraContentList"),
                     gimmickVoiceChatArea = GimmickVoiceChatAreas.Where(a => a.roomId == roomId).Select(a => new { a.gimmickName, a.gimmickId, a.isEnable }).ToArray(),
                 };
             }

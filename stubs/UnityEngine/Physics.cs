@@ -90,6 +90,8 @@ namespace UnityEngine
                 if (t2 < tmax) tmax = t2;
                 if (tmin > tmax) return false;
             }
+            // As in Unity, a ray that starts inside a collider does not hit it.
+            if (axis < 0) return false;
             Vector3 n = Vector3.zero, pt = ray.GetPoint(tmin);
             if (axis >= 0) n[axis] = sign;
             // UV across the face hit: x/y for a face along z, z/y along x, x/z along y.

@@ -6,7 +6,9 @@ using Delta.Network.RealTime;
 using Delta.Ui.Common;
 using Delta.Ui.Common.Loading;
 using Delta.Ui.GameMenu;
+using Delta.Ui.GameMenu.ShareContent;
 using Delta.Ui.World;
+using Delta.VtClient.Gimmick;
 using IwSdk.Component.Area;
 using Servers;
 using UnityEngine;
@@ -35,14 +37,18 @@ namespace Delta.Tests
         {
             WebApiServer.Rooms.Remove(room);
             WebApiServer.GimmickVoiceChatAreas.Clear();
+            WebApiServer.GimmickContents.Clear();
             RoomManager.Reset();
+            Application.platform = RuntimePlatform.LinuxPlayer;
             EngineLoop.Reset();
             WebApiServer.Stop();
             WorldServer.Stop();
             run.Dispose();
         }
 
-        static string Diag() => "calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", EngineLoop.Errors.Take(20));
+        static readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
+        static ContentTests() { Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) lock (log) log.Add(t + ": " + m); }; }
+        static string Diag() { lock (log) return "calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Distinct().TakeLast(20)); }
 
         /// <summary>
         /// Logs in through the title, then enters, through the worlds page, a room of the player's own (room/info names its
@@ -97,6 +103,63 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => !area.gameObject.activeSelf, 10), Diag());
             var kept = Assert.Single(WebApiServer.GimmickVoiceChatAreas);
             Assert.Equal(("Quiet", 0, 40), (kept.gimmickName, kept.isEnable, kept.roomId));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk, 5), Diag());
+        }
+
+        /// <summary>A thumbnail gimmick the world's creator placed 5 m ahead of the spawn, to be tapped (its web page set by the room).</summary>
+        const string Board = "{\"name\": \"Board\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"lp\": {\"x\": 0, \"y\": 1, \"z\": 5}}}, " +
+            "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"size\": {\"x\": 40, \"y\": 40, \"z\": 0.2}}}, {\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_Thumbnail\", " +
+            "\"fields\": {\"gimmickName_\": \"board\", \"distance\": 10, \"gimmickTrigger_\": [\"./Trigger\"]}}], \"children\": [{\"name\": \"Trigger\", \"components\": [{\"type\": " +
+            "\"IwSdk.Component.Gimmick.Trigger.IW_GimmickTrigger_OnInteract\", \"fields\": {\"trigger_\": 1, \"action_\": [\"./Trigger/Action\"]}}], \"children\": [{\"name\": \"Action\", " +
+            "\"components\": [{\"type\": \"IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify\", \"fields\": {\"notifyType_\": 10}}]}]}]}";
+
+        /// <summary>
+        /// A left click ahead, a little below the screen's centre (under the player's own avatar), as the PC rig reads the mouse;
+        /// a press over no menu clears the event system's selection first, as its input module does. It waits out the
+        /// menus' button cooldown first, as a user's next press would.
+        /// </summary>
+        static void TapAhead()
+        {
+            Assert.True(EngineLoop.RunUntil(() => UiButtonManager.Instance.disableTimer <= 0f, 5));
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
+            Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 4f);
+            Input.SetKey(KeyCode.Mouse0, true);
+            EngineLoop.Tick();
+            Input.SetKey(KeyCode.Mouse0, false);
+            EngineLoop.Tick();
+        }
+
+        [Fact]
+        public void TheOwnerSetsAWebPageOnAThumbnailWhichTheRoomAndTheListThenHold()
+        {
+            Application.platform = RuntimePlatform.WindowsPlayer;   // a Windows desktop, where a chosen image is sized for upload
+            EnterOwnRoom(Board);
+            var bottom = MainMenu.Instance.Bottom.transform;
+            Assert.True(EngineLoop.RunUntil(() => bottom.Find("GimmickEdit").gameObject.activeInHierarchy, 10), Diag());
+            UiaTests.Click(bottom.Find("GimmickEdit"));
+
+            // In edit mode a tap on the thumbnail asks the server's leave (the owner has it) and opens its settings.
+            TapAhead();
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is GimmickSettingPopup p && p.phase == PopupBase.Phase.View, 10), Diag());
+            Assert.Equal("board", WebApiServer.Received.Last(r => r.Api == "gimmick_content/permission")["gimmick_name"]);
+            var popup = PopupManager.Instance.GetPopup().transform;
+            UiaTests.Click(popup.Find("Parent/Types/Toggle_Webview"));
+            Assert.True(popup.Find("Parent/Webview").gameObject.activeSelf);
+            popup.Find("Parent/Webview/Url").GetComponent<InputField>().text = "https://example.com/news";
+            string png = System.IO.Path.Combine(Application.persistentDataPath, "news.png");
+            System.IO.File.WriteAllBytes(png, new Texture2D(4, 3).EncodeToPNG());
+            SFB.StandaloneFileBrowser.Answer = new[] { png };
+            UiaTests.Click(popup.Find("Parent/Thumbnail/Select"));
+            SFB.StandaloneFileBrowser.Answer = new string[0];
+
+            // Applied and confirmed: the server keeps the page and its image and tells the room, whose thumbnail now opens it.
+            UiaTests.Click(popup.Find("Parent/Apply"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => IW_BridgeGimmick.instance.GetTargetThumbnailLocalNotify("board")?.GetWebViewURL() == "https://example.com/news", 10), Diag());
+            var kept = Assert.Single(WebApiServer.GimmickContents);
+            Assert.Equal((4, "board", "https://example.com/news", "news.png"), (kept.gimmickType, kept.gimmickName, kept.path, kept.thumbnailFileName));
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "res/gimmick_content/download/thumbnail/1/" + kept.thumbnailPath), 10), Diag());
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk, 5), Diag());
         }
     }

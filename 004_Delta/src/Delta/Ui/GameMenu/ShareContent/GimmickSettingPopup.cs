@@ -441,7 +441,8 @@ namespace Delta.Ui.GameMenu.ShareContent {
         /// </summary>
         public void OnClickedReset() {
 
-            PopupManager.Instance.OpenPopup<Common2ButtonPopup>("Prefab/Menu/_Main/PopupCommon_2Button").Initialize(
+            // Stacked, as Apply's confirmation (a plain open made this popup inactive before its OK started ResetSettings).
+            PopupManager.Instance.OpenPopup<Common2ButtonPopup>("Prefab/Menu/_Main/PopupCommon_2Button", true).Initialize(
                 title: Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup2_1"), 
                 body: Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup11_1"), 
                 btn1: new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_ok"), () => { StartCoroutine(ResetSettings()); }),
@@ -490,7 +491,8 @@ namespace Delta.Ui.GameMenu.ShareContent {
                 string message = Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText(isNotEntered ? "text_ui_custom_gimmicksettingpopup1_2" : "text_ui_custom_gimmicksettingpopup7_1");
                 PopupManager.Instance.OpenPopup<PopupCommonOk>("Prefab/Menu/_Main/PopupCommon_ok").Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup1_1"), message);
             } else {
-                PopupManager.Instance.OpenPopup<Common2ButtonPopup>("Prefab/Menu/_Main/PopupCommon_2Button").Initialize(
+                // Stacked: a plain open closed this popup (made it inactive), so the OK could not start ApplySettings on it.
+                PopupManager.Instance.OpenPopup<Common2ButtonPopup>("Prefab/Menu/_Main/PopupCommon_2Button", true).Initialize(
                 title: Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup2_1"), 
                 body: Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup2_2"),
                 btn1: new Common2ButtonPopup.Param(Singleton<ApplicationLanguage>.Instance.Localiz.GetSystemText("text_system_common_button_ok"), () => {
