@@ -157,6 +157,8 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
             UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(() => IW_BridgeGimmick.instance.GetTargetThumbnailLocalNotify("board")?.GetWebViewURL() == "https://example.com/news", 10), Diag());
+            // The room's content list, which the message had the client ask again, answers it too.
+            Assert.True(EngineLoop.RunUntil(() => ShareContentManager.Instance.gimmickContentListResponseCache?.__dat?.gimmickWebview?.SingleOrDefault()?.gimmickWebviewContentList[0].path == "https://example.com/news", 10), Diag());
             var kept = Assert.Single(WebApiServer.GimmickContents);
             Assert.Equal((4, "board", "https://example.com/news", "news.png"), (kept.gimmickType, kept.gimmickName, kept.path, kept.thumbnailFileName));
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "res/gimmick_content/download/thumbnail/1/" + kept.thumbnailPath), 10), Diag());
