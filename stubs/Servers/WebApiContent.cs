@@ -2,10 +2,11 @@
 // gimmicks: whether the caller may edit a gimmick (gimmick_content/permission: the room's owner may), a thumbnail
 // gimmick's content set (gimmick_content/upload, multipart: its type, URL, files and thumbnail image; a movie also
 // becomes the room's video monitor of that name, WebApiVideo.cs) or cleared (gimmick_content/reset), the files served
-// back (res/gimmick_content/download/{thumbnail/1,pdf,image}/PATH), and the voice chat (no-speaker) areas switched on
+// back (res/gimmick_content/download/{thumbnail/1,pdf,image}/PATH), a room's PDF share (gimmick_content/share_pdf/start,
+// stop, status: one a room) and the synced page of a PDF gimmick (gimmick_content/pdf_page/regist, reset), and the voice chat (no-speaker) areas switched on
 // or off (gimmick_content/voice_chat/update). Each change is kept for the room's gimmick content list (WebApiJoin.cs)
 // and told to the room through the world server's message the client's ClientReceiver reads (6 for a thumbnail's
-// content, 8 for voice areas). State lives in memory for the run.
+// content, 8 for voice areas, 10 and 11 for a PDF's page set or reset). State lives in memory for the run.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,8 +23,18 @@ namespace Servers
             public int roomId, gimmickType, contentNumber, playMovieAreaType, shareCameraBitrate;
             public string gimmickName, path = "", fileName = "", thumbnailFileName = "", thumbnailPath = "";
             public bool isPdfDownload, isPdfSync, isPdfSyncAvailableToAllUsers, isMovieSync, isMovieLoop, isMovieAutoPlay, isImageFullScreen, isShareCameraAvailableToAllUsers;
-            public float playMovieRange, rectangleWidthPlayMovieRange, rectangleDepthPlayMovieRange, playShareCameraRange;
+            public float playMovieRange, rectangleWidthPlayMovieRange, rectangleDepthPlayMovieRange, playShareCameraRange, pageScale = 1f;
+            public int pageNumber;
         }
+
+        /// <summary>A room's PDF share (one a room): its gimmick, its host and how it is shared (1 private, 2 broadcast, as the client sends it).</summary>
+        public class PdfShare
+        {
+            public int roomId, shareType;
+            public string gimmickName, hostUuid;
+        }
+
+        public static readonly List<PdfShare> PdfShares = new List<PdfShare>();
 
         public static readonly List<GimmickContent> GimmickContents = new List<GimmickContent>();
         /// <summary>Uploaded files by their path under res/gimmick_content/download/.</summary>
@@ -46,7 +57,7 @@ namespace Servers
             return Uri.UnescapeDataString(text.Substring(at, text.IndexOf('"', at) - at));
         }
 
-        /// <summary>Keeps an uploaded file under KIND/ and answers its path there, or "" with none sent.</summary>
+        /// <summary>Keeps an uploaded file under KIND/ and answers its path there, with its version (?v=UNIX TIME, by which the client caches it), or "" with none sent.</summary>
         static string KeepFile(WebApiRequest req, string part, string kind, out string fileName)
         {
             fileName = PartFileName(req, part) ?? "";
@@ -54,7 +65,7 @@ namespace Servers
             if (bytes == null) return "";
             string path = Guid.NewGuid().ToString("N") + System.IO.Path.GetExtension(fileName);
             lock (netGate) contentFiles[kind + path] = bytes;
-            return path;
+            return path + "?v=" + VideoNow;
         }
 
         static void PushContent(GimmickContent c, object extra = null)
@@ -136,6 +147,61 @@ namespace Servers
             lock (netGate)
                 return contentFiles.TryGetValue(req.Api.Substring("res/gimmick_content/download/".Length), out var bytes) ? bytes : throw new WebApiError(ErrorNoRoom, "no such content");
         }
+
+        [WebApi("gimmick_content/share_pdf/start")]
+        static object SharePdfStart(WebApiRequest req)
+        {
+            var a = Auth(req);
+            int roomId = int.Parse(req["room_id"]);
+            lock (netGate)
+            {
+                PdfShares.RemoveAll(p => p.roomId == roomId);
+                PdfShares.Add(new PdfShare { roomId = roomId, gimmickName = req["gimmick_name"], hostUuid = a.characterUuid, shareType = int.Parse(req["share_type"] ?? "0") });
+            }
+            return new { result = "OK", serverTime = VideoNow };
+        }
+
+        [WebApi("gimmick_content/share_pdf/stop")]
+        static object SharePdfStop(WebApiRequest req)
+        {
+            Auth(req);
+            lock (netGate) PdfShares.RemoveAll(p => p.roomId.ToString() == req["room_id"]);
+            return new { result = "OK", serverTime = VideoNow };
+        }
+
+        [WebApi("gimmick_content/share_pdf/status")]
+        static object SharePdfStatus(WebApiRequest req)
+        {
+            Auth(req);
+            lock (netGate)
+            {
+                var p = PdfShares.FirstOrDefault(o => o.roomId.ToString() == req["room_id"]);
+                return new { result = "OK", serverTime = VideoNow, roomId = int.Parse(req["room_id"]), gimmickName = p?.gimmickName ?? "", status = p == null ? 0 : 1, shareType = p?.shareType ?? 0, shareCharacterUuid = p?.hostUuid ?? "" };
+            }
+        }
+
+        /// <summary>Sets (regist) or resets the page a synced PDF gimmick shows and tells the room (message 10 or 11).</summary>
+        static object PdfPage(WebApiRequest req, bool reset)
+        {
+            Auth(req);
+            int roomId = int.Parse(req["room_id"]);
+            var c = new GimmickContent { gimmickName = req["gimmick_name"] };
+            if (!reset)
+            {
+                c.pageNumber = int.Parse(req["page_number"] ?? "0");
+                float.TryParse((req["page_scale"] ?? "1").Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out c.pageScale);
+            }
+            lock (netGate)
+                foreach (var o in GimmickContents.Where(o => o.roomId == roomId && o.gimmickName == c.gimmickName)) (o.pageNumber, o.pageScale) = (c.pageNumber, c.pageScale);
+            WorldServer.PushWorldMessage((ulong)roomId, (ushort)(reset ? 11 : 10), JsonSerializer.Serialize(new { c.gimmickName, page_number = c.pageNumber, page_scale = c.pageScale }));
+            return new { result = "OK", serverTime = VideoNow, roomId, c.gimmickName, page_number = c.pageNumber, bank_id = 0 };
+        }
+
+        [WebApi("gimmick_content/pdf_page/regist")]
+        static object PdfPageRegist(WebApiRequest req) => PdfPage(req, false);
+
+        [WebApi("gimmick_content/pdf_page/reset")]
+        static object PdfPageReset(WebApiRequest req) => PdfPage(req, true);
 
         [WebApi("gimmick_content/voice_chat/update")]
         static object GimmickVoiceChatUpdate(WebApiRequest req)

@@ -38,6 +38,7 @@ namespace Delta.Tests
             WebApiServer.Rooms.Remove(room);
             WebApiServer.GimmickVoiceChatAreas.Clear();
             WebApiServer.GimmickContents.Clear();
+            WebApiServer.PdfShares.Clear();
             RoomManager.Reset();
             Application.platform = RuntimePlatform.LinuxPlayer;
             EngineLoop.Reset();
@@ -47,8 +48,8 @@ namespace Delta.Tests
         }
 
         static readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
-        static ContentTests() { Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) lock (log) log.Add(t + ": " + m); }; }
-        static string Diag() { lock (log) return "calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Distinct().TakeLast(20)); }
+        static ContentTests() { Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) lock (log) log.Add(t + ": " + m + (t == LogType.Exception ? " @ " + string.Join(" < ", st.Split('\n').Take(4)) : "")); }; }
+        static string Diag() { lock (log) return "calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Distinct().TakeLast(20)) + "\n" + string.Join("\n", EngineLoop.Errors.Select(e => e.ToString()).Distinct().Take(4)); }
 
         /// <summary>
         /// Logs in through the title, then enters, through the worlds page, a room of the player's own (room/info names its
@@ -139,18 +140,10 @@ namespace Delta.Tests
             UiaTests.Click(bottom.Find("GimmickEdit"));
 
             // In edit mode a tap on the thumbnail asks the server's leave (the owner has it) and opens its settings.
-            TapAhead();
-            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is GimmickSettingPopup p && p.phase == PopupBase.Phase.View, 10), Diag());
+            var popup = OpenSettings("Toggle_Webview", "news.png", new Texture2D(4, 3).EncodeToPNG());
             Assert.Equal("board", WebApiServer.Received.Last(r => r.Api == "gimmick_content/permission")["gimmick_name"]);
-            var popup = PopupManager.Instance.GetPopup().transform;
-            UiaTests.Click(popup.Find("Parent/Types/Toggle_Webview"));
             Assert.True(popup.Find("Parent/Webview").gameObject.activeSelf);
             popup.Find("Parent/Webview/Url").GetComponent<InputField>().text = "https://example.com/news";
-            string png = System.IO.Path.Combine(Application.persistentDataPath, "news.png");
-            System.IO.File.WriteAllBytes(png, new Texture2D(4, 3).EncodeToPNG());
-            SFB.StandaloneFileBrowser.Answer = new[] { png };
-            UiaTests.Click(popup.Find("Parent/Thumbnail/Select"));
-            SFB.StandaloneFileBrowser.Answer = new string[0];
 
             // Applied and confirmed: the server keeps the page and its image and tells the room, whose thumbnail now opens it.
             UiaTests.Click(popup.Find("Parent/Apply"));
@@ -161,8 +154,47 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => ShareContentManager.Instance.gimmickContentListResponseCache?.__dat?.gimmickWebview?.SingleOrDefault()?.gimmickWebviewContentList[0].path == "https://example.com/news", 10), Diag());
             var kept = Assert.Single(WebApiServer.GimmickContents);
             Assert.Equal((4, "board", "https://example.com/news", "news.png"), (kept.gimmickType, kept.gimmickName, kept.path, kept.thumbnailFileName));
-            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "res/gimmick_content/download/thumbnail/1/" + kept.thumbnailPath), 10), Diag());
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "res/gimmick_content/download/thumbnail/1/" + kept.thumbnailPath.Split('?')[0]), 10), Diag());
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk, 5), Diag());
+        }
+
+        /// <summary>In edit mode, the thumbnail tapped: its settings opened (the server's leave asked), a type picked and a file given.</summary>
+        static Transform OpenSettings(string type, string file, byte[] bytes)
+        {
+            TapAhead();
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is GimmickSettingPopup p && p.phase == PopupBase.Phase.View, 10), Diag());
+            var popup = PopupManager.Instance.GetPopup().transform;
+            UiaTests.Click(popup.Find("Parent/Types/" + type));
+            string path = System.IO.Path.Combine(Application.persistentDataPath, file);
+            System.IO.File.WriteAllBytes(path, bytes);
+            SFB.StandaloneFileBrowser.Answer = new[] { path };
+            UiaTests.Click(popup.Find(type == "Toggle_PdfSync" ? "Parent/Pdf/Select" : "Parent/Thumbnail/Select"));
+            SFB.StandaloneFileBrowser.Answer = new string[0];
+            return popup;
+        }
+
+        [Fact]
+        public void TheOwnerSetsASyncedPdfOnAThumbnailWhichTheRoomThenFetches()
+        {
+            Application.platform = RuntimePlatform.WindowsPlayer;
+            EnterOwnRoom(Board + ", {\"name\": \"IW_StaticObject\", \"components\": [{\"type\": \"IwSdk.Component.Gimmick.World.IW_PDFBank\"}]}");   // and the world's PDF bank
+            var bottom = MainMenu.Instance.Bottom.transform;
+            Assert.True(EngineLoop.RunUntil(() => bottom.Find("GimmickEdit").gameObject.activeInHierarchy, 10), Diag());
+            UiaTests.Click(bottom.Find("GimmickEdit"));
+            var popup = OpenSettings("Toggle_PdfSync", "talk.pdf", UiShareTests.Pdf(3));
+            UiaTests.Click(popup.Find("Parent/Apply"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk o && o.phase == PopupBase.Phase.View, 10), Diag());
+            var kept = Assert.Single(WebApiServer.GimmickContents);
+            Assert.Equal((1, true, "talk.pdf", "talk.png"), (kept.gimmickType, kept.isPdfSync, kept.fileName, kept.thumbnailFileName));
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
+            UiaTests.Click(EditModeManager.Instance.getEditUI.transform.Find("GimmickEdit"));
+
+            // Out of edit mode a tap on the thumbnail has the client fetch the PDF set there from the resource server. (It is
+            // kept encrypted under the PDF cache's key before it is shown, which this source withholds, so no viewer opens.)
+            TapAhead();
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "res/gimmick_content/download/pdf/" + kept.path.Split('?')[0]), 10), Diag());
         }
     }
 }

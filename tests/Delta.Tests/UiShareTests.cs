@@ -47,7 +47,7 @@ namespace Delta.Tests
         }
 
         /// <summary>A PDF of the given number of empty 200x100 pages, with its cross-reference table.</summary>
-        static byte[] Pdf(int pages)
+        internal static byte[] Pdf(int pages)
         {
             var objects = new List<string> { "<< /Type /Catalog /Pages 2 0 R >>",
                 "<< /Type /Pages /Kids [" + string.Join(" ", Enumerable.Range(3, pages).Select(i => i + " 0 R")) + "] /Count " + pages + " >>" };
