@@ -43,6 +43,8 @@ namespace UnityEngine
                 if (!more) { stack.Pop(); continue; }
                 var y = e.Current;
                 if (y is IEnumerator inner) { stack.Push(inner); continue; }
+                // As in Unity, a coroutine that has already ended holds nothing up: this one goes on at once.
+                if (y is Coroutine ended && ended.done) continue;
                 wait = y;
                 if (y is WaitForSeconds w) until = Time.time + w.seconds;
                 return true;

@@ -171,7 +171,8 @@ namespace Delta.Tests
             masters.StartCoroutine(Then(masters.DownloadMasters(), () => done = true));
             Assert.True(EngineLoop.RunUntil(() => done), Diag());
 
-            var call = WebApiServer.Received.Single(r => r.Api == "master_data/download/mst_item.db");
+            // (The main scene may have begun its own download in the frame its check ended, before it was destroyed.)
+            var call = WebApiServer.Received.Last(r => r.Api == "master_data/download/mst_item.db");
             Assert.Equal(Login.characterUuid, call["character_uuid"]);
             byte[] saved = File.ReadAllBytes(masters.MasterDataDir + "mst_item.db");
             Assert.Equal(db, saved);

@@ -1,9 +1,15 @@
 using System;
+using System.Linq;
+using Delta.Network.WebRequest;
 using Delta.Ui.Common;
+using Delta.Ui.Common.NetworkTest;
+using Delta.Ui.GameMenu;
+using Delta.Ui.Title;
 using Delta.Ui.World;
 using Delta.VtClient;
 using Servers;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Delta.Tests
@@ -23,6 +29,8 @@ namespace Delta.Tests
         public void Dispose()
         {
             RoomManager.Reset();
+            WebApiServer.NetworkTestServers.Clear();
+            WebApiServer.Inquiries.Clear();
             EngineLoop.Reset();
             WebApiServer.Stop();
             WorldServer.Stop();
@@ -37,6 +45,71 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => RoomManager.NowRequestJoin() && front.activeSelf, 20));
             Assert.True(EngineLoop.RunUntil(() => !RoomManager.NowRequestJoin() && IWClient.Instance.inRoom, 30));
             Assert.False(front.activeSelf);
+        }
+    
+        /// <summary>The app's start as start/ runs it, a build of the given server type, up to its title with the terms agreed to.</summary>
+        static TitleUi Title(WebRequestManager.ConnectURLtype server)
+        {
+            Start.Program.RegisterScenes();
+            UnityEngine.SceneManagement.SceneManager.Scenes[Start.Program.FirstScene] = () => Start.Program.BuildStartScene().ConnectURLtype = server;
+            UnityEngine.SceneManagement.SceneManager.LoadScene(Start.Program.FirstScene);
+            Assert.True(EngineLoop.RunUntil(() => TitleUi.HasInstance, 20));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCheckTermsOfService p && p.isActiveAndEnabled, 10));
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("ServiceCheck"));
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
+            return TitleUi.Instance;
+        }
+
+        static T Showing<T>() where T : PopupBase
+        {
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<T>() is T p && p.phase == PopupBase.Phase.View, 20), typeof(T).Name + ": " + string.Join("\n", EngineLoop.Errors));
+            return UnityEngine.Object.FindObjectOfType<T>();
+        }
+
+        [Fact]
+        public void TheTitlesServerTestShowsAFailedServerAndTheNetworkTestSendsTheMailInquiryWithItsLog()
+        {
+            // The content host lists two app web servers nothing answers at (the automatic test skips its list's first row).
+            WorldServer.Start(0);
+            for (int i = 0; i < 2; i++)
+                WebApiServer.NetworkTestServers.Add(new WebApiServer.NetworkTestServer { name = "Api", address = "http://127.0.0.1:" + Setup.DeadPort() + "/", type = 2 });
+            // A test build's server type runs the connection test once the terms are agreed to, ServerConnect up meanwhile.
+            var title = Title(WebRequestManager.ConnectURLtype.Test01);
+            var connect = title.transform.Find("ServerConnect");
+            Assert.True(connect.gameObject.activeSelf);
+            var failed = Showing<AutoTestFailedPopup>();
+            Assert.Equal("通信エラー", failed.transform.Find("Title").GetComponent<Text>().text);
+            Assert.Equal(new[] { "FAQ", "閉じる", "承諾" }, new[] { "Button1", "Button2", "Button3" }.Select(b => failed.transform.Find(b + "/Text").GetComponent<Text>().text));
+            var serverTest = title.transform.Find("ServerTest").gameObject;
+            Assert.True(serverTest.activeSelf && !title.startLoginButton.activeSelf && !connect.gameObject.activeSelf);
+
+            // Closed, the title's ServerTest runs it again; failed again, its accept lets the user go on.
+            UiaTests.Click(failed.transform.Find("Button2"));
+            Assert.True(EngineLoop.RunUntil(() => !failed, 5));
+            UiaTests.Click(serverTest.transform);
+            Assert.True(connect.gameObject.activeSelf && !serverTest.activeSelf);
+            UiaTests.Click(Showing<AutoTestFailedPopup>().transform.Find("Button3"));
+            Assert.True(EngineLoop.RunUntil(() => title.startLoginButton.activeSelf && !connect.gameObject.activeSelf && !serverTest.activeSelf, 5));
+
+            // The title's network test: its result offers the mail inquiry, which sends the test's log with the address typed.
+            UiaTests.Click(title.transform.Find("NetworkTest"));
+            UiaTests.Click(Showing<TestStartPopup>().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<NetworkTestPopup>() != null, 5));
+            var content = UnityEngine.Object.FindObjectOfType<NetworkTestPopup>().transform.Find("Scroll/Viewport/Content");
+            Button Mail() => content.GetComponentsInChildren<Button>().FirstOrDefault(b => b.GetComponentInChildren<Text>().text == "メールでのお問い合わせ");
+            Assert.True(EngineLoop.RunUntil(() => Mail() != null, 30));
+            UiaTests.Click(Mail());
+            var inquiry = Showing<InquiryTestPopup>();
+            Assert.Contains("Api", inquiry.transform.Find("Log").GetComponent<Text>().text);
+            inquiry.mailAddress.text = "me@example.com";
+            EngineLoop.RunFrames(1);
+            UiaTests.Click(inquiry.transform.Find("Button1"));
+            var sent = Showing<PopupCommonOk>();
+            Assert.Equal("お問い合わせを送信しました。", sent.transform.Find("Body").GetComponent<Text>().text);
+            var (mail, log) = Assert.Single(WebApiServer.Inquiries);
+            Assert.Equal("me@example.com", mail);
+            Assert.Contains("Api", log);
+            Assert.DoesNotContain(EngineLoop.Errors, e => e is NullReferenceException);
         }
     }
 }
