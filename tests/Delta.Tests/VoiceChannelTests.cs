@@ -7,6 +7,10 @@ using Delta.Ui.GameMenu;
 using Delta.Ui.Title;
 using Delta.Ui.World;
 using Delta.VtClient;
+using Frontier.VtClient.Gimmick;
+using IwSdk.Common.Constant;
+using IwSdk.Component.Gimmick;
+using IwSdk.Component.Gimmick.Action;
 using Servers;
 using UnityEngine;
 using UnityEngine.UI;
@@ -110,6 +114,43 @@ namespace Delta.Tests
             Assert.Equal("me@example.com", mail);
             Assert.Contains("Api", log);
             Assert.DoesNotContain(EngineLoop.Errors, e => e is NullReferenceException);
+        }
+
+        [Fact]
+        public void APickedUpChatItemOpensTheLogMenuWhoseReleaseDropsIt()
+        {
+            NetWebTests.LogIn();
+            Assert.True(EngineLoop.RunUntil(() => !RoomManager.NowRequestJoin() && IWClient.Instance.inRoom && IW_Bridge.Instance.isFadeinFinishedEvent, 30));
+            // A pickable chat item as a world's creator places it: picked up by its interact.
+            var item = new GameObject("chat item");
+            var pickup = item.AddComponent<IW_Pickup>();
+            item.AddComponent<IW_PickupableChat>();
+            var trigger = pickup.MakeTriggerCluster(IW_GimmickTriggerType.OnInteract).GetComponent<IW_GimmickTriggerCluster>();
+            var action = new GameObject("IW_GimmickActionCluster");
+            action.transform.parent = trigger.transform;
+            trigger.AddAction(action);
+            action.AddComponent<IW_GimmickAction_Pickup>().AddReceiver(item);
+            var world = new GameObject("world");
+            item.transform.parent = world.transform;
+            IW_GimmickBase.BuildSynchronize(world);
+            var sync = item.GetComponent<IW_GimmickSynchronize>();
+            sync.UUID = 42;                         // the number the world's build gave it
+            IWEntityQuery.QueryEntity(sync);        // as the network manager asks for gimmicks in reach
+            Assert.True(EngineLoop.RunUntil(() => sync.EntityID > 0));
+            // The right hand's pointer on it, and its click (with the event system the scene holds, nothing of the UI focused).
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            item.AddComponent<BoxCollider>();
+            item.transform.position = new Vector3(0, 50, 0);
+            var bridge = IW_Bridge.Instance.BridgeGimmick;
+            Assert.True(bridge.UpdateGimmickSelect(new Ray(new Vector3(0, 50, -3), Vector3.forward), false, out _, Delta.Device.HandControllerBase.HandType.R));
+            bridge.UpdateGimmickExecute(Delta.Device.HandControllerBase.HandType.R);
+
+            Delta.Ui.GameMenu.UiLogMenu menu = null;
+            Assert.True(EngineLoop.RunUntil(() => (menu = UnityEngine.Object.FindObjectOfType<Delta.Ui.GameMenu.UiLogMenu>()) != null, 5), string.Join("\n", EngineLoop.Errors));
+            Assert.True(bridge.isPickedUp(pickup));
+            Assert.Same(menu.gameObject, item.GetComponent<IW_PickupableChat>().Menu);
+            UiListTests.Click(menu.transform.Find("Release"));
+            Assert.True(EngineLoop.RunUntil(() => menu == null && !bridge.isPickedUp(pickup), 5), bridge.isPickedUp(pickup) + string.Join("\n", EngineLoop.Errors));
         }
     }
 }
