@@ -1,5 +1,7 @@
 // Stands in for the game web API's endpoints of issue 28's screens: the network test's mail inquiry
-// (benchmark/send/inquiry, kept as received) and its server list as a test build's server type (Test01) asks it.
+// (benchmark/send/inquiry, kept as received) and its server list as a test build's server type (Test01) asks it;
+// the virtual human's speech recognition (virtual_human/speech_to_text: an outside service, so a plain stand-in
+// answering the text a caller sets).
 // State lives in memory for the run.
 using System.Collections.Generic;
 
@@ -20,5 +22,12 @@ namespace Servers
         /// <summary>The same server list for a test build (server type Test01), which runs the title's automatic test.</summary>
         [WebApi("NetworkTest/serverData_Test01.csv")]
         static object NetworkTestServerListTest01(WebApiRequest req) => NetworkTestServerList(req);
+    
+
+        /// <summary>What the speech recognition hears in any recording sent (speech recognition is an outside service).</summary>
+        public static string SpeechText = "";
+
+        [WebApi("virtual_human/speech_to_text")]
+        static object SpeechToText(WebApiRequest req) => new { textMessage = SpeechText };
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Delta.Avatar;
 using Delta.Network.WebRequest;
 using Delta.Ui.Common;
 using Delta.Ui.Common.NetworkTest;
@@ -24,10 +25,13 @@ namespace Delta.Tests
     {
         readonly Setup.NewRun run = new Setup.NewRun();
 
+        static readonly System.Collections.Generic.List<string> logs = new System.Collections.Generic.List<string>();
+        static VoiceChannelTests() { Application.logMessageReceived += (m, st, t) => { lock (logs) logs.Add(t + ": " + m); }; }
         public VoiceChannelTests()
         {
             EngineLoop.Reset();
             Setup.StartTheWebApi();
+            System.IO.Directory.CreateDirectory(Application.persistentDataPath);   // the device's data folder, there even if nothing saves
         }
 
         public void Dispose()
@@ -35,6 +39,7 @@ namespace Delta.Tests
             RoomManager.Reset();
             WebApiServer.NetworkTestServers.Clear();
             WebApiServer.Inquiries.Clear();
+            WebApiServer.ChatReply = message => message;
             EngineLoop.Reset();
             WebApiServer.Stop();
             WorldServer.Stop();
@@ -109,7 +114,7 @@ namespace Delta.Tests
             EngineLoop.RunFrames(1);
             UiaTests.Click(inquiry.transform.Find("Button1"));
             var sent = Showing<PopupCommonOk>();
-            Assert.Equal("お問い合わせを送信しました。", sent.transform.Find("Body").GetComponent<Text>().text);
+            Assert.True("お問い合わせを送信しました。" == sent.transform.Find("Body").GetComponent<Text>().text, string.Join("\n", EngineLoop.Errors) + string.Join("\n", logs.Where(l => l.StartsWith("Exc") || l.StartsWith("Err"))));
             var (mail, log) = Assert.Single(WebApiServer.Inquiries);
             Assert.Equal("me@example.com", mail);
             Assert.Contains("Api", log);
@@ -151,6 +156,38 @@ namespace Delta.Tests
             Assert.Same(menu.gameObject, item.GetComponent<IW_PickupableChat>().Menu);
             UiListTests.Click(menu.transform.Find("Release"));
             Assert.True(EngineLoop.RunUntil(() => menu == null && !bridge.isPickedUp(pickup), 5), bridge.isPickedUp(pickup) + string.Join("\n", EngineLoop.Errors));
+        }
+
+        [Fact]
+        public void TheVirtualHumansVoiceInputIsRecognisedAndGoesOnAsTypedText()
+        {
+            UserInfoManager.Instance.enabled = true;
+            EngineLoop.Tick();
+            Setup.LogInAFreshAccount();
+            WebApiServer.CharacterPrompts["guide"] = "You are the hall's guide.";
+            WebApiServer.ChatReply = message => message.EndsWith("Where am I?") ? "In the hall." : "Pardon?";
+            WebApiServer.SpeechText = "Where am I?";
+            // The voice engine's microphone on, as the mic button turns it on.
+            Microphone.devices = new[] { "mic" };
+            cyvevik.MMVVEngine.StartMicDevice("mic");
+            // The world's virtual human with voice input, joined as DF2ClientDelta's setup joins them: what is heard goes on as typed text does.
+            var bot = new GameObject("bot", typeof(AudioSource));
+            var chat = bot.AddComponent<VirtualHumanChatRequest>();
+            var voiceInput = new VirtualHumanSpeechToText();
+            voiceInput.Initialize(bot.GetComponent<AudioSource>());
+            voiceInput.QuestionByVoiceInput += chat.RequestChat;
+            string answer = null;
+            chat.GetChatResponse += text => answer = text;
+            chat.Initialize("[guide]");
+            Assert.True(EngineLoop.RunUntil(() => WebRequestManager.Instance.JsonText?.Contains("listCharacterPrompt") == true, 10));
+
+            // Half a second recorded (16-bit samples at the microphone's rate), as the push-to-talk button's release sends it.
+            voiceInput.RequestSpeechToText(new byte[cyvevik.MMVVEngine.micFrequency], 0.5f, chat);
+            Assert.True(EngineLoop.RunUntil(() => answer != null, 10), string.Join("\n", EngineLoop.Errors));
+            Assert.Equal("In the hall.", answer);
+            var heard = WebApiServer.Received.Single(r => r.Api == "virtual_human/speech_to_text")["audio_message"];
+            Assert.Equal(("RIFF", "WAVE"), (heard.Substring(0, 4), heard.Substring(8, 4)));
+            cyvevik.MMVVEngine.EndMicDevice();
         }
     }
 }
