@@ -22,7 +22,7 @@ namespace Servers
             public bool mailValidated;
         }
 
-        public class Room
+        public partial class Room
         {
             public ulong roomId;
             public string roomUuid, roomName, binaryCode = PlainWorldCode, roomPassword, ownerUuid = "", ownerName = "";
@@ -79,7 +79,7 @@ namespace Servers
             {
                 var a = Accounts.FirstOrDefault(o => o.characterUuid == req["character_uuid"] && o.accountToken == req["account_token"]);
                 if (a == null) throw new WebApiError(ErrorAuth, "not logged in");
-                return a;
+                return caller = a;
             }
         }
 
@@ -98,7 +98,8 @@ namespace Servers
             return new
             {
                 r.roomId, r.roomName, r.roomUuid, r.binaryCode, r.binarySize, r.binaryVersion, r.needPassword, r.nearDistance, r.farDistance,
-                isOpen = true, character = new { characterUuid = r.ownerUuid, name = r.ownerName }, subBinaryInfo = new object[0], nearCastRanges = new object[0], staffCharacters = new object[0],
+                r.roomProfile, r.roomJoinMaxNum, r.publicGrade, r.publicStarted, roomPassword = r.ownerUuid == caller?.characterUuid ? r.roomPassword : null,
+                isOpen = true, character = new { characterUuid = r.ownerUuid, name = r.ownerName }, subBinaryInfo = new object[0], nearCastRanges = new object[0], staffCharacters = r.ownerUuid == "" ? new object[0] : new object[] { new { uuid = r.ownerUuid, role = 0, grade = 9999, name = r.ownerName } },
                 parallelCharacters = new string[0], ownerCharacterIds = new int[0], attentionMessage = "",
             };
         }
@@ -137,25 +138,16 @@ namespace Servers
         }
 
         /// <summary>
-        /// The first login with a new mail address registers it and answers a validation URL in
-        /// place of the account; once account/validate is called with that address, logins pass.
+        /// A login with the mail address and password of an account (sign-up: account/create_link); an address not yet validated
+        /// (account/validate) is refused with the error the client handles.
         /// </summary>
         [WebApi("login_pc")]
         static object LoginPc(WebApiRequest req)
         {
             lock (netGate)
             {
-                string mail = req["account_name"];
-                var a = Accounts.FirstOrDefault(o => o.mail == mail);
-                if (a == null)
-                {
-                    a = NewAccount();
-                    a.mail = mail;
-                    a.password = req["account_password"];
-                }
-                if (a.password != req["account_password"]) throw new WebApiError(ErrorAuth, "login refused");
-                if (!a.mailValidated)
-                    return new { characterUuid = "", validateUrl = BaseUrl + "account/validate?account_name=" + Uri.EscapeDataString(mail) };
+                var a = ByMail(req["account_name"], req["account_password"]);
+                if (!a.mailValidated) throw new WebApiError(ErrorMailNotValidated, "the mail address is not validated yet");
                 a.deviceUuid = req["device_uuid"];
                 a.devicePassword = req["device_password"];
                 return LoginData(a);
