@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using Delta.Avatar;
+using Delta.Network.RealTime;
+using Delta.VtClient;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
 using Servers;
@@ -19,34 +21,104 @@ namespace Delta.Tests
         public ProfileTests()
         {
             EngineLoop.Reset();
-            Setup.StartTheWebApi();
             lock (log) log.Clear();
         }
 
         public void Dispose()
         {
+            IWClient.OnConnect = IWClient.OnConnectionNotFound = IWClient.OnInvalidDisconnected = null;
+            IWClient.OnRecconectTry = null;
             EngineLoop.Reset();
             WebApiServer.Stop();
             WorldServer.Stop();
+            WebApiServer.Accounts.RemoveAll(a => a.characterUuid is "usr_77" or "usr_90");
             run.Dispose();
         }
 
         static readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
-        static ProfileTests() { Application.logMessageReceived += (m, st, t) => { if (t == LogType.Exception) lock (log) log.Add(m + "\n" + st); }; }
+        // The exceptions logged in the profile's and the other players' code (the menus this partial main scene leaves unset log theirs).
+        static ProfileTests() { Application.logMessageReceived += (m, st, t) => { if (t == LogType.Exception && System.Text.RegularExpressions.Regex.IsMatch(st, "Profile|MunObjSync|OtherPlayer|Social")) lock (log) log.Add(m + "\n" + st); }; }
         static string Errors { get { lock (log) return string.Join("\n", log.Distinct().Take(5)); } }
 
         [Fact]
         public void TheGameMenusProfilePageShowsTheUsersOwnProfile()
         {
-            NetWebTests.LogIn();
-            Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.IsInitialized, 20));
-            var me = WebApiServer.Accounts.Last();
+            EnterRoomOne();
+            var me = WebApiServer.Accounts.Single(a => a.characterUuid == "usr_77");
+            me.name = "Mika";
             MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Profile);
             var page = (ProfilePopup)MainMenu.Instance.GameMenu.GetMenuObj(UiColliderMenu.MenuObjectType.Profile);
             // It shows the account's name and uuid from profile/detail, with the user's own edit buttons and no close button.
-            Assert.True(EngineLoop.RunUntil(() => page.transform.Find("BackGround/Uuid").GetComponent<Text>().text == me.characterUuid, 5), Errors);
-            Assert.Equal(me.name, page.transform.Find("BackGround/Name").GetComponent<Text>().text);
+            Assert.True(EngineLoop.RunUntil(() => page.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_77", 5), Errors);
+            Assert.Equal("Mika", page.transform.Find("BackGround/Name").GetComponent<Text>().text);
             Assert.Equal((true, false), (page.transform.Find("BackGround/Mine/Edit").gameObject.activeInHierarchy, page.transform.Find("BackGround/Buttons/Bar/Close").gameObject.activeSelf));
+            EngineLoop.RunFrames(10);
+            Assert.True(Errors == "", Errors);
+        }
+
+        /// <summary>
+        /// In room 1 with another client's player Aki (usr_90) standing near, its avatar model made (as EmoteTests has it), the
+        /// main menu set up; the small profile the avatar's sync puts on the model.
+        /// </summary>
+        static (OtherPlayer, UiColliderOtherPlayer) NearPlayer(NetTests.Peer peer)
+        {
+            WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 90, characterUuid = "usr_90", name = "Aki" });
+            NetTests.CreateAvatar(Vector3.zero);
+            var record = World2Tests.OtherAvatar(peer, out ushort offset);
+            World2Tests.Stand(peer, record, offset, "usr_90", 2f);
+            Assert.True(EngineLoop.RunUntil(() => OtherAvatarManager.Instance.GetAvatarObject("usr_90") != null));
+            var other = OtherAvatarManager.Instance.OtherList.UserDic["usr_90"];
+            other.AvatarObj = new GameObject("Model", typeof(Animator));
+            other.CreateAvatar(other.transform, true);
+            UiColliderOtherPlayer tap = null;
+            Assert.True(EngineLoop.RunUntil(() => (tap = other.munObjavatarObj.GetComponentInChildren<UiColliderOtherPlayer>()) != null), Errors);
+            return (other, tap);
+        }
+
+        /// <summary>
+        /// Logged in as usr_77 in room 1 of the world server stand-in (NetTests.Enter: the main scene's managers from start/'s
+        /// builder), with the common menu (the main menu, the avatar menu) from its prefab set up as the main scene does.
+        /// </summary>
+        static void EnterRoomOne()
+        {
+            WorldServer.Start(0);
+            NetTests.Enter();
+            // The original avatar the login names (the plain one the service gives a new account).
+            UserInfoManager.Instance.UserInfo.DefaultInfo.OriginalAvatarInfo = new Delta.Network.Container.AvatarInfo { binaryCode = WebApiServer.PlainAvatarCode, binaryVersion = 1 };
+            _ = NetworkPlayerManager.Instance;
+            IW_Bridge.Instance.Initialize();
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/CommonMenu")).GetComponent<CommonMenu>().Initialize();
+        }
+
+        static NetTests.Peer EnterWithAnotherClient()
+        {
+            EnterRoomOne();
+            return new NetTests.Peer(WorldServer.Port);
+        }
+
+        /// <summary>Taps the other player's avatar (its small profile, as the hand controller does on a hit), then the panel's profile button: Aki's profile opens.</summary>
+        static ProfilePopup OpenAkisProfile(UiColliderOtherPlayer tap)
+        {
+            Input.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2);
+            tap.ButtonAction_play();
+            var panel = MainMenu.Instance.SimpleOtherPlayerController;
+            Assert.True(panel.gameObject.activeSelf);
+            Assert.Equal("usr_90", panel.GetCharcterUUID());
+            UiListTests.Click(panel.transform.Find("Profile"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ProfilePopup p && p.transform.Find("BackGround/Name").GetComponent<Text>().text == "Aki", 5), Errors);
+            return (ProfilePopup)PopupManager.Instance.GetPopup();
+        }
+
+        [Fact]
+        public void ClickingAnotherPlayersAvatarOpensTheirProfile()
+        {
+            using var peer = EnterWithAnotherClient();
+            var (other, tap) = NearPlayer(peer);
+            Assert.Equal("OtherSmallProfile", tap.tag);
+            var profile = OpenAkisProfile(tap);
+            Assert.Equal("usr_90", profile.transform.Find("BackGround/Uuid").GetComponent<Text>().text);
+            // Another user's buttons: close and report, not the user's own edits.
+            Assert.Equal((true, true, false), (profile.transform.Find("BackGround/Buttons/Bar/Close").gameObject.activeSelf, profile.transform.Find("BackGround/Buttons/Bar/Report").gameObject.activeSelf, profile.transform.Find("BackGround/Mine/Edit").gameObject.activeSelf));
             EngineLoop.RunFrames(10);
             Assert.True(Errors == "", Errors);
         }

@@ -82,6 +82,8 @@ namespace Delta.Ui.GameMenu
             }
             if (PileUp != null)
             {
+                // The chat panel opens the menu's other-player panel (the avatar's small profile tapped).
+                PileUp.simpleOtherPlayer = SimpleOtherPlayerController;
                 PileUp.Initialize();
             }
             IsInitialized = true;
