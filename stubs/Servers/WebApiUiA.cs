@@ -50,7 +50,7 @@ namespace Servers
         [WebApi("profile/detail")]
         static object ProfileDetail(WebApiRequest req)
         {
-            Auth(req);
+            var viewer = Auth(req).characterUuid;
             Account t;
             lock (netGate) t = Accounts.FirstOrDefault(o => o.characterUuid == req["target_character_uuid"]);
             if (t == null) throw new WebApiError(ErrorAuth, "no such user");
@@ -61,8 +61,10 @@ namespace Servers
                 if (SavedOptions.TryGetValue(t.characterUuid, out var saved) && saved.TryGetValue("friend_public_status", out var fps)) friendPublicStatus = int.Parse(fps);
             return new
             {
-                character = new { t.characterUuid, t.characterId, t.name, profile, comment, gender = 0, avatarBinaryCode = "", friendStatus = 0, friendPublicStatus },
-                friendCount = 0, friendPendingCount = 0, circlePendingCount = 0, postExist = false,
+                // The friend status, block and mute as the caller has them (WebApiProfile.cs).
+                character = new { t.characterUuid, t.characterId, t.name, profile, comment, gender = 0, avatarBinaryCode = "", friendStatus = FriendStatusOf(viewer, t.characterUuid), friendPublicStatus,
+                    isBlocked = Blocks.Contains((viewer, t.characterUuid)), isMuted = Mutes.Contains((viewer, t.characterUuid)) },
+                friendCount = Friends.Count(f => f.from == t.characterUuid), friendPendingCount = FriendRequests.Count(f => f.to == t.characterUuid), circlePendingCount = 0, postExist = false,
             };
         }
 

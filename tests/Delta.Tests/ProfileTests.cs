@@ -32,6 +32,10 @@ namespace Delta.Tests
             WebApiServer.Stop();
             WorldServer.Stop();
             WebApiServer.Accounts.RemoveAll(a => a.characterUuid is "usr_77" or "usr_90");
+            WebApiServer.FriendRequests.Clear();
+            WebApiServer.Friends.Clear();
+            WebApiServer.Blocks.Clear();
+            WebApiServer.KickReports.Clear();
             run.Dispose();
         }
 
@@ -104,7 +108,13 @@ namespace Delta.Tests
             var panel = MainMenu.Instance.SimpleOtherPlayerController;
             Assert.True(panel.gameObject.activeSelf);
             Assert.Equal("usr_90", panel.GetCharcterUUID());
-            UiListTests.Click(panel.transform.Find("Profile"));
+            return PressProfile();
+        }
+
+        /// <summary>The other-player panel's profile button (the panel open on Aki).</summary>
+        static ProfilePopup PressProfile()
+        {
+            UiListTests.Click(MainMenu.Instance.SimpleOtherPlayerController.transform.Find("Profile"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ProfilePopup p && p.transform.Find("BackGround/Name").GetComponent<Text>().text == "Aki", 5), Errors);
             return (ProfilePopup)PopupManager.Instance.GetPopup();
         }
@@ -120,6 +130,31 @@ namespace Delta.Tests
             // Another user's buttons: close and report, not the user's own edits.
             Assert.Equal((true, true, false), (profile.transform.Find("BackGround/Buttons/Bar/Close").gameObject.activeSelf, profile.transform.Find("BackGround/Buttons/Bar/Report").gameObject.activeSelf, profile.transform.Find("BackGround/Mine/Edit").gameObject.activeSelf));
             EngineLoop.RunFrames(10);
+            Assert.True(Errors == "", Errors);
+        }
+    
+        [Fact]
+        public void AFriendRequestReachesTheOtherAndAcceptingOnesMakesBothFriends()
+        {
+            using var peer = EnterWithAnotherClient();
+            var profile = OpenAkisProfile(NearPlayer(peer).Item2);
+            Transform Friend(string button) => profile.transform.Find("BackGround/Friend/" + button);
+            // No relation yet: the request button; pressed, Aki has the user's request and the button turns to withdrawing it.
+            Assert.True(Friend("Registration").gameObject.activeSelf);
+            UiListTests.Click(Friend("Registration"));
+            Assert.True(EngineLoop.RunUntil(() => Friend("Reject").gameObject.activeSelf, 5), Errors);
+            Assert.Equal(new[] { ("usr_77", "usr_90") }, WebApiServer.FriendRequests);
+            UiListTests.Click(Friend("Reject"));
+            Assert.True(EngineLoop.RunUntil(() => Friend("Registration").gameObject.activeSelf && WebApiServer.FriendRequests.Count == 0, 5), Errors);
+
+            // Aki's client sends the user a request: Aki's profile, opened again, offers to accept it; accepted, both are friends.
+            WebApiServer.FriendRequests.Add(("usr_90", "usr_77"));
+            profile = PressProfile();
+            Assert.True(EngineLoop.RunUntil(() => Friend("Accept").gameObject.activeSelf, 5), Errors);
+            UiListTests.Click(Friend("Accept"));
+            Assert.True(EngineLoop.RunUntil(() => UserInfoManager.Instance.UserInfo.FriendUserDic.ContainsKey("usr_90"), 5), Errors);
+            Assert.Equal(new[] { ("usr_77", "usr_90"), ("usr_90", "usr_77") }, WebApiServer.Friends.OrderBy(f => f.Item1));
+            Assert.Equal("1", profile.transform.Find("BackGround/FriendCount").GetComponent<Text>().text);
             Assert.True(Errors == "", Errors);
         }
     }

@@ -1,0 +1,121 @@
+// Stands in for the game web API's social endpoints that another player's profile reaches: friend requests, accepts,
+// removals and lists, blocks, mutes and kick reports; profile/detail (WebApiUiA.cs) answers each side's friend status,
+// block and mute from this state. State lives in memory for the run.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Servers
+{
+    public static partial class WebApiServer
+    {
+        /// <summary>Friend requests not yet accepted, as (from, to) character uuids; friends, both ways.</summary>
+        public static readonly HashSet<(string from, string to)> FriendRequests = new HashSet<(string, string)>(), Friends = new HashSet<(string, string)>();
+        /// <summary>Blocks and mutes, as (by, target) character uuids.</summary>
+        public static readonly HashSet<(string by, string target)> Blocks = new HashSet<(string, string)>(), Mutes = new HashSet<(string, string)>();
+        /// <summary>Kick reports as received (their form fields).</summary>
+        public static readonly List<Dictionary<string, string>> KickReports = new List<Dictionary<string, string>>();
+
+        /// <summary>The target's friend status as the viewer sees it: 0 friends, 1 requested by the viewer, 2 a request to the viewer, 9 none.</summary>
+        static int FriendStatusOf(string viewer, string target)
+        {
+            lock (netGate)
+                return Friends.Contains((viewer, target)) ? 0 : FriendRequests.Contains((viewer, target)) ? 1 : FriendRequests.Contains((target, viewer)) ? 2 : 9;
+        }
+
+        static object CharacterOf(string viewer, Account t)
+        {
+            var (profile, comment) = ProfileOf(t);
+            bool blocked, muted;
+            lock (netGate) (blocked, muted) = (Blocks.Contains((viewer, t.characterUuid)), Mutes.Contains((viewer, t.characterUuid)));
+            return new { t.characterUuid, t.characterId, t.name, profile, comment, friendStatus = FriendStatusOf(viewer, t.characterUuid), friendPublicStatus = 1, isBlocked = blocked, isMuted = muted };
+        }
+
+        /// <summary>The viewer's list: the accounts whose status to the viewer is one of STATUSES.</summary>
+        static object CharacterList(string viewer, params int[] statuses)
+        {
+            List<Account> all;
+            lock (netGate) all = Accounts.Where(a => a.characterUuid != viewer).ToList();
+            return new { characterList = all.Where(a => statuses.Contains(FriendStatusOf(viewer, a.characterUuid))).Select(a => CharacterOf(viewer, a)).ToArray() };
+        }
+
+        [WebApi("friend/request")]
+        static object FriendRequest(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate) FriendRequests.Add((a.characterUuid, req["friend_character_uuid"]));
+            return new { };
+        }
+
+        /// <summary>Accepts the request the friend sent the caller: both become friends.</summary>
+        [WebApi("friend/accept")]
+        static object FriendAccept(WebApiRequest req)
+        {
+            var a = Auth(req);
+            string f = req["friend_character_uuid"];
+            lock (netGate)
+            {
+                if (!FriendRequests.Remove((f, a.characterUuid))) throw new WebApiError(ErrorAuth, "no such request");
+                Friends.Add((a.characterUuid, f));
+                Friends.Add((f, a.characterUuid));
+            }
+            return new { };
+        }
+
+        /// <summary>Ends a friendship, or a request either way.</summary>
+        [WebApi("friend/remove")]
+        static object FriendRemove(WebApiRequest req)
+        {
+            var a = Auth(req);
+            string f = req["friend_character_uuid"];
+            lock (netGate)
+            {
+                Friends.Remove((a.characterUuid, f));
+                Friends.Remove((f, a.characterUuid));
+                FriendRequests.Remove((a.characterUuid, f));
+                FriendRequests.Remove((f, a.characterUuid));
+            }
+            return new { };
+        }
+
+        /// <summary>The caller's friends and the requests sent to the caller.</summary>
+        [WebApi("friend/list")]
+        static object FriendList(WebApiRequest req) => CharacterList(Auth(req).characterUuid, 0, 2);
+
+        [WebApi("friend/pending_list")]
+        static object FriendPendingList(WebApiRequest req) => CharacterList(Auth(req).characterUuid, 2);
+
+        /// <summary>The target's friends, as the caller sees them.</summary>
+        [WebApi("friend/list/target")]
+        static object FriendListTarget(WebApiRequest req)
+        {
+            string viewer = Auth(req).characterUuid, t = req["friend_character_uuid"];
+            List<Account> all;
+            lock (netGate) all = Accounts.Where(a => Friends.Contains((t, a.characterUuid))).ToList();
+            return new { characterList = all.Select(a => CharacterOf(viewer, a)).ToArray() };
+        }
+
+        [WebApi("block/add")]
+        static object BlockAdd(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate) Blocks.Add((a.characterUuid, req["target_character_uuid"]));
+            return new { };
+        }
+
+        [WebApi("block/release")]
+        static object BlockRelease(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate) Blocks.Remove((a.characterUuid, req["target_character_uuid"]));
+            return new { };
+        }
+
+        [WebApi("kick_report/exec")]
+        static object KickReportExec(WebApiRequest req)
+        {
+            Auth(req);
+            lock (netGate) KickReports.Add(new Dictionary<string, string>(req.Form));
+            return new { };
+        }
+    }
+}
