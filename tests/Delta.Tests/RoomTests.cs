@@ -86,6 +86,33 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void TheDetailedCreateIsConfirmedWithItsSettingsAndKeepsThePasswordAndGrade()
+        {
+            var page = WorldsPage();
+            Click(page.transform.Find("Create"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<RoomCreatePopup>() && Popup<RoomCreatePopup>().selectWorldInfo?.binaryCode == WebApiServer.PlainWorldCode, 5), Diag());
+            var popup = Popup<RoomCreatePopup>().transform;
+            popup.Find("RoomName").GetComponent<InputField>().text = "Secret";
+            var password = popup.Find("Password").GetComponent<InputField>();
+            password.text = "7";
+            password.onEndEdit.Invoke("7");
+            popup.Find("PublicGrade").GetComponent<Dropdown>().value = 3;
+            Click(popup.Find("Create"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<RoomCreateCheckDetail>(), 5), Diag());
+            var check = Popup<RoomCreateCheckDetail>().transform;
+            Assert.Equal(("Secret", "0007", "Friend", "Plain"), (check.Find("RoomName").GetComponent<Text>().text, check.Find("Password").GetComponent<Text>().text,
+                check.Find("PublicGrade").GetComponent<Text>().text, check.Find("WorldName").GetComponent<Text>().text));
+            Assert.Equal(rooms, WebApiServer.Rooms.Count);
+            Click(check.Find("Decision"));
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Rooms.Count > rooms, 5), Diag());
+            var room = WebApiServer.Rooms.Last();
+            Assert.Equal(("Secret", true, "0007", 20), (room.roomName, room.needPassword, room.roomPassword, room.publicGrade));
+            Assert.NotEqual("", room.publicStarted);
+            // Its creator is taken to it and, the room locked, asked for its password.
+            Assert.True(EngineLoop.RunUntil(() => Viewed<Common2ButtonPopup>(), 10), Diag());
+        }
+
+        [Fact]
         public void ALockedRoomAsksAgainForAWrongPasswordAndTheRightOneEnters()
         {
             var garden = new WebApiServer.Room { roomId = 9, roomUuid = "room_0009", roomName = "Garden", needPassword = true, roomPassword = "1234" };
