@@ -2,7 +2,8 @@
 // reads from its content host (txt/terms-of-serviceview-LANG.json); the sign-up with a mail address (account/create_link, its
 // validation mail sent again by account/create_link_retry); the sign-in services' link (social/url/get, social/get,
 // social/create_link: a plain sign-in service, its user the device's) and login_social; the saved login (login_account_token); a
-// logged-in account's mail link (account/mail_link, account/mail_link_retry).
+// logged-in account's mail link (account/mail_link, account/mail_link_retry); event links: the event of a link's code
+// (direct_link/allow) and the login of the web token the ticket site gave its user (login_web_token).
 // State lives in memory for the run.
 using System;
 using System.Collections.Generic;
@@ -157,6 +158,49 @@ namespace Servers
             lock (netGate)
                 if (ByMail(req["mail"], req["password"]) != a) throw new WebApiError(ErrorMailPassword, "mail address and password do not match");
             return new { };
+        }
+
+        /// <summary>An event a link names by its code: its room, whether guests may join, its ticket page.</summary>
+        public class EventLink
+        {
+            public string code, roomUuid, ticketURL = "", avatarBinaryCode = "", eventStart = "", eventEnd = "";
+            public int eventId;
+            public bool isJoinGuest = true, isFree = true;
+        }
+
+        public static readonly List<EventLink> Events = new List<EventLink>();
+        /// <summary>Web tokens the ticket site gave its logged-in users: token -> the account and when the token expires.</summary>
+        public static readonly Dictionary<string, (Account account, DateTime expires)> WebTokens = new Dictionary<string, (Account, DateTime)>();
+
+        /// <summary>The event of the link's code (an unknown code: the client's invalid link error, -36004).</summary>
+        [WebApi("direct_link/allow")]
+        static object DirectLinkAllow(WebApiRequest req)
+        {
+            lock (netGate)
+            {
+                var e = Events.FirstOrDefault(o => o.code == req["event_code"]);
+                var room = e == null ? null : Rooms.FirstOrDefault(r => r.roomUuid == e.roomUuid);
+                if (room == null) throw new WebApiError(-36004, "no such event link");
+                return new
+                {
+                    e.eventId, roomId = (int)room.roomId, e.roomUuid, e.eventStart, e.eventEnd, e.avatarBinaryCode, e.isFree, e.isJoinGuest, e.ticketURL,
+                    avatarId = 0, isProfileExchange = false, isUseAllAbility = false,
+                };
+            }
+        }
+
+        /// <summary>The login of the web token's account; an unknown or expired token gets the client's expired token error (-10000).</summary>
+        [WebApi("login_web_token")]
+        static object LoginWebToken(WebApiRequest req)
+        {
+            lock (netGate)
+            {
+                if (!WebTokens.TryGetValue(req["web_token"] ?? "", out var t) || t.expires < DateTime.UtcNow || !Accounts.Contains(t.account))
+                    throw new WebApiError(-10000, "the web token has expired");
+                t.account.deviceUuid = req["device_uuid"];
+                t.account.devicePassword = req["device_password"];
+                return LoginData(t.account);
+            }
         }
     }
 }

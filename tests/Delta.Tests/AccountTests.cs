@@ -258,5 +258,34 @@ namespace Delta.Tests
             UiaTests.Click(page.Find("Head/Title/ButtonArea/Left"));
             CloseTheWebPage(WebviewControl.Instance.NoticeURL);
         }
+
+        [Fact]
+        public void AnEventLinkWithAWebTokenNamesItsEventAndLogsInTheTokensAccount()
+        {
+            var me = new WebApiServer.Account { characterId = 9300, characterUuid = "usr_" + Guid.NewGuid(), accountToken = "tok", accessKey = 93, name = "me" };
+            var stage = new WebApiServer.Room { roomId = 93, roomUuid = "room_" + Guid.NewGuid(), roomName = "Stage" };
+            WebApiServer.Accounts.Add(me);
+            WebApiServer.Rooms.Add(stage);
+            WebApiServer.Events.Add(new WebApiServer.EventLink { code = "EV-" + stage.roomId, roomUuid = stage.roomUuid, eventId = 93 });
+            WebApiServer.WebTokens["wt-" + me.characterUuid] = (me, DateTime.UtcNow.AddHours(1));
+            try
+            {
+                // The link the ticket site opens (the system hands it to the app) while a ticket-flow build's title is up.
+                NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+                TicketTitleUp();
+                ImaginationOverflow.UniversalDeepLinking.DeepLinkManager.Instance.ManuallyTriggerDeepLink(UniversalDeepLinkManager.URLScheme + "?ec=EV-93&token=wt-" + me.characterUuid);
+                Assert.True(EngineLoop.RunUntil(() => TitleUi.Instance.startLoginButton.activeInHierarchy, 10), Diag());
+                UiaTests.Click(TitleUi.Instance.startLoginButton.transform);
+                Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == me.characterUuid, 20), Diag());
+                // The event the link names is the app's (its room is entered through the ticket page's event areas).
+                Assert.Contains(WebApiServer.Received, r => r.Api == "direct_link/allow" && r["event_code"] == "EV-93");
+                Assert.Equal((93, stage.roomUuid), (UniversalDeepLinkManager.Instance.GetDirectLinkAllowEventData.eventId, UniversalDeepLinkManager.Instance.GetDirectLinkAllowEventData.roomUuid));
+            }
+            finally
+            {
+                WebApiServer.Rooms.Remove(stage);
+                WebApiServer.Events.Clear();
+            }
+        }
     }
 }
