@@ -31,6 +31,7 @@ namespace Delta.Tests
         {
             WebApiServer.Rooms.RemoveRange(rooms, WebApiServer.Rooms.Count - rooms);
             WebApiServer.Tickets.Clear();
+            WebApiServer.TicketCodes.Clear();
             RoomManager.Reset();
             EngineLoop.Reset();
             WebApiServer.Stop();
@@ -82,6 +83,102 @@ namespace Delta.Tests
             page = UnityEngine.Object.FindObjectOfType<MenuWorlds>();
             Assert.True(EngineLoop.RunUntil(() => page.GetComponentsInChildren<NodeRoom>().Any(n => n.transform.Find("Name").GetComponent<Text>().text == "Party"), 5), Diag());
             lock (log) Assert.False(log.Any(l => l.StartsWith("Exception")), Diag());
+        }
+
+        [Fact]
+        public void ALockedRoomAsksAgainForAWrongPasswordAndTheRightOneEnters()
+        {
+            var garden = new WebApiServer.Room { roomId = 9, roomUuid = "room_0009", roomName = "Garden", needPassword = true, roomPassword = "1234" };
+            WebApiServer.Rooms.Add(garden);
+            var page = WorldsPage();
+            Assert.True(EngineLoop.RunUntil(() => page.GetComponentsInChildren<NodeRoom>().Length == 2, 5), Diag());
+            Click(page.GetComponentsInChildren<NodeRoom>().Single(n => n.index == 1).transform);
+            Assert.True(EngineLoop.RunUntil(() => Viewed<WorldDetail>(), 5), Diag());
+            Click(Popup<WorldDetail>().transform.Find("Go"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<Common2ButtonPopup>(), 5), Diag());
+            Click(Popup<Common2ButtonPopup>().transform.Find("Button1"));
+            foreach (var password in new[] { "9999", "1234" })
+            {
+                // Asked once the loading screen of a refused try has faded out.
+                Assert.True(EngineLoop.RunUntil(() => Viewed<PopupCommonInput>() && !LoadManager.HasInstance, 5), Diag());
+                Popup<PopupCommonInput>().transform.Find("Input").GetComponent<InputField>().text = password;
+                Click(Popup<PopupCommonInput>().transform.Find("Button1"));
+                // Refused: the locked room's notice, whose first button asks for the password again.
+                if (password == "9999")
+                {
+                    Assert.True(EngineLoop.RunUntil(() => Viewed<Common2ButtonPopup>(), 5), Diag());
+                    Click(Popup<Common2ButtonPopup>().transform.Find("Button1"));
+                }
+            }
+            Assert.True(EngineLoop.RunUntil(() => InRoom(garden.roomUuid), 30), Diag());
+            Assert.Equal(new[] { "9999", "1234" }, WebApiServer.Received.Where(r => r.Api == "room/allow" && r["room_uuid"] == garden.roomUuid).Select(r => r["room_password"]));
+            Assert.Equal("Garden", MainMenu.Instance.Top.transform.Find("RoomName").GetComponent<Text>().text);
+        }
+
+        [Fact]
+        public void TheEventTabsSearchFindsTheStartedRoomsWhoseNameHoldsTheKeyword()
+        {
+            WebApiServer.Rooms.AddRange(new[]
+            {
+                new WebApiServer.Room { roomId = 11, roomUuid = "room_0011", roomName = "Party" },
+                new WebApiServer.Room { roomId = 12, roomUuid = "room_0012", roomName = "Parade", publicStarted = "2999-01-01 00:00:00" },
+                new WebApiServer.Room { roomId = 13, roomUuid = "room_0013", roomName = "Cafe" },
+            });
+            var page = WorldsPage();
+            string[] Names() => page.GetComponentsInChildren<NodeRoom>().OrderBy(c => c.index).Select(c => c.transform.Find("Name").GetComponent<Text>().text).ToArray();
+            Assert.True(EngineLoop.RunUntil(() => Names().Length == 4, 5), Diag());
+            // The Event tab lists the rooms under its category tags.
+            UiaTests.Click(page.transform.Find("EventTab"));
+            Assert.True(EngineLoop.RunUntil(() => page.transform.Find("Tags").childCount == 26 && Names().Length == 4, 5), Diag());
+            Click(page.transform.Find("Search"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<RoomSearchPopup>(), 5), Diag());
+            var sort = Popup<RoomSearchPopup>().transform;
+            sort.Find("Keyword").GetComponent<InputField>().text = "pa";
+            UiaTests.Click(sort.Find("EventOpen/Opened"));
+            Click(sort.Find("Search"));
+            Assert.True(EngineLoop.RunUntil(() => Names().SequenceEqual(new[] { "Party" }), 5), string.Join(",", Names()) + Diag());
+            var call = WebApiServer.Received.Last(r => r.Api == "room/search/event_rooms");
+            Assert.Equal(("pa", "1"), (call["keyword"], call["public_start"]));
+        }
+
+        /// <summary>The ticket flow's main scene as a new guest reaches it (as the ticket page test runs it): its ticket page, listing the tickets the guest holds.</summary>
+        static MenuTicket TicketPage(Action<string> holding)
+        {
+            WorldServer.Start(0);
+            NetWebTests.StartApp(Delta.Core.Utility.AppConfig.FlowType.Ticket);
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common3ButtonPopup, 20), Diag());
+            EngineLoop.RunFrames(10);
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(Start.Program.TitleScreenUp, 20), Diag());
+            NetWebTests.PressStartOnTheTitle();
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupLoginAccount p && p.isActiveAndEnabled, 20), Diag());
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Mail/Guest/Login"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupFirstStartNameSet p && p.isActiveAndEnabled, 20), Diag());
+            PopupManager.Instance.GetPopup().transform.Find("Input").GetComponent<InputField>().text = "Mika";
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
+            holding(Login.characterUuid);
+            Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance?.GameMenu?.menuTicketIns?.isEndInitTicketList_ == true, 20), Diag());
+            return MainMenu.Instance.GameMenu.menuTicketIns;
+        }
+
+        [Fact]
+        public void AHeldTicketListsItsAreasAndAnAreaShowsItsRoom()
+        {
+            var hall = new WebApiServer.Room { roomId = 7, roomUuid = "room_0007", roomName = "Hall" };
+            WebApiServer.Rooms.Add(hall);
+            var page = TicketPage(me =>
+            {
+                var live = new WebApiServer.Ticket { owner = me, eventId = 5, name = "Live" };
+                live.areas.Add(new WebApiServer.Area { roomUuid = hall.roomUuid, name = "Stage", description = "The main stage" });
+                WebApiServer.Tickets.Add(live);
+            });
+            UiaTests.Click(page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0).Find("Entry"));
+            Assert.True(EngineLoop.RunUntil(() => page.isEndInitAreaList_ && page.areaContentInfo.root.activeInHierarchy, 10), Diag());
+            Assert.Equal(new[] { "Stage" }, Shown<NodeArea>(page.areaContentInfo.gridScroll));
+            UiaTests.Click(page.areaContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<AreaDetail>(), 5), Diag());
+            var detail = Popup<AreaDetail>().transform;
+            Assert.Equal(("Stage", "The main stage", "0/30"), (detail.Find("RoomName").GetComponent<Text>().text, detail.Find("Detail").GetComponent<Text>().text, detail.Find("Member/JoinMember").GetComponent<Text>().text));
         }
     }
 }
