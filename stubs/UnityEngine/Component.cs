@@ -7,7 +7,6 @@ namespace UnityEngine
     public class Component : Object
     {
         internal GameObject go;
-        internal override bool IsNull => dead || go is null;
         public GameObject gameObject => go;
         public Transform transform => go?.transform;
         public override string name { get => go?.name; set { if (go is not null) go.name = value; } }

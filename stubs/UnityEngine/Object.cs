@@ -10,19 +10,17 @@ namespace UnityEngine
         static int lastId;
         readonly int id = System.Threading.Interlocked.Increment(ref lastId);
         internal bool dead;
-        /// <summary>As in Unity, a destroyed object, or a component made with new (no object holds it), is null.</summary>
-        internal virtual bool IsNull => dead;
         string objName = "";
         public virtual string name { get => objName; set => objName = value; }
         public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => id;
         public override int GetHashCode() => id;
-        public override bool Equals(object other) => other is Object o ? this == o : other == null && IsNull;
+        public override bool Equals(object other) => other is Object o ? this == o : other == null && dead;
         public override string ToString() => $"{name} ({GetType().FullName})";
 
         public static bool operator ==(Object a, Object b)
         {
-            bool an = a is null || a.IsNull, bn = b is null || b.IsNull;
+            bool an = a is null || a.dead, bn = b is null || b.dead;
             return an || bn ? an && bn : ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) => !(a == b);

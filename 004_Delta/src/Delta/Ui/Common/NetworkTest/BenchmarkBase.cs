@@ -243,11 +243,10 @@ namespace Delta.Ui.Common.NetworkTest
                     ConnectServerTest();
                 }
 
-                if (inquiryTest_ != null)
+                if (inquiryButton_ != null)
                 {
-                    // Runs every frame outside AUTO mode. inquiryTest_ starts as a plain new
-                    // object and not as a popup, so inquiryButton_ is null until the inquiry popup
-                    // opens.
+                    // Runs every frame outside AUTO mode once the inquiry popup has opened (inquiryButton_
+                    // is null until then).
                     inquiryButton_.interactable = PushInquiry(inquiryTest_.mailAddress.text);
                 }
             }
