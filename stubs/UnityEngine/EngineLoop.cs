@@ -23,6 +23,8 @@ namespace UnityEngine
         static readonly ConcurrentDictionary<(Type, string), MethodInfo> methods = new ConcurrentDictionary<(Type, string), MethodInfo>();
         static readonly ConcurrentDictionary<Type, int> orders = new ConcurrentDictionary<Type, int>();
         static readonly MainThreadContext context = new MainThreadContext();
+        /// <summary>The main thread's synchronization context, as a frame runs under (Unity's input and messages post there).</summary>
+        public static SynchronizationContext Context => context;
         [ThreadStatic] internal static bool buildingAsset;
         static bool cloning;
         internal static Action afterFrame;

@@ -141,9 +141,6 @@ namespace Delta.Tests
         [Fact]
         public void SignUpCreatesAnAccountWithItsMailNotValidatedAndTheMailCheckResendsAndLeadsToTheLogin()
         {
-            // An async void web request this test's clicks start outlives the test (its coroutine still waits when the test
-            // ends); xunit would wait for it forever, where Unity's main thread never does.
-            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             TicketTitle();
             UiaTests.Click(TitleUi.Instance.signinButton.transform);
             string mail = NewMail();

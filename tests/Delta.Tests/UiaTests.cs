@@ -73,10 +73,18 @@ namespace Delta.Tests
         /// <summary>A press as the event system gives it: pointer down, up, click on the object.</summary>
         internal static void Click(Component c)
         {
-            var data = new PointerEventData(EventSystem.current);
-            ExecuteEvents.Execute(c.gameObject, data, ExecuteEvents.pointerDownHandler);
-            ExecuteEvents.Execute(c.gameObject, data, ExecuteEvents.pointerUpHandler);
-            ExecuteEvents.Execute(c.gameObject, data, ExecuteEvents.pointerClickHandler);
+            // Input runs on the main thread as in a frame: an async void handler it starts resumes there, and the test
+            // does not wait for one that outlives it (xunit waits for every async void its own context sees).
+            var prev = System.Threading.SynchronizationContext.Current;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(EngineLoop.Context);
+            try
+            {
+                var data = new PointerEventData(EventSystem.current);
+                ExecuteEvents.Execute(c.gameObject, data, ExecuteEvents.pointerDownHandler);
+                ExecuteEvents.Execute(c.gameObject, data, ExecuteEvents.pointerUpHandler);
+                ExecuteEvents.Execute(c.gameObject, data, ExecuteEvents.pointerClickHandler);
+            }
+            finally { System.Threading.SynchronizationContext.SetSynchronizationContext(prev); }
         }
 
         /// <summary>

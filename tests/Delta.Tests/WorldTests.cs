@@ -146,6 +146,7 @@ namespace Delta.Tests
                 File.WriteAllText(Path.Combine(logDir, "log_20250102_000000.txt"), "today, still being written");
 
                 var storage = FirebaseStorage.DefaultInstance;
+                SaveDataManager.SetString_Environment("CharacterUuid", "");
                 UploadLogManager.Instance.Upload();   // no character yet: nothing is sent
                 System.Threading.Thread.Sleep(300);
                 Assert.DoesNotContain(storage.Objects.Keys, k => k.Contains("log_2025"));   // (an earlier test's main scene may have sent its own log)
