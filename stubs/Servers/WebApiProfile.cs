@@ -1,6 +1,7 @@
 // Stands in for the game web API's social endpoints that another player's profile reaches: friend requests, accepts,
 // removals and lists, blocks, mutes and kick reports; profile/detail (WebApiUiA.cs) answers each side's friend status,
-// block and mute from this state. State lives in memory for the run.
+// block and mute from this state; the room owner's staff (room answers carry the creator as owner and its staff, WebApiNet.cs).
+// State lives in memory for the run.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -117,5 +118,41 @@ namespace Servers
             lock (netGate) KickReports.Add(new Dictionary<string, string>(req.Form));
             return new { };
         }
+    
+        /// <summary>The staff a room's owner appointed, by room id: character ids.</summary>
+        public static readonly Dictionary<ulong, List<int>> RoomStaff = new Dictionary<ulong, List<int>>();
+
+        /// <summary>The room's owner (its creator) and appointed staff as ownerCharacterIds; the appointed staff as staffCharacters entries.</summary>
+        static (int[] ids, object[] staff) StaffOf(Room r)
+        {
+            lock (netGate)
+            {
+                var owner = Accounts.Where(a => a.characterUuid == r.ownerUuid).Select(a => a.characterId);
+                var staff = (RoomStaff.TryGetValue(r.roomId, out var l) ? l : new List<int>()).Select(id => Accounts.FirstOrDefault(a => a.characterId == id)).Where(a => a != null).ToList();
+                return (owner.Concat(staff.Select(a => a.characterId)).ToArray(), staff.Select(a => (object)new { uuid = a.characterUuid, role = 0, grade = 30, a.name }).ToArray());
+            }
+        }
+
+        /// <summary>Appoints (ADD) or dismisses the target as staff of room room_id; only the room's owner may (-25014 otherwise).</summary>
+        static object EditStaff(WebApiRequest req, bool add)
+        {
+            var a = Auth(req);
+            lock (netGate)
+            {
+                var r = Rooms.FirstOrDefault(o => o.roomId.ToString() == req["room_id"]);
+                var t = Accounts.FirstOrDefault(o => o.characterUuid == req["target_character_uuid"]);
+                if (r == null || t == null || r.ownerUuid != a.characterUuid) throw new WebApiError(-25014, "not the room's owner");
+                if (!RoomStaff.TryGetValue(r.roomId, out var staff)) RoomStaff[r.roomId] = staff = new List<int>();
+                staff.Remove(t.characterId);
+                if (add) staff.Add(t.characterId);
+            }
+            return new { };
+        }
+
+        [WebApi("room/edit/user_internal/create")]
+        static object StaffCreate(WebApiRequest req) => EditStaff(req, true);
+
+        [WebApi("room/edit/user_internal/delete")]
+        static object StaffDelete(WebApiRequest req) => EditStaff(req, false);
     }
 }

@@ -36,6 +36,8 @@ namespace Delta.Tests
             WebApiServer.Friends.Clear();
             WebApiServer.Blocks.Clear();
             WebApiServer.KickReports.Clear();
+            WebApiServer.RoomStaff.Clear();
+            WebApiServer.Rooms[0].ownerUuid = "";
             run.Dispose();
         }
 
@@ -111,6 +113,14 @@ namespace Delta.Tests
             return PressProfile();
         }
 
+        /// <summary>The OK of the notice an action's result shows.</summary>
+        static void CloseNotice()
+        {
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk ok && ok.phase == PopupBase.Phase.View, 5), Errors);
+            UiListTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() == null || !PopupManager.Instance.GetPopup().isActiveAndEnabled, 5));
+        }
+
         /// <summary>The other-player panel's profile button (the panel open on Aki).</summary>
         static ProfilePopup PressProfile()
         {
@@ -149,12 +159,41 @@ namespace Delta.Tests
 
             // Aki's client sends the user a request: Aki's profile, opened again, offers to accept it; accepted, both are friends.
             WebApiServer.FriendRequests.Add(("usr_90", "usr_77"));
+            CloseNotice();
             profile = PressProfile();
             Assert.True(EngineLoop.RunUntil(() => Friend("Accept").gameObject.activeSelf, 5), Errors);
             UiListTests.Click(Friend("Accept"));
             Assert.True(EngineLoop.RunUntil(() => UserInfoManager.Instance.UserInfo.FriendUserDic.ContainsKey("usr_90"), 5), Errors);
             Assert.Equal(new[] { ("usr_77", "usr_90"), ("usr_90", "usr_77") }, WebApiServer.Friends.OrderBy(f => f.Item1));
             Assert.Equal("1", profile.transform.Find("BackGround/FriendCount").GetComponent<Text>().text);
+            Assert.True(Errors == "", Errors);
+        }
+    
+        [Fact]
+        public void TheRoomsOwnerAppointsAndDismissesAnotherPlayerAsStaff()
+        {
+            // The user created room 1: its answer names the user its owner.
+            WebApiServer.Rooms[0].ownerUuid = "usr_77";
+            using var peer = EnterWithAnotherClient();
+            var room = UserInfoManager.Instance.UserInfo.JoinRoomInfo;
+            room.ownerCharacterIds = new[] { 77 };
+            var profile = OpenAkisProfile(NearPlayer(peer).Item2);
+            void Staff()
+            {
+                UiListTests.Click(profile.transform.Find("BackGround/Others/Staff"));
+                Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Errors);
+                ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
+            }
+            // Appointed: the server's room has Aki as staff, and so has the room the user is in.
+            Staff();
+            Assert.True(EngineLoop.RunUntil(() => room.ownerCharacterIds.Contains(90), 5), Errors);
+            Assert.Equal(new[] { 90 }, WebApiServer.RoomStaff[1]);
+            // Its notice closed, dismissed from the profile opened again.
+            CloseNotice();
+            profile = PressProfile();
+            Staff();
+            Assert.True(EngineLoop.RunUntil(() => !room.ownerCharacterIds.Contains(90), 5), Errors);
+            Assert.Empty(WebApiServer.RoomStaff[1]);
             Assert.True(Errors == "", Errors);
         }
     }
