@@ -6,7 +6,9 @@ using Delta.Network.RealTime;
 using Delta.Ui.Common;
 using Delta.Ui.Common.Loading;
 using Delta.Ui.GameMenu;
+using Delta.Ui.GameMenu.ShareContent;
 using Delta.Ui.World;
+using Delta.VtClient.Gimmick;
 using IwSdk.Component.Area;
 using Servers;
 using UnityEngine;
@@ -35,14 +37,19 @@ namespace Delta.Tests
         {
             WebApiServer.Rooms.Remove(room);
             WebApiServer.GimmickVoiceChatAreas.Clear();
+            WebApiServer.GimmickContents.Clear();
+            WebApiServer.PdfShares.Clear();
             RoomManager.Reset();
+            Application.platform = RuntimePlatform.LinuxPlayer;
             EngineLoop.Reset();
             WebApiServer.Stop();
             WorldServer.Stop();
             run.Dispose();
         }
 
-        static string Diag() => "calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", EngineLoop.Errors.Take(20));
+        static readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
+        static ContentTests() { Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) lock (log) log.Add(t + ": " + m + (t == LogType.Exception ? " @ " + string.Join(" < ", st.Split('\n').Take(4)) : "")); }; }
+        static string Diag() { lock (log) return "calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Distinct().TakeLast(20)) + "\n" + string.Join("\n", EngineLoop.Errors.Select(e => e.ToString()).Distinct().Take(4)); }
 
         /// <summary>
         /// Logs in through the title, then enters, through the worlds page, a room of the player's own (room/info names its
@@ -98,6 +105,96 @@ namespace Delta.Tests
             var kept = Assert.Single(WebApiServer.GimmickVoiceChatAreas);
             Assert.Equal(("Quiet", 0, 40), (kept.gimmickName, kept.isEnable, kept.roomId));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk, 5), Diag());
+        }
+
+        /// <summary>A thumbnail gimmick the world's creator placed 5 m ahead of the spawn, to be tapped (its web page set by the room).</summary>
+        const string Board = "{\"name\": \"Board\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"lp\": {\"x\": 0, \"y\": 1, \"z\": 5}}}, " +
+            "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"size\": {\"x\": 40, \"y\": 40, \"z\": 0.2}}}, {\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_Thumbnail\", " +
+            "\"fields\": {\"gimmickName_\": \"board\", \"distance\": 10, \"gimmickTrigger_\": [\"./Trigger\"]}}], \"children\": [{\"name\": \"Trigger\", \"components\": [{\"type\": " +
+            "\"IwSdk.Component.Gimmick.Trigger.IW_GimmickTrigger_OnInteract\", \"fields\": {\"trigger_\": 1, \"action_\": [\"./Trigger/Action\"]}}], \"children\": [{\"name\": \"Action\", " +
+            "\"components\": [{\"type\": \"IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify\", \"fields\": {\"notifyType_\": 10}}]}]}]}";
+
+        /// <summary>
+        /// A left click ahead, a little below the screen's centre (under the player's own avatar), as the PC rig reads the mouse;
+        /// a press over no menu clears the event system's selection first, as its input module does. It waits out the
+        /// menus' button cooldown first, as a user's next press would.
+        /// </summary>
+        static void TapAhead()
+        {
+            Assert.True(EngineLoop.RunUntil(() => UiButtonManager.Instance.disableTimer <= 0f, 5));
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
+            Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 4f);
+            Input.SetKey(KeyCode.Mouse0, true);
+            EngineLoop.Tick();
+            Input.SetKey(KeyCode.Mouse0, false);
+            EngineLoop.Tick();
+        }
+
+        [Fact]
+        public void TheOwnerSetsAWebPageOnAThumbnailWhichTheRoomAndTheListThenHold()
+        {
+            Application.platform = RuntimePlatform.WindowsPlayer;   // a Windows desktop, where a chosen image is sized for upload
+            EnterOwnRoom(Board);
+            var bottom = MainMenu.Instance.Bottom.transform;
+            Assert.True(EngineLoop.RunUntil(() => bottom.Find("GimmickEdit").gameObject.activeInHierarchy, 10), Diag());
+            UiaTests.Click(bottom.Find("GimmickEdit"));
+
+            // In edit mode a tap on the thumbnail asks the server's leave (the owner has it) and opens its settings.
+            var popup = OpenSettings("Toggle_Webview", "news.png", new Texture2D(4, 3).EncodeToPNG());
+            Assert.Equal("board", WebApiServer.Received.Last(r => r.Api == "gimmick_content/permission")["gimmick_name"]);
+            Assert.True(popup.Find("Parent/Webview").gameObject.activeSelf);
+            popup.Find("Parent/Webview/Url").GetComponent<InputField>().text = "https://example.com/news";
+
+            // Applied and confirmed: the server keeps the page and its image and tells the room, whose thumbnail now opens it.
+            UiaTests.Click(popup.Find("Parent/Apply"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => IW_BridgeGimmick.instance.GetTargetThumbnailLocalNotify("board")?.GetWebViewURL() == "https://example.com/news", 10), Diag());
+            // The room's content list, which the message had the client ask again, answers it too.
+            Assert.True(EngineLoop.RunUntil(() => ShareContentManager.Instance.gimmickContentListResponseCache?.__dat?.gimmickWebview?.SingleOrDefault()?.gimmickWebviewContentList[0].path == "https://example.com/news", 10), Diag());
+            var kept = Assert.Single(WebApiServer.GimmickContents);
+            Assert.Equal((4, "board", "https://example.com/news", "news.png"), (kept.gimmickType, kept.gimmickName, kept.path, kept.thumbnailFileName));
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "res/gimmick_content/download/thumbnail/1/" + kept.thumbnailPath.Split('?')[0]), 10), Diag());
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk, 5), Diag());
+        }
+
+        /// <summary>In edit mode, the thumbnail tapped: its settings opened (the server's leave asked), a type picked and a file given.</summary>
+        static Transform OpenSettings(string type, string file, byte[] bytes)
+        {
+            TapAhead();
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is GimmickSettingPopup p && p.phase == PopupBase.Phase.View, 10), Diag());
+            var popup = PopupManager.Instance.GetPopup().transform;
+            UiaTests.Click(popup.Find("Parent/Types/" + type));
+            string path = System.IO.Path.Combine(Application.persistentDataPath, file);
+            System.IO.File.WriteAllBytes(path, bytes);
+            SFB.StandaloneFileBrowser.Answer = new[] { path };
+            UiaTests.Click(popup.Find(type == "Toggle_PdfSync" ? "Parent/Pdf/Select" : "Parent/Thumbnail/Select"));
+            SFB.StandaloneFileBrowser.Answer = new string[0];
+            return popup;
+        }
+
+        [Fact]
+        public void TheOwnerSetsASyncedPdfOnAThumbnailWhichTheRoomThenFetches()
+        {
+            Application.platform = RuntimePlatform.WindowsPlayer;
+            EnterOwnRoom(Board + ", {\"name\": \"IW_StaticObject\", \"components\": [{\"type\": \"IwSdk.Component.Gimmick.World.IW_PDFBank\"}]}");   // and the world's PDF bank
+            var bottom = MainMenu.Instance.Bottom.transform;
+            Assert.True(EngineLoop.RunUntil(() => bottom.Find("GimmickEdit").gameObject.activeInHierarchy, 10), Diag());
+            UiaTests.Click(bottom.Find("GimmickEdit"));
+            var popup = OpenSettings("Toggle_PdfSync", "talk.pdf", UiShareTests.Pdf(3));
+            UiaTests.Click(popup.Find("Parent/Apply"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk o && o.phase == PopupBase.Phase.View, 10), Diag());
+            var kept = Assert.Single(WebApiServer.GimmickContents);
+            Assert.Equal((1, true, "talk.pdf", "talk.png"), (kept.gimmickType, kept.isPdfSync, kept.fileName, kept.thumbnailFileName));
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
+            UiaTests.Click(EditModeManager.Instance.getEditUI.transform.Find("GimmickEdit"));
+
+            // Out of edit mode a tap on the thumbnail has the client fetch the PDF set there from the resource server. (It is
+            // kept encrypted under the PDF cache's key before it is shown, which this source withholds, so no viewer opens.)
+            TapAhead();
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "res/gimmick_content/download/pdf/" + kept.path.Split('?')[0]), 10), Diag());
         }
     }
 }
