@@ -13,7 +13,7 @@ namespace Servers
         public static readonly HashSet<(string from, string to)> FriendRequests = new HashSet<(string, string)>(), Friends = new HashSet<(string, string)>();
         /// <summary>Blocks and mutes, as (by, target) character uuids.</summary>
         public static readonly HashSet<(string by, string target)> Blocks = new HashSet<(string, string)>(), Mutes = new HashSet<(string, string)>();
-        /// <summary>Kick reports as received (their form fields).</summary>
+        /// <summary>Reports and kicks as received (their form fields).</summary>
         public static readonly List<Dictionary<string, string>> KickReports = new List<Dictionary<string, string>>();
 
         /// <summary>The target's friend status as the viewer sees it: 0 friends, 1 requested by the viewer, 2 a request to the viewer, 9 none.</summary>
@@ -110,6 +110,9 @@ namespace Servers
             lock (netGate) Blocks.Remove((a.characterUuid, req["target_character_uuid"]));
             return new { };
         }
+
+        [WebApi("kick_report/send")]
+        static object KickReportSend(WebApiRequest req) => KickReportExec(req);
 
         [WebApi("kick_report/exec")]
         static object KickReportExec(WebApiRequest req)

@@ -196,5 +196,23 @@ namespace Delta.Tests
             Assert.Empty(WebApiServer.RoomStaff[1]);
             Assert.True(Errors == "", Errors);
         }
+    
+        [Fact]
+        public void AnotherPlayerIsReportedFromTheirProfileWithTheTextWritten()
+        {
+            using var peer = EnterWithAnotherClient();
+            var profile = OpenAkisProfile(NearPlayer(peer).Item2);
+            UiListTests.Click(profile.transform.Find("BackGround/Buttons/Bar/Report"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ReportTextEdit r && r.phase == PopupBase.Phase.View, 5), Errors);
+            var report = PopupManager.Instance.GetPopup();
+            report.transform.Find("Comment/Input").GetComponent<InputField>().text = "rude words";
+            UiListTests.Click(report.transform.Find("Decision"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Errors);
+            ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
+            // The server holds the report as sent; the user's voice no longer carries Aki's.
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.KickReports.Count == 1 && Delta.Network.ReportManager.Instance.IsExistBlockList("usr_90"), 5), Errors);
+            Assert.Equal(("usr_90", "room_0001", "rude words"), (WebApiServer.KickReports[0]["suspect_character_uuid"], WebApiServer.KickReports[0]["room_uuid"], WebApiServer.KickReports[0]["report_text"]));
+            Assert.True(Errors == "", Errors);
+        }
     }
 }
