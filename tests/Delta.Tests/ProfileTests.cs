@@ -62,6 +62,30 @@ namespace Delta.Tests
             Assert.True(Errors == "", Errors);
         }
 
+        [Fact]
+        public void TheUsersOwnProfileTextsAreEditedSavedAndShown()
+        {
+            EnterRoomOne();
+            // The word lists the text checks use, loaded at the start as AppStarter does.
+            _ = (bool)Delta.Core.Utility.WordChecker.Instance;
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Count(r => r.Api.StartsWith("csv/")) == 2, 5));
+            MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Profile);
+            var page = (ProfilePopup)MainMenu.Instance.GameMenu.GetMenuObj(UiColliderMenu.MenuObjectType.Profile);
+            Assert.True(EngineLoop.RunUntil(() => page.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_77", 5), Errors);
+            // The edit button's popup, its texts written and decided: saved by the server and shown on the page.
+            UiListTests.Click(page.transform.Find("BackGround/Mine/Edit"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupProfileTextEdit e && e.phase == PopupBase.Phase.View, 5), Errors);
+            var edit = PopupManager.Instance.GetPopup().transform;
+            edit.Find("Name").GetComponent<InputField>().text = "Mika";
+            edit.Find("Profile").GetComponent<InputField>().text = "I sing";
+            edit.Find("Comment").GetComponent<InputField>().text = "hello";
+            UiListTests.Click(edit.Find("Decision"));
+            Assert.True(EngineLoop.RunUntil(() => page.transform.Find("BackGround/Profile").GetComponent<Text>().text == "I sing", 5), Errors);
+            Assert.Equal(("Mika", "hello"), (page.transform.Find("BackGround/Name").GetComponent<Text>().text, page.transform.Find("BackGround/Comment").GetComponent<Text>().text));
+            Assert.Equal("Mika", WebApiServer.Accounts.Single(a => a.characterUuid == "usr_77").name);
+            Assert.True(Errors == "", Errors);
+        }
+
         /// <summary>
         /// In room 1 with another client's player Aki (usr_90) standing near, its avatar model made (as EmoteTests has it), the
         /// main menu set up; the small profile the avatar's sync puts on the model.
