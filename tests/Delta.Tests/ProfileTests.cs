@@ -22,6 +22,8 @@ namespace Delta.Tests
         {
             EngineLoop.Reset();
             lock (log) log.Clear();
+            // The profile's async void web request callbacks may outlive a test; xunit would wait for them for ever (as AccountTests).
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
         }
 
         public void Dispose()
