@@ -22,6 +22,8 @@ namespace Delta.Tests
         {
             EngineLoop.Reset();
             lock (log) log.Clear();
+            // The profile's async void web request callbacks may outlive a test; xunit would wait for them for ever (as AccountTests).
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
         }
 
         public void Dispose()
@@ -36,6 +38,8 @@ namespace Delta.Tests
             WebApiServer.Friends.Clear();
             WebApiServer.Blocks.Clear();
             WebApiServer.KickReports.Clear();
+            WebApiServer.RoomStaff.Clear();
+            WebApiServer.Rooms[0].ownerUuid = "";
             run.Dispose();
         }
 
@@ -57,6 +61,30 @@ namespace Delta.Tests
             Assert.Equal("Mika", page.transform.Find("BackGround/Name").GetComponent<Text>().text);
             Assert.Equal((true, false), (page.transform.Find("BackGround/Mine/Edit").gameObject.activeInHierarchy, page.transform.Find("BackGround/Buttons/Bar/Close").gameObject.activeSelf));
             EngineLoop.RunFrames(10);
+            Assert.True(Errors == "", Errors);
+        }
+
+        [Fact]
+        public void TheUsersOwnProfileTextsAreEditedSavedAndShown()
+        {
+            EnterRoomOne();
+            // The word lists the text checks use, loaded at the start as AppStarter does.
+            _ = (bool)Delta.Core.Utility.WordChecker.Instance;
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Count(r => r.Api.StartsWith("csv/")) == 2, 5));
+            MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Profile);
+            var page = (ProfilePopup)MainMenu.Instance.GameMenu.GetMenuObj(UiColliderMenu.MenuObjectType.Profile);
+            Assert.True(EngineLoop.RunUntil(() => page.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_77", 5), Errors);
+            // The edit button's popup, its texts written and decided: saved by the server and shown on the page.
+            UiListTests.Click(page.transform.Find("BackGround/Mine/Edit"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupProfileTextEdit e && e.phase == PopupBase.Phase.View, 5), Errors);
+            var edit = PopupManager.Instance.GetPopup().transform;
+            edit.Find("Name").GetComponent<InputField>().text = "Mika";
+            edit.Find("Profile").GetComponent<InputField>().text = "I sing";
+            edit.Find("Comment").GetComponent<InputField>().text = "hello";
+            UiListTests.Click(edit.Find("Decision"));
+            Assert.True(EngineLoop.RunUntil(() => page.transform.Find("BackGround/Profile").GetComponent<Text>().text == "I sing", 5), Errors);
+            Assert.Equal(("Mika", "hello"), (page.transform.Find("BackGround/Name").GetComponent<Text>().text, page.transform.Find("BackGround/Comment").GetComponent<Text>().text));
+            Assert.Equal("Mika", WebApiServer.Accounts.Single(a => a.characterUuid == "usr_77").name);
             Assert.True(Errors == "", Errors);
         }
 
@@ -111,6 +139,14 @@ namespace Delta.Tests
             return PressProfile();
         }
 
+        /// <summary>The OK of the notice an action's result shows.</summary>
+        static void CloseNotice()
+        {
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk ok && ok.phase == PopupBase.Phase.View, 5), Errors);
+            UiListTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() == null || !PopupManager.Instance.GetPopup().isActiveAndEnabled, 5));
+        }
+
         /// <summary>The other-player panel's profile button (the panel open on Aki).</summary>
         static ProfilePopup PressProfile()
         {
@@ -149,12 +185,59 @@ namespace Delta.Tests
 
             // Aki's client sends the user a request: Aki's profile, opened again, offers to accept it; accepted, both are friends.
             WebApiServer.FriendRequests.Add(("usr_90", "usr_77"));
+            CloseNotice();
             profile = PressProfile();
             Assert.True(EngineLoop.RunUntil(() => Friend("Accept").gameObject.activeSelf, 5), Errors);
             UiListTests.Click(Friend("Accept"));
             Assert.True(EngineLoop.RunUntil(() => UserInfoManager.Instance.UserInfo.FriendUserDic.ContainsKey("usr_90"), 5), Errors);
             Assert.Equal(new[] { ("usr_77", "usr_90"), ("usr_90", "usr_77") }, WebApiServer.Friends.OrderBy(f => f.Item1));
             Assert.Equal("1", profile.transform.Find("BackGround/FriendCount").GetComponent<Text>().text);
+            Assert.True(Errors == "", Errors);
+        }
+    
+        [Fact]
+        public void TheRoomsOwnerAppointsAndDismissesAnotherPlayerAsStaff()
+        {
+            // The user created room 1: its answer names the user its owner.
+            WebApiServer.Rooms[0].ownerUuid = "usr_77";
+            using var peer = EnterWithAnotherClient();
+            var room = UserInfoManager.Instance.UserInfo.JoinRoomInfo;
+            room.ownerCharacterIds = new[] { 77 };
+            var profile = OpenAkisProfile(NearPlayer(peer).Item2);
+            void Staff()
+            {
+                UiListTests.Click(profile.transform.Find("BackGround/Others/Staff"));
+                Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Errors);
+                ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
+            }
+            // Appointed: the server's room has Aki as staff, and so has the room the user is in.
+            Staff();
+            Assert.True(EngineLoop.RunUntil(() => room.ownerCharacterIds.Contains(90), 5), Errors);
+            Assert.Equal(new[] { 90 }, WebApiServer.RoomStaff[1]);
+            // Its notice closed, dismissed from the profile opened again.
+            CloseNotice();
+            profile = PressProfile();
+            Staff();
+            Assert.True(EngineLoop.RunUntil(() => !room.ownerCharacterIds.Contains(90), 5), Errors);
+            Assert.Empty(WebApiServer.RoomStaff[1]);
+            Assert.True(Errors == "", Errors);
+        }
+    
+        [Fact]
+        public void AnotherPlayerIsReportedFromTheirProfileWithTheTextWritten()
+        {
+            using var peer = EnterWithAnotherClient();
+            var profile = OpenAkisProfile(NearPlayer(peer).Item2);
+            UiListTests.Click(profile.transform.Find("BackGround/Buttons/Bar/Report"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ReportTextEdit r && r.phase == PopupBase.Phase.View, 5), Errors);
+            var report = PopupManager.Instance.GetPopup();
+            report.transform.Find("Comment/Input").GetComponent<InputField>().text = "rude words";
+            UiListTests.Click(report.transform.Find("Decision"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Errors);
+            ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
+            // The server holds the report as sent; the user's voice no longer carries Aki's.
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.KickReports.Count == 1 && Delta.Network.ReportManager.Instance.IsExistBlockList("usr_90"), 5), Errors);
+            Assert.Equal(("usr_90", "room_0001", "rude words"), (WebApiServer.KickReports[0]["suspect_character_uuid"], WebApiServer.KickReports[0]["room_uuid"], WebApiServer.KickReports[0]["report_text"]));
             Assert.True(Errors == "", Errors);
         }
     }
