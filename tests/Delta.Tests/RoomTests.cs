@@ -67,6 +67,11 @@ namespace Delta.Tests
             Click(page.transform.Find("Create"));
             Assert.True(EngineLoop.RunUntil(() => Viewed<RoomCreatePopup>() && Popup<RoomCreatePopup>().selectWorldInfo?.binaryCode == WebApiServer.PlainWorldCode, 5), Diag());
             var popup = Popup<RoomCreatePopup>().transform;
+            // The first of the usual settings picked: its capacity limit (10) bounds the room's.
+            Click(popup.Find("OpenFixedPhraseList"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<SelectFixedPhrasePopup>(), 5), Diag());
+            Click(Popup<SelectFixedPhrasePopup>().GetComponentsInChildren<NodeFixedPhrase>().First(n => n.GetComponentInParent<SelectFixedPhraseGridScrollCell>().index == 0).transform);
+            Assert.True(EngineLoop.RunUntil(() => Viewed<RoomCreatePopup>(), 5), Diag());
             popup.Find("RoomName").GetComponent<InputField>().text = "Party";
             popup.Find("JoinMaxNum").GetComponent<InputField>().text = "99";
             popup.Find("JoinMaxNum").GetComponent<InputField>().onEndEdit.Invoke("99");
@@ -75,7 +80,7 @@ namespace Delta.Tests
             // The new room, kept with its creator and settings, is entered: the top bar names it.
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Rooms.Count > rooms && InRoom(WebApiServer.Rooms.Last().roomUuid), 30), Diag());
             var room = WebApiServer.Rooms.Last();
-            Assert.Equal(("Party", Login.characterUuid, 20, 30), (room.roomName, room.ownerUuid, room.roomJoinMaxNum, room.publicGrade));
+            Assert.Equal(("Party", Login.characterUuid, 10, 30), (room.roomName, room.ownerUuid, room.roomJoinMaxNum, room.publicGrade));
             Assert.Equal("Party", MainMenu.Instance.Top.transform.Find("RoomName").GetComponent<Text>().text);
             Assert.Contains((ulong)Login.characterId, WorldServer.Joined(room.roomId));
             // The worlds page lists it.
