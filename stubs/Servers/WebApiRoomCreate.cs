@@ -1,7 +1,8 @@
 // Stands in for the game web API's room settings that room/create keeps (profile, capacity, public grade, public
 // start), the room answers' password for its owner only, room/allow's refusal of a locked room's missing or wrong password,
 // the areas of event tickets (each a room, its joined count from the world server stand-in) and ticket codes
-// (ticket/code/link). State lives in memory for the run.
+// (ticket/code/link), the search of event rooms and the worlds a room may be created in (my/world_list). State lives in
+// memory for the run.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -108,6 +109,15 @@ namespace Servers
                 int offset = int.TryParse(req["offset"], out var o) ? o : 0, limit = int.TryParse(req["limit"], out var l) ? l : 100;
                 return new { roomCount = found.Count, roomList = found.Skip(offset).Take(limit).Select(RoomInfo).ToArray() };
             }
+        }
+
+        /// <summary>The worlds a room may be created in: the public worlds the server lists (Worlds); the caller has uploaded none here.</summary>
+        [WebApi("my/world_list")]
+        static object MyWorldList(WebApiRequest req)
+        {
+            Auth(req);
+            lock (netGate)
+                return new { uploadFiles = new object[0], publicWorlds = Worlds.Select(w => new { binaryId = w.binaryId.ToString(), w.binaryCode, w.binaryName, publicGrade = 30 }).ToArray() };
         }
     }
 }

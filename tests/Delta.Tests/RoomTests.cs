@@ -32,6 +32,7 @@ namespace Delta.Tests
             WebApiServer.Rooms.RemoveRange(rooms, WebApiServer.Rooms.Count - rooms);
             WebApiServer.Tickets.Clear();
             WebApiServer.TicketCodes.Clear();
+            WebApiServer.Worlds.RemoveAll(w => w.binaryId == 55);
             RoomManager.Reset();
             EngineLoop.Reset();
             WebApiServer.Stop();
@@ -91,12 +92,18 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void TheDetailedCreateIsConfirmedWithItsSettingsAndKeepsThePasswordAndGrade()
+        public void TheDetailedCreateIsConfirmedWithItsSettingsAndKeepsThePickedWorldPasswordAndGrade()
         {
+            WebApiServer.Worlds.Add(new WebApiServer.World { binaryId = 55, binaryCode = "bin_hall", binaryName = "Hall" });
             var page = WorldsPage();
             Click(page.transform.Find("Create"));
             Assert.True(EngineLoop.RunUntil(() => Viewed<RoomCreatePopup>() && Popup<RoomCreatePopup>().selectWorldInfo?.binaryCode == WebApiServer.PlainWorldCode, 5), Diag());
             var popup = Popup<RoomCreatePopup>().transform;
+            // Another of the worlds served picked.
+            Click(popup.Find("SelectWorld"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<SelectMyWorldPopup>() && Popup<SelectMyWorldPopup>().GetComponentsInChildren<NodeSelectMyWorld>().Length == 2, 5), Diag());
+            Click(Popup<SelectMyWorldPopup>().GetComponentsInChildren<NodeSelectMyWorld>().Single(n => n.transform.Find("Name").GetComponent<Text>().text == "Hall").transform);
+            Assert.True(EngineLoop.RunUntil(() => Viewed<RoomCreatePopup>(), 5), Diag());
             popup.Find("RoomName").GetComponent<InputField>().text = "Secret";
             var password = popup.Find("Password").GetComponent<InputField>();
             password.text = "7";
@@ -105,13 +112,13 @@ namespace Delta.Tests
             Click(popup.Find("Create"));
             Assert.True(EngineLoop.RunUntil(() => Viewed<RoomCreateCheckDetail>(), 5), Diag());
             var check = Popup<RoomCreateCheckDetail>().transform;
-            Assert.Equal(("Secret", "0007", "Friend", "Plain"), (check.Find("RoomName").GetComponent<Text>().text, check.Find("Password").GetComponent<Text>().text,
+            Assert.Equal(("Secret", "0007", "Friend", "Hall"), (check.Find("RoomName").GetComponent<Text>().text, check.Find("Password").GetComponent<Text>().text,
                 check.Find("PublicGrade").GetComponent<Text>().text, check.Find("WorldName").GetComponent<Text>().text));
             Assert.Equal(rooms, WebApiServer.Rooms.Count);
             Click(check.Find("Decision"));
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Rooms.Count > rooms, 5), Diag());
             var room = WebApiServer.Rooms.Last();
-            Assert.Equal(("Secret", true, "0007", 20), (room.roomName, room.needPassword, room.roomPassword, room.publicGrade));
+            Assert.Equal(("Secret", "bin_hall", true, "0007", 20), (room.roomName, room.binaryCode, room.needPassword, room.roomPassword, room.publicGrade));
             Assert.NotEqual("", room.publicStarted);
             // Its creator is taken to it and, the room locked, asked for its password.
             Assert.True(EngineLoop.RunUntil(() => Viewed<Common2ButtonPopup>(), 10), Diag());
