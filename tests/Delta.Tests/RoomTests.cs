@@ -168,7 +168,8 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => Names().Length == 4, 5), Diag());
             // The Event tab lists the rooms under its category tags.
             UiaTests.Click(page.transform.Find("EventTab"));
-            Assert.True(EngineLoop.RunUntil(() => page.transform.Find("Tags").childCount == 26 && Names().Length == 4, 5), Diag());
+            Assert.True(EngineLoop.RunUntil(() => page.transform.Find("Tags").childCount == 26 && WebApiServer.Received.Count(r => r.Api == "room/list") == 2, 5), Diag());
+            EngineLoop.RunFrames(30);
             Click(page.transform.Find("Search"));
             Assert.True(EngineLoop.RunUntil(() => Viewed<RoomSearchPopup>(), 5), Diag());
             var sort = Popup<RoomSearchPopup>().transform;
