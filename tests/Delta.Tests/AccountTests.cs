@@ -180,6 +180,22 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void ASocialSignInOfTheLoginPopupLinksTheServicesUserAndLogsInWithIt()
+        {
+            NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+            TicketTitleUp();
+            NetWebTests.PressStartOnTheTitle();
+            // The service's sign-in page opens in the browser; back in the app its OK, then the link's OK.
+            UiaTests.Click(Showing<PopupLoginAccount>().transform.Find("Social/Google"));
+            UiaTests.Click(Showing<PopupCommonOk>().transform.Find("Ok"));
+            Assert.StartsWith("https://signin.example/google?state=", Application.OpenedUrls.Last());
+            UiaTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(NetWebTests.Login?.characterUuid), 20), Diag());
+            var login = WebApiServer.Received.Single(r => r.Api == "login_social");
+            Assert.Equal(NetWebTests.Login.characterUuid, WebApiServer.SocialLinks["google/" + login["social_id"]].characterUuid);
+        }
+
+        [Fact]
         public void AStartWithTheSavedLoginLogsInAgainAsTheSameCharacter()
         {
             // A guest login of a ticket-flow build saves its character and account token.
