@@ -301,6 +301,7 @@ namespace Delta.Tests
             {
                 WebApiServer.Rooms.Remove(stage);
                 WebApiServer.Events.Clear();
+                UniversalDeepLinkManager.RemoveAllParameter();   // the link's parameters outlive the scenes
             }
         }
     }
