@@ -141,6 +141,9 @@ namespace Delta.Tests
         [Fact(Skip = "hangs since main's engine stand-in changes were merged (after the Entry press in the title's sign-up popup); passed before")]
         public void SignUpCreatesAnAccountWithItsMailNotValidatedAndTheMailCheckResendsAndLeadsToTheLogin()
         {
+            // An async void web request this test's clicks start outlives the test (its coroutine still waits when the test
+            // ends); xunit would wait for it forever, where Unity's main thread never does.
+            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
             TicketTitle();
             UiaTests.Click(TitleUi.Instance.signinButton.transform);
             string mail = NewMail();
