@@ -27,7 +27,18 @@ namespace UnityEngine
                 Vector3 foot = transform.TransformPoint(center) + Vector3.down * (height / 2f);
                 Vector3 from = foot + new Vector3(motion.x, 0f, motion.z) + Vector3.up * stepOffset;
                 float reach = stepOffset - motion.y + skinWidth;
-                foreach (var h in System.Linq.Enumerable.OrderBy(Physics.RaycastAll(from, Vector3.down, reach, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore), x => x.distance))
+                // A probe starting inside a collider (the foot sunk more than a step into it; a ray from inside hits nothing)
+                // stands on its top, as Unity's controller is pushed out of what it overlaps.
+                foreach (var c in Physics.OverlapBox(from, Vector3.zero, Quaternion.identity, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore))
+                {
+                    if (c == this || c.transform.IsChildOf(transform)) continue;
+                    motion.y = c.bounds.max.y - foot.y;
+                    isGrounded = true;
+                    collisionFlags = CollisionFlags.Below;
+                    reach = 0f;
+                    break;
+                }
+                if (reach > 0f) foreach (var h in System.Linq.Enumerable.OrderBy(Physics.RaycastAll(from, Vector3.down, reach, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore), x => x.distance))
                 {
                     if (h.collider == this || h.collider.transform.IsChildOf(transform)) continue;
                     motion.y = h.point.y - foot.y;

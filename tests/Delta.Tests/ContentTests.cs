@@ -107,8 +107,10 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk, 5), Diag());
         }
 
-        /// <summary>A thumbnail gimmick the world's creator placed 5 m ahead of the spawn, to be tapped (its web page set by the room).</summary>
-        const string Board = "{\"name\": \"Board\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"lp\": {\"x\": 0, \"y\": 1, \"z\": 5}}}, " +
+        /// <summary>A thumbnail gimmick the world's creator placed 5 m ahead of the spawn, to be tapped (its content set by the room), and the ground.</summary>
+        const string Board = "{\"name\": \"Ground\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"lp\": {\"x\": 0, \"y\": -0.5, \"z\": 0}}}, " +
+            "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"size\": {\"x\": 100, \"y\": 1, \"z\": 100}}}]}, " +
+            "{\"name\": \"Board\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"lp\": {\"x\": 0, \"y\": 1, \"z\": 5}}}, " +
             "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"size\": {\"x\": 40, \"y\": 40, \"z\": 0.2}}}, {\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_Thumbnail\", " +
             "\"fields\": {\"gimmickName_\": \"board\", \"distance\": 10, \"gimmickTrigger_\": [\"./Trigger\"]}}], \"children\": [{\"name\": \"Trigger\", \"components\": [{\"type\": " +
             "\"IwSdk.Component.Gimmick.Trigger.IW_GimmickTrigger_OnInteract\", \"fields\": {\"trigger_\": 1, \"action_\": [\"./Trigger/Action\"]}}], \"children\": [{\"name\": \"Action\", " +
@@ -195,6 +197,22 @@ namespace Delta.Tests
             // kept encrypted under the PDF cache's key before it is shown, which this source withholds, so no viewer opens.)
             TapAhead();
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "res/gimmick_content/download/pdf/" + kept.path.Split('?')[0]), 10), Diag());
+        }
+
+        [Fact]
+        public void AnotherPlayerKnownOnlyByWhereItStandsShowsAMarkerThere()
+        {
+            // In the lobby another player, there as the player comes in, stands 5 m ahead; its avatar is not asked for
+            // (as for a far player, whose position alone the room sends): a marker shows at its feet instead.
+            NetWebTests.LogIn();
+            using var peer = new NetTests.Peer(WorldServer.Port);
+            string me = UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid;
+            var avatar = World2Tests.OtherAvatar(peer, out ushort offset, me);
+            World2Tests.Stand(peer, avatar, offset, "usr_" + Guid.NewGuid(), 0f, me, 5f);
+            Assert.True(EngineLoop.RunUntil(() => DistantSymbolManager.HasInstance && DistantSymbolManager.Instance.HasSymbol(peer.EntityId), 10), Diag());
+            var marker = DistantSymbolManager.Instance.FindSymbol(peer.EntityId).transform;
+            Assert.True(marker.gameObject.activeInHierarchy && marker.Find("Marker") != null);
+            Assert.Equal(5f, marker.position.z, 2);
         }
     }
 }

@@ -67,21 +67,21 @@ namespace Delta.Tests
         /// The app's avatar record as another client of the world gets it (its transform's first
         /// update, then the whole record by query), made into another user's standing elsewhere.
         /// </summary>
-        internal static byte[] OtherAvatar(NetTests.Peer peer, out ushort offset)
+        internal static byte[] OtherAvatar(NetTests.Peer peer, out ushort offset, string me = "usr_77")
         {
             var u = peer.Next(3);
             u.ReadUInt64();
             offset = u.ReadUInt16();
-            return AvatarRecord(peer, u);
+            return AvatarRecord(peer, u, me);
         }
 
         /// <summary>
         /// The app's whole avatar record, asked for by query once its transform update U (read up to its
         /// transform) or a later one names the player.
         /// </summary>
-        internal static byte[] AvatarRecord(NetTests.Peer peer, System.IO.BinaryReader u)
+        internal static byte[] AvatarRecord(NetTests.Peer peer, System.IO.BinaryReader u, string me = "usr_77")
         {
-            var mine = System.Text.Encoding.UTF8.GetBytes("usr_77");
+            var mine = System.Text.Encoding.UTF8.GetBytes(me);
             while (u.ReadBytes(u.ReadInt32()).AsSpan().IndexOf(mine) < 0)
             {
                 u = peer.Next(3);
@@ -93,16 +93,16 @@ namespace Delta.Tests
             return q.ReadBytes(q.ReadInt32());
         }
 
-        /// <summary>Sends the peer's avatar as user UUID standing at X (on the line z = 0).</summary>
-        internal static void Stand(NetTests.Peer peer, byte[] avatar, ushort offset, string uuid, float x)
+        /// <summary>Sends the peer's avatar (the player ME's record) as user UUID standing at X (on the line z = Z).</summary>
+        internal static void Stand(NetTests.Peer peer, byte[] avatar, ushort offset, string uuid, float x, string me = "usr_77", float z = 0f)
         {
             var record = (byte[])avatar.Clone();
-            int at = record.AsSpan().IndexOf(System.Text.Encoding.UTF8.GetBytes("usr_77"));
+            int at = record.AsSpan().IndexOf(System.Text.Encoding.UTF8.GetBytes(me));
             System.Text.Encoding.UTF8.GetBytes(uuid).CopyTo(record, at);
             BitConverter.GetBytes(x).CopyTo(record, offset);
             BitConverter.GetBytes(0f).CopyTo(record, offset + 4);
-            BitConverter.GetBytes(0f).CopyTo(record, offset + 8);
-            peer.Send(8, peer.EntityId, (int)(x * 10), 0, 0, (ushort)0, 0f, (byte)0, record);
+            BitConverter.GetBytes(z).CopyTo(record, offset + 8);
+            peer.Send(8, peer.EntityId, (int)(x * 10), 0, (int)(z * 10), (ushort)0, 0f, (byte)0, record);
         }
 
         [Fact]
