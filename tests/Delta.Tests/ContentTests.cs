@@ -48,7 +48,7 @@ namespace Delta.Tests
         }
 
         static readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
-        static ContentTests() { Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) lock (log) log.Add(t + ": " + m + (t == LogType.Exception ? " @ " + string.Join(" < ", st.Split('\n').Take(4)) : "")); }; }
+        static ContentTests() { Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) lock (log) log.Add(t + ": " + m); }; }
         static string Diag() { lock (log) return "calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Distinct().TakeLast(20)) + "\n" + string.Join("\n", EngineLoop.Errors.Select(e => e.ToString()).Distinct().Take(4)); }
 
         /// <summary>
