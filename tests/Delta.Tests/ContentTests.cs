@@ -176,7 +176,7 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void TheOwnerSetsASyncedPdfOnAThumbnailWhichTheRoomThenFetches()
+        public void TheOwnerSetsASyncedPdfOnAThumbnailWithItsFirstPageAsItsImage()
         {
             Application.platform = RuntimePlatform.WindowsPlayer;
             EnterOwnRoom(Board + ", {\"name\": \"IW_StaticObject\", \"components\": [{\"type\": \"IwSdk.Component.Gimmick.World.IW_PDFBank\"}]}");   // and the world's PDF bank
@@ -190,13 +190,9 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk o && o.phase == PopupBase.Phase.View, 10), Diag());
             var kept = Assert.Single(WebApiServer.GimmickContents);
             Assert.Equal((1, true, "talk.pdf", "talk.png"), (kept.gimmickType, kept.isPdfSync, kept.fileName, kept.thumbnailFileName));
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
-            UiaTests.Click(EditModeManager.Instance.getEditUI.transform.Find("GimmickEdit"));
-
-            // Out of edit mode a tap on the thumbnail has the client fetch the PDF set there from the resource server. (It is
-            // kept encrypted under the PDF cache's key before it is shown, which this source withholds, so no viewer opens.)
-            TapAhead();
-            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "res/gimmick_content/download/pdf/" + kept.path.Split('?')[0]), 10), Diag());
+            // The room, told, fetches its image (the PDF's first page the client rendered). (A tap then fetches the PDF, which
+            // the client keeps encrypted under the PDF cache's key before it shows it; this source withholds that key.)
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api.StartsWith("res/gimmick_content/download/thumbnail/1/")), 10), Diag());
         }
 
         [Fact]

@@ -2101,7 +2101,8 @@ namespace Delta.Ui.GameMenu.ShareContent {
         }
 
         private IEnumerator ApplySettings() {
-            var bar = PopupManager.Instance.OpenPopup<PopupSquareProgress>("Prefab/Menu/_Main/Popup_SquareProgress");
+            // Stacked: a plain open closed this popup, which could end this coroutine (its request not yet sent).
+            var bar = PopupManager.Instance.OpenPopup<PopupSquareProgress>("Prefab/Menu/_Main/Popup_SquareProgress", true);
             // The progress popup's close callback shows the completion message. Confirming it
             // makes the applied values the new saved setting and enables Reset.
             bar.Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup15_1"), Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup15_2"), false, null, () => {
@@ -2158,7 +2159,8 @@ namespace Delta.Ui.GameMenu.ShareContent {
         }
 
         private IEnumerator ResetSettings() {
-            var bar = PopupManager.Instance.OpenPopup<PopupSquareProgress>("Prefab/Menu/_Main/Popup_SquareProgress");
+            // Stacked, as in ApplySettings.
+            var bar = PopupManager.Instance.OpenPopup<PopupSquareProgress>("Prefab/Menu/_Main/Popup_SquareProgress", true);
             bar.Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup16_1"), Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup16_2"), false, null, () => {
                 // Once the reset completes, the movement lock is released and the popup closes.
                 // The locally held settings are left as they were.
