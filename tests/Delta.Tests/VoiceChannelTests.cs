@@ -24,6 +24,7 @@ namespace Delta.Tests
     public class VoiceChannelTests : IDisposable
     {
         readonly Setup.NewRun run = new Setup.NewRun();
+        readonly WebRequestManager.ConnectURLtype server = WebRequestManager.URLtype;
 
         static readonly System.Collections.Generic.List<string> logs = new System.Collections.Generic.List<string>();
         static VoiceChannelTests() { Application.logMessageReceived += (m, st, t) => { lock (logs) logs.Add(t + ": " + m); }; }
@@ -39,6 +40,9 @@ namespace Delta.Tests
             RoomManager.Reset();
             WebApiServer.NetworkTestServers.Clear();
             WebApiServer.Inquiries.Clear();
+            WebApiServer.VoiceChannels.Clear();
+            WebApiServer.BenchmarkResults.Clear();
+            WebRequestManager.URLtype = server;     // the start sets it from its scene
             WebApiServer.ChatReply = message => message;
             EngineLoop.Reset();
             WebApiServer.Stop();
