@@ -45,13 +45,31 @@ namespace Delta.Tests
 
         static void Type(Component popup, string path, string text) => popup.transform.Find(path).GetComponent<InputField>().text = text;
 
-        /// <summary>A ticket-flow build's title on a new device: its OS warning's OK pressed, the terms agreed to.</summary>
+        /// <summary>A ticket-flow build's title screen up: its OS warning's OK pressed (the first title of the process warns).</summary>
+        static void TicketTitleUp()
+        {
+            Assert.True(EngineLoop.RunUntil(() => Popup is Common3ButtonPopup p && p.phase == PopupBase.Phase.View || Start.Program.TitleScreenUp(), 20), Diag());
+            if (Popup is Common3ButtonPopup warning) UiaTests.Click(warning.transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(Start.Program.TitleScreenUp, 20), Diag());
+        }
+
+        /// <summary>A ticket-flow build's start on a new device, the terms agreed to on its title.</summary>
         static void TicketTitle()
         {
             NetWebTests.StartApp(AppConfig.FlowType.Ticket);
-            UiaTests.Click(Showing<Common3ButtonPopup>().transform.Find("Button1"));
-            Assert.True(EngineLoop.RunUntil(Start.Program.TitleScreenUp, 20), Diag());
+            TicketTitleUp();
             Setup.AgreeToTheTerms();
+        }
+
+        static string NewMail() => Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+
+        /// <summary>The login popup's mail login with the password (the address as given, else as the popup keeps it).</summary>
+        static void MailLogin(string password, string mail = null)
+        {
+            var login = Showing<PopupLoginAccount>();
+            if (mail != null) Type(login, "Mail/Address", mail);
+            Type(login, "Mail/Password", password);
+            UiaTests.Click(login.transform.Find("Mail/Login"));
         }
 
         /// <summary>The sign-up popup filled in and sent; the mail check popup it leads to.</summary>
@@ -63,6 +81,37 @@ namespace Delta.Tests
             Type(entry, "Confirmation", password);
             UiaTests.Click(entry.transform.Find("Entry"));
             return Showing<T>();
+        }
+
+        /// <summary>A ticket-flow build's guest login from its title's login popup: logged in (the main scene then asks the name).</summary>
+        static void GuestLogin()
+        {
+            NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+            TicketTitleUp();
+            NetWebTests.PressStartOnTheTitle();
+            UiaTests.Click(Showing<PopupLoginAccount>().transform.Find("Mail/Guest/Login"));
+            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(NetWebTests.Login?.characterUuid), 20), Diag());
+        }
+
+        /// <summary>A guest logged in, its name given: the main scene's game menu on its ticket page.</summary>
+        static void GuestInTheMenu()
+        {
+            GuestLogin();
+            var name = Showing<PopupFirstStartNameSet>();
+            Type(name, "Input", "Mika");
+            UiaTests.Click(name.transform.Find("Ok"));
+            Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance?.GameMenu?.menuTicketIns?.isEndInitTicketList_ == true, 20), Diag());
+        }
+
+        /// <summary>A guest's game menu (as GuestInTheMenu), its options' product page open; the page's rows.</summary>
+        static Transform OptionsProductPage()
+        {
+            GuestInTheMenu();
+            UiaTests.Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/Option"));
+            var option = UnityEngine.Object.FindObjectOfType<MenuOption>().transform;
+            EngineLoop.RunFrames(2);
+            UiaTests.Click(option.Find("OptionMenu/Tabs/Product"));
+            return option.GetComponentsInChildren<Transform>().First(t => t.name == "prd_TermsOfService").parent;
         }
 
         /// <summary>The web page open (its URL) closed by its Close button: the page goes.</summary>
@@ -94,14 +143,149 @@ namespace Delta.Tests
         {
             TicketTitle();
             UiaTests.Click(TitleUi.Instance.signinButton.transform);
-            var check = SignUp<PopupEntryIWMailCheck>("mika@example.com", "secret1");
-            var account = Assert.Single(WebApiServer.Accounts);
-            Assert.Equal(("mika@example.com", "secret1", false), (account.mail, account.password, account.mailValidated));
+            string mail = NewMail();
+            var check = SignUp<PopupEntryIWMailCheck>(mail, "secret1");
+            var account = WebApiServer.Accounts.Single(a => a.mail == mail);
+            Assert.Equal(("secret1", false), (account.password, account.mailValidated));
 
             UiaTests.Click(check.transform.Find("Resend"));
-            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "account/create_link_retry" && r["mail"] == "mika@example.com"), 5), Diag());
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "account/create_link_retry" && r["mail"] == mail), 5), Diag());
             UiaTests.Click(check.transform.Find("Ok"));
             Showing<PopupLoginAccount>();
+        }
+
+        [Fact]
+        public void MailLoginIsRefusedUntilTheAddressIsValidatedThenLogsInAsItsCharacter()
+        {
+            var account = new WebApiServer.Account { characterId = 9100, characterUuid = "usr_" + Guid.NewGuid(), accountToken = "tok", mail = NewMail(), password = "secret1" };
+            WebApiServer.Accounts.Add(account);
+            WorldServer.Start(0);
+            NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+            TicketTitleUp();
+            NetWebTests.PressStartOnTheTitle();
+            // Saved (its check), the address not yet validated: the main scene's login is refused and its notice shown; cancel goes back to the title.
+            UiaTests.Click(Showing<PopupLoginAccount>().transform.Find("Mail/Save"));
+            MailLogin("secret1", account.mail);
+            var notice = Showing<Common2ButtonPopup>();
+            Assert.True(EngineLoop.RunUntil(() => !Delta.Ui.Common.Loading.LoadManager.HasInstance, 10), Diag());
+            UiaTests.Click(notice.transform.Find("Button2"));
+            Assert.Contains(WebApiServer.Received, r => r.Api == "login_pc" && r["account_name"] == account.mail);
+            TicketTitleUp();
+
+            // The mail's validation link opened; the login popup keeps the saved address.
+            new System.Net.Http.HttpClient().GetStringAsync(WebApiServer.BaseUrl + "account/validate?account_name=" + account.mail).Wait();
+            UiaTests.Click(TitleUi.Instance.startLoginButton.transform);
+            MailLogin("secret1");
+            Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == account.characterUuid, 20), Diag());
+        }
+
+        [Fact]
+        public void AStartWithTheSavedLoginLogsInAgainAsTheSameCharacter()
+        {
+            // A guest login of a ticket-flow build saves its character and account token.
+            GuestLogin();
+            string character = NetWebTests.Login.characterUuid;
+
+            // Started again on the device: the title's token check passes and the main scene logs in with the saved pair.
+            EngineLoop.Reset();
+            Setup.NewProcess();
+            NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+            TicketTitleUp();
+            Assert.True(EngineLoop.RunUntil(() => TitleUi.Instance.startLoginButton.activeInHierarchy, 10), Diag());
+            UiaTests.Click(TitleUi.Instance.startLoginButton.transform);
+            Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == character, 20), Diag());
+            var call = WebApiServer.Received.Single(r => r.Api == "login_account_token");
+            Assert.Equal(character, call["character_uuid"]);
+        }
+
+        [Fact]
+        public void AGuestLinksAMailFromTheMainMenuAndAfterItsValidationLogsInWithItAsTheSameCharacter()
+        {
+            GuestInTheMenu();
+            var account = WebApiServer.Accounts.Single(a => a.characterUuid == NetWebTests.Login.characterUuid);
+            // The main menu's ticket link (a guest: the mail link first) opens the link's entry popup; its mail check's OK logs in, refused
+            // until the address is validated (the notice's OK logs in again).
+            UiaTests.Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/LinkTicketCode"));
+            UiaTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
+            string mail = NewMail();
+            UiaTests.Click(SignUp<PopupLinkAccountEntryMailCheck>(mail, "secret1").transform.Find("Ok"));
+            var notice = Showing<Common3ButtonPopup>();
+            Assert.Equal("PopupCommon_3Button2", notice.keyName);
+            Assert.Equal((mail, false), (account.mail, account.mailValidated));
+            new System.Net.Http.HttpClient().GetStringAsync(WebApiServer.BaseUrl + "account/validate?account_name=" + mail).Wait();
+            UiaTests.Click(notice.transform.Find("Button1"));
+            Showing<PopupCommonOk>();
+            Assert.Equal(account.characterUuid, NetWebTests.Login.characterUuid);
+            Assert.Equal(2, WebApiServer.Received.Count(r => r.Api == "login_pc" && r["account_name"] == mail));
+            Assert.True(account.mailValidated);
+        }
+
+        [Fact]
+        public void DeleteOnTheOptionsProductPageRemovesTheAccountAndTheSavedLogin()
+        {
+            var product = OptionsProductPage();
+            var account = WebApiServer.Accounts.Single(a => a.characterUuid == NetWebTests.Login.characterUuid);
+            UiaTests.Click(product.Find("prd_Delete"));
+            var delete = Showing<PopupDeleteAccount>();
+            Type(delete, "Pass1", account.devicePassword);
+            Type(delete, "Pass2", account.devicePassword);
+            EngineLoop.RunFrames(1);
+            UiaTests.Click(delete.transform.Find("Delete"));
+            UiaTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
+            // Deleted: the account is gone and the device keeps no saved login (the OK's way back to the title ends at the main scene's
+            // camera UI, which the main scene built here lacks).
+            Showing<PopupCommonOk>();
+            Assert.DoesNotContain(account, WebApiServer.Accounts);
+            Assert.Equal("", Delta.SaveData.SaveDataManager.GetString_Environment("AccountToken", ""));
+        }
+
+        [Fact]
+        public void TheNoticeAndTheOptionsTermsOpenTheWebPageWhoseButtonsGoBackAndForthAndClose()
+        {
+            var product = OptionsProductPage();
+            UiaTests.Click(product.Find("prd_TermsOfService"));
+            CloseTheWebPage(ProductURL.Instance.TermsOfService);
+
+            UiaTests.Click(MainMenu.Instance.Top.transform.Find("Notice"));
+            Assert.True(EngineLoop.RunUntil(() => WebviewControl.Instance.IndicateAreaObj != null, 5), Diag());
+            var page = WebviewControl.Instance.IndicateAreaObj.transform;
+            var browser = page.GetComponentInChildren<Browser>();
+            browser.Url = "https://news.example/1";   // a link of the notice page followed
+            UiaTests.Click(page.Find("Head/Title/ButtonArea/Left"));
+            Assert.Equal(WebviewControl.Instance.NoticeURL, browser.Url);
+            UiaTests.Click(page.Find("Head/Title/ButtonArea/Right"));
+            Assert.Equal("https://news.example/1", browser.Url);
+            UiaTests.Click(page.Find("Head/Title/ButtonArea/Left"));
+            CloseTheWebPage(WebviewControl.Instance.NoticeURL);
+        }
+
+        [Fact]
+        public void AnEventLinkWithAWebTokenNamesItsEventAndLogsInTheTokensAccount()
+        {
+            var me = new WebApiServer.Account { characterId = 9300, characterUuid = "usr_" + Guid.NewGuid(), accountToken = "tok", accessKey = 93, name = "me" };
+            var stage = new WebApiServer.Room { roomId = 93, roomUuid = "room_" + Guid.NewGuid(), roomName = "Stage" };
+            WebApiServer.Accounts.Add(me);
+            WebApiServer.Rooms.Add(stage);
+            WebApiServer.Events.Add(new WebApiServer.EventLink { code = "EV-" + stage.roomId, roomUuid = stage.roomUuid, eventId = 93 });
+            WebApiServer.WebTokens["wt-" + me.characterUuid] = (me, DateTime.UtcNow.AddHours(1));
+            try
+            {
+                // The link the ticket site opens (the system hands it to the app) while a ticket-flow build's title is up.
+                NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+                TicketTitleUp();
+                ImaginationOverflow.UniversalDeepLinking.DeepLinkManager.Instance.ManuallyTriggerDeepLink(UniversalDeepLinkManager.URLScheme + "?ec=EV-93&token=wt-" + me.characterUuid);
+                Assert.True(EngineLoop.RunUntil(() => TitleUi.Instance.startLoginButton.activeInHierarchy, 10), Diag());
+                UiaTests.Click(TitleUi.Instance.startLoginButton.transform);
+                Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == me.characterUuid, 20), Diag());
+                // The event the link names is the app's (its room is entered through the ticket page's event areas).
+                Assert.Contains(WebApiServer.Received, r => r.Api == "direct_link/allow" && r["event_code"] == "EV-93");
+                Assert.Equal((93, stage.roomUuid), (UniversalDeepLinkManager.Instance.GetDirectLinkAllowEventData.eventId, UniversalDeepLinkManager.Instance.GetDirectLinkAllowEventData.roomUuid));
+            }
+            finally
+            {
+                WebApiServer.Rooms.Remove(stage);
+                WebApiServer.Events.Clear();
+            }
         }
     }
 }
