@@ -27,7 +27,7 @@ namespace Delta.Tests
         readonly WebRequestManager.ConnectURLtype server = WebRequestManager.URLtype;
 
         static readonly System.Collections.Generic.List<string> logs = new System.Collections.Generic.List<string>();
-        static VoiceChannelTests() { Application.logMessageReceived += (m, st, t) => { lock (logs) logs.Add(t + ": " + m); }; }
+        static VoiceChannelTests() { Application.logMessageReceived += (m, st, t) => { lock (logs) logs.Add(t + ": " + m + (t == LogType.Exception ? st : "")); }; }
         public VoiceChannelTests()
         {
             EngineLoop.Reset();
@@ -37,6 +37,9 @@ namespace Delta.Tests
 
         public void Dispose()
         {
+            IWClient.OnConnect = IWClient.OnConnectionNotFound = IWClient.OnInvalidDisconnected = null;
+            IWClient.OnRecconectTry = null;
+            WebApiServer.Accounts.RemoveAll(a => a.characterUuid is "usr_77" or "usr_90");
             RoomManager.Reset();
             WebApiServer.NetworkTestServers.Clear();
             WebApiServer.Inquiries.Clear();
@@ -75,7 +78,7 @@ namespace Delta.Tests
 
         static T Showing<T>() where T : PopupBase
         {
-            Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<T>() is T p && p.phase == PopupBase.Phase.View, 20), typeof(T).Name + ": " + string.Join("\n", EngineLoop.Errors));
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<T>() is T p && p.phase == PopupBase.Phase.View, 20), typeof(T).Name + ": " + PopupManager.Instance.GetPopup() + PopupManager.Instance.GetPopup()?.transform.Find("Body")?.GetComponent<Text>().text + string.Join("\n", logs.Where(l => l.StartsWith("Exception") && !l.Contains("AttentionManager") && !l.Contains("NetworkAntenna") && !l.Contains("LoadManager")).Distinct().TakeLast(3)));
             return UnityEngine.Object.FindObjectOfType<T>();
         }
 
