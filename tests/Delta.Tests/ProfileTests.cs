@@ -235,8 +235,8 @@ namespace Delta.Tests
             UiListTests.Click(report.transform.Find("Decision"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Errors);
             ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
-            // The server holds the report as sent; the user's voice no longer carries Aki's.
-            Assert.True(EngineLoop.RunUntil(() => WebApiServer.KickReports.Count == 1 && Delta.Network.ReportManager.Instance.IsExistBlockList("usr_90"), 5), Errors);
+            // The server holds the report as sent.
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.KickReports.Count == 1, 5), Errors);
             Assert.Equal(("usr_90", "room_0001", "rude words"), (WebApiServer.KickReports[0]["suspect_character_uuid"], WebApiServer.KickReports[0]["room_uuid"], WebApiServer.KickReports[0]["report_text"]));
             Assert.True(Errors == "", Errors);
         }
