@@ -138,7 +138,7 @@ namespace Delta.Tests
             Assert.Same(terms, Popup);
         }
 
-        [Fact(Skip = "hangs since main's engine stand-in changes were merged (after the Entry press in the title's sign-up popup); passed before")]
+        [Fact]
         public void SignUpCreatesAnAccountWithItsMailNotValidatedAndTheMailCheckResendsAndLeadsToTheLogin()
         {
             // An async void web request this test's clicks start outlives the test (its coroutine still waits when the test
