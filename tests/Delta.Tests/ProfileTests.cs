@@ -22,9 +22,13 @@ namespace Delta.Tests
         {
             EngineLoop.Reset();
             lock (log) log.Clear();
-            // The profile's async void web request callbacks may outlive a test; xunit would wait for them for ever (as AccountTests).
-            System.Threading.SynchronizationContext.SetSynchronizationContext(null);
         }
+
+        /// <summary>
+        /// The test thread is the engine's main thread: the app's async void web request callbacks resume in a frame, and
+        /// one that outlives its test is not waited for (xunit would wait for it for ever).
+        /// </summary>
+        static void OnTheMainThread() => System.Threading.SynchronizationContext.SetSynchronizationContext(EngineLoop.Context);
 
         public void Dispose()
         {
@@ -51,6 +55,7 @@ namespace Delta.Tests
         [Fact]
         public void TheGameMenusProfilePageShowsTheUsersOwnProfile()
         {
+            OnTheMainThread();
             EnterRoomOne();
             var me = WebApiServer.Accounts.Single(a => a.characterUuid == "usr_77");
             me.name = "Mika";
@@ -67,6 +72,7 @@ namespace Delta.Tests
         [Fact]
         public void TheUsersOwnProfileTextsAreEditedSavedAndShown()
         {
+            OnTheMainThread();
             EnterRoomOne();
             // The word lists the text checks use, loaded at the start as AppStarter does.
             _ = (bool)Delta.Core.Utility.WordChecker.Instance;
@@ -158,6 +164,7 @@ namespace Delta.Tests
         [Fact]
         public void ClickingAnotherPlayersAvatarOpensTheirProfile()
         {
+            OnTheMainThread();
             using var peer = EnterWithAnotherClient();
             var (other, tap) = NearPlayer(peer);
             Assert.Equal("OtherSmallProfile", tap.tag);
@@ -172,6 +179,7 @@ namespace Delta.Tests
         [Fact]
         public void AFriendRequestReachesTheOtherAndAcceptingOnesMakesBothFriends()
         {
+            OnTheMainThread();
             using var peer = EnterWithAnotherClient();
             var profile = OpenAkisProfile(NearPlayer(peer).Item2);
             Transform Friend(string button) => profile.transform.Find("BackGround/Friend/" + button);
@@ -198,6 +206,7 @@ namespace Delta.Tests
         [Fact]
         public void TheRoomsOwnerAppointsAndDismissesAnotherPlayerAsStaff()
         {
+            OnTheMainThread();
             // The user created room 1: its answer names the user its owner.
             WebApiServer.Rooms[0].ownerUuid = "usr_77";
             using var peer = EnterWithAnotherClient();
@@ -226,6 +235,7 @@ namespace Delta.Tests
         [Fact]
         public void AnotherPlayerIsReportedFromTheirProfileWithTheTextWritten()
         {
+            OnTheMainThread();
             using var peer = EnterWithAnotherClient();
             var profile = OpenAkisProfile(NearPlayer(peer).Item2);
             UiListTests.Click(profile.transform.Find("BackGround/Buttons/Bar/Report"));
