@@ -132,7 +132,7 @@ namespace Delta.Tests
             EngineLoop.Tick();
         }
 
-        [Fact(Skip = "passes alone; after another test of this class in the same process it times out (state an earlier test leaves, not found yet)")]
+        [Fact]
         public void TheOwnerSetsAWebPageOnAThumbnailWhichTheRoomAndTheListThenHold()
         {
             Application.platform = RuntimePlatform.WindowsPlayer;   // a Windows desktop, where a chosen image is sized for upload
