@@ -176,30 +176,34 @@ namespace Delta.Tests
             Assert.True(Errors == "", Errors);
         }
     
-        [Fact(Skip = "passes in its class's run; alone, Aki's reopened profile is at times not there yet (line 192): not found yet")]
+        [Fact]
         public void AFriendRequestReachesTheOtherAndAcceptingOnesMakesBothFriends()
         {
             OnTheMainThread();
             using var peer = EnterWithAnotherClient();
             var profile = OpenAkisProfile(NearPlayer(peer).Item2);
             Transform Friend(string button) => profile.transform.Find("BackGround/Friend/" + button);
-            // No relation yet: the request button; pressed, Aki has the user's request and the button turns to withdrawing it.
+            // No relation yet: the request button; pressed, Aki has the user's request (its notice takes the profile's place),
+            // and the profile opened again offers to withdraw it.
             Assert.True(Friend("Registration").gameObject.activeSelf);
             UiListTests.Click(Friend("Registration"));
-            Assert.True(EngineLoop.RunUntil(() => Friend("Reject").gameObject.activeSelf, 5), Errors);
+            CloseNotice();
             Assert.Equal(new[] { ("usr_77", "usr_90") }, WebApiServer.FriendRequests);
+            profile = PressProfile();
+            Assert.True(EngineLoop.RunUntil(() => Friend("Reject").gameObject.activeSelf, 5), Errors);
             UiListTests.Click(Friend("Reject"));
-            Assert.True(EngineLoop.RunUntil(() => Friend("Registration").gameObject.activeSelf && WebApiServer.FriendRequests.Count == 0, 5), Errors);
+            CloseNotice();
+            Assert.Empty(WebApiServer.FriendRequests);
 
             // Aki's client sends the user a request: Aki's profile, opened again, offers to accept it; accepted, both are friends.
             WebApiServer.FriendRequests.Add(("usr_90", "usr_77"));
-            CloseNotice();
             profile = PressProfile();
             Assert.True(EngineLoop.RunUntil(() => Friend("Accept").gameObject.activeSelf, 5), Errors);
+            var count = profile.transform.Find("BackGround/FriendCount").GetComponent<Text>();
             UiListTests.Click(Friend("Accept"));
             Assert.True(EngineLoop.RunUntil(() => UserInfoManager.Instance.UserInfo.FriendUserDic.ContainsKey("usr_90"), 5), Errors);
             Assert.Equal(new[] { ("usr_77", "usr_90"), ("usr_90", "usr_77") }, WebApiServer.Friends.OrderBy(f => f.Item1));
-            Assert.Equal("1", profile.transform.Find("BackGround/FriendCount").GetComponent<Text>().text);
+            Assert.Equal("1", count.text);
             Assert.True(Errors == "", Errors);
         }
     
