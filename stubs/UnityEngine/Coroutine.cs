@@ -15,6 +15,8 @@ namespace UnityEngine
         internal float until;
         internal int lastFrame = -1;
         internal bool done;
+        // Stopped (StopCoroutine, or its object made inactive or destroyed): as in Unity, a coroutine waiting on it is not resumed.
+        internal bool stopped;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator root) { this.owner = owner; this.root = root; stack.Push(root); }
 
@@ -22,7 +24,7 @@ namespace UnityEngine
         internal bool Waiting => wait switch
         {
             WaitForSeconds _ => Time.time < until,
-            Coroutine c => !c.done,
+            Coroutine c => !c.done || c.stopped,
             AsyncOperation op => !op.isDone,
             WaitForEndOfFrame _ => true,
             WaitForFixedUpdate _ => true,
@@ -44,7 +46,7 @@ namespace UnityEngine
                 var y = e.Current;
                 if (y is IEnumerator inner) { stack.Push(inner); continue; }
                 // As in Unity, a coroutine that has already ended holds nothing up: this one goes on at once.
-                if (y is Coroutine ended && ended.done) continue;
+                if (y is Coroutine ended && ended.done && !ended.stopped) continue;
                 wait = y;
                 if (y is WaitForSeconds w) until = Time.time + w.seconds;
                 return true;

@@ -183,7 +183,7 @@ namespace UnityEngine
         {
             foreach (var c in coroutines.ToArray())
             {
-                if (c.done || c.owner.dead || !c.owner.go.activeInHierarchy) { c.done = true; coroutines.Remove(c); continue; }
+                if (c.done || c.owner.dead || !c.owner.go.activeInHierarchy) { if (!c.done) c.stopped = true; c.done = true; coroutines.Remove(c); continue; }
                 if (due(c) && !c.Step()) Finished(c);
             }
         }
@@ -192,13 +192,14 @@ namespace UnityEngine
         static void Finished(Coroutine c)
         {
             coroutines.Remove(c);
+            if (c.stopped) return;
             foreach (var w in coroutines.ToArray())
                 if (w.wait == (object)c && !w.done && !w.owner.dead && w.owner.go.activeInHierarchy && !w.Step()) Finished(w);
         }
 
         internal static void StopCoroutines(MonoBehaviour m, Func<Coroutine, bool> match)
         {
-            foreach (var c in coroutines.ToArray()) if (c.owner == (object)m && match(c)) { c.done = true; coroutines.Remove(c); }
+            foreach (var c in coroutines.ToArray()) if (c.owner == (object)m && match(c)) { if (!c.done) c.stopped = true; c.done = true; coroutines.Remove(c); }
         }
 
         internal static void AddInvoke(MonoBehaviour m, string name, float time, float rate) => invokes.Add((m, name, Time.time + time, rate));

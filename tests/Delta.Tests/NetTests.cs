@@ -136,7 +136,7 @@ namespace Delta.Tests
         }
 
         /// <summary>A chat line as the chat input sends it: the message as JSON, then its channel.</summary>
-        static byte[] ChatLine(string uuid, string text, string from, string name, ClientReceiver.ChannelType channel)
+        internal static byte[] ChatLine(string uuid, string text, string from, string name, ClientReceiver.ChannelType channel)
         {
             string json = JsonUtility.ToJson(new IWClient.TextChatMessage(uuid, text, "", from, "", name, false));
             Delta.Core.Utility.WordChecker.AddFieldString(ref json, ((int)channel).ToString());

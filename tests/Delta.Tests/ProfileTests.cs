@@ -37,7 +37,7 @@ namespace Delta.Tests
             EngineLoop.Reset();
             WebApiServer.Stop();
             WorldServer.Stop();
-            WebApiServer.Accounts.RemoveAll(a => a.characterUuid is "usr_77" or "usr_90");
+            WebApiServer.Accounts.RemoveAll(a => a.characterUuid is "usr_77" or "usr_90" or "usr_80");
             WebApiServer.FriendRequests.Clear();
             WebApiServer.Friends.Clear();
             WebApiServer.Blocks.Clear();
@@ -252,6 +252,80 @@ namespace Delta.Tests
             // The server holds the report as sent.
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.KickReports.Count == 1, 5), Errors);
             Assert.Equal(("usr_90", "room_0001", "rude words"), (WebApiServer.KickReports[0]["suspect_character_uuid"], WebApiServer.KickReports[0]["room_uuid"], WebApiServer.KickReports[0]["report_text"]));
+            Assert.True(Errors == "", Errors);
+        }
+
+        /// <summary>The profile's settings (gear) entry N pressed: its confirmation opens and stays; confirmed.</summary>
+        static void Setting(ProfilePopup profile, int n)
+        {
+            UiListTests.Click(profile.transform.Find("BackGround/Others/Settings"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is CommonSetting c && c.phase == PopupBase.Phase.View, 5), Errors);
+            UiListTests.Click(PopupManager.Instance.GetPopup().transform.Find("List").GetChild(n));
+            EngineLoop.RunFrames(30);
+            Assert.True(PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View && c.isActiveAndEnabled, Errors);
+            ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
+        }
+
+        [Fact]
+        public void AnotherPlayerIsBlockedFromTheSettingsOfTheirProfile()
+        {
+            OnTheMainThread();
+            using var peer = EnterWithAnotherClient();
+            Setting(OpenAkisProfile(NearPlayer(peer).Item2), 0);
+            // The server and the user's block list have Aki; Aki's avatar goes, and with it the panel on Aki.
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Blocks.Contains(("usr_77", "usr_90")), 5), Errors);
+            CloseNotice();
+            Assert.True(UserInfoManager.Instance.UserInfo.CheckBlockList("usr_90"));
+            Assert.True(EngineLoop.RunUntil(() => !MainMenu.Instance.SimpleOtherPlayerController.gameObject.activeInHierarchy, 5), Errors);
+            Assert.True(Errors == "", Errors);
+        }
+
+        [Fact]
+        public void AnotherPlayerIsKickedFromTheSettingsOfTheirProfile()
+        {
+            OnTheMainThread();
+            using var peer = EnterWithAnotherClient();
+            Setting(OpenAkisProfile(NearPlayer(peer).Item2), 2);
+            // The server has the kick as sent, and the user's client shuts Aki out.
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.KickReports.Count == 1, 5), Errors);
+            Assert.Equal(("usr_90", "room_0001"), (WebApiServer.KickReports[0]["suspect_character_uuid"], WebApiServer.KickReports[0]["room_uuid"]));
+            CloseNotice();
+            Assert.True(Delta.Network.ReportManager.Instance.BlockUserDic.ContainsKey("usr_90"));
+            Assert.True(Errors == "", Errors);
+        }
+
+        [Fact]
+        public void TheHudsMemberListShowsTheRoomsPlayersAndARowOpensThatPlayersProfile()
+        {
+            OnTheMainThread();
+            EnterRoomOne();
+            WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 90, characterUuid = "usr_90", name = "Aki" });
+            using var peer = new NetTests.Peer(WorldServer.Port, 90);
+            UiListTests.Click(MainMenu.Instance.transform.Find("HUDBottom/UserList"));
+            // The list has the room's players (room/user_list: those the world server has joined), Aki among them.
+            Transform Rows() => PopupManager.Instance.GetPopup().transform.Find("List/Grid/Content");
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupAreaMember && Rows().Cast<Transform>().Any(r => r.Find("Name").GetComponent<Text>().text == "Aki"), 5), Errors);
+            var aki = Rows().Cast<Transform>().Single(r => r.Find("Name").GetComponent<Text>().text == "Aki");
+            UiListTests.Click(aki);
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ProfilePopup p && p.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_90", 5), Errors);
+            Assert.True(Errors == "", Errors);
+        }
+
+        [Fact]
+        public void AnotherPlayersFriendListOpensTheProfileOfAFriendChosen()
+        {
+            OnTheMainThread();
+            using var peer = EnterWithAnotherClient();
+            // Aki and Mio are friends.
+            WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 80, characterUuid = "usr_80", name = "Mio" });
+            WebApiServer.Friends.UnionWith(new[] { ("usr_90", "usr_80"), ("usr_80", "usr_90") });
+            var profile = OpenAkisProfile(NearPlayer(peer).Item2);
+            UiListTests.Click(profile.transform.Find("BackGround/FriendList"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupProfileSocialList l && l.transform.Find("Grid/Content").childCount == 1, 5), Errors);
+            var mio = PopupManager.Instance.GetPopup().transform.Find("Grid/Content").GetChild(0);
+            Assert.Equal("Mio", mio.Find("Name").GetComponent<Text>().text);
+            UiListTests.Click(mio);
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ProfilePopup p && p.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_80", 5), Errors);
             Assert.True(Errors == "", Errors);
         }
     }

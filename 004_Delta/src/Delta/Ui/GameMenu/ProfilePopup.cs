@@ -1101,7 +1101,9 @@ namespace Delta.Ui.GameMenu
             // ミュート＝バックエンドで判断している
             str = characterInfo.isMuted ? Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_profilepopup_4_3") : Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_profilepopup_4_4");
             set.Add(str, () => { Mute(); close?.Invoke(); });
-            set.Add(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_profilepopup_4_5"), () => { Kick(); close?.Invoke(); });
+            // Kick's confirmation opens stacked on the settings, so the settings' close that followed closed it (the page on
+            // top) at once: it opens once the settings have closed.
+            set.Add(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_profilepopup_4_5"), () => { PopupManager.Instance.GetPopup().Close(Kick); });
             return set;
         }
         public void Block()
