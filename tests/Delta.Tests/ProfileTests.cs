@@ -295,6 +295,28 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void AnotherPlayersNameInTheRoomLogOpensTheirProfile()
+        {
+            OnTheMainThread();
+            using var peer = EnterWithAnotherClient();
+            NearPlayer(peer);
+            // The user's settings the login restores (open chat for all), the chat log opened from the HUD; Aki says a line in
+            // the room: the log shows it.
+            Delta.Core.Utility.AppConfig.Instance.RestoreEnvSetting();
+            UiListTests.Click(MainMenu.Instance.transform.Find("HUDBottom/Log"));
+            peer.Send(41, (byte)0, NetTests.ChatLine("m2", "hi all", "usr_90", "Aki", ClientReceiver.ChannelType.C_WORLD), (byte)0);
+            var log = MainMenu.Instance.PileUp.GetPileUpLeftUI(PileUpArea.Type.ChatLog, PileUpArea.SubType.Area).transform.Find("RTLog/Scroll/Content");
+            Transform line = null;
+            Assert.True(EngineLoop.RunUntil(() => (line = log.GetComponentsInChildren<UiRTLogNode>().Select(n => n.transform).FirstOrDefault(n => n.Find("Body").GetComponent<Text>().text.Contains("[Aki]"))) != null, 5), Errors);
+            // The line tapped shows its buttons (another's line: profile and report); its profile button opens Aki's profile.
+            UiListTests.Click(line.Find("Tap"));
+            Assert.Equal((true, true, false), (line.Find("Buttons/Profile").gameObject.activeInHierarchy, line.Find("Buttons/Report").gameObject.activeSelf, line.Find("Buttons/Request").gameObject.activeSelf));
+            UiListTests.Click(line.Find("Buttons/Profile"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ProfilePopup p && p.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_90", 5), Errors);
+            Assert.True(Errors == "", Errors);
+        }
+
+        [Fact]
         public void TheHudsMemberListShowsTheRoomsPlayersAndARowOpensThatPlayersProfile()
         {
             OnTheMainThread();
