@@ -267,20 +267,6 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void AnotherPlayerIsBlockedFromTheSettingsOfTheirProfile()
-        {
-            OnTheMainThread();
-            using var peer = EnterWithAnotherClient();
-            Setting(OpenAkisProfile(NearPlayer(peer).Item2), 0);
-            // The server and the user's block list have Aki; Aki's avatar goes, and with it the panel on Aki.
-            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Blocks.Contains(("usr_77", "usr_90")), 5), Errors);
-            CloseNotice();
-            Assert.True(UserInfoManager.Instance.UserInfo.CheckBlockList("usr_90"));
-            Assert.True(EngineLoop.RunUntil(() => !MainMenu.Instance.SimpleOtherPlayerController.gameObject.activeInHierarchy, 5), Errors);
-            Assert.True(Errors == "", Errors);
-        }
-
-        [Fact]
         public void AnotherPlayerIsKickedFromTheSettingsOfTheirProfile()
         {
             OnTheMainThread();
@@ -348,6 +334,32 @@ namespace Delta.Tests
             Assert.Equal("Mio", mio.Find("Name").GetComponent<Text>().text);
             UiListTests.Click(mio);
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ProfilePopup p && p.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_80", 5), Errors);
+            Assert.True(Errors == "", Errors);
+        }
+
+        [Fact]
+        public void AFriendIsBlockedFromTheSettingsOfTheirProfileAndUnblockedFromTheirProfileOpenedFromTheUsersFriendList()
+        {
+            OnTheMainThread();
+            using var peer = EnterWithAnotherClient();
+            WebApiServer.Friends.UnionWith(new[] { ("usr_77", "usr_90"), ("usr_90", "usr_77") });
+            Setting(OpenAkisProfile(NearPlayer(peer).Item2), 0);
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Blocks.Contains(("usr_77", "usr_90")), 5), Errors);
+            CloseNotice();
+            // The user's block list has Aki; Aki's avatar goes, and with it the panel on Aki.
+            Assert.True(UserInfoManager.Instance.UserInfo.CheckBlockList("usr_90"));
+            Assert.True(EngineLoop.RunUntil(() => !MainMenu.Instance.SimpleOtherPlayerController.gameObject.activeInHierarchy, 5), Errors);
+            // The user's own profile (the game menu's) and its friend list reach Aki's profile, whose settings now unblock.
+            MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Profile);
+            var page = (ProfilePopup)MainMenu.Instance.GameMenu.GetMenuObj(UiColliderMenu.MenuObjectType.Profile);
+            Assert.True(EngineLoop.RunUntil(() => page.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_77", 5), Errors);
+            UiListTests.Click(page.transform.Find("BackGround/FriendList"));
+            Transform Row() => PopupManager.Instance.GetPopup() is PopupProfileSocialList l && l.transform.Find("Grid/Content").childCount == 1 ? l.transform.Find("Grid/Content").GetChild(0) : null;
+            Assert.True(EngineLoop.RunUntil(() => Row()?.Find("Name").GetComponent<Text>().text == "Aki", 5), Errors);
+            UiListTests.Click(Row());
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ProfilePopup p && p.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_90", 5), Errors);
+            Setting((ProfilePopup)PopupManager.Instance.GetPopup(), 0);
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Blocks.Count == 0 && !UserInfoManager.Instance.UserInfo.CheckBlockList("usr_90"), 5), Errors);
             Assert.True(Errors == "", Errors);
         }
     }
