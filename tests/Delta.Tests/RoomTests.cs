@@ -32,6 +32,7 @@ namespace Delta.Tests
             WebApiServer.Rooms.RemoveRange(rooms, WebApiServer.Rooms.Count - rooms);
             WebApiServer.Tickets.Clear();
             WebApiServer.TicketCodes.Clear();
+            WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_mika");
             WebApiServer.Worlds.RemoveAll(w => w.binaryId == 55);
             RoomManager.Reset();
             EngineLoop.Reset();
@@ -42,7 +43,7 @@ namespace Delta.Tests
 
         static readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
         static RoomTests() { Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) lock (log) log.Add(t + ": " + m + (t == LogType.Exception ? st : "")); }; }
-        static string Diag() { lock (log) return "calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Distinct().TakeLast(30)); }
+        static string Diag() { lock (log) return "popup: " + PopupManager.Instance?.GetPopup()?.name + " calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Distinct().TakeLast(30)); }
         static T Popup<T>() where T : PopupBase => PopupManager.Instance.GetPopup() as T;
         static bool Viewed<T>() where T : PopupBase => Popup<T>() is T p && p.phase == PopupBase.Phase.View;
         static Delta.Avatar.LoginInfomation Login => Delta.Avatar.UserInfoManager.Instance.UserInfo.LoginInfo;
@@ -181,9 +182,12 @@ namespace Delta.Tests
             Assert.Equal(("pa", "1"), (call["keyword"], call["public_start"]));
         }
 
-        /// <summary>The ticket flow's main scene as a new guest reaches it (as the ticket page test runs it): its ticket page, listing the tickets the guest holds.</summary>
-        static MenuTicket TicketPage(Action<string> holding)
+        /// <summary>The ticket flow's main scene as a user logging in by mail reaches it: its ticket page, listing the tickets the user holds.</summary>
+        static MenuTicket TicketPage(params WebApiServer.Ticket[] held)
         {
+            WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 9200, characterUuid = "usr_mika", accountToken = "tok", mail = "mika@example.com", password = "secret1", mailValidated = true, name = "Mika" });
+            foreach (var t in held) t.owner = "usr_mika";
+            WebApiServer.Tickets.AddRange(held);
             WorldServer.Start(0);
             NetWebTests.StartApp(Delta.Core.Utility.AppConfig.FlowType.Ticket);
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common3ButtonPopup, 20), Diag());
@@ -192,11 +196,10 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(Start.Program.TitleScreenUp, 20), Diag());
             NetWebTests.PressStartOnTheTitle();
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupLoginAccount p && p.isActiveAndEnabled, 20), Diag());
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Mail/Guest/Login"));
-            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupFirstStartNameSet p && p.isActiveAndEnabled, 20), Diag());
-            PopupManager.Instance.GetPopup().transform.Find("Input").GetComponent<InputField>().text = "Mika";
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
-            holding(Login.characterUuid);
+            var login = PopupManager.Instance.GetPopup().transform;
+            login.Find("Mail/Address").GetComponent<InputField>().text = "mika@example.com";
+            login.Find("Mail/Password").GetComponent<InputField>().text = "secret1";
+            UiaTests.Click(login.Find("Mail/Login"));
             Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance?.GameMenu?.menuTicketIns?.isEndInitTicketList_ == true, 20), Diag());
             return MainMenu.Instance.GameMenu.menuTicketIns;
         }
@@ -206,12 +209,9 @@ namespace Delta.Tests
         {
             var hall = new WebApiServer.Room { roomId = 7, roomUuid = "room_0007", roomName = "Hall" };
             WebApiServer.Rooms.Add(hall);
-            var page = TicketPage(me =>
-            {
-                var live = new WebApiServer.Ticket { owner = me, eventId = 5, name = "Live" };
-                live.areas.Add(new WebApiServer.Area { roomUuid = hall.roomUuid, name = "Stage", description = "The main stage" });
-                WebApiServer.Tickets.Add(live);
-            });
+            var live = new WebApiServer.Ticket { eventId = 5, name = "Live" };
+            live.areas.Add(new WebApiServer.Area { roomUuid = hall.roomUuid, name = "Stage", description = "The main stage" });
+            var page = TicketPage(live);
             UiaTests.Click(page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0).Find("Entry"));
             Assert.True(EngineLoop.RunUntil(() => page.isEndInitAreaList_ && page.areaContentInfo.root.activeInHierarchy, 10), Diag());
             Assert.Equal(new[] { "Stage" }, Shown<NodeArea>(page.areaContentInfo.gridScroll));
@@ -219,6 +219,29 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => Viewed<AreaDetail>(), 5), Diag());
             var detail = Popup<AreaDetail>().transform;
             Assert.Equal(("Stage", "The main stage", "0/30"), (detail.Find("RoomName").GetComponent<Text>().text, detail.Find("Detail").GetComponent<Text>().text, detail.Find("Member/JoinMember").GetComponent<Text>().text));
+        }
+
+        [Fact]
+        public void ATicketCodeLinksItsTicketToTheUserAndAnUnknownCodeIsRefused()
+        {
+            WebApiServer.TicketCodes["LIVE2026"] = new WebApiServer.TicketCode { ticket = new WebApiServer.Ticket { eventId = 5, name = "Live", startDate = "2999-01-01 10:00:00", endDate = "2999-01-01 12:00:00" } };
+            var page = TicketPage();
+            foreach (var code in new[] { "NOPE", "LIVE-2026" })
+            {
+                Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/LinkTicketCode"));
+                Assert.True(EngineLoop.RunUntil(() => Viewed<PopupInputTicketCode>(), 5), Diag());
+                Popup<PopupInputTicketCode>().transform.Find("Input").GetComponent<InputField>().text = code;
+                UiaTests.Click(Popup<PopupInputTicketCode>().transform.Find("Button1"));
+                if (code != "NOPE") break;
+                // The unknown code's notice.
+                Assert.True(EngineLoop.RunUntil(() => Viewed<PopupCommonOk>(), 5), Diag());
+                Assert.Equal(Delta.Core.Language.ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_register_ticket_code_error_2"), Popup<PopupCommonOk>().transform.Find("Body").GetComponent<Text>().text);
+                UiaTests.Click(Popup<PopupCommonOk>().transform.Find("Ok"));
+            }
+            // The code's ticket, its event not yet begun, is the user's now: the ticket page lists it (from ticket/bought_list) and a notice tells its time.
+            Assert.True(EngineLoop.RunUntil(() => Viewed<PopupCommonOk>() && Shown<NodeTicket>(page.ticketContentInfo.gridScroll).SequenceEqual(new[] { "Live" }), 10), Diag());
+            Assert.Equal(Delta.Core.Language.ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_register_ticket_code_4"), Popup<PopupCommonOk>().transform.Find("Body").GetComponent<Text>().text);
+            Assert.Equal("usr_mika", WebApiServer.TicketCodes["LIVE2026"].linkedBy);
         }
     }
 }

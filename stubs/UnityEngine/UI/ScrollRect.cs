@@ -52,7 +52,7 @@ namespace UnityEngine.UI
             if (content == null) return;
             float room = Room(axis);
             float delta = Offset(axis) - value * Mathf.Max(room, 0f);
-            if (Mathf.Abs(delta) < 1e-4f) return;
+            if (!(Mathf.Abs(delta) >= 1e-4f)) return;    // as Unity, which moves only past a threshold: a NaN position (0/0 of an empty list's fit) moves nothing
             Vector3 lp = content.localPosition;
             lp[axis] += delta;
             content.localPosition = lp;
