@@ -72,11 +72,13 @@ namespace Start
             return new GameObject("TitleScene").AddComponent<TitleScene>();
         }
 
-        /// <summary>The main scene: its managers, the my-info menu (MenuInstance, from its prefab), the MainScene object with the light the menu turns on and off, and its event system.</summary>
+        /// <summary>The main scene: its managers, the my-info menu (MenuInstance, from its prefab), the camera UI (CameraUI, from its prefab),
+        /// the MainScene object with the light the menu turns on and off, and its event system.</summary>
         public static MainScene BuildMainScene()
         {
             BuildMainSceneManagers();
             UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MenuInstance"));
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>(Delta.Ui.Common.UIPrefabPath.CameraUI));
             var main = new GameObject("MainScene").AddComponent<MainScene>();
             main.defaultLight = new GameObject("Default Light", typeof(Light));
             // The scene's event system, through which the controllers tell a press on the menus from one on the world.

@@ -248,9 +248,9 @@ namespace Delta.Tests
             EngineLoop.RunFrames(1);
             UiaTests.Click(delete.transform.Find("Delete"));
             UiaTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
-            // Deleted: the account is gone and the device keeps no saved login (the OK's way back to the title ends at the main scene's
-            // camera UI, which the main scene built here lacks).
-            Showing<PopupCommonOk>();
+            // Deleted: its OK goes back to the title; the account is gone and the device keeps no saved login.
+            UiaTests.Click(Showing<PopupCommonOk>().transform.Find("Ok"));
+            TicketTitleUp();
             Assert.DoesNotContain(account, WebApiServer.Accounts);
             Assert.Equal("", Delta.SaveData.SaveDataManager.GetString_Environment("AccountToken", ""));
         }
