@@ -3,8 +3,8 @@
 // validation mail sent again by account/create_link_retry); the sign-in services' link (social/url/get, social/get,
 // social/create_link: a plain sign-in service, its user the device's) and login_social; the saved login (login_account_token); a
 // logged-in account's mail link (account/mail_link, account/mail_link_retry); event links: the event of a link's code
-// (direct_link/allow) and the login of the web token the ticket site gave its user (login_web_token).
-// State lives in memory for the run.
+// (direct_link/allow), the login of the web token the ticket site gave its user (login_web_token) and the event's free guest
+// ticket (ticket/guest: its room as its area); the avatar an account last entered with (my/last_avatar/update: an event's avatar). State lives in memory for the run.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -187,6 +187,33 @@ namespace Servers
                     avatarId = 0, isProfileExchange = false, isUseAllAbility = false,
                 };
             }
+        }
+
+        /// <summary>The free guest ticket of the event of event_code: the event's room its one area (an unknown code: the invalid link error).</summary>
+        [WebApi("ticket/guest")]
+        static object TicketGuest(WebApiRequest req)
+        {
+            Auth(req);
+            lock (netGate)
+            {
+                var e = Events.FirstOrDefault(o => o.code == req["event_code"]);
+                var room = e == null ? null : Rooms.FirstOrDefault(r => r.roomUuid == e.roomUuid);
+                if (room == null) throw new WebApiError(-36004, "no such event link");
+                var ticket = new Ticket { eventId = e.eventId, name = room.roomName, startDate = e.eventStart, endDate = e.eventEnd };
+                ticket.areas.Add(new Area { roomUuid = room.roomUuid, name = room.roomName });
+                return new { eventTicketInfo = TicketInfo(ticket) };
+            }
+        }
+
+        /// <summary>Character uuid -> the avatar (binary code, slot) it last entered with.</summary>
+        public static readonly Dictionary<string, (string code, string slot)> LastAvatars = new Dictionary<string, (string, string)>();
+
+        [WebApi("my/last_avatar/update")]
+        static object LastAvatarUpdate(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate) LastAvatars[a.characterUuid] = (req["binary_avatar_code"], req["slot_no"]);
+            return new { };
         }
 
         /// <summary>The login of the web token's account; an unknown or expired token gets the client's expired token error (-10000).</summary>

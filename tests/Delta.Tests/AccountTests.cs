@@ -276,26 +276,28 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void AnEventLinkWithAWebTokenNamesItsEventAndLogsInTheTokensAccount()
+        public void AnEventLinkWithAWebTokenLogsInTheTokensAccountAndEntersTheEventsRoom()
         {
             var me = new WebApiServer.Account { characterId = 9300, characterUuid = "usr_" + Guid.NewGuid(), accountToken = "tok", accessKey = 93, name = "me" };
             var stage = new WebApiServer.Room { roomId = 93, roomUuid = "room_" + Guid.NewGuid(), roomName = "Stage" };
             WebApiServer.Accounts.Add(me);
             WebApiServer.Rooms.Add(stage);
-            WebApiServer.Events.Add(new WebApiServer.EventLink { code = "EV-" + stage.roomId, roomUuid = stage.roomUuid, eventId = 93 });
+            // The event enters its room with its own avatar (no ticket asked).
+            WebApiServer.Events.Add(new WebApiServer.EventLink { code = "EV-" + stage.roomId, roomUuid = stage.roomUuid, eventId = 93, avatarBinaryCode = WebApiServer.PlainAvatarCode });
             WebApiServer.WebTokens["wt-" + me.characterUuid] = (me, DateTime.UtcNow.AddHours(1));
+            WorldServer.Start(0);
             try
             {
-                // The link the ticket site opens (the system hands it to the app) while a ticket-flow build's title is up.
+                // The link the ticket site opens (the system hands it to the app) while a ticket-flow build's title is up: the title logs in by itself.
                 NetWebTests.StartApp(AppConfig.FlowType.Ticket);
                 TicketTitleUp();
                 ImaginationOverflow.UniversalDeepLinking.DeepLinkManager.Instance.ManuallyTriggerDeepLink(UniversalDeepLinkManager.URLScheme + "?ec=EV-93&token=wt-" + me.characterUuid);
-                Assert.True(EngineLoop.RunUntil(() => TitleUi.Instance.startLoginButton.activeInHierarchy, 10), Diag());
-                UiaTests.Click(TitleUi.Instance.startLoginButton.transform);
                 Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == me.characterUuid, 20), Diag());
-                // The event the link names is the app's (its room is entered through the ticket page's event areas).
                 Assert.Contains(WebApiServer.Received, r => r.Api == "direct_link/allow" && r["event_code"] == "EV-93");
-                Assert.Equal((93, stage.roomUuid), (UniversalDeepLinkManager.Instance.GetDirectLinkAllowEventData.eventId, UniversalDeepLinkManager.Instance.GetDirectLinkAllowEventData.roomUuid));
+                // The event's room is entered: its name on the top bar, the player joined in the world server.
+                Assert.True(EngineLoop.RunUntil(() => WorldServer.Joined(stage.roomId).Contains((ulong)me.characterId), 30), Diag());
+                Assert.Equal("Stage", MainMenu.Instance.Top.transform.Find("RoomName").GetComponent<Text>().text);
+                Assert.Equal(WebApiServer.PlainAvatarCode, WebApiServer.LastAvatars[me.characterUuid].code);
             }
             finally
             {
