@@ -139,7 +139,7 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void SignUpCreatesAnAccountWithItsMailNotValidatedAndTheMailCheckResendsAndLeadsToTheLogin()
+        public void SignUpCreatesAnAccountWithItsMailNotValidatedAndAfterItsValidationLogsInAsItsCharacter()
         {
             TicketTitle();
             UiaTests.Click(TitleUi.Instance.signinButton.transform);
@@ -151,7 +151,10 @@ namespace Delta.Tests
             UiaTests.Click(check.transform.Find("Resend"));
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "account/create_link_retry" && r["mail"] == mail), 5), Diag());
             UiaTests.Click(check.transform.Find("Ok"));
-            Showing<PopupLoginAccount>();
+            // The address validated (its mail's link opened), its login is the new account's character.
+            new System.Net.Http.HttpClient().GetStringAsync(WebApiServer.BaseUrl + "account/validate?account_name=" + mail).Wait();
+            MailLogin("secret1", mail);
+            Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == account.characterUuid, 20), Diag());
         }
 
         [Fact]
@@ -230,10 +233,14 @@ namespace Delta.Tests
             Assert.Equal((mail, false), (account.mail, account.mailValidated));
             new System.Net.Http.HttpClient().GetStringAsync(WebApiServer.BaseUrl + "account/validate?account_name=" + mail).Wait();
             UiaTests.Click(notice.transform.Find("Button1"));
-            Showing<PopupCommonOk>();
+            UiaTests.Click(Showing<PopupCommonOk>().transform.Find("Ok"));
             Assert.Equal(account.characterUuid, NetWebTests.Login.characterUuid);
             Assert.Equal(2, WebApiServer.Received.Count(r => r.Api == "login_pc" && r["account_name"] == mail));
             Assert.True(account.mailValidated);
+            // Linked: the menu's ticket link no longer asks for a mail, it asks the ticket code.
+            Assert.True(EngineLoop.RunUntil(() => Popup == null, 5), Diag());
+            UiaTests.Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/LinkTicketCode"));
+            Showing<PopupInputTicketCode>();
         }
 
         [Fact]
