@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Delta.Avatar;
+using Delta.Core.Asset_Bundle;
 using Delta.Core.Utility;
 using Delta.Device;
 using Delta.Network.Container;
@@ -71,6 +72,7 @@ namespace Delta.Tests
             Delta.VtClient.IW_Bridge.Instance.Initialize();
             ARServiceManager.Setup();
             Setup.PopupsAndThumbnails();
+            SingletonMonoBehaviour<AssetBundleManager>.Instance.URL = WebApiServer.BaseUrl + "assetbundle/";   // as the app's start sets it from check_version
             var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MainMenu")).transform;
             // The move system sets itself up a second after it starts (the rig's head goes to MoveManager).
             Assert.True(EngineLoop.RunUntil(() => MoveManager.Instance.HeadObj != null, 5));
