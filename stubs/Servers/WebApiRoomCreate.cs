@@ -1,6 +1,7 @@
 // Stands in for the game web API's room settings that room/create keeps (profile, capacity, public grade, public
 // start), the room answers' password for its owner only, room/allow's refusal of a locked room's missing or wrong password,
-// the areas of event tickets (each a room, its joined count from the world server stand-in) and ticket codes
+// the areas of event tickets (each a room, its joined count from the world server stand-in, the avatars it offers;
+// room/join_info_list), the avatar last taken (my/last_avatar/update) and ticket codes
 // (ticket/code/link), the search of event rooms and the worlds a room may be created in (my/world_list). State lives in
 // memory for the run.
 using System;
@@ -41,6 +42,8 @@ namespace Servers
         {
             public string roomUuid, name, description = "";
             public int joinMax = 30;
+            /// <summary>The avatars (binary codes of avatars the server holds) a user may enter the area as.</summary>
+            public List<string> avatars = new List<string>();
         }
 
         public partial class Ticket
@@ -71,8 +74,32 @@ namespace Servers
             {
                 id = r.roomId, r.roomId, a.name, a.description, thumbnailBinaryCode = "", r.roomUuid, r.binaryCode, r.binaryVersion, r.binarySize, r.needPassword,
                 joinNum = joined, joinRealNum = joined, a.joinMax, startDate = "", endDate = "", isPutInRoom = true, r.nearDistance, r.farDistance,
-                subBinaryInfo = new object[0], parallelInfos = new object[0], eventAvatarInfos = new object[0], nearCastRanges = new object[0],
+                subBinaryInfo = new object[0], parallelInfos = new object[0], nearCastRanges = new object[0],
+                eventAvatarInfos = a.avatars.Select(code => new { id = code, name = code, binaryCode = code, binaryVersion = 1 }).ToArray(),
             };
+        }
+
+        /// <summary>The avatar the caller last took (binary_avatar_code: answered as its original avatar from then on).</summary>
+        [WebApi("my/last_avatar/update")]
+        static object LastAvatarUpdate(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate) a.avatarCode = req["binary_avatar_code"] ?? "";
+            return new { };
+        }
+
+        /// <summary>The joined counts of the areas of the caller's ticket for event_id, from the world server stand-in.</summary>
+        [WebApi("room/join_info_list")]
+        static object RoomJoinInfoList(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate)
+            {
+                var ticket = Tickets.FirstOrDefault(t => t.owner == a.characterUuid && t.eventId.ToString() == req["event_id"]);
+                var infos = (ticket?.areas ?? new List<Area>()).Select(ar => Rooms.FirstOrDefault(r => r.roomUuid == ar.roomUuid) is Room r
+                    ? new { r.roomId, roomJoinNum = WorldServer.Joined(r.roomId).Length, roomJoinRealNum = WorldServer.Joined(r.roomId).Length, roomJoinMaxNum = ar.joinMax, parallelInfos = new object[0] } : null);
+                return new { eventId = ticket?.eventId ?? 0, roomJoinInfos = infos.Where(i => i != null).ToArray() };
+            }
         }
 
         /// <summary>Links the ticket of ticket_code to the caller: it shows in ticket/bought_list from then on.</summary>

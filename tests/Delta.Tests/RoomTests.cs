@@ -189,8 +189,15 @@ namespace Delta.Tests
             foreach (var t in held) t.owner = "usr_mika";
             WebApiServer.Tickets.AddRange(held);
             WorldServer.Start(0);
-            NetWebTests.StartApp(Delta.Core.Utility.AppConfig.FlowType.Ticket);
-            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common3ButtonPopup, 20), Diag());
+            // A ticket build of the project whose avatar list offers an area's avatars.
+            Start.Program.RegisterScenes();
+            UnityEngine.SceneManagement.SceneManager.Scenes[Start.Program.FirstScene] = () =>
+            {
+                var starter = Start.Program.BuildStartScene();
+                (starter.flowType, starter.projectId) = (Delta.Core.Utility.AppConfig.FlowType.Ticket, Delta.Core.Utility.AppConfig.ProjectId.FORUM);
+            };
+            UnityEngine.SceneManagement.SceneManager.LoadScene(Start.Program.FirstScene);
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.HasInstance && PopupManager.Instance.GetPopup() is Common3ButtonPopup, 20), Diag());
             EngineLoop.RunFrames(10);
             UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(Start.Program.TitleScreenUp, 20), Diag());
@@ -205,12 +212,12 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void AHeldTicketListsItsAreasAndAnAreaShowsItsRoom()
+        public void AnAreaOfAHeldTicketIsEnteredAsAnAvatarItOffersWithTheTicketsEvent()
         {
             var hall = new WebApiServer.Room { roomId = 7, roomUuid = "room_0007", roomName = "Hall" };
             WebApiServer.Rooms.Add(hall);
             var live = new WebApiServer.Ticket { eventId = 5, name = "Live" };
-            live.areas.Add(new WebApiServer.Area { roomUuid = hall.roomUuid, name = "Stage", description = "The main stage" });
+            live.areas.Add(new WebApiServer.Area { roomUuid = hall.roomUuid, name = "Stage", description = "The main stage", avatars = { WebApiServer.PlainAvatarCode } });
             var page = TicketPage(live);
             UiaTests.Click(page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0).Find("Entry"));
             Assert.True(EngineLoop.RunUntil(() => page.isEndInitAreaList_ && page.areaContentInfo.root.activeInHierarchy, 10), Diag());
@@ -219,6 +226,16 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => Viewed<AreaDetail>(), 5), Diag());
             var detail = Popup<AreaDetail>().transform;
             Assert.Equal(("Stage", "The main stage", "0/30"), (detail.Find("RoomName").GetComponent<Text>().text, detail.Find("Detail").GetComponent<Text>().text, detail.Find("Member/JoinMember").GetComponent<Text>().text));
+            // Go: the area's avatars to pick from; the one picked, the area's room is entered for the ticket's event.
+            Click(detail.Find("Go"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<PopupAvatarListView>() && Popup<PopupAvatarListView>().GetComponentsInChildren<NodeAvatar>().Length == 1, 5), Diag());
+            var avatars = Popup<PopupAvatarListView>().transform;
+            UiaTests.Click(avatars.GetComponentInChildren<NodeAvatar>().transform);
+            Click(avatars.Find("Ok"));
+            Assert.True(EngineLoop.RunUntil(() => InRoom(hall.roomUuid), 30), Diag());
+            Assert.Equal("5", WebApiServer.Received.Last(r => r.Api == "room/allow")["event_id"]);
+            Assert.Contains(9200UL, WorldServer.Joined(hall.roomId));
+            Assert.Equal(("Stage", WebApiServer.PlainAvatarCode), (MainMenu.Instance.Top.transform.Find("RoomName").GetComponent<Text>().text, WebApiServer.Accounts.Single(a => a.characterId == 9200).avatarCode));
         }
 
         [Fact]
