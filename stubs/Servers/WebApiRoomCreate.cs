@@ -1,7 +1,7 @@
 // Stands in for the game web API's room settings that room/create keeps (profile, capacity, public grade, public
 // start), the room answers' password for its owner only, room/allow's refusal of a locked room's missing or wrong password,
 // the areas of event tickets (each a room, its joined count from the world server stand-in, the avatars it offers;
-// room/join_info_list), the avatar last taken (my/last_avatar/update) and ticket codes
+// room/join_info_list) and ticket codes
 // (ticket/code/link), the search of event rooms and the worlds a room may be created in (my/world_list). State lives in
 // memory for the run.
 using System;
@@ -77,15 +77,6 @@ namespace Servers
                 subBinaryInfo = new object[0], parallelInfos = new object[0], nearCastRanges = new object[0],
                 eventAvatarInfos = a.avatars.Select(code => new { id = code, name = code, binaryCode = code, binaryVersion = 1 }).ToArray(),
             };
-        }
-
-        /// <summary>The avatar the caller last took (binary_avatar_code: answered as its original avatar from then on).</summary>
-        [WebApi("my/last_avatar/update")]
-        static object LastAvatarUpdate(WebApiRequest req)
-        {
-            var a = Auth(req);
-            lock (netGate) a.avatarCode = req["binary_avatar_code"] ?? "";
-            return new { };
         }
 
         /// <summary>The joined counts of the areas of the caller's ticket for event_id, from the world server stand-in.</summary>

@@ -139,7 +139,7 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void SignUpCreatesAnAccountWithItsMailNotValidatedAndTheMailCheckResendsAndLeadsToTheLogin()
+        public void SignUpCreatesAnAccountWithItsMailNotValidatedAndAfterItsValidationLogsInAsItsCharacter()
         {
             TicketTitle();
             UiaTests.Click(TitleUi.Instance.signinButton.transform);
@@ -151,7 +151,10 @@ namespace Delta.Tests
             UiaTests.Click(check.transform.Find("Resend"));
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "account/create_link_retry" && r["mail"] == mail), 5), Diag());
             UiaTests.Click(check.transform.Find("Ok"));
-            Showing<PopupLoginAccount>();
+            // The address validated (its mail's link opened), its login is the new account's character.
+            new System.Net.Http.HttpClient().GetStringAsync(WebApiServer.BaseUrl + "account/validate?account_name=" + mail).Wait();
+            MailLogin("secret1", mail);
+            Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == account.characterUuid, 20), Diag());
         }
 
         [Fact]
@@ -230,10 +233,14 @@ namespace Delta.Tests
             Assert.Equal((mail, false), (account.mail, account.mailValidated));
             new System.Net.Http.HttpClient().GetStringAsync(WebApiServer.BaseUrl + "account/validate?account_name=" + mail).Wait();
             UiaTests.Click(notice.transform.Find("Button1"));
-            Showing<PopupCommonOk>();
+            UiaTests.Click(Showing<PopupCommonOk>().transform.Find("Ok"));
             Assert.Equal(account.characterUuid, NetWebTests.Login.characterUuid);
             Assert.Equal(2, WebApiServer.Received.Count(r => r.Api == "login_pc" && r["account_name"] == mail));
             Assert.True(account.mailValidated);
+            // Linked: the menu's ticket link no longer asks for a mail, it asks the ticket code.
+            Assert.True(EngineLoop.RunUntil(() => Popup == null, 5), Diag());
+            UiaTests.Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/LinkTicketCode"));
+            Showing<PopupInputTicketCode>();
         }
 
         [Fact]
@@ -248,9 +255,9 @@ namespace Delta.Tests
             EngineLoop.RunFrames(1);
             UiaTests.Click(delete.transform.Find("Delete"));
             UiaTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
-            // Deleted: the account is gone and the device keeps no saved login (the OK's way back to the title ends at the main scene's
-            // camera UI, which the main scene built here lacks).
-            Showing<PopupCommonOk>();
+            // Deleted: its OK goes back to the title; the account is gone and the device keeps no saved login.
+            UiaTests.Click(Showing<PopupCommonOk>().transform.Find("Ok"));
+            TicketTitleUp();
             Assert.DoesNotContain(account, WebApiServer.Accounts);
             Assert.Equal("", Delta.SaveData.SaveDataManager.GetString_Environment("AccountToken", ""));
         }
@@ -276,26 +283,28 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void AnEventLinkWithAWebTokenNamesItsEventAndLogsInTheTokensAccount()
+        public void AnEventLinkWithAWebTokenLogsInTheTokensAccountAndEntersTheEventsRoom()
         {
             var me = new WebApiServer.Account { characterId = 9300, characterUuid = "usr_" + Guid.NewGuid(), accountToken = "tok", accessKey = 93, name = "me" };
             var stage = new WebApiServer.Room { roomId = 93, roomUuid = "room_" + Guid.NewGuid(), roomName = "Stage" };
             WebApiServer.Accounts.Add(me);
             WebApiServer.Rooms.Add(stage);
-            WebApiServer.Events.Add(new WebApiServer.EventLink { code = "EV-" + stage.roomId, roomUuid = stage.roomUuid, eventId = 93 });
+            // The event enters its room with its own avatar (no ticket asked).
+            WebApiServer.Events.Add(new WebApiServer.EventLink { code = "EV-" + stage.roomId, roomUuid = stage.roomUuid, eventId = 93, avatarBinaryCode = WebApiServer.PlainAvatarCode });
             WebApiServer.WebTokens["wt-" + me.characterUuid] = (me, DateTime.UtcNow.AddHours(1));
+            WorldServer.Start(0);
             try
             {
-                // The link the ticket site opens (the system hands it to the app) while a ticket-flow build's title is up.
+                // The link the ticket site opens (the system hands it to the app) while a ticket-flow build's title is up: the title logs in by itself.
                 NetWebTests.StartApp(AppConfig.FlowType.Ticket);
                 TicketTitleUp();
                 ImaginationOverflow.UniversalDeepLinking.DeepLinkManager.Instance.ManuallyTriggerDeepLink(UniversalDeepLinkManager.URLScheme + "?ec=EV-93&token=wt-" + me.characterUuid);
-                Assert.True(EngineLoop.RunUntil(() => TitleUi.Instance.startLoginButton.activeInHierarchy, 10), Diag());
-                UiaTests.Click(TitleUi.Instance.startLoginButton.transform);
                 Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == me.characterUuid, 20), Diag());
-                // The event the link names is the app's (its room is entered through the ticket page's event areas).
                 Assert.Contains(WebApiServer.Received, r => r.Api == "direct_link/allow" && r["event_code"] == "EV-93");
-                Assert.Equal((93, stage.roomUuid), (UniversalDeepLinkManager.Instance.GetDirectLinkAllowEventData.eventId, UniversalDeepLinkManager.Instance.GetDirectLinkAllowEventData.roomUuid));
+                // The event's room is entered: its name on the top bar, the player joined in the world server.
+                Assert.True(EngineLoop.RunUntil(() => WorldServer.Joined(stage.roomId).Contains((ulong)me.characterId), 30), Diag());
+                Assert.Equal("Stage", MainMenu.Instance.Top.transform.Find("RoomName").GetComponent<Text>().text);
+                Assert.Equal(WebApiServer.PlainAvatarCode, WebApiServer.LastAvatars[me.characterUuid].code);
             }
             finally
             {

@@ -235,7 +235,7 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => InRoom(hall.roomUuid), 30), Diag());
             Assert.Equal("5", WebApiServer.Received.Last(r => r.Api == "room/allow")["event_id"]);
             Assert.Contains(9200UL, WorldServer.Joined(hall.roomId));
-            Assert.Equal(("Stage", WebApiServer.PlainAvatarCode), (MainMenu.Instance.Top.transform.Find("RoomName").GetComponent<Text>().text, WebApiServer.Accounts.Single(a => a.characterId == 9200).avatarCode));
+            Assert.Equal(("Stage", WebApiServer.PlainAvatarCode), (MainMenu.Instance.Top.transform.Find("RoomName").GetComponent<Text>().text, WebApiServer.LastAvatars["usr_mika"].code));
         }
 
         [Fact]
