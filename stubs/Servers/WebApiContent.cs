@@ -3,7 +3,7 @@
 // gimmick's content set (gimmick_content/upload, multipart: its type, URL, files and thumbnail image; a movie also
 // becomes the room's video monitor of that name, WebApiVideo.cs) or cleared (gimmick_content/reset), the files served
 // back (res/gimmick_content/download/{thumbnail/1,pdf,image}/PATH), a room's PDF share (gimmick_content/share_pdf/start,
-// stop, status: one a room) and the synced page of a PDF gimmick (gimmick_content/pdf_page/regist, reset), and the voice chat (no-speaker) areas switched on
+// stop, status: one a room; another player's start is refused while one holds) and the synced page of a PDF gimmick (gimmick_content/pdf_page/regist, reset), and the voice chat (no-speaker) areas switched on
 // or off (gimmick_content/voice_chat/update). Each change is kept for the room's gimmick content list (WebApiJoin.cs)
 // and told to the room through the world server's message the client's ClientReceiver reads (6 for a thumbnail's
 // content, 8 for voice areas, 10 and 11 for a PDF's page set or reset). State lives in memory for the run.
@@ -35,6 +35,8 @@ namespace Servers
         }
 
         public static readonly List<PdfShare> PdfShares = new List<PdfShare>();
+        /// <summary>A PDF share started while another player's share holds the room (the client's Share_StartSharePdfContent_ShareOnlyOne).</summary>
+        public const int ErrorShareOnlyOne = 3001;
 
         public static readonly List<GimmickContent> GimmickContents = new List<GimmickContent>();
         /// <summary>Uploaded files by their path under res/gimmick_content/download/.</summary>
@@ -155,6 +157,7 @@ namespace Servers
             int roomId = int.Parse(req["room_id"]);
             lock (netGate)
             {
+                if (PdfShares.Any(p => p.roomId == roomId && p.hostUuid != a.characterUuid)) throw new WebApiError(ErrorShareOnlyOne, "another player shares a PDF in this room");
                 PdfShares.RemoveAll(p => p.roomId == roomId);
                 PdfShares.Add(new PdfShare { roomId = roomId, gimmickName = req["gimmick_name"], hostUuid = a.characterUuid, shareType = int.Parse(req["share_type"] ?? "0") });
             }

@@ -182,10 +182,10 @@ namespace Servers
                     r.ReadByte();
                     var data = r.ReadBytes(r.ReadInt32());
                     if (e == null) return;
-                    // An avatar's record keeps the size it joined with: a write past its end is dropped.
-                    if (offset + data.Length > e.buffer.Length && e.type == ET_AVATAR) return;
-                    if (offset + data.Length > e.buffer.Length) Array.Resize(ref e.buffer, offset + data.Length);
-                    Buffer.BlockCopy(data, 0, e.buffer, offset, data.Length);
+                    // An avatar's record keeps the size it joined with: a write past its end (an event such as a share's page) is relayed, not kept.
+                    bool kept = offset + data.Length <= e.buffer.Length || e.type != ET_AVATAR;
+                    if (offset + data.Length > e.buffer.Length && kept) Array.Resize(ref e.buffer, offset + data.Length);
+                    if (kept) Buffer.BlockCopy(data, 0, e.buffer, offset, data.Length);
                     if (type == NEARCAST_POS)
                     {
                         e.x = x; e.y = y; e.z = z;

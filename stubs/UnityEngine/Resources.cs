@@ -157,10 +157,10 @@ namespace UnityEngine
         }
 
         static readonly JsonSerializerOptions json = new JsonSerializerOptions { IncludeFields = true };
-        // The element type of a field holding a plain [Serializable] class (not an engine object, string or value type), or null.
+        // The element type of a field holding a plain [Serializable] class (not an engine object, string or value type), an array or a List of them, or null.
         static Type Nested(Type t)
         {
-            var et = t.IsArray ? t.GetElementType() : t;
+            var et = t.IsArray ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : t;
             return et.IsClass && et != typeof(string) && !typeof(Object).IsAssignableFrom(et) && et.IsSerializable && !(et.Namespace ?? "").StartsWith("System") ? et : null;
         }
 
@@ -203,7 +203,7 @@ namespace UnityEngine
                     var items = (v.ValueKind == JsonValueKind.Array ? v.EnumerateArray().ToArray() : new[] { v }).Select(i => { var o = Activator.CreateInstance(nt, true); SetMembers(o, i); return o; }).ToArray();
                     var arr = Array.CreateInstance(nt, items.Length);
                     for (int i = 0; i < items.Length; i++) arr.SetValue(items[i], i);
-                    f.SetValue(target, f.FieldType.IsArray ? arr : items[0]);
+                    f.SetValue(target, f.FieldType.IsArray ? arr : f.FieldType.IsGenericType ? Activator.CreateInstance(f.FieldType, arr) : items[0]);
                 }
                 else if (Struct(f.FieldType) is Type st && v.ValueKind is JsonValueKind.Object or JsonValueKind.Array)
                 {

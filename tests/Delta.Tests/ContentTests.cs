@@ -196,6 +196,57 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void TheOwnerSharesTheWorldsPdfAndTheRoomGetsThePageTurned()
+        {
+            // The world's creator built a 3-page PDF into its PDF bank and placed its display, opened full screen on a tap, 5 m ahead.
+            string assets = System.IO.Path.Combine(Application.persistentDataPath, "WorldAssets");
+            System.IO.Directory.CreateDirectory(assets);
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(assets, "ContentTestsTalk.bytes"), UiShareTests.Pdf(3));
+            Resources.Roots.Add(assets);
+            try
+            {
+                EnterOwnRoom(Board.Substring(0, Board.IndexOf("{\"name\": \"Board\"")) + "{\"name\": \"Doc\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"lp\": {\"x\": 0, \"y\": 1, \"z\": 5}}}, " +
+                    "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"size\": {\"x\": 40, \"y\": 40, \"z\": 0.2}}}, {\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_PDFDisplay\", \"fields\": {\"gimmickName_\": \"doc\", " +
+                    "\"bankIndex_\": [0], \"gimmickTrigger_\": [\"./Trigger\"]}}], \"children\": [{\"name\": \"Trigger\", \"components\": [{\"type\": \"IwSdk.Component.Gimmick.Trigger.IW_GimmickTrigger_OnInteract\", " +
+                    "\"fields\": {\"trigger_\": 1, \"action_\": [\"./Trigger/Action\"]}}], \"children\": [{\"name\": \"Action\", \"components\": [{\"type\": \"IwSdk.Component.Gimmick.Action.IW_GimmickAction_PDFFullScreenView\", " +
+                    "\"fields\": {\"pdfDisplay_\": \"./\"}}]}]}]}, {\"name\": \"IW_StaticObject\", \"components\": [{\"type\": \"IwSdk.Component.Gimmick.World.IW_PDFBank\", \"fields\": {\"PDFList_\": [{\"fileName_\": \"talk.pdf\", \"path_\": \"\", \"buff_\": \"ContentTestsTalk\"}]}}]}");
+            }
+            finally { Resources.Roots.Remove(assets); }
+            using var peer = new NetTests.Peer(WorldServer.Port, 901, 40);
+
+            // The owner taps it (the first tap reads the bank's document, the next opens it): the viewer opens with the host's share button.
+            TapAhead();
+            EngineLoop.RunFrames(2);
+            TapAhead();
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ShareContentPopup p && p.phase == PopupBase.Phase.View, 10), Diag());
+            var viewer = PopupManager.Instance.GetPopup().transform.Find("Pdf");
+            Assert.Equal("3", viewer.Find("Menu/MaxPage").GetComponent<Text>().text);
+            Assert.True(viewer.Find("Menu/ShareStart").gameObject.activeSelf);
+
+            // Shared, confirmed: the server holds the room's one share, and the viewer shows it shared.
+            UiaTests.Click(viewer.Find("Menu/ShareStart"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.PdfShares.Count == 1, 5), Diag());
+            var share = Assert.Single(WebApiServer.PdfShares);
+            Assert.Equal((40, "doc", UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid, 2), (share.roomId, share.gimmickName, share.hostUuid, share.shareType));
+
+            // The page turned: the room gets the share on page 2 (index 1), which another player's viewer follows.
+            UiaTests.Click(viewer.Find("Menu/Next"));
+            Assert.Equal("2", viewer.Find("Menu/CurPage").GetComponent<Text>().text);
+            int page = -1;
+            for (int i = 0; i < 300 && page != 1; i++)
+            {
+                var u = peer.Next(3);
+                u.ReadUInt64();
+                if (u.ReadUInt16() != 984) continue;
+                var data = u.ReadBytes(u.ReadInt32());
+                page = BitConverter.ToInt32(data, 64 + 4 + BitConverter.ToInt32(data, 64) + 4);
+            }
+            Assert.Equal(1, page);
+        }
+
+        [Fact]
         public void AnotherPlayerKnownOnlyByWhereItStandsShowsAMarkerThere()
         {
             // In the lobby another player, there as the player comes in, stands 5 m ahead; its avatar is not asked for

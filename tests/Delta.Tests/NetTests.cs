@@ -51,9 +51,9 @@ namespace Delta.Tests
             readonly ConcurrentQueue<Tuple<ushort, byte[]>> got = new ConcurrentQueue<Tuple<ushort, byte[]>>();
             public ulong EntityId;
 
-            public Peer(int port, ulong userId = UserId)
+            public Peer(int port, ulong userId = UserId, ulong world = World)
             {
-                WorldServer.Allow(World, userId, Key);
+                WorldServer.Allow(world, userId, Key);
                 var up = new ManualResetEventSlim();
                 link = MrsLink.Connect("127.0.0.1", port, 2000, (l, kind, options, type, seq, payload) =>
                 {
@@ -61,7 +61,7 @@ namespace Delta.Tests
                     else if (kind == MrsLink.Kind.Record) got.Enqueue(Tuple.Create(type, payload));
                 });
                 Assert.True(up.Wait(2000));
-                Send(1, World, userId, Key, (ushort)172, (ushort)954);   // the sizes the app joins with
+                Send(1, world, userId, Key, (ushort)172, (ushort)954);   // the sizes the app joins with
                 var r = Next(2);
                 Assert.Equal(0, r.ReadInt32());
                 EntityId = r.ReadUInt64();
