@@ -109,7 +109,7 @@ namespace Servers
                 u.appIntId = r.ReadUInt32();
                 r.ReadByte(); // the join's option bits (member events, nearcast flags)
                 u.appData = Bytes(r);
-                Send(new[] { u }, JOIN_RESULT, new Rec().I32((int)u.appIntId).I32(0));
+                Send(new[] { u }, JOIN_RESULT, new Rec().I32((int)u.id).I32(0));
                 Send(Room(u).Where(o => o != u), USER_JOINED, Entry(u));
                 return;
             }
@@ -164,7 +164,8 @@ namespace Servers
 
         static List<User> Room(User u) { return users.Where(o => o.room == u.room).ToList(); }
 
-        static Rec Entry(User u) { return new Rec().I32((int)u.appIntId).Bytes(Encoding.UTF8.GetBytes(u.appStrId)).I32(0).Bytes(u.appData); }
+        // A user's entry: the server's id of the user (what casts and positions name), its app id string and integer, its app data.
+        static Rec Entry(User u) { return new Rec().I32((int)u.id).Bytes(Encoding.UTF8.GetBytes(u.appStrId)).I32((int)u.appIntId).Bytes(u.appData); }
 
         static Rec MicHolders(string room)
         {
@@ -180,7 +181,7 @@ namespace Servers
             var others = Room(u).Where(o => o != u).ToList();
             if (mics.TryGetValue(u.room, out var held))
                 foreach (var k in held.Where(p => p.Value == u).Select(p => p.Key).ToList()) held.Remove(k);
-            Send(others, USER_LEFT, new Rec().I32((int)u.appIntId).Bytes(Encoding.UTF8.GetBytes(u.appStrId)).I32(0));
+            Send(others, USER_LEFT, new Rec().I32((int)u.id).Bytes(Encoding.UTF8.GetBytes(u.appStrId)).I32((int)u.appIntId));
             u.room = null;
         }
 

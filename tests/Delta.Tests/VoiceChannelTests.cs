@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
 using Delta.Avatar;
+using Delta.Core.Utility;
+using Delta.Network.Container;
+using Delta.Network.RealTime;
 using Delta.Network.WebRequest;
 using Delta.Ui.Common;
 using Delta.Ui.Common.NetworkTest;
@@ -13,6 +16,7 @@ using IwSdk.Common.Constant;
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
 using Servers;
+using cyvevik;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -50,6 +54,7 @@ namespace Delta.Tests
             EngineLoop.Reset();
             WebApiServer.Stop();
             WorldServer.Stop();
+            VoiceServer.Stop();
             run.Dispose();
         }
 
@@ -196,5 +201,149 @@ namespace Delta.Tests
             Assert.Equal(("RIFF", "WAVE"), (heard.Substring(0, 4), heard.Substring(8, 4)));
             cyvevik.MMVVEngine.EndMicDevice();
         }
+            /// <summary>
+        /// Logged in as usr_77 in room 1 with voice chat on (the voice server stand-in where room/allow names it), the room/allow
+        /// answer kept as the room join keeps it, the player's avatar made and the common menu from its prefab; Aki (usr_90),
+        /// another client's player (its world user 90), standing near with its model. Returns Aki's client and Aki's small profile.
+        /// </summary>
+        static (NetTests.Peer, UiColliderOtherPlayer) InRoomWithAki()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(EngineLoop.Context);   // the app's async void callbacks resume in a frame
+            WorldServer.Start(0);
+            Setup.StartTheVoiceServer();
+            AppConfig.VoiceChatEnabled = true;
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/MMVV/MMVVServiceManager"));   // as the app's start makes it
+            var login = Setup.LogInAs(77, 4242);
+            Setup.PopupsAndThumbnails();
+            var network = Start.Program.BuildMainSceneManagers();
+            EngineLoop.Tick();
+            bool allowed = false;
+            WebRequestManager.Instance.StartRequest("room/allow", WebRequestManager.ReceiveType.Json, RoomAllowContainer.GetRequestData("room_0001", null, null),
+                () => allowed = (Delta.Device.MoveManager.Instance.roomAllowData = RoomAllowContainer.GetResponse(WebRequestManager.Instance.JsonText).__dat) != null);
+            Assert.True(EngineLoop.RunUntil(() => allowed, 5));
+            UserInfoManager.Instance.UserInfo.DefaultInfo.OriginalAvatarInfo = new AvatarInfo { binaryCode = WebApiServer.PlainAvatarCode, binaryVersion = 1 };
+            _ = NetworkPlayerManager.Instance;
+            IW_Bridge.Instance.Initialize();
+            UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/CommonMenu")).GetComponent<CommonMenu>().Initialize();
+            bool profile = false;
+            UserInfoManager.Instance.GetMyProfileData(() => profile = true);
+            Assert.True(EngineLoop.RunUntil(() => profile, 5));
+            Delta.Device.MoveManager.Instance.MoveSimulateObjInstance();
+            UserInfoManager.Instance.eventTicketInfo = new EventTicketInfo();
+            RoomInfoManager.Instance._nowEventAreaInfo = new EventAreaInfo();
+            Delta.ARServiceManager.Setup();
+            WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 90, characterUuid = "usr_90", name = "Aki", accountToken = "tok90" });
+            var aki = new NetTests.Peer(WorldServer.Port, 90);
+            Setup.EnterRoomOne(network, login);   // the join makes the player's avatar
+            var record = World2Tests.OtherAvatar(aki, out ushort offset);
+            int at = record.AsSpan().IndexOf("usr_77"u8);
+            BitConverter.GetBytes(90UL).CopyTo(record, at + 192);   // the record's user id (after its uuid, name and comment): Aki's
+            World2Tests.Stand(aki, record, offset, "usr_90", 2f);
+            Assert.True(EngineLoop.RunUntil(() => OtherAvatarManager.Instance.GetAvatarObject("usr_90") != null));
+            var other = OtherAvatarManager.Instance.OtherList.UserDic["usr_90"];
+            other.AvatarObj = new GameObject("Model", typeof(Animator));
+            other.CreateAvatar(other.transform, true);
+            UiColliderOtherPlayer tap = null;
+            Assert.True(EngineLoop.RunUntil(() => (tap = other.munObjavatarObj.GetComponentInChildren<UiColliderOtherPlayer>()) != null));
+            Assert.True(EngineLoop.RunUntil(() => MMVVEngineManager.Instance.loginState == MMVVEngineManager.LoginState.LoggedIn, 10), Logged());
+            return (aki, tap);
+        }
+
+        static void Ok<T>() where T : PopupBase
+        {
+            var popup = Showing<T>();
+            if (popup is Common2ButtonPopup two) two.Event1();
+            else UiListTests.Click(popup.transform.Find("Ok"));
+        }
+
+        /// <summary>The uuids the main menu's private voice chat list shows.</summary>
+        static string[] PrivateList() => MainMenu.Instance.transform.Find("VoiceChatInfoManager/Private/Users/List").gameObject.activeInHierarchy
+            ? MainMenu.Instance.transform.Find("VoiceChatInfoManager/Private/Users/List").GetComponentsInChildren<NodeVoiceChatUser>(true).Select(n => n.info.userBaseInfoDisplayController.uuid).OrderBy(u => u).ToArray() : new string[0];
+
+        [Fact]
+        public void TheUserAsksAnotherPlayerForAPrivateVoiceChatFromTheirProfileTalksWithThemAndLeaves()
+        {
+            var (aki, tap) = InRoomWithAki();
+            using var _ = aki;
+            // Aki's avatar tapped, the panel's profile button, then the profile's voice chat button; its question answered OK.
+            Input.mousePosition = new Vector3(Screen.width / 2, Screen.height / 2);
+            tap.ButtonAction_play();
+            UiListTests.Click(MainMenu.Instance.SimpleOtherPlayerController.transform.Find("Profile"));
+            var apply = Showing<ProfilePopup>().transform.Find("BackGround/Buttons/Bar/VoiceChatApply");
+            Assert.True(EngineLoop.RunUntil(() => apply.GetComponent<Button>().interactable, 5));
+            UiListTests.Click(apply);
+            Ok<Common2ButtonPopup>();
+            // The user is in a new private channel of the room, told the request went out; Aki's client has the request.
+            var manager = PrivateVoiceChatManager.Instance;
+            Assert.True(EngineLoop.RunUntil(() => manager.connectionState == ConnectionState.Connected, 5));
+            var channel = WebApiServer.VoiceChannels[(1, manager.channelId)];
+            Assert.Equal((1, "usr_77"), (channel.type, Assert.Single(channel.members)));
+            Ok<PopupCommonOk>();
+            var sent = aki.Next(12);
+            Assert.Equal(77ul, sent.ReadUInt64());
+            sent.ReadUInt64();
+            Assert.Equal((ushort)MunObjSync.NearcastType.PRIVATEVOICECHAT_APPLY, sent.ReadUInt16());
+            var request = sent.ReadBytes(sent.ReadInt32());
+            Assert.Equal(("usr_90", manager.channelId), (Str(request, 66, 64), Str(request, 198, 200)));
+
+            // Aki's client accepts as the app does: it joins the channel (Check) and its voice engine connects to it. Both are listed.
+            WebApiServer.Handlers["voice/channel/join"](new WebApiRequest { Form = { ["character_uuid"] = "usr_90", ["account_token"] = "tok90", ["channel_type"] = "1", ["room_id"] = "1", ["channel_id"] = manager.channelId, ["join_mode"] = "1", ["join_max"] = "10" } });
+            MMVVEngineManager.Instance.CreateMMVVEngine("Aki", "usr_90", MMVVEngine.UseMode.Sound, null).ConnectToRoom(manager.channelName, "usr_90", (uint)"usr_90".GetHashCode());
+            // The menu's voice chat info has turned to the private chat: its plus button shows its list.
+            var shown = MainMenu.Instance.transform.Find("VoiceChatInfoManager/Private");
+            Assert.True(EngineLoop.RunUntil(() => shown.gameObject.activeInHierarchy, 5));
+            UiListTests.Click(shown.Find("Plus"));
+            Assert.True(EngineLoop.RunUntil(() => PrivateList().SequenceEqual(new[] { "usr_77", "usr_90" }), 10), string.Join(",", PrivateList()));
+            Assert.Equal(new[] { "usr_77", "usr_90" }, channel.members);
+
+            // The list's leave button, its question answered OK: the user has left the channel, Aki stays in it.
+            UiListTests.Click(MainMenu.Instance.transform.Find("VoiceChatInfoManager/Private/Leave"));
+            Ok<Common2ButtonPopup>();
+            Assert.True(EngineLoop.RunUntil(() => manager.connectionState == ConnectionState.Disconnected, 5));
+            Assert.Equal(new[] { "usr_90" }, channel.members);
+            Assert.True(EngineLoop.RunUntil(() => !MainMenu.Instance.transform.Find("VoiceChatInfoManager/Private").gameObject.activeInHierarchy, 5));
+        }
+
+        [Fact]
+        public void AnotherPlayersInviteIsTappedAndAcceptedOnTheirProfileAndBothAreInTheChannel()
+        {
+            var (aki, _) = InRoomWithAki();
+            using var __ = aki;
+            // Aki's client asks the user as the app's voice chat button does: it makes its channel (Force), its voice engine
+            // joins it, and the request goes to the user.
+            const string channelId = "usr_90-PVC-20261214080000";
+            WebApiServer.Handlers["voice/channel/join"](new WebApiRequest { Form = { ["character_uuid"] = "usr_90", ["account_token"] = "tok90", ["channel_type"] = "1", ["room_id"] = "1", ["channel_id"] = channelId, ["join_mode"] = "0", ["join_max"] = "10" } });
+            string channelName = MMVVServiceManager.Instance.MakeChannelName("room_0001", channelId);
+            MMVVEngineManager.Instance.CreateMMVVEngine("Aki", "usr_90", MMVVEngine.UseMode.Sound, null).ConnectToRoom(channelName, "usr_90", (uint)"usr_90".GetHashCode());
+            var request = new byte[398];
+            MrsGen.set_str(request, 2, "usr_90", 64);
+            MrsGen.set_str(request, 66, "usr_77", 64);
+            MrsGen.set_i32(request, 130, 1);
+            MrsGen.set_str(request, 134, "room_0001", 64);
+            MrsGen.set_str(request, 198, channelId, 200);
+            aki.Send(10, 77ul, (ushort)MunObjSync.NearcastType.PRIVATEVOICECHAT_APPLY, request);
+
+            // The invite shows Aki; tapped, Aki's profile asks whether to talk, and its accept joins the user to Aki's channel.
+            var manager = PrivateVoiceChatManager.Instance;
+            Assert.True(EngineLoop.RunUntil(() => manager.getPvciList.Count == 1, 5), Logged());
+            var invite = manager.getPvciList[0];
+            Assert.Equal("usr_90", invite.transform.Find("Profile/Uuid").GetComponent<Text>().text);
+            UiListTests.Click(invite.transform.Find("Button"));
+            var profile = Showing<ProfilePopup>().transform.Find("BackGround/Buttons/Bar");
+            Assert.Equal((true, true, false), (profile.Find("Accept").gameObject.activeSelf, profile.Find("Reject").gameObject.activeSelf, profile.Find("VoiceChatApply").gameObject.activeSelf));
+            UiListTests.Click(profile.Find("Accept"));
+            Assert.True(EngineLoop.RunUntil(() => manager.connectionState == ConnectionState.Connected && manager.channelId == channelId, 5), Logged());
+            Assert.Equal(new[] { "usr_90", "usr_77" }, WebApiServer.VoiceChannels[(1, channelId)].members);
+            // The invite is gone; the menu's private chat lists both.
+            Assert.True(EngineLoop.RunUntil(() => invite == null, 5));
+            var shown = MainMenu.Instance.transform.Find("VoiceChatInfoManager/Private");
+            Assert.True(EngineLoop.RunUntil(() => shown.gameObject.activeInHierarchy, 5));
+            UiListTests.Click(shown.Find("Plus"));
+            Assert.True(EngineLoop.RunUntil(() => PrivateList().SequenceEqual(new[] { "usr_77", "usr_90" }), 10), string.Join(",", PrivateList()));
+        }
+
+        static string Logged() { lock (logs) return string.Join("\n", logs.Where(l => l.StartsWith("Exc") || l.StartsWith("Err")).Distinct().Take(8)); }
+
+        static string Str(byte[] data, uint at, uint size) { string text = ""; MrsGen.get_str(data, at, ref text, size); return text; }
     }
 }
