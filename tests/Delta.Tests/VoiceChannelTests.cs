@@ -305,7 +305,7 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void AnotherPlayersInviteIsTappedAndAcceptedOnTheirProfileAndBothAreInTheChannel()
+        public void AnotherPlayersInviteIsTappedAndRejectedOrAcceptedOnTheirProfileAndOnceAcceptedBothAreInTheChannel()
         {
             var (aki, _) = InRoomWithAki();
             using var __ = aki;
@@ -321,21 +321,28 @@ namespace Delta.Tests
             MrsGen.set_i32(request, 130, 1);
             MrsGen.set_str(request, 134, "room_0001", 64);
             MrsGen.set_str(request, 198, channelId, 200);
-            aki.Send(10, 77ul, (ushort)MunObjSync.NearcastType.PRIVATEVOICECHAT_APPLY, request);
-
-            // The invite shows Aki; tapped, Aki's profile asks whether to talk, and its accept joins the user to Aki's channel.
             var manager = PrivateVoiceChatManager.Instance;
-            Assert.True(EngineLoop.RunUntil(() => manager.getPvciList.Count == 1, 5), Logged());
-            var invite = manager.getPvciList[0];
-            Assert.Equal("usr_90", invite.transform.Find("Profile/Uuid").GetComponent<Text>().text);
-            UiListTests.Click(invite.transform.Find("Button"));
-            var profile = Showing<ProfilePopup>().transform.Find("BackGround/Buttons/Bar");
-            Assert.Equal((true, true, false), (profile.Find("Accept").gameObject.activeSelf, profile.Find("Reject").gameObject.activeSelf, profile.Find("VoiceChatApply").gameObject.activeSelf));
-            UiListTests.Click(profile.Find("Accept"));
+            Transform Invited()
+            {
+                // The invite shows Aki; tapped, Aki's profile asks whether to talk.
+                aki.Send(10, 77ul, (ushort)MunObjSync.NearcastType.PRIVATEVOICECHAT_APPLY, request);
+                Assert.True(EngineLoop.RunUntil(() => manager.getPvciList.Count == 1, 5), Logged());
+                var invite = manager.getPvciList[0];
+                Assert.Equal("usr_90", invite.transform.Find("Profile/Uuid").GetComponent<Text>().text);
+                UiListTests.Click(invite.transform.Find("Button"));
+                var bar = Showing<ProfilePopup>().transform.Find("BackGround/Buttons/Bar");
+                Assert.Equal((true, true, false), (bar.Find("Accept").gameObject.activeSelf, bar.Find("Reject").gameObject.activeSelf, bar.Find("VoiceChatApply").gameObject.activeSelf));
+                return bar;
+            }
+            // Rejected, the invite goes and the user stays out of the channel; asked again and accepted, the user joins it.
+            UiListTests.Click(Invited().Find("Reject"));
+            Assert.True(EngineLoop.RunUntil(() => manager.getPvciList.Count == 0, 5));
+            Assert.Equal((ConnectionState.Disconnected, "usr_90"), (manager.connectionState, Assert.Single(WebApiServer.VoiceChannels[(1, channelId)].members)));
+            UiListTests.Click(Invited().Find("Accept"));
             Assert.True(EngineLoop.RunUntil(() => manager.connectionState == ConnectionState.Connected && manager.channelId == channelId, 5), Logged());
             Assert.Equal(new[] { "usr_90", "usr_77" }, WebApiServer.VoiceChannels[(1, channelId)].members);
             // The invite is gone; the menu's private chat lists both.
-            Assert.True(EngineLoop.RunUntil(() => invite == null, 5));
+            Assert.True(EngineLoop.RunUntil(() => manager.getPvciList.Count == 0, 5));
             var shown = MainMenu.Instance.transform.Find("VoiceChatInfoManager/Private");
             Assert.True(EngineLoop.RunUntil(() => shown.gameObject.activeInHierarchy, 5));
             UiListTests.Click(shown.Find("Plus"));
