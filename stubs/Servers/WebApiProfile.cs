@@ -1,6 +1,6 @@
 // Stands in for the game web API's social endpoints that another player's profile reaches: friend requests, accepts,
 // removals and lists, blocks, mutes and kick reports; profile/detail (WebApiUiA.cs) answers each side's friend status,
-// block and mute from this state; the room owner's staff (room answers carry the creator as owner and its staff, WebApiNet.cs).
+// block and mute from this state; the room owner's staff (room answers carry the creator as owner and its staff, WebApiNet.cs); room invitations.
 // State lives in memory for the run.
 using System.Collections.Generic;
 using System.Linq;
@@ -157,5 +157,29 @@ namespace Servers
 
         [WebApi("room/edit/user_internal/delete")]
         static object StaffDelete(WebApiRequest req) => EditStaff(req, false);
+
+        /// <summary>The host function's appointment and dismissal: the same staff as the profile's.</summary>
+        [WebApi("room/edit/staff/add")]
+        static object StaffAdd(WebApiRequest req) => EditStaff(req, true);
+
+        [WebApi("room/edit/staff/delete")]
+        static object StaffRemove(WebApiRequest req) => EditStaff(req, false);
+
+        /// <summary>Invitations to a room, as (room uuid, from, to) character uuids, as received.</summary>
+        public static readonly List<(string room, string from, string to)> RoomInvites = new List<(string, string, string)>();
+
+        /// <summary>Invites the target to the caller's room (room_uuid); an unknown room or target is refused.</summary>
+        [WebApi("room/invite")]
+        static object RoomInvite(WebApiRequest req)
+        {
+            var a = Auth(req);
+            FindRoom(req);
+            lock (netGate)
+            {
+                if (!Accounts.Any(o => o.characterUuid == req["target_character_uuid"])) throw new WebApiError(-30000, "no such user");
+                RoomInvites.Add((req["room_uuid"], a.characterUuid, req["target_character_uuid"]));
+            }
+            return new { };
+        }
     }
 }

@@ -65,6 +65,8 @@ namespace Servers
                 character = new { t.characterUuid, t.characterId, t.name, profile, comment, gender = 0, avatarBinaryCode = "", friendStatus = FriendStatusOf(viewer, t.characterUuid), friendPublicStatus,
                     isBlocked = Blocks.Contains((viewer, t.characterUuid)), isMuted = Mutes.Contains((viewer, t.characterUuid)) },
                 friendCount = Friends.Count(f => f.from == t.characterUuid), friendPendingCount = FriendRequests.Count(f => f.to == t.characterUuid), circlePendingCount = 0, postExist = false,
+                // The room the target is in (the world server's joined users).
+                room = Rooms.FirstOrDefault(r => WorldServer.Joined(r.roomId).Contains((ulong)t.characterId)) is Room at ? RoomInfo(at) : null,
             };
         }
 

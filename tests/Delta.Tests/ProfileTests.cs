@@ -42,6 +42,7 @@ namespace Delta.Tests
             WebApiServer.Friends.Clear();
             WebApiServer.Blocks.Clear();
             WebApiServer.KickReports.Clear();
+            WebApiServer.RoomInvites.Clear();
             WebApiServer.RoomStaff.Clear();
             WebApiServer.Rooms[0].ownerUuid = "";
             run.Dispose();
@@ -360,6 +361,46 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ProfilePopup p && p.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_90", 5), Errors);
             Setting((ProfilePopup)PopupManager.Instance.GetPopup(), 0);
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Blocks.Count == 0 && !UserInfoManager.Instance.UserInfo.CheckBlockList("usr_90"), 5), Errors);
+            Assert.True(Errors == "", Errors);
+        }
+
+        [Fact]
+        public void TheUsersOwnProfileShowsTheRoomTheUserIsIn()
+        {
+            OnTheMainThread();
+            EnterRoomOne();
+            MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Profile);
+            var page = (ProfilePopup)MainMenu.Instance.GameMenu.GetMenuObj(UiColliderMenu.MenuObjectType.Profile);
+            Assert.True(EngineLoop.RunUntil(() => page.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_77", 5), Errors);
+            // Its room button: the room's detail (profile/detail's room: where the world server has the user).
+            UiListTests.Click(page.transform.Find("BackGround/Room"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is WorldDetail d && d.phase == PopupBase.Phase.View, 5), Errors);
+            Assert.Equal("Lobby", PopupManager.Instance.GetPopup().transform.Find("RoomName").GetComponent<Text>().text);
+            Assert.True(Errors == "", Errors);
+        }
+
+        [Fact]
+        public void TheAvatarDetailOfAnotherPlayersProfileOpensAndCloses()
+        {
+            OnTheMainThread();
+            using var peer = EnterWithAnotherClient();
+            var profile = OpenAkisProfile(NearPlayer(peer).Item2);
+            UiListTests.Click(profile.transform.Find("BackGround/AvatarArea/Detail"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupDetailAvatar d && d.phase == PopupBase.Phase.View, 5), Errors);
+            UiListTests.Click(PopupManager.Instance.GetPopup().transform.Find("Close"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() == null || !PopupManager.Instance.GetPopup().isActiveAndEnabled, 5), Errors);
+            Assert.True(Errors == "", Errors);
+        }
+
+        [Fact]
+        public void AnotherPlayerIsInvitedToTheUsersRoomFromTheirProfile()
+        {
+            OnTheMainThread();
+            using var peer = EnterWithAnotherClient();
+            var profile = OpenAkisProfile(NearPlayer(peer).Item2);
+            UiListTests.Click(profile.transform.Find("BackGround/Others/Invite"));
+            CloseNotice();
+            Assert.Equal(new[] { ("room_0001", "usr_77", "usr_90") }, WebApiServer.RoomInvites);
             Assert.True(Errors == "", Errors);
         }
     }
