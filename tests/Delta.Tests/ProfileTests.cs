@@ -82,13 +82,13 @@ namespace Delta.Tests
             var page = (ProfilePopup)MainMenu.Instance.GameMenu.GetMenuObj(UiColliderMenu.MenuObjectType.Profile);
             Assert.True(EngineLoop.RunUntil(() => page.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_77", 5), Errors);
             // The edit button's popup, its texts written and decided: saved by the server and shown on the page.
-            UiListTests.Click(page.transform.Find("BackGround/Mine/Edit"));
+            Press(page.transform.Find("BackGround/Mine/Edit"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupProfileTextEdit e && e.phase == PopupBase.Phase.View, 5), Errors);
             var edit = PopupManager.Instance.GetPopup().transform;
             edit.Find("Name").GetComponent<InputField>().text = "Mika";
             edit.Find("Profile").GetComponent<InputField>().text = "I sing";
             edit.Find("Comment").GetComponent<InputField>().text = "hello";
-            UiListTests.Click(edit.Find("Decision"));
+            Press(edit.Find("Decision"));
             Assert.True(EngineLoop.RunUntil(() => page.transform.Find("BackGround/Profile").GetComponent<Text>().text == "I sing", 5), Errors);
             Assert.Equal(("Mika", "hello"), (page.transform.Find("BackGround/Name").GetComponent<Text>().text, page.transform.Find("BackGround/Comment").GetComponent<Text>().text));
             Assert.Equal("Mika", WebApiServer.Accounts.Single(a => a.characterUuid == "usr_77").name);
@@ -146,18 +146,25 @@ namespace Delta.Tests
             return PressProfile();
         }
 
+        /// <summary>A button the user sees, pressed.</summary>
+        static void Press(Component button)
+        {
+            Assert.True(button.gameObject.activeInHierarchy, button.name + " is not shown");
+            UiListTests.Click(button);
+        }
+
         /// <summary>The OK of the notice an action's result shows.</summary>
         static void CloseNotice()
         {
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk ok && ok.phase == PopupBase.Phase.View, 5), Errors);
-            UiListTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
+            Press(PopupManager.Instance.GetPopup().transform.Find("Ok"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() == null || !PopupManager.Instance.GetPopup().isActiveAndEnabled, 5));
         }
 
         /// <summary>The other-player panel's profile button (the panel open on Aki).</summary>
         static ProfilePopup PressProfile()
         {
-            UiListTests.Click(MainMenu.Instance.SimpleOtherPlayerController.transform.Find("Profile"));
+            Press(MainMenu.Instance.SimpleOtherPlayerController.transform.Find("Profile"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ProfilePopup p && p.transform.Find("BackGround/Name").GetComponent<Text>().text == "Aki", 5), Errors);
             return (ProfilePopup)PopupManager.Instance.GetPopup();
         }
@@ -187,12 +194,12 @@ namespace Delta.Tests
             // No relation yet: the request button; pressed, Aki has the user's request (its notice takes the profile's place),
             // and the profile opened again offers to withdraw it.
             Assert.True(Friend("Registration").gameObject.activeSelf);
-            UiListTests.Click(Friend("Registration"));
+            Press(Friend("Registration"));
             CloseNotice();
             Assert.Equal(new[] { ("usr_77", "usr_90") }, WebApiServer.FriendRequests);
             profile = PressProfile();
             Assert.True(EngineLoop.RunUntil(() => Friend("Reject").gameObject.activeSelf, 5), Errors);
-            UiListTests.Click(Friend("Reject"));
+            Press(Friend("Reject"));
             CloseNotice();
             Assert.Empty(WebApiServer.FriendRequests);
 
@@ -201,7 +208,7 @@ namespace Delta.Tests
             profile = PressProfile();
             Assert.True(EngineLoop.RunUntil(() => Friend("Accept").gameObject.activeSelf, 5), Errors);
             var count = profile.transform.Find("BackGround/FriendCount").GetComponent<Text>();
-            UiListTests.Click(Friend("Accept"));
+            Press(Friend("Accept"));
             Assert.True(EngineLoop.RunUntil(() => UserInfoManager.Instance.UserInfo.FriendUserDic.ContainsKey("usr_90"), 5), Errors);
             Assert.Equal(new[] { ("usr_77", "usr_90"), ("usr_90", "usr_77") }, WebApiServer.Friends.OrderBy(f => f.Item1));
             Assert.Equal("1", count.text);
@@ -220,7 +227,7 @@ namespace Delta.Tests
             var profile = OpenAkisProfile(NearPlayer(peer).Item2);
             void Staff()
             {
-                UiListTests.Click(profile.transform.Find("BackGround/Others/Staff"));
+                Press(profile.transform.Find("BackGround/Others/Staff"));
                 Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Errors);
                 ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
             }
@@ -243,11 +250,11 @@ namespace Delta.Tests
             OnTheMainThread();
             using var peer = EnterWithAnotherClient();
             var profile = OpenAkisProfile(NearPlayer(peer).Item2);
-            UiListTests.Click(profile.transform.Find("BackGround/Buttons/Bar/Report"));
+            Press(profile.transform.Find("BackGround/Buttons/Bar/Report"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ReportTextEdit r && r.phase == PopupBase.Phase.View, 5), Errors);
             var report = PopupManager.Instance.GetPopup();
             report.transform.Find("Comment/Input").GetComponent<InputField>().text = "rude words";
-            UiListTests.Click(report.transform.Find("Decision"));
+            Press(report.transform.Find("Decision"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Errors);
             ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
             // The server holds the report as sent.
@@ -259,9 +266,9 @@ namespace Delta.Tests
         /// <summary>The profile's settings (gear) entry N pressed: its confirmation opens and stays; confirmed.</summary>
         static void Setting(ProfilePopup profile, int n)
         {
-            UiListTests.Click(profile.transform.Find("BackGround/Others/Settings"));
+            Press(profile.transform.Find("BackGround/Others/Settings"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is CommonSetting c && c.phase == PopupBase.Phase.View, 5), Errors);
-            UiListTests.Click(PopupManager.Instance.GetPopup().transform.Find("List").GetChild(n));
+            Press(PopupManager.Instance.GetPopup().transform.Find("List").GetChild(n));
             EngineLoop.RunFrames(30);
             Assert.True(PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View && c.isActiveAndEnabled, Errors);
             ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
@@ -290,15 +297,15 @@ namespace Delta.Tests
             // The user's settings the login restores (open chat for all), the chat log opened from the HUD; Aki says a line in
             // the room: the log shows it.
             Delta.Core.Utility.AppConfig.Instance.RestoreEnvSetting();
-            UiListTests.Click(MainMenu.Instance.transform.Find("HUDBottom/Log"));
+            Press(MainMenu.Instance.transform.Find("HUDBottom/Log"));
             peer.Send(41, (byte)0, NetTests.ChatLine("m2", "hi all", "usr_90", "Aki", ClientReceiver.ChannelType.C_WORLD), (byte)0);
             var log = MainMenu.Instance.PileUp.GetPileUpLeftUI(PileUpArea.Type.ChatLog, PileUpArea.SubType.Area).transform.Find("RTLog/Scroll/Content");
             Transform line = null;
             Assert.True(EngineLoop.RunUntil(() => (line = log.GetComponentsInChildren<UiRTLogNode>().Select(n => n.transform).FirstOrDefault(n => n.Find("Body").GetComponent<Text>().text.Contains("[Aki]"))) != null, 5), Errors);
             // The line tapped shows its buttons (another's line: profile and report); its profile button opens Aki's profile.
-            UiListTests.Click(line.Find("Tap"));
+            Press(line.Find("Tap"));
             Assert.Equal((true, true, false), (line.Find("Buttons/Profile").gameObject.activeInHierarchy, line.Find("Buttons/Report").gameObject.activeSelf, line.Find("Buttons/Request").gameObject.activeSelf));
-            UiListTests.Click(line.Find("Buttons/Profile"));
+            Press(line.Find("Buttons/Profile"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ProfilePopup p && p.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_90", 5), Errors);
             Assert.True(Errors == "", Errors);
         }
@@ -310,12 +317,12 @@ namespace Delta.Tests
             EnterRoomOne();
             WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 90, characterUuid = "usr_90", name = "Aki" });
             using var peer = new NetTests.Peer(WorldServer.Port, 90);
-            UiListTests.Click(MainMenu.Instance.transform.Find("HUDBottom/UserList"));
+            Press(MainMenu.Instance.transform.Find("HUDBottom/UserList"));
             // The list has the room's players (room/user_list: those the world server has joined), Aki among them.
             Transform Rows() => PopupManager.Instance.GetPopup().transform.Find("List/Grid/Content");
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupAreaMember && Rows().Cast<Transform>().Any(r => r.Find("Name").GetComponent<Text>().text == "Aki"), 5), Errors);
             var aki = Rows().Cast<Transform>().Single(r => r.Find("Name").GetComponent<Text>().text == "Aki");
-            UiListTests.Click(aki);
+            Press(aki);
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ProfilePopup p && p.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_90", 5), Errors);
             Assert.True(Errors == "", Errors);
         }
@@ -329,11 +336,11 @@ namespace Delta.Tests
             WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 80, characterUuid = "usr_80", name = "Mio" });
             WebApiServer.Friends.UnionWith(new[] { ("usr_90", "usr_80"), ("usr_80", "usr_90") });
             var profile = OpenAkisProfile(NearPlayer(peer).Item2);
-            UiListTests.Click(profile.transform.Find("BackGround/FriendList"));
+            Press(profile.transform.Find("BackGround/FriendList"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupProfileSocialList l && l.transform.Find("Grid/Content").childCount == 1, 5), Errors);
             var mio = PopupManager.Instance.GetPopup().transform.Find("Grid/Content").GetChild(0);
             Assert.Equal("Mio", mio.Find("Name").GetComponent<Text>().text);
-            UiListTests.Click(mio);
+            Press(mio);
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ProfilePopup p && p.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_80", 5), Errors);
             Assert.True(Errors == "", Errors);
         }
@@ -354,10 +361,10 @@ namespace Delta.Tests
             MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Profile);
             var page = (ProfilePopup)MainMenu.Instance.GameMenu.GetMenuObj(UiColliderMenu.MenuObjectType.Profile);
             Assert.True(EngineLoop.RunUntil(() => page.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_77", 5), Errors);
-            UiListTests.Click(page.transform.Find("BackGround/FriendList"));
+            Press(page.transform.Find("BackGround/FriendList"));
             Transform Row() => PopupManager.Instance.GetPopup() is PopupProfileSocialList l && l.transform.Find("Grid/Content").childCount == 1 ? l.transform.Find("Grid/Content").GetChild(0) : null;
             Assert.True(EngineLoop.RunUntil(() => Row()?.Find("Name").GetComponent<Text>().text == "Aki", 5), Errors);
-            UiListTests.Click(Row());
+            Press(Row());
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ProfilePopup p && p.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_90", 5), Errors);
             Setting((ProfilePopup)PopupManager.Instance.GetPopup(), 0);
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Blocks.Count == 0 && !UserInfoManager.Instance.UserInfo.CheckBlockList("usr_90"), 5), Errors);
@@ -373,7 +380,7 @@ namespace Delta.Tests
             var page = (ProfilePopup)MainMenu.Instance.GameMenu.GetMenuObj(UiColliderMenu.MenuObjectType.Profile);
             Assert.True(EngineLoop.RunUntil(() => page.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_77", 5), Errors);
             // Its room button: the room's detail (profile/detail's room: where the world server has the user).
-            UiListTests.Click(page.transform.Find("BackGround/Room"));
+            Press(page.transform.Find("BackGround/Room"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is WorldDetail d && d.phase == PopupBase.Phase.View, 5), Errors);
             Assert.Equal("Lobby", PopupManager.Instance.GetPopup().transform.Find("RoomName").GetComponent<Text>().text);
             Assert.True(Errors == "", Errors);
@@ -385,9 +392,9 @@ namespace Delta.Tests
             OnTheMainThread();
             using var peer = EnterWithAnotherClient();
             var profile = OpenAkisProfile(NearPlayer(peer).Item2);
-            UiListTests.Click(profile.transform.Find("BackGround/AvatarArea/Detail"));
+            Press(profile.transform.Find("BackGround/AvatarArea/Detail"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupDetailAvatar d && d.phase == PopupBase.Phase.View, 5), Errors);
-            UiListTests.Click(PopupManager.Instance.GetPopup().transform.Find("Close"));
+            Press(PopupManager.Instance.GetPopup().transform.Find("Close"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() == null || !PopupManager.Instance.GetPopup().isActiveAndEnabled, 5), Errors);
             Assert.True(Errors == "", Errors);
         }
@@ -398,7 +405,7 @@ namespace Delta.Tests
             OnTheMainThread();
             using var peer = EnterWithAnotherClient();
             var profile = OpenAkisProfile(NearPlayer(peer).Item2);
-            UiListTests.Click(profile.transform.Find("BackGround/Others/Invite"));
+            Press(profile.transform.Find("BackGround/Others/Invite"));
             CloseNotice();
             Assert.Equal(new[] { ("room_0001", "usr_77", "usr_90") }, WebApiServer.RoomInvites);
             Assert.True(Errors == "", Errors);
