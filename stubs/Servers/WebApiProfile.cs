@@ -1,6 +1,6 @@
 // Stands in for the game web API's social endpoints that another player's profile reaches: friend requests, accepts,
 // removals and lists, blocks, mutes and kick reports; profile/detail (WebApiUiA.cs) answers each side's friend status,
-// block and mute from this state; the room owner's staff (room answers carry the creator as owner and its staff, WebApiNet.cs); room invitations.
+// block and mute from this state; the room owner's staff (room answers carry the creator as owner and its staff, WebApiNet.cs); room invitations; the registration fields the user saves.
 // State lives in memory for the run.
 using System.Collections.Generic;
 using System.Linq;
@@ -179,6 +179,24 @@ namespace Servers
                 if (!Accounts.Any(o => o.characterUuid == req["target_character_uuid"])) throw new WebApiError(-30000, "no such user");
                 RoomInvites.Add((req["room_uuid"], a.characterUuid, req["target_character_uuid"]));
             }
+            return new { };
+        }
+
+        /// <summary>Each account's registration (business card) fields as last saved, by character uuid.</summary>
+        public static readonly Dictionary<string, Dictionary<string, string>> BusinessInfos = new Dictionary<string, Dictionary<string, string>>();
+
+        /// <summary>The caller's saved registration field NAME, or "" (profile/detail answers them).</summary>
+        static string BusinessInfoOf(string uuid, string name)
+        {
+            lock (netGate) return BusinessInfos.TryGetValue(uuid, out var b) && b.TryGetValue(name, out var v) ? v : "";
+        }
+
+        [WebApi("profile/business_info/edit")]
+        static object BusinessInfoEdit(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate)
+                BusinessInfos[a.characterUuid] = new[] { "first_name", "last_name", "mail", "company", "department", "position" }.ToDictionary(k => k, k => req[k] ?? "");
             return new { };
         }
     }

@@ -67,6 +67,9 @@ namespace Servers
                 friendCount = Friends.Count(f => f.from == t.characterUuid), friendPendingCount = FriendRequests.Count(f => f.to == t.characterUuid), circlePendingCount = 0, postExist = false,
                 // The room the target is in (the world server's joined users).
                 room = Rooms.FirstOrDefault(r => WorldServer.Joined(r.roomId).Contains((ulong)t.characterId)) is Room at ? RoomInfo(at) : null,
+                // The registration the target saved (WebApiProfile.cs).
+                firstName = BusinessInfoOf(t.characterUuid, "first_name"), lastName = BusinessInfoOf(t.characterUuid, "last_name"), email = BusinessInfoOf(t.characterUuid, "mail"),
+                company = BusinessInfoOf(t.characterUuid, "company"), department = BusinessInfoOf(t.characterUuid, "department"), position = BusinessInfoOf(t.characterUuid, "position"),
             };
         }
 

@@ -43,6 +43,7 @@ namespace Delta.Tests
             WebApiServer.Blocks.Clear();
             WebApiServer.KickReports.Clear();
             WebApiServer.RoomInvites.Clear();
+            WebApiServer.BusinessInfos.Clear();
             WebApiServer.RoomStaff.Clear();
             WebApiServer.Rooms[0].ownerUuid = "";
             run.Dispose();
@@ -408,6 +409,34 @@ namespace Delta.Tests
             Press(profile.transform.Find("BackGround/Others/Invite"));
             CloseNotice();
             Assert.Equal(new[] { ("room_0001", "usr_77", "usr_90") }, WebApiServer.RoomInvites);
+            Assert.True(Errors == "", Errors);
+        }
+
+        [Fact]
+        public void TheUsersRegistrationIsEditedSavedAndShownAgain()
+        {
+            OnTheMainThread();
+            EnterRoomOne();
+            MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Profile);
+            var page = (ProfilePopup)MainMenu.Instance.GameMenu.GetMenuObj(UiColliderMenu.MenuObjectType.Profile);
+            Assert.True(EngineLoop.RunUntil(() => page.transform.Find("BackGround/Uuid").GetComponent<Text>().text == "usr_77", 5), Errors);
+            PopupEditRegistration Edit()
+            {
+                Press(page.transform.Find("BackGround/Mine/EditRegistration"));
+                Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupEditRegistration e && e.phase == PopupBase.Phase.View, 5), Errors);
+                return (PopupEditRegistration)PopupManager.Instance.GetPopup();
+            }
+            InputField Field(PopupEditRegistration e, string name) => e.transform.Find("Fields/" + name).GetComponent<InputField>();
+            // Written and decided: the server keeps it.
+            var edit = Edit();
+            (Field(edit, "FirstName").text, Field(edit, "LastName").text, Field(edit, "Mail").text, Field(edit, "Company").text) = ("Mika", "Sato", "mika@example.com", "Acme");
+            Press(edit.transform.Find("Ok"));
+            CloseNotice();
+            Assert.Equal(("Mika", "Acme"), (WebApiServer.BusinessInfos["usr_77"]["first_name"], WebApiServer.BusinessInfos["usr_77"]["company"]));
+            // Opened again, it shows what was saved (profile/detail's answer).
+            edit = Edit();
+            Assert.True(EngineLoop.RunUntil(() => Field(edit, "Mail").text == "mika@example.com", 5), Errors);
+            Assert.Equal(("Sato", "Acme", ""), (Field(edit, "LastName").text, Field(edit, "Company").text, Field(edit, "Position").text));
             Assert.True(Errors == "", Errors);
         }
     }
