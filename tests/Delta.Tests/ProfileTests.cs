@@ -439,5 +439,30 @@ namespace Delta.Tests
             Assert.Equal(("Sato", "Acme", ""), (Field(edit, "LastName").text, Field(edit, "Company").text, Field(edit, "Position").text));
             Assert.True(Errors == "", Errors);
         }
+
+        [Fact]
+        public void AFriendRequestIsApprovedOnTheMyInfoPagesRequestList()
+        {
+            OnTheMainThread();
+            EnterRoomOne();
+            WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 90, characterUuid = "usr_90", name = "Aki" });
+            WebApiServer.FriendRequests.Add(("usr_90", "usr_77"));
+            // The my-info menu from its prefab as start/'s main scene builder makes it, set up as the main scene does; its HUD's
+            // my-info, the profile tab's friend requests: Aki's row, approved.
+            var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MenuInstance")).GetComponent<Delta.Ui.MenuInstance>();
+            menu.Initialize();
+            Press(menu.transform.Find("HUD/MyInfo"));
+            // Its profile tab shows the user's profile page first.
+            Assert.True(EngineLoop.RunUntil(() => menu.MyInfo.GetComponentInChildren<Delta.Ui.ProfileContentPage>()?.transform.Find("UserID").GetComponent<Text>().text == "usr_77", 5), Errors);
+            Press(menu.MyInfo.transform.Find("Tabs/Profile/FriendRequest"));
+            Transform Row() => menu.MyInfo.GetComponentInChildren<RequestOperatorGridScrollCell>()?.transform;
+            Assert.True(EngineLoop.RunUntil(() => Row()?.Find("Name").GetComponent<Text>().text == "Aki", 5), Errors);
+            Press(Row().Find("Approve"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Errors);
+            ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Friends.Count == 2, 5), Errors);
+            Assert.Empty(WebApiServer.FriendRequests);
+            Assert.True(Errors == "", Errors);
+        }
     }
 }
