@@ -39,9 +39,8 @@ namespace UnityEngine
 
         public static void Tick()
         {
-            var prev = SynchronizationContext.Current;
+            // The main thread keeps the engine's context from its first frame on, as Unity's does.
             SynchronizationContext.SetSynchronizationContext(context);
-            try
             {
                 Time.Advance(TimeStep);
                 context.RunPending();
@@ -69,7 +68,6 @@ namespace UnityEngine
                     Application.RaiseQuitting();
                 }
             }
-            finally { SynchronizationContext.SetSynchronizationContext(prev); }
         }
 
         public static void RunFrames(int n) { for (int i = 0; i < n; i++) Tick(); }
