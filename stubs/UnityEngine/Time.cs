@@ -24,6 +24,9 @@ namespace UnityEngine
             double now = clock.Elapsed.TotalSeconds;
             float dt = step > 0f ? step : lastReal < 0 ? 1f / 60f : (float)(now - lastReal);
             lastReal = now;
+            // The player holds a frame to Application.targetFrameRate: a frame lasts at least 1/targetFrameRate. This frame loop
+            // does not wait it out, its clock moves on as if it had (so a wait of game time takes as many frames as in the player).
+            if (step <= 0f && Application.targetFrameRate > 0) dt = Mathf.Max(dt, 1f / Application.targetFrameRate);
             dt = Mathf.Min(dt, maximumDeltaTime);
             frameCount++;
             unscaledDeltaTime = dt; unscaledTime += dt;
