@@ -32,7 +32,8 @@ namespace Delta.Tests
             WebApiServer.Rooms.RemoveRange(rooms, WebApiServer.Rooms.Count - rooms);
             WebApiServer.Tickets.Clear();
             WebApiServer.TicketCodes.Clear();
-            WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_mika");
+            WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_mika" || a.characterUuid == "usr_aki");
+            WebApiServer.Friends.Clear();
             WebApiServer.Worlds.RemoveAll(w => w.binaryId == 55);
             RoomManager.Reset();
             EngineLoop.Reset();
@@ -123,6 +124,46 @@ namespace Delta.Tests
             Assert.NotEqual("", room.publicStarted);
             // Its creator is taken to it and, the room locked, asked for its password.
             Assert.True(EngineLoop.RunUntil(() => Viewed<Common2ButtonPopup>(), 10), Diag());
+        }
+
+        [Fact]
+        public void TheCreatesPickersSetItsStartDayGuestAndCategoryWhichItsConfirmationShows()
+        {
+            // Input on the engine's main thread, as in a frame (xunit would wait for an async void the clicks start).
+            System.Threading.SynchronizationContext.SetSynchronizationContext(EngineLoop.Context);
+            var page = WorldsPage();
+            WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 9300, characterUuid = "usr_aki", name = "Aki" });
+            WebApiServer.Friends.UnionWith(new[] { (Login.characterUuid, "usr_aki"), ("usr_aki", Login.characterUuid) });
+            Click(page.transform.Find("Create"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<RoomCreatePopup>() && Popup<RoomCreatePopup>().selectWorldInfo?.binaryCode == WebApiServer.PlainWorldCode, 5), Diag());
+            var popup = Popup<RoomCreatePopup>().transform;
+            popup.Find("RoomName").GetComponent<InputField>().text = "Fair";
+            T Pick<T, N>(string button, Func<N, bool> node, string decision = null, string first = null) where T : PopupBase where N : Component
+            {
+                Click(popup.Find(button));
+                Assert.True(EngineLoop.RunUntil(() => Viewed<T>(), 5), Diag());
+                var picker = Popup<T>();
+                if (first != null) Click(picker.transform.Find(first));
+                Assert.True(EngineLoop.RunUntil(() => picker.GetComponentsInChildren<N>().Count(node) == 1, 5), Diag());
+                Click(picker.GetComponentsInChildren<N>().Single(node).transform);
+                if (decision != null) Click(picker.transform.Find(decision));
+                Assert.True(EngineLoop.RunUntil(() => Viewed<RoomCreatePopup>(), 5), Diag());
+                return picker;
+            }
+            string Text(Component c, string path) => c.transform.Find(path).GetComponent<Text>().text;
+            // The start on the calendar: next month's 28th.
+            var next = DateTime.Now.AddMonths(1);
+            Pick<CalendarPopup, NodeCalendar>("SelectPublicStartTime", n => Text(n, "Day") == "28", first: "MonthLater");
+            // A friend as its guest, and a category.
+            Pick<SelectGuestUserPopup, NodeSelectGuestUser>("AddGuest", n => Text(n, "Name") == "Aki", "Decision");
+            Pick<SelectCategoryPopup, NodeSelectCategory>("SelectCategory", n => Text(n, "Name") == "カテゴリB", "Decision");
+            Click(popup.Find("Create"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<RoomCreateCheckDetail>(), 5), Diag());
+            var check = Popup<RoomCreateCheckDetail>();
+            Assert.Equal((new DateTime(next.Year, next.Month, 28).ToString("yyyy年MM月dd日"), "Aki\n", "カテゴリB\n"), (Text(check, "PublicStartTime").Substring(0, 11), Text(check, "Guest"), Text(check, "Category")));
+            Click(check.transform.Find("Decision"));
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Rooms.Count > rooms, 5), Diag());
+            Assert.Equal(("Fair", $"{next:yyyy-MM}-28"), (WebApiServer.Rooms.Last().roomName, $"{DateTimeOffset.FromUnixTimeSeconds(long.Parse(WebApiServer.Received.Last(r => r.Api == "room/create")["public_started_timestamp"])).LocalDateTime:yyyy-MM-dd}"));
         }
 
         [Fact]

@@ -502,7 +502,8 @@ namespace Delta.Ui.GameMenu
         {
             IWAudioManager.Instance.PlaySound("se_common_ok");
 
-            SelectGuestUserPopup popup = (SelectGuestUserPopup)PopupManager.Instance.OpenPopup("Prefab/Menu/PopUp/SelectGuestUserPopup", false, false);
+            // Stacked, as the other pickers: a plain first open closed this popup, which the picked guests are shown on.
+            SelectGuestUserPopup popup = (SelectGuestUserPopup)PopupManager.Instance.OpenPopup("Prefab/Menu/PopUp/SelectGuestUserPopup", true, false);
             popup.Initialize(
                 this.selectedGuestUserInfo,
                 this.MAX_GUEST_NUM,

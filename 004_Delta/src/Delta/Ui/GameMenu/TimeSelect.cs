@@ -70,7 +70,8 @@ namespace Delta.Ui.GameMenu
         /// </summary>
         public void OpenCalendar()
         {
-            calendar = (CalendarPopup)Common.PopupManager.Instance.OpenPopup("Prefab/Menu/PopUp/CalendarPopup");
+            // Stacked, as the create popup's other pickers: a plain first open closed the popup this picker sits on.
+            calendar = (CalendarPopup)Common.PopupManager.Instance.OpenPopup("Prefab/Menu/PopUp/CalendarPopup", true);
             calendar.Initialize(new DateTime(dateTime.Year, dateTime.Month, dateTime.Day));
         }
         /// <summary>
