@@ -197,6 +197,26 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void TheOwnerOfALockedRoomFindsItsPasswordFilledInAndEnters()
+        {
+            var garden = new WebApiServer.Room { roomId = 9, roomUuid = "room_0009", roomName = "Garden", needPassword = true, roomPassword = "1234" };
+            WebApiServer.Rooms.Add(garden);
+            var page = WorldsPage();
+            garden.ownerUuid = Login.characterUuid;
+            Assert.True(EngineLoop.RunUntil(() => page.GetComponentsInChildren<NodeRoom>().Length == 2, 5), Diag());
+            Click(page.GetComponentsInChildren<NodeRoom>().Single(n => n.index == 1).transform);
+            Assert.True(EngineLoop.RunUntil(() => Viewed<WorldDetail>(), 5), Diag());
+            Click(Popup<WorldDetail>().transform.Find("Go"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<Common2ButtonPopup>(), 5), Diag());
+            Click(Popup<Common2ButtonPopup>().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<PopupCommonInput>(), 5), Diag());
+            var input = Popup<PopupCommonInput>().transform.Find("Input").GetComponent<InputField>();
+            Assert.Equal(("1234", false), (input.text, input.interactable));
+            Click(Popup<PopupCommonInput>().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => InRoom(garden.roomUuid), 30), Diag());
+        }
+
+        [Fact]
         public void TheEventTabsSearchFindsTheStartedRoomsWhoseNameHoldsTheKeyword()
         {
             WebApiServer.Rooms.AddRange(new[]
