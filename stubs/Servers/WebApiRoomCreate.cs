@@ -1,7 +1,8 @@
 // Stands in for the game web API's room settings that room/create keeps (profile, capacity, public grade, public
 // start), the room answers' password for its owner only, room/allow's refusal of a locked room's missing or wrong password,
 // the areas of event tickets (each a room, its joined count from the world server stand-in, the avatars it offers;
-// room/join_info_list) and ticket codes
+// room/join_info_list), the events' publishing periods (event/publish_date), an event room's rankings (mission/ranking/list)
+// and ticket codes
 // (ticket/code/link), the search of event rooms and the worlds a room may be created in (my/world_list). State lives in
 // memory for the run.
 using System;
@@ -76,6 +77,36 @@ namespace Servers
                 joinNum = joined, joinRealNum = joined, a.joinMax, startDate = "", endDate = "", isPutInRoom = true, r.nearDistance, r.farDistance,
                 subBinaryInfo = new object[0], parallelInfos = new object[0], nearCastRanges = new object[0],
                 eventAvatarInfos = a.avatars.Select(code => new { id = code, name = code, binaryCode = code, binaryVersion = 1 }).ToArray(),
+            };
+        }
+
+        /// <summary>Event id -> the event's publishing period (start and end, "yyyy-MM-dd HH:mm:ss" in Japan's time) as its organiser set it.</summary>
+        public static readonly Dictionary<int, (string start, string end)> EventPeriods = new Dictionary<int, (string, string)>();
+
+        /// <summary>The publishing period of event_id (a ticket whose period follows the event's asks it; an event without one: no dates).</summary>
+        [WebApi("event/publish_date")]
+        static object EventPublishDate(WebApiRequest req)
+        {
+            Auth(req);
+            lock (netGate)
+            {
+                var (start, end) = EventPeriods.TryGetValue(int.Parse(req["event_id"] ?? "0"), out var p) ? p : ("", "");
+                return new { periodSetting = 0, startDate = start, endDate = end };
+            }
+        }
+
+        /// <summary>Every ranking of the event's room (the Rankings of event_id/room_id), each ranked as mission/ranking/get ranks it, with the caller's own place.</summary>
+        [WebApi("mission/ranking/list")]
+        static object RankingList(WebApiRequest req)
+        {
+            string me = Auth(req).characterUuid, prefix = req["event_id"] + "/" + req["room_id"] + "/";
+            return new
+            {
+                rankings = Rankings.Where(p => p.Key.StartsWith(prefix)).Select(p =>
+                {
+                    var list = p.Value.Select(e => new { name = e.Name, point = e.Point, rank = 1 + p.Value.Count(o => o.Point > e.Point), characterUuid = e.CharacterUuid }).OrderBy(e => e.rank).ToList();
+                    return new { key = p.Key.Substring(prefix.Length), list, self = list.FirstOrDefault(e => e.characterUuid == me) ?? new { name = "", point = 0, rank = 0, characterUuid = me } };
+                }).ToArray(),
             };
         }
 

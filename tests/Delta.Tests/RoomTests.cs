@@ -32,6 +32,7 @@ namespace Delta.Tests
             WebApiServer.Rooms.RemoveRange(rooms, WebApiServer.Rooms.Count - rooms);
             WebApiServer.Tickets.Clear();
             WebApiServer.TicketCodes.Clear();
+            WebApiServer.EventPeriods.Clear();
             WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_mika" || a.characterUuid == "usr_aki");
             WebApiServer.Friends.Clear();
             WebApiServer.Worlds.RemoveAll(w => w.binaryId == 55);
@@ -277,8 +278,11 @@ namespace Delta.Tests
         {
             var hall = new WebApiServer.Room { roomId = 7, roomUuid = "room_0007", roomName = "Hall" };
             WebApiServer.Rooms.Add(hall);
-            var live = new WebApiServer.Ticket { eventId = 5, name = "Live" };
+            // A ticket of a set period, to end in an hour; its event's publishing ends in five minutes.
+            string Jst(int minutes) => DateTime.UtcNow.AddHours(9).AddMinutes(minutes).ToString("yyyy-MM-dd HH:mm:ss");
+            var live = new WebApiServer.Ticket { eventId = 5, name = "Live", periodSetting = 0, startDate = "2000-01-01 00:00:00", endDate = Jst(60) };
             live.areas.Add(new WebApiServer.Area { roomUuid = hall.roomUuid, name = "Stage", description = "The main stage", avatars = { WebApiServer.PlainAvatarCode } });
+            WebApiServer.EventPeriods[5] = ("2000-01-01 00:00:00", Jst(5));
             var page = TicketPage(live);
             UiaTests.Click(page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0).Find("Entry"));
             Assert.True(EngineLoop.RunUntil(() => page.isEndInitAreaList_ && page.areaContentInfo.root.activeInHierarchy, 10), Diag());
@@ -296,6 +300,10 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => InRoom(hall.roomUuid), 30), Diag());
             Assert.Equal("5", WebApiServer.Received.Last(r => r.Api == "room/allow")["event_id"]);
             Assert.Contains(9200UL, WorldServer.Joined(hall.roomId));
+            // In the room the count down to the event's end shows.
+            var countDown = MainMenu.Instance.transform.Find("AttentionManager/Contents/CountDown");
+            Assert.True(EngineLoop.RunUntil(() => countDown.gameObject.activeInHierarchy, 5), Diag());
+            Assert.Equal(string.Format(Delta.Core.Language.ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_roomexitcountdown_2_2"), 4), countDown.Find("Text").GetComponent<Text>().text);
             Assert.Equal(("Stage", WebApiServer.PlainAvatarCode), (MainMenu.Instance.Top.transform.Find("RoomName").GetComponent<Text>().text, WebApiServer.LastAvatars["usr_mika"].code));
         }
 
