@@ -33,6 +33,7 @@ namespace Delta.Tests
             WebApiServer.Tickets.Clear();
             WebApiServer.TicketCodes.Clear();
             WebApiServer.EventPeriods.Clear();
+            WebApiServer.Binaries.Remove("bin_adult");
             WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_mika" || a.characterUuid == "usr_aki");
             WebApiServer.Friends.Clear();
             WebApiServer.Worlds.RemoveAll(w => w.binaryId == 55);
@@ -215,6 +216,30 @@ namespace Delta.Tests
             Assert.Equal(("1234", false), (input.text, input.interactable));
             Click(Popup<PopupCommonInput>().transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(() => InRoom(garden.roomUuid), 30), Diag());
+        }
+
+        [Fact]
+        public void AnAgeLimitedWorldsRoomIsEnteredOnceTheUserSaysTheyAreOfAge()
+        {
+            // A world its creator marked for adults only.
+            WebApiServer.Binaries["bin_adult"] = WebApiServer.SealedBundle("bin_adult", 0, "Adult.unity", "[{\"name\": \"World\", \"components\": [{\"type\": \"IW_World\", \"fields\": {\"attributeFlag_\": 1}}, {\"type\": \"IW_WorldParameter\"}]}]");
+            var bar = new WebApiServer.Room { roomId = 9, roomUuid = "room_0009", roomName = "Bar", binaryCode = "bin_adult" };
+            WebApiServer.Rooms.Add(bar);
+            var page = WorldsPage();
+            Assert.True(EngineLoop.RunUntil(() => page.GetComponentsInChildren<NodeRoom>().Length == 2, 5), Diag());
+            Click(page.GetComponentsInChildren<NodeRoom>().Single(n => n.index == 1).transform);
+            Assert.True(EngineLoop.RunUntil(() => Viewed<WorldDetail>(), 5), Diag());
+            Click(Popup<WorldDetail>().transform.Find("Go"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<Common2ButtonPopup>(), 5), Diag());
+            Click(Popup<Common2ButtonPopup>().transform.Find("Button1"));
+            // Its world loaded, the user is asked their age: OK only once they say they are of age.
+            Assert.True(EngineLoop.RunUntil(() => Viewed<PopupAgeLimit>(), 30), Diag());
+            var age = Popup<PopupAgeLimit>().transform;
+            Assert.False(age.Find("Ok").GetComponent<Button>().interactable);
+            age.Find("Age").GetComponent<Toggle>().isOn = true;
+            Click(age.Find("Ok"));
+            Assert.True(EngineLoop.RunUntil(() => InRoom(bar.roomUuid), 30), Diag());
+            Assert.True(Delta.SaveData.SaveDataManager.GetBool_UserData(Login.characterUuid, "AgeLimitCheck", false));
         }
 
         [Fact]
