@@ -1,7 +1,7 @@
 // Stands in for the game web API's room settings that room/create keeps (profile, capacity, public grade, public
 // start), the room answers' password for its owner only, room/allow's refusal of a locked room's missing or wrong password,
 // the areas of event tickets (each a room, its joined count from the world server stand-in, the avatars it offers;
-// room/join_info_list), the events' publishing periods (event/publish_date), an event room's rankings (mission/ranking/list)
+// room/join_info_list; a ticket of an event as its holder or another sees it, ticket/event_info), the events' publishing periods (event/publish_date), an event room's rankings (mission/ranking/list)
 // and ticket codes
 // (ticket/code/link), the search of event rooms and the worlds a room may be created in (my/world_list). State lives in
 // memory for the run.
@@ -20,6 +20,8 @@ namespace Servers
         {
             public string roomProfile = "", publicStarted = "";
             public int roomJoinMaxNum = 30, publicGrade = 30;
+            /// <summary>The event whose area the room is (0: none).</summary>
+            public int eventId;
         }
 
         /// <summary>The account of the call being answered on this thread (set by Auth).</summary>
@@ -61,20 +63,36 @@ namespace Servers
 
         public static readonly Dictionary<string, TicketCode> TicketCodes = new Dictionary<string, TicketCode>();
 
-        static object TicketInfo(Ticket t) => new
+        /// <summary>A ticket as the answers name it; its areas open to the caller (isPutInRoom) when the caller holds it.</summary>
+        static object TicketInfo(Ticket t) => TicketInfo(t, true);
+
+        static object TicketInfo(Ticket t, bool held) => new
         {
             t.eventId, t.name, t.startDate, t.endDate, t.thumbnailBinaryCode, t.periodSetting, t.eventStatus, ticketType = t.kind,
-            eventAreaInfos = t.areas.Select(a => Rooms.FirstOrDefault(r => r.roomUuid == a.roomUuid) is Room r ? AreaInfo(a, r) : null).Where(o => o != null).ToArray(),
+            eventAreaInfos = t.areas.Select(a => Rooms.FirstOrDefault(r => r.roomUuid == a.roomUuid) is Room r ? AreaInfo(a, r, held) : null).Where(o => o != null).ToArray(),
         };
 
+        /// <summary>The ticket of event_id as the caller sees it (the caller's own, else the event's), with its areas.</summary>
+        [WebApi("ticket/event_info")]
+        static object TicketEventInfo(WebApiRequest req)
+        {
+            var a = Auth(req);
+            lock (netGate)
+            {
+                var held = Tickets.FirstOrDefault(t => t.owner == a.characterUuid && t.eventId.ToString() == req["event_id"]);
+                var ticket = held ?? Tickets.FirstOrDefault(t => t.eventId.ToString() == req["event_id"]);
+                return new { haveTicket = held != null, ticketURL = "", eventTicketInfo = ticket == null ? new object() : TicketInfo(ticket, held != null) };
+            }
+        }
+
         /// <summary>An area as the ticket answers name it: its room, and how many have joined it on the world server stand-in.</summary>
-        static object AreaInfo(Area a, Room r)
+        static object AreaInfo(Area a, Room r, bool held = true)
         {
             int joined = WorldServer.Joined(r.roomId).Length;
             return new
             {
                 id = r.roomId, r.roomId, a.name, a.description, thumbnailBinaryCode = "", r.roomUuid, r.binaryCode, r.binaryVersion, r.binarySize, r.needPassword,
-                joinNum = joined, joinRealNum = joined, a.joinMax, startDate = "", endDate = "", isPutInRoom = true, r.nearDistance, r.farDistance,
+                joinNum = joined, joinRealNum = joined, a.joinMax, startDate = "", endDate = "", isPutInRoom = held, r.nearDistance, r.farDistance,
                 subBinaryInfo = new object[0], parallelInfos = new object[0], nearCastRanges = new object[0],
                 eventAvatarInfos = a.avatars.Select(code => new { id = code, name = code, binaryCode = code, binaryVersion = 1 }).ToArray(),
             };

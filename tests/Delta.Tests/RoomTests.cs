@@ -34,6 +34,7 @@ namespace Delta.Tests
             WebApiServer.TicketCodes.Clear();
             WebApiServer.EventPeriods.Clear();
             WebApiServer.Binaries.Remove("bin_adult");
+            WebApiServer.Binaries.Remove("bin_gate");
             WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_mika" || a.characterUuid == "usr_aki");
             WebApiServer.Friends.Clear();
             WebApiServer.Worlds.RemoveAll(w => w.binaryId == 55);
@@ -294,21 +295,29 @@ namespace Delta.Tests
             login.Find("Mail/Address").GetComponent<InputField>().text = "mika@example.com";
             login.Find("Mail/Password").GetComponent<InputField>().text = "secret1";
             UiaTests.Click(login.Find("Mail/Login"));
-            Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance?.GameMenu?.menuTicketIns?.isEndInitTicketList_ == true, 20), Diag());
+            // Listed, and the main scene's loading screen gone (a room's join asked while it fades in is dropped).
+            Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance?.GameMenu?.menuTicketIns?.isEndInitTicketList_ == true && !LoadManager.HasInstance, 20), Diag());
             return MainMenu.Instance.GameMenu.menuTicketIns;
         }
 
         [Fact]
-        public void AnAreaOfAHeldTicketIsEnteredAsAnAvatarItOffersWithTheTicketsEvent()
+        public void AHeldTicketsAreaIsEnteredAsAnAvatarItOffersAndItsWorldsGateLeadsToAnotherEventsArea()
         {
-            var hall = new WebApiServer.Room { roomId = 7, roomUuid = "room_0007", roomName = "Hall" };
-            WebApiServer.Rooms.Add(hall);
+            // The hall's world has a gate its creator set to take a visitor to another event's room every three seconds.
+            WebApiServer.Binaries["bin_gate"] = WebApiServer.SealedBundle("bin_gate", 0, "Gate.unity", @"[{""name"": ""World"", ""components"": [{""type"": ""IW_World""}, {""type"": ""IW_WorldParameter""}]},
+                {""name"": ""Gate"", ""components"": [{""type"": ""IW_GimmickBase"", ""fields"": {""gimmickTrigger_"": [""./T""]}}], ""children"": [{""name"": ""T"", ""components"": [{""type"": ""IW_GimmickTrigger_OnTimer"",
+                 ""fields"": {""trigger_"": 3, ""action_"": [""./T/A""], ""interval"": 3, ""repeat"": true}}], ""children"": [{""name"": ""A"", ""components"": [{""type"": ""IW_GimmickAction_WorldChange"", ""fields"": {""changeWorldKey_"": ""room_0008""}}]}]}]}]");
+            var hall = new WebApiServer.Room { roomId = 7, roomUuid = "room_0007", roomName = "Hall", binaryCode = "bin_gate", eventId = 5 };
+            var annex = new WebApiServer.Room { roomId = 8, roomUuid = "room_0008", roomName = "Annex", eventId = 6 };
+            WebApiServer.Rooms.AddRange(new[] { hall, annex });
+            var fair = new WebApiServer.Ticket { eventId = 6, name = "Fair" };
+            fair.areas.Add(new WebApiServer.Area { roomUuid = annex.roomUuid, name = "Booths" });
             // A ticket of a set period, to end in an hour; its event's publishing ends in five minutes.
             string Jst(int minutes) => DateTime.UtcNow.AddHours(9).AddMinutes(minutes).ToString("yyyy-MM-dd HH:mm:ss");
             var live = new WebApiServer.Ticket { eventId = 5, name = "Live", periodSetting = 0, startDate = "2000-01-01 00:00:00", endDate = Jst(60) };
             live.areas.Add(new WebApiServer.Area { roomUuid = hall.roomUuid, name = "Stage", description = "The main stage", avatars = { WebApiServer.PlainAvatarCode } });
             WebApiServer.EventPeriods[5] = ("2000-01-01 00:00:00", Jst(5));
-            var page = TicketPage(live);
+            var page = TicketPage(live, fair);
             UiaTests.Click(page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0).Find("Entry"));
             Assert.True(EngineLoop.RunUntil(() => page.isEndInitAreaList_ && page.areaContentInfo.root.activeInHierarchy, 10), Diag());
             Assert.Equal(new[] { "Stage" }, Shown<NodeArea>(page.areaContentInfo.gridScroll));
@@ -330,6 +339,13 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => countDown.gameObject.activeInHierarchy, 5), Diag());
             Assert.Equal(string.Format(Delta.Core.Language.ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_roomexitcountdown_2_2"), 4), countDown.Find("Text").GetComponent<Text>().text);
             Assert.Equal(("Stage", WebApiServer.PlainAvatarCode), (MainMenu.Instance.Top.transform.Find("RoomName").GetComponent<Text>().text, WebApiServer.LastAvatars["usr_mika"].code));
+            // The gate shows the other event's ticket the user holds and its area; OK takes the user there for that event.
+            Assert.True(EngineLoop.RunUntil(() => Viewed<PopupSetWorld>(), 10), Diag());
+            var setWorld = Popup<PopupSetWorld>().transform;
+            Assert.Equal(("Fair", "Booths"), (setWorld.Find("EventName").GetComponent<Text>().text, setWorld.Find("AreaName").GetComponent<Text>().text));
+            Click(setWorld.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => InRoom(annex.roomUuid), 30), Diag());
+            Assert.Equal("6", WebApiServer.Received.Last(r => r.Api == "room/allow")["event_id"]);
         }
 
         [Fact]
