@@ -32,7 +32,11 @@ namespace Delta.Tests
             WebApiServer.Rooms.RemoveRange(rooms, WebApiServer.Rooms.Count - rooms);
             WebApiServer.Tickets.Clear();
             WebApiServer.TicketCodes.Clear();
-            WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_mika");
+            WebApiServer.EventPeriods.Clear();
+            WebApiServer.Binaries.Remove("bin_adult");
+            WebApiServer.Binaries.Remove("bin_gate");
+            WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_mika" || a.characterUuid == "usr_aki");
+            WebApiServer.Friends.Clear();
             WebApiServer.Worlds.RemoveAll(w => w.binaryId == 55);
             RoomManager.Reset();
             EngineLoop.Reset();
@@ -126,6 +130,46 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void TheCreatesPickersSetItsStartDayGuestAndCategoryWhichItsConfirmationShows()
+        {
+            // Input on the engine's main thread, as in a frame (xunit would wait for an async void the clicks start).
+            System.Threading.SynchronizationContext.SetSynchronizationContext(EngineLoop.Context);
+            var page = WorldsPage();
+            WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 9300, characterUuid = "usr_aki", name = "Aki" });
+            WebApiServer.Friends.UnionWith(new[] { (Login.characterUuid, "usr_aki"), ("usr_aki", Login.characterUuid) });
+            Click(page.transform.Find("Create"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<RoomCreatePopup>() && Popup<RoomCreatePopup>().selectWorldInfo?.binaryCode == WebApiServer.PlainWorldCode, 5), Diag());
+            var popup = Popup<RoomCreatePopup>().transform;
+            popup.Find("RoomName").GetComponent<InputField>().text = "Fair";
+            T Pick<T, N>(string button, Func<N, bool> node, string decision = null, string first = null) where T : PopupBase where N : Component
+            {
+                Click(popup.Find(button));
+                Assert.True(EngineLoop.RunUntil(() => Viewed<T>(), 5), Diag());
+                var picker = Popup<T>();
+                if (first != null) Click(picker.transform.Find(first));
+                Assert.True(EngineLoop.RunUntil(() => picker.GetComponentsInChildren<N>().Count(node) == 1, 5), Diag());
+                Click(picker.GetComponentsInChildren<N>().Single(node).transform);
+                if (decision != null) Click(picker.transform.Find(decision));
+                Assert.True(EngineLoop.RunUntil(() => Viewed<RoomCreatePopup>(), 5), Diag());
+                return picker;
+            }
+            string Text(Component c, string path) => c.transform.Find(path).GetComponent<Text>().text;
+            // The start on the calendar: next month's 28th.
+            var next = DateTime.Now.AddMonths(1);
+            Pick<CalendarPopup, NodeCalendar>("SelectPublicStartTime", n => Text(n, "Day") == "28", first: "MonthLater");
+            // A friend as its guest, and a category.
+            Pick<SelectGuestUserPopup, NodeSelectGuestUser>("AddGuest", n => Text(n, "Name") == "Aki", "Decision");
+            Pick<SelectCategoryPopup, NodeSelectCategory>("SelectCategory", n => Text(n, "Name") == "カテゴリB", "Decision");
+            Click(popup.Find("Create"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<RoomCreateCheckDetail>(), 5), Diag());
+            var check = Popup<RoomCreateCheckDetail>();
+            Assert.Equal((new DateTime(next.Year, next.Month, 28).ToString("yyyy年MM月dd日"), "Aki\n", "カテゴリB\n"), (Text(check, "PublicStartTime").Substring(0, 11), Text(check, "Guest"), Text(check, "Category")));
+            Click(check.transform.Find("Decision"));
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Rooms.Count > rooms, 5), Diag());
+            Assert.Equal(("Fair", $"{next:yyyy-MM}-28"), (WebApiServer.Rooms.Last().roomName, $"{DateTimeOffset.FromUnixTimeSeconds(long.Parse(WebApiServer.Received.Last(r => r.Api == "room/create")["public_started_timestamp"])).LocalDateTime:yyyy-MM-dd}"));
+        }
+
+        [Fact]
         public void ALockedRoomAsksAgainForAWrongPasswordAndTheRightOneEnters()
         {
             var garden = new WebApiServer.Room { roomId = 9, roomUuid = "room_0009", roomName = "Garden", needPassword = true, roomPassword = "1234" };
@@ -153,6 +197,50 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => InRoom(garden.roomUuid), 30), Diag());
             Assert.Equal(new[] { "9999", "1234" }, WebApiServer.Received.Where(r => r.Api == "room/allow" && r["room_uuid"] == garden.roomUuid).Select(r => r["room_password"]));
             Assert.Equal("Garden", MainMenu.Instance.Top.transform.Find("RoomName").GetComponent<Text>().text);
+        }
+
+        [Fact]
+        public void TheOwnerOfALockedRoomFindsItsPasswordFilledInAndEnters()
+        {
+            var garden = new WebApiServer.Room { roomId = 9, roomUuid = "room_0009", roomName = "Garden", needPassword = true, roomPassword = "1234" };
+            WebApiServer.Rooms.Add(garden);
+            var page = WorldsPage();
+            garden.ownerUuid = Login.characterUuid;
+            Assert.True(EngineLoop.RunUntil(() => page.GetComponentsInChildren<NodeRoom>().Length == 2, 5), Diag());
+            Click(page.GetComponentsInChildren<NodeRoom>().Single(n => n.index == 1).transform);
+            Assert.True(EngineLoop.RunUntil(() => Viewed<WorldDetail>(), 5), Diag());
+            Click(Popup<WorldDetail>().transform.Find("Go"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<Common2ButtonPopup>(), 5), Diag());
+            Click(Popup<Common2ButtonPopup>().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<PopupCommonInput>(), 5), Diag());
+            var input = Popup<PopupCommonInput>().transform.Find("Input").GetComponent<InputField>();
+            Assert.Equal(("1234", false), (input.text, input.interactable));
+            Click(Popup<PopupCommonInput>().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => InRoom(garden.roomUuid), 30), Diag());
+        }
+
+        [Fact]
+        public void AnAgeLimitedWorldsRoomIsEnteredOnceTheUserSaysTheyAreOfAge()
+        {
+            // A world its creator marked for adults only.
+            WebApiServer.Binaries["bin_adult"] = WebApiServer.SealedBundle("bin_adult", 0, "Adult.unity", "[{\"name\": \"World\", \"components\": [{\"type\": \"IW_World\", \"fields\": {\"attributeFlag_\": 1}}, {\"type\": \"IW_WorldParameter\"}]}]");
+            var bar = new WebApiServer.Room { roomId = 9, roomUuid = "room_0009", roomName = "Bar", binaryCode = "bin_adult" };
+            WebApiServer.Rooms.Add(bar);
+            var page = WorldsPage();
+            Assert.True(EngineLoop.RunUntil(() => page.GetComponentsInChildren<NodeRoom>().Length == 2, 5), Diag());
+            Click(page.GetComponentsInChildren<NodeRoom>().Single(n => n.index == 1).transform);
+            Assert.True(EngineLoop.RunUntil(() => Viewed<WorldDetail>(), 5), Diag());
+            Click(Popup<WorldDetail>().transform.Find("Go"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<Common2ButtonPopup>(), 5), Diag());
+            Click(Popup<Common2ButtonPopup>().transform.Find("Button1"));
+            // Its world loaded, the user is asked their age: OK only once they say they are of age.
+            Assert.True(EngineLoop.RunUntil(() => Viewed<PopupAgeLimit>(), 30), Diag());
+            var age = Popup<PopupAgeLimit>().transform;
+            Assert.False(age.Find("Ok").GetComponent<Button>().interactable);
+            age.Find("Age").GetComponent<Toggle>().isOn = true;
+            Click(age.Find("Ok"));
+            Assert.True(EngineLoop.RunUntil(() => InRoom(bar.roomUuid), 30), Diag());
+            Assert.True(Delta.SaveData.SaveDataManager.GetBool_UserData(Login.characterUuid, "AgeLimitCheck", false));
         }
 
         [Fact]
@@ -207,18 +295,29 @@ namespace Delta.Tests
             login.Find("Mail/Address").GetComponent<InputField>().text = "mika@example.com";
             login.Find("Mail/Password").GetComponent<InputField>().text = "secret1";
             UiaTests.Click(login.Find("Mail/Login"));
-            Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance?.GameMenu?.menuTicketIns?.isEndInitTicketList_ == true, 20), Diag());
+            // Listed, and the main scene's loading screen gone (a room's join asked while it fades in is dropped).
+            Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance?.GameMenu?.menuTicketIns?.isEndInitTicketList_ == true && !LoadManager.HasInstance, 20), Diag());
             return MainMenu.Instance.GameMenu.menuTicketIns;
         }
 
         [Fact]
-        public void AnAreaOfAHeldTicketIsEnteredAsAnAvatarItOffersWithTheTicketsEvent()
+        public void AHeldTicketsAreaIsEnteredAsAnAvatarItOffersAndItsWorldsGateLeadsToAnotherEventsArea()
         {
-            var hall = new WebApiServer.Room { roomId = 7, roomUuid = "room_0007", roomName = "Hall" };
-            WebApiServer.Rooms.Add(hall);
-            var live = new WebApiServer.Ticket { eventId = 5, name = "Live" };
+            // The hall's world has a gate its creator set to take a visitor to another event's room every three seconds.
+            WebApiServer.Binaries["bin_gate"] = WebApiServer.SealedBundle("bin_gate", 0, "Gate.unity", @"[{""name"": ""World"", ""components"": [{""type"": ""IW_World""}, {""type"": ""IW_WorldParameter""}]},
+                {""name"": ""Gate"", ""components"": [{""type"": ""IW_GimmickBase"", ""fields"": {""gimmickTrigger_"": [""./T""]}}], ""children"": [{""name"": ""T"", ""components"": [{""type"": ""IW_GimmickTrigger_OnTimer"",
+                 ""fields"": {""trigger_"": 3, ""action_"": [""./T/A""], ""interval"": 3, ""repeat"": true}}], ""children"": [{""name"": ""A"", ""components"": [{""type"": ""IW_GimmickAction_WorldChange"", ""fields"": {""changeWorldKey_"": ""room_0008""}}]}]}]}]");
+            var hall = new WebApiServer.Room { roomId = 7, roomUuid = "room_0007", roomName = "Hall", binaryCode = "bin_gate", eventId = 5 };
+            var annex = new WebApiServer.Room { roomId = 8, roomUuid = "room_0008", roomName = "Annex", eventId = 6 };
+            WebApiServer.Rooms.AddRange(new[] { hall, annex });
+            var fair = new WebApiServer.Ticket { eventId = 6, name = "Fair" };
+            fair.areas.Add(new WebApiServer.Area { roomUuid = annex.roomUuid, name = "Booths" });
+            // A ticket of a set period, to end in an hour; its event's publishing ends in five minutes.
+            string Jst(int minutes) => DateTime.UtcNow.AddHours(9).AddMinutes(minutes).ToString("yyyy-MM-dd HH:mm:ss");
+            var live = new WebApiServer.Ticket { eventId = 5, name = "Live", periodSetting = 0, startDate = "2000-01-01 00:00:00", endDate = Jst(60) };
             live.areas.Add(new WebApiServer.Area { roomUuid = hall.roomUuid, name = "Stage", description = "The main stage", avatars = { WebApiServer.PlainAvatarCode } });
-            var page = TicketPage(live);
+            WebApiServer.EventPeriods[5] = ("2000-01-01 00:00:00", Jst(5));
+            var page = TicketPage(live, fair);
             UiaTests.Click(page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0).Find("Entry"));
             Assert.True(EngineLoop.RunUntil(() => page.isEndInitAreaList_ && page.areaContentInfo.root.activeInHierarchy, 10), Diag());
             Assert.Equal(new[] { "Stage" }, Shown<NodeArea>(page.areaContentInfo.gridScroll));
@@ -235,7 +334,18 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => InRoom(hall.roomUuid), 30), Diag());
             Assert.Equal("5", WebApiServer.Received.Last(r => r.Api == "room/allow")["event_id"]);
             Assert.Contains(9200UL, WorldServer.Joined(hall.roomId));
+            // In the room the count down to the event's end shows.
+            var countDown = MainMenu.Instance.transform.Find("AttentionManager/Contents/CountDown");
+            Assert.True(EngineLoop.RunUntil(() => countDown.gameObject.activeInHierarchy, 5), Diag());
+            Assert.Equal(string.Format(Delta.Core.Language.ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_roomexitcountdown_2_2"), 4), countDown.Find("Text").GetComponent<Text>().text);
             Assert.Equal(("Stage", WebApiServer.PlainAvatarCode), (MainMenu.Instance.Top.transform.Find("RoomName").GetComponent<Text>().text, WebApiServer.LastAvatars["usr_mika"].code));
+            // The gate shows the other event's ticket the user holds and its area; OK takes the user there for that event.
+            Assert.True(EngineLoop.RunUntil(() => Viewed<PopupSetWorld>(), 10), Diag());
+            var setWorld = Popup<PopupSetWorld>().transform;
+            Assert.Equal(("Fair", "Booths"), (setWorld.Find("EventName").GetComponent<Text>().text, setWorld.Find("AreaName").GetComponent<Text>().text));
+            Click(setWorld.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => InRoom(annex.roomUuid), 30), Diag());
+            Assert.Equal("6", WebApiServer.Received.Last(r => r.Api == "room/allow")["event_id"]);
         }
 
         [Fact]
