@@ -3,7 +3,8 @@
 // gimmick's content set (gimmick_content/upload, multipart: its type, URL, files and thumbnail image; a movie also
 // becomes the room's video monitor of that name, WebApiVideo.cs) or cleared (gimmick_content/reset), the files served
 // back (res/gimmick_content/download/{thumbnail/1,pdf,image}/PATH), a room's PDF share (gimmick_content/share_pdf/start,
-// stop, status: one a room; another player's start is refused while one holds) and the synced page of a PDF gimmick (gimmick_content/pdf_page/regist, reset), and the voice chat (no-speaker) areas switched on
+// stop, status: one a room; another player's start is refused while one holds), a camera or screen shared on a monitor
+// gimmick (gimmick_content/share_camera/play, stop, status) and the synced page of a PDF gimmick (gimmick_content/pdf_page/regist, reset), and the voice chat (no-speaker) areas switched on
 // or off (gimmick_content/voice_chat/update). Each change is kept for the room's gimmick content list (WebApiJoin.cs)
 // and told to the room through the world server's message the client's ClientReceiver reads (6 for a thumbnail's
 // content, 8 for voice areas, 10 and 11 for a PDF's page set or reset). State lives in memory for the run.
@@ -205,6 +206,49 @@ namespace Servers
 
         [WebApi("gimmick_content/pdf_page/reset")]
         static object PdfPageReset(WebApiRequest req) => PdfPage(req, true);
+
+        /// <summary>A camera (or screen) shared on a room's monitor gimmick: its sender, picture size, flip and source (as the client's ImageSourceType).</summary>
+        public class CameraShare
+        {
+            public int roomId, resolutionWidth, resolutionHeight, cameraFlip, sourceType;
+            public string gimmickName, hostUuid;
+        }
+
+        public static readonly List<CameraShare> CameraShares = new List<CameraShare>();
+
+        [WebApi("gimmick_content/share_camera/play")]
+        static object ShareCameraPlay(WebApiRequest req)
+        {
+            var a = Auth(req);
+            int I(string k) => int.Parse(req[k] ?? "0");
+            var c = new CameraShare { roomId = I("room_id"), gimmickName = req["gimmick_name"], hostUuid = a.characterUuid, resolutionWidth = I("resolution_width"), resolutionHeight = I("resolution_height"), cameraFlip = I("camera_flip"), sourceType = I("source_type") };
+            lock (netGate)
+            {
+                CameraShares.RemoveAll(o => o.roomId == c.roomId && o.gimmickName == c.gimmickName);
+                CameraShares.Add(c);
+            }
+            return new { result = "OK", serverTime = VideoNow };
+        }
+
+        [WebApi("gimmick_content/share_camera/stop")]
+        static object ShareCameraStop(WebApiRequest req)
+        {
+            Auth(req);
+            lock (netGate) CameraShares.RemoveAll(o => o.roomId.ToString() == req["room_id"] && o.gimmickName == req["gimmick_name"]);
+            return new { result = "OK", serverTime = VideoNow };
+        }
+
+        [WebApi("gimmick_content/share_camera/status")]
+        static object ShareCameraStatus(WebApiRequest req)
+        {
+            Auth(req);
+            lock (netGate)
+            {
+                var c = CameraShares.FirstOrDefault(o => o.roomId.ToString() == req["room_id"] && o.gimmickName == req["gimmick_name"]);
+                return new { result = "OK", serverTime = VideoNow, roomId = int.Parse(req["room_id"]), gimmickName = req["gimmick_name"], status = c == null ? 0 : 1, resolutionWidth = c?.resolutionWidth ?? 0,
+                    resolutionHeight = c?.resolutionHeight ?? 0, cameraFlip = c?.cameraFlip ?? 0, sourceType = c?.sourceType ?? 0, shareCharacterUuid = c?.hostUuid ?? "" };
+            }
+        }
 
         [WebApi("gimmick_content/voice_chat/update")]
         static object GimmickVoiceChatUpdate(WebApiRequest req)

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.WebCamTexture and WebCamDevice: no camera is attached, so the device list is empty and a
-// texture "plays" a black frame of the requested size, or the picture FrameSource gives (what a camera would see).
+// Stand-in for UnityEngine.WebCamTexture and WebCamDevice: the device list is what a caller sets (none by default: no
+// camera attached); a texture "plays" a black frame of the requested size, or the picture FrameSource gives (what a camera would see).
 namespace UnityEngine
 {
     public class WebCamTexture : Texture
@@ -14,7 +14,9 @@ namespace UnityEngine
         {
             this.deviceName = deviceName; this.requestedWidth = requestedWidth; this.requestedHeight = requestedHeight; this.requestedFPS = requestedFPS;
         }
-        public static WebCamDevice[] devices { get { return new WebCamDevice[0]; } }
+        static WebCamDevice[] s_devices = new WebCamDevice[0];
+        /// <summary>The attached cameras; a caller sets them (a plain device: a name).</summary>
+        public static WebCamDevice[] devices { get { return (WebCamDevice[])s_devices.Clone(); } set { s_devices = value ?? new WebCamDevice[0]; } }
         public string deviceName { get; set; }
         public int requestedWidth { get; set; }
         public int requestedHeight { get; set; }

@@ -39,6 +39,8 @@ namespace Delta.Tests
             WebApiServer.GimmickVoiceChatAreas.Clear();
             WebApiServer.GimmickContents.Clear();
             WebApiServer.PdfShares.Clear();
+            WebApiServer.CameraShares.Clear();
+            WebCamTexture.devices = null;
             RoomManager.Reset();
             Application.platform = RuntimePlatform.LinuxPlayer;
             EngineLoop.Reset();
@@ -244,6 +246,45 @@ namespace Delta.Tests
                 page = BitConverter.ToInt32(data, 64 + 4 + BitConverter.ToInt32(data, 64) + 4);
             }
             Assert.Equal(1, page);
+        }
+
+        [Fact]
+        public void TheOwnerSetsACameraShareOnAThumbnailWhoseTapSetsUpTheAttachedCamera()
+        {
+            Application.platform = RuntimePlatform.WindowsPlayer;
+            // The board and the player stand in the world's private speaker area (a shared camera plays on monitors in such an area).
+            EnterOwnRoom(Board + ", {\"name\": \"Hall\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"ls\": {\"x\": 40, \"y\": 1000, \"z\": 40}}}, " +
+                "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"isTrigger\": true}}, {\"type\": \"UnityEngine.MeshRenderer\"}, {\"type\": \"IwSdk.Component.Area.IW_PrivateSpeakerArea\"}]}");
+            var bottom = MainMenu.Instance.Bottom.transform;
+            Assert.True(EngineLoop.RunUntil(() => bottom.Find("GimmickEdit").gameObject.activeInHierarchy, 10), Diag());
+            UiaTests.Click(bottom.Find("GimmickEdit"));
+            var settings = OpenSettings("Toggle_ShareCamera", "cam.png", new Texture2D(4, 3).EncodeToPNG());
+            settings.Find("Parent/ShareCamera/Range").GetComponent<InputField>().text = "20";
+            UiaTests.Click(settings.Find("Parent/Apply"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk o && o.phase == PopupBase.Phase.View, 10), Diag());
+            // Its OK goes back to the settings, their Reset now on; closed, and edit mode left.
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is GimmickSettingPopup p && p.phase == PopupBase.Phase.View, 5), Diag());
+            Assert.True(settings.Find("Parent/Reset").GetComponent<Button>().interactable);
+            UiaTests.Click(settings.Find("Parent/Close"));
+            Assert.Equal(7, Assert.Single(WebApiServer.GimmickContents).gimmickType);
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<ShareCameraPlayerMenu>(true) != null && !PopupManager.Instance.GetPopup(), 10), Diag());
+            UiaTests.Click(EditModeManager.Instance.getEditUI.transform.Find("GimmickEdit"));   // the edit menu's own edit button leaves edit mode
+            Assert.False(ShareContentManager.Instance.isGimmickEditMode);
+
+            // Out of edit mode, with a camera attached, a tap on the monitor (none shares on it: the server's status) offers the
+            // live camera, whose setup shows the camera's picture and enables its OK. (Its OK then takes a loudspeaker microphone,
+            // which reads the event ticket of an event room.)
+            WebCamTexture.devices = new[] { new WebCamDevice { name = "Desk camera" } };
+            TapAhead();
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is SelectShareContentPopup s && s.phase == PopupBase.Phase.View, 10), Diag());
+            Assert.Equal("board", WebApiServer.Received.Last(r => r.Api == "gimmick_content/share_camera/status")["gimmick_name"]);
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is SetupShareCameraPopup s && s.phase == PopupBase.Phase.View && s.transform.Find("Button1").GetComponent<Button>().interactable, 10), Diag());
+            Assert.Equal(new[] { "Desk camera" }, PopupManager.Instance.GetPopup().transform.Find("Devices").GetComponent<Dropdown>().options.Select(o => o.text));
+            Assert.Equal("1280x720", PopupManager.Instance.GetPopup().transform.Find("ImageSize/Text").GetComponent<Text>().text);
         }
 
         [Fact]

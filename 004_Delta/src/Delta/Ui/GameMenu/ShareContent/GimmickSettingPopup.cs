@@ -1514,7 +1514,7 @@ namespace Delta.Ui.GameMenu.ShareContent {
                             } else {
                                 callbackerApply_.GetComponent<Button>().interactable = true;
                                 pdfFileSelectErrorObj_.SetActive(false);
-                                pdfFileSelectErrorObj_.GetComponentInChildren<Text>().text = Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup14_3");
+                                pdfFileSelectErrorObj_.GetComponentInChildren<Text>(true).text = Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup14_3");
                             }
 
                             string tmpStr = Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup4_1");
@@ -2106,7 +2106,7 @@ namespace Delta.Ui.GameMenu.ShareContent {
             // The progress popup's close callback shows the completion message. Confirming it
             // makes the applied values the new saved setting and enables Reset.
             bar.Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup15_1"), Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup15_2"), false, null, () => {
-                PopupManager.Instance.OpenPopup<PopupCommonOk>("Prefab/Menu/_Main/PopupCommon_ok").Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup2_1"), Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup3_1"), () => {
+                PopupManager.Instance.OpenPopup<PopupCommonOk>("Prefab/Menu/_Main/PopupCommon_ok", true).Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup2_1"), Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup3_1"), () => {
                     curSettingInfo_.isPrevInfo = true;
                     prevSettingInfo_ = curSettingInfo_.DeepCopy();
                     this.callbackerReset_.GetComponent<Button>().interactable = prevSettingInfo_.isPrevInfo;

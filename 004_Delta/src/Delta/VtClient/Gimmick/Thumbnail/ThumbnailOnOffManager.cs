@@ -8,7 +8,8 @@ namespace Delta.VtClient.Gimmick.Thumbnail
 {
 	/// <summary>
 	/// Shows each world thumbnail while the avatar is within its operating distance and hides it
-	/// beyond; thumbnails taken out of management (a shared camera or video shows there) are left alone.
+	/// beyond; thumbnails taken out of management (a shared camera or video shows there) are left alone. Its first pass
+	/// over a world's thumbnails marks the bridge's first on/off check done.
 	/// </summary>
 	public class ThumbnailOnOffManager : MonoBehaviour
 	{
@@ -38,12 +39,18 @@ namespace Delta.VtClient.Gimmick.Thumbnail
 					bridge.DisplayThumbnail( thumbnail, inRange );
 				}
 			}
+			// The world's first pass done: the share camera and web video play areas may start their checks.
+			if( initialized_ && IW_Bridge.Instance.isEndFirstTimeThumbnailOnOffCheck == false )
+			{
+				IW_Bridge.Instance.isEndFirstTimeThumbnailOnOffCheck = true;
+			}
 		}
 
 		public void Initialize( List<IW_Thumbnail> thumbnails )
 		{
 			Clear();
 			thumbnails_.AddRange( thumbnails );
+			initialized_ = true;
 		}
 
 		public void Clear()
@@ -51,6 +58,7 @@ namespace Delta.VtClient.Gimmick.Thumbnail
 			thumbnails_.Clear();
 			displayed_.Clear();
 			unmanaged_.Clear();
+			initialized_ = false;
 		}
 
 		/// <summary>true takes the object out of the distance control, false hands it back.</summary>
@@ -75,5 +83,6 @@ namespace Delta.VtClient.Gimmick.Thumbnail
 		private List<IW_Thumbnail> thumbnails_ = new List<IW_Thumbnail>();
 		private Dictionary<IW_Thumbnail, bool> displayed_ = new Dictionary<IW_Thumbnail, bool>();
 		private HashSet<GameObject> unmanaged_ = new HashSet<GameObject>();
+		private bool initialized_;
 	}
 }
