@@ -186,6 +186,8 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => bottom.Find("GimmickEdit").gameObject.activeInHierarchy, 10), Diag());
             UiaTests.Click(bottom.Find("GimmickEdit"));
             var popup = OpenSettings("Toggle_PdfSync", "talk.pdf", UiShareTests.Pdf(3));
+            // The chosen file's line names it (its size under the limit, its hidden error's text set first).
+            Assert.Equal(string.Format(Delta.Core.Language.ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup4_1"), "talk.pdf"), popup.Find("Parent/Pdf/FileText").GetComponent<Text>().text);
             UiaTests.Click(popup.Find("Parent/Apply"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
             UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
