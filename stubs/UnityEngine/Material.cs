@@ -9,6 +9,8 @@ namespace UnityEngine
         private HashSet<string> keywords = new HashSet<string>();
         private int queue = -1;
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
+        // A material asset read from Resources (NAME.asset.json) starts with no shader, its fields then set.
+        private Material() : this((Shader)null) { }
         public Material(Material source)
         {
             shader = source.shader; name = source.name; queue = source.queue; enableInstancing = source.enableInstancing;

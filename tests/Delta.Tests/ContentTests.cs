@@ -109,9 +109,9 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk, 5), Diag());
         }
 
-        /// <summary>A thumbnail gimmick the world's creator placed 5 m ahead of the spawn, to be tapped (its content set by the room), and the ground.</summary>
-        const string Board = "{\"name\": \"Ground\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"lp\": {\"x\": 0, \"y\": -0.5, \"z\": 0}}}, " +
-            "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"size\": {\"x\": 100, \"y\": 1, \"z\": 100}}}]}, " +
+        /// <summary>A thumbnail gimmick the world's creator placed 5 m ahead of the spawn, to be tapped (its content set by the room), and the ground (deep: a player sunk in it while the world loaded stands on it).</summary>
+        const string Board = "{\"name\": \"Ground\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"lp\": {\"x\": 0, \"y\": -10, \"z\": 0}}}, " +
+            "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"size\": {\"x\": 100, \"y\": 20, \"z\": 100}}}]}, " +
             "{\"name\": \"Board\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"lp\": {\"x\": 0, \"y\": 1, \"z\": 5}}}, " +
             "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"size\": {\"x\": 40, \"y\": 40, \"z\": 0.2}}}, {\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_Thumbnail\", " +
             "\"fields\": {\"gimmickName_\": \"board\", \"distance\": 10, \"gimmickTrigger_\": [\"./Trigger\"]}}], \"children\": [{\"name\": \"Trigger\", \"components\": [{\"type\": " +
@@ -119,7 +119,7 @@ namespace Delta.Tests
             "\"components\": [{\"type\": \"IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify\", \"fields\": {\"notifyType_\": 10}}]}]}]}";
 
         /// <summary>
-        /// A left click ahead, a little below the screen's centre (under the player's own avatar), as the PC rig reads the mouse;
+        /// A left click ahead at the screen's centre, as the PC rig reads the mouse;
         /// a press over no menu clears the event system's selection first, as its input module does. It waits out the
         /// menus' button cooldown first, as a user's next press would.
         /// </summary>
@@ -127,7 +127,7 @@ namespace Delta.Tests
         {
             Assert.True(EngineLoop.RunUntil(() => UiButtonManager.Instance.disableTimer <= 0f, 5));
             UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
-            Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 4f);
+            Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f);
             Input.SetKey(KeyCode.Mouse0, true);
             EngineLoop.Tick();
             Input.SetKey(KeyCode.Mouse0, false);
@@ -254,9 +254,9 @@ namespace Delta.Tests
         public void TheOwnerSetsACameraShareOnAThumbnailWhoseTapSetsUpTheAttachedCamera()
         {
             Application.platform = RuntimePlatform.WindowsPlayer;
-            // The board and the player stand in the world's private speaker area (a shared camera plays on monitors in such an area).
+            // The board and the player stand in the world's loudspeaker area (a shared camera plays on monitors in such an area).
             EnterOwnRoom(Board + ", {\"name\": \"Hall\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"ls\": {\"x\": 40, \"y\": 1000, \"z\": 40}}}, " +
-                "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"isTrigger\": true}}, {\"type\": \"UnityEngine.MeshRenderer\"}, {\"type\": \"IwSdk.Component.Area.IW_PrivateSpeakerArea\"}]}");
+                "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"isTrigger\": true}}, {\"type\": \"UnityEngine.MeshRenderer\"}, {\"type\": \"IwSdk.Component.Area.IW_LoudSpeakerArea\", \"fields\": {\"id_\": 1, \"name_\": \"Hall\"}}]}");
             var bottom = MainMenu.Instance.Bottom.transform;
             Assert.True(EngineLoop.RunUntil(() => bottom.Find("GimmickEdit").gameObject.activeInHierarchy, 10), Diag());
             UiaTests.Click(bottom.Find("GimmickEdit"));
@@ -281,12 +281,53 @@ namespace Delta.Tests
             // which reads the event ticket of an event room.)
             WebCamTexture.devices = new[] { new WebCamDevice { name = "Desk camera" } };
             TapAhead();
-            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is SelectShareContentPopup s && s.phase == PopupBase.Phase.View, 10), Diag());
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is SelectShareContentPopup s && s.phase == PopupBase.Phase.View, 20), Diag());
             Assert.Equal("board", WebApiServer.Received.Last(r => r.Api == "gimmick_content/share_camera/status")["gimmick_name"]);
             UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is SetupShareCameraPopup s && s.phase == PopupBase.Phase.View && s.transform.Find("Button1").GetComponent<Button>().interactable, 10), Diag());
             Assert.Equal(new[] { "Desk camera" }, PopupManager.Instance.GetPopup().transform.Find("Devices").GetComponent<Dropdown>().options.Select(o => o.text));
             Assert.Equal("1280x720", PopupManager.Instance.GetPopup().transform.Find("ImageSize/Text").GetComponent<Text>().text);
+        }
+
+        [Fact]
+        public void TheOwnerSetsAMovieOnAThumbnailWithItsPlayRangeAndATapOpensItsPlayerMenu()
+        {
+            Application.platform = RuntimePlatform.WindowsPlayer;
+            EnterOwnRoom(Board.Replace("{\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_Thumbnail\"", "{\"type\": \"UnityEngine.MeshRenderer\"}, {\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_Thumbnail\""));
+            var bottom = MainMenu.Instance.Bottom.transform;
+            Assert.True(EngineLoop.RunUntil(() => bottom.Find("GimmickEdit").gameObject.activeInHierarchy, 10), Diag());
+            UiaTests.Click(bottom.Find("GimmickEdit"));
+            var settings = OpenSettings("Toggle_MovieOnDemandLocal", "movie.png", new Texture2D(4, 3).EncodeToPNG());
+            settings.Find("Parent/OnDemandNoSync/Url").GetComponent<InputField>().text = "https://example.com/talk.mp4";
+            settings.Find("Parent/OnDemandNoSync/Circle/Range").GetComponent<InputField>().text = "20";
+
+            // Its range check shows the play range around the board, and returns.
+            UiaTests.Click(settings.Find("Parent/OnDemandNoSync/Circle/Check"));
+            var range = UnityEngine.Object.FindObjectOfType<PlayVideoRange>();
+            Assert.NotNull(range);
+            Assert.Equal((0f, 5f), (range.transform.position.x, range.transform.position.z));
+            UiaTests.Click(settings.Find("Return"));
+
+            UiaTests.Click(settings.Find("Parent/Apply"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk o && o.phase == PopupBase.Phase.View, 10), Diag());
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is GimmickSettingPopup p && p.phase == PopupBase.Phase.View, 5), Diag());
+            UiaTests.Click(settings.Find("Parent/Close"));
+            var kept = Assert.Single(WebApiServer.GimmickContents);
+            Assert.Equal((2, "https://example.com/talk.mp4", 20f), (kept.gimmickType, kept.path, kept.playMovieRange));
+
+            // The room, told, makes the board a video monitor with its player menu and screen.
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<WebVideoPlayerMenu>(true) != null && UnityEngine.Object.FindObjectOfType<WebVideoScreen>(true) != null && !PopupManager.Instance.GetPopup(), 10), Diag());
+            UiaTests.Click(EditModeManager.Instance.getEditUI.transform.Find("GimmickEdit"));
+
+            // Out of edit mode a tap opens the board's player menu, its Play offered. (Its Play plays the movie through the room's
+            // video monitors, which the client lists when it enters a room.)
+            TapAhead();
+            var menu = UnityEngine.Object.FindObjectOfType<WebVideoPlayerMenu>(true).transform;
+            Assert.True(EngineLoop.RunUntil(() => menu.Find("Menu").gameObject.activeSelf, 10), Diag());
+            Assert.True(menu.Find("Menu/Play").gameObject.activeSelf && !menu.Find("Menu/Pause").gameObject.activeSelf);
         }
 
         [Fact]

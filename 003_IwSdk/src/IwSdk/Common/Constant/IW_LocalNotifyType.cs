@@ -52,6 +52,6 @@ namespace IwSdk.Common.Constant
 		// WildCard 低遅延配信表示
 		WildCard_OpenLowLatencyStreaming = 18,
 		// The same values under the names the app uses.
-		WildCard_OpenPdf = WildCard_OpenPDF, WildCard_ShareCamera = WildCard_OpenShareCamera, OpenBrowser = 19, OpenWebView = 20,
+		WildCard_OpenPdf = WildCard_OpenPDF, WildCard_ShareCamera = WildCard_OpenShareCamera, OpenBrowser = 19, OpenWebView = WildCard_OpenADVPro,   // OpenWebView: the bridge opens a movie monitor's player menu on it
 	}
 }
