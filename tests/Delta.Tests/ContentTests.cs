@@ -331,6 +331,24 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void AWorldsThreeDViewGimmickTappedShowsItInTheViewModeUntilItsCloseIsPressed()
+        {
+            // The world's creator placed a model 5 m ahead whose tap asks the 3D view.
+            EnterOwnRoom(Board.Substring(0, Board.IndexOf("{\"name\": \"Board\"")) + "{\"name\": \"Statue\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"lp\": {\"x\": 0, \"y\": 1, \"z\": 5}}}, " +
+                "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"size\": {\"x\": 40, \"y\": 40, \"z\": 0.2}}}, {\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_Trigger\", \"fields\": {\"gimmickTrigger_\": [\"./Trigger\"]}}], " +
+                "\"children\": [{\"name\": \"Trigger\", \"components\": [{\"type\": \"IwSdk.Component.Gimmick.Trigger.IW_GimmickTrigger_OnInteract\", \"fields\": {\"trigger_\": 1, \"action_\": [\"./Trigger/Action\"]}}], " +
+                "\"children\": [{\"name\": \"Action\", \"components\": [{\"type\": \"IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify\", \"fields\": {\"notifyType_\": 5}}]}]}]}");
+            TapAhead();
+            Assert.True(EngineLoop.RunUntil(() => Ui3DView.instance != null && Delta.Device.CameraModeManager.CurrentCameraMode == Delta.Device.CameraMode.ViewProduct, 10), Diag());
+            Assert.False(MainMenu.Instance.gameObject.activeSelf);
+            Assert.IsType<Delta.Device.ViewProductCameraMode>(Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance);
+
+            // Its close returns to the camera and the menu the player had.
+            UiaTests.Click(Ui3DView.instance.button1);
+            Assert.True(EngineLoop.RunUntil(() => Delta.Device.CameraModeManager.CurrentCameraMode != Delta.Device.CameraMode.ViewProduct && MainMenu.Instance.gameObject.activeSelf, 5), Diag());
+        }
+
+        [Fact]
         public void AnotherPlayerKnownOnlyByWhereItStandsShowsAMarkerThere()
         {
             // In the lobby another player, there as the player comes in, stands 5 m ahead; its avatar is not asked for
