@@ -47,11 +47,11 @@ namespace Delta.Tests
 
         static readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
         static RoomTests() { Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) lock (log) log.Add(t + ": " + m + (t == LogType.Exception ? st : "")); }; }
-        static string Diag() { lock (log) return "popup: " + PopupManager.Instance?.GetPopup()?.name + " calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Distinct().TakeLast(30)); }
+        internal static string Diag() { lock (log) return "popup: " + PopupManager.Instance?.GetPopup()?.name + " calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Distinct().TakeLast(30)); }
         static T Popup<T>() where T : PopupBase => PopupManager.Instance.GetPopup() as T;
         static bool Viewed<T>() where T : PopupBase => Popup<T>() is T p && p.phase == PopupBase.Phase.View;
         static Delta.Avatar.LoginInfomation Login => Delta.Avatar.UserInfoManager.Instance.UserInfo.LoginInfo;
-        static bool InRoom(string uuid) => RoomInfoManager.Instance.roomInfo?.roomUuid == uuid && !RoomManager.NowRequestJoin() && !LoadManager.HasInstance && IWClient.Instance.inRoom;
+        internal static bool InRoom(string uuid) => RoomInfoManager.Instance.roomInfo?.roomUuid == uuid && !RoomManager.NowRequestJoin() && !LoadManager.HasInstance && IWClient.Instance.inRoom;
 
         /// <summary>The main scene logged in and in its default room, the first world's tutorial closed; the worlds page opened by its menu button.</summary>
         static MenuWorlds WorldsPage()
@@ -271,7 +271,7 @@ namespace Delta.Tests
         }
 
         /// <summary>The ticket flow's main scene as a user logging in by mail reaches it: its ticket page, listing the tickets the user holds.</summary>
-        static MenuTicket TicketPage(params WebApiServer.Ticket[] held)
+        internal static MenuTicket TicketPage(params WebApiServer.Ticket[] held)
         {
             WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 9200, characterUuid = "usr_mika", accountToken = "tok", mail = "mika@example.com", password = "secret1", mailValidated = true, name = "Mika" });
             foreach (var t in held) t.owner = "usr_mika";
