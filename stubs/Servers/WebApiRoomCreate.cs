@@ -68,7 +68,7 @@ namespace Servers
 
         static object TicketInfo(Ticket t, bool held) => new
         {
-            t.eventId, t.name, t.startDate, t.endDate, t.thumbnailBinaryCode, t.periodSetting, t.eventStatus, ticketType = t.kind,
+            t.eventId, t.name, t.startDate, t.endDate, t.thumbnailBinaryCode, t.periodSetting, t.eventStatus, ticketType = t.kind, t.isProfileExchange,
             eventAreaInfos = t.areas.Select(a => Rooms.FirstOrDefault(r => r.roomUuid == a.roomUuid) is Room r ? AreaInfo(a, r, held) : null).Where(o => o != null).ToArray(),
         };
 
