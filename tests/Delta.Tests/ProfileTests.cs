@@ -44,6 +44,7 @@ namespace Delta.Tests
             WebApiServer.KickReports.Clear();
             WebApiServer.RoomInvites.Clear();
             WebApiServer.BusinessInfos.Clear();
+            WebApiServer.NameCardTrades.Clear();
             WebApiServer.RoomStaff.Clear();
             WebApiServer.Rooms[0].ownerUuid = "";
             run.Dispose();
@@ -462,6 +463,35 @@ namespace Delta.Tests
             ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Friends.Count == 2, 5), Errors);
             Assert.Empty(WebApiServer.FriendRequests);
+            Assert.True(Errors == "", Errors);
+        }
+
+        [Fact]
+        public void AnotherPlayersNameCardTradeIsAcceptedInAnEventRoomWhoseTicketAllowsIt()
+        {
+            OnTheMainThread();
+            using var peer = EnterWithAnotherClient();
+            NearPlayer(peer);
+            // The ticket the user entered the event's room on allows trades (as its area's entry sets it); the user's card is saved.
+            UserInfoManager.Instance.eventTicketInfo = new Delta.Network.Container.EventTicketInfo { eventId = 5, isProfileExchange = true };
+            WebApiServer.BusinessInfos["usr_77"] = new() { ["first_name"] = "Mika", ["last_name"] = "Sato", ["mail"] = "mika@example.com", ["company"] = "Acme" };
+            // Aki's client asks the user for a trade as the app sends it (header, target, sender, name's length and name).
+            var request = new byte[2 + 64 + 64 + 4 + 23];
+            MrsGen.set_str(request, 2, "usr_77", 64);
+            MrsGen.set_str(request, 66, "usr_90", 64);
+            MrsGen.set_i32(request, 130, 23);
+            MrsGen.set_str(request, 134, "Aki", 23);
+            peer.Send(9, peer.EntityId, (ushort)MunObjSync.NearcastType.PROFILE_TRADE_APP_SEND, 0f, (byte)0, request);
+            // Its notice shows; pressed, the trade popup shows the user's card (profile/exchange/detail); OK: the stand-in holds the trade.
+            NameCardTradeInvite notice = null;
+            Assert.True(EngineLoop.RunUntil(() => (notice = MainMenu.Instance.getReceiveInviteRequestPos.GetComponentInChildren<NameCardTradeInvite>()) != null, 5), Errors);
+            Press(notice.transform.Find("Button"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is CommonNameTradeButtonPopup p && p.phase == PopupBase.Phase.View, 5), Errors);
+            var trade = PopupManager.Instance.GetPopup().transform;
+            Assert.Equal("Sato Mika\nAcme\nmika@example.com", trade.Find("Scroll/Message").GetComponent<Text>().text);
+            Press(trade.Find("Button1"));
+            CloseNotice();
+            Assert.Equal(new[] { (5, "usr_77", "usr_90") }, WebApiServer.NameCardTrades);
             Assert.True(Errors == "", Errors);
         }
     }
