@@ -494,5 +494,30 @@ namespace Delta.Tests
             Assert.Equal(new[] { (5, "usr_77", "usr_90") }, WebApiServer.NameCardTrades);
             Assert.True(Errors == "", Errors);
         }
+
+        [Fact]
+        public void TheUsersProfileTextIsEditedOnTheMyInfoPageAndSaved()
+        {
+            OnTheMainThread();
+            EnterRoomOne();
+            _ = (bool)Delta.Core.Utility.WordChecker.Instance;
+            var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MenuInstance")).GetComponent<Delta.Ui.MenuInstance>();
+            menu.Initialize();
+            Press(menu.transform.Find("HUD/MyInfo"));
+            Delta.Ui.ProfileContentPage page = null;
+            Assert.True(EngineLoop.RunUntil(() => (page = menu.MyInfo.GetComponentInChildren<Delta.Ui.ProfileContentPage>())?.transform.Find("UserID").GetComponent<Text>().text == "usr_77", 5), Errors);
+            // The page's profile edit: the text written and decided shows on the page.
+            Press(page.transform.Find("ProfileChange"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupProfileCommentEdit e && e.phase == PopupBase.Phase.View, 5), Errors);
+            var edit = PopupManager.Instance.GetPopup().transform;
+            edit.Find("Input").GetComponent<InputField>().text = "Hello from Mika";
+            Press(edit.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => page.transform.Find("Comment/Text").GetComponent<Text>().text == "Hello from Mika", 5), Errors);
+            // The server keeps it: the game menu's Profile (profile/detail) shows it.
+            MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Profile);
+            var profile = (ProfilePopup)MainMenu.Instance.GameMenu.GetMenuObj(UiColliderMenu.MenuObjectType.Profile);
+            Assert.True(EngineLoop.RunUntil(() => profile.transform.Find("BackGround/Profile").GetComponent<Text>().text == "Hello from Mika", 5), Errors);
+            Assert.True(Errors == "", Errors);
+        }
     }
 }
