@@ -519,5 +519,34 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => profile.transform.Find("BackGround/Profile").GetComponent<Text>().text == "Hello from Mika", 5), Errors);
             Assert.True(Errors == "", Errors);
         }
+
+        [Fact]
+        public void AnotherPlayerIsBlockedFromTheFunctionsOfTheirMyInfoProfilePage()
+        {
+            OnTheMainThread();
+            EnterRoomOne();
+            WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 90, characterUuid = "usr_90", name = "Aki" });
+            WebApiServer.FriendRequests.Add(("usr_90", "usr_77"));
+            var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MenuInstance")).GetComponent<Delta.Ui.MenuInstance>();
+            menu.Initialize();
+            Press(menu.transform.Find("HUD/MyInfo"));
+            Assert.True(EngineLoop.RunUntil(() => menu.MyInfo.GetComponentInChildren<Delta.Ui.ProfileContentPage>()?.transform.Find("UserID").GetComponent<Text>().text == "usr_77", 5), Errors);
+            // Aki's request row's detail: Aki's profile page, its functions, block, confirmed: the server holds the block.
+            Press(menu.MyInfo.transform.Find("Tabs/Profile/FriendRequest"));
+            Transform Row() => menu.MyInfo.GetComponentInChildren<RequestOperatorGridScrollCell>()?.transform;
+            Assert.True(EngineLoop.RunUntil(() => Row()?.Find("Name").GetComponent<Text>().text == "Aki", 5), Errors);
+            Press(Row().Find("Detail"));
+            Delta.Ui.ProfileContentPage page = null;
+            Assert.True(EngineLoop.RunUntil(() => (page = menu.MyInfo.GetComponentInChildren<Delta.Ui.ProfileContentPage>())?.transform.Find("UserID").GetComponent<Text>().text == "usr_90", 5), Errors);
+            Press(page.transform.Find("Func/Button"));
+            // It stays in its open phase (its entry plays no opening): its buttons are live once it is the top popup.
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupOtherProfileFunc, 5), Errors);
+            Press(PopupManager.Instance.GetPopup().transform.Find("Block"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Errors);
+            Press(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            CloseNotice();
+            Assert.Equal(new[] { ("usr_77", "usr_90") }, WebApiServer.Blocks);
+            Assert.True(Errors == "", Errors);
+        }
     }
 }
