@@ -44,6 +44,7 @@ namespace Delta.Tests
             WebApiServer.KickReports.Clear();
             WebApiServer.RoomInvites.Clear();
             WebApiServer.BusinessInfos.Clear();
+            WebApiServer.NameCardTrades.Clear();
             WebApiServer.RoomStaff.Clear();
             WebApiServer.Rooms[0].ownerUuid = "";
             run.Dispose();
@@ -462,6 +463,89 @@ namespace Delta.Tests
             ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Friends.Count == 2, 5), Errors);
             Assert.Empty(WebApiServer.FriendRequests);
+            Assert.True(Errors == "", Errors);
+        }
+
+        [Fact]
+        public void AnotherPlayersNameCardTradeIsAcceptedInAnEventRoomWhoseTicketAllowsIt()
+        {
+            OnTheMainThread();
+            using var peer = EnterWithAnotherClient();
+            NearPlayer(peer);
+            // The ticket the user entered the event's room on allows trades (as its area's entry sets it); the user's card is saved.
+            UserInfoManager.Instance.eventTicketInfo = new Delta.Network.Container.EventTicketInfo { eventId = 5, isProfileExchange = true };
+            WebApiServer.BusinessInfos["usr_77"] = new() { ["first_name"] = "Mika", ["last_name"] = "Sato", ["mail"] = "mika@example.com", ["company"] = "Acme" };
+            // Aki's client asks the user for a trade as the app sends it (header, target, sender, name's length and name).
+            var request = new byte[2 + 64 + 64 + 4 + 23];
+            MrsGen.set_str(request, 2, "usr_77", 64);
+            MrsGen.set_str(request, 66, "usr_90", 64);
+            MrsGen.set_i32(request, 130, 23);
+            MrsGen.set_str(request, 134, "Aki", 23);
+            peer.Send(9, peer.EntityId, (ushort)MunObjSync.NearcastType.PROFILE_TRADE_APP_SEND, 0f, (byte)0, request);
+            // Its notice shows; pressed, the trade popup shows the user's card (profile/exchange/detail); OK: the stand-in holds the trade.
+            NameCardTradeInvite notice = null;
+            Assert.True(EngineLoop.RunUntil(() => (notice = MainMenu.Instance.getReceiveInviteRequestPos.GetComponentInChildren<NameCardTradeInvite>()) != null, 5), Errors);
+            Press(notice.transform.Find("Button"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is CommonNameTradeButtonPopup p && p.phase == PopupBase.Phase.View, 5), Errors);
+            var trade = PopupManager.Instance.GetPopup().transform;
+            Assert.Equal("Sato Mika\nAcme\nmika@example.com", trade.Find("Scroll/Message").GetComponent<Text>().text);
+            Press(trade.Find("Button1"));
+            CloseNotice();
+            Assert.Equal(new[] { (5, "usr_77", "usr_90") }, WebApiServer.NameCardTrades);
+            Assert.True(Errors == "", Errors);
+        }
+
+        [Fact]
+        public void TheUsersProfileTextIsEditedOnTheMyInfoPageAndSaved()
+        {
+            OnTheMainThread();
+            EnterRoomOne();
+            _ = (bool)Delta.Core.Utility.WordChecker.Instance;
+            var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MenuInstance")).GetComponent<Delta.Ui.MenuInstance>();
+            menu.Initialize();
+            Press(menu.transform.Find("HUD/MyInfo"));
+            Delta.Ui.ProfileContentPage page = null;
+            Assert.True(EngineLoop.RunUntil(() => (page = menu.MyInfo.GetComponentInChildren<Delta.Ui.ProfileContentPage>())?.transform.Find("UserID").GetComponent<Text>().text == "usr_77", 5), Errors);
+            // The page's profile edit: the text written and decided shows on the page.
+            Press(page.transform.Find("ProfileChange"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupProfileCommentEdit e && e.phase == PopupBase.Phase.View, 5), Errors);
+            var edit = PopupManager.Instance.GetPopup().transform;
+            edit.Find("Input").GetComponent<InputField>().text = "Hello from Mika";
+            Press(edit.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => page.transform.Find("Comment/Text").GetComponent<Text>().text == "Hello from Mika", 5), Errors);
+            // The server keeps it: the game menu's Profile (profile/detail) shows it.
+            MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Profile);
+            var profile = (ProfilePopup)MainMenu.Instance.GameMenu.GetMenuObj(UiColliderMenu.MenuObjectType.Profile);
+            Assert.True(EngineLoop.RunUntil(() => profile.transform.Find("BackGround/Profile").GetComponent<Text>().text == "Hello from Mika", 5), Errors);
+            Assert.True(Errors == "", Errors);
+        }
+
+        [Fact]
+        public void AnotherPlayerIsBlockedFromTheFunctionsOfTheirMyInfoProfilePage()
+        {
+            OnTheMainThread();
+            EnterRoomOne();
+            WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 90, characterUuid = "usr_90", name = "Aki" });
+            WebApiServer.FriendRequests.Add(("usr_90", "usr_77"));
+            var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MenuInstance")).GetComponent<Delta.Ui.MenuInstance>();
+            menu.Initialize();
+            Press(menu.transform.Find("HUD/MyInfo"));
+            Assert.True(EngineLoop.RunUntil(() => menu.MyInfo.GetComponentInChildren<Delta.Ui.ProfileContentPage>()?.transform.Find("UserID").GetComponent<Text>().text == "usr_77", 5), Errors);
+            // Aki's request row's detail: Aki's profile page, its functions, block, confirmed: the server holds the block.
+            Press(menu.MyInfo.transform.Find("Tabs/Profile/FriendRequest"));
+            Transform Row() => menu.MyInfo.GetComponentInChildren<RequestOperatorGridScrollCell>()?.transform;
+            Assert.True(EngineLoop.RunUntil(() => Row()?.Find("Name").GetComponent<Text>().text == "Aki", 5), Errors);
+            Press(Row().Find("Detail"));
+            Delta.Ui.ProfileContentPage page = null;
+            Assert.True(EngineLoop.RunUntil(() => (page = menu.MyInfo.GetComponentInChildren<Delta.Ui.ProfileContentPage>())?.transform.Find("UserID").GetComponent<Text>().text == "usr_90", 5), Errors);
+            Press(page.transform.Find("Func/Button"));
+            // It stays in its open phase (its entry plays no opening): its buttons are live once it is the top popup.
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupOtherProfileFunc, 5), Errors);
+            Press(PopupManager.Instance.GetPopup().transform.Find("Block"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Errors);
+            Press(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            CloseNotice();
+            Assert.Equal(new[] { ("usr_77", "usr_90") }, WebApiServer.Blocks);
             Assert.True(Errors == "", Errors);
         }
     }
