@@ -46,6 +46,8 @@ namespace Delta.Tests
             WebApiServer.BusinessInfos.Clear();
             WebApiServer.RoomStaff.Clear();
             WebApiServer.Rooms[0].ownerUuid = "";
+            WebApiServer.Rooms.RemoveAll(r => r.roomId == 2);
+            Delta.Ui.World.RoomManager.Reset();
             run.Dispose();
         }
 
@@ -384,6 +386,28 @@ namespace Delta.Tests
             Press(page.transform.Find("BackGround/Room"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is WorldDetail d && d.phase == PopupBase.Phase.View, 5), Errors);
             Assert.Equal("Lobby", PopupManager.Instance.GetPopup().transform.Find("RoomName").GetComponent<Text>().text);
+            Assert.True(Errors == "", Errors);
+        }
+
+        [Fact]
+        public void AnotherPlayersProfileShowsTheRoomTheyAreInAndItsJoinGoesThere()
+        {
+            OnTheMainThread();
+            using var peer = EnterWithAnotherClient();
+            var (_, tap) = NearPlayer(peer);
+            // Aki's account is in room 2 (another client of theirs there).
+            WebApiServer.Rooms.Add(new WebApiServer.Room { roomId = 2, roomUuid = "room_0002", roomName = "Hall" });
+            using var there = new NetTests.Peer(WorldServer.Port, 90, 2);
+            var profile = OpenAkisProfile(tap);
+            Press(profile.transform.Find("BackGround/Room"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is WorldDetail d && d.phase == PopupBase.Phase.View, 5), Errors);
+            var detail = PopupManager.Instance.GetPopup().transform;
+            Assert.Equal("Hall", detail.Find("RoomName").GetComponent<Text>().text);
+            Press(detail.Find("Go"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Errors);
+            Press(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            // The join to Aki's room begins (this partial scene's own load screen keeps it from going further).
+            Assert.True(Delta.Ui.World.RoomManager.NowRequestJoin());
             Assert.True(Errors == "", Errors);
         }
 

@@ -1442,7 +1442,8 @@ namespace Delta.Ui.GameMenu
 		// 所属イベントの詳細
 		public void RoomConfluence()
 		{
-			WorldDetail worldDetail = PopupManager.Instance.OpenPopup("WorldDetail") as WorldDetail;
+			// Stacked (as WorldDetail opens the profile): unstacked, it stayed inactive while another player's profile popup closed, and InitializeRoom threw.
+			WorldDetail worldDetail = PopupManager.Instance.OpenPopup("WorldDetail", true) as WorldDetail;
 
             worldDetail.InitializeRoom(roomInfo);
 		}
