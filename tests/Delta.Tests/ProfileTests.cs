@@ -391,7 +391,7 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void AnotherPlayersProfileShowsTheRoomTheyAreInAndItsJoinGoesThere()
+        public void AnotherPlayersProfileShowsTheRoomTheyAreInWhoseDetailStartsItsJoin()
         {
             OnTheMainThread();
             using var peer = EnterWithAnotherClient();
