@@ -465,24 +465,29 @@ namespace Delta.Tests
             Assert.True(Errors == "", Errors);
         }
 
-        [Fact]
-        public void AFriendRequestIsApprovedOnTheMyInfoPagesRequestList()
+        // In room one with Aki's friend request: the my-info menu from its prefab as start/'s main scene builder makes it, set up
+        // as the main scene does; its HUD's my-info (the user's profile page first), the profile tab's friend requests: Aki's row.
+        Transform AkisRequestRow(out Delta.Ui.MenuInstance menu)
         {
             OnTheMainThread();
             EnterRoomOne();
             WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 90, characterUuid = "usr_90", name = "Aki" });
             WebApiServer.FriendRequests.Add(("usr_90", "usr_77"));
-            // The my-info menu from its prefab as start/'s main scene builder makes it, set up as the main scene does; its HUD's
-            // my-info, the profile tab's friend requests: Aki's row, approved.
-            var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MenuInstance")).GetComponent<Delta.Ui.MenuInstance>();
-            menu.Initialize();
-            Press(menu.transform.Find("HUD/MyInfo"));
-            // Its profile tab shows the user's profile page first.
-            Assert.True(EngineLoop.RunUntil(() => menu.MyInfo.GetComponentInChildren<Delta.Ui.ProfileContentPage>()?.transform.Find("UserID").GetComponent<Text>().text == "usr_77", 5), Errors);
-            Press(menu.MyInfo.transform.Find("Tabs/Profile/FriendRequest"));
-            Transform Row() => menu.MyInfo.GetComponentInChildren<RequestOperatorGridScrollCell>()?.transform;
+            var m = menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MenuInstance")).GetComponent<Delta.Ui.MenuInstance>();
+            m.Initialize();
+            Press(m.transform.Find("HUD/MyInfo"));
+            Assert.True(EngineLoop.RunUntil(() => m.MyInfo.GetComponentInChildren<Delta.Ui.ProfileContentPage>()?.transform.Find("UserID").GetComponent<Text>().text == "usr_77", 5), Errors);
+            Press(m.MyInfo.transform.Find("Tabs/Profile/FriendRequest"));
+            Transform Row() => m.MyInfo.GetComponentInChildren<RequestOperatorGridScrollCell>()?.transform;
             Assert.True(EngineLoop.RunUntil(() => Row()?.Find("Name").GetComponent<Text>().text == "Aki", 5), Errors);
-            Press(Row().Find("Approve"));
+            return Row();
+        }
+
+        [Fact]
+        public void AFriendRequestIsApprovedOnTheMyInfoPagesRequestList()
+        {
+            // Aki's row on the my-info page's friend requests, approved.
+            Press(AkisRequestRow(out _).Find("Approve"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Errors);
             ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Friends.Count == 2, 5), Errors);
@@ -547,19 +552,8 @@ namespace Delta.Tests
         [Fact]
         public void AnotherPlayerIsBlockedFromTheFunctionsOfTheirMyInfoProfilePage()
         {
-            OnTheMainThread();
-            EnterRoomOne();
-            WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 90, characterUuid = "usr_90", name = "Aki" });
-            WebApiServer.FriendRequests.Add(("usr_90", "usr_77"));
-            var menu = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/_Main/MenuInstance")).GetComponent<Delta.Ui.MenuInstance>();
-            menu.Initialize();
-            Press(menu.transform.Find("HUD/MyInfo"));
-            Assert.True(EngineLoop.RunUntil(() => menu.MyInfo.GetComponentInChildren<Delta.Ui.ProfileContentPage>()?.transform.Find("UserID").GetComponent<Text>().text == "usr_77", 5), Errors);
             // Aki's request row's detail: Aki's profile page, its functions, block, confirmed: the server holds the block.
-            Press(menu.MyInfo.transform.Find("Tabs/Profile/FriendRequest"));
-            Transform Row() => menu.MyInfo.GetComponentInChildren<RequestOperatorGridScrollCell>()?.transform;
-            Assert.True(EngineLoop.RunUntil(() => Row()?.Find("Name").GetComponent<Text>().text == "Aki", 5), Errors);
-            Press(Row().Find("Detail"));
+            Press(AkisRequestRow(out var menu).Find("Detail"));
             Delta.Ui.ProfileContentPage page = null;
             Assert.True(EngineLoop.RunUntil(() => (page = menu.MyInfo.GetComponentInChildren<Delta.Ui.ProfileContentPage>())?.transform.Find("UserID").GetComponent<Text>().text == "usr_90", 5), Errors);
             Press(page.transform.Find("Func/Button"));
