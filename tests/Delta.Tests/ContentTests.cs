@@ -349,6 +349,45 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void ALiveFloorsOperatorWindowSendsAUrlThatItsMonitorAndAnotherPlayerGet()
+        {
+            // The world's creator placed a live floor 5 m ahead: its streaming monitor (a preset URL, one camera set, its URL
+            // action and the sync its build gave it) and the operator UI the world load opens for it.
+            EnterOwnRoom(Board.Substring(0, Board.IndexOf("{\"name\": \"Board\"")) + "{\"name\": \"LiveFloor\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"lp\": {\"x\": 0, \"y\": 1, \"z\": 5}}}, " +
+                "{\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_LiveFloor\", \"fields\": {\"liveMonitorMovie_\": \"./Monitor\"}}, {\"type\": \"IwSdk.Component.IW_LiveFloorUI\", \"fields\": {\"obsGimmick_\": \"./Monitor\"}}], " +
+                "\"children\": [{\"name\": \"Monitor\", \"components\": [{\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_StreamingOBS\", \"fields\": {\"gimmickTrigger_\": [\"./Monitor/Trigger\"], \"obsSendURL_\": \"./Monitor/Trigger/Action\", " +
+                "\"obsGimmickUI_\": \"./\", \"obsDefaultURLs_\": [\"https://live.example.com/stage\"], \"obsCameraActiveData_\": [{\"datActive_\": [true]}], \"objViewMesh_\": \"./Monitor/Screen\", \"objViewMeshBG_\": \"./Monitor/Frame\", " +
+                "\"objViewCamera_\": \"./Monitor/CameraScreen\"}}, {\"type\": \"IwSdk.Component.Gimmick.IW_GimmickSynchronize\", \"fields\": {\"uuid_\": 60, \"actions_\": [1, 41], \"eachByte_\": [29, 272]}}], " +
+                "\"children\": [{\"name\": \"Trigger\", \"components\": [{\"type\": \"IwSdk.Component.Gimmick.Trigger.IW_GimmickTrigger_None\", \"fields\": {\"action_\": [\"./Monitor/Trigger/Action\"]}}], \"children\": [{\"name\": \"Action\", " +
+                "\"components\": [{\"type\": \"IwSdk.Component.Gimmick.Action.IW_GimmickAction_SetURL\", \"fields\": {\"gmkOBS_\": \"./Monitor\", \"receiver_\": [\"./Monitor\"]}}]}]}, " +
+                "{\"name\": \"Screen\", \"active\": false, \"components\": [{\"type\": \"UnityEngine.MeshRenderer\"}]}, {\"name\": \"Frame\", \"components\": [{\"type\": \"UnityEngine.MeshRenderer\"}]}, " +
+                "{\"name\": \"CameraScreen\", \"components\": [{\"type\": \"UnityEngine.MeshRenderer\"}]}]}]}");
+            using var peer = new NetTests.Peer(WorldServer.Port, 901, 40);
+            var window = UnityEngine.Object.FindObjectOfType<IW_BridgeGimmickLiveFloorUI>().transform;
+            Assert.Equal("LiveFloor", window.parent.name);
+            Assert.Equal("https://live.example.com/stage", window.Find("Url/Content").GetComponentInChildren<Button>().GetComponentInChildren<Text>().text);
+            Assert.Equal("Active Camera Data _0", window.Find("Camera/Content").GetComponentInChildren<Button>().GetComponentInChildren<Text>().text);
+            var monitor = UnityEngine.Object.FindObjectOfType<IwSdk.Component.Gimmick.Gadget.IW_StreamingOBS>();
+            var sync = monitor.GetComponent<IwSdk.Component.Gimmick.IW_GimmickSynchronize>();
+            Assert.True(EngineLoop.RunUntil(() => sync.EntityID > 0, 10), Diag());   // the monitor in reach, asked of the server
+
+            // A URL typed and sent goes to the room through the world server: the monitor streams it once the update comes
+            // back, and another player gets the same update.
+            window.Find("Url/Input").GetComponent<InputField>().text = "https://live.example.com/encore";
+            UiaTests.Click(window.Find("Url/Send"));
+            Assert.True(EngineLoop.RunUntil(() => monitor.obsSyncURL_ == "https://live.example.com/encore", 10), Diag());
+            Assert.True(monitor.objViewMesh_.activeSelf && !monitor.objViewCamera_.activeSelf);
+            string url = "";
+            for (int i = 0; i < 300 && url == ""; i++)
+            {
+                var u = peer.Next(3);
+                if (u.ReadUInt64() != sync.EntityID || u.ReadUInt16() != sync.GetOffset(IwSdk.Common.Constant.IW_GimmickActionType.SetURL)) continue;
+                MrsGen.get_str(u.ReadBytes(u.ReadInt32()), 0u, ref url, 256u);
+            }
+            Assert.Equal("https://live.example.com/encore", url);
+        }
+
+        [Fact]
         public void AnotherPlayerKnownOnlyByWhereItStandsShowsAMarkerThere()
         {
             // In the lobby another player, there as the player comes in, stands 5 m ahead; its avatar is not asked for
