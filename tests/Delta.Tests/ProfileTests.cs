@@ -391,24 +391,40 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void AnotherPlayersProfileShowsTheRoomTheyAreInWhoseDetailStartsItsJoin()
+        public void AnotherPlayersProfileShowsTheRoomTheyAreInWhoseDetailsJoinTakesTheUserThere()
         {
-            OnTheMainThread();
-            using var peer = EnterWithAnotherClient();
-            var (_, tap) = NearPlayer(peer);
-            // Aki's account is in room 2 (another client of theirs there).
+            // Aki (usr_90) is in room 1 when the user comes in: the main scene as a user reaches it (start/'s scenes, the
+            // title's start; the partial scene of the other tests has no device rig for the loading screen, and the MainScene
+            // its code makes runs a start of its own), in its default room, the first world's tutorial closed.
+            WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 90, characterUuid = "usr_90", name = "Aki" });
             WebApiServer.Rooms.Add(new WebApiServer.Room { roomId = 2, roomUuid = "room_0002", roomName = "Hall" });
+            Setup.StartTheWebApi();
+            WorldServer.Start(0);
+            using var peer = new NetTests.Peer(WorldServer.Port, 90);
+            NetWebTests.StartApp();
+            NetWebTests.PressStartOnTheTitle();
+            Assert.True(EngineLoop.RunUntil(() => RoomTests.InRoom("room_0001") && PopupManager.Instance.GetPopup() is PopupTutrial t && t.phase == PopupBase.Phase.View, 30), RoomTests.Diag());
+            Press(PopupManager.Instance.GetPopup().transform.Find("Close"));
+            // Aki's row of the HUD's member list opens Aki's profile; its room button, the room's detail; its join, confirmed.
+            Press(MainMenu.Instance.transform.Find("HUDBottom/UserList"));
+            Transform Rows() => PopupManager.Instance.GetPopup().transform.Find("List/Grid/Content");
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupAreaMember && Rows().Cast<Transform>().Any(r => r.Find("Name").GetComponent<Text>().text == "Aki"), 5), RoomTests.Diag());
+            // Aki has gone on to room 2 (their client there).
+            peer.Dispose();
             using var there = new NetTests.Peer(WorldServer.Port, 90, 2);
-            var profile = OpenAkisProfile(tap);
-            Press(profile.transform.Find("BackGround/Room"));
-            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is WorldDetail d && d.phase == PopupBase.Phase.View, 5), Errors);
+            Press(Rows().Cast<Transform>().Single(r => r.Find("Name").GetComponent<Text>().text == "Aki"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ProfilePopup p && p.transform.Find("BackGround/Name").GetComponent<Text>().text == "Aki", 5), RoomTests.Diag());
+            Press(PopupManager.Instance.GetPopup().transform.Find("BackGround/Room"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is WorldDetail d && d.phase == PopupBase.Phase.View, 5), RoomTests.Diag());
             var detail = PopupManager.Instance.GetPopup().transform;
             Assert.Equal("Hall", detail.Find("RoomName").GetComponent<Text>().text);
             Press(detail.Find("Go"));
-            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Errors);
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), RoomTests.Diag());
             Press(PopupManager.Instance.GetPopup().transform.Find("Button1"));
-            // The join to Aki's room begins (this partial scene's own load screen keeps it from going further).
-            Assert.True(Delta.Ui.World.RoomManager.NowRequestJoin());
+            // room/allow for Aki's room, and the user is in it: the main menu's top names it.
+            Assert.True(EngineLoop.RunUntil(() => RoomTests.InRoom("room_0002"), 30), RoomTests.Diag());
+            Assert.Contains(WebApiServer.Received, r => r.Api == "room/allow" && r["room_uuid"] == "room_0002");
+            Assert.Equal("Hall", MainMenu.Instance.Top.transform.Find("RoomName").GetComponent<Text>().text);
             Assert.True(Errors == "", Errors);
         }
 
