@@ -37,7 +37,7 @@ namespace Delta.Tests
             EngineLoop.Reset();
             WebApiServer.Stop();
             WorldServer.Stop();
-            WebApiServer.Accounts.RemoveAll(a => a.characterUuid is "usr_77" or "usr_90" or "usr_80");
+            WebApiServer.Accounts.RemoveAll(a => a.characterUuid is "usr_77" or "usr_90" or "usr_80" or "usr_mika" or "usr_9090");
             WebApiServer.FriendRequests.Clear();
             WebApiServer.Friends.Clear();
             WebApiServer.Blocks.Clear();
@@ -47,7 +47,8 @@ namespace Delta.Tests
             WebApiServer.NameCardTrades.Clear();
             WebApiServer.RoomStaff.Clear();
             WebApiServer.Rooms[0].ownerUuid = "";
-            WebApiServer.Rooms.RemoveAll(r => r.roomId == 2);
+            WebApiServer.Rooms.RemoveAll(r => r.roomId is 2 or 9);
+            WebApiServer.Tickets.Clear();
             Delta.Ui.World.RoomManager.Reset();
             run.Dispose();
         }
@@ -512,31 +513,87 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void AnotherPlayersNameCardTradeIsAcceptedInAnEventRoomWhoseTicketAllowsIt()
+        public void NameCardsAreTradedBothWaysWithAnotherPlayerInAnEventRoomWhoseTicketAllowsIt()
         {
-            OnTheMainThread();
-            using var peer = EnterWithAnotherClient();
-            NearPlayer(peer);
-            // The ticket the user entered the event's room on allows trades (as its area's entry sets it); the user's card is saved.
-            UserInfoManager.Instance.eventTicketInfo = new Delta.Network.Container.EventTicketInfo { eventId = 5, isProfileExchange = true };
-            WebApiServer.BusinessInfos["usr_77"] = new() { ["first_name"] = "Mika", ["last_name"] = "Sato", ["mail"] = "mika@example.com", ["company"] = "Acme" };
+            // The user (Mika, whose card is saved) holds the fair's ticket, which allows trades; Aki (usr_9090: a uuid as long as
+            // the user's, put in the user's avatar record below) is in its area's room.
+            WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 90, characterUuid = "usr_9090", name = "Aki" });
+            WebApiServer.BusinessInfos["usr_mika"] = new() { ["first_name"] = "Mika", ["last_name"] = "Sato", ["mail"] = "mika@example.com", ["company"] = "Acme" };
+            var hall = new WebApiServer.Room { roomId = 9, roomUuid = "room_0009", roomName = "Fair", eventId = 5 };
+            WebApiServer.Rooms.Add(hall);
+            var ticket = new WebApiServer.Ticket { eventId = 5, name = "Fair", isProfileExchange = true };
+            ticket.areas.Add(new WebApiServer.Area { roomUuid = hall.roomUuid, name = "Booths", avatars = { WebApiServer.PlainAvatarCode } });
+            Setup.StartTheWebApi();
+            var page = RoomTests.TicketPage(ticket);
+            using var peer = new NetTests.Peer(WorldServer.Port, 90, 9);
+            // The ticket's area entered through the ticket page as the avatar it offers; Aki stands near.
+            UiaTests.Click(page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0).Find("Entry"));
+            Assert.True(EngineLoop.RunUntil(() => page.isEndInitAreaList_ && page.areaContentInfo.root.activeInHierarchy, 10), RoomTests.Diag());
+            UiaTests.Click(page.areaContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is AreaDetail d && d.phase == PopupBase.Phase.View, 5), RoomTests.Diag());
+            Press(PopupManager.Instance.GetPopup().transform.Find("Go"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupAvatarListView v && v.phase == PopupBase.Phase.View && v.GetComponentInChildren<NodeAvatar>() != null, 5), RoomTests.Diag());
+            var avatars = PopupManager.Instance.GetPopup().transform;
+            UiaTests.Click(avatars.GetComponentInChildren<NodeAvatar>().transform);
+            Press(avatars.Find("Ok"));
+            Assert.True(EngineLoop.RunUntil(() => RoomTests.InRoom(hall.roomUuid), 30), RoomTests.Diag());
+            // Aki's avatar record: the user's, with Aki's uuid and name (its length and text) put in.
+            var record = World2Tests.OtherAvatar(peer, out ushort offset, "usr_mika");
+            int name = record.AsSpan().IndexOf("Mika"u8);
+            BitConverter.GetBytes(3).CopyTo(record, name - 4);
+            "Aki"u8.CopyTo(record.AsSpan(name));
+            World2Tests.Stand(peer, record, offset, "usr_9090", 2f, "usr_mika");
+            Assert.True(EngineLoop.RunUntil(() => OtherAvatarManager.Instance.GetAvatarObject("usr_9090") != null, 5), RoomTests.Diag());
+            CommonNameTradeButtonPopup TradePopup()
+            {
+                Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is CommonNameTradeButtonPopup p && p.phase == PopupBase.Phase.View, 5), RoomTests.Diag());
+                return (CommonNameTradeButtonPopup)PopupManager.Instance.GetPopup();
+            }
+            const string card = "Sato Mika\nAcme\nmika@example.com";
+
             // Aki's client asks the user for a trade as the app sends it (header, target, sender, name's length and name).
             var request = new byte[2 + 64 + 64 + 4 + 23];
-            MrsGen.set_str(request, 2, "usr_77", 64);
-            MrsGen.set_str(request, 66, "usr_90", 64);
+            MrsGen.set_str(request, 2, "usr_mika", 64);
+            MrsGen.set_str(request, 66, "usr_9090", 64);
             MrsGen.set_i32(request, 130, 23);
             MrsGen.set_str(request, 134, "Aki", 23);
             peer.Send(9, peer.EntityId, (ushort)MunObjSync.NearcastType.PROFILE_TRADE_APP_SEND, 0f, (byte)0, request);
-            // Its notice shows; pressed, the trade popup shows the user's card (profile/exchange/detail); OK: the stand-in holds the trade.
+            // The user sees its notice; pressed, the trade popup shows the card Aki gets (profile/exchange/detail); OK: the
+            // stand-in holds the trade, and Aki's client is told it is done.
             NameCardTradeInvite notice = null;
-            Assert.True(EngineLoop.RunUntil(() => (notice = MainMenu.Instance.getReceiveInviteRequestPos.GetComponentInChildren<NameCardTradeInvite>()) != null, 5), Errors);
+            Assert.True(EngineLoop.RunUntil(() => (notice = MainMenu.Instance.getReceiveInviteRequestPos.GetComponentInChildren<NameCardTradeInvite>()) != null, 5), RoomTests.Diag());
             Press(notice.transform.Find("Button"));
-            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is CommonNameTradeButtonPopup p && p.phase == PopupBase.Phase.View, 5), Errors);
-            var trade = PopupManager.Instance.GetPopup().transform;
-            Assert.Equal("Sato Mika\nAcme\nmika@example.com", trade.Find("Scroll/Message").GetComponent<Text>().text);
-            Press(trade.Find("Button1"));
+            Assert.Equal(card, TradePopup().transform.Find("Scroll/Message").GetComponent<Text>().text);
+            Press(TradePopup().transform.Find("Button1"));
             CloseNotice();
-            Assert.Equal(new[] { (5, "usr_77", "usr_90") }, WebApiServer.NameCardTrades);
+            Assert.Equal(new[] { (5, "usr_mika", "usr_9090") }, WebApiServer.NameCardTrades);
+            Assert.Contains(WebApiServer.Received, r => r.Api == "profile/exchange/detail" && r["character_uuid"] == "usr_mika");
+            (ushort type, string target, string sender, string name) Told()
+            {
+                var got = peer.Next(12);
+                got.ReadBytes(16);
+                var type = got.ReadUInt16();
+                var data = got.ReadBytes(got.ReadInt32());
+                string Str(uint at, uint size) { string text = ""; MrsGen.get_str(data, at, ref text, size); return text; }
+                return (type, Str(2, 64), Str(66, 64), Str(134, (uint)MrsGen.get_i32(data, 130)));
+            }
+            Assert.Equal(((ushort)MunObjSync.NearcastType.PROFILE_TRADE_APP_SEND_COMP, "usr_9090", "usr_mika", "Mika"), Told());
+
+            // The user asks Aki: Aki's profile (the HUD's member list) has the trade button; its popup shows the user's card, and
+            // OK sends Aki's client the request.
+            Press(MainMenu.Instance.transform.Find("HUDBottom/UserList"));
+            Transform Rows() => PopupManager.Instance.GetPopup().transform.Find("List/Grid/Content");
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupAreaMember && Rows().Cast<Transform>().Any(r => r.Find("Name").GetComponent<Text>().text == "Aki"), 5), RoomTests.Diag());
+            Press(Rows().Cast<Transform>().Single(r => r.Find("Name").GetComponent<Text>().text == "Aki"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ProfilePopup p && p.transform.Find("BackGround/Name").GetComponent<Text>().text == "Aki", 5), RoomTests.Diag());
+            Press(PopupManager.Instance.GetPopup().transform.Find("BackGround/Buttons/Bar/ProfileTrade"));
+            Assert.Equal(card, TradePopup().transform.Find("Scroll/Message").GetComponent<Text>().text);
+            Press(TradePopup().transform.Find("Button1"));
+            // Told it went out; its OK leaves the member list showing.
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk ok && ok.phase == PopupBase.Phase.View, 5), RoomTests.Diag());
+            Press(PopupManager.Instance.GetPopup().transform.Find("Ok"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupAreaMember m && m.phase == PopupBase.Phase.View, 5), RoomTests.Diag());
+            Assert.Equal(((ushort)MunObjSync.NearcastType.PROFILE_TRADE_APP_SEND, "usr_9090", "usr_mika", "Mika"), Told());
             Assert.True(Errors == "", Errors);
         }
 
