@@ -99,7 +99,7 @@ namespace Servers
             {
                 r.roomId, r.roomName, r.roomUuid, r.binaryCode, r.binarySize, r.binaryVersion, r.needPassword, r.nearDistance, r.farDistance,
                 r.roomProfile, r.roomJoinMaxNum, r.publicGrade, r.publicStarted, r.eventId, roomPassword = r.ownerUuid == caller?.characterUuid ? r.roomPassword : null,
-                isOpen = true, character = new { characterId = Accounts.FirstOrDefault(a => a.characterUuid == r.ownerUuid)?.characterId ?? 0, characterUuid = r.ownerUuid, name = r.ownerName }, subBinaryInfo = new object[0], nearCastRanges = new object[0], staffCharacters = (r.ownerUuid == "" ? new object[0] : new object[] { new { uuid = r.ownerUuid, role = 0, grade = 9999, name = r.ownerName } }).Concat(StaffOf(r).staff).ToArray(),
+                isOpen = true, character = new { characterId = Accounts.FirstOrDefault(a => a.characterUuid == r.ownerUuid)?.characterId ?? 0, characterUuid = r.ownerUuid, name = r.ownerName }, subBinaryInfo = new object[0], nearCastRanges = new object[0], staffCharacters = (r.ownerUuid == "" ? new object[0] : new object[] { new { uuid = r.ownerUuid, role = 1, grade = 9999, name = r.ownerName } }).Concat(StaffOf(r).staff).ToArray(),
                 parallelCharacters = new string[0], ownerCharacterIds = StaffOf(r).ids, attentionMessage = "",
             };
         }

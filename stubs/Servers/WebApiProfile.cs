@@ -125,19 +125,24 @@ namespace Servers
         /// <summary>The staff a room's owner appointed, by room id: character ids.</summary>
         public static readonly Dictionary<ulong, List<int>> RoomStaff = new Dictionary<ulong, List<int>>();
 
-        /// <summary>The room's owner (its creator) and appointed staff as ownerCharacterIds; the appointed staff as staffCharacters entries.</summary>
+        /// <summary>The casts a room's owner appointed from the host functions, by room id: character ids.</summary>
+        public static readonly Dictionary<ulong, List<int>> RoomCasts = new Dictionary<ulong, List<int>>();
+
+        /// <summary>The room's owner (its creator) and appointed staff as ownerCharacterIds; the appointed staff (grade Staff) and casts (role Cast, grade Guest, as the client records them) as staffCharacters entries.</summary>
         static (int[] ids, object[] staff) StaffOf(Room r)
         {
             lock (netGate)
             {
+                List<Account> Of(Dictionary<ulong, List<int>> list) => (list.TryGetValue(r.roomId, out var l) ? l : new List<int>()).Select(id => Accounts.FirstOrDefault(a => a.characterId == id)).Where(a => a != null).ToList();
                 var owner = Accounts.Where(a => a.characterUuid == r.ownerUuid).Select(a => a.characterId);
-                var staff = (RoomStaff.TryGetValue(r.roomId, out var l) ? l : new List<int>()).Select(id => Accounts.FirstOrDefault(a => a.characterId == id)).Where(a => a != null).ToList();
-                return (owner.Concat(staff.Select(a => a.characterId)).ToArray(), staff.Select(a => (object)new { uuid = a.characterUuid, role = 0, grade = 30, a.name }).ToArray());
+                var staff = Of(RoomStaff);
+                return (owner.Concat(staff.Select(a => a.characterId)).ToArray(), staff.Select(a => (object)new { uuid = a.characterUuid, role = 0, grade = 30, a.name })
+                    .Concat(Of(RoomCasts).Select(a => (object)new { uuid = a.characterUuid, role = 2, grade = 0, a.name })).ToArray());
             }
         }
 
-        /// <summary>Appoints (ADD) or dismisses the target as staff of room room_id; only the room's owner may (-25014 otherwise).</summary>
-        static object EditStaff(WebApiRequest req, bool add)
+        /// <summary>Appoints (ADD) or dismisses the target as staff or cast (LIST) of room room_id; only the room's owner may (-25014 otherwise).</summary>
+        static object EditStaff(WebApiRequest req, Dictionary<ulong, List<int>> list, bool add)
         {
             var a = Auth(req);
             lock (netGate)
@@ -145,7 +150,7 @@ namespace Servers
                 var r = Rooms.FirstOrDefault(o => o.roomId.ToString() == req["room_id"]);
                 var t = Accounts.FirstOrDefault(o => o.characterUuid == req["target_character_uuid"]);
                 if (r == null || t == null || r.ownerUuid != a.characterUuid) throw new WebApiError(-25014, "not the room's owner");
-                if (!RoomStaff.TryGetValue(r.roomId, out var staff)) RoomStaff[r.roomId] = staff = new List<int>();
+                if (!list.TryGetValue(r.roomId, out var staff)) list[r.roomId] = staff = new List<int>();
                 staff.Remove(t.characterId);
                 if (add) staff.Add(t.characterId);
             }
@@ -153,17 +158,17 @@ namespace Servers
         }
 
         [WebApi("room/edit/user_internal/create")]
-        static object StaffCreate(WebApiRequest req) => EditStaff(req, true);
+        static object StaffCreate(WebApiRequest req) => EditStaff(req, RoomStaff, true);
 
         [WebApi("room/edit/user_internal/delete")]
-        static object StaffDelete(WebApiRequest req) => EditStaff(req, false);
+        static object StaffDelete(WebApiRequest req) => EditStaff(req, RoomStaff, false);
 
-        /// <summary>The host function's appointment and dismissal: the same staff as the profile's.</summary>
+        /// <summary>The host function's cast appointment and dismissal.</summary>
         [WebApi("room/edit/staff/add")]
-        static object StaffAdd(WebApiRequest req) => EditStaff(req, true);
+        static object StaffAdd(WebApiRequest req) => EditStaff(req, RoomCasts, true);
 
         [WebApi("room/edit/staff/delete")]
-        static object StaffRemove(WebApiRequest req) => EditStaff(req, false);
+        static object StaffRemove(WebApiRequest req) => EditStaff(req, RoomCasts, false);
 
         /// <summary>Invitations to a room, as (room uuid, from, to) character uuids, as received.</summary>
         public static readonly List<(string room, string from, string to)> RoomInvites = new List<(string, string, string)>();

@@ -37,6 +37,7 @@ namespace Delta.Tests
             EngineLoop.Reset();
             WebApiServer.Stop();
             WorldServer.Stop();
+            VoiceServer.Stop();
             WebApiServer.Accounts.RemoveAll(a => a.characterUuid is "usr_77" or "usr_90" or "usr_80");
             WebApiServer.FriendRequests.Clear();
             WebApiServer.Friends.Clear();
@@ -46,6 +47,7 @@ namespace Delta.Tests
             WebApiServer.BusinessInfos.Clear();
             WebApiServer.NameCardTrades.Clear();
             WebApiServer.RoomStaff.Clear();
+            WebApiServer.RoomCasts.Clear();
             WebApiServer.Rooms[0].ownerUuid = "";
             WebApiServer.Rooms.RemoveAll(r => r.roomId == 2);
             Delta.Ui.World.RoomManager.Reset();
@@ -245,6 +247,38 @@ namespace Delta.Tests
             Staff();
             Assert.True(EngineLoop.RunUntil(() => !room.ownerCharacterIds.Contains(90), 5), Errors);
             Assert.Empty(WebApiServer.RoomStaff[1]);
+            Assert.True(Errors == "", Errors);
+        }
+    
+        [Fact]
+        public void TheRoomsOwnerAppointsAndDismissesAnotherPlayerAsCastFromTheHostFunctions()
+        {
+            // The user created room 1; the main menu there before the join, as the app has it, and Aki standing near.
+            WebApiServer.Rooms[0].ownerUuid = "usr_77";
+            Setup.StartTheWebApi();
+            System.IO.Directory.CreateDirectory(Application.persistentDataPath);
+            var (aki, tap) = VoiceChannelTests.InRoomWithAki();
+            using var _ = aki;
+            // The room's info and staff, loaded as the join does (RoomManager: RoomInfoManager.Initialize), name the user its owner.
+            RoomInfoManager.Instance.Initialize();
+            Assert.True(EngineLoop.RunUntil(() => RoomInfoManager.Instance.IsExistStaffInfos("usr_77"), 5), Errors);
+            var profile = OpenAkisProfile(tap);
+            // Aki's profile's host functions offer the one of the two that applies; pressed, the server's room changes, and the notice
+            // closed, Aki's profile is back.
+            void HostFunction(string shown, string hidden, bool cast)
+            {
+                Press(profile.transform.Find("BackGround/Buttons/Bar/HostFunction"));
+                Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is HostFunctionPopup h && h.phase == PopupBase.Phase.View, 5), Errors);
+                var functions = PopupManager.Instance.GetPopup().transform.Find("Scroll/Content");
+                Assert.False(functions.Find(hidden).gameObject.activeSelf);
+                Press(functions.Find(shown));
+                Assert.True(EngineLoop.RunUntil(() => WebApiServer.RoomCasts.TryGetValue(1, out var c) && c.Contains(90) == cast, 5), Errors);
+                Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk ok && ok.phase == PopupBase.Phase.View, 5), Errors);
+                Press(PopupManager.Instance.GetPopup().transform.Find("Ok"));
+                Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() == profile && profile.phase == PopupBase.Phase.View, 5), Errors);
+            }
+            HostFunction("CastAppointment", "CastDismissal", true);
+            HostFunction("CastDismissal", "CastAppointment", false);
             Assert.True(Errors == "", Errors);
         }
     

@@ -206,7 +206,7 @@ namespace Delta.Tests
         /// answer kept as the room join keeps it, the player's avatar made and the common menu from its prefab; Aki (usr_90),
         /// another client's player (its world user 90), standing near with its model. Returns Aki's client and Aki's small profile.
         /// </summary>
-        static (NetTests.Peer, UiColliderOtherPlayer) InRoomWithAki()
+        internal static (NetTests.Peer, UiColliderOtherPlayer) InRoomWithAki()
         {
             System.Threading.SynchronizationContext.SetSynchronizationContext(EngineLoop.Context);   // the app's async void callbacks resume in a frame
             WorldServer.Start(0);
