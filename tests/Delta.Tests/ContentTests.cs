@@ -55,9 +55,10 @@ namespace Delta.Tests
 
         /// <summary>
         /// Logs in through the title, then enters, through the worlds page, a room of the player's own (room/info names its
-        /// creator) whose world holds the given root objects beside its World root (as its scene's roots are written).
+        /// creator) whose world holds the given root objects beside its World root (as its scene's roots are written); logged in,
+        /// before the worlds page, runs <paramref name="loggedIn"/>.
         /// </summary>
-        void EnterOwnRoom(string roots)
+        internal static void EnterOwnRoom(string roots, out WebApiServer.Room room, Action loggedIn = null)
         {
             string code = "bin_" + Guid.NewGuid().ToString("N");
             WebApiServer.Binaries[code] = WebApiServer.SealedBundle(code, 0, "Gimmicks.unity",
@@ -65,9 +66,10 @@ namespace Delta.Tests
             NetWebTests.LogIn();
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupTutrial t && t.phase == PopupBase.Phase.View, 30), Diag());
             UiListTests.Click(PopupManager.Instance.GetPopup().transform.Find("Close"));
-            var me = WebApiServer.Accounts.Last();
-            room = new WebApiServer.Room { roomId = 40, roomUuid = "room_" + Guid.NewGuid(), roomName = "Hall", binaryCode = code, ownerUuid = me.characterUuid, ownerName = me.name };
+            var (me, uuid) = (WebApiServer.Accounts.Last(), "room_" + Guid.NewGuid());
+            room = new WebApiServer.Room { roomId = 40, roomUuid = uuid, roomName = "Hall", binaryCode = code, ownerUuid = me.characterUuid, ownerName = me.name };
             WebApiServer.Rooms.Add(room);
+            loggedIn?.Invoke();
             MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Room);
             var menu = UnityEngine.Object.FindObjectOfType<MenuWorlds>();
             Assert.True(EngineLoop.RunUntil(() => menu.GetComponentsInChildren<NodeRoom>().Any(c => c.transform.Find("Name").GetComponent<Text>().text == "Hall")), Diag());
@@ -76,8 +78,10 @@ namespace Delta.Tests
             UiListTests.Click(PopupManager.Instance.GetPopup().transform.Find("Go"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
             ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
-            Assert.True(EngineLoop.RunUntil(() => RoomInfoManager.Instance.roomInfo?.roomUuid == room.roomUuid && !RoomManager.NowRequestJoin() && !LoadManager.HasInstance && IWClient.Instance.inRoom, 30), Diag());
+            Assert.True(EngineLoop.RunUntil(() => RoomTests.InRoom(uuid), 30), Diag());
         }
+
+        void EnterOwnRoom(string roots) => EnterOwnRoom(roots, out room);
 
         [Fact]
         public void TheOwnerSeesTheGimmickEditButtonAndMarkAndSwitchesAVoiceAreaOff()

@@ -38,7 +38,7 @@ namespace Delta.Tests
             WebApiServer.Stop();
             WorldServer.Stop();
             VoiceServer.Stop();
-            WebApiServer.Accounts.RemoveAll(a => a.characterUuid is "usr_77" or "usr_90" or "usr_80" or "usr_mika" or "usr_9090");
+            WebApiServer.Accounts.RemoveAll(a => a.characterId == 90 || a.characterUuid is "usr_77" or "usr_80" or "usr_mika");
             WebApiServer.FriendRequests.Clear();
             WebApiServer.Friends.Clear();
             WebApiServer.Blocks.Clear();
@@ -48,8 +48,7 @@ namespace Delta.Tests
             WebApiServer.NameCardTrades.Clear();
             WebApiServer.RoomStaff.Clear();
             WebApiServer.RoomCasts.Clear();
-            WebApiServer.Rooms[0].ownerUuid = "";
-            WebApiServer.Rooms.RemoveAll(r => r.roomId is 2 or 9);
+            WebApiServer.Rooms.RemoveAll(r => r.roomId is 2 or 9 or 40);
             WebApiServer.Tickets.Clear();
             Delta.Ui.World.RoomManager.Reset();
             run.Dispose();
@@ -222,48 +221,75 @@ namespace Delta.Tests
             Assert.True(Errors == "", Errors);
         }
     
+        /// <summary>
+        /// The user, logged in through start/'s scenes and the title, in a room of their own entered through the worlds page
+        /// (ContentTests.EnterOwnRoom: room 40, which the user created), where Aki's client is; Aki stands near, Aki's avatar
+        /// record the user's with Aki's uuid (as long as the user's).
+        /// </summary>
+        static NetTests.Peer InTheUsersOwnRoomWithAki()
+        {
+            Setup.StartTheWebApi();
+            string aki = "usr_" + Guid.NewGuid();
+            WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 90, characterUuid = aki, name = "Aki" });
+            NetTests.Peer peer = null;
+            ContentTests.EnterOwnRoom("{\"name\": \"Ground\"}", out _, () => peer = new NetTests.Peer(WorldServer.Port, 90, 40));
+            string me = UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid;
+            var record = World2Tests.OtherAvatar(peer, out ushort offset, me);
+            NamedAki(record, WebApiServer.Accounts.Single(a => a.characterUuid == me).name);
+            World2Tests.Stand(peer, record, offset, aki, 2f, me);
+            Assert.True(EngineLoop.RunUntil(() => OtherAvatarManager.Instance.GetAvatarObject(aki) != null, 5), RoomTests.Diag());
+            return peer;
+        }
+
+        /// <summary>The player's name (its length and text) in an avatar record made Aki's.</summary>
+        static void NamedAki(byte[] record, string name)
+        {
+            int at = record.AsSpan().IndexOf(System.Text.Encoding.UTF8.GetBytes(name));
+            BitConverter.GetBytes(3).CopyTo(record, at - 4);
+            "Aki"u8.CopyTo(record.AsSpan(at));
+        }
+
+        /// <summary>Aki's row of the HUD's member list (room/user_list: the players the world server has joined) pressed: Aki's profile.</summary>
+        static ProfilePopup AkisProfileFromTheMemberList()
+        {
+            Press(MainMenu.Instance.transform.Find("HUDBottom/UserList"));
+            Transform Rows() => PopupManager.Instance.GetPopup().transform.Find("List/Grid/Content");
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupAreaMember && Rows().Cast<Transform>().Any(r => r.Find("Name").GetComponent<Text>().text == "Aki"), 5), RoomTests.Diag());
+            Press(Rows().Cast<Transform>().Single(r => r.Find("Name").GetComponent<Text>().text == "Aki"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ProfilePopup p && p.transform.Find("BackGround/Name").GetComponent<Text>().text == "Aki", 5), RoomTests.Diag());
+            return (ProfilePopup)PopupManager.Instance.GetPopup();
+        }
+
         [Fact]
         public void TheRoomsOwnerAppointsAndDismissesAnotherPlayerAsStaff()
         {
-            OnTheMainThread();
-            // The user created room 1: its answer names the user its owner.
-            WebApiServer.Rooms[0].ownerUuid = "usr_77";
-            using var peer = EnterWithAnotherClient();
+            using var peer = InTheUsersOwnRoomWithAki();
+            // The room the user is in names the user its owner, as its answer did.
             var room = UserInfoManager.Instance.UserInfo.JoinRoomInfo;
-            room.ownerCharacterIds = new[] { 77 };
-            var profile = OpenAkisProfile(NearPlayer(peer).Item2);
+            Assert.Equal(new[] { UserInfoManager.Instance.UserInfo.LoginInfo.characterId }, room.ownerCharacterIds);
             void Staff()
             {
-                Press(profile.transform.Find("BackGround/Others/Staff"));
+                Press(AkisProfileFromTheMemberList().transform.Find("BackGround/Others/Staff"));
                 Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Errors);
                 ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
             }
-            // Appointed: the server's room has Aki as staff, and so has the room the user is in.
+            // Appointed from Aki's profile: the server's room has Aki as staff, and so has the room the user is in.
             Staff();
             Assert.True(EngineLoop.RunUntil(() => room.ownerCharacterIds.Contains(90), 5), Errors);
-            Assert.Equal(new[] { 90 }, WebApiServer.RoomStaff[1]);
-            // Its notice closed, dismissed from the profile opened again.
+            Assert.Equal(new[] { 90 }, WebApiServer.RoomStaff[40]);
+            // Its notice closed, dismissed from Aki's profile opened again.
             CloseNotice();
-            profile = PressProfile();
             Staff();
             Assert.True(EngineLoop.RunUntil(() => !room.ownerCharacterIds.Contains(90), 5), Errors);
-            Assert.Empty(WebApiServer.RoomStaff[1]);
+            Assert.Empty(WebApiServer.RoomStaff[40]);
             Assert.True(Errors == "", Errors);
         }
     
         [Fact]
         public void TheRoomsOwnerAppointsAndDismissesAnotherPlayerAsCastFromTheHostFunctions()
         {
-            // The user created room 1; the main menu there before the join, as the app has it, and Aki standing near.
-            WebApiServer.Rooms[0].ownerUuid = "usr_77";
-            Setup.StartTheWebApi();
-            System.IO.Directory.CreateDirectory(Application.persistentDataPath);
-            var (aki, tap) = VoiceChannelTests.InRoomWithAki();
-            using var _ = aki;
-            // The room's info and staff, loaded as the join does (RoomManager: RoomInfoManager.Initialize), name the user its owner.
-            RoomInfoManager.Instance.Initialize();
-            Assert.True(EngineLoop.RunUntil(() => RoomInfoManager.Instance.IsExistStaffInfos("usr_77"), 5), Errors);
-            var profile = OpenAkisProfile(tap);
+            using var peer = InTheUsersOwnRoomWithAki();
+            var profile = AkisProfileFromTheMemberList();
             // Aki's profile's host functions offer the one of the two that applies; pressed, the server's room changes, and the notice
             // closed, Aki's profile is back.
             void HostFunction(string shown, string hidden, bool cast)
@@ -273,7 +299,7 @@ namespace Delta.Tests
                 var functions = PopupManager.Instance.GetPopup().transform.Find("Scroll/Content");
                 Assert.False(functions.Find(hidden).gameObject.activeSelf);
                 Press(functions.Find(shown));
-                Assert.True(EngineLoop.RunUntil(() => WebApiServer.RoomCasts.TryGetValue(1, out var c) && c.Contains(90) == cast, 5), Errors);
+                Assert.True(EngineLoop.RunUntil(() => WebApiServer.RoomCasts.TryGetValue(40, out var c) && c.Contains(90) == cast, 5), Errors);
                 Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk ok && ok.phase == PopupBase.Phase.View, 5), Errors);
                 Press(PopupManager.Instance.GetPopup().transform.Find("Ok"));
                 Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() == profile && profile.phase == PopupBase.Phase.View, 5), Errors);
@@ -573,9 +599,7 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => RoomTests.InRoom(hall.roomUuid), 30), RoomTests.Diag());
             // Aki's avatar record: the user's, with Aki's uuid and name (its length and text) put in.
             var record = World2Tests.OtherAvatar(peer, out ushort offset, "usr_mika");
-            int name = record.AsSpan().IndexOf("Mika"u8);
-            BitConverter.GetBytes(3).CopyTo(record, name - 4);
-            "Aki"u8.CopyTo(record.AsSpan(name));
+            NamedAki(record, "Mika");
             World2Tests.Stand(peer, record, offset, "usr_9090", 2f, "usr_mika");
             Assert.True(EngineLoop.RunUntil(() => OtherAvatarManager.Instance.GetAvatarObject("usr_9090") != null, 5), RoomTests.Diag());
             CommonNameTradeButtonPopup TradePopup()
@@ -615,12 +639,7 @@ namespace Delta.Tests
 
             // The user asks Aki: Aki's profile (the HUD's member list) has the trade button; its popup shows the user's card, and
             // OK sends Aki's client the request.
-            Press(MainMenu.Instance.transform.Find("HUDBottom/UserList"));
-            Transform Rows() => PopupManager.Instance.GetPopup().transform.Find("List/Grid/Content");
-            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupAreaMember && Rows().Cast<Transform>().Any(r => r.Find("Name").GetComponent<Text>().text == "Aki"), 5), RoomTests.Diag());
-            Press(Rows().Cast<Transform>().Single(r => r.Find("Name").GetComponent<Text>().text == "Aki"));
-            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ProfilePopup p && p.transform.Find("BackGround/Name").GetComponent<Text>().text == "Aki", 5), RoomTests.Diag());
-            Press(PopupManager.Instance.GetPopup().transform.Find("BackGround/Buttons/Bar/ProfileTrade"));
+            Press(AkisProfileFromTheMemberList().transform.Find("BackGround/Buttons/Bar/ProfileTrade"));
             Assert.Equal(card, TradePopup().transform.Find("Scroll/Message").GetComponent<Text>().text);
             Press(TradePopup().transform.Find("Button1"));
             // Told it went out; its OK leaves the member list showing.
