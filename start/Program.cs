@@ -88,12 +88,16 @@ namespace Start
 
         /// <summary>
         /// The main scene's managers: the other avatars' manager with the list their objects go under, the video sharing
-        /// service (it starts up in the scene, before a room is left), and the network manager, set to join the network (returned).
+        /// service (it starts up in the scene, before a room is left) with its distribution manager, and the network manager, set to join the network (returned).
         /// </summary>
         public static FrontierNetworkManager BuildMainSceneManagers()
         {
             new GameObject("OtherAvatarManager").AddComponent<OtherAvatarManager>().OtherList = new GameObject("OtherList").AddComponent<OtherPlayerList>();
-            new GameObject("ImageDistributionServiceManager").AddComponent<ImageDistribution.ImageDistributionServiceManager>();
+            var sharing = new GameObject("ImageDistributionServiceManager", typeof(ImageDistribution.ImageDistributionServiceManager));
+            // its distribution manager, with the camera and screen capture it casts from
+            var distribution = new GameObject("ImageDistributionManager").AddComponent<ImageDistribution.ImageDistributionManager>();
+            distribution.transform.SetParent(sharing.transform);
+            (distribution.webCameraController, distribution.monitorScreenController) = (distribution.gameObject.AddComponent<ImageDistribution.WebCameraController>(), distribution.gameObject.AddComponent<ImageDistribution.MonitorScreenController>());
             var network = new GameObject("FrontierNetworkManager").AddComponent<FrontierNetworkManager>();
             SceneValue(network, "networkJoin", true);
             return network;

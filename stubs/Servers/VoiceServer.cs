@@ -167,11 +167,20 @@ namespace Servers
         // A user's entry: the server's id of the user (what casts and positions name), its app id string and integer, its app data.
         static Rec Entry(User u) { return new Rec().I32((int)u.id).Bytes(Encoding.UTF8.GetBytes(u.appStrId)).I32((int)u.appIntId).Bytes(u.appData); }
 
+        /// <summary>The mic slots of a room (the client keeps 16).</summary>
+        const int MicSlots = 16;
+
         static Rec MicHolders(string room)
         {
-            var held = mics.TryGetValue(room, out var m) ? m.Values.ToList() : new List<User>();
-            var rec = new Rec().I32(held.Count);
-            foreach (var h in held) rec.I32((int)h.id).Bytes(Encoding.UTF8.GetBytes(h.appStrId));
+            // one entry a mic index, as the client reads its slots by their place in the list (a free one: user 0, no id)
+            mics.TryGetValue(room, out var held);
+            var rec = new Rec().I32(MicSlots);
+            for (byte i = 0; i < MicSlots; i++)
+            {
+                User h = null;
+                if (held != null) held.TryGetValue(i, out h);
+                rec.I32((int)(h?.id ?? 0)).Bytes(Encoding.UTF8.GetBytes(h?.appStrId ?? ""));
+            }
             return rec;
         }
 

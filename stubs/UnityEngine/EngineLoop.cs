@@ -341,7 +341,7 @@ namespace UnityEngine
                     for (int i = 0; i < a.Length && !a.GetType().GetElementType().IsPrimitive; i++) na.SetValue(CopyValue(a.GetValue(i), map, depth + 1), i);
                     return na;
                 case IList l when depth < 10 && v.GetType().IsGenericType && v.GetType().GetGenericTypeDefinition() == typeof(List<>):
-                    var nl = (IList)Activator.CreateInstance(v.GetType());
+                    var nl = (IList)Activator.CreateInstance(v.GetType(), v.GetType().GetProperty("Capacity").GetValue(v));   // a copy as long as the list the field was made with
                     foreach (var x in l) nl.Add(CopyValue(x, map, depth + 1));
                     return nl;
             }

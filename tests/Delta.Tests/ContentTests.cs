@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Delta.Avatar;
+using Delta.Core.Utility;
 using Delta.EditMode;
 using Delta.Network.RealTime;
 using Delta.Ui.Common;
@@ -40,12 +41,16 @@ namespace Delta.Tests
             WebApiServer.GimmickContents.Clear();
             WebApiServer.PdfShares.Clear();
             WebApiServer.CameraShares.Clear();
+            WebApiServer.Tickets.Clear();
+            WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_mika");
             WebCamTexture.devices = null;
             RoomManager.Reset();
             Application.platform = RuntimePlatform.LinuxPlayer;
             EngineLoop.Reset();
             WebApiServer.Stop();
             WorldServer.Stop();
+            AppConfig.VoiceChatEnabled = false;
+            VoiceServer.Stop();
             run.Dispose();
         }
 
@@ -53,15 +58,22 @@ namespace Delta.Tests
         static ContentTests() { Application.logMessageReceived += (m, st, t) => { if (t != LogType.Log) lock (log) log.Add(t + ": " + m); }; }
         static string Diag() { lock (log) return "calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Distinct().TakeLast(20)) + "\n" + string.Join("\n", EngineLoop.Errors.Select(e => e.ToString()).Distinct().Take(4)); }
 
-        /// <summary>
-        /// Logs in through the title, then enters, through the worlds page, a room of the player's own (room/info names its
-        /// creator) whose world holds the given root objects beside its World root (as its scene's roots are written).
-        /// </summary>
-        void EnterOwnRoom(string roots)
+        /// <summary>A world (its code) whose scene holds the given root objects beside its World root (as its scene's roots are written).</summary>
+        static string World(string roots)
         {
             string code = "bin_" + Guid.NewGuid().ToString("N");
             WebApiServer.Binaries[code] = WebApiServer.SealedBundle(code, 0, "Gimmicks.unity",
                 "[{\"name\": \"World\", \"components\": [{\"type\": \"IW_World\"}, {\"type\": \"IW_WorldParameter\"}]}, " + roots + "]");
+            return code;
+        }
+
+        /// <summary>
+        /// Logs in through the title, then enters, through the worlds page, a room of the player's own (room/info names its
+        /// creator) whose world holds the given root objects.
+        /// </summary>
+        void EnterOwnRoom(string roots)
+        {
+            string code = World(roots);
             NetWebTests.LogIn();
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupTutrial t && t.phase == PopupBase.Phase.View, 30), Diag());
             UiListTests.Click(PopupManager.Instance.GetPopup().transform.Find("Close"));
@@ -77,6 +89,16 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
             ((Common2ButtonPopup)PopupManager.Instance.GetPopup()).Event1();
             Assert.True(EngineLoop.RunUntil(() => RoomInfoManager.Instance.roomInfo?.roomUuid == room.roomUuid && !RoomManager.NowRequestJoin() && !LoadManager.HasInstance && IWClient.Instance.inRoom, 30), Diag());
+        }
+
+        /// <summary>As EnterOwnRoom, for an event: a ticket build's user (Mika) enters the room, which Mika made, through the held ticket's area.</summary>
+        void EnterOwnEventRoom(string roots)
+        {
+            room = new WebApiServer.Room { roomId = 40, roomUuid = "room_" + Guid.NewGuid(), roomName = "Hall", binaryCode = World(roots), eventId = 5, ownerUuid = "usr_mika", ownerName = "Mika" };
+            WebApiServer.Rooms.Add(room);
+            var ticket = new WebApiServer.Ticket { eventId = 5, name = "Expo" };
+            ticket.areas.Add(new WebApiServer.Area { roomUuid = room.roomUuid, name = "Hall", avatars = { WebApiServer.PlainAvatarCode } });
+            RoomTests.EnterArea(RoomTests.TicketPage(ticket), room.roomUuid);
         }
 
         [Fact]
@@ -251,12 +273,19 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void TheOwnerSetsACameraShareOnAThumbnailWhoseTapSetsUpTheAttachedCamera()
+        public void TheOwnerSharesTheAttachedCameraOnAThumbnailWhichThePlayerInRangeIsToldToShowThereUntilItsStop()
         {
-            Application.platform = RuntimePlatform.WindowsPlayer;
-            // The board and the player stand in the world's loudspeaker area (a shared camera plays on monitors in such an area).
-            EnterOwnRoom(Board + ", {\"name\": \"Hall\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"ls\": {\"x\": 40, \"y\": 1000, \"z\": 40}}}, " +
+            // An event's room (the share's loudspeaker notice goes to the room's log, kept for the event's area), the owner's own.
+            // The board (its object named as its gimmick, as the share names the monitor by the object) and the player stand in
+            // the world's loudspeaker area (a shared camera plays on monitors in such an area); another player stands there too.
+            // The ground's top is a little above the spawn: the player stands in it as in the other rooms here (a grounding warp
+            // resets the PC rig's normal camera mode, which the rig does not hold).
+            Setup.StartTheVoiceServer();   // the room's voice relay, as the app's start has it
+            AppConfig.VoiceChatEnabled = true;
+            EnterOwnEventRoom(Board.Replace("{\"name\": \"Board\"", "{\"name\": \"board\"").Replace("\"y\": -10,", "\"y\": -9.5,") + ", {\"name\": \"Hall\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"ls\": {\"x\": 40, \"y\": 1000, \"z\": 40}}}, " +
                 "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"isTrigger\": true}}, {\"type\": \"UnityEngine.MeshRenderer\"}, {\"type\": \"IwSdk.Component.Area.IW_LoudSpeakerArea\", \"fields\": {\"id_\": 1, \"name_\": \"Hall\"}}]}");
+            using var peer = new NetTests.Peer(WorldServer.Port, 901, 40);
+            Application.platform = RuntimePlatform.WindowsPlayer;   // a Windows desktop, where a chosen image is sized for upload
             var bottom = MainMenu.Instance.Bottom.transform;
             Assert.True(EngineLoop.RunUntil(() => bottom.Find("GimmickEdit").gameObject.activeInHierarchy, 10), Diag());
             UiaTests.Click(bottom.Find("GimmickEdit"));
@@ -277,8 +306,7 @@ namespace Delta.Tests
             Assert.False(ShareContentManager.Instance.isGimmickEditMode);
 
             // Out of edit mode, with a camera attached, a tap on the monitor (none shares on it: the server's status) offers the
-            // live camera, whose setup shows the camera's picture and enables its OK. (Its OK then takes a loudspeaker microphone,
-            // which reads the event ticket of an event room.)
+            // live camera, whose setup shows the camera's picture and enables its OK.
             WebCamTexture.devices = new[] { new WebCamDevice { name = "Desk camera" } };
             TapAhead();
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is SelectShareContentPopup s && s.phase == PopupBase.Phase.View, 20), Diag());
@@ -287,6 +315,45 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is SetupShareCameraPopup s && s.phase == PopupBase.Phase.View && s.transform.Find("Button1").GetComponent<Button>().interactable, 10), Diag());
             Assert.Equal(new[] { "Desk camera" }, PopupManager.Instance.GetPopup().transform.Find("Devices").GetComponent<Dropdown>().options.Select(o => o.text));
             Assert.Equal("1280x720", PopupManager.Instance.GetPopup().transform.Find("ImageSize/Text").GetComponent<Text>().text);
+
+            // Its OK shares it: the server holds the share (which a status asks), the owner's monitor shows the camera, and the
+            // player in range is told to show the owner's camera, at its size, on the board.
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.CameraShares.Count == 1, 10), Diag());
+            var share = WebApiServer.CameraShares[0];
+            Assert.Equal((40, "board", "usr_mika", 1280, 720, 2), (share.roomId, share.gimmickName, share.hostUuid, share.resolutionWidth, share.resolutionHeight, share.sourceType));
+            var board = GameObject.Find("board");
+            Assert.True(EngineLoop.RunUntil(() => ImageDistribution.ImageDistributionServiceManager.Instance.IsShareWebCamSenderEnabled(board), 10), Diag());
+            Assert.Equal(("usr_mika", "board", 1280, 720, 2), Told(peer, 993));
+
+            // A tap on the monitor now opens its player menu, whose stop (confirmed) ends the share: the server drops it and the
+            // player in range is told.
+            TapAhead();
+            var menu = board.GetComponentInChildren<ShareCameraPlayerMenu>(true).transform;
+            Assert.True(EngineLoop.RunUntil(() => menu.Find("Menu").gameObject.activeSelf, 10), Diag());
+            UiaTests.Click(menu.Find("Menu/Stop"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.CameraShares.Count == 0, 10), Diag());
+            Assert.Equal("usr_mika", Told(peer, 994).Item1);
+            Assert.False(ImageDistribution.ImageDistributionServiceManager.Instance.IsShareWebCamEnabled(board));
+        }
+
+        /// <summary>The next share camera message (play 993, stop 994) the room relays to the peer: its sharer, monitor and, for a play, its size and source.</summary>
+        static (string, string, int, int, int) Told(NetTests.Peer peer, ushort type)
+        {
+            for (int i = 0; i < 300; i++)
+            {
+                var u = peer.Next(3);
+                u.ReadUInt64();
+                if (u.ReadUInt16() != type) continue;
+                var data = u.ReadBytes(u.ReadInt32());
+                string Str(int at) => System.Text.Encoding.UTF8.GetString(data, at + 4, BitConverter.ToInt32(data, at));   // as its count and its bytes
+                int len = BitConverter.ToInt32(data, 130);
+                string name = Str(134);
+                return type == 993 ? (Str(66), name, BitConverter.ToInt32(data, 134 + len), BitConverter.ToInt32(data, 138 + len), BitConverter.ToInt32(data, 146 + len)) : (Str(66), name, 0, 0, BitConverter.ToInt32(data, 134 + len));
+            }
+            return default;
         }
 
         [Fact]

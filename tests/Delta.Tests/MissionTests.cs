@@ -54,17 +54,7 @@ namespace Delta.Tests
             WebApiServer.Rooms.Add(hall);
             var ticket = new WebApiServer.Ticket { eventId = 5, name = "Tour" };
             ticket.areas.Add(new WebApiServer.Area { roomUuid = hall.roomUuid, name = "Stamps", avatars = { WebApiServer.PlainAvatarCode } });
-            var page = RoomTests.TicketPage(ticket);
-            UiaTests.Click(page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0).Find("Entry"));
-            Assert.True(EngineLoop.RunUntil(() => page.isEndInitAreaList_ && page.areaContentInfo.root.activeInHierarchy, 10), RoomTests.Diag());
-            UiaTests.Click(page.areaContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0));
-            Assert.True(EngineLoop.RunUntil(() => Viewed<AreaDetail>(), 5), RoomTests.Diag());
-            UiListTests.Click(Popup<AreaDetail>().transform.Find("Go"));
-            Assert.True(EngineLoop.RunUntil(() => Viewed<PopupAvatarListView>() && Popup<PopupAvatarListView>().GetComponentsInChildren<NodeAvatar>().Length == 1, 5), RoomTests.Diag());
-            var avatars = Popup<PopupAvatarListView>().transform;
-            UiaTests.Click(avatars.GetComponentInChildren<NodeAvatar>().transform);
-            UiListTests.Click(avatars.Find("Ok"));
-            Assert.True(EngineLoop.RunUntil(() => RoomTests.InRoom(hall.roomUuid), 30), RoomTests.Diag());
+            RoomTests.EnterArea(RoomTests.TicketPage(ticket), hall.roomUuid);
 
             // The stamp: the stand-in sums the player's points; the window shows them on the mission's line and in all.
             Assert.True(EngineLoop.RunUntil(() => Viewed<GimmickPointWindow>(), 10), RoomTests.Diag());

@@ -300,6 +300,21 @@ namespace Delta.Tests
             return MainMenu.Instance.GameMenu.menuTicketIns;
         }
 
+        /// <summary>On the ticket page, the first held ticket's first area entered as the first avatar it offers (its room's uuid given).</summary>
+        internal static void EnterArea(MenuTicket page, string roomUuid)
+        {
+            UiaTests.Click(page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0).Find("Entry"));
+            Assert.True(EngineLoop.RunUntil(() => page.isEndInitAreaList_ && page.areaContentInfo.root.activeInHierarchy, 10), Diag());
+            UiaTests.Click(page.areaContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<AreaDetail>(), 5), Diag());
+            Click(Popup<AreaDetail>().transform.Find("Go"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<PopupAvatarListView>() && Popup<PopupAvatarListView>().GetComponentsInChildren<NodeAvatar>().Length == 1, 5), Diag());
+            var avatars = Popup<PopupAvatarListView>().transform;
+            UiaTests.Click(avatars.GetComponentInChildren<NodeAvatar>().transform);
+            Click(avatars.Find("Ok"));
+            Assert.True(EngineLoop.RunUntil(() => InRoom(roomUuid), 30), Diag());
+        }
+
         [Fact]
         public void AHeldTicketsAreaIsEnteredAsAnAvatarItOffersAndItsWorldsGateLeadsToAnotherEventsArea()
         {

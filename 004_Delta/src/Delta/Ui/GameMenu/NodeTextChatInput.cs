@@ -95,7 +95,9 @@ namespace Delta.Ui.GameMenu
         // 未接続フラグ
         bool _isNotConect = false;
         // チャットタイプ
-        ClientReceiver.ChannelType textChatType = ClientReceiver.ChannelType.C_PERSONAL;
+        // The world channel until OpenTextChatInput sets one: the main menu's chat box is never opened with a type,
+        // and a personal type with no user id set cannot be sent (SendChat whispers to userId).
+        ClientReceiver.ChannelType textChatType = ClientReceiver.ChannelType.C_WORLD;
         // 閉じる時のアクション
         System.Action closeAction = null;
 
