@@ -357,7 +357,7 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void TheOwnerSetsAMovieOnAThumbnailWithItsPlayRangeAndATapOpensItsPlayerMenu()
+        public void TheOwnerSetsAMovieOnAThumbnailWithItsPlayRangeAndTheRoomListsItsMonitorForThePlayerMenu()
         {
             Application.platform = RuntimePlatform.WindowsPlayer;
             EnterOwnRoom(Board.Replace("{\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_Thumbnail\"", "{\"type\": \"UnityEngine.MeshRenderer\"}, {\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_Thumbnail\""));
@@ -385,16 +385,25 @@ namespace Delta.Tests
             var kept = Assert.Single(WebApiServer.GimmickContents);
             Assert.Equal((2, "https://example.com/talk.mp4", 20f), (kept.gimmickType, kept.path, kept.playMovieRange));
 
-            // The room, told, makes the board a video monitor with its player menu and screen.
+            // The room, told, makes the board a video monitor with its player menu and screen, and lists the room's video monitors
+            // again: the board's (the upload made it) plays the movie on that screen.
             Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<WebVideoPlayerMenu>(true) != null && UnityEngine.Object.FindObjectOfType<WebVideoScreen>(true) != null && !PopupManager.Instance.GetPopup(), 10), Diag());
+            Assert.True(EngineLoop.RunUntil(() => VideoSelector.GetUMP_EX("board") != null, 10), Diag());
+            var monitor = VideoSelector.GetUMP_EX("board");
+            Assert.Equal(("https://example.com/talk.mp4", true), (monitor.Path, monitor.OnDemand));
+            Assert.Same(UnityEngine.Object.FindObjectOfType<WebVideoScreen>(true).gameObject, monitor.screen.gameObject);
             UiaTests.Click(EditModeManager.Instance.getEditUI.transform.Find("GimmickEdit"));
 
-            // Out of edit mode a tap opens the board's player menu, its Play offered. (Its Play plays the movie through the room's
-            // video monitors, which the client lists when it enters a room.)
+            // Out of edit mode a tap opens the board's player menu, its Play offered, which plays on the board's monitor. (It plays
+            // once the player's range check has seen the player at the board: that check follows the saving of the thumbnail
+            // cache in the gimmicks' frame, which stops here, as the cache is kept under the PDF cache's key this source withholds.)
             TapAhead();
             var menu = UnityEngine.Object.FindObjectOfType<WebVideoPlayerMenu>(true).transform;
             Assert.True(EngineLoop.RunUntil(() => menu.Find("Menu").gameObject.activeSelf, 10), Diag());
             Assert.True(menu.Find("Menu/Play").gameObject.activeSelf && !menu.Find("Menu/Pause").gameObject.activeSelf);
+            UiaTests.Click(menu.Find("Menu/Play"));
+            EngineLoop.RunFrames(5);
+            lock (log) Assert.DoesNotContain(log, l => l.Contains("KeyNotFoundException"));
         }
 
         [Fact]

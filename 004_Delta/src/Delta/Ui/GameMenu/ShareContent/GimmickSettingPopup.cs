@@ -2035,25 +2035,25 @@ namespace Delta.Ui.GameMenu.ShareContent {
 
             //サムネイルを初期状態にした場合
             if (actionInfo.isReset) {
-                SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.ResetThumbnailAction(actionInfo.gimmickName);
+                SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.ResetThumbnailAction(actionInfo.gimmickName, true);
                 return;
             }
             // The incoming integer is read as GimmickType, so the enum order must match the
             // sender.
             switch ((GimmickType)actionInfo.gimmickType) {
                 case GimmickType.Pdf:
-                    SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetThumbnailPdfAction(actionInfo.gimmickName, actionInfo.path, actionInfo.isPdfDownload, actionInfo.isPdfSync, actionInfo.isPdfSyncAvailableToAllUsers);
+                    SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetThumbnailPdfAction(actionInfo.gimmickName, actionInfo.path, actionInfo.isPdfDownload, actionInfo.isPdfSync, actionInfo.isPdfSyncAvailableToAllUsers, true);
                     SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetOverridePDFInfo(actionInfo.contentNumber, actionInfo.gimmickName, actionInfo.path, actionInfo.fileName, actionInfo.thumbnailNumber);
                     break;
 
                 case GimmickType.MovieOnDemand:
                     switch (actionInfo.playMovieAreaType) {
                         case PlayMovieAreaType.Circle:
-                            SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetThumbnailMovieAction(GimmickType.MovieOnDemand, actionInfo.gimmickName, actionInfo.playMovieRange, actionInfo.isMovieSync, actionInfo.isMovieLoop, actionInfo.isMovieAutoPlay);
+                            SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetThumbnailMovieAction(GimmickType.MovieOnDemand, actionInfo.gimmickName, actionInfo.playMovieRange, actionInfo.isMovieSync, actionInfo.isMovieLoop, actionInfo.isMovieAutoPlay, true);
                             break;
 
                         case PlayMovieAreaType.Rectangle:
-                            SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetThumbnailMovieAction(GimmickType.MovieOnDemand, actionInfo.gimmickName, (actionInfo.rectangleWidthPlayMovieRange), (actionInfo.rectangleDepthPlayMovieRange), actionInfo.isMovieSync, actionInfo.isMovieLoop, actionInfo.isMovieAutoPlay);
+                            SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetThumbnailMovieAction(GimmickType.MovieOnDemand, actionInfo.gimmickName, (actionInfo.rectangleWidthPlayMovieRange), (actionInfo.rectangleDepthPlayMovieRange), actionInfo.isMovieSync, actionInfo.isMovieLoop, actionInfo.isMovieAutoPlay, true);
                             break;
                     }
                     break;
@@ -2063,29 +2063,29 @@ namespace Delta.Ui.GameMenu.ShareContent {
                         case PlayMovieAreaType.Circle:
                             // Live video always uses sync on, loop off and auto-play on, whatever
                             // the message contains.
-                            SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetThumbnailMovieAction(GimmickType.MovieLive, actionInfo.gimmickName, actionInfo.playMovieRange, true, false, true);
+                            SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetThumbnailMovieAction(GimmickType.MovieLive, actionInfo.gimmickName, actionInfo.playMovieRange, true, false, true, true);
                             break;
 
                         case PlayMovieAreaType.Rectangle:
-                            SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetThumbnailMovieAction(GimmickType.MovieLive, actionInfo.gimmickName, actionInfo.rectangleWidthPlayMovieRange, (actionInfo.rectangleDepthPlayMovieRange), true, false, true);
+                            SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetThumbnailMovieAction(GimmickType.MovieLive, actionInfo.gimmickName, actionInfo.rectangleWidthPlayMovieRange, (actionInfo.rectangleDepthPlayMovieRange), true, false, true, true);
                             break;
                     }
                     break;
 
                 case GimmickType.Webview:
-                    SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetThumbnailWebviewAction(actionInfo.gimmickName, actionInfo.path);
+                    SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetThumbnailWebviewAction(actionInfo.gimmickName, actionInfo.path, true);
                     break;
 
                 case GimmickType.Browser:
-                    SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetThumbnailBrowserAction(actionInfo.gimmickName, actionInfo.path);
+                    SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetThumbnailBrowserAction(actionInfo.gimmickName, actionInfo.path, true);
                     break;
 
                 case GimmickType.Image:
-                    SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetThumbnailImageAction(actionInfo.gimmickName, actionInfo.path, actionInfo.isImageFullScreen);
+                    SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetThumbnailImageAction(actionInfo.gimmickName, actionInfo.path, actionInfo.isImageFullScreen, true);
                     break;
 
                 case GimmickType.ShareCamera:
-                    SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetThumbnailShareCameraAction(actionInfo.gimmickName, actionInfo.playShareCameraRange,actionInfo.shareCameraBitrate, actionInfo.isShareCameraAvailableToAllUsers);
+                    SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.SetThumbnailShareCameraAction(actionInfo.gimmickName, actionInfo.playShareCameraRange,actionInfo.shareCameraBitrate, actionInfo.isShareCameraAvailableToAllUsers, true);
                     break;
             }
             // The thumbnail is downloaded again only when the message carries a path.
