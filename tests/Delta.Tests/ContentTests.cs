@@ -325,6 +325,8 @@ namespace Delta.Tests
             var board = GameObject.Find("board");
             Assert.True(EngineLoop.RunUntil(() => ImageDistribution.ImageDistributionServiceManager.Instance.IsShareWebCamSenderEnabled(board), 10), Diag());
             Assert.Equal(("usr_mika", "board", 1280, 720, 2), Told(peer, 993));
+            // The owner casts in the share's relay room, which a player in range joins to see it.
+            Assert.True(EngineLoop.RunUntil(() => VoiceServer.Joined.Any(u => u.appStrId == "usr_mika" && u.room.Contains("-WebCameraForShare+")), 10), Diag());
 
             // A tap on the monitor now opens its player menu, whose stop (confirmed) ends the share: the server drops it and the
             // player in range is told.
