@@ -52,6 +52,8 @@ namespace Servers
         public partial class Ticket
         {
             public List<Area> areas = new List<Area>();
+            /// <summary>The event's bitrates of a camera chat and of a camera or screen shared on a panel (0: none set).</summary>
+            public int cameraBitrate, panelBitrate;
         }
 
         /// <summary>A ticket code: the ticket it links to the account that enters it (once), and the room it leads to.</summary>
@@ -68,7 +70,7 @@ namespace Servers
 
         static object TicketInfo(Ticket t, bool held) => new
         {
-            t.eventId, t.name, t.startDate, t.endDate, t.thumbnailBinaryCode, t.periodSetting, t.eventStatus, ticketType = t.kind, t.isProfileExchange,
+            t.eventId, t.name, t.startDate, t.endDate, t.thumbnailBinaryCode, t.periodSetting, t.eventStatus, ticketType = t.kind, t.isProfileExchange, t.cameraBitrate, t.panelBitrate,
             eventAreaInfos = t.areas.Select(a => Rooms.FirstOrDefault(r => r.roomUuid == a.roomUuid) is Room r ? AreaInfo(a, r, held) : null).Where(o => o != null).ToArray(),
         };
 

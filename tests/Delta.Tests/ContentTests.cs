@@ -96,7 +96,7 @@ namespace Delta.Tests
         {
             room = new WebApiServer.Room { roomId = 40, roomUuid = "room_" + Guid.NewGuid(), roomName = "Hall", binaryCode = World(roots), eventId = 5, ownerUuid = "usr_mika", ownerName = "Mika" };
             WebApiServer.Rooms.Add(room);
-            var ticket = new WebApiServer.Ticket { eventId = 5, name = "Expo" };
+            var ticket = new WebApiServer.Ticket { eventId = 5, name = "Expo", panelBitrate = 3000 };   // the bitrate a shared camera casts at
             ticket.areas.Add(new WebApiServer.Area { roomUuid = room.roomUuid, name = "Hall", avatars = { WebApiServer.PlainAvatarCode } });
             RoomTests.EnterArea(RoomTests.TicketPage(ticket), room.roomUuid);
         }
@@ -325,8 +325,10 @@ namespace Delta.Tests
             var board = GameObject.Find("board");
             Assert.True(EngineLoop.RunUntil(() => ImageDistribution.ImageDistributionServiceManager.Instance.IsShareWebCamSenderEnabled(board), 10), Diag());
             Assert.Equal(("usr_mika", "board", 1280, 720, 2), Told(peer, 993));
-            // The owner casts in the share's relay room, which a player in range joins to see it.
+            // The owner casts the camera's frames (at the event's panel bitrate) in the share's relay room, which a player in range
+            // joins to see it.
             Assert.True(EngineLoop.RunUntil(() => VoiceServer.Joined.Any(u => u.appStrId == "usr_mika" && u.room.Contains("-WebCameraForShare+")), 10), Diag());
+            Assert.True(EngineLoop.RunUntil(() => ImageDistribution.ImageDistributionManager.Instance.castController.castCounter > 0, 10), Diag());
 
             // A tap on the monitor now opens its player menu, whose stop (confirmed) ends the share: the server drops it and the
             // player in range is told.
