@@ -18,7 +18,7 @@ namespace Servers
 {
     public static partial class WebApiServer
     {
-        /// <summary>A thumbnail gimmick's content in a room; gimmickType as the client's GimmickSettingPopup.GimmickType (1 PDF ... 7 share camera).</summary>
+        /// <summary>A thumbnail gimmick's content in a room; gimmickType as the client's GimmickSettingPopup.GimmickType (1 PDF ... 7 share camera); contentNumber its place among its gimmick's contents (a thumbnail's one: 0), by which the client picks the gimmick's PDF slot.</summary>
         public class GimmickContent
         {
             public int roomId, gimmickType, contentNumber, playMovieAreaType, shareCameraBitrate;
@@ -108,7 +108,6 @@ namespace Servers
             lock (netGate)
             {
                 var old = GimmickContents.FirstOrDefault(o => o.roomId == c.roomId && o.gimmickName == c.gimmickName);
-                c.contentNumber = GimmickContents.Count + 1;
                 c.thumbnailPath = KeepFile(req, "thumbnail_byte_file", "thumbnail/1/", out c.thumbnailFileName);
                 if (c.thumbnailPath == "" && old != null) (c.thumbnailPath, c.thumbnailFileName) = (old.thumbnailPath, old.thumbnailFileName);
                 switch (c.gimmickType)

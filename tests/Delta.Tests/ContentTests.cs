@@ -42,7 +42,7 @@ namespace Delta.Tests
             WebApiServer.PdfShares.Clear();
             WebApiServer.CameraShares.Clear();
             WebApiServer.Tickets.Clear();
-            WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_mika");
+            WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_mika" || a.characterUuid == "usr_aki");
             WebCamTexture.devices = null;
             RoomManager.Reset();
             Application.platform = RuntimePlatform.LinuxPlayer;
@@ -411,6 +411,46 @@ namespace Delta.Tests
             UiaTests.Click(menu.Find("Menu/Play"));
             EngineLoop.RunFrames(5);
             lock (log) Assert.DoesNotContain(log, l => l.Contains("KeyNotFoundException"));
+        }
+
+        /// <summary>The room owner's own web API call setting a thumbnail's content (gimmick_content/upload, multipart, as the owner's client sends it).</summary>
+        static void UploadAs(WebApiServer.Account owner, params (string name, string value)[] fields)
+        {
+            var form = new System.Net.Http.MultipartFormDataContent();
+            foreach (var (name, value) in fields.Concat(new[] { ("character_uuid", owner.characterUuid), ("account_token", owner.accountToken), ("room_id", "40"), ("gimmick_name", "board") }))
+                if (name.EndsWith("_file")) form.Add(new System.Net.Http.ByteArrayContent(UiShareTests.Pdf(3)), "\"" + name + "\"", "\"" + value + "\"");
+                else form.Add(new System.Net.Http.StringContent(value), "\"" + name + "\"");
+            new System.Net.Http.HttpClient().PostAsync(WebApiServer.BaseUrl + "gimmick_content/upload", form).Result.EnsureSuccessStatusCode();
+        }
+
+        [Fact]
+        public void AnotherPlayersThumbnailOpensThePdfItsOwnerSetBeforeAndTheMovieItsOwnerSetsWhileThere()
+        {
+            // Aki's room (its world with a PDF bank): Aki set a PDF on the board before the player comes in.
+            Application.platform = RuntimePlatform.WindowsPlayer;
+            var aki = new WebApiServer.Account { characterId = 90, characterUuid = "usr_aki", accountToken = "aki", name = "Aki" };
+            WebApiServer.Accounts.Add(aki);
+            EnterOwnRoom(Board.Replace("{\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_Thumbnail\"", "{\"type\": \"UnityEngine.MeshRenderer\"}, {\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_Thumbnail\"") +
+                ", {\"name\": \"IW_StaticObject\", \"components\": [{\"type\": \"IwSdk.Component.Gimmick.World.IW_PDFBank\"}]}", out room, () =>
+            {
+                (WebApiServer.Rooms.Last().ownerUuid, WebApiServer.Rooms.Last().ownerName) = (aki.characterUuid, aki.name);
+                UploadAs(aki, ("gimmick_type", "1"), ("pdf_byte_file", "talk.pdf"));
+            });
+
+            // The player's tap on it fetches the PDF, its file's name kept (the PDF is kept then under the PDF cache's key this source withholds: no viewer opens).
+            TapAhead();
+            string pdf = "res/gimmick_content/download/pdf/" + WebApiServer.GimmickContents.Single().path.Split('?')[0];
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == pdf), 10), Diag());
+            Assert.Equal("talk.pdf", ShareContentManager.Instance.GetTargetPDFDisplay("board").GetOverrideName(0));   // the file name its download offers
+            Assert.False(MainMenu.Instance.Bottom.transform.Find("GimmickEdit").gameObject.activeInHierarchy);   // not the owner: no edit button
+
+            // Aki sets a movie on it while the player is there: the room is told, and the player's tap opens its player menu.
+            UploadAs(aki, ("gimmick_type", "2"), ("movie_url", "https://example.com/talk.mp4"), ("play_movie_area_type", "0"), ("play_movie_range", "20"));
+            Assert.True(EngineLoop.RunUntil(() => VideoSelector.GetUMP_EX("board")?.Path == "https://example.com/talk.mp4", 10), Diag());
+            TapAhead();
+            var menu = UnityEngine.Object.FindObjectOfType<WebVideoPlayerMenu>(true).transform;
+            Assert.True(EngineLoop.RunUntil(() => menu.Find("Menu").gameObject.activeSelf, 10), Diag());
+            Assert.True(menu.Find("Menu/Play").gameObject.activeSelf);
         }
 
         [Fact]
