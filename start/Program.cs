@@ -66,9 +66,10 @@ namespace Start
             return starter;
         }
 
-        /// <summary>The title scene: the TitleScene object, which opens the title screen from its prefab.</summary>
+        /// <summary>The title scene: the TitleScene object, which opens the title screen from its prefab, and its event system.</summary>
         public static TitleScene BuildTitleScene()
         {
+            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
             return new GameObject("TitleScene").AddComponent<TitleScene>();
         }
 

@@ -1,4 +1,5 @@
-// Stands in for Cinemachine's CinemachineFreeLook: keeps its lens, axes, orbits and targets.
+// Stands in for Cinemachine's CinemachineFreeLook: keeps its lens, axes, orbits and targets; its camera state is its place on
+// the orbits around its Follow target.
 using UnityEngine;
 
 namespace Cinemachine
@@ -14,6 +15,23 @@ namespace Cinemachine
 
         public override Transform LookAt { get { return m_LookAt; } set { m_LookAt = value; } }
         public override Transform Follow { get { return m_Follow; } set { m_Follow = value; } }
+
+        /// <summary>
+        /// Puts the camera on its orbit around its Follow target (the Y axis goes from the bottom rig (0) through the middle (0.5)
+        /// to the top (1), the X axis turns it from behind the target), turned toward its LookAt target.
+        /// </summary>
+        public override void UpdateCameraState(Vector3 worldUp, float deltaTime)
+        {
+            if (m_Follow != null)
+            {
+                float y = Mathf.Clamp01(m_YAxis.Value), t = y < 0.5f ? y * 2f : y * 2f - 1f;
+                Orbit a = y < 0.5f ? m_Orbits[2] : m_Orbits[1], b = y < 0.5f ? m_Orbits[1] : m_Orbits[0];
+                var offset = new Vector3(0f, Mathf.Lerp(a.m_Height, b.m_Height, t), -Mathf.Lerp(a.m_Radius, b.m_Radius, t));
+                transform.position = m_Follow.position + Quaternion.Euler(0f, m_Follow.eulerAngles.y + m_XAxis.Value, 0f) * offset;
+            }
+            if (m_LookAt != null && m_LookAt.position != transform.position)
+                transform.rotation = Quaternion.LookRotation(m_LookAt.position - transform.position, worldUp);
+        }
 
         public struct Orbit
         {

@@ -281,11 +281,9 @@ namespace Delta.Tests
             // An event's room (the share's loudspeaker notice goes to the room's log, kept for the event's area), the owner's own.
             // The board (its object named as its gimmick, as the share names the monitor by the object) and the player stand in
             // the world's loudspeaker area (a shared camera plays on monitors in such an area); another player stands there too.
-            // The ground's top is a little above the spawn: the player stands in it as in the other rooms here (a grounding warp
-            // resets the PC rig's normal camera mode, which the rig does not hold).
             Setup.StartTheVoiceServer();   // the room's voice relay, as the app's start has it
             AppConfig.VoiceChatEnabled = true;
-            EnterOwnEventRoom(Board.Replace("{\"name\": \"Board\"", "{\"name\": \"board\"").Replace("\"y\": -10,", "\"y\": -9.5,") + ", {\"name\": \"Hall\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"ls\": {\"x\": 40, \"y\": 1000, \"z\": 40}}}, " +
+            EnterOwnEventRoom(Board.Replace("{\"name\": \"Board\"", "{\"name\": \"board\"") + ", {\"name\": \"Hall\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"ls\": {\"x\": 40, \"y\": 1000, \"z\": 40}}}, " +
                 "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"isTrigger\": true}}, {\"type\": \"UnityEngine.MeshRenderer\"}, {\"type\": \"IwSdk.Component.Area.IW_LoudSpeakerArea\", \"fields\": {\"id_\": 1, \"name_\": \"Hall\"}}]}");
             using var peer = new NetTests.Peer(WorldServer.Port, 901, 40);
             Application.platform = RuntimePlatform.WindowsPlayer;   // a Windows desktop, where a chosen image is sized for upload

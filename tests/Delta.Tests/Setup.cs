@@ -91,11 +91,13 @@ namespace Delta.Tests
 
         /// <summary>
         /// The world entered on the device: its rig of the device manager, the player's move objects and avatar,
-        /// and what the bridge and the room set once the world is entered and faded in; frames run a quarter second.
+        /// and what the bridge and the room set once the world is entered and faded in, with the scene's event system; frames run
+        /// a quarter second.
         /// </summary>
         internal static MoveManager EnterTheWorldOn(DeviceTypeManager.Device device)
         {
             EngineLoop.TimeStep = 0.25f;
+            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
             AppStarter.device = device;
             _ = DeviceTypeManager.Instance;
             _ = UserInfoManager.Instance;

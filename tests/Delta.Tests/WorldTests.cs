@@ -339,7 +339,7 @@ namespace Delta.Tests
 
             manager.ChangeToNormalCameraMode();
             Assert.Equal(CameraMode.Normal, CameraModeManager.CurrentCameraMode);
-            Assert.Null(manager.CurrentCameraModeInstance);
+            Assert.IsType<NormalCameraMode>(manager.CurrentCameraModeInstance);
         }
 
         [Fact]
