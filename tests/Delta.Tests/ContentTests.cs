@@ -279,11 +279,11 @@ namespace Delta.Tests
         public void TheOwnerSharesTheAttachedCameraOnAThumbnailWhichThePlayerInRangeIsToldToShowThereUntilItsStop()
         {
             // An event's room (the share's loudspeaker notice goes to the room's log, kept for the event's area), the owner's own.
-            // The board (its object named as its gimmick, as the share names the monitor by the object) and the player stand in
-            // the world's loudspeaker area (a shared camera plays on monitors in such an area); another player stands there too.
+            // The board and the player stand in the world's loudspeaker area (a shared camera plays on monitors in such an area);
+            // another player stands there too.
             Setup.StartTheVoiceServer();   // the room's voice relay, as the app's start has it
             AppConfig.VoiceChatEnabled = true;
-            EnterOwnEventRoom(Board.Replace("{\"name\": \"Board\"", "{\"name\": \"board\"") + ", {\"name\": \"Hall\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"ls\": {\"x\": 40, \"y\": 1000, \"z\": 40}}}, " +
+            EnterOwnEventRoom(Board + ", {\"name\": \"Hall\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"ls\": {\"x\": 40, \"y\": 1000, \"z\": 40}}}, " +
                 "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"isTrigger\": true}}, {\"type\": \"UnityEngine.MeshRenderer\"}, {\"type\": \"IwSdk.Component.Area.IW_LoudSpeakerArea\", \"fields\": {\"id_\": 1, \"name_\": \"Hall\"}}]}");
             using var peer = new NetTests.Peer(WorldServer.Port, 901, 40);
             Application.platform = RuntimePlatform.WindowsPlayer;   // a Windows desktop, where a chosen image is sized for upload
@@ -323,7 +323,7 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.CameraShares.Count == 1, 10), Diag());
             var share = WebApiServer.CameraShares[0];
             Assert.Equal((40, "board", "usr_mika", 1280, 720, 2), (share.roomId, share.gimmickName, share.hostUuid, share.resolutionWidth, share.resolutionHeight, share.sourceType));
-            var board = GameObject.Find("board");
+            var board = GameObject.Find("Board");
             Assert.True(EngineLoop.RunUntil(() => ImageDistribution.ImageDistributionServiceManager.Instance.IsShareWebCamSenderEnabled(board), 10), Diag());
             Assert.Equal(("usr_mika", "board", 1280, 720, 2), Told(peer, 993));
             // The owner casts the camera's frames (at the event's panel bitrate) in the share's relay room, which a player in range

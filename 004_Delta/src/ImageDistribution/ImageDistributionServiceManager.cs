@@ -20,6 +20,7 @@ using Delta.Network.RealTime;
 using Delta.Core.Language;
 using UnityEngine.Events;
 using cyvevik;
+using IwSdk.Component.Gimmick.Gadget;
 
 namespace ImageDistribution
 {
@@ -1585,7 +1586,7 @@ namespace ImageDistribution
             }
 
             int roomId = (int)RoomInfoManager.Instance.roomInfo.roomId;
-            string gimmickName = viewingObject.name;
+            string gimmickName = viewingObject.GetComponent<IW_Thumbnail>().GimmickName;
             var requestData = GimmickContentShareCameraStatusContainer.GetRequestData(roomId, gimmickName);
             WebRequestManager.Instance.StartRequest(
                 GimmickContentShareCameraStatusContainer.URL,
@@ -1647,7 +1648,7 @@ namespace ImageDistribution
                 if (shareCameraContentViewer != null)
                 {
                     string monitorName = shareCameraContentViewer.GetMonitorName;
-                    if (viewingObject.name == monitorName)
+                    if (viewingObject.GetComponent<IW_Thumbnail>().GimmickName == monitorName)
                     {
                         shareCameraContentViewer.OnClickedClose();  //メニュー閉じる
                     }
@@ -1689,7 +1690,7 @@ namespace ImageDistribution
                 if (shareCameraContentViewer != null)
                 {
                     string monitorName = shareCameraContentViewer.GetMonitorName;
-                    if (viewingObject.name == monitorName)
+                    if (viewingObject.GetComponent<IW_Thumbnail>().GimmickName == monitorName)
                     {
                         shareCameraContentViewer.OnClickedClose();  //メニュー閉じる
                     }
@@ -1832,7 +1833,7 @@ namespace ImageDistribution
             if (shareWebCameraInfo != null)
             {
                 int roomId = (int)RoomInfoManager.Instance.roomInfo.roomId;
-                string gimmickName = shareWebCameraInfo.viewingObject.name;
+                string gimmickName = shareWebCameraInfo.viewingObject.GetComponent<IW_Thumbnail>().GimmickName;
                 int cameraWidth = shareWebCameraInfo.viewingTextureSize.x;
                 int cameraHeight = shareWebCameraInfo.viewingTextureSize.y;
                 int cameraFlip = shareWebCameraInfo.flip == true ? 1 : 0;
@@ -1900,7 +1901,7 @@ namespace ImageDistribution
             if (shareWebCameraInfo != null && shareWebCameraInfo.viewingObject != null && roomInfo != null)
             {
                 int roomId = (int)roomInfo.roomId;
-                string gimmickName = shareWebCameraInfo.viewingObject.name;
+                string gimmickName = shareWebCameraInfo.viewingObject.GetComponent<IW_Thumbnail>().GimmickName;
                 var requestData = GimmickContentShareCameraStopContainer.GetRequestData(roomId, gimmickName);
                 WebRequestManager.Instance.StartRequest(
                     GimmickContentShareCameraStopContainer.URL,
