@@ -202,6 +202,15 @@ namespace Delta.Tests
             return popup;
         }
 
+        /// <summary>The settings applied and confirmed, until the upload's completion notice shows.</summary>
+        static void Apply(Transform settings)
+        {
+            UiaTests.Click(settings.Find("Parent/Apply"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
+            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk o && o.phase == PopupBase.Phase.View, 10), Diag());
+        }
+
         [Fact]
         public void TheOwnerSetsASyncedPdfOnAThumbnailWithItsFirstPageAsItsImage()
         {
@@ -213,10 +222,7 @@ namespace Delta.Tests
             var popup = OpenSettings("Toggle_PdfSync", "talk.pdf", UiShareTests.Pdf(3));
             // The chosen file's line names it (its size under the limit, its hidden error's text set first).
             Assert.Equal(string.Format(Delta.Core.Language.ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup4_1"), "talk.pdf"), popup.Find("Parent/Pdf/FileText").GetComponent<Text>().text);
-            UiaTests.Click(popup.Find("Parent/Apply"));
-            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
-            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk o && o.phase == PopupBase.Phase.View, 10), Diag());
+            Apply(popup);
             var kept = Assert.Single(WebApiServer.GimmickContents);
             Assert.Equal((1, true, "talk.pdf", "talk.png"), (kept.gimmickType, kept.isPdfSync, kept.fileName, kept.thumbnailFileName));
             // The room, told, fetches its image (the PDF's first page the client rendered). (A tap then fetches the PDF, which
@@ -292,10 +298,7 @@ namespace Delta.Tests
             UiaTests.Click(bottom.Find("GimmickEdit"));
             var settings = OpenSettings("Toggle_ShareCamera", "cam.png", new Texture2D(4, 3).EncodeToPNG());
             settings.Find("Parent/ShareCamera/Range").GetComponent<InputField>().text = "20";
-            UiaTests.Click(settings.Find("Parent/Apply"));
-            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
-            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk o && o.phase == PopupBase.Phase.View, 10), Diag());
+            Apply(settings);
             // Its OK goes back to the settings, their Reset now on; closed, and edit mode left.
             UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is GimmickSettingPopup p && p.phase == PopupBase.Phase.View, 5), Diag());
@@ -380,10 +383,7 @@ namespace Delta.Tests
             Assert.Equal((0f, 5f), (range.transform.position.x, range.transform.position.z));
             UiaTests.Click(settings.Find("Return"));
 
-            UiaTests.Click(settings.Find("Parent/Apply"));
-            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
-            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk o && o.phase == PopupBase.Phase.View, 10), Diag());
+            Apply(settings);
             UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is GimmickSettingPopup p && p.phase == PopupBase.Phase.View, 5), Diag());
             UiaTests.Click(settings.Find("Parent/Close"));

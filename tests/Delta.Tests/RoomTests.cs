@@ -65,6 +65,17 @@ namespace Delta.Tests
             return UnityEngine.Object.FindObjectOfType<MenuWorlds>();
         }
 
+        /// <summary>The page's second room (the one a test added) tapped, its detail's Go pressed and confirmed.</summary>
+        static void GoToTheSecondRoom(MenuWorlds page)
+        {
+            Assert.True(EngineLoop.RunUntil(() => page.GetComponentsInChildren<NodeRoom>().Length == 2, 5), Diag());
+            Click(page.GetComponentsInChildren<NodeRoom>().Single(n => n.index == 1).transform);
+            Assert.True(EngineLoop.RunUntil(() => Viewed<WorldDetail>(), 5), Diag());
+            Click(Popup<WorldDetail>().transform.Find("Go"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<Common2ButtonPopup>(), 5), Diag());
+            Click(Popup<Common2ButtonPopup>().transform.Find("Button1"));
+        }
+
         [Fact]
         public void CreateOnTheWorldsPageOpensARoomInThePresetWorldAndEntersIt()
         {
@@ -175,12 +186,7 @@ namespace Delta.Tests
             var garden = new WebApiServer.Room { roomId = 9, roomUuid = "room_0009", roomName = "Garden", needPassword = true, roomPassword = "1234" };
             WebApiServer.Rooms.Add(garden);
             var page = WorldsPage();
-            Assert.True(EngineLoop.RunUntil(() => page.GetComponentsInChildren<NodeRoom>().Length == 2, 5), Diag());
-            Click(page.GetComponentsInChildren<NodeRoom>().Single(n => n.index == 1).transform);
-            Assert.True(EngineLoop.RunUntil(() => Viewed<WorldDetail>(), 5), Diag());
-            Click(Popup<WorldDetail>().transform.Find("Go"));
-            Assert.True(EngineLoop.RunUntil(() => Viewed<Common2ButtonPopup>(), 5), Diag());
-            Click(Popup<Common2ButtonPopup>().transform.Find("Button1"));
+            GoToTheSecondRoom(page);
             foreach (var password in new[] { "9999", "1234" })
             {
                 // Asked once the loading screen of a refused try has faded out.
@@ -206,12 +212,7 @@ namespace Delta.Tests
             WebApiServer.Rooms.Add(garden);
             var page = WorldsPage();
             garden.ownerUuid = Login.characterUuid;
-            Assert.True(EngineLoop.RunUntil(() => page.GetComponentsInChildren<NodeRoom>().Length == 2, 5), Diag());
-            Click(page.GetComponentsInChildren<NodeRoom>().Single(n => n.index == 1).transform);
-            Assert.True(EngineLoop.RunUntil(() => Viewed<WorldDetail>(), 5), Diag());
-            Click(Popup<WorldDetail>().transform.Find("Go"));
-            Assert.True(EngineLoop.RunUntil(() => Viewed<Common2ButtonPopup>(), 5), Diag());
-            Click(Popup<Common2ButtonPopup>().transform.Find("Button1"));
+            GoToTheSecondRoom(page);
             Assert.True(EngineLoop.RunUntil(() => Viewed<PopupCommonInput>(), 5), Diag());
             var input = Popup<PopupCommonInput>().transform.Find("Input").GetComponent<InputField>();
             Assert.Equal(("1234", false), (input.text, input.interactable));
@@ -227,12 +228,7 @@ namespace Delta.Tests
             var bar = new WebApiServer.Room { roomId = 9, roomUuid = "room_0009", roomName = "Bar", binaryCode = "bin_adult" };
             WebApiServer.Rooms.Add(bar);
             var page = WorldsPage();
-            Assert.True(EngineLoop.RunUntil(() => page.GetComponentsInChildren<NodeRoom>().Length == 2, 5), Diag());
-            Click(page.GetComponentsInChildren<NodeRoom>().Single(n => n.index == 1).transform);
-            Assert.True(EngineLoop.RunUntil(() => Viewed<WorldDetail>(), 5), Diag());
-            Click(Popup<WorldDetail>().transform.Find("Go"));
-            Assert.True(EngineLoop.RunUntil(() => Viewed<Common2ButtonPopup>(), 5), Diag());
-            Click(Popup<Common2ButtonPopup>().transform.Find("Button1"));
+            GoToTheSecondRoom(page);
             // Its world loaded, the user is asked their age: OK only once they say they are of age.
             Assert.True(EngineLoop.RunUntil(() => Viewed<PopupAgeLimit>(), 30), Diag());
             var age = Popup<PopupAgeLimit>().transform;
