@@ -1,7 +1,7 @@
 // Stands in for the game web API's account endpoints beyond WebApiNet's: the terms of service texts the terms popup
 // reads from its content host (txt/terms-of-serviceview-LANG.json); the sign-up with a mail address (account/create_link, its
 // validation mail sent again by account/create_link_retry); the sign-in services' link (social/url/get, social/get,
-// social/create_link: a plain sign-in service, its user the device's) and login_social; the saved login (login_account_token); a
+// social/create_link: a plain sign-in service, nobody signed in unless a caller signs a user in, SignInAtTheService) and login_social; the saved login (login_account_token); a
 // logged-in account's mail link (account/mail_link, account/mail_link_retry); event links: the event of a link's code
 // (direct_link/allow), the login of the web token the ticket site gave its user (login_web_token) and the event's free guest
 // ticket (ticket/guest: its room as its area); the avatar an account last entered with (my/last_avatar/update: an event's avatar). State lives in memory for the run.
@@ -33,8 +33,14 @@ namespace Servers
             }
         }
 
-        /// <summary>Error codes the client handles: an address another account uses, mail and password not matching, an address not validated yet.</summary>
-        public const int ErrorMailUsed = -15013, ErrorMailPassword = -32003, ErrorMailNotValidated = -32006;
+        /// <summary>Error codes the client handles: an address another account uses, mail and password not matching, an address not validated yet, a badly formed address.</summary>
+        public const int ErrorMailUsed = -15013, ErrorMailPassword = -32003, ErrorMailNotValidated = -32006, ErrorMailMalformed = -15004;
+
+        /// <summary>A badly formed address gets the client's validation error.</summary>
+        static void RefuseBadlyFormed(string mail)
+        {
+            if (!System.Net.Mail.MailAddress.TryCreate(mail, out var m) || m.Address != mail) throw new WebApiError(ErrorMailMalformed, "the mail address is badly formed");
+        }
 
         static string ValidateUrl(Account a) => BaseUrl + "account/validate?account_name=" + Uri.EscapeDataString(a.mail);
 
@@ -52,6 +58,7 @@ namespace Servers
         {
             lock (netGate)
             {
+                RefuseBadlyFormed(req["account_name"]);
                 if (Accounts.Any(o => o.mail == req["account_name"])) throw new WebApiError(ErrorMailUsed, "this mail address is already used");
                 var a = NewAccount();
                 (a.mail, a.password, a.deviceUuid, a.devicePassword) = (req["account_name"], req["account_password"], req["device_uuid"], req["device_password"]);
@@ -66,7 +73,7 @@ namespace Servers
             lock (netGate) return new { validateUrl = ValidateUrl(ByMail(req["mail"], req["password"])) };
         }
 
-        /// <summary>Sign-ins started (social/url/get), by state: the sign-in service's type and its user's id (plain: the device's).</summary>
+        /// <summary>Sign-ins started (social/url/get), by state: the sign-in service's type and the id of the user signed in there (null: nobody).</summary>
         static readonly Dictionary<string, (string type, string id)> socialSignIns = new Dictionary<string, (string, string)>();
         /// <summary>"TYPE/ID" of a sign-in service's user -> the account it is linked to.</summary>
         public static readonly Dictionary<string, Account> SocialLinks = new Dictionary<string, Account>();
@@ -75,13 +82,21 @@ namespace Servers
         static object SocialUrlGet(WebApiRequest req)
         {
             string type = req.Api.Split('/').Last(), state = Guid.NewGuid().ToString("N");
-            lock (netGate) socialSignIns[state] = (type, type + "-" + req["device_uuid"]);
+            lock (netGate) socialSignIns[state] = (type, null);
             return new { url = "https://signin.example/" + type + "?state=" + state, state, hash = state };
+        }
+
+        /// <summary>The user of that id signs in at the service's page of that URL (social/url/get's), as a user would in the browser.</summary>
+        public static void SignInAtTheService(string url, string userId)
+        {
+            string state = url.Substring(url.IndexOf("state=") + 6);
+            lock (netGate) socialSignIns[state] = (socialSignIns[state].type, userId);
         }
 
         static (string type, string id) SocialSignIn(WebApiRequest req)
         {
             if (!socialSignIns.TryGetValue(req["state"] ?? "", out var s) || req["hash"] != req["state"]) throw new WebApiError(ErrorAuth, "no such sign-in");
+            if (s.id == null) throw new WebApiError(ErrorAuth, "nobody has signed in at the service");
             return s;
         }
 
@@ -144,6 +159,7 @@ namespace Servers
             var a = Auth(req);
             lock (netGate)
             {
+                RefuseBadlyFormed(req["mail"]);
                 if (Accounts.Any(o => o != a && o.mail == req["mail"])) throw new WebApiError(-32004, "another account has linked this mail address");
                 (a.mail, a.password, a.mailValidated) = (req["mail"], req["password"], false);
                 return new { };

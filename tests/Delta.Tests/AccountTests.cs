@@ -182,20 +182,61 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == account.characterUuid, 20), Diag());
         }
 
-        [Fact]
-        public void ASocialSignInOfTheLoginPopupLinksTheServicesUserAndLogsInWithIt()
+        /// <summary>A ticket-flow build's login popup, its Google button pressed: the service's sign-in page open in the browser; the app's OK popup.</summary>
+        static PopupCommonOk GoogleSignInPageOpen()
         {
             NetWebTests.StartApp(AppConfig.FlowType.Ticket);
             TicketTitleUp();
             NetWebTests.PressStartOnTheTitle();
-            // The service's sign-in page opens in the browser; back in the app its OK, then the link's OK.
             UiaTests.Click(Showing<PopupLoginAccount>().transform.Find("Social/Google"));
-            UiaTests.Click(Showing<PopupCommonOk>().transform.Find("Ok"));
+            var ok = Showing<PopupCommonOk>();
             Assert.StartsWith("https://signin.example/google?state=", Application.OpenedUrls.Last());
+            return ok;
+        }
+
+        [Fact]
+        public void ASocialSignInOfTheLoginPopupLinksTheServicesUserAndLogsInWithIt()
+        {
+            // The user signs in on the service's page; back in the app its OK, then the link's OK.
+            var ok = GoogleSignInPageOpen();
+            WebApiServer.SignInAtTheService(Application.OpenedUrls.Last(), "g-1001");
+            UiaTests.Click(ok.transform.Find("Ok"));
             UiaTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(NetWebTests.Login?.characterUuid), 20), Diag());
-            var login = WebApiServer.Received.Single(r => r.Api == "login_social");
-            Assert.Equal(NetWebTests.Login.characterUuid, WebApiServer.SocialLinks["google/" + login["social_id"]].characterUuid);
+            Assert.Equal("g-1001", WebApiServer.Received.Single(r => r.Api == "login_social")["social_id"]);
+            Assert.Equal(NetWebTests.Login.characterUuid, WebApiServer.SocialLinks["google/g-1001"].characterUuid);
+        }
+
+        [Fact]
+        public void BackFromASocialSignInPageWhereNobodySignedInLogsNobodyInAndItsErrorGoesBackToTheTitle()
+        {
+            UiaTests.Click(GoogleSignInPageOpen().transform.Find("Ok"));
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<ErrorPopup>() != null, 10), Diag());
+            var error = UnityEngine.Object.FindObjectOfType<ErrorPopup>();
+            Assert.Equal("nobody has signed in at the service", Text(error, "bg1/Body"));
+            UiaTests.Click(error.transform.Find("bg1/Button1"));
+            TicketTitleUp();
+            Assert.Equal("", NetWebTests.Login?.characterUuid ?? "");
+            Assert.DoesNotContain(WebApiServer.Received, r => r.Api.StartsWith("social/create_link") || r.Api == "login_social");
+        }
+
+        [Fact]
+        public void ABadlyFormedAddressAtSignUpAndAtTheMailLinkShowsTheServersErrorAndKeepsNoAccountOrLink()
+        {
+            // Sign-up from the title: refused with the server's notice; no account has the address.
+            TicketTitle();
+            UiaTests.Click(TitleUi.Instance.signinButton.transform);
+            Assert.Equal("the mail address is badly formed", Text(SignUp<PopupCommonOk>("nao.ito-at-mail", "secret1"), "Body"));
+            Assert.DoesNotContain(WebApiServer.Accounts, a => a.mail == "nao.ito-at-mail");
+
+            // A guest's mail link from the main menu: refused the same; the guest keeps no address.
+            EngineLoop.Reset();
+            Setup.NewProcess();
+            GuestInTheMenu();
+            UiaTests.Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/LinkTicketCode"));
+            UiaTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
+            Assert.Equal("the mail address is badly formed", Text(SignUp<PopupCommonOk>("nao.ito-at-mail", "secret1"), "Body"));
+            Assert.Null(WebApiServer.Accounts.Single(a => a.characterUuid == NetWebTests.Login.characterUuid).mail);
         }
 
         [Fact]
