@@ -1,5 +1,6 @@
 // Stands in for the game web API's endpoints the room-create popup calls: the room presets and the world each names
-// (room/preset), a world's info by its binary code (binary/info/world), the creation of a room (room/create).
+// (room/preset), a world's info by its binary code (binary/info/world), the creation of a room (room/create); and an
+// avatar's info by its binary code (binary/info/avatar), from the binaries kept, which a world's try-on gimmick asks.
 // State lives in memory for the run.
 using System.Collections.Generic;
 using System.Linq;
@@ -37,6 +38,19 @@ namespace Servers
                 var w = Worlds.FirstOrDefault(o => o.binaryCode == req["binary_code"]);
                 if (w == null) throw new WebApiError(ErrorNoRoom, "no such world");
                 return new { binaryInfo = new { binaryId = w.binaryId.ToString(), w.binaryCode, w.binaryName } };
+            }
+        }
+
+        /// <summary>An avatar kept among the binaries (category 1); its id is its place among them.</summary>
+        [WebApi("binary/info/avatar")]
+        static object BinaryInfoAvatar(WebApiRequest req)
+        {
+            Auth(req);
+            lock (netGate)
+            {
+                if (!Binaries.TryGetValue(req["binary_code"] ?? "", out var b) || b.category != 1 || b.file == null) throw new WebApiError(ErrorNoBinary, "no such avatar");
+                return new { binaryInfo = new { binaryId = (Binaries.Keys.ToList().IndexOf(b.code) + 1).ToString(), characterId = b.characterId.ToString(), binaryCode = b.code,
+                    binaryVersion = b.version, binaryName = b.name, binaryProfile = b.profile, binaryPath = "binary/" + b.code } };
             }
         }
 

@@ -523,5 +523,76 @@ namespace Delta.Tests
             Assert.True(marker.gameObject.activeInHierarchy && marker.Find("Marker") != null);
             Assert.Equal(5f, marker.position.z, 2);
         }
+
+        /// <summary>
+        /// The ground and a gimmick the world's creator placed 5 m ahead, cast to the tapper alone, whose tap runs the given
+        /// actions (each its object's components, its child path "./Trigger/A0", "./Trigger/A1"...).
+        /// </summary>
+        static string Ahead(params string[] actions) => Board.Substring(0, Board.IndexOf("{\"name\": \"Board\"")) +
+            "{\"name\": \"Gadget\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"lp\": {\"x\": 0, \"y\": 1, \"z\": 5}}}, " +
+            "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"size\": {\"x\": 40, \"y\": 40, \"z\": 0.2}}}, {\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_Trigger\", " +
+            "\"fields\": {\"castType\": 1, \"gimmickTrigger_\": [\"./Trigger\"]}}], \"children\": [{\"name\": \"Trigger\", \"components\": [{\"type\": " +
+            "\"IwSdk.Component.Gimmick.Trigger.IW_GimmickTrigger_OnInteract\", \"fields\": {\"trigger_\": 1, \"action_\": [" + string.Join(", ", actions.Select((a, i) => "\"./Trigger/A" + i + "\"")) +
+            "]}}], \"children\": [" + string.Join(", ", actions.Select((a, i) => "{\"name\": \"A" + i + "\", \"components\": [" + a + "]}")) + "]}]}";
+
+        [Fact]
+        public void AWorldsTryOnGimmickTappedDressesThePlayerInItsAvatarAndItsEmptyOneAsksNothing()
+        {
+            // The world's creator uploaded an avatar and set its tap to try it on, after a try-on left without its avatar.
+            WebApiServer.Binaries["bin_robe"] = WebApiServer.SealedBundle("bin_robe", 1, "Robe.prefab.json", "{\"name\": \"Robe\", \"components\": [{\"type\": \"UnityEngine.Animator\"}, {\"type\": \"IW_AvatarParameter\"}]}");
+            try
+            {
+                EnterOwnRoom(Ahead("{\"type\": \"IwSdk.Component.Gimmick.Action.IW_GimmickAction_TryOnAvatar\"}",
+                    "{\"type\": \"IwSdk.Component.Gimmick.Action.IW_GimmickAction_TryOnAvatar\", \"fields\": {\"binaryCode_\": \"bin_robe\"}}"));
+                TapAhead();
+                Assert.True(EngineLoop.RunUntil(() => Delta.Device.MoveManager.Instance.Avatar != null && Delta.Device.MoveManager.Instance.Avatar.name.StartsWith("Robe"), 10), Diag());
+                Assert.Equal(new[] { "bin_robe" }, WebApiServer.Received.Where(r => r.Api == "binary/info/avatar").Select(r => r["binary_code"]));
+                Assert.Contains(WebApiServer.Received, r => r.Api.StartsWith("res/binary/download/") && r.Api.EndsWith("/bin_robe"));
+            }
+            finally { WebApiServer.Binaries.Remove("bin_robe"); }
+        }
+
+        [Fact]
+        public void AWorldsShopGimmickTappedOpensItsCheckoutPageInTheWebViewAndAStorePaymentAsksNothing()
+        {
+            // The world's creator set a tap's payments: one in the app's store, one in its shop's product page.
+            EnterOwnRoom(Ahead("{\"type\": \"IwSdk.Component.Gimmick.Action.IW_GimmickAction_Payment\", \"fields\": {\"payType_\": 1, \"productId_\": \"cap\", \"url_\": \"https://shop.example.com/products/cap\"}}",
+                "{\"type\": \"IwSdk.Component.Gimmick.Action.IW_GimmickAction_Payment\", \"fields\": {\"payType_\": 2, \"url_\": \"https://shop.example.com/products/tee\"}}"));
+            TapAhead();
+            Assert.True(EngineLoop.RunUntil(() => Delta.Webview.WebviewControl.Instance.IndicateAreaObj != null, 10), Diag());
+            Assert.Equal("https://shop.example.com/products/tee/checkout", Delta.Webview.WebviewControl.Instance.IndicateAreaObj.GetComponentInChildren<ZenFulcrum.EmbeddedBrowser.Browser>().Url);
+            Assert.Equal(new[] { "https://shop.example.com/products/tee" }, WebApiServer.Received.Where(r => r.Api == "shop/url").Select(r => r["url"]));
+        }
+
+        [Fact]
+        public void AWorldsSelfieCameraCastToThePlayerAloneFollowsThePlayersAvatar()
+        {
+            // The world's creator set a tap to hang its camera 2 m before the tapper's avatar.
+            EnterOwnRoom(Ahead("{\"type\": \"UnityEngine.Camera\"}, {\"type\": \"IwSdk.Component.Gimmick.Action.IW_GimmickAction_SetSelfieCamera\", \"fields\": {\"actSelfieCamera_\": \"./Trigger/A0\", \"actCameraOffset_\": 2}}"));
+            TapAhead();
+            var camera = UnityEngine.Object.FindObjectOfType<IwSdk.Component.Gimmick.Action.IW_GimmickAction_SetSelfieCamera>().transform;
+            var avatar = Delta.Device.MoveManager.Instance.Avatar.transform;
+            Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(camera.position, avatar.position + avatar.forward * 2) < 0.01f, 5), Diag());
+            avatar.position += new Vector3(3, 0, 1);
+            Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(camera.position, avatar.position + avatar.forward * 2) < 0.01f, 5), Diag());
+        }
+
+        [Fact]
+        public void AWorldsDoorsTakeThePlayerOfAWorldsPageRoomToTheNextRoomTwiceInARow()
+        {
+            // The hall's door leads to the annex, whose door leads to the lobby.
+            string Door(string to) => Ahead("{\"type\": \"IwSdk.Component.Gimmick.Action.IW_GimmickAction_WorldChange\", \"fields\": {\"changeWorldKey_\": \"" + to + "\"}}");
+            var annex = new WebApiServer.Room { roomId = 41, roomUuid = "room_" + Guid.NewGuid(), roomName = "Annex", binaryCode = World(Door("room_0001")) };
+            WebApiServer.Rooms.Add(annex);
+            try
+            {
+                EnterOwnRoom(Door(annex.roomUuid));
+                TapAhead();
+                Assert.True(EngineLoop.RunUntil(() => RoomTests.InRoom(annex.roomUuid), 30), Diag());
+                TapAhead();
+                Assert.True(EngineLoop.RunUntil(() => RoomTests.InRoom("room_0001"), 30), Diag());
+            }
+            finally { WebApiServer.Rooms.Remove(annex); }
+        }
     }
 }

@@ -977,12 +977,12 @@ namespace Delta.VtClient.Gimmick
 			if (NeedCast(gimmick))
 			{
 				// The cast path sends the whole action. The local path applies it under this
-				// user's character id.
+				// user's character uuid.
 				SelfieCameraSend(msg);
 			}
 			else
 			{
-				SetAvatarSelfieCamera(msg.actSelfieCamera_, Delta.Core.Utility.SingletonMonoBehaviour<Delta.Avatar.UserInfoManager>.Instance.UserInfo.LoginInfo.characterId.ToString(), msg.actAttachAvatarBone_, msg.actLockAtAvatarBone_, msg.actCameraOffset_, msg);
+				SetAvatarSelfieCamera(msg.actSelfieCamera_, Delta.Core.Utility.SingletonMonoBehaviour<Delta.Avatar.UserInfoManager>.Instance.UserInfo.LoginInfo.characterUuid, msg.actAttachAvatarBone_, msg.actLockAtAvatarBone_, msg.actCameraOffset_, msg);
 			}
 
 			return;

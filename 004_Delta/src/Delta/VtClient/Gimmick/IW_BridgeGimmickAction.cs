@@ -300,6 +300,15 @@ namespace Delta.VtClient.Gimmick
                         SingletonMonoBehaviour<RoomInfoManager>.Instance.parallelAreaMoveFlag = getWorldChangeInfo.parallelId_ >= 0;
                         SingletonMonoBehaviour<RoomInfoManager>.Instance.nextParallelID = getWorldChangeInfo.parallelId_;
 
+                        // No ticket held (the default flow, where the worlds list is): no ticket check, the room is joined directly.
+                        if (SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo == null)
+                        {
+                            Delta.SubScene.SubSceneManager.Instance.UnloadAll();
+                            RoomManager.Join(nextRoomInfo, null, null, null, getWorldChangeInfo.spawnPointName_);
+                            worldRequested_ = false;
+                            return;
+                        }
+
                         if (nextRoomInfo.organizationId != SingletonMonoBehaviour<UserInfoManager>.Instance.eventTicketInfo.organizationId)
                         {
                             PopupCommonOk _popup;
