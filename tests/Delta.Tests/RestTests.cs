@@ -293,6 +293,38 @@ namespace Delta.Tests
             return voice;
         }
 
+        /// <summary>The user's microphone as the options set it (device, sensitivity 50) and the mic button turns it on; true once it is on.</summary>
+        internal static Func<bool> MicOn(MMVVServiceManager service)
+        {
+            bool on = false;
+            service.SetMicDeviceChange("mic", true, () => on = true);
+            service.SetMicLevel(0.5f);
+            service.SetMicIsMute(false);
+            return () => on;
+        }
+
+        /// <summary>The microphone hears a 440 Hz tone.</summary>
+        internal static void SpeakATone()
+        {
+            var clip = MMVVEngine.GetAudioClip();
+            clip.SetData(Enumerable.Range(0, clip.samples).Select(i => 0.3f * Mathf.Sin(2 * Mathf.PI * 440 * i / clip.frequency)).ToArray(), 0);
+        }
+
+        /// <summary>Whether the engine plays the 440 Hz tone spoken: 0.1 s of its output (read once 0.2 s more has come) has most of its power at 440 Hz.</summary>
+        internal static bool HearsATone(MMVVEngine l)
+        {
+            uint seen = 0;
+            return EngineLoop.RunUntil(() =>
+            {
+                if (l.totalCastReceived < seen + 5) return false;
+                seen = l.totalCastReceived;
+                var heard = new float[AudioSettings.outputSampleRate / 10];
+                l.ReadMixedPlaybackSamples(heard, 1);
+                double w = 2 * Math.PI * 440 / AudioSettings.outputSampleRate, re = heard.Select((v, i) => v * Math.Cos(w * i)).Sum(), im = heard.Select((v, i) => v * Math.Sin(w * i)).Sum();
+                return heard.Max() > 0.05f && 2 * (re * re + im * im) / heard.Length > 0.5 * heard.Sum(v => v * v);
+            }, 10);
+        }
+
         [Fact]
         public void VoiceWrapperRelaysFramesNormalChatRelaysAToneAndTheMicTestReachesTheVoiceServer()
         {
@@ -318,33 +350,16 @@ namespace Delta.Tests
                 var service = MMVVServiceManager.Instance;
                 EngineLoop.Tick();
                 Assert.True(service.Login("c-1", "room-1"));
-                bool micOn = false;
-                // c-1's microphone as the options set it (device, sensitivity 50) and the mic button turns it on
-                service.SetMicDeviceChange("mic", true, () => micOn = true);
-                service.SetMicLevel(0.5f);
-                service.SetMicIsMute(false);
+                var micOn = MicOn(service);
                 NormalVoiceChatManager.Instance.WorldJoinSetUp();
                 string channel = service.MakeChannelName("Normal");
                 var listeners = new[] { "c-2", "c-3" }.Select(id => MMVVEngineManager.Instance.CreateMMVVEngine("Normal", id, MMVVEngine.UseMode.Sound, null)).ToArray();
                 listeners[0].ConnectToRoom(channel, "c-2", 2);
                 listeners[1].ConnectToRoom(channel, "c-3", 3);
-                Assert.True(EngineLoop.RunUntil(() => VoiceServer.Joined.Where(u => u.room == channel).Select(u => u.appStrId).Distinct().Count() == 3 && micOn, 10));
-                var clip = MMVVEngine.GetAudioClip();
-                clip.SetData(Enumerable.Range(0, clip.samples).Select(i => 0.3f * Mathf.Sin(2 * Mathf.PI * 440 * i / clip.frequency)).ToArray(), 0);
-                // each listener plays it: 0.1 s of its output (read once 0.2 s more has come) has most of its power at 440 Hz
+                Assert.True(EngineLoop.RunUntil(() => VoiceServer.Joined.Where(u => u.room == channel).Select(u => u.appStrId).Distinct().Count() == 3 && micOn(), 10));
+                SpeakATone();
                 foreach (var l in listeners)
-                {
-                    uint seen = 0;
-                    Assert.True(EngineLoop.RunUntil(() =>
-                    {
-                        if (l.totalCastReceived < seen + 5) return false;
-                        seen = l.totalCastReceived;
-                        var heard = new float[AudioSettings.outputSampleRate / 10];
-                        l.ReadMixedPlaybackSamples(heard, 1);
-                        double w = 2 * Math.PI * 440 / AudioSettings.outputSampleRate, re = heard.Select((v, i) => v * Math.Cos(w * i)).Sum(), im = heard.Select((v, i) => v * Math.Sin(w * i)).Sum();
-                        return heard.Max() > 0.05f && 2 * (re * re + im * im) / heard.Length > 0.5 * heard.Sum(v => v * v);
-                    }, 10));
-                }
+                    Assert.True(HearsATone(l));
 
                 // the options' microphone test button (the options page from its prefab; no room entered): its engine names the
                 // code's own server, and its connection reaches the voice server stand-in

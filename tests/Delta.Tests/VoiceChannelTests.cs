@@ -307,6 +307,7 @@ namespace Delta.Tests
         [Fact]
         public void AnotherPlayersInviteIsTappedAndRejectedOrAcceptedOnTheirProfileAndOnceAcceptedBothAreInTheChannel()
         {
+            Microphone.devices = new[] { "mic" };   // there from the start (one plugged in later, the app's device watch restarts on a new clip)
             var (aki, _) = InRoomWithAki();
             using var __ = aki;
             // Aki's client asks the user as the app's voice chat button does: it makes its channel (Force), its voice engine
@@ -314,7 +315,8 @@ namespace Delta.Tests
             const string channelId = "usr_90-PVC-20261214080000";
             WebApiServer.Handlers["voice/channel/join"](new WebApiRequest { Form = { ["character_uuid"] = "usr_90", ["account_token"] = "tok90", ["channel_type"] = "1", ["room_id"] = "1", ["channel_id"] = channelId, ["join_mode"] = "0", ["join_max"] = "10" } });
             string channelName = MMVVServiceManager.Instance.MakeChannelName("room_0001", channelId);
-            MMVVEngineManager.Instance.CreateMMVVEngine("Aki", "usr_90", MMVVEngine.UseMode.Sound, null).ConnectToRoom(channelName, "usr_90", (uint)"usr_90".GetHashCode());
+            var akiVoice = MMVVEngineManager.Instance.CreateMMVVEngine("Aki", "usr_90", MMVVEngine.UseMode.Sound, null);
+            akiVoice.ConnectToRoom(channelName, "usr_90", (uint)"usr_90".GetHashCode());
             var request = new byte[398];
             MrsGen.set_str(request, 2, "usr_90", 64);
             MrsGen.set_str(request, 66, "usr_77", 64);
@@ -347,6 +349,10 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => shown.gameObject.activeInHierarchy, 5));
             UiListTests.Click(shown.Find("Plus"));
             Assert.True(EngineLoop.RunUntil(() => PrivateList().SequenceEqual(new[] { "usr_77", "usr_90" }), 10), string.Join(",", PrivateList()));
+            // The user's microphone turned on speaks a tone, which Aki's voice engine plays.
+            Assert.True(EngineLoop.RunUntil(RestTests.MicOn(MMVVServiceManager.Instance), 5));
+            RestTests.SpeakATone();
+            Assert.True(RestTests.HearsATone(akiVoice), akiVoice.totalCastReceived + " casts heard");
         }
 
         static string Logged() { lock (logs) return string.Join("\n", logs.Where(l => l.StartsWith("Exc") || l.StartsWith("Err")).Distinct().Take(8)); }
