@@ -49,9 +49,10 @@ namespace Start
             SceneManager.Scenes[SceneName.Normerel_WorldCheck.ToString()] = () => BuildWorldCheckScene();
         }
 
-        /// <summary>The first scene: the AppStarter object with the values the scene sets on it.</summary>
+        /// <summary>The first scene: the AppStarter object with the values the scene sets on it, and its event system (the version check's popups are pressed through it).</summary>
         public static AppStarter BuildStartScene()
         {
+            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
             var starter = new GameObject("AppStarter").AddComponent<AppStarter>();
             starter.ConnectURLtype = WebRequestManager.ConnectURLtype.Dev;
             // Plain HTTP, which the proxy carries to the stand-in.

@@ -47,6 +47,7 @@ namespace Delta.Tests
             EngineLoop.Reset();
             WebApiServer.Stop();
             VoiceServer.Stop();
+            WorldServer.Stop();
             Application.persistentDataPath = dataPath;
             settings.Restore();
             Setup.NewProcess();
@@ -127,6 +128,35 @@ namespace Delta.Tests
             RunStart(NextSceneLoaded);
             Assert.True(AppConfig.debugModeEnabled);
             Assert.Equal(DeviceTypeManager.AccountRegistrationMode.Manual, SingletonMonoBehaviour<DeviceTypeManager>.Instance.accountRegistrationMode);
+        }
+
+        [Fact]
+        public void TheRigRunsInTheFirstScenesErrorPopupAndFromTheStartThroughTheTitleIntoTheMainScene()
+        {
+            // The first scene's version check refused: its error popup, up for some frames, its Continue pressed.
+            WebApiServer.Errors["check_version"] = new WebApiError(0, "version too old", "NG");
+            RunStart(() => Popup() != null);
+            EngineLoop.RunFrames(10);
+            UiaTests.Click(Popup().transform.Find("bg1/Button1"));
+            EngineLoop.RunFrames(10);
+            Assert.Null(Popup());
+            Assert.DoesNotContain(EngineLoop.Errors, e => e.StackTrace.Contains("MoveControllerPc"));
+
+            // A new start, through the title's start into the main scene and its room: a movement key moves the player.
+            EngineLoop.Reset();
+            Setup.NewProcess();
+            WebApiServer.Errors.Clear();
+            WorldServer.Start(0);
+            RunStart(Start.Program.TitleScreenUp);
+            NetWebTests.PressStartOnTheTitle();
+            Assert.True(EngineLoop.RunUntil(() => IWClient.Instance.inRoom && Delta.VtClient.IW_Bridge.Instance.isFadeinFinishedEvent, 30), NetWebTests.Diag());
+            var player = MoveManager.Instance.AvatarPosTransform;
+            var start = player.position;
+            Input.SetKey(KeyCode.W, true);
+            EngineLoop.RunFrames(4);
+            Input.SetKey(KeyCode.W, false);
+            Assert.True((player.position - start).z > 0.1f, (player.position - start).ToString());
+            Assert.DoesNotContain(EngineLoop.Errors, e => e.StackTrace.Contains("MoveControllerPc"));
         }
     }
 }
