@@ -134,14 +134,31 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk, 5), Diag());
         }
 
-        /// <summary>A thumbnail gimmick the world's creator placed 5 m ahead of the spawn, to be tapped (its content set by the room), and the ground (deep: a player sunk in it while the world loaded stands on it).</summary>
-        const string Board = "{\"name\": \"Ground\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"lp\": {\"x\": 0, \"y\": -10, \"z\": 0}}}, " +
-            "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"size\": {\"x\": 100, \"y\": 20, \"z\": 100}}}]}, " +
+        /// <summary>The world's ground (deep: a player sunk in it while the world loaded stands on it).</summary>
+        const string Ground = "{\"name\": \"Ground\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"lp\": {\"x\": 0, \"y\": -10, \"z\": 0}}}, " +
+            "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"size\": {\"x\": 100, \"y\": 20, \"z\": 100}}}]}";
+
+        /// <summary>A thumbnail gimmick the world's creator placed 5 m ahead of the spawn, to be tapped (its content set by the room), and the ground.</summary>
+        const string Board = Ground + ", " +
             "{\"name\": \"Board\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"lp\": {\"x\": 0, \"y\": 1, \"z\": 5}}}, " +
             "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"size\": {\"x\": 40, \"y\": 40, \"z\": 0.2}}}, {\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_Thumbnail\", " +
             "\"fields\": {\"gimmickName_\": \"board\", \"distance\": 10, \"gimmickTrigger_\": [\"./Trigger\"]}}], \"children\": [{\"name\": \"Trigger\", \"components\": [{\"type\": " +
             "\"IwSdk.Component.Gimmick.Trigger.IW_GimmickTrigger_OnInteract\", \"fields\": {\"trigger_\": 1, \"action_\": [\"./Trigger/Action\"]}}], \"children\": [{\"name\": \"Action\", " +
             "\"components\": [{\"type\": \"IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify\", \"fields\": {\"notifyType_\": 10}}]}]}]}";
+
+        [Fact]
+        public void TheHudsJumpButtonMakesThePlayerJumpOffTheWorldsGround()
+        {
+            EnterOwnRoom(Ground);
+            var player = Delta.Device.MoveManager.Instance.AvatarPosTransform;
+            Assert.True(EngineLoop.RunUntil(() => Delta.Device.MoveManager.Instance.GetAvatarIsGround(), 5), Diag());
+            var ground = player.position.y;
+
+            UiaTests.Click(MainMenu.Instance.Bottom.transform.Find("Jump"));
+            Assert.True(Delta.Device.MoveManager.Instance.IsJumping, Diag());
+            EngineLoop.RunFrames(3);
+            Assert.True(player.position.y > ground + 0.1f, player.position.y + " from " + ground);
+        }
 
         /// <summary>
         /// A left click ahead at the screen's centre, as the PC rig reads the mouse;
