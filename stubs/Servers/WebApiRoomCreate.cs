@@ -47,6 +47,8 @@ namespace Servers
             public int joinMax = 30;
             /// <summary>The avatars (binary codes of avatars the server holds) a user may enter the area as.</summary>
             public List<string> avatars = new List<string>();
+            /// <summary>Whether the area allows the HUD's photo camera.</summary>
+            public bool isScreenShotCameraEnabled;
         }
 
         public partial class Ticket
@@ -94,7 +96,7 @@ namespace Servers
             return new
             {
                 id = r.roomId, r.roomId, a.name, a.description, thumbnailBinaryCode = "", r.roomUuid, r.binaryCode, r.binaryVersion, r.binarySize, r.needPassword,
-                joinNum = joined, joinRealNum = joined, a.joinMax, startDate = "", endDate = "", isPutInRoom = held, r.nearDistance, r.farDistance,
+                joinNum = joined, joinRealNum = joined, a.joinMax, startDate = "", endDate = "", isPutInRoom = held, r.nearDistance, r.farDistance, a.isScreenShotCameraEnabled,
                 subBinaryInfo = new object[0], parallelInfos = new object[0], nearCastRanges = new object[0],
                 eventAvatarInfos = a.avatars.Select(code => new { id = code, name = code, binaryCode = code, binaryVersion = 1 }).ToArray(),
             };

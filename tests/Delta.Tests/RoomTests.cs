@@ -381,5 +381,59 @@ namespace Delta.Tests
             Assert.Equal(Delta.Core.Language.ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_register_ticket_code_4"), Popup<PopupCommonOk>().transform.Find("Body").GetComponent<Text>().text);
             Assert.Equal("usr_mika", WebApiServer.TicketCodes["LIVE2026"].linkedBy);
         }
+
+        [Fact]
+        public void AnAreaWhoseTicketAllowsTheCameraTakesAPhotoOnTheHudsCameraButtonAndItsExitBringsTheHudBack()
+        {
+            // A desktop with a videos folder, which the photo save asks for.
+            var videos = System.IO.Directory.CreateTempSubdirectory("videos-").FullName;
+            Environment.SetEnvironmentVariable("XDG_VIDEOS_DIR", videos);
+            var hall = new WebApiServer.Room { roomId = 7, roomUuid = "room_0007", roomName = "Hall", eventId = 5 };
+            WebApiServer.Rooms.Add(hall);
+            var live = new WebApiServer.Ticket { eventId = 5, name = "Live" };
+            live.areas.Add(new WebApiServer.Area { roomUuid = hall.roomUuid, name = "Stage", avatars = { WebApiServer.PlainAvatarCode }, isScreenShotCameraEnabled = true });
+            EnterArea(TicketPage(live), hall.roomUuid);
+            var bottom = MainMenu.Instance.Bottom.gameObject;
+            var camera = bottom.transform.Find("Camera");
+            Assert.True(EngineLoop.RunUntil(() => camera.gameObject.activeInHierarchy, 10), Diag());
+
+            // The camera button: photo mode, the HUD hidden, the camera UI shown.
+            UiaTests.Click(camera);
+            EngineLoop.RunFrames(2);
+            var ui = CameraUIManager.Instance.transform;
+            Assert.IsType<Delta.Device.PhotoCameraMode>(Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance);
+            Assert.False(bottom.activeInHierarchy);
+            Assert.True(ui.Find("Panel/Offset/Shutter").gameObject.activeInHierarchy);
+
+            // The timer set to three seconds, then the shutter: the preview shows the picture once they have passed.
+            UiaTests.Click(ui.Find("Panel/Offset/ButtonList/Timer"));
+            Assert.Equal("3", ui.Find("Panel/Offset/TimerSec/Sec").GetComponent<Text>().text);
+            UiaTests.Click(ui.Find("Panel/Offset/Shutter"));
+            float pressed = Time.time;
+            var preview = ui.Find("Panel/PhotoPreview/Window");
+            Assert.True(EngineLoop.RunUntil(() => preview.gameObject.activeSelf, 10), Diag());
+            Assert.True(Time.time - pressed >= 3f);
+            var photo = (Texture2D)preview.Find("Image").GetComponent<RawImage>().texture;
+            Assert.Equal((1280, 720), (photo.width, photo.height));
+
+            // As the preview ends the photo is saved, a PNG of the picture, in the app's photo folder.
+            var save = Delta.Utility.PhotoSave.Instance;
+            string File() => System.IO.Path.Combine(save.saveDir, save.FileName);
+            Assert.True(EngineLoop.RunUntil(() => !preview.gameObject.activeSelf && save.FileName != null && System.IO.File.Exists(File()), 10), Diag());
+            var png = new Texture2D(2, 2);
+            Assert.True(png.LoadImage(System.IO.File.ReadAllBytes(File())));
+            Assert.Equal((1280, 720), (png.width, png.height));
+            System.IO.File.Delete(File());
+            Environment.SetEnvironmentVariable("XDG_VIDEOS_DIR", null);
+            System.IO.Directory.Delete(videos);
+
+            // The camera UI's exit: the normal camera and the HUD again.
+            UiaTests.Click(ui.Find("Panel/Offset/ButtonList/Close"));
+            EngineLoop.RunFrames(2);
+            Assert.IsType<Delta.Device.NormalCameraMode>(Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance);
+            Assert.True(bottom.activeInHierarchy);
+            Assert.False(ui.Find("Panel/Offset/Shutter").gameObject.activeInHierarchy);
+            Assert.DoesNotContain(EngineLoop.Errors, e => e.StackTrace.Contains("CameraMode") || e.StackTrace.Contains("Photo") || e.StackTrace.Contains("Camera.Render"));
+        }
     }
 }
