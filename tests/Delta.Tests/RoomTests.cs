@@ -40,6 +40,7 @@ namespace Delta.Tests
             WebApiServer.Worlds.RemoveAll(w => w.binaryId == 55);
             RoomManager.Reset();
             EngineLoop.Reset();
+            EngineLoop.TimeStep = 0f;
             WebApiServer.Stop();
             WorldServer.Stop();
             run.Dispose();
@@ -398,6 +399,7 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => camera.gameObject.activeInHierarchy, 10), Diag());
 
             // The camera button: photo mode, the HUD hidden, the camera UI shown.
+            int errors = EngineLoop.Errors.Count;
             UiaTests.Click(camera);
             EngineLoop.RunFrames(2);
             var ui = CameraUIManager.Instance.transform;
@@ -405,14 +407,17 @@ namespace Delta.Tests
             Assert.False(bottom.activeInHierarchy);
             Assert.True(ui.Find("Panel/Offset/Shutter").gameObject.activeInHierarchy);
 
-            // The timer set to three seconds, then the shutter: the preview shows the picture once they have passed.
+            // The timer set to three seconds, then the shutter (frames of a quarter second): the preview shows the picture
+            // once they have passed.
+            EngineLoop.TimeStep = 0.25f;
+            EngineLoop.RunFrames(1);
             UiaTests.Click(ui.Find("Panel/Offset/ButtonList/Timer"));
             Assert.Equal("3", ui.Find("Panel/Offset/TimerSec/Sec").GetComponent<Text>().text);
             UiaTests.Click(ui.Find("Panel/Offset/Shutter"));
             float pressed = Time.time;
             var preview = ui.Find("Panel/PhotoPreview/Window");
             Assert.True(EngineLoop.RunUntil(() => preview.gameObject.activeSelf, 10), Diag());
-            Assert.True(Time.time - pressed >= 3f);
+            Assert.True(Time.time - pressed >= 2.75f);
             var photo = (Texture2D)preview.Find("Image").GetComponent<RawImage>().texture;
             Assert.Equal((1280, 720), (photo.width, photo.height));
 
@@ -433,7 +438,7 @@ namespace Delta.Tests
             Assert.IsType<Delta.Device.NormalCameraMode>(Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance);
             Assert.True(bottom.activeInHierarchy);
             Assert.False(ui.Find("Panel/Offset/Shutter").gameObject.activeInHierarchy);
-            Assert.DoesNotContain(EngineLoop.Errors, e => e.StackTrace.Contains("CameraMode") || e.StackTrace.Contains("Photo") || e.StackTrace.Contains("Camera.Render"));
+            Assert.Empty(EngineLoop.Errors.Skip(errors));
         }
     }
 }
