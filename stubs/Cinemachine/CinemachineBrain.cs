@@ -1,5 +1,5 @@
-// Stands in for Cinemachine's CinemachineBrain: raises CinemachineCore.CameraUpdatedEvent after each
-// frame's camera update; blends none.
+// Stands in for Cinemachine's CinemachineBrain: each frame puts its camera on the live virtual camera (the one last
+// enabled), whose state it updates first, then raises CinemachineCore.CameraUpdatedEvent; blends none (a cut).
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -18,6 +18,13 @@ namespace Cinemachine
 
         private void LateUpdate()
         {
+            var live = CinemachineVirtualCameraBase.Enabled.FindLast(c => c != null && c.isActiveAndEnabled);
+            if (live != null)
+            {
+                live.UpdateCameraState(Vector3.up, Time.deltaTime);
+                transform.position = live.transform.position;
+                transform.rotation = live.transform.rotation;
+            }
             CinemachineCore.CameraUpdatedEvent.Invoke(this);
         }
 

@@ -187,6 +187,28 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk, 5), Diag());
         }
 
+        [Fact]
+        public void TheOwnersApplyOfAPageWithoutItsSchemeShowsTheErrorNoticeWhoseOkReturnsToTheSettings()
+        {
+            Application.platform = RuntimePlatform.WindowsPlayer;
+            EnterOwnRoom(Board);
+            var bottom = MainMenu.Instance.Bottom.transform;
+            Assert.True(EngineLoop.RunUntil(() => bottom.Find("GimmickEdit").gameObject.activeInHierarchy, 10), Diag());
+            UiaTests.Click(bottom.Find("GimmickEdit"));
+            var popup = OpenSettings("Toggle_Webview", "news.png", new Texture2D(4, 3).EncodeToPNG());
+            popup.Find("Parent/Webview/Url").GetComponent<InputField>().text = "www.example.org/menu";
+
+            // Applied: the error notice shows its text; its OK goes back to the settings; nothing was uploaded.
+            UiaTests.Click(popup.Find("Parent/Apply"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk o && o.phase == PopupBase.Phase.View && o.gameObject.activeInHierarchy, 5), Diag());
+            var notice = PopupManager.Instance.GetPopup().transform;
+            Assert.Contains(notice.GetComponentsInChildren<Text>(), t => t.text == Delta.Core.Language.ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup7_1"));
+            UiaTests.Click(notice.Find("Ok"));
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is GimmickSettingPopup p && p.phase == PopupBase.Phase.View && p.gameObject.activeInHierarchy, 5), Diag());
+            Assert.Empty(WebApiServer.GimmickContents);
+            Assert.DoesNotContain(WebApiServer.Received, r => r.Api == "gimmick_content/upload");
+        }
+
         /// <summary>In edit mode, the thumbnail tapped: its settings opened (the server's leave asked), a type picked and a file given.</summary>
         static Transform OpenSettings(string type, string file, byte[] bytes)
         {
@@ -230,13 +252,12 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api.StartsWith("res/gimmick_content/download/thumbnail/1/")), 10), Diag());
         }
 
-        [Fact]
-        public void TheOwnerSharesTheWorldsPdfAndTheRoomGetsThePageTurned()
+        /// <summary>EnterOwnRoom, the world's creator having built a 3-page PDF (each page 100 wider than the one before) into its PDF bank and placed its display, opened full screen on a tap, 5 m ahead.</summary>
+        void EnterOwnRoomWithAPdf(Action loggedIn = null)
         {
-            // The world's creator built a 3-page PDF into its PDF bank and placed its display, opened full screen on a tap, 5 m ahead.
             string assets = System.IO.Path.Combine(Application.persistentDataPath, "WorldAssets");
             System.IO.Directory.CreateDirectory(assets);
-            System.IO.File.WriteAllBytes(System.IO.Path.Combine(assets, "ContentTestsTalk.bytes"), UiShareTests.Pdf(3));
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(assets, "ContentTestsTalk.bytes"), UiShareTests.Pdf(3, 100));
             Resources.Roots.Add(assets);
             try
             {
@@ -244,9 +265,15 @@ namespace Delta.Tests
                     "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"size\": {\"x\": 40, \"y\": 40, \"z\": 0.2}}}, {\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_PDFDisplay\", \"fields\": {\"gimmickName_\": \"doc\", " +
                     "\"bankIndex_\": [0], \"gimmickTrigger_\": [\"./Trigger\"]}}], \"children\": [{\"name\": \"Trigger\", \"components\": [{\"type\": \"IwSdk.Component.Gimmick.Trigger.IW_GimmickTrigger_OnInteract\", " +
                     "\"fields\": {\"trigger_\": 1, \"action_\": [\"./Trigger/Action\"]}}], \"children\": [{\"name\": \"Action\", \"components\": [{\"type\": \"IwSdk.Component.Gimmick.Action.IW_GimmickAction_PDFFullScreenView\", " +
-                    "\"fields\": {\"pdfDisplay_\": \"./\"}}]}]}]}, {\"name\": \"IW_StaticObject\", \"components\": [{\"type\": \"IwSdk.Component.Gimmick.World.IW_PDFBank\", \"fields\": {\"PDFList_\": [{\"fileName_\": \"talk.pdf\", \"path_\": \"\", \"buff_\": \"ContentTestsTalk\"}]}}]}");
+                    "\"fields\": {\"pdfDisplay_\": \"./\"}}]}]}]}, {\"name\": \"IW_StaticObject\", \"components\": [{\"type\": \"IwSdk.Component.Gimmick.World.IW_PDFBank\", \"fields\": {\"PDFList_\": [{\"fileName_\": \"talk.pdf\", \"path_\": \"\", \"buff_\": \"ContentTestsTalk\"}]}}]}", out room, loggedIn);
             }
             finally { Resources.Roots.Remove(assets); }
+        }
+
+        [Fact]
+        public void TheOwnerSharesTheWorldsPdfAndTheRoomGetsThePageTurned()
+        {
+            EnterOwnRoomWithAPdf();
             using var peer = new NetTests.Peer(WorldServer.Port, 901, 40);
 
             // The owner taps it (the first tap reads the bank's document, the next opens it): the viewer opens with the host's share button.
@@ -279,6 +306,42 @@ namespace Delta.Tests
                 page = BitConverter.ToInt32(data, 64 + 4 + BitConverter.ToInt32(data, 64) + 4);
             }
             Assert.Equal(1, page);
+        }
+
+        [Fact]
+        public void AnotherPlayersPdfShareTurnsThePlayersOpenViewerToEachPageSent()
+        {
+            // Aki, in the room before the player, stands near; the player taps the document open (the first tap reads the bank's
+            // document, the next opens it) on its page 1.
+            NetTests.Peer peer = null;
+            EnterOwnRoomWithAPdf(() => peer = new NetTests.Peer(WorldServer.Port, 901, 40));
+            using var _ = peer;
+            string me = UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid, aki = "usr_" + Guid.NewGuid();
+            World2Tests.Stand(peer, World2Tests.OtherAvatar(peer, out ushort offset, me), offset, aki, 2f, me);
+            Assert.True(EngineLoop.RunUntil(() => OtherAvatarManager.Instance.GetAvatarObject(aki) != null, 10), Diag());
+            TapAhead();
+            EngineLoop.RunFrames(2);
+            TapAhead();
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ShareContentPopup p && p.phase == PopupBase.Phase.View, 10), Diag());
+            var viewer = PopupManager.Instance.GetPopup().transform.Find("Pdf");
+
+            // Aki's client shares the document on its page 1 and turns to pages 2, 3 and 2, each as the host's broadcast sends it (the
+            // host, the display's name (its length as the app sends it: its bytes and 20), its bank, page, scale, image and pointer
+            // places, not a late join): the viewer shows each page and its number. (The bank's pages are told apart by their widths,
+            // each page 100 wider than the one before: its image is as wide.)
+            foreach (int page in new[] { 0, 1, 2, 1 })
+            {
+                var share = new byte[64 + 4 + 23 + 4 * 7 + 2];
+                MrsGen.set_str(share, 0, aki, 64);
+                MrsGen.set_i32(share, 64, 23);
+                MrsGen.set_str(share, 68, "doc", 23);
+                MrsGen.set_i32(share, 95, page);
+                MrsGen.set_f32(share, 99, 1f);
+                peer.Send(9, peer.EntityId, (ushort)MunObjSync.NearcastType.SHAREPDFCONTENTS_START_BROADCAST, 0f, (byte)0, share);
+                Assert.True(EngineLoop.RunUntil(() => viewer.Find("Screen").GetComponent<Image>().sprite.rect.width == (200 + 100 * page) * 1024 / 100, 10), Diag());
+                Assert.Equal((page + 1).ToString(), viewer.Find("Menu/CurPage").GetComponent<Text>().text);
+            }
+            Assert.Same(viewer.parent, PopupManager.Instance.GetPopup().transform);
         }
 
         [Fact]
@@ -452,21 +515,28 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void AWorldsThreeDViewGimmickTappedShowsItInTheViewModeUntilItsCloseIsPressed()
+        public void AWorldsThreeDViewGimmickTappedShowsItInTheViewModeUntilItsCloseIsPressedTwiceInARow()
         {
             // The world's creator placed a model 5 m ahead whose tap asks the 3D view.
             EnterOwnRoom(Board.Substring(0, Board.IndexOf("{\"name\": \"Board\"")) + "{\"name\": \"Statue\", \"components\": [{\"type\": \"UnityEngine.Transform\", \"fields\": {\"lp\": {\"x\": 0, \"y\": 1, \"z\": 5}}}, " +
                 "{\"type\": \"UnityEngine.BoxCollider\", \"fields\": {\"size\": {\"x\": 40, \"y\": 40, \"z\": 0.2}}}, {\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_Trigger\", \"fields\": {\"gimmickTrigger_\": [\"./Trigger\"]}}], " +
                 "\"children\": [{\"name\": \"Trigger\", \"components\": [{\"type\": \"IwSdk.Component.Gimmick.Trigger.IW_GimmickTrigger_OnInteract\", \"fields\": {\"trigger_\": 1, \"action_\": [\"./Trigger/Action\"]}}], " +
                 "\"children\": [{\"name\": \"Action\", \"components\": [{\"type\": \"IwSdk.Component.Gimmick.Action.IW_GimmickAction_LocalNotify\", \"fields\": {\"notifyType_\": 5}}]}]}]}");
-            TapAhead();
-            Assert.True(EngineLoop.RunUntil(() => Ui3DView.instance != null && Delta.Device.CameraModeManager.CurrentCameraMode == Delta.Device.CameraMode.ViewProduct, 10), Diag());
-            Assert.False(MainMenu.Instance.gameObject.activeSelf);
-            Assert.IsType<Delta.Device.ViewProductCameraMode>(Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance);
+            var camera = Delta.Device.DeviceTypeManager.Instance.Camera_.transform;
+            EngineLoop.RunFrames(2);    // the player, sunk in the ground while the world loaded, put on it
+            var at = camera.position;
+            for (int i = 0; i < 2; i++)
+            {
+                TapAhead();
+                Assert.True(EngineLoop.RunUntil(() => Ui3DView.instance != null && Delta.Device.CameraModeManager.CurrentCameraMode == Delta.Device.CameraMode.ViewProduct, 10), Diag());
+                Assert.False(MainMenu.Instance.gameObject.activeSelf);
+                Assert.IsType<Delta.Device.ViewProductCameraMode>(Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance);
 
-            // Its close returns to the camera and the menu the player had.
-            UiaTests.Click(Ui3DView.instance.button1);
-            Assert.True(EngineLoop.RunUntil(() => Delta.Device.CameraModeManager.CurrentCameraMode != Delta.Device.CameraMode.ViewProduct && MainMenu.Instance.gameObject.activeSelf, 5), Diag());
+                // Its close returns to the camera (back where it was) and the menu the player had; the next tap opens it again.
+                UiaTests.Click(Ui3DView.instance.button1);
+                Assert.True(EngineLoop.RunUntil(() => Delta.Device.CameraModeManager.CurrentCameraMode != Delta.Device.CameraMode.ViewProduct && MainMenu.Instance.gameObject.activeSelf, 5), Diag());
+                Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(at, camera.position) < 0.01f, 5), i + ": " + at + " " + camera.position + " " + string.Join(",", UnityEngine.Object.FindObjectsOfType<global::Cinemachine.CinemachineVirtualCameraBase>().Select(c => c.name + c.isActiveAndEnabled)));
+            }
         }
 
         [Fact]

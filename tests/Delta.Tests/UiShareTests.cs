@@ -46,12 +46,12 @@ namespace Delta.Tests
             WorldServer.Stop();
         }
 
-        /// <summary>A PDF of the given number of empty 200x100 pages, with its cross-reference table.</summary>
-        internal static byte[] Pdf(int pages)
+        /// <summary>A PDF of the given number of empty 200x100 pages (each WIDENING wider than the one before), with its cross-reference table.</summary>
+        internal static byte[] Pdf(int pages, int widening = 0)
         {
             var objects = new List<string> { "<< /Type /Catalog /Pages 2 0 R >>",
                 "<< /Type /Pages /Kids [" + string.Join(" ", Enumerable.Range(3, pages).Select(i => i + " 0 R")) + "] /Count " + pages + " >>" };
-            objects.AddRange(Enumerable.Repeat("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 200 100] >>", pages));
+            objects.AddRange(Enumerable.Range(0, pages).Select(i => "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 " + (200 + i * widening) + " 100] >>"));
             var pdf = new StringBuilder("%PDF-1.4\n");
             var offsets = new List<int>();
             for (int i = 0; i < objects.Count; i++)

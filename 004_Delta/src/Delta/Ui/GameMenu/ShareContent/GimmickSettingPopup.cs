@@ -489,7 +489,8 @@ namespace Delta.Ui.GameMenu.ShareContent {
                 // A missing-input failure takes priority in the message. Range, decimal and URL
                 // failures share one general error text.
                 string message = Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText(isNotEntered ? "text_ui_custom_gimmicksettingpopup1_2" : "text_ui_custom_gimmicksettingpopup7_1");
-                PopupManager.Instance.OpenPopup<PopupCommonOk>("Prefab/Menu/_Main/PopupCommon_ok").Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup1_1"), message);
+                // Stacked, as the confirmation below: a plain open closed this popup, to which the notice's OK did not return.
+                PopupManager.Instance.OpenPopup<PopupCommonOk>("Prefab/Menu/_Main/PopupCommon_ok", true).Initialize(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup1_1"), message);
             } else {
                 // Stacked: a plain open closed this popup (made it inactive), so the OK could not start ApplySettings on it.
                 PopupManager.Instance.OpenPopup<Common2ButtonPopup>("Prefab/Menu/_Main/PopupCommon_2Button", true).Initialize(
@@ -1926,7 +1927,7 @@ namespace Delta.Ui.GameMenu.ShareContent {
 
             if (!Regex.IsMatch(url, @"^s?https?://[-_.!~*'()a-zA-Z0-9;/?:@&=+$,%#\p{IsKatakana}\p{IsCJKUnifiedIdeographs}]+$")) {
                 string message = Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup9_1");
-                obj.GetComponentInChildren<Text>().text = message;
+                obj.GetComponentInChildren<Text>(true).text = message;
                 obj.SetActive(true);
                 return false;
             }
@@ -1960,7 +1961,7 @@ namespace Delta.Ui.GameMenu.ShareContent {
             bool result = blackListOK == false && whiteListOK == true || eventWebFilteringInfo.blackList.Length == 0 && eventWebFilteringInfo.whiteList.Length == 0;
             if (!result) {
                 string message = Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup9_2");
-                obj.GetComponentInChildren<Text>().text = message;
+                obj.GetComponentInChildren<Text>(true).text = message;
                 obj.SetActive(true);
             }
             return result;

@@ -902,6 +902,9 @@ namespace Delta.Ui.GameMenu.ShareContent
             {
                 curScreenParam_ = screenParam;
             }
+            // The page shown is the viewer's page (a share's page sent to an open viewer moves it there).
+            curWatchPdfParam_ = pdfParam;
+            curPageText.text = (pdfParam.pageId + 1).ToString();
             // Earlier sprites and textures are destroyed before the new page is made, so only one
             // rendered page is kept in memory at a time.
             UnloadResources();
