@@ -528,14 +528,14 @@ namespace Delta.Tests
             for (int i = 0; i < 2; i++)
             {
                 TapAhead();
-                Assert.True(EngineLoop.RunUntil(() => Ui3DView.instance != null && Delta.Device.CameraModeManager.CurrentCameraMode == Delta.Device.CameraMode.ViewProduct, 10), Diag());
+                Assert.True(EngineLoop.RunUntil(() => Ui3DView.instance != null && Delta.Device.CameraModeManager.CurrentCameraMode == Delta.Device.CameraMode.ViewProduct && !Delta.Device.CameraModeManager.Instance.isCameraChanging, 10), Diag());
                 Assert.False(MainMenu.Instance.gameObject.activeSelf);
                 Assert.IsType<Delta.Device.ViewProductCameraMode>(Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance);
 
                 // Its close returns to the camera (back where it was) and the menu the player had; the next tap opens it again.
                 UiaTests.Click(Ui3DView.instance.button1);
                 Assert.True(EngineLoop.RunUntil(() => Delta.Device.CameraModeManager.CurrentCameraMode != Delta.Device.CameraMode.ViewProduct && MainMenu.Instance.gameObject.activeSelf, 5), Diag());
-                Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(at, camera.position) < 0.01f, 5), i + ": " + at + " " + camera.position + " " + string.Join(",", UnityEngine.Object.FindObjectsOfType<global::Cinemachine.CinemachineVirtualCameraBase>().Select(c => c.name + c.isActiveAndEnabled)));
+                Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(at, camera.position) < 0.01f, 5), at + " " + camera.position);
             }
         }
 
