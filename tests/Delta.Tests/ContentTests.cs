@@ -203,6 +203,8 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk o && o.phase == PopupBase.Phase.View && o.gameObject.activeInHierarchy, 5), Diag());
             var notice = PopupManager.Instance.GetPopup().transform;
             Assert.Contains(notice.GetComponentsInChildren<Text>(), t => t.text == Delta.Core.Language.ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup7_1"));
+            Assert.Equal(Delta.Core.Language.ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup9_1"), popup.Find("Parent/Webview/Error/Text").GetComponent<Text>().text);
+            Assert.True(popup.Find("Parent/Webview/Error").gameObject.activeSelf);
             UiaTests.Click(notice.Find("Ok"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is GimmickSettingPopup p && p.phase == PopupBase.Phase.View && p.gameObject.activeInHierarchy, 5), Diag());
             Assert.Empty(WebApiServer.GimmickContents);
