@@ -328,25 +328,19 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void AnotherPlayersPdfShareTurnsThePlayersOpenViewerToEachPageSent()
+        public void AnotherPlayersPdfShareOpensThePlayersViewerWithoutATapAndTurnsItToEachPageSent()
         {
-            // Aki, in the room before the player, stands near; the player taps the document open (the first tap reads the bank's
-            // document, the next opens it) on its page 1.
+            // Aki, in the room before the player, stands near; the player has not tapped the document.
             NetTests.Peer peer = null;
             EnterOwnRoomWithAPdf(() => peer = new NetTests.Peer(WorldServer.Port, 901, 40));
             using var _ = peer;
             string me = UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid, aki = "usr_" + Guid.NewGuid();
             World2Tests.Stand(peer, World2Tests.OtherAvatar(peer, out ushort offset, me), offset, aki, 2f, me);
             Assert.True(EngineLoop.RunUntil(() => OtherAvatarManager.Instance.GetAvatarObject(aki) != null, 10), Diag());
-            TapAhead();
-            EngineLoop.RunFrames(2);
-            TapAhead();
-            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ShareContentPopup p && p.phase == PopupBase.Phase.View, 10), Diag());
-            var viewer = PopupManager.Instance.GetPopup().transform.Find("Pdf");
 
             // Aki's client shares the document on its page 1 and turns to pages 2, 3 and 2, each as the host's broadcast sends it (the
             // host, the display's name (its length as the app sends it: its bytes and 20), its bank, page, scale, image and pointer
-            // places, not a late join): the viewer shows each page and its number. (The bank's pages are told apart by their widths,
+            // places, not a late join): the player's viewer opens and shows each page and its number. (The bank's pages are told apart by their widths,
             // each page 100 wider than the one before: its image is as wide.)
             foreach (int page in new[] { 0, 1, 2, 1 })
             {
@@ -357,10 +351,11 @@ namespace Delta.Tests
                 MrsGen.set_i32(share, 95, page);
                 MrsGen.set_f32(share, 99, 1f);
                 peer.Send(9, peer.EntityId, (ushort)MunObjSync.NearcastType.SHAREPDFCONTENTS_START_BROADCAST, 0f, (byte)0, share);
+                Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ShareContentPopup p && p.phase == PopupBase.Phase.View, 10), Diag());
+                var viewer = PopupManager.Instance.GetPopup().transform.Find("Pdf");
                 Assert.True(EngineLoop.RunUntil(() => viewer.Find("Screen").GetComponent<Image>().sprite.rect.width == (200 + 100 * page) * 1024 / 100, 10), Diag());
                 Assert.Equal((page + 1).ToString(), viewer.Find("Menu/CurPage").GetComponent<Text>().text);
             }
-            Assert.Same(viewer.parent, PopupManager.Instance.GetPopup().transform);
         }
 
         [Fact]
