@@ -283,6 +283,35 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void TheHudsTutorialButtonListsTheTabsPagesWhoseRowOpensTheTutorialOnItsPage()
+        {
+            NetWebTests.LogIn();
+            UiListTests.Click(Showing<PopupTutrial>().transform.Find("Close"));   // the first room's own tutorial
+            // The top bar's Tutorial opens the options on the tutorial tab: its rows shown, the second tab's hidden.
+            UiaTests.Click(MainMenu.Instance.Top.transform.Find("Tutorial"));
+            var content = UnityEngine.Object.FindObjectOfType<MenuOption>().transform.Find("OptionMenu/Content");
+            string[] Rows() => content.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name).ToArray();
+            Assert.True(EngineLoop.RunUntil(() => Rows().Length == 13, 5), string.Join(",", Rows()));
+            Assert.All(Rows(), r => Assert.StartsWith("tut_1_", r));
+            EngineLoop.RunFrames(2);
+            UiaTests.Click(content.parent.Find("Tabs/Tutorial2"));
+            Assert.Equal(new[] { "tut_2_1page", "tut_2_2page", "tut_2_3page", "tut_2_4page" }, Rows());
+
+            // A row opens the tutorial on its page; Next and Previous turn it, Close closes it.
+            UiListTests.Click(content.Find("tut_2_2page"));
+            var tutorial = Showing<PopupTutrial>();
+            string Page() => tutorial.transform.Find("Images").Cast<Transform>().Single(i => i.gameObject.activeSelf).name;
+            Assert.Equal("2_2page_image", Page());
+            UiListTests.Click(tutorial.transform.Find("Next"));
+            Assert.Equal("2_3page_image", Page());
+            UiListTests.Click(tutorial.transform.Find("Previous"));
+            UiListTests.Click(tutorial.transform.Find("Previous"));
+            Assert.Equal("2_1page_image", Page());
+            UiListTests.Click(tutorial.transform.Find("Close"));
+            Assert.True(EngineLoop.RunUntil(() => tutorial == null, 5), Diag());
+        }
+
+        [Fact]
         public void AnEventLinkWithAWebTokenLogsInTheTokensAccountAndEntersTheEventsRoom()
         {
             var me = new WebApiServer.Account { characterId = 9300, characterUuid = "usr_" + Guid.NewGuid(), accountToken = "tok", accessKey = 93, name = "me" };
