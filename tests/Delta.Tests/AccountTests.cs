@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
@@ -309,6 +311,52 @@ namespace Delta.Tests
             Assert.Equal("2_1page_image", Page());
             UiListTests.Click(tutorial.transform.Find("Close"));
             Assert.True(EngineLoop.RunUntil(() => tutorial == null, 5), Diag());
+        }
+
+        [Fact]
+        public void OnANewerVersionTheUpdatesOkDownloadsTheAppWithItsProgressWritesItAndHandsItToTheProcessStart()
+        {
+            string cache = Application.temporaryCachePath, fresh = Path.Combine(Path.GetTempPath(), "cache-" + Guid.NewGuid().ToString("N")), started = null;
+            Application.temporaryCachePath = fresh;
+            Application.LogCallback onLog = (m, st, t) => { if (t == LogType.Exception && m.Contains("start process")) started = m; };
+            Application.logMessageReceived += onLog;
+            (WebApiServer.AppVersion, WebApiServer.AppStoreUrl) = ("9.9.9", WebApiServer.BaseUrl + "store/Delta_9.9.9.exe");
+            var texts = Singleton<ApplicationLanguage>.Instance;
+            try
+            {
+                // A ticket-flow build's title finds the server's version newer and urges the update; its OK downloads the app,
+                // not yet in the store: the download's error, whose OK asks again.
+                NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+                TicketTitleUp();
+                var update = Showing<PopupCommonOk>();
+                Assert.Equal(texts.Localiz.GetUIText("text_ui_custom_titlescene_1_3"), Text(update, "Body"));
+                UiaTests.Click(update.transform.Find("Ok"));
+                Assert.True(EngineLoop.RunUntil(() => Popup is PopupCommonOk p && p != update && p.phase == PopupBase.Phase.View, 10), Diag());
+                Assert.Equal(texts.Localiz.GetSystemText("text_system_error_download_app"), Text(Popup, "Body"));
+                UiaTests.Click(Popup.transform.Find("Ok"));
+                update = Showing<PopupCommonOk>();
+                Assert.Equal(texts.Localiz.GetUIText("text_ui_custom_titlescene_1_3"), Text(update, "Body"));
+
+                // In the store: OK downloads it, its progress shown to the end, writes it to the cache and hands it to the
+                // process start (the installer is not run here: the file written is not executable).
+                WebApiServer.StoreFiles["Delta_9.9.9.exe"] = System.Text.Encoding.ASCII.GetBytes("MZ setup");
+                UiaTests.Click(update.transform.Find("Ok"));
+                var bar = PopupManager.Instance.GetPage<PopupCommonProgress>("PopupCommon_Progress");
+                var fill = bar.transform.Find("Bar").GetComponent<Image>();
+                string path = Path.Combine(Application.temporaryCachePath, "setup.exe");
+                Assert.True(EngineLoop.RunUntil(() => started != null, 10), Diag());
+                Assert.Contains("'" + path + "'", started);
+                Assert.Equal(("100%", 1f), (bar.percent.text, fill.fillAmount));
+                Assert.Equal("MZ setup", File.ReadAllText(path));
+            }
+            finally
+            {
+                (WebApiServer.AppVersion, WebApiServer.AppStoreUrl) = (Application.version, null);
+                WebApiServer.StoreFiles.Clear();
+                Application.logMessageReceived -= onLog;
+                Application.temporaryCachePath = cache;
+                if (Directory.Exists(fresh)) Directory.Delete(fresh, true);
+            }
         }
 
         [Fact]

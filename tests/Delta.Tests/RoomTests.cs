@@ -374,7 +374,9 @@ namespace Delta.Tests
                 // The unknown code's notice.
                 Assert.True(EngineLoop.RunUntil(() => Viewed<PopupCommonOk>(), 5), Diag());
                 Assert.Equal(Delta.Core.Language.ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_register_ticket_code_error_2"), Popup<PopupCommonOk>().transform.Find("Body").GetComponent<Text>().text);
-                UiaTests.Click(Popup<PopupCommonOk>().transform.Find("Ok"));
+                var notice = Popup<PopupCommonOk>();
+                UiaTests.Click(notice.transform.Find("Ok"));
+                Assert.True(EngineLoop.RunUntil(() => notice == null, 5), Diag());
             }
             // The code's ticket, its event not yet begun, is the user's now: the ticket page lists it (from ticket/bought_list) and a notice tells its time.
             Assert.True(EngineLoop.RunUntil(() => Viewed<PopupCommonOk>() && Shown<NodeTicket>(page.ticketContentInfo.gridScroll).SequenceEqual(new[] { "Live" }), 10), Diag());
