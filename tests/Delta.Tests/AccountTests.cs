@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Linq;
+using Delta.Core.Language;
 using Delta.Core.Utility;
 using Delta.Ui.Common;
 using Delta.Ui.GameMenu;
@@ -321,6 +323,81 @@ namespace Delta.Tests
             Assert.Equal("https://news.example/1", browser.Url);
             UiaTests.Click(page.Find("Head/Title/ButtonArea/Left"));
             CloseTheWebPage(WebviewControl.Instance.NoticeURL);
+        }
+
+        [Fact]
+        public void TheHudsTutorialButtonListsTheTabsPagesWhoseRowOpensTheTutorialOnItsPage()
+        {
+            NetWebTests.LogIn();
+            UiListTests.Click(Showing<PopupTutrial>().transform.Find("Close"));   // the first room's own tutorial
+            // The top bar's Tutorial opens the options on the tutorial tab: its rows shown, the second tab's hidden.
+            UiaTests.Click(MainMenu.Instance.Top.transform.Find("Tutorial"));
+            var content = UnityEngine.Object.FindObjectOfType<MenuOption>().transform.Find("OptionMenu/Content");
+            string[] Rows() => content.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name).ToArray();
+            Assert.True(EngineLoop.RunUntil(() => Rows().Length == 13, 5), string.Join(",", Rows()));
+            Assert.All(Rows(), r => Assert.StartsWith("tut_1_", r));
+            EngineLoop.RunFrames(2);
+            UiaTests.Click(content.parent.Find("Tabs/Tutorial2"));
+            Assert.Equal(new[] { "tut_2_1page", "tut_2_2page", "tut_2_3page", "tut_2_4page" }, Rows());
+
+            // A row opens the tutorial on its page; Next and Previous turn it, Close closes it.
+            UiListTests.Click(content.Find("tut_2_2page"));
+            var tutorial = Showing<PopupTutrial>();
+            string Page() => tutorial.transform.Find("Images").Cast<Transform>().Single(i => i.gameObject.activeSelf).name;
+            Assert.Equal("2_2page_image", Page());
+            UiListTests.Click(tutorial.transform.Find("Next"));
+            Assert.Equal("2_3page_image", Page());
+            UiListTests.Click(tutorial.transform.Find("Previous"));
+            UiListTests.Click(tutorial.transform.Find("Previous"));
+            Assert.Equal("2_1page_image", Page());
+            UiListTests.Click(tutorial.transform.Find("Close"));
+            Assert.True(EngineLoop.RunUntil(() => tutorial == null, 5), Diag());
+        }
+
+        [Fact]
+        public void OnANewerVersionTheUpdatesOkDownloadsTheAppWithItsProgressWritesItAndHandsItToTheProcessStart()
+        {
+            string cache = Application.temporaryCachePath, fresh = Path.Combine(Path.GetTempPath(), "cache-" + Guid.NewGuid().ToString("N")), started = null;
+            Application.temporaryCachePath = fresh;
+            Application.LogCallback onLog = (m, st, t) => { if (t == LogType.Exception && m.Contains("start process")) started = m; };
+            Application.logMessageReceived += onLog;
+            (WebApiServer.AppVersion, WebApiServer.AppStoreUrl) = ("9.9.9", WebApiServer.BaseUrl + "store/Delta_9.9.9.exe");
+            var texts = Singleton<ApplicationLanguage>.Instance;
+            try
+            {
+                // A ticket-flow build's title finds the server's version newer and urges the update; its OK downloads the app,
+                // not yet in the store: the download's error, whose OK asks again.
+                NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+                TicketTitleUp();
+                var update = Showing<PopupCommonOk>();
+                Assert.Equal(texts.Localiz.GetUIText("text_ui_custom_titlescene_1_3"), Text(update, "Body"));
+                UiaTests.Click(update.transform.Find("Ok"));
+                Assert.True(EngineLoop.RunUntil(() => Popup is PopupCommonOk p && p != update && p.phase == PopupBase.Phase.View, 10), Diag());
+                Assert.Equal(texts.Localiz.GetSystemText("text_system_error_download_app"), Text(Popup, "Body"));
+                UiaTests.Click(Popup.transform.Find("Ok"));
+                update = Showing<PopupCommonOk>();
+                Assert.Equal(texts.Localiz.GetUIText("text_ui_custom_titlescene_1_3"), Text(update, "Body"));
+
+                // In the store: OK downloads it, its progress shown to the end, writes it to the cache and hands it to the
+                // process start (the installer is not run here: the file written is not executable).
+                WebApiServer.StoreFiles["Delta_9.9.9.exe"] = System.Text.Encoding.ASCII.GetBytes("MZ setup");
+                UiaTests.Click(update.transform.Find("Ok"));
+                var bar = PopupManager.Instance.GetPage<PopupCommonProgress>("PopupCommon_Progress");
+                var fill = bar.transform.Find("Bar").GetComponent<Image>();
+                string path = Path.Combine(Application.temporaryCachePath, "setup.exe");
+                Assert.True(EngineLoop.RunUntil(() => started != null, 10), Diag());
+                Assert.Contains("'" + path + "'", started);
+                Assert.Equal(("100%", 1f), (bar.percent.text, fill.fillAmount));
+                Assert.Equal("MZ setup", File.ReadAllText(path));
+            }
+            finally
+            {
+                (WebApiServer.AppVersion, WebApiServer.AppStoreUrl) = (Application.version, null);
+                WebApiServer.StoreFiles.Clear();
+                Application.logMessageReceived -= onLog;
+                Application.temporaryCachePath = cache;
+                if (Directory.Exists(fresh)) Directory.Delete(fresh, true);
+            }
         }
 
         [Fact]
