@@ -251,7 +251,7 @@ namespace Servers
             var a = Auth(req);
             var r = FindRoom(req);
             var voice = VoiceServer.Port == 0 ? null : new[] { new { host = "127.0.0.1", port = VoiceServer.Port.ToString(), wsHost = "127.0.0.1" } };
-            bool allow = !r.needPassword || req["room_password"] == r.roomPassword;
+            bool allow = !r.needPassword || int.TryParse(req["room_password"], out var sent) && int.TryParse(r.roomPassword, out var kept) && sent == kept;
             if (!allow) throw new WebApiError(ErrorRoomLocked, "the room is locked");
             if (allow) WorldServer.Allow(r.roomId, (ulong)a.characterId, a.accessKey);
             return new

@@ -3,7 +3,7 @@
 // the areas of event tickets (each a room, its joined count from the world server stand-in, the avatars it offers;
 // room/join_info_list; a ticket of an event as its holder or another sees it, ticket/event_info), the events' publishing periods (event/publish_date), an event room's rankings (mission/ranking/list)
 // and ticket codes
-// (ticket/code/link), the search of event rooms and the worlds a room may be created in (my/world_list). State lives in
+// (ticket/code/link), the search of event rooms and the worlds a room may be created in (my/world_list: the caller's uploads and the public worlds). State lives in
 // memory for the run.
 using System;
 using System.Collections.Generic;
@@ -180,13 +180,21 @@ namespace Servers
             }
         }
 
-        /// <summary>The worlds a room may be created in: the public worlds the server lists (Worlds); the caller has uploaded none here.</summary>
+        /// <summary>The worlds the caller has uploaded (world binaries sent by binary/upload), by the binary id binary/upload answers.</summary>
+        static IEnumerable<World> Uploads(Account a) => Binaries.Values.Where(b => b.characterId == a.characterId && b.category == 0 && b.file != null)
+            .Select(b => new World { binaryId = int.Parse(b.code.Substring(4)), binaryCode = b.code, binaryName = b.name }).ToList();
+
+        /// <summary>The worlds a room may be created in: the caller's uploads (public grade 0, as binary/upload answers) and the public worlds the server lists (Worlds).</summary>
         [WebApi("my/world_list")]
         static object MyWorldList(WebApiRequest req)
         {
-            Auth(req);
+            var a = Auth(req);
             lock (netGate)
-                return new { uploadFiles = new object[0], publicWorlds = Worlds.Select(w => new { binaryId = w.binaryId.ToString(), w.binaryCode, w.binaryName, publicGrade = 30 }).ToArray() };
+                return new
+                {
+                    uploadFiles = Uploads(a).Select(w => new { binaryId = w.binaryId.ToString(), w.binaryCode, w.binaryName, publicGrade = 0 }).ToArray(),
+                    publicWorlds = Worlds.Select(w => new { binaryId = w.binaryId.ToString(), w.binaryCode, w.binaryName, publicGrade = 30 }).ToArray(),
+                };
         }
     }
 }

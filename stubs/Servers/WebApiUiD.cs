@@ -40,14 +40,14 @@ namespace Servers
             }
         }
 
-        /// <summary>Opens a room in the world of world_binary_id, owned by the caller.</summary>
+        /// <summary>Opens a room in the world of world_binary_id (a public world or one of the caller's uploads), owned by the caller.</summary>
         [WebApi("room/create")]
         static object RoomCreate(WebApiRequest req)
         {
             var a = Auth(req);
             lock (netGate)
             {
-                var w = Worlds.FirstOrDefault(o => o.binaryId.ToString() == req["world_binary_id"]);
+                var w = Worlds.Concat(Uploads(a)).FirstOrDefault(o => o.binaryId.ToString() == req["world_binary_id"]);
                 if (w == null) throw new WebApiError(ErrorNoRoom, "no such world");
                 ulong id = Rooms.Max(r => r.roomId) + 1;
                 var r = new Room { roomId = id, roomUuid = "room_" + id.ToString("D4"), roomName = req["room_name"], binaryCode = w.binaryCode, ownerUuid = a.characterUuid, ownerName = a.name,

@@ -35,9 +35,9 @@ namespace Delta.Tests
             WebApiServer.EventPeriods.Clear();
             WebApiServer.Binaries.Remove("bin_adult");
             WebApiServer.Binaries.Remove("bin_gate");
+            WebApiServer.Binaries.Remove("bin_000055");
             WebApiServer.Accounts.RemoveAll(a => a.characterUuid == "usr_mika" || a.characterUuid == "usr_aki");
             WebApiServer.Friends.Clear();
-            WebApiServer.Worlds.RemoveAll(w => w.binaryId == 55);
             RoomManager.Reset();
             EngineLoop.Reset();
             WebApiServer.Stop();
@@ -110,12 +110,14 @@ namespace Delta.Tests
         [Fact]
         public void TheDetailedCreateIsConfirmedWithItsSettingsAndKeepsThePickedWorldPasswordAndGrade()
         {
-            WebApiServer.Worlds.Add(new WebApiServer.World { binaryId = 55, binaryCode = "bin_hall", binaryName = "Hall" });
             var page = WorldsPage();
+            // A world the user uploaded (as the SDK's binary/upload keeps it).
+            var hall = WebApiServer.Binaries["bin_000055"] = WebApiServer.SealedBundle("bin_000055", 0, "Hall.unity", "[{\"name\": \"World\", \"components\": [{\"type\": \"IW_World\"}, {\"type\": \"IW_WorldParameter\"}]}]");
+            hall.characterId = (int)Login.characterId;
             Click(page.transform.Find("Create"));
             Assert.True(EngineLoop.RunUntil(() => Viewed<RoomCreatePopup>() && Popup<RoomCreatePopup>().selectWorldInfo?.binaryCode == WebApiServer.PlainWorldCode, 5), Diag());
             var popup = Popup<RoomCreatePopup>().transform;
-            // Another of the worlds served picked.
+            // The user's own world picked, listed beside the public one.
             Click(popup.Find("SelectWorld"));
             Assert.True(EngineLoop.RunUntil(() => Viewed<SelectMyWorldPopup>() && Popup<SelectMyWorldPopup>().GetComponentsInChildren<NodeSelectMyWorld>().Length == 2, 5), Diag());
             Click(Popup<SelectMyWorldPopup>().GetComponentsInChildren<NodeSelectMyWorld>().Single(n => n.transform.Find("Name").GetComponent<Text>().text == "Hall").transform);
@@ -134,10 +136,16 @@ namespace Delta.Tests
             Click(check.Find("Decision"));
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Rooms.Count > rooms, 5), Diag());
             var room = WebApiServer.Rooms.Last();
-            Assert.Equal(("Secret", "bin_hall", true, "0007", 20), (room.roomName, room.binaryCode, room.needPassword, room.roomPassword, room.publicGrade));
+            Assert.Equal(("Secret", "bin_000055", true, "0007", 20), (room.roomName, room.binaryCode, room.needPassword, room.roomPassword, room.publicGrade));
             Assert.NotEqual("", room.publicStarted);
-            // Its creator is taken to it and, the room locked, asked for its password.
+            // Its creator is taken to it and, the room locked, asked for its password: "0007" as the confirmation showed it (sent as 7) enters.
             Assert.True(EngineLoop.RunUntil(() => Viewed<Common2ButtonPopup>(), 10), Diag());
+            Click(Popup<Common2ButtonPopup>().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => Viewed<PopupCommonInput>() && !LoadManager.HasInstance, 5), Diag());
+            Popup<PopupCommonInput>().transform.Find("Input").GetComponent<InputField>().text = "0007";
+            Click(Popup<PopupCommonInput>().transform.Find("Button1"));
+            Assert.True(EngineLoop.RunUntil(() => InRoom(room.roomUuid), 30), Diag());
+            Assert.Contains(WebApiServer.Received, r => r.Api.EndsWith("/bin_000055"));
         }
 
         [Fact]
