@@ -66,10 +66,10 @@ namespace Start
             return starter;
         }
 
-        /// <summary>The title scene: the TitleScene object, which opens the title screen from its prefab, and its event system.</summary>
+        /// <summary>The title scene: the TitleScene object, which opens the title screen from its prefab, and its event system with its pointer input.</summary>
         public static TitleScene BuildTitleScene()
         {
-            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(UnityEngine.EventSystems.StandaloneInputModule));
             return new GameObject("TitleScene").AddComponent<TitleScene>();
         }
 

@@ -102,6 +102,9 @@ namespace Delta.Tests
             var ticket = new WebApiServer.Ticket { eventId = 5, name = "Expo", panelBitrate = 3000 };   // the bitrate a shared camera casts at
             ticket.areas.Add(new WebApiServer.Area { roomUuid = room.roomUuid, name = "Hall", avatars = { WebApiServer.PlainAvatarCode } });
             RoomTests.EnterArea(RoomTests.TicketPage(ticket), room.roomUuid);
+            // The world's tutorial, which covers the screen, closed.
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupTutrial t && t.phase == PopupBase.Phase.View, 10), Diag());
+            UiListTests.Click(PopupManager.Instance.GetPopup().transform.Find("Close"));
         }
 
         [Fact]

@@ -10,6 +10,7 @@ using Delta.Device;
 using Delta.Network.WebRequest;
 using Delta.SaveData;
 using Delta.Ui.Common;
+using Delta.Ui.GameMenu;
 using Delta.Ui.Login;
 using Delta.Ui.Title;
 using Delta.Webview;
@@ -109,6 +110,29 @@ namespace Delta.Tests
                 Assert.True(EngineLoop.RunUntil(() => quit, 10));
             }
             finally { Application.quitting -= onQuit; }
+        }
+
+        [Fact]
+        public void TheTermsOkPressedBeforeTheirTickDoesNothingAndAgreesOnceTicked()
+        {
+            RunStart(Start.Program.TitleScreenUp);
+            Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCheckTermsOfService p && p.isActiveAndEnabled, 10), string.Join("\n", EngineLoop.Errors));
+            var terms = PopupManager.Instance.GetPopup();
+            // A left click on OK, as the title's event system takes it (an overlay canvas is in screen pixels).
+            void PressOk()
+            {
+                Input.mousePosition = terms.transform.Find("Ok").position;
+                Input.SetKey(KeyCode.Mouse0, true);
+                EngineLoop.Tick();
+                Input.SetKey(KeyCode.Mouse0, false);
+                EngineLoop.RunFrames(5);
+            }
+            PressOk();
+            Assert.Same(terms, PopupManager.Instance.GetPopup());
+            Assert.False(TitleUi.Instance.startLoginButton.activeInHierarchy);
+            UiaTests.Click(terms.transform.Find("ServiceCheck"));
+            PressOk();
+            Assert.True(EngineLoop.RunUntil(() => TitleUi.Instance.startLoginButton.activeInHierarchy, 10), string.Join("\n", EngineLoop.Errors));
         }
 
         [Fact]
