@@ -49,10 +49,10 @@ namespace Start
             SceneManager.Scenes[SceneName.Normerel_WorldCheck.ToString()] = () => BuildWorldCheckScene();
         }
 
-        /// <summary>The first scene: the AppStarter object with the values the scene sets on it, and its event system (the version check's popups are pressed through it).</summary>
+        /// <summary>The first scene: the AppStarter object with the values the scene sets on it, and its event system with its pointer input (the version check's popups are pressed through it).</summary>
         public static AppStarter BuildStartScene()
         {
-            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem), typeof(UnityEngine.EventSystems.StandaloneInputModule));
             var starter = new GameObject("AppStarter").AddComponent<AppStarter>();
             starter.ConnectURLtype = WebRequestManager.ConnectURLtype.Dev;
             // Plain HTTP, which the proxy carries to the stand-in.
