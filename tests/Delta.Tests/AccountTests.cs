@@ -228,8 +228,11 @@ namespace Delta.Tests
             // Sign-up from the title: refused with the server's notice; no account has the address.
             TicketTitle();
             UiaTests.Click(TitleUi.Instance.signinButton.transform);
-            Assert.Equal("the mail address is badly formed", Text(SignUp<PopupCommonOk>("nao.ito-at-mail", "secret1"), "Body"));
+            var error = SignUp<PopupCommonOk>("nao.ito-at-mail", "secret1");
+            Assert.Equal("the mail address is badly formed", Text(error, "Body"));
             Assert.DoesNotContain(WebApiServer.Accounts, a => a.mail == "nao.ito-at-mail");
+            UiaTests.Click(error.transform.Find("Ok"));
+            Assert.Equal("nao.ito-at-mail", Showing<PopupEntryIW>().transform.Find("Address").GetComponent<InputField>().text);
 
             // A guest's mail link from the main menu: refused the same; the guest keeps no address.
             EngineLoop.Reset();
