@@ -81,6 +81,12 @@ namespace Delta.Tests
             room = new WebApiServer.Room { roomId = 40, roomUuid = uuid, roomName = "Hall", binaryCode = code, ownerUuid = me.characterUuid, ownerName = me.name };
             WebApiServer.Rooms.Add(room);
             loggedIn?.Invoke();
+            EnterTheHall(uuid);
+        }
+
+        /// <summary>The room "Hall" (its uuid given) entered from the worlds page: tapped, its detail's Go pressed and confirmed.</summary>
+        static void EnterTheHall(string uuid)
+        {
             MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Room);
             var menu = UnityEngine.Object.FindObjectOfType<MenuWorlds>();
             Assert.True(EngineLoop.RunUntil(() => menu.GetComponentsInChildren<NodeRoom>().Any(c => c.transform.Find("Name").GetComponent<Text>().text == "Hall")), Diag());
@@ -269,8 +275,7 @@ namespace Delta.Tests
             Apply(popup);
             var kept = Assert.Single(WebApiServer.GimmickContents);
             Assert.Equal((1, true, "talk.pdf", "talk.png"), (kept.gimmickType, kept.isPdfSync, kept.fileName, kept.thumbnailFileName));
-            // The room, told, fetches its image (the PDF's first page the client rendered). (A tap then fetches the PDF, which
-            // the client keeps encrypted under the PDF cache's key before it shows it; this source withholds that key.)
+            // The room, told, fetches its image (the PDF's first page the client rendered).
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api.StartsWith("res/gimmick_content/download/thumbnail/1/")), 10), Diag());
         }
 
@@ -480,8 +485,7 @@ namespace Delta.Tests
             UiaTests.Click(EditModeManager.Instance.getEditUI.transform.Find("GimmickEdit"));
 
             // Out of edit mode a tap opens the board's player menu, its Play offered, which plays on the board's monitor. (It plays
-            // once the player's range check has seen the player at the board: that check follows the saving of the thumbnail
-            // cache in the gimmicks' frame, which stops here, as the cache is kept under the PDF cache's key this source withholds.)
+            // once the player's range check has seen the player at the board.)
             TapAhead();
             var menu = UnityEngine.Object.FindObjectOfType<WebVideoPlayerMenu>(true).transform;
             Assert.True(EngineLoop.RunUntil(() => menu.Find("Menu").gameObject.activeSelf, 10), Diag());
@@ -515,20 +519,33 @@ namespace Delta.Tests
                 UploadAs(aki, ("gimmick_type", "1"), ("pdf_byte_file", "talk.pdf"));
             });
 
-            // The player's tap on it fetches the PDF, its file's name kept (the PDF is kept then under the PDF cache's key this source withholds: no viewer opens).
-            TapAhead();
+            // The player's tap on it fetches the PDF, its file's name kept, and opens the viewer on it; closed, and the room entered
+            // again (its world loaded anew), a tap opens it from the client's encrypted cache, with no new download.
             string pdf = "res/gimmick_content/download/pdf/" + WebApiServer.GimmickContents.Single().path.Split('?')[0];
-            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == pdf), 10), Diag());
+            for (int open = 1; open <= 2; open++)
+            {
+                if (open == 2) EnterTheHall(room.roomUuid);
+                TapAhead();
+                Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ShareContentPopup p && p.phase == PopupBase.Phase.View, 10), Diag());
+                var viewer = PopupManager.Instance.GetPopup().transform.Find("Pdf");
+                Assert.Equal(("3", 1), (viewer.Find("Menu/MaxPage").GetComponent<Text>().text, WebApiServer.Received.Count(r => r.Api == pdf)));
+                UiaTests.Click(viewer.Find("Menu/Close"));
+                Assert.True(EngineLoop.RunUntil(() => !PopupManager.Instance.GetPopup(), 5), Diag());
+            }
             Assert.Equal("talk.pdf", ShareContentManager.Instance.GetTargetPDFDisplay("board").GetOverrideName(0));   // the file name its download offers
             Assert.False(MainMenu.Instance.Bottom.transform.Find("GimmickEdit").gameObject.activeInHierarchy);   // not the owner: no edit button
 
-            // Aki sets a movie on it while the player is there: the room is told, and the player's tap opens its player menu.
+            // Aki sets a movie on it while the player is there: the room is told, and the player's tap opens its player menu,
+            // whose Play plays it on the board's monitor; no frame threw.
             UploadAs(aki, ("gimmick_type", "2"), ("movie_url", "https://example.com/talk.mp4"), ("play_movie_area_type", "0"), ("play_movie_range", "20"));
             Assert.True(EngineLoop.RunUntil(() => VideoSelector.GetUMP_EX("board")?.Path == "https://example.com/talk.mp4", 10), Diag());
             TapAhead();
             var menu = UnityEngine.Object.FindObjectOfType<WebVideoPlayerMenu>(true).transform;
             Assert.True(EngineLoop.RunUntil(() => menu.Find("Menu").gameObject.activeSelf, 10), Diag());
             Assert.True(menu.Find("Menu/Play").gameObject.activeSelf);
+            UiaTests.Click(menu.Find("Menu/Play"));
+            Assert.True(EngineLoop.RunUntil(() => VideoSelector.GetUMP("board")?.IsPlaying() == true, 10), Diag());
+            Assert.Empty(EngineLoop.Errors);
         }
 
         [Fact]

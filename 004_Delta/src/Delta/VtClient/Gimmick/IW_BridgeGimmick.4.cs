@@ -58,8 +58,8 @@ namespace Delta.VtClient.Gimmick
 
 		private static bool loadsemaphore																			;
 
-		private static string PDF_ID_KEY																			;
-        private static byte[] PDF_ID_IVVEC																			;
+		private static string PDF_ID_KEY = "iYpBq2LkuNocqNtePVKcKDH0wNIY5upM";
+        private static byte[] PDF_ID_IVVEC = new byte[] { 0x08, 0xCF, 0x08, 0xCF, 0x6E, 0x51, 0xDC, 0x2D, 0x58, 0xF7, 0x08, 0x05, 0xEB, 0xB0, 0xFC, 0x3B };
 		#region セーブ
 		private void SavePDFDocument( int bankAssign, string fileName, string filePath )
 		{
