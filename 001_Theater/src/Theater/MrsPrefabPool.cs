@@ -50,7 +50,8 @@ namespace Theater
                 foreach (var assetName in assetbundle.GetAllAssetNames())
                 {
                     var asset = assetbundle.LoadAsset<GameObject>(assetName);
-                    assets.Add(asset);
+                    if (asset != null)
+                        assets.Add(asset);
                 }
                 // Unload(false) frees the bundle but keeps the assets already loaded, so the
                 // returned prefab stays valid.
@@ -63,7 +64,7 @@ namespace Theater
             }
             if (assets.Count > 0)
             {
-                // Only the first asset listed by the bundle is used; a bundle with no GameObject
+                // Only the first GameObject listed by the bundle is used; a bundle with no GameObject
                 // gives null.
                 return assets[0];
             }
