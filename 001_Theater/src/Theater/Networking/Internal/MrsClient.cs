@@ -412,7 +412,8 @@ namespace Theater.Networking.Internal
 			RoomRPCRequest request = reserve.request;
 
 			// Unreliable sends set option bits 2 and 4 together, and encryption sets bit 1.
-			// Options are only ORed in, so a reused record keeps any bits an earlier call set.
+			// Options are cleared first, so a reused record keeps no bits an earlier call set.
+			reserve.options = 0;
 			if (!reliable)
 			{
 				reserve.options |= 2;
@@ -498,6 +499,7 @@ namespace Theater.Networking.Internal
 			SendReserveRPCRequest.ReserveRequest reserve = m_sendReserveRPCRequest.GetAvailableRequest();
 			RoomRPCRequest request = reserve.request;
 
+			reserve.options = 0;
 			if (!reliable)
 			{
 				reserve.options |= 2;
@@ -576,6 +578,7 @@ namespace Theater.Networking.Internal
 			SendReserveRPCRequest.ReserveSyncRequest reserve = m_sendReserveRPCRequest.GetAvailableSyncRequest();
 			RoomSyncRPCRequest request = reserve.request;
 
+			reserve.options = 0;
 			if (!reliable)
 			{
 				reserve.options |= 2;
@@ -613,6 +616,7 @@ namespace Theater.Networking.Internal
 			SendReserveRPCRequest.ReserveRequest reserve = m_sendReserveRPCRequest.GetAvailableRequest();
 			RoomRPCRequest request = reserve.request;
 
+			reserve.options = 0;
 			if (!reliable)
 			{
 				reserve.options |= 2;
