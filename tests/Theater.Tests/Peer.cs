@@ -92,7 +92,15 @@ namespace Theater.Tests
         public override void OnOtherJoinRoom(MrsNetworkPlayer newPlayer) { Log.Add("other-joined:" + newPlayer.ID); }
         public override void OnLeftRoom() { Log.Add("left"); }
         public override void OnOtherLeaveRoom(MrsNetworkPlayer otherPlayer) { Log.Add("other-left:" + otherPlayer.ID); }
-        public override void OnRoomParametersChanged(RoomParameterData data) { foreach (var p in data.Parameter) Log.Add("room:" + p.Key + "=" + p.Value); }
+        public override void OnRoomParametersChanged(RoomParameterData data)
+        {
+            foreach (var p in data.Parameter)
+            {
+                Log.Add("room:" + p.Key + "=" + p.Value);
+                // A room parameter that makes the scene add a networked object of its own.
+                if (p.Key == "add") new GameObject("added").AddComponent<MrsIdentity>();
+            }
+        }
         public override void OnPlayerParametersChanged(PlayerParameterData data) { foreach (var p in data.Parameter) Log.Add("player:" + data.Player.ID + ":" + p.Key + "=" + p.Value); }
     }
 

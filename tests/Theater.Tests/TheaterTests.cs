@@ -168,6 +168,14 @@ namespace Theater.Tests
         }
 
         [Fact]
+        public void RoomParameterHandlerMayAddAnIdentity()
+        {
+            dynamic a = Joined(1)[0];
+            a.SetRoom("add", 1);
+            Assert.Contains("room:add=1", a.Log);
+        }
+
+        [Fact]
         public void VoiceReachesTheOtherClient()
         {
             var ab = Joined(2);

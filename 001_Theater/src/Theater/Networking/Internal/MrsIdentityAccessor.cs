@@ -287,10 +287,9 @@ namespace Theater.Networking.Internal
         {
             OnUpdateRoomParameterTmpList.Clear();
             OnUpdateRoomParameterTmpList.AddRange(m_identityList);
-            // Unlike the other notifiers, this walks the live list rather than the snapshot it
-            // just filled, so a handler that changes the registry here throws
-            // InvalidOperationException.
-            foreach (var i in m_identityList)
+            // Like the other notifiers, this walks the snapshot it just filled, so a handler may
+            // change the registry here without breaking enumeration.
+            foreach (var i in OnUpdateRoomParameterTmpList)
             {
                 i.OnUpdateRoomParameter(data);
             }
