@@ -152,6 +152,15 @@ namespace Theater.Tests
         }
 
         [Fact]
+        public void SpawnOutsideARoomFailsEachTime()
+        {
+            dynamic a = NewPeer();
+            a.Spawn("Cube");
+            a.Spawn("Cube");
+            Assert.Equal("FAILD:", a.SpawnResult);
+        }
+
+        [Fact]
         public void PlayerAndRoomParametersReachTheOtherClient()
         {
             var ab = Joined(2);

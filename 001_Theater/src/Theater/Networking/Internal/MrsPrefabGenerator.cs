@@ -98,13 +98,14 @@ namespace Theater.Networking.Internal
             uint id = 0;
             if (!SendInstantiate(type, prefabName, position, rotation, data, isDontDestroyOnLoad, ref id))
             {
-                // On a send failure id stays 0, and the handle is still added under key 0. A
-                // second failure before the first is removed makes Dictionary.Add throw on the
-                // duplicate key.
+                // On a send failure id stays 0, and the handle is not added to the pending table.
                 instantiatePrefab.SetResult(MrsInstantiatePrefab.State.FAILD);
             }
             instantiatePrefab.InstantiateId = id;
-            WaitInstantiateObjects.Add(id, instantiatePrefab);
+            if (id != 0)
+            {
+                WaitInstantiateObjects.Add(id, instantiatePrefab);
+            }
             return instantiatePrefab;
         }
 
@@ -286,9 +287,8 @@ namespace Theater.Networking.Internal
                 Mrs.MRS_LOG_ERR("Mrs Destroy Fail. target GameObject is null.");
                 return false;
             }
-            // Throws NullReferenceException if the root has no MrsIdentity, even though identities
-            // may live only on children.
-            if (s_client.Player.ID != obj.GetComponent<MrsIdentity>().OwnerID)
+            // The owner is read from the first MrsIdentity on the root or its children.
+            if (s_client.Player.ID != obj.GetComponentInChildren<MrsIdentity>(true).OwnerID)
             {
                 Mrs.MRS_LOG_ERR("Mrs Destroy Fail. Not Owner.");
                 return false;
