@@ -277,10 +277,10 @@ namespace Theater.Networking.Internal {
                     // needs from it during the call, before the next event overwrites it.
                     if (s_joinRoomRequest.Unpack(ref s_recvBuffer) == false) {
                         Logger.MRSEXT_LOG_ERR("OnRoomEvent (JOIN_ROOM) Error. Unpack error: connection={0}, room_id={1}, owner_player_id={2}, player_id={3}", connection, room_id, owner_player_id, player_id);
-                        // An early return skips the buffer reset at the end of the method, so the
-                        // unread payload stays in s_recvBuffer and is read ahead of the next
+                        // Breaking out still reaches the buffer reset at the end of the method, so
+                        // the unread payload does not stay in s_recvBuffer ahead of the next
                         // event's data.
-                        return;
+                        break;
                     }
                     m_client.Recv_JoinPlayer(room_id, player_id, owner_player_id, evt, result, ref s_joinRoomRequest);
                     break;
@@ -288,7 +288,7 @@ namespace Theater.Networking.Internal {
                     Logger.MRSEXT_LOG_ERR("JOIN_ROOM_ERROR room_id={0} owner_player_id={1} player_id={2} result={3}", room_id, owner_player_id, player_id, result);
                     if (s_joinRoomRequest.Unpack(ref s_recvBuffer) == false) {
                         Logger.MRSEXT_LOG_ERR("OnRoomEvent (JOIN_ROOM_ERROR) Error. Unpack error: connection={0}, room_id={1}, owner_player_id={2}, player_id={3}, result={4}", connection, room_id, owner_player_id, player_id, result);
-                        return;
+                        break;
                     }
                     m_client.Recv_JoinPlayer(room_id, player_id, owner_player_id, evt, result, ref s_joinRoomRequest);
                     // This reset is repeated again after the switch; resetting an already empty
@@ -300,7 +300,7 @@ namespace Theater.Networking.Internal {
                     Logger.MRSEXT_LOG_DEBUG("JOIN_ROOM_OTHER_PLAYER room_id={0} owner_player_id={1} player_id={2}", room_id, owner_player_id, player_id);
                     if (s_joinRoomRequest.Unpack(ref s_recvBuffer) == false) {
                         Logger.MRSEXT_LOG_ERR("OnRoomEvent (JOIN_ROOM_OTHER_PLAYER) Error. Unpack error: connection={0}, room_id={1}, owner_player_id={2}, player_id={3}", connection, room_id, owner_player_id, player_id);
-                        return;
+                        break;
                     }
                     m_client.Recv_JoinOtherPlayer(room_id, player_id, owner_player_id, result, ref s_joinRoomRequest);
                     s_recvBuffer.Unwrite(uint.MaxValue);
@@ -388,16 +388,16 @@ namespace Theater.Networking.Internal {
                 case MrsPayloadType.MRS_CLIENT_PAYLOAD_SET_PLAYER_PARAMETER:
                     if(s_updatePlayerParameterRequest.Unpack(ref s_recvBuffer) == false) {
                         Logger.MRSEXT_LOG_ERR("OnRoomRecord (MRS_CLIENT_PAYLOAD_SET_PLAYER_PARAMETER) Error. Unpack error: connection={0}, room_id={1}, owner_player_id={2}", connection, room_id, owner_player_id);
-                        // As in OnRoomEvent, returning here leaves the unparsed payload in
+                        // As in OnRoomEvent, breaking here still clears the unparsed payload from
                         // s_recvBuffer.
-                        return;
+                        break;
                     }
                     m_client.Recv_SetPlayerParameter(write_player_id, ref s_updatePlayerParameterRequest);
                     break;
                 case MrsPayloadType.MRS_CLIENT_PAYLOAD_INSTANTIATE:
                     if(s_prefabRequest.Unpack(ref s_recvBuffer) == false) {
                         Logger.MRSEXT_LOG_ERR("OnRoomRecord (MRS_CLIENT_PAYLOAD_INSTANTIATE) Error. Unpack error: connection={0}, room_id={1}, owner_player_id={2}", connection, room_id, owner_player_id);
-                        return;
+                        break;
                     }
                     // Instantiate and Destroy share the single s_prefabRequest, so the parameter
                     // passed by ref only holds valid data for the length of this call.
@@ -406,42 +406,42 @@ namespace Theater.Networking.Internal {
                 case MrsPayloadType.MRS_CLIENT_PAYLOAD_DESTROY:
                     if(s_prefabRequest.Unpack(ref s_recvBuffer) == false) {
                         Logger.MRSEXT_LOG_ERR("OnRoomRecord (MRS_CLIENT_PAYLOAD_DESTROY) Error. Unpack error: connection={0}, room_id={1}, owner_player_id={2}", connection, room_id, owner_player_id);
-                        return;
+                        break;
                     }
                     m_client.Recv_OnDestroy(write_player_id, ref s_prefabRequest.parameter, s_prefabRequest.result);
                     break;
                 case MrsPayloadType.MRS_CLIENT_PAYLOAD_RPC:
                     if(s_roomRPCResultRequest.Unpack(ref s_recvBuffer) == false) {
                         Logger.MRSEXT_LOG_ERR("OnRoomRecord (MRS_CLIENT_PAYLOAD_VOICE_CHAT_DATA) Error. Unpack error: connection={0}, room_id={1}, owner_player_id={2}", connection, room_id, owner_player_id);
-                        return;
+                        break;
                     }
                     m_client.Recv_RPC(s_roomRPCResultRequest);
                     break;
                 case MrsPayloadType.MRS_CLIENT_PAYLOAD_OPERATABLE_RPC:
                     if(s_roomRPCResultRequest.Unpack(ref s_recvBuffer) == false) {
                         Logger.MRSEXT_LOG_ERR("OnRoomRecord (MRS_CLIENT_PAYLOAD_OPERATABLE_RPC) Error. Unpack error: connection={0}, room_id={1}, owner_player_id={2}", connection, room_id, owner_player_id);
-                        return;
+                        break;
                     }
                     m_client.Recv_OperatableRPC(s_roomRPCResultRequest);
                     break;
                 case MrsPayloadType.MRS_CLIENT_PAYLOAD_SYNC_RPC:
                     if(s_roomSyncRPCResultRequest.Unpack(ref s_recvBuffer) == false) {
                         Logger.MRSEXT_LOG_ERR("OnRoomRecord (MRS_CLIENT_PAYLOAD_SYNC_RPC) Error. Unpack error: connection={0}, room_id={1}, owner_player_id={2}", connection, room_id, owner_player_id);
-                        return;
+                        break;
                     }
                     m_client.Recv_SyncRPC(s_roomSyncRPCResultRequest);
                     break;
                 case MrsPayloadType.MRS_CLIENT_PAYLOAD_SET_ROOM_PARAMETER:
                     if(s_updateRoomParameterRequest.Unpack(ref s_recvBuffer) == false) {
                         Logger.MRSEXT_LOG_ERR("OnRoomRecord (MRS_CLIENT_PAYLOAD_SET_ROOM_PARAMETER) Error. Unpack error: connection={0}, room_id={1}, owner_player_id={2}", connection, room_id, owner_player_id);
-                        return;
+                        break;
                     }
                     m_client.Recv_SetRoomParameter(ref s_updateRoomParameterRequest);
                     break;
                 case MrsPayloadType.MRS_CLIENT_PAYLOAD_VOICE_CHAT_DATA:
                     if(s_roomRPCResultRequest.Unpack(ref s_recvBuffer) == false) {
                         Logger.MRSEXT_LOG_ERR("OnRoomRecord (MRS_CLIENT_PAYLOAD_VOICE_CHAT_DATA) Error. Unpack error: connection={0}, room_id={1}, owner_player_id={2}", connection, room_id, owner_player_id);
-                        return;
+                        break;
                     }
                     m_client.Recv_VoiceChatData(ref s_roomRPCResultRequest);
                     break;
@@ -449,7 +449,7 @@ namespace Theater.Networking.Internal {
                     Logger.MRSEXT_LOG_DEBUG("OnRoomRecord (MRS_CLIENT_PAYLOAD_JOIN_SESSION_ROOM_PLAYER)");
                     if(s_joinRoomRequest.Unpack(ref s_recvBuffer) == false) {
                         Logger.MRSEXT_LOG_ERR("OnRoomRecord (MRS_CLIENT_PAYLOAD_JOIN_SESSION_ROOM_PLAYER) Error. Unpack error: room_id={0}, player_id={1}", room_id, write_player_id);
-                        return;
+                        break;
                     }
                     // A player joining through a session record is always reported as successful,
                     // because no result code comes with this record.
@@ -480,7 +480,7 @@ namespace Theater.Networking.Internal {
                     RoomListRequest roomListData = new RoomListRequest();
                     if(roomListData.Unpack(ref s_recvBuffer) == false) {
                         Logger.MRSEXT_LOG_ERR("OnRecord (MRS_CLIENT_PAYLOAD_GET_ROOM_DATA) Error. Unpack error: connection={0}", connection);
-                        return;
+                        break;
                     }
                     m_client.Recv_UpdateRoomList(roomListData);
                     break;
@@ -488,7 +488,7 @@ namespace Theater.Networking.Internal {
                     DeleteRoomResponse res = new DeleteRoomResponse();
                     if(res.Unpack(ref s_recvBuffer) == false) {
                         Logger.MRSEXT_LOG_ERR("OnRecord (MRS_CLIENT_PAYLOAD_DELETE_ROOM_RESPONSE) Error. Unpack error: connection={0}", connection);
-                        return;
+                        break;
                     }
                     Logger.MRSEXT_LOG_DEBUG("OnRecord (MRS_CLIENT_PAYLOAD_DELETE_ROOM_RESPONSE). result={0}", res.result);
                     for (int i = 0; i < res.roomIdsLength; i++) {
@@ -499,7 +499,7 @@ namespace Theater.Networking.Internal {
                     KickResponse kickRes = new KickResponse();
                     if(kickRes.Unpack(ref s_recvBuffer) == false) {
                         Logger.MRSEXT_LOG_ERR("OnRecord (MRS_CLIENT_PAYLOAD_KICK_RESPONSE) Error. Unpack error: connection={0}", connection);
-                        return;
+                        break;
                     }
                     Logger.MRSEXT_LOG_DEBUG("OnRecord (MRS_CLIENT_PAYLOAD_KICK_RESPONSE). result={0}", kickRes.result);
                     for (int i = 0; i < kickRes.playerIdsLength; i++) {
