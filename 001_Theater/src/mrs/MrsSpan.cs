@@ -89,8 +89,16 @@ namespace mrs
         {
             m_pinnable[m_byteOffset] = (byte)data;
         }
+        private void CheckWrite(int size)
+        {
+            if ((uint)m_byteOffset > (uint)m_pinnable.Length || m_pinnable.Length - m_byteOffset < size)
+            {
+                throw new ArgumentOutOfRangeException();
+            }
+        }
         public unsafe void WriteInt16(Int16 data)
         {
+            CheckWrite(sizeof(Int16));
             fixed (byte* ptr = m_pinnable)
             {
                 Int16* dst = (Int16*)(ptr + m_byteOffset);
@@ -99,6 +107,7 @@ namespace mrs
         }
         public unsafe void WriteInt32(Int32 data)
         {
+            CheckWrite(sizeof(Int32));
             fixed (byte* ptr = m_pinnable)
             {
                 Int32* dst = (Int32*)(ptr + m_byteOffset);
@@ -108,6 +117,7 @@ namespace mrs
 
         public unsafe void WriteInt64(Int64 data)
         {
+            CheckWrite(sizeof(Int64));
             fixed (byte* ptr = m_pinnable)
             {
                 Int64* dst = (Int64*)(ptr + m_byteOffset);
@@ -116,6 +126,7 @@ namespace mrs
         }
         public unsafe void WriteFloat(float data)
         {
+            CheckWrite(sizeof(float));
             fixed (byte* ptr = m_pinnable)
             {
                 float* dst = (float*)(ptr + m_byteOffset);
@@ -124,6 +135,7 @@ namespace mrs
         }
         public unsafe void WriteDouble(double data)
         {
+            CheckWrite(sizeof(double));
             fixed (byte* ptr = m_pinnable)
             {
                 double* dst = (double*)(ptr + m_byteOffset);
