@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 
@@ -162,7 +163,7 @@ namespace mrs.STREAM
             }
             else
             {
-                System.Buffer.BlockCopy(_data.GetData(), (int)_data.GetDataLen(), data, 0, data_size);
+                System.Buffer.BlockCopy(_data.GetData(), 0, data, 0, data_size);
             }
         }
         public override bool Equals(object value)
@@ -171,7 +172,7 @@ namespace mrs.STREAM
             {
                 return false;
             }
-            return data == ((Binary)value).data;
+            return data.SequenceEqual(((Binary)value).data);
         }
         public override int GetHashCode()
         {
@@ -230,14 +231,20 @@ namespace mrs.STREAM
         {
             data_size = _data.data_size;
             data = BufferManager.New((uint)data_size);
-            System.Buffer.BlockCopy(_data.data, 0, data, 0, data_size);
+            if (data_size > 0)
+            {
+                System.Buffer.BlockCopy(_data.data, 0, data, 0, data_size);
+            }
         }
 
         public BinaryData(ref BinaryData _data)
         {
             data_size = _data.data_size;
             data = BufferManager.New((uint)data_size);
-            System.Buffer.BlockCopy(_data.data, 0, data, 0, data_size);
+            if (data_size > 0)
+            {
+                System.Buffer.BlockCopy(_data.data, 0, data, 0, data_size);
+            }
         }
         public BinaryData(byte[] _data)
         {
@@ -277,7 +284,7 @@ namespace mrs.STREAM
             else
             {
                 data = BufferManager.New((uint)data_size);
-                System.Buffer.BlockCopy(buffer.GetData(), (int)buffer.GetDataLen(), data, 0, data_size);
+                System.Buffer.BlockCopy(buffer.GetData(), 0, data, 0, data_size);
             }
         }
         public void Dispose()
