@@ -722,7 +722,7 @@ namespace mrs.STREAM
     #region EndRecordingRequest
     public class EndRecordingRequest
     {
-        public Text filename;
+        public Text filename = new Text();
 
         public bool Pack(ref Buffer buffer)
         {
