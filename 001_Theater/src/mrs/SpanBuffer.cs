@@ -45,7 +45,7 @@ namespace mrs
                 return null;
             }
             byte[] localbuf = new byte[localLen];
-            System.Buffer.BlockCopy(m_span.Raw(), m_read_len, localbuf, 0, localLen);
+            System.Buffer.BlockCopy(m_span.Raw(), m_span.ByteOffset + m_read_len, localbuf, 0, localLen);
             return localbuf;
         }
         public void Dispose()
@@ -58,9 +58,9 @@ namespace mrs
             if (m_span.Length < addval)
             {
                 byte[] ptr = BufferManager.New(BufferManager.GetAllocSize((uint)addval));
-                System.Buffer.BlockCopy(m_span.Raw(), 0, ptr, 0, m_write_len);
+                System.Buffer.BlockCopy(m_span.Raw(), m_span.ByteOffset, ptr, 0, m_write_len);
                 m_span.Dispose();
-                m_span = new MrsSpan(ptr, m_span.ByteOffset, ptr.Length);
+                m_span = new MrsSpan(ptr, 0, ptr.Length);
             }
         }
         public bool WriteBool(bool data)
@@ -151,7 +151,7 @@ namespace mrs
                 return true;
             }
 
-            if ((data_len - 1) < startIndex || (data.Length - startIndex) < data_len)
+            if ((data.Length - 1) < startIndex || (data.Length - startIndex) < data_len)
             {
                 return false;
             }
