@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using mrs;
 
 namespace mrs_core
@@ -301,7 +302,7 @@ namespace mrs_core
                 buffer.WriteInt32(arrayCasted.Length);
                 for (int i = 0; i < arrayCasted.Length; i++)
                 {
-                    var str = System.Text.Encoding.UTF8.GetBytes(arrayCasted[i]);
+                    var str = System.Text.Encoding.UTF8.GetBytes(arrayCasted[i] ?? "");
                     buffer.WriteUInt16((ushort)str.Length);
                     if (str.Length > 0)
                     {
@@ -443,7 +444,7 @@ namespace mrs_core
 
                         var keyTypeByteArray = new byte[keyTypeByteLen];
                         buffer.Read(keyTypeByteArray, keyTypeByteLen);
-                        var dictionaryType = Type.GetType(System.Text.Encoding.UTF8.GetString(keyTypeByteArray));
+                        var dictionaryType = Type.GetType(System.Text.Encoding.UTF8.GetString(keyTypeByteArray), null, ResolveType);
                         if (dictionaryType != null && (!dictionaryType.IsGenericType || dictionaryType.GetGenericTypeDefinition() != typeof(Dictionary<,>)))
                         {
                             throw new ArgumentOutOfRangeException("This type is not supported. " + dictionaryType);
@@ -797,6 +798,19 @@ namespace mrs_core
                 }
             }
             return true;
+        }
+
+        private static Type ResolveType(Assembly assembly, string name, bool ignoreCase)
+        {
+            if (assembly != null) return assembly.GetType(name, false, ignoreCase);
+            var type = Type.GetType(name, false, ignoreCase);
+            if (type != null) return type;
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                type = asm.GetType(name, false, ignoreCase);
+                if (type != null) return type;
+            }
+            return null;
         }
 
         internal static object Clone(object original)
