@@ -103,13 +103,13 @@ namespace mrs_core
         }
 
         /// <summary>
-        /// Unlike the dictionary variant, no length is returned; if dst was longer than src.Count,
-        /// trailing entries keep earlier contents.
+        /// Unlike the dictionary variant, no length is returned; dst is replaced unless its length
+        /// already equals src.Count.
         /// </summary>
         static public bool Serialize( ref mrs.STREAM.KeyValue[] dst, ref Hashtable src )
         {
             int idx = 0;
-            if (dst == null || dst.Length < src.Count)
+            if (dst == null || dst.Length != src.Count)
             {
                 dst = new mrs.STREAM.KeyValue[src.Count];
             }
