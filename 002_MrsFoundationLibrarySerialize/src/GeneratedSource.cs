@@ -4,13 +4,14 @@ namespace MrsFoundationLibrary.Serialize {
         /// Writes the element-count header for a typed array and returns how many header bytes it
         /// used (1, 2, 3 or 5). Counts are stored little-endian after the type byte. A count of
         /// zero is rejected, so any caller that passes an empty array gets an ArgumentException
-        /// here rather than a header. This method does not grow the buffer, so the caller must
-        /// ensure at least 5 bytes are free at offset.
+        /// here rather than a header. This method grows the buffer as needed, so that at least
+        /// 5 bytes are free at offset.
         /// </summary>
         public static int SetArrayHeaderInfo(ref byte[] buffer, int offset, uint write_count) {
             if (write_count == 0) {
                 throw new System.ArgumentException("Error: array header is zero.");
             }
+            MrsBufferCheck.CheckWriteBuffer(ref buffer, offset, 5);
             // Counts from 1 to 15 fit in the low nibble of a single byte tagged with 0x60. For
             // example, a count of 5 is written as 0x65. Zero never reaches this branch, because it
             // was rejected above.
