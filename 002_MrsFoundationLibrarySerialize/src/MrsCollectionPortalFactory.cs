@@ -12,8 +12,7 @@ namespace MrsFoundationLibrary.Serialize
         public static readonly MrsCollectionPortalFactory Factory = new MrsCollectionPortalFactory();
 
         /// <summary>
-        /// The shared dictionary has no locking, so concurrent first requests for different types
-        /// can race.
+        /// Every access to the shared dictionary is made while holding a lock on it.
         /// </summary>
         private static readonly Dictionary<Type, IMrsBinaryFactory> Factories =
             new Dictionary<Type, IMrsBinaryFactory>();
@@ -21,7 +20,9 @@ namespace MrsFoundationLibrary.Serialize
         public IMrsBinaryFactory GetTypeFactory(Type type)
         {
             IMrsBinaryFactory temp;
-            if (!Factories.TryGetValue(type, out temp))
+            bool found;
+            lock (Factories) { found = Factories.TryGetValue(type, out temp); }
+            if (!found)
             {
                 return null;
             }
@@ -46,7 +47,9 @@ namespace MrsFoundationLibrary.Serialize
                 return null;
             }
 
-            if (!Factories.TryGetValue(typeof(T), out result))
+            bool cached;
+            lock (Factories) { cached = Factories.TryGetValue(typeof(T), out result); }
+            if (!cached)
             {
                 if (type.IsArray)
                 {
@@ -63,7 +66,7 @@ namespace MrsFoundationLibrary.Serialize
                     {
                         var makeType = typeof(MrsGenericArrayFactory<>).MakeGenericType(arrayElementType);
                         result = (IMrsBinaryFactory)Activator.CreateInstance(makeType);
-                        Factories[type] = result;
+                        lock (Factories) { Factories[type] = result; }
                     }
                 }
                 else
@@ -74,21 +77,21 @@ namespace MrsFoundationLibrary.Serialize
                         var genericArgumentType = type.GetGenericArguments()[0];
                         var makeType = typeof(MrsHashSetFactory<>).MakeGenericType(genericArgumentType);
                         result = (IMrsBinaryFactory)Activator.CreateInstance(makeType);
-                        Factories[type] = result;
+                        lock (Factories) { Factories[type] = result; }
                     }
                     else if (genericTypeDefinition == typeof(Queue<>))
                     {
                         var genericArgumentType = type.GetGenericArguments()[0];
                         var makeType = typeof(MrsQueueFactory<>).MakeGenericType(genericArgumentType);
                         result = (IMrsBinaryFactory)Activator.CreateInstance(makeType);
-                        Factories[type] = result;
+                        lock (Factories) { Factories[type] = result; }
                     }
                     else if (genericTypeDefinition == typeof(Stack<>))
                     {
                         var genericArgumentType = type.GetGenericArguments()[0];
                         var makeType = typeof(MrsStatckFactory<>).MakeGenericType(genericArgumentType);
                         result = (IMrsBinaryFactory)Activator.CreateInstance(makeType);
-                        Factories[type] = result;
+                        lock (Factories) { Factories[type] = result; }
                     }
                 }
             }
