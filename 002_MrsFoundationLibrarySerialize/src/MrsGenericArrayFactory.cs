@@ -34,10 +34,16 @@ namespace MrsFoundationLibrary.Serialize
 
 		public T[] Deserialize(IMrsTypeProvider provider, byte[] buffer, int offset, out int size)
 		{
+			if( Null.IsNullType( buffer, offset ) )
+			{
+				size = 1;
+				return null;
+			}
+
 			int base_offset = offset;
 			uint arr_len = MrsArrayFactoryHelper.GetArrayHeaderInfo( buffer, offset, out size );
 			// Unlike the vector array factories, a zero count gives back an empty array, and size
-			// stays the header length. This reader does not test for a null marker first.
+			// stays the header length. A null marker is tested for before the header is read.
 			if( arr_len == 0 )
 			{
 				return new T[0] {};
