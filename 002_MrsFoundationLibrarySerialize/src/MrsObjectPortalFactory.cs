@@ -135,7 +135,7 @@ namespace MrsFoundationLibrary.Serialize
 				Deserializes[ 12 ] = (IMrsTypeProvider p, byte[] b, int o, out int s) => MrsUInt64Factory.Factory.Deserialize( p, b, o, out s );
 				Deserializes[ 13 ] = (IMrsTypeProvider p, byte[] b, int o, out int s) => MrsSingleFactory.Factory.Deserialize( p, b, o, out s );
 				Deserializes[ 14 ] = (IMrsTypeProvider p, byte[] b, int o, out int s) => MrsDoubleFactory.Factory.Deserialize( p, b, o, out s );
-				Deserializes[ 16 ] = (IMrsTypeProvider p, byte[] b, int o, out int s) => Factory.Deserialize( p, b, o, out s );
+				Deserializes[ 16 ] = (IMrsTypeProvider p, byte[] b, int o, out int s) => { s = 2; return new object(); };
 				Deserializes[ 17 ] = (IMrsTypeProvider p, byte[] b, int o, out int s) => MrsStringFactory.Factory.Deserialize( p, b, o, out s );
 				Deserializes[ 18 ] = (IMrsTypeProvider p, byte[] b, int o, out int s) => MrsStringFactory.Factory.Deserialize( p, b, o, out s );
 				Deserializes[ 19 ] = (IMrsTypeProvider p, byte[] b, int o, out int s) => MrsStringFactory.Factory.Deserialize( p, b, o, out s );
@@ -443,8 +443,8 @@ namespace MrsFoundationLibrary.Serialize
 					var value = factory.Deserialize( provider, buffer, offset, out size );
 					offset += size;
 
-					var keytype = key.GetType();
-					var valuetype = value.GetType();
+					var keytype = ( key == null ) ? typeof(object) : key.GetType();
+					var valuetype = ( value == null ) ? typeof(object) : value.GetType();
 					var dicttype = typeof(System.Collections.Generic.Dictionary<,>).MakeGenericType(keytype,valuetype);
 					var dict = (System.Collections.IDictionary) System.Activator.CreateInstance(dicttype);
 					dict.Add( key, value );
@@ -522,20 +522,26 @@ namespace MrsFoundationLibrary.Serialize
 			public static int SetObjArrayHeaderInfo( ref byte[] buffer, int offset, uint write_count )
 			{
 				if( write_count == 0 ){
-					throw new System.ArgumentException( "Error: array header is zero." );
+					MrsBufferCheck.CheckWriteBuffer( ref buffer, offset, 1 );
+					buffer[ offset ] = (byte)0x80;
+					return 1;
 				}else if( write_count <= 15 ){
+					MrsBufferCheck.CheckWriteBuffer( ref buffer, offset, 1 );
 					buffer[ offset ] = (byte)( 0x80 | write_count );
 					return 1;
 				}else if( write_count <= 255 ){
+					MrsBufferCheck.CheckWriteBuffer( ref buffer, offset, 2 );
 					buffer[ offset++ ] = (byte)0x79;
 					buffer[ offset++ ] = (byte)write_count;
 					return 2;
 				}else if( write_count <= 65535 ){
+					MrsBufferCheck.CheckWriteBuffer( ref buffer, offset, 3 );
 					buffer[ offset++ ] = (byte)0x7a;
 					buffer[ offset++ ] = (byte)write_count;
 					buffer[ offset++ ] = (byte)( write_count >> 8 );
 					return 3;
 				}else{
+					MrsBufferCheck.CheckWriteBuffer( ref buffer, offset, 5 );
 					buffer[ offset++ ] = (byte)0x7b;
 					buffer[ offset++ ] = (byte)write_count;
 					buffer[ offset++ ] = (byte)( write_count >> 8 );

@@ -111,6 +111,11 @@ public class PackTests
         var typed = MrsPacketFactory.Unpack<object[]>(packed);
         Assert.Equal(arr, typed);
         Assert.Equal("solo", RoundTrip<object>("solo"));
+
+        // A voice payload as MrsClient.SendVoice packs it, { parameters, voice }, with no parameters.
+        var voice = MrsPacketFactory.Unpack<object[]>(MrsPacketFactory.Packs(new object[0], new byte[] { 9 }));
+        Assert.Empty(Assert.IsType<object[]>(voice[0]));
+        Assert.Equal(new byte[] { 9 }, voice[1]);
     }
 
     [Fact]
