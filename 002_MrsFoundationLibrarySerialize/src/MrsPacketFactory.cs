@@ -125,8 +125,8 @@ namespace MrsFoundationLibrary.Serialize
         }
 
         /// <summary>
-        /// If the target is shorter than the output it is replaced by a new array of exactly that
-        /// size. A nonzero startIndex can still fail the room check below, and in that case
+        /// If the target lacks room for the output after startIndex it is resized, keeping its
+        /// contents, to startIndex plus the output size. If the room check below still fails,
         /// writeCount is 0 and the method returns false.
         /// </summary>
         public static bool Pack<T>(IMrsTypeProvider provider, T value, ref byte[] buffer, int startIndex, out int writeCount)
@@ -140,8 +140,8 @@ namespace MrsFoundationLibrary.Serialize
             // This reads buffer.Length, so a null buffer throws here.
             var length = buffer.Length;
 
-            if (length < writeSize)
-                buffer = new byte[writeSize];
+            if (length - startIndex < writeSize)
+                Array.Resize(ref buffer, startIndex + writeSize);
 
             if (buffer.Length - startIndex < writeSize)
             {
@@ -209,9 +209,9 @@ namespace MrsFoundationLibrary.Serialize
                 provider = DefaultProvider;
 
             var provide = provider.GetFactory<T>();
-            // GetBuffer returns the stream's underlying array, so reading starts at index 0 of
-            // that array, not at the stream's current position.
-            var value = provide.Deserialize(provider, buffer.GetBuffer(), 0, out readCount);
+            // ToArray copies the stream's contents, so reading starts at index 0 of that copy,
+            // not at the stream's current position.
+            var value = provide.Deserialize(provider, buffer.ToArray(), 0, out readCount);
 
             return value;
         }

@@ -167,10 +167,13 @@ public class PackTests
     }
 
     [Fact]
-    public void BufferWithoutRoomAtOffsetFails()
+    public void BufferWithoutRoomAtOffsetGrows()
     {
         var buffer = new byte[8];
-        Assert.False(MrsPacketFactory.Pack("a longer text", ref buffer, 4, out int written));
-        Assert.Equal(0, written);
+        buffer[0] = 42;
+        Assert.True(MrsPacketFactory.Pack("a longer text", ref buffer, 4, out int written));
+        Assert.Equal(42, buffer[0]);
+        Assert.Equal("a longer text", MrsPacketFactory.Unpack<string>(MrsPacketFactory.DefaultProvider, buffer, 4, out int read));
+        Assert.Equal(written, read);
     }
 }
