@@ -284,8 +284,8 @@ namespace MrsFoundationLibrary.Serialize
 
 		public static short DecodeUInt8(IMrsTypeProvider provider, byte[] buffer, int offset, out int size)
 		{
-			size = 1 + 1 + 1;
-			return buffer[offset + 2];
+			size = 1 + 1;
+			return buffer[offset + 1];
 		}
 
 		public static short DecodeInt16_Len8_U(IMrsTypeProvider provider, byte[] buffer, int offset, out int size)
