@@ -92,8 +92,8 @@ namespace MrsFoundationLibrary.Serialize
         }
 
         /// <summary>
-        /// The fallback order is the Unity structs, then dictionaries, then the general object
-        /// portal. If nothing matches, the result may be null.
+        /// The fallback order is the Unity structs, then dictionaries, then collections, then the
+        /// general object portal. If nothing matches, the result may be null.
         /// </summary>
         public IMrsBinaryFactory GetTypeFactory(Type type)
         {
@@ -108,6 +108,11 @@ namespace MrsFoundationLibrary.Serialize
 
                 // fallback IDictionary
                 factory = InternalIDictionaryPortalFactoryProvider.Provider.GetTypeFactory(type);
+                if (factory != null)
+                    return factory;
+
+                // fallback ICollection
+                factory = InternalICollectionPortalFactoryProvider.Provider.GetTypeFactory(type);
                 if (factory != null)
                     return factory;
 
