@@ -74,7 +74,7 @@ namespace IwSdk.Common
                         case 0: //NONE
                             break;
                         // PRE runs preDelegate on the worker thread. It then moves to the step set
-                        // by cryptType_, which the Start methods never assign.
+                        // by cryptType_, which the Start methods assign.
                         case 1: //PRE
 
                             if (preDelegate_ != null)
@@ -192,7 +192,8 @@ namespace IwSdk.Common
 
             // The step is set after the thread starts. The thread sees NONE until then and simply
             // waits.
-            Interlocked.Exchange(ref step_, (long)Crypt_Step.DECRYPT);
+            cryptType_ = CryptType.DECRYPT;
+            Interlocked.Exchange(ref step_, (long)Crypt_Step.PRE);
 
         }
 
@@ -210,7 +211,8 @@ namespace IwSdk.Common
             thread_ = new System.Threading.Thread(ThreadWork);
             thread_.Start();
 
-            Interlocked.Exchange(ref step_, (long)Crypt_Step.ENCRYPT);
+            cryptType_ = CryptType.ENCRYPT;
+            Interlocked.Exchange(ref step_, (long)Crypt_Step.PRE);
 
         }
 

@@ -180,7 +180,8 @@ namespace Delta.Network.WebRequest
             thread_.Start();
 
             // 複合化開始
-            System.Threading.Interlocked.Exchange(ref step_, (long)Crypt_Step.DECRYPT);
+            cryptType_ = CryptType.DECRYPT;
+            System.Threading.Interlocked.Exchange(ref step_, (long)Crypt_Step.PRE);
         }
     }
 
