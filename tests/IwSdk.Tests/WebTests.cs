@@ -107,6 +107,11 @@ namespace IwSdk.Tests
                 loader.StartBundleLoad("bin_none", CategoryId.World, IW_AsyncBundleLoader.EXTRA_VERSION_NOCOMPARE, note);
                 Assert.True(EngineLoop.RunUntil(() => got.Count == 3));
                 Assert.Equal("False  ", got[2]);
+                WebApiServer.Binaries["bin_bad"] = new WebApiServer.Binary { code = "bin_bad", characterId = a.characterId, key = key,
+                    file = IW_BinaryConstant.TreatUploadByte(IW_CryptManager.Encrypt(Encoding.UTF8.GetBytes("not a bundle"), iv, key), iv) };
+                loader.StartBundleLoad("bin_bad", CategoryId.World, IW_AsyncBundleLoader.EXTRA_VERSION_NOCOMPARE, note);
+                Assert.True(EngineLoop.RunUntil(() => got.Count == 4));   // a bundle that does not open is answered too
+                Assert.Equal("False  ", got[3]);
             }
             finally { WebApiServer.Stop(); }
         }

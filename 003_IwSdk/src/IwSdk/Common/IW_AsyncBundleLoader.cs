@@ -560,6 +560,7 @@ namespace IwSdk.Common
             {
                 IWLog.Warning("file async error : " + waitAsyncList_[0].Name, (ulong)EngineLogFlag.LogAction);
                 isSuccess = false;
+                ExecuteDelegate(false, waitAsyncList_[0].Name, "", false, (AsyncBundleCallbackContext)waitAsyncList_[0].Context, null);
             }
             else
             {
