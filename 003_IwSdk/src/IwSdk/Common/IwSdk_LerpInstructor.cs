@@ -116,9 +116,10 @@ namespace IwSdk.Common
             {
                 return start_;
             }
-            // After the end, aim_ is returned without touching now_ or the time.
+            // After the end, now_ is set to aim_ and returned without touching the time.
             if (currentTime_ >= maxTime_)
             {
+                now_ = aim_;
                 return aim_;
             }
             // Delta accumulates, and is clamped so that rate never goes above 1.
