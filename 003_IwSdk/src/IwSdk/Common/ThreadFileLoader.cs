@@ -236,6 +236,7 @@ namespace IwSdk.Common
                             }
                             break;
                         case (long)LOAD_Step.LOAD:
+                            try
                             {
                                 // Read may return fewer bytes than asked; the loop just continues
                                 // on the next pass.
@@ -250,6 +251,17 @@ namespace IwSdk.Common
                                     Interlocked.Exchange(ref mStep, (long)LOAD_Step.LOADOK);
                                     IWLog.Log("file " + mFileName + " load complete" + length_, 2UL);
                                 }
+                            }
+                            catch (System.Exception ex)
+                            {
+                                IWLog.Warning("Exception in LOAD " + ex.ToString(), 2UL);
+                                if (mFileStream != null)
+                                {
+                                    mFileStream.Close();
+                                    mFileStream = null;
+                                }
+                                mReason_ = Reason.UNKNOWN;
+                                Interlocked.Exchange(ref mStep, (long)LOAD_Step.FAIL);
                             }
                             break;
                         case (long)LOAD_Step.WRITECHECK:
@@ -323,7 +335,7 @@ namespace IwSdk.Common
                 // always closed.
                 if (mFileStream != null)
                 {
-                    if (Interlocked.Read(ref mStep) == (long)LOAD_Step.WRITECHECK)
+                    if (Interlocked.Read(ref mStep) == (long)LOAD_Step.SAVE)
                     {
                         mFileStream.Write(mBinary, mBufPos, mRemain);
                     }
@@ -357,6 +369,7 @@ namespace IwSdk.Common
                 mThread.Join();
                 mThread = null;
             }
+            Interlocked.Exchange(ref mRunning, 1);
             // NONE lets a new StartLoad or StartSave be accepted.
             Interlocked.Exchange(ref mStep, (long)LOAD_Step.NONE);
             if (mFileStream != null)
@@ -381,8 +394,11 @@ namespace IwSdk.Common
             if (mstep == (long)LOAD_Step.NONE || mstep == (long)LOAD_Step.LOADOK ||
                 mstep == (long)LOAD_Step.FAIL)
             {
-                // Callbacks are appended and never cleared here, so indexes keep growing across
-                // requests.
+                // Callbacks of the previous request are cleared here, so index 0 is this request.
+                resultDelegate_.Clear();
+                resultContext_.Clear();
+                receiveSequenceId_.Clear();
+                callCount_ = 1;
                 resultDelegate_.Add(doneDelegate);
                 resultContext_.Add(context);
                 receiveSequenceId_.Add(sequenceid);
@@ -419,6 +435,10 @@ namespace IwSdk.Common
             if (mstep == (long)LOAD_Step.NONE || mstep == (long)LOAD_Step.LOADOK ||
                 mstep == (long)LOAD_Step.FAIL)
             {
+                resultDelegate_.Clear();
+                resultContext_.Clear();
+                receiveSequenceId_.Clear();
+                callCount_ = 1;
                 resultDelegate_.Add(doneDelegate);
                 resultContext_.Add(context);
                 receiveSequenceId_.Add(sequenceId);
