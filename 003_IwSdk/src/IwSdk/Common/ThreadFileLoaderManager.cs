@@ -27,6 +27,10 @@ namespace IwSdk.Common
         /// DOUBLE_REQUEST.
         /// </summary>
         private List<GameObject> savingList_ = new List<GameObject>();
+        /// <summary>
+        /// Sequence IDs of merged load requesters already told CANCEL while their worker keeps running.
+        /// </summary>
+        private HashSet<ulong> cancelledSeqIds_ = new HashSet<ulong>();
         // 登録済みのシングルトンインスタンス
         public static ThreadFileLoaderManager registedInstance_;
         /// <summary>
@@ -101,7 +105,7 @@ namespace IwSdk.Common
                     // Every merged requester gets the same bytes and reason, each with its own
                     // sequence ID and context.
                     for(int j=0;j<loader.GetRequestedCount();j++) {
-                        if (loader.GetDelegate(j) != null) {
+                        if (!cancelledSeqIds_.Remove(loader.GetSequenceId(j)) && loader.GetDelegate(j) != null) {
                             loader.GetDelegate(j).Invoke(loader.GetFileName(), loader.GetFullPath(), result, loader.GetReason(), loader.GetSequenceId(j), loader.GetContext(j));
                         }
                     }
@@ -402,10 +406,10 @@ namespace IwSdk.Common
                     IWLog.Log("Load Cancel " + fullPath, (ulong)IWLog.Access.DEVELOP);
                     for (int j = 0; j < loader.GetRequestedCount(); j++)
                     {
-                        if (loader.GetDelegate(j) != null)
+                        if (!cancelledSeqIds_.Remove(loader.GetSequenceId(j)) && loader.GetDelegate(j) != null)
                         {
-                            // Every merged requester is told CANCEL with null data before the
-                            // worker is stopped.
+                            // Every merged requester not already cancelled is told CANCEL with
+                            // null data before the worker is stopped.
                             loader.GetDelegate(j).Invoke(loader.GetFileName(), loader.GetFullPath(), null, ThreadFileLoader.Reason.CANCEL, loader.GetSequenceId(j), loader.GetContext(j)); // デリゲートもキャンセルしてやれ
                         }
                     }
@@ -450,8 +454,8 @@ namespace IwSdk.Common
                         {
                             loader.GetDelegate(j).Invoke(loader.GetFileName(), loader.GetFullPath(), null, ThreadFileLoader.Reason.CANCEL, loader.GetSequenceId(j), loader.GetContext(j)); // デリゲートもキャンセルしてやれ
                         }
-                        // If several requesters remain, this one's callback has already run, but
-                        // it stays registered, so Update will call it again when the load ends.
+                        // If several requesters remain, this one's callback has already run, so
+                        // its ID is recorded and Update skips it when the load ends.
                         if (loader.GetRequestedCount() == 1)
                         {
                             loader.StopTask();
@@ -460,6 +464,7 @@ namespace IwSdk.Common
                         }
                         else
                         {
+                            cancelledSeqIds_.Add(seqId);
                             break;
                         }
                     }
