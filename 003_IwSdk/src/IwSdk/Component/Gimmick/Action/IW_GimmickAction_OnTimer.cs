@@ -6,15 +6,14 @@ namespace IwSdk.Component.Gimmick.Action
     public class IW_GimmickAction_OnTimer : IW_GimmickActionCluster
     {
         /// <summary>
-        /// Nothing in this class assigns this field, so IsOnTimerTrigger stays false unless it is
-        /// set from elsewhere.
+        /// Filled on first access from the IW_GimmickTrigger_OnTimer component on the same object.
         /// </summary>
         private IW_GimmickTrigger_OnTimer triggerOnTimer_;
 
         /// <summary>
         /// 同オブジェクトのIW_GimmickTrigger_OnTimer系のコンポーネントを取得
         /// </summary>
-        public IW_GimmickTrigger_OnTimer TriggerOnTimer { get => triggerOnTimer_; }
+        public IW_GimmickTrigger_OnTimer TriggerOnTimer { get => triggerOnTimer_ != null ? triggerOnTimer_ : (triggerOnTimer_ = GetComponent<IW_GimmickTrigger_OnTimer>()); }
 
         /// <summary>
         /// 同オブジェクトにトリガーが設定されているかどうか
