@@ -124,6 +124,7 @@ namespace IwSdk.Component.Gimmick.Gadget
 					overrideName_.Add("");
 				}
 			}
+			while (overrideName_.Count < filePath_.Count) { overrideName_.Add(""); }
 			overrideName_[assign] = over;
 		}
 
@@ -144,6 +145,7 @@ namespace IwSdk.Component.Gimmick.Gadget
 					overrideName_.Add("");
 				}
 			}
+			while (overrideName_.Count < filePath_.Count) { overrideName_.Add(""); }
 			return overrideName_[assign];
 		}
 
