@@ -380,7 +380,7 @@ namespace IwSdk.Component.Gimmick.Gadget
 			foreach( var src in setAudioList_ ) {
 				// GetAudioClips can return the one-shot list, so index must be valid for whichever
 				// list is active.
-				src.clip = GetAudioClips()[index];
+				src.clip = GetAudioClips()[ClipListIndex(index)];
 				src.time = time;
 				// Sources never loop on their own; looping is driven by the time table in
 				// OnUpdateExec.
@@ -389,6 +389,21 @@ namespace IwSdk.Component.Gimmick.Gadget
 			}
 		}
 
+
+		/// <summary>
+		/// Maps a time table index to the playlist index, skipping null clips.
+		/// </summary>
+		private int ClipListIndex(int index)
+		{
+			if ( oneShotClipList_.Count > 0 ) return index;
+			int n = index;
+			for ( int i = 0 ; i < soundClipList_.Count ; i++ ) {
+				if ( soundClipList_[i] == null ) continue;
+				if ( n == 0 ) return i;
+				n -= 1;
+			}
+			return index;
+		}
 
 		public delegate void NextSoundListPlay(IW_Sound gmk);
 		public static NextSoundListPlay _playNextCall = null;
@@ -495,6 +510,7 @@ namespace IwSdk.Component.Gimmick.Gadget
 
 				int max = setAudioList_.Count;
 				int cnt = 0;
+				if ( max == 0 ) yield return new WaitForEndOfFrame();
 				// Waits each frame until every source has stopped or is missing.
 				while( cnt < max ) {
 					yield return new WaitForEndOfFrame();
