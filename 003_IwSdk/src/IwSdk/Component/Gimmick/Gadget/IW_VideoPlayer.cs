@@ -167,7 +167,7 @@ namespace IwSdk.Component.Gimmick.Gadget
         }
         public void ResetURLList()
         {
-            audioSourceList_.Clear();
+            videoUrlList_.Clear();
         }
 
         /// <summary>
