@@ -301,7 +301,7 @@ namespace IwSdk.Component.Gimmick
             v.w = (1.0f + matrix[10]) / matrix[14];
             // Scales the plane so the new near plane passes through it while keeping far-plane
             // depth mapping intact.
-            Vector4 c = clipPlane * (2 / Vector3.Dot(clipPlane, v));
+            Vector4 c = clipPlane * (2 / Vector4.Dot(clipPlane, v));
             matrix[2] = c.x;
             matrix[6] = c.y;
             matrix[10] = c.z + 1;
