@@ -79,12 +79,12 @@ namespace IwSdk.Component.Mark
         }
 
         /// <summary>
-        /// Releases the material instances this component holds, because Unity does not destroy
-        /// them with the object.
+        /// Releases the material instances this component holds once the source renderer is gone,
+        /// because Unity does not destroy them with the object; while it lives they stay its own.
         /// </summary>
         public void OnDestroy()
         {
-            if (cachedMaterial != null)
+            if (cachedMaterial != null && sourceMesh_ == null)
             {
                 foreach (Material mat in cachedMaterial)
                 {
