@@ -350,7 +350,14 @@ namespace IwSdk.Network.WebRequest
                     {
                         requester_.Remove(avatar);
 
-                        Destroy(avatar);
+                        if (Application.isPlaying)
+                        {
+                            Destroy(avatar);
+                        }
+                        else
+                        {
+                            DestroyImmediate(avatar);
+                        }
                         break;
                     }
                 }
@@ -364,7 +371,14 @@ namespace IwSdk.Network.WebRequest
         {
             foreach (GameObject avatar in requester_)
             {
-                Destroy(avatar);
+                if (Application.isPlaying)
+                {
+                    Destroy(avatar);
+                }
+                else
+                {
+                    DestroyImmediate(avatar);
+                }
             }
         }
         
