@@ -18,6 +18,7 @@ namespace IwSdk.Component.Gimmick.Trigger
         public const float MAXIMUM = 3600f;
         [SerializeField]
         private float interval = MINIMUM;
+        private float intervalMin_ = MINIMUM;
         /// <summary>
         /// タイマーの間隔 最小値は IW_GimmickTrigger_OnTimer.MINIMUM 最大値はIW_GimmickTrigger_OnTimer.MAXIMUM
         /// 現状optionより秒単位で指定してください
@@ -54,7 +55,7 @@ namespace IwSdk.Component.Gimmick.Trigger
             get { return 0 <= syncTimer; }
         }
         public double ExecTime { get => execTime_; set => execTime_ = value; }
-        public float Interval { get => interval; set => interval = value; }
+        public float Interval { get => interval; set { interval = value; intervalMin_ = value; } }
         public bool Repeat { get => repeat; set => repeat = value; }
         public float IntervalRange { get => intervalRange; set => intervalRange = value; }
         public bool UseIntervalRange { get => useIntervalRange; set => useIntervalRange = value; }
@@ -75,6 +76,7 @@ namespace IwSdk.Component.Gimmick.Trigger
         {
             // The holder is found once here, so the component must exist before Awake for the
             // subscription to happen.
+            intervalMin_ = interval;
             SetHoldrUpdate();
             OnTimerReset();
         }
@@ -192,9 +194,9 @@ namespace IwSdk.Component.Gimmick.Trigger
             }
 
             //現在値が０ スケジュール設定有効 という条件を満たすので、インターバルはいわばトリガー発火のスケジュールする
-            if (useIntervalRangeEvery && counter_ == 0 && interval < intervalRange)
+            if (useIntervalRangeEvery && counter_ == 0 && intervalMin_ < intervalRange)
             {
-                interval = UnityEngine.Random.Range(interval, intervalRange);
+                interval = UnityEngine.Random.Range(intervalMin_, intervalRange);
             }
             //経過時間
             counter_ += Time.deltaTime;
