@@ -90,9 +90,11 @@ namespace IwSdk.Tests
             var go = new GameObject("values"); go.SetActive(false);
             var ints = go.AddComponent<IW_ValueCheckInteger>();
             JsonUtility.FromJsonOverwrite("{\"targetInteger_\":7,\"execute_\":[{\"targetId_\":1,\"condition_\":[{\"compareInt_\":5,\"operate_\":5}]},"
-                + "{\"targetId_\":2,\"condition_\":[{\"compareInt_\":5,\"operate_\":6}]},{\"targetId_\":3,\"andOr_\":1,\"condition_\":[{\"compareInt_\":1,\"operate_\":8},{\"compareInt_\":8,\"operate_\":2}]}]}", ints);
+                + "{\"targetId_\":2,\"condition_\":[{\"compareInt_\":5,\"operate_\":6}]},{\"targetId_\":3,\"andOr_\":1,\"condition_\":[{\"compareInt_\":1,\"operate_\":8},{\"compareInt_\":8,\"operate_\":2}]},"
+                + "{\"targetId_\":5,\"andOr_\":1,\"condition_\":[{\"compareInt_\":8,\"operate_\":8},{\"compareInt_\":1,\"operate_\":2}]}]}", ints);   // an Or with no match: no 5
             var color = go.AddComponent<IW_ValueCheckColor>();
-            JsonUtility.FromJsonOverwrite("{\"executeColor_\":[{\"targetId_\":4,\"conditionColor_\":[{\"operate_\":2,\"compareColor_\":{\"r\":1,\"g\":0,\"b\":0,\"a\":1}}]}]}", color);
+            JsonUtility.FromJsonOverwrite("{\"executeColor_\":[{\"targetId_\":4,\"conditionColor_\":[{\"operate_\":2,\"compareColor_\":{\"r\":1,\"g\":0,\"b\":0,\"a\":1}}]},"
+                + "{\"targetId_\":6,\"andOr_\":1,\"conditionColor_\":[{\"operate_\":2,\"compareColor_\":{\"r\":0,\"g\":0,\"b\":1,\"a\":1}}]}]}", color);   // nor 6
             var flags = go.AddComponent<IW_ValueCheckFlagStore>();
             JsonUtility.FromJsonOverwrite("{\"totalByte_\":14,\"intFlag_\":[{\"flagName_\":\"count\"},{\"flagName_\":\"other\"}],\"stringFlag_\":[{\"maxLength_\":4}],"
                 + "\"execute_\":[{\"targetId_\":9,\"condition_\":[{\"checkTarget_\":1,\"checkFlagAssign_\":0,\"compareInt_\":3,\"operate_\":2}]}]}", flags);

@@ -183,13 +183,14 @@ namespace IwSdk.Component.Gimmick.Trigger.ValueCheck
 
         /// <summary> 値チェック条件配列判定 </summary>
         public bool CheckCondition<T>( T checkValue, Execute exec ) where T : System.IComparable {
-            // Starts true so an empty condition list passes for And; for Or, if no condition
-            // matches the loop ends without clearing this, so the result stays true.
+            // Starts true so an empty condition list passes for And; for Or, each miss clears
+            // this, so the result is true only when some condition matches.
             bool checkResult = true;
             foreach( CompareData cmp in exec.GetConditions() ) {
                 if( !CheckCompare( checkValue, cmp ) ) {
                     // OR式は1つでもtrueを引かなければ表の全てのtrueを引けない
                     if( exec.andOr_ == AndOr.Or ) {
+                        checkResult = false;
                         continue;
                     }
                     checkResult = false;

@@ -109,12 +109,13 @@ namespace IwSdk.Component.Gimmick.Trigger.ValueCheck
 
         /// <summary> 値チェック条件配列判定 </summary>
         bool CheckConditionColor( Color checkValue, ExecuteColor exec ) {
-            // Same and/or rule as the base: an Or list with no match still ends true.
+            // Same and/or rule as the base: an Or list with no match ends false.
             bool checkResult = true;
             foreach( CompareDataColor cmp in exec.conditionColor_ ) {
                 if( !CompareWithAllowableError( cmp.operate_, checkValue, cmp.compareColor_ ) ) {
                     // OR式は1つでもtrueを引かなければ表の全てのtrueを引けない
                     if( exec.andOr_ == AndOr.Or ) {
+                        checkResult = false;
                         continue;
                     }
                     checkResult = false;

@@ -259,7 +259,7 @@ namespace IwSdk.Component.Gimmick.Trigger.ValueCheck
                 ExecuteFlag execFlag = execute_[ i ];
                 if( execFlag.isValid_ && execFlag.condition_.Count > 0 ) {
                     if( executeSwitch_ || DirtyCheck( execFlag ) ) {
-                        // And starts true and Or starts false, so unlike the base an Or list with
+                        // And starts true and Or starts false, so as in the base an Or list with
                         // no match fails here.
                         bool allMatch = ( execFlag.andOr_ == AndOr.Or ) ? false : true;
                         foreach( CompareData cmp in execFlag.condition_ ) {
