@@ -96,7 +96,7 @@ namespace IwSdk.Tests
             JsonUtility.FromJsonOverwrite("{\"executeColor_\":[{\"targetId_\":4,\"conditionColor_\":[{\"operate_\":2,\"compareColor_\":{\"r\":1,\"g\":0,\"b\":0,\"a\":1}}]},"
                 + "{\"targetId_\":6,\"andOr_\":1,\"conditionColor_\":[{\"operate_\":2,\"compareColor_\":{\"r\":0,\"g\":0,\"b\":1,\"a\":1}}]}]}", color);   // nor 6
             var flags = go.AddComponent<IW_ValueCheckFlagStore>();
-            JsonUtility.FromJsonOverwrite("{\"totalByte_\":14,\"intFlag_\":[{\"flagName_\":\"count\"},{\"flagName_\":\"other\"}],\"stringFlag_\":[{\"maxLength_\":4}],"
+            JsonUtility.FromJsonOverwrite("{\"totalByte_\":19,\"intFlag_\":[{\"flagName_\":\"count\"},{\"flagName_\":\"other\"}],\"stringFlag_\":[{\"maxLength_\":4},{\"maxLength_\":3,\"flag_\":\"xy\"}],"
                 + "\"execute_\":[{\"targetId_\":9,\"condition_\":[{\"checkTarget_\":1,\"checkFlagAssign_\":0,\"compareInt_\":3,\"operate_\":2}]}]}", flags);
             go.SetActive(true);
             var ids = new List<int>();
@@ -119,6 +119,7 @@ namespace IwSdk.Tests
             Assert.True(flags.GetInt(out int count, 0) && count == 0);
             Assert.True(flags.GetInt(out int other, 1) && other == -2);
             Assert.True(flags.GetString(out string s, 0) && s == "ab");
+            Assert.True(flags.GetString(out string next, 1) && next == "xy");   // moved along behind the longer first string
         }
 
         [Fact]

@@ -437,6 +437,14 @@ namespace IwSdk.Component.Gimmick.Trigger.ValueCheck
                     offset += size;
                 }
 
+                // Move the later strings so they follow the new length
+                int oldEnd = offset + STRING_SIZE_SIZE + BitConverter.ToUInt16( temporaryArray_, offset );
+                int tailEnd = oldEnd;
+                for( int i = assign + 1; i < stringFlag_.Count; ++i ) {
+                    tailEnd += STRING_SIZE_SIZE + BitConverter.ToUInt16( temporaryArray_, tailEnd );
+                }
+                Array.Copy( temporaryArray_, oldEnd, temporaryArray_, offset + STRING_SIZE_SIZE + newData.Length, tailEnd - oldEnd );
+
                 // 長さを記録
                 Array.Copy( newDataMark, 0, temporaryArray_, offset, STRING_SIZE_SIZE );
                 offset += STRING_SIZE_SIZE;
@@ -499,6 +507,10 @@ namespace IwSdk.Component.Gimmick.Trigger.ValueCheck
 
         public void SetImmidiateString( string val, int assign ) {
             if( 0 <= assign && assign < stringFlag_.Count ) {
+                if( val != null && Encoding.UTF8.GetByteCount( val ) > stringFlag_[ assign ].maxLength_ ) {
+                    IWLog.Error( "SetImmidiateString range error " + val + " maxLength=" + stringFlag_[ assign ].maxLength_, 1ul );
+                    return;
+                }
                 stringFlag_[ assign ].flag_ = val;
                 dirtyString_[ assign ] = true;
             }
@@ -506,6 +518,10 @@ namespace IwSdk.Component.Gimmick.Trigger.ValueCheck
         public void SetImmidiateStringByName( string val, string flagName ) {
             for( int i = 0; i < stringFlag_.Count; ++i ) {
                 if( stringFlag_[ i ].flagName_ == flagName ) {
+                    if( val != null && Encoding.UTF8.GetByteCount( val ) > stringFlag_[ i ].maxLength_ ) {
+                        IWLog.Error( "SetImmidiateStringByName range error " + val + " maxLength=" + stringFlag_[ i ].maxLength_, 1ul );
+                        continue;
+                    }
                     stringFlag_[ i ].flag_ = val;
                     dirtyString_[ i ] = true;
                 }
