@@ -756,7 +756,7 @@ namespace IwSdk.Component.Gimmick.World.Housing
             if (PlaceInteriorData.IsContactAreaRot)
             {
                 tgt.rotation = Quaternion.LookRotation(faceDir);
-                tgt.Rotate(faceDir, MenuRotateValue);
+                tgt.Rotate(faceDir, MenuRotateValue, Space.World);
             }
             else
             {
