@@ -54,8 +54,8 @@ public class AtlasManager : SingletonMonoBehaviour<AtlasManager>
 		{
 			SingletonMonoBehaviour<AssetBundleManager>.Instance.StartLoadAssetBundle<SpriteAtlas>("spriteatlas/" + atlasName, delegate(SpriteAtlas atlas)
 			{
-				// Add throws if the same name was stored while this load was running.
-				spriteAtlasDic.Add(atlasName, atlas);
+				// An atlas stored under the same name while this load was running is replaced.
+				spriteAtlasDic[atlasName] = atlas;
 				if (complete != null)
 				{
 					complete();
@@ -96,7 +96,7 @@ public class AtlasManager : SingletonMonoBehaviour<AtlasManager>
 						// The bundle path is cut back to the part after the last '/', so
 						// "spriteatlas/ui" is stored as "ui".
 						string key = array2[array2.Length - 1];
-						spriteAtlasDic.Add(key, (SpriteAtlas)item2.Value);
+						spriteAtlasDic[key] = (SpriteAtlas)item2.Value;
 					}
 				}
 				if (complete != null)
