@@ -140,7 +140,7 @@ Q&A💼:
     public IEnumerator GetResponseGeneralTalker(string userMessage)
     {
         string responseMessage;
-        var url = GetUrlHead() + "?bot_name=" + botName + "&user_name=" + "UserName" + "&user_msg_text=" + Uri.EscapeDataString(userMessage ?? "");
+        var url = GetUrlHead() + "?bot_name=" + botName + "&user_name=" + Uri.EscapeDataString(userName) + "&user_msg_text=" + Uri.EscapeDataString(userMessage ?? "");
         url += "&use_detect_user_info=true&save_only_positive_info=true&load_only_positive_info=true&use_change_topic=true";
         var request = new UnityWebRequest(url, UnityWebRequest.kHttpVerbGET);
         request.SetRequestHeader("X-RapidAPI-Key", keyRapidAPI);
