@@ -98,6 +98,7 @@ public class DF2ClientDelta : MonoBehaviour
      public Text                  textParamVoiceEngine;
      //
      private bool                 isFirstInitialize = true; 
+     private bool                 isFirstSetupVoiceInput = true;
      private const string TEXT_RESPONSE_DEFAULT = "マイクに向かって質問してください。";
      private const string LANG_CODE = "ja";
      private const string USER_MESSAGE_FAILED_STT = "音声が認識できませんでした。";
@@ -971,15 +972,19 @@ public class DF2ClientDelta : MonoBehaviour
     { 
         clientChat = GetComponent<VirtualHumanChatRequest>();
         clientVE = GetComponent<ClientVoiceEngineWebAPI>();
+        bool isFirstSetup = isFirstInitialize;
 
         //コンポーネント取得　重複回避用にセットされている時間変数初期化
         InitializeChatbot();
         clientChat.Initialize(listKeyCharacterPrompt);
 
         //ボタン
-        objButtonAcceptTextMessage.transform.Find("AnimRoot/Button").GetComponent<Button>().onClick.AddListener(PushButtonAcceptTextMessage);
-        buttonSendMessage.onClick.AddListener(PushButtonSendMessage);
-        buttonCloseChat.onClick.AddListener(PushButtonCloseChat);
+        if (isFirstSetup)
+        {
+            objButtonAcceptTextMessage.transform.Find("AnimRoot/Button").GetComponent<Button>().onClick.AddListener(PushButtonAcceptTextMessage);
+            buttonSendMessage.onClick.AddListener(PushButtonSendMessage);
+            buttonCloseChat.onClick.AddListener(PushButtonCloseChat);
+        }
 
         //Addで買えてる場合は初期設定を仕込む
         JObject paramAudioOutput = JObject.Parse(textParamAudioOutput.text);
@@ -996,7 +1001,10 @@ public class DF2ClientDelta : MonoBehaviour
             // Copies the loop variable, so that each button lambda keeps its own index instead of
             // sharing the final value of i.
             int count = i;
-            arrayObjButtonDefQ[i].GetComponent<Button>().onClick.AddListener(() => PushButtonDefaultQuestion(count));
+            if (isFirstSetup)
+            {
+                arrayObjButtonDefQ[i].GetComponent<Button>().onClick.AddListener(() => PushButtonDefaultQuestion(count));
+            }
             // The question sent for a default button is the text of its "Text" child, read once at
             // setup.
             arrayStrButtonDef[i] = arrayObjButtonDefQ[i].transform.Find("Text").GetComponent<Text>().text;
@@ -1036,7 +1044,11 @@ public class DF2ClientDelta : MonoBehaviour
         voiceInput.QuestionByVoiceInput += SendText;
 
         GameObject objInputVoiceButton = objButtonAcceptVoiceMessage.transform.Find("AnimRoot/Button").gameObject;
-        AddTriggerButtonUpDownVoiceInput(objInputVoiceButton);
+        if (isFirstSetupVoiceInput)
+        {
+            AddTriggerButtonUpDownVoiceInput(objInputVoiceButton);
+            isFirstSetupVoiceInput = false;
+        }
 
         modeInputMessage = ModeInputMessage.Voice;
     }
