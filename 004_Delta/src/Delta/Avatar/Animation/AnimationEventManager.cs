@@ -72,8 +72,8 @@ namespace Delta.Avatar.Animation {
         [SerializeField] private float multipleApplause3FadeOut = 0.6f;
 
         /// <summary>
-        /// Keyed by avatar uuid while a one-person sound plays; StopAllApplauseSe also reuses it to
-        /// stop the crowd sources, keyed by their ToString.
+        /// Keyed by avatar uuid while a one-person sound plays; StopAllApplauseSe stops the crowd
+        /// sources directly.
         /// </summary>
         private readonly Dictionary<string, AudioSource> onePersonApplauseSe = new Dictionary<string, AudioSource>();
 
@@ -201,19 +201,19 @@ namespace Delta.Avatar.Animation {
         {
             if (audioSourceMultipleApplause1 != null)
             {
-                // Add throws on a duplicate key, so this relies on these ToString keys not already
-                // being present in the dictionary.
-                onePersonApplauseSe.Add(audioSourceMultipleApplause1.ToString(), audioSourceMultipleApplause1);
+                // Crowd sources are stopped directly, so two fields sharing a pooled source or name
+                // need no unique key.
+                StopApplauseSe(audioSourceMultipleApplause1);
             }
 
             if (audioSourceMultipleApplause2 != null)
             {
-                onePersonApplauseSe.Add(audioSourceMultipleApplause2.ToString(), audioSourceMultipleApplause2);
+                StopApplauseSe(audioSourceMultipleApplause2);
             }
 
             if (audioSourceMultipleApplause3 != null)
             {
-                onePersonApplauseSe.Add(audioSourceMultipleApplause3.ToString(), audioSourceMultipleApplause3);
+                StopApplauseSe(audioSourceMultipleApplause3);
             }
 
             // Stops every source with no fade, then all counters, flags and raised-hand state go
