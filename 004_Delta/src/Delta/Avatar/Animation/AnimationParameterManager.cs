@@ -199,6 +199,9 @@ namespace Delta.Avatar.Animation
         /// <returns></returns>
         public AnimationParameter GetParameterObject(Enum param)
         {
+            //If it's not initialized, return null.
+            if (!initialized) { return null; }
+
             //If in enum animation param doesn't have the param, then add animation param.
             if (!enumToParam.ContainsKey(param))
             {
@@ -219,7 +222,7 @@ namespace Delta.Avatar.Animation
         public object GetParameterValue(AnimationParameter param)
         {
             //If paramValues doesn't have param animation object, then return null.
-            if (!paramValues.ContainsKey(param)) { return null; }
+            if (param == null || !paramValues.ContainsKey(param)) { return null; }
 
             //Return param param animation object.
             return paramValues[param];
@@ -319,11 +322,14 @@ namespace Delta.Avatar.Animation
         /// <param name="value">動畫數值</param>
         public void SetAnimationParameter(Enum param, object value = null)
         {
+            //If it is not initialized, return.
+            if (!initialized) { return; }
+
             //If enumToParam does not have the param, then added animation param.
             if (!enumToParam.ContainsKey(param))
             {
-                // Runs even before Init, so a lookup made then caches null for this enum and does
-                // not look it up again later.
+                // The enum name must match the Animator parameter name; a miss caches null for
+                // this enum and does not look it up again later.
                 enumToParam.Add(param, GetParameterObject(param.ToString()));
             }
 
