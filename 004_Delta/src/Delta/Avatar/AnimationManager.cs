@@ -359,8 +359,8 @@ namespace Delta.Avatar
             UpdateClipName();
             DoIf(Psyllium, TakePsyllium, ReleasePsyllium);
 
-            // Hash値に対応するAnimationTypeが存在しない場合はなにもしない
-            if (!animationHashToAnimTypes.ContainsKey(currentPlayAnimState)) { return; }
+            // AnimationType の対応表が空の場合はなにもしない
+            if (animationHashToAnimTypes.Count == 0) { return; }
             var currentAnimatorState = AvatarAnimator.GetCurrentAnimatorStateInfo(0);
             var hash = currentAnimatorState.shortNameHash;//現在アニメーターが再生中のステートのHash値取得
             bool isSameExecutionFrame = hash == currentPlayAnimState;
