@@ -304,9 +304,9 @@ namespace Delta.Avatar
             //ゲームオブジェクト生成用の初期化
             if (repObjPool == null)
             {
-                // The pool is created only for Billboard and Replace. In Silhouette mode
+                // The pool is created only for Billboard, Silhouette and Replace. In other modes
                 // repObjPool stays null, so ReplaceAvatar gets no object and nothing is swapped.
-                if (displayMode == DisplayMode.Billboard || displayMode == DisplayMode.Replace)
+                if (displayMode == DisplayMode.Billboard || displayMode == DisplayMode.Silhouette || displayMode == DisplayMode.Replace)
                 {
                     GameObject obj = new GameObject("ReplaceObjectPool");
                     if (obj)
