@@ -191,9 +191,9 @@ namespace Delta.Avatar
             {
                 if (!munObjSync.IsFalling && !munObjSync.IsJumping)
                 {
-                    // animationParamMgr is non-null here, because animationParameterMoveDir_ can
-                    // only be set in the branch above where it was non-null.
-                    if (animationParameterMoveDir_ != null && (int)animationParamMgr.GetParameterValue(animationParameterMoveDir_) != 0)
+                    // animationParamMgr can be null even when animationParameterMoveDir_ was cached
+                    // in an earlier frame, because the manager can go away afterwards.
+                    if (animationParamMgr != null && animationParameterMoveDir_ != null && (int)animationParamMgr.GetParameterValue(animationParameterMoveDir_) != 0)
                     {
                         animationParamMgr.SetAnimationParameter(moveDirParamIndex, 0);
                         var anim = munObjSync.avatarParam?.AnimationManager;
