@@ -181,7 +181,7 @@ namespace Delta.Avatar.Default
         {
             var ret = !textureOrderDic_.ContainsKey(type);
 
-            textureOrderDic_[type] = texture_order;
+            if (ret) textureOrderDic_[type] = texture_order;
 
             return ret;
         }
@@ -222,6 +222,7 @@ namespace Delta.Avatar.Default
         {
             // Padding 0 and a maximum size of AtlasTextureSize; larger inputs are scaled down to
             // fit, and the returned rects are in 0–1 UV space.
+            CreateAtlasTexture();
             return atlasTexture_.PackTextures(textures, 0, AtlasTextureSize);
         }
 
