@@ -215,9 +215,10 @@ namespace Delta.Avatar.Default
 
         public AccessoryAttacher GetAccessoryAttacher()
         {
-            // Uses ?? on a Unity object. Unlike the explicit null checks in the other getters,
-            // this does not treat a destroyed component as missing.
-            return gameObject.GetComponent<AccessoryAttacher>() ?? gameObject.AddComponent<AccessoryAttacher>();
+            // Like the explicit null checks in the other getters, this treats a destroyed
+            // component as missing.
+            AccessoryAttacher attacher = gameObject.GetComponent<AccessoryAttacher>();
+            return null != attacher ? attacher : gameObject.AddComponent<AccessoryAttacher>();
         }
 
         public FaceTextureBlender GetFaceTextureBlender()
@@ -765,7 +766,11 @@ namespace Delta.Avatar.Default
 
             #region combine
             // The combiner lives on the parent, not on this object, and is reused across loads.
-            SkinnedMeshCombiner combiner = parent.GetComponent<SkinnedMeshCombiner>() ?? parent.AddComponent<SkinnedMeshCombiner>();
+            SkinnedMeshCombiner combiner = parent.GetComponent<SkinnedMeshCombiner>();
+            if (null == combiner)
+            {
+                combiner = parent.AddComponent<SkinnedMeshCombiner>();
+            }
 
             //以前に生成した body を破棄
             try
@@ -805,6 +810,7 @@ namespace Delta.Avatar.Default
             else
             {
                 UnityEngine.Debug.LogError("素体のインスタンス化に失敗しました");
+                IsLoading = false;
                 yield break;
             }
 
@@ -831,6 +837,7 @@ namespace Delta.Avatar.Default
                     else
                     {
                         UnityEngine.Debug.LogError(string.Format("パーツ({0})のインスタンス化に失敗しました", obj.name));
+                        IsLoading = false;
                         yield break;
                     }
                 }
@@ -1098,7 +1105,7 @@ namespace Delta.Avatar.Default
             yield return SetUpBones();
 
             SetRendererEnabled(is_enable_render);
-            // Reached only on full success. The early yield breaks above leave IsLoading true.
+            // Reached only on full success; the breaks above clear IsLoading themselves.
             IsLoading = false;
         }
 
