@@ -45,7 +45,7 @@ namespace Delta.Avatar.Default
         private Transform cameraFocus = null;
 
         [SerializeField, Range(0.5f, 2f)]
-        private float farDistance = 0.5f;
+        private float farDistance = 2f;
         /// <summary>
         /// Not serialized, so the inspector cannot change it; UPPER_BODY, LOWER_BODY and FOOT
         /// always use this value.
