@@ -326,14 +326,13 @@ namespace Delta.Avatar.Default
 						StartCoroutine(avatarSetting.ApplySaveData(() =>
 						{
 							uiGenerator.Redraw();
+							// The reset reselects the large tab that was active before, taken
+							// before the previous large button is cleared.
+							var index = categoryPressBtnList.IndexOf(prevPressLargeButton);
 							// Clearing the previous large button makes the next tab press count as
 							// a new press, so IsPressSameButton does not skip rebuilding the menu
 							// after Redraw.
 							prevPressLargeButton = null;
-							// The reset reselects the category that was active before, so
-							// curSelectPressBtn must be one of the category buttons; if it is not
-							// found, the index is -1 and the list access throws.
-							var index = categoryPressBtnList.IndexOf(curSelectPressBtn);
 							categoryPressBtnList[index].GetComponent<DefaultAvatarSettingItem>().unityEvent.Invoke();
 						}, avatarSetting.defaultSetting.Clone()));
 					},
@@ -803,8 +802,8 @@ namespace Delta.Avatar.Default
 
 		public void ChangeToHighlight(GameObject pressBtn, GameObject prevPressBtn)
 		{
-			// Every highlight, large or middle, updates the current selection, which the reset and
-			// scroll handlers use to find their category.
+			// Every highlight, large or middle, updates the current selection; the reset and scroll
+			// handlers find their category by the large button instead.
 			curSelectPressBtn = pressBtn;
 			pressBtn.GetComponent<Image>().sprite = highlightSprite;
 			pressBtn.GetComponentInChildren<Text>().color = Color.white;
@@ -1140,10 +1139,7 @@ namespace Delta.Avatar.Default
 				categoryContentRectTransform.position = new Vector3((pos.x - defaultCategoryContentPos.x), pos.y, pos.z);
 			}
 
-			// IndexOf returns -1 when the current button is not in the category list, and indexing
-			// with -1 then throws; the right step relies on a category button already being
-			// selected.
-			var index = categoryPressBtnList.IndexOf(curSelectPressBtn);
+			var index = categoryPressBtnList.IndexOf(prevPressLargeButton);
 			// Index is clamped at the last entry, so pressing right on the last category
 			// re-invokes that same category instead of wrapping.
 			if (index < categoryPressBtnList.Count - 1)
@@ -1165,7 +1161,7 @@ namespace Delta.Avatar.Default
 				categoryContentRectTransform.position = new Vector3((pos.x + defaultCategoryContentPos.x), pos.y, pos.z);
 			}
 
-			var index = categoryPressBtnList.IndexOf(curSelectPressBtn);
+			var index = categoryPressBtnList.IndexOf(prevPressLargeButton);
 			// Index is clamped at 0, so pressing left on the first category re-invokes it; an
 			// index of -1 (button not found) is not 0 and becomes -2, which throws.
 			if (index != 0)
