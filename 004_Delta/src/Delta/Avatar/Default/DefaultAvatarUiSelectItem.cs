@@ -268,11 +268,11 @@ namespace Delta.Avatar.Default
                 // 初期選択indexを決定
                 if (data.mstDataId == saveData_wearId)
                 {
-                    // This takes the entry's own index. For part lists that is the position in the
-                    // full record array, not the position in listData. With records [A(cat 1),
+                    // This takes the entry's position in listData, not its own index. For part lists
+                    // the own index is the position in the full record array. With records [A(cat 1),
                     // B(cat 2), C(cat 2)] and cat 2 selected, C gets index 2 but sits at list
                     // position 1.
-                    selectIndex = data.index;
+                    selectIndex = listData.IndexOf(data);
                 }
                 // 選択したデフォルトアバターのデータ
                 data.name = Singleton<Delta.Core.Language.ApplicationLanguage>.Instance.Localiz.GetUIText(data.name);
