@@ -75,30 +75,39 @@ namespace Delta.Avatar.Default
             }
 
             // 値変更を伝えるためにコールバック設定
-            minusBtnCol.Callback = () =>
+            if (minusBtnCol != null)
             {
-                SetValue(slider.value - changeAmount, min, max);
-            };
-            minusBtnCol.onLongPress = () =>
-            {
-                SetValue(slider.value - changeAmount, min, max);
-            };
+                minusBtnCol.Callback = () =>
+                {
+                    SetValue(slider.value - changeAmount, min, max);
+                };
+                minusBtnCol.onLongPress = () =>
+                {
+                    SetValue(slider.value - changeAmount, min, max);
+                };
+            }
 
-            plusBtnCol.Callback = () =>
+            if (plusBtnCol != null)
             {
-                SetValue(slider.value + changeAmount, min, max);
-            };
-            plusBtnCol.onLongPress = () =>
-            {
-                SetValue(slider.value + changeAmount, min, max);
-            };
+                plusBtnCol.Callback = () =>
+                {
+                    SetValue(slider.value + changeAmount, min, max);
+                };
+                plusBtnCol.onLongPress = () =>
+                {
+                    SetValue(slider.value + changeAmount, min, max);
+                };
+            }
 
             // Resets to the value captured at the end of Initialize. That value is already
             // clamped.
-            initBtnCol.Callback = () =>
+            if (initBtnCol != null)
             {
-                SetValue(initValue, min, max);
-            };
+                initBtnCol.Callback = () =>
+                {
+                    SetValue(initValue, min, max);
+                };
+            }
 
             // スライダーも値変更が来たら値表示を変更
             slider.onValueChanged.AddListener((float a) =>
