@@ -351,7 +351,9 @@ namespace Delta.Avatar.Default
 			slotIndex = newSlotNum;
 			// genderIndex follows the slot's saved gender, so defaultSetting and part lookups use
 			// that gender afterwards.
-			genderIndex = DefaultAvatar.GetGenderInnerIndex((DefaultAvatar.Gender)saveData.gender);
+			if (saveData != null) {
+				genderIndex = DefaultAvatar.GetGenderInnerIndex((DefaultAvatar.Gender)saveData.gender);
+			}
 		}
 
 		public void Save(Action onCompleteSave = null)
@@ -362,6 +364,9 @@ namespace Delta.Avatar.Default
 				MenuSingleton<DefaultAvatarMenu>.Instance.avatarSetting?.propertyParts,
 			  () =>
 			  {
+				  if (onCompleteSave != null) {
+					  onCompleteSave();
+				  }
 			  },
 			  null);
 		}
