@@ -121,6 +121,7 @@ namespace Delta.Avatar.Default
 									// Name PlateのアクティブをLoad前の状態に戻す
 									var isNamePlateActive = syncObj.IsNamePlateActive();
 									nearestInfo.state = FacePictureLoader.FacePictureInfo.State.Loaded;
+									nearestInfo.facePicture.gameObject.SetActive(true);
 									syncObj.SetNamePlateActive(isNamePlateActive, true);
 								}
 
