@@ -16,6 +16,7 @@ namespace UnityEngine
         public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
         public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
         public int blendShapeCount { get; set; }
+        public UnityEngine.Rendering.IndexFormat indexFormat { get; set; }
         public Bounds bounds { get; set; }
         public bool isReadable { get { return true; } }
         public int vertexCount { get { return vertices.Length; } }

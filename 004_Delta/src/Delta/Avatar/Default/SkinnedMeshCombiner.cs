@@ -457,6 +457,10 @@ namespace Delta.Avatar.Default
                 }
 
                 combined_mesh.subMeshCount = materials.Length;
+                if (vertices.Count > 65535)
+                {
+                    combined_mesh.indexFormat = IndexFormat.UInt32;
+                }
                 // Vertex data is assigned before SetTriangles, since triangles must index existing
                 // vertices.
                 combined_mesh.vertices = vertices.ToArray();
@@ -613,7 +617,8 @@ namespace Delta.Avatar.Default
             ClearSourceTexturesForAtlas();
 
             // アトラス用テクスチャを収集
-            foreach (var material in skinned_mesh_renderer.sharedMaterials)
+            Material[] source_materials = skinned_mesh_renderer.sharedMaterials;
+            foreach (var material in source_materials)
             {
                 var tex = material.mainTexture as Texture2D;
                 if (tex != null)
@@ -626,7 +631,17 @@ namespace Delta.Avatar.Default
             // テクスチャをアトラス化
             AtlasTexture atlas_texture = GetComponentInParent<DefaultAvatar>().GetAtlasTexture();
 
-            Rect[] packed_texture_rects = atlas_texture.PackTextures(sourceTexturesForAtlas_.Values.ToArray());
+            Rect[] atlas_rects = atlas_texture.PackTextures(sourceTexturesForAtlas_.Values.ToArray());
+            List<string> texture_names = sourceTexturesForAtlas_.Keys.ToList();
+            Rect[] packed_texture_rects = new Rect[source_materials.Length];
+            for (int m = 0; m < source_materials.Length; m++)
+            {
+                var tex = source_materials[m].mainTexture as Texture2D;
+                if (tex != null)
+                {
+                    packed_texture_rects[m] = atlas_rects[texture_names.IndexOf(tex.name)];
+                }
+            }
 
             Destroy(atlasMaterial_);
             atlasMaterial_ = new Material(ShaderCache.GetShader("Unlit/Texture"));
