@@ -256,9 +256,10 @@ namespace Delta.Avatar
                 Vector3 diffL = leftPos - leftPosPrev_;
 
                 // Rays are recast only after a foot moves; otherwise the cached hit is reused. A
-                // valid flag stays true once any ray has hit.
+                // valid flag records whether that foot's latest ray hit.
                 if (diffR.sqrMagnitude > InvalidFootDistance)
                 {
+                    validRightFootRay_ = false;
                     // The ray starts 0.3 m above the bone, so ground slightly above the foot is
                     // still found.
                     if (Physics.Raycast(rightPos + Vector3.up * 0.3f, Vector3.down, out rightFootRay_, float.MaxValue, playerLayerMask_, QueryTriggerInteraction.Ignore))
@@ -273,6 +274,7 @@ namespace Delta.Avatar
 
                 if (diffL.sqrMagnitude > InvalidFootDistance)
                 {
+                    validLeftFootRay_ = false;
                     if (Physics.Raycast(leftPos + Vector3.up * 0.3f, Vector3.down, out leftFootRay_, float.MaxValue, playerLayerMask_, QueryTriggerInteraction.Ignore))
                     {
                         validLeftFootRay_ = true;
