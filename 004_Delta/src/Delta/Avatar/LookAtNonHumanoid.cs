@@ -88,6 +88,7 @@ namespace Delta.Avatar
                         isEmote = SingletonMonoBehaviour<MoveManager>.Instance.IsEmote;
                     }
 
+                    Quaternion qStart = lookTarget.rotation;
                     if (!isEmote)
                     {
                         // The previous frame's rate decides this: a clamped gaze uses the view
@@ -112,7 +113,7 @@ namespace Delta.Avatar
 
                     // LookAt is called twice only to read two rotations; the starting rotation is
                     // saved first so the blend starts from it.
-                    Quaternion qBefore = lookTarget.rotation;
+                    Quaternion qBefore = qStart;
 
                     //クォータニオンの決定
                     lookTarget.LookAt(lookAtPos);
