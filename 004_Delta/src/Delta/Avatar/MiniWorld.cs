@@ -67,9 +67,12 @@ namespace Delta.Avatar
 
 		public void SetTrackingMode(ulong entityID, GameObject trackingTarget, Vector3 posOffset, Action<ulong> targetLostCallback)
 		{
-			// A null target is ignored, and any previous tracking stays as it was.
+			// A null target stops any previous tracking.
 			if (trackingTarget == null)
 			{
+				tracking = false;
+				trackedObject = null;
+				OnTrackedObjectLost = null;
 				return;
 			}
 
@@ -188,6 +191,10 @@ namespace Delta.Avatar
 				// Losing the tracked object releases the marker back to the pool through
 				// DestroySymbol.
 				symbol.SetTrackingMode(entityID, trackedObject, trackPosOffset, DestroySymbol);
+			}
+			else
+			{
+				symbol.SetTrackingMode(entityID, null, trackPosOffset, null);
 			}
 			
 			symbolObjects.Add(entityID, symbol);
