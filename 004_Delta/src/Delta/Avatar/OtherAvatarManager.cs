@@ -436,10 +436,9 @@ namespace Delta.Avatar
 
                                 otherPlayer.nearcastPosition = IWClient.GetNearcastPosition(selfPos, otherPlayerPos);
 
-                                // roomInfoManager_ is dereferenced here without a null check, so a
-                                // missing RoomInfoManager throws and the catch below ends the
-                                // pass.
-                                if (otherPlayer.inDisplayRange && roomInfoManager_.IsParallelStaff(otherPlayer.SyncObj.CharacterID))
+                                // roomInfoManager_ is null when no RoomInfoManager exists; then no
+                                // player is treated as staff.
+                                if (otherPlayer.inDisplayRange && roomInfoManager_ != null && roomInfoManager_.IsParallelStaff(otherPlayer.SyncObj.CharacterID))
                                 {
                                     // Staff in view are counted so the visible budget can grow to
                                     // at least the number of staff.
@@ -512,8 +511,8 @@ namespace Delta.Avatar
                         // the name plate limit.
                         registerdStaffList.Sort((OtherPlayer a, OtherPlayer b) =>
                         {
-                            bool isRegisteredA = roomInfoManager_.IsParallelStaff(a.SyncObj.CharacterID);
-                            bool isRegisteredB = roomInfoManager_.IsParallelStaff(b.SyncObj.CharacterID);
+                            bool isRegisteredA = roomInfoManager_ != null && roomInfoManager_.IsParallelStaff(a.SyncObj.CharacterID);
+                            bool isRegisteredB = roomInfoManager_ != null && roomInfoManager_.IsParallelStaff(b.SyncObj.CharacterID);
 
                             //スタッフを優先的に描画する
                             if (isRegisteredA && !isRegisteredB) return -1;
