@@ -245,7 +245,11 @@ namespace Delta.Avatar
                 }
             }
 
-            AvatarParameter param = avatar.GetComponent<AvatarParameter>() ?? avatar.AddComponent<AvatarParameter>();
+            AvatarParameter param = avatar.GetComponent<AvatarParameter>();
+            if (param == null)
+            {
+                param = avatar.AddComponent<AvatarParameter>();
+            }
             // The camera and IK setup below depend on Initialize having run first.
             param.Initialize();
 
