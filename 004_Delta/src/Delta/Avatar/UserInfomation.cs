@@ -211,9 +211,8 @@ namespace Delta.Avatar
 			code = "";
 			version = 0;
 
-			// Restores when there is a backup, or when container data is still present; in the
-			// second case the fields are reset from an empty backup.
-			if (backupDefaultInfo.OriginalAvatarInfo != null || DefaultInfo.DefaultAvatarContainerData != null)
+			// Restores only when a backup was taken.
+			if (backupDefaultInfo.OriginalAvatarInfo != null || backupDefaultInfo.DefaultAvatarContainerData != null)
 			{
 				if (backupDefaultInfo.OriginalAvatarInfo != null)
 				{
@@ -497,15 +496,14 @@ namespace Delta.Avatar
 			public SocialLinkLoginData(string socialType)
 			{
 				this.socialType = socialType;
-				// Read from per-character user data, which needs LoginInfo to be set before
-				// construction.
-				socialId = SaveDataManager.GetString_UserData(UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid, string.Format("Delta_Social_Account_{0}", this.socialType), string.Empty);
+				// Read from environment storage, where Save writes it.
+				socialId = SaveDataManager.GetString_Environment(string.Format("Delta_Social_Account_{0}", this.socialType), string.Empty);
 			}
 
 			public void Save()
 			{
-				// Written to environment storage without the character id, while the constructor
-				// reads it from per-character storage.
+				// Written to environment storage without the character id, where the constructor
+				// reads it.
 				SaveDataManager.SetString_Environment(string.Format("Delta_Social_Account_{0}", socialType), socialId);
 				SaveDataManager.Save_Environment();
 			}
