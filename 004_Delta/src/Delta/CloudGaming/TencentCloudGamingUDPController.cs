@@ -162,6 +162,10 @@ namespace Delta.CloudGaming
         private void CustomDataChanelReceiveMessage()
         {
             while(true){
+                if (udpSocket == null)
+                {
+                    break;
+                }
             try
                 {
                     // 受信後文字列格納用変数マテリアルを定義
@@ -174,6 +178,10 @@ namespace Delta.CloudGaming
 
 
                     OnReceiveMessage(rcvmsg);
+                }
+                catch (ObjectDisposedException)
+                {
+                    break;
                 }
                 catch (Exception e)
                 {
