@@ -111,9 +111,10 @@ namespace Delta.Tests
             Assert.Same(avatar, AssetBundleCache.GetAssetBundle("avatar_a"));
             AssetBundleCache.Unload("Avatar_A", true);
             Assert.True(AssetBundleCache.Contains("Avatar_A"));
-            Assert.False(AssetBundleCache.Contains("Shared"));
+            Assert.True(AssetBundleCache.Contains("Shared"));   // kept while its parent is held
             AssetBundleCache.Unload("Avatar_A", true);
             Assert.False(AssetBundleCache.Contains("Avatar_A"));
+            Assert.False(AssetBundleCache.Contains("Shared"));
             Assert.DoesNotContain(avatar, AssetBundle.GetAllLoadedAssetBundles());
             Directory.Delete(root, true);
         }

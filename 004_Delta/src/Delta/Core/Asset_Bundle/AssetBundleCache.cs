@@ -118,10 +118,10 @@ namespace Delta.Core.Asset_Bundle
             LoadedAssetBundle loadedAssetBundle = GetLoadedAssetBundle(assetPath);
             if (loadedAssetBundle != null)
             {
-                // Each Unload call drops one reference, and the dependencies are released on the
-                // same call.
+                // Each Unload call drops one reference, and the dependencies are released when the
+                // count reaches zero.
                 loadedAssetBundle.referencedCount_--;
-                if (dependencyAssetBundles_.ContainsKey(loadedAssetBundle) && dependencyAssetBundles_[loadedAssetBundle] != null)
+                if (loadedAssetBundle.referencedCount_ == 0 && dependencyAssetBundles_.ContainsKey(loadedAssetBundle) && dependencyAssetBundles_[loadedAssetBundle] != null)
                 {
                     foreach (var dependencyAssetBundle in dependencyAssetBundles_[loadedAssetBundle])
                     {
