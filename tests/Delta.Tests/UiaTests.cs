@@ -92,7 +92,7 @@ namespace Delta.Tests
         /// (the loading screen's fade sits on it), save data in a fresh folder, texts, thumbnails, the popup manager from
         /// its prefab, the user info holder; then a frame so their Start has run.
         /// </summary>
-        static PopupManager Popups()
+        internal static PopupManager Popups()
         {
             AppStarter.device = DeviceTypeManager.Device.Pc;
             DeviceTypeManager.Instance.Camera_ = new GameObject("Camera").AddComponent<Camera>();

@@ -245,6 +245,7 @@ namespace Delta.Tests
         [Fact]
         public void AssetBundleManagerLoadsABundleFromTheServerCheckVersionNamesOrReportsAMissingManifest()
         {
+            string dataPath = Application.persistentDataPath;
             StartWebApi();
             try
             {
@@ -256,7 +257,7 @@ namespace Delta.Tests
                 Assert.True(EngineLoop.RunUntil(() => ready != null));
                 Assert.False(ready);   // no manifest on the server
 
-                WebApiServer.AddAssetBundle("Windows", "Windows", Setup.Zip("AssetBundleManifest.json", "{\"bundles\": {\"avatar/hat\": {}}}"));
+                WebApiServer.AddAssetBundle("Windows", "Windows", Setup.Zip("AssetBundleManifest.json", "{\"bundles\": {\"avatar/hat\": {}, \"avatar/cap\": {}}}"));
                 WebApiServer.AddAssetBundle("Windows", "avatar/hat", Setup.Zip("hat.txt", "a red hat"));
                 ready = null;
                 manager.StartCoroutine(manager.Initialize(ok => ready = ok));
@@ -269,11 +270,22 @@ namespace Delta.Tests
                 Assert.Equal("a red hat", hat.text);
                 Assert.Contains(WebApiServer.Received, r => r.Api == "assetbundle/asset_bundle/download/Windows/avatar/hat" && r["unity_version"] == "Unity2019");
                 Assert.False(AssetBundleCache.Contains("avatar/hat"));   // unloaded once handed over
+
+                // A bundle the server does not have yet: its error popup, and Retry loads it anew once it is there.
+                UiaTests.Popups();
+                TextAsset cap = null;
+                manager.StartLoadAssetBundle<TextAsset>("avatar/cap", asset => cap = asset);
+                Assert.True(EngineLoop.RunUntil(Delta.Ui.Common.ErrorPopup.IsShowErrorPopup));
+                WebApiServer.AddAssetBundle("Windows", "avatar/cap", Setup.Zip("cap.txt", "a blue cap"));
+                UiaTests.Click(UnityEngine.Object.FindObjectOfType<Delta.Ui.Common.ErrorPopup>().transform.Find("bg1/Button2"));
+                Assert.True(EngineLoop.RunUntil(() => cap != null));
+                Assert.Equal("a blue cap", cap.text);
             }
             finally
             {
                 foreach (var api in WebApiServer.Handlers.Keys.Where(k => k.StartsWith("assetbundle/"))) WebApiServer.Handlers.TryRemove(api, out _);
                 WebApiServer.Stop();
+                Application.persistentDataPath = dataPath;
             }
         }
 

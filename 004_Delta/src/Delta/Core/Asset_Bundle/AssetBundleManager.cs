@@ -132,7 +132,8 @@ namespace Delta.Core.Asset_Bundle
 				return;
 			}
 			AssetBundleManager.SingleLoadCoroutine<T> singleLoadCoroutine2 = new AssetBundleManager.SingleLoadCoroutine<T>(assetPath, callback);
-			singleLoadCoroutine2.coroutine = (this.loadFromStreamingAssets ? this.loader.LoadAssetBundleCoroutine<T>(assetPath, this.platformType, new LoadAssetBundles.AsyncAssetLoaded<T>(singleLoadCoroutine2.OnLoaded), isImmediatelyUnload, unloadAllLoadedObjects) : this.loader.LoadAssetBundleCoroutine<T>(AssetBundleManager.url + this.downloadDir, assetPath, this.platformType, new LoadAssetBundles.AsyncAssetLoaded<T>(singleLoadCoroutine2.OnLoaded), isImmediatelyUnload, unloadAllLoadedObjects));
+			singleLoadCoroutine2.createCoroutine = () => (this.loadFromStreamingAssets ? this.loader.LoadAssetBundleCoroutine<T>(assetPath, this.platformType, new LoadAssetBundles.AsyncAssetLoaded<T>(singleLoadCoroutine2.OnLoaded), isImmediatelyUnload, unloadAllLoadedObjects) : this.loader.LoadAssetBundleCoroutine<T>(AssetBundleManager.url + this.downloadDir, assetPath, this.platformType, new LoadAssetBundles.AsyncAssetLoaded<T>(singleLoadCoroutine2.OnLoaded), isImmediatelyUnload, unloadAllLoadedObjects));
+			singleLoadCoroutine2.coroutine = singleLoadCoroutine2.createCoroutine();
 			this.waitingCoroutines.Add(singleLoadCoroutine2);
 		}
 
@@ -145,7 +146,8 @@ namespace Delta.Core.Asset_Bundle
 				return;
 			}
 			AssetBundleManager.LoadPackageCoroutine loadPackageCoroutine2 = new AssetBundleManager.LoadPackageCoroutine(assetPath, callback);
-			loadPackageCoroutine2.coroutine = (this.loadFromStreamingAssets ? this.loader.LoadAssetBundlePackageCoroutine(assetPath, this.platformType, new LoadAssetBundles.AssetBundlePackageLoaded(loadPackageCoroutine2.OnLoaded), isImmediatelyUnload, unloadAllLoadedObjects) : this.loader.LoadAssetBundlePackageCoroutine(AssetBundleManager.url + this.downloadDir, assetPath, this.platformType, new LoadAssetBundles.AssetBundlePackageLoaded(loadPackageCoroutine2.OnLoaded), isImmediatelyUnload, unloadAllLoadedObjects));
+			loadPackageCoroutine2.createCoroutine = () => (this.loadFromStreamingAssets ? this.loader.LoadAssetBundlePackageCoroutine(assetPath, this.platformType, new LoadAssetBundles.AssetBundlePackageLoaded(loadPackageCoroutine2.OnLoaded), isImmediatelyUnload, unloadAllLoadedObjects) : this.loader.LoadAssetBundlePackageCoroutine(AssetBundleManager.url + this.downloadDir, assetPath, this.platformType, new LoadAssetBundles.AssetBundlePackageLoaded(loadPackageCoroutine2.OnLoaded), isImmediatelyUnload, unloadAllLoadedObjects));
+			loadPackageCoroutine2.coroutine = loadPackageCoroutine2.createCoroutine();
 			this.waitingCoroutines.Add(loadPackageCoroutine2);
 		}
 
@@ -162,7 +164,8 @@ namespace Delta.Core.Asset_Bundle
 				return;
 			}
 			AssetBundleManager.MultiLoadCoroutine multiLoadCoroutine2 = new AssetBundleManager.MultiLoadCoroutine(assetPath, callback);
-			multiLoadCoroutine2.coroutine = (this.loadFromStreamingAssets ? this.loader.LoadAssetBundleCoroutine(assetPaths, this.platformType, new LoadAssetBundles.AssetBundleLoaded(multiLoadCoroutine2.OnLoaded), isImmediatelyUnload, unloadAllLoadedObjects) : this.loader.LoadAssetBundleCoroutine(AssetBundleManager.url + this.downloadDir, assetPaths, this.platformType, new LoadAssetBundles.AssetBundleLoaded(multiLoadCoroutine2.OnLoaded), isImmediatelyUnload, unloadAllLoadedObjects));
+			multiLoadCoroutine2.createCoroutine = () => (this.loadFromStreamingAssets ? this.loader.LoadAssetBundleCoroutine(assetPaths, this.platformType, new LoadAssetBundles.AssetBundleLoaded(multiLoadCoroutine2.OnLoaded), isImmediatelyUnload, unloadAllLoadedObjects) : this.loader.LoadAssetBundleCoroutine(AssetBundleManager.url + this.downloadDir, assetPaths, this.platformType, new LoadAssetBundles.AssetBundleLoaded(multiLoadCoroutine2.OnLoaded), isImmediatelyUnload, unloadAllLoadedObjects));
+			multiLoadCoroutine2.coroutine = multiLoadCoroutine2.createCoroutine();
 			this.waitingCoroutines.Add(multiLoadCoroutine2);
 		}
 
@@ -311,7 +314,7 @@ namespace Delta.Core.Asset_Bundle
 
 		/// <summary>
 		/// Runs one load and, on error, shows a popup that holds this coroutine until it closes.
-		/// Retry reruns the same enumerator after one second; cancel drops every waiting load and
+		/// Retry runs the load anew after one second; cancel drops every waiting load and
 		/// stops every running one.
 		/// </summary>
 		private IEnumerator WrapCoroutine(AssetBundleManager.LoadCoroutine runningCoroutine)
@@ -349,6 +352,7 @@ namespace Delta.Core.Asset_Bundle
 						break;
 					}
 					yield return new WaitForSeconds(1f);
+					runningCoroutine.coroutine = runningCoroutine.createCoroutine();
 				}
 			}
 			while (isRetry);
@@ -514,6 +518,8 @@ namespace Delta.Core.Asset_Bundle
 		private class LoadCoroutine
 		{
 			public IEnumerator coroutine;
+
+			public Func<IEnumerator> createCoroutine;
 
 			public string bundlePath;
 
