@@ -208,6 +208,14 @@ namespace Delta.Core.Asset_Bundle
             catch(Exception e)
             {
                 Debug.LogException(e);
+                ClearAssetBundleTemporarilyCache(assetPath);
+                foreach (var depAssetPath in GetDependencyAssetBundleNames(assetPath))
+                {
+                    ClearAssetBundleTemporarilyCache(depAssetPath);
+                }
+                UnloadAssetBundles(mainResponseInfo, mainAssetBundle, dependenceResponseInfos, dependenceAssetBundles, unloadAllLoadedObjects);
+                UnloadAssetBundlesFromCache(mainResponseInfo, mainAssetBundle, dependenceResponseInfos, dependenceAssetBundles);
+                callback(new ResponseInfo(mainResponseInfo.url, mainResponseInfo.code, false, false, e.Message), null, null);
                 yield break;
             }
 
@@ -324,6 +332,14 @@ namespace Delta.Core.Asset_Bundle
             catch (Exception e)
             {
                 Debug.LogException(e);
+                ClearAssetBundleTemporarilyCache(assetPath);
+                foreach (var depAssetPath in GetDependencyAssetBundleNames(assetPath))
+                {
+                    ClearAssetBundleTemporarilyCache(depAssetPath);
+                }
+                UnloadAssetBundles(mainResponseInfo, mainAssetBundle, dependenceResponseInfos, dependenceAssetBundles, unloadAllLoadedObjects);
+                UnloadAssetBundlesFromCache(mainResponseInfo, mainAssetBundle, dependenceResponseInfos, dependenceAssetBundles);
+                callback(new ResponseInfo(mainResponseInfo.url, mainResponseInfo.code, false, false, e.Message), null, null);
                 yield break;
             }
 
@@ -335,9 +351,11 @@ namespace Delta.Core.Asset_Bundle
             assetDict = new Dictionary<string, object>();
             foreach (var assetObject in assetObjects)
             {
-                // Dictionary.Add throws if two assets in the bundle share a name, and the
-                // exception is not caught, so the callback is never called.
-                assetDict.Add(assetObject.name, assetObject);
+                // When two assets in the bundle share a name, the first one is kept.
+                if (!assetDict.ContainsKey(assetObject.name))
+                {
+                    assetDict.Add(assetObject.name, assetObject);
+                }
             }
 
             if (!isImmediatelyUnload)
@@ -434,7 +452,7 @@ namespace Delta.Core.Asset_Bundle
             }
 
             // Assets are loaded one after another, not in parallel; a failure in one ends the
-            // coroutine without notifying the callback or releasing bundles.
+            // coroutine with an error callback.
             foreach (var assetPath in mainAssetBundles.Keys)
             {
                 AssetBundle assetBundle = mainAssetBundles[assetPath];
@@ -448,6 +466,23 @@ namespace Delta.Core.Asset_Bundle
                 catch (Exception e)
                 {
                     Debug.LogException(e);
+                    foreach (var path in assetPaths)
+                    {
+                        ClearAssetBundleTemporarilyCache(path);
+                        foreach (var depAssetPath in GetDependencyAssetBundleNames(path))
+                        {
+                            ClearAssetBundleTemporarilyCache(depAssetPath);
+                        }
+                    }
+                    if (isImmediatelyUnload)
+                    {
+                        UnloadAssetBundles(mainResponseInfos, mainAssetBundles, dependenceResponseInfos, dependenceAssetBundles, unloadAllLoadedObjects);
+                    }
+                    else
+                    {
+                        unloadDelegate?.Invoke();
+                    }
+                    callback(new ResponseInfo(mainResponseInfos[assetPath].url, mainResponseInfos[assetPath].code, false, false, e.Message), null, null);
                     yield break;
                 }
 
@@ -612,6 +647,14 @@ namespace Delta.Core.Asset_Bundle
             catch (Exception e)
             {
                 Debug.LogException(e);
+                ClearAssetBundleTemporarilyCache(assetPath);
+                foreach (var depAssetPath in GetDependencyAssetBundleNames(assetPath))
+                {
+                    ClearAssetBundleTemporarilyCache(depAssetPath);
+                }
+                UnloadAssetBundles(mainResponseInfo, mainAssetBundle, dependenceResponseInfos, dependenceAssetBundles, unloadAllLoadedObjects);
+                UnloadAssetBundlesFromCache(mainResponseInfo, mainAssetBundle, dependenceResponseInfos, dependenceAssetBundles);
+                callback(new ResponseInfo(mainResponseInfo.url, mainResponseInfo.code, false, false, e.Message), null, null);
                 yield break;
             }
             yield return request;
@@ -715,6 +758,14 @@ namespace Delta.Core.Asset_Bundle
             catch (Exception e)
             {
                 Debug.LogException(e);
+                ClearAssetBundleTemporarilyCache(assetPath);
+                foreach (var depAssetPath in GetDependencyAssetBundleNames(assetPath))
+                {
+                    ClearAssetBundleTemporarilyCache(depAssetPath);
+                }
+                UnloadAssetBundles(mainResponseInfo, mainAssetBundle, dependenceResponseInfos, dependenceAssetBundles, unloadAllLoadedObjects);
+                UnloadAssetBundlesFromCache(mainResponseInfo, mainAssetBundle, dependenceResponseInfos, dependenceAssetBundles);
+                callback(new ResponseInfo(mainResponseInfo.url, mainResponseInfo.code, false, false, e.Message), null, null);
                 yield break;
             }
 
@@ -726,7 +777,10 @@ namespace Delta.Core.Asset_Bundle
             assetDict = new Dictionary<string, object>();
             foreach (var assetObject in assetObjects)
             {
-                assetDict.Add(assetObject.name, assetObject);
+                if (!assetDict.ContainsKey(assetObject.name))
+                {
+                    assetDict.Add(assetObject.name, assetObject);
+                }
             }
 
             if (!isImmediatelyUnload)
@@ -833,6 +887,23 @@ namespace Delta.Core.Asset_Bundle
                 catch (Exception e)
                 {
                     Debug.LogException(e);
+                    foreach (var path in assetPaths)
+                    {
+                        ClearAssetBundleTemporarilyCache(path);
+                        foreach (var depAssetPath in GetDependencyAssetBundleNames(path))
+                        {
+                            ClearAssetBundleTemporarilyCache(depAssetPath);
+                        }
+                    }
+                    if (isImmediatelyUnload)
+                    {
+                        UnloadAssetBundles(mainResponseInfos, mainAssetBundles, dependenceResponseInfos, dependenceAssetBundles, unloadAllLoadedObjects);
+                    }
+                    else
+                    {
+                        unloadDelegate?.Invoke();
+                    }
+                    callback(new ResponseInfo(mainResponseInfos[assetPath].url, mainResponseInfos[assetPath].code, false, false, e.Message), null, null);
                     yield break;
                 }
 
@@ -895,7 +966,8 @@ namespace Delta.Core.Asset_Bundle
             // マニフェストのパスを取得。
             string manifestPath = GetStreamingAssetsBundlePath(platformType, platformType.ToString());
             // A missing file only logs; streamingAssetsManifest then stays null. The
-            // StreamingAssets loaders still read dependencies from manifest, the server one.
+            // StreamingAssets loaders read dependencies from manifest, the server one, when it
+            // is loaded.
             if (!File.Exists(manifestPath))
             {
                 Debug.Log("Not exist asset bundle manifest. path=" + manifestPath);
@@ -1034,6 +1106,7 @@ namespace Delta.Core.Asset_Bundle
                     if (!info.IsError())
                     {
                         bundle = DownloadHandlerAssetBundle.GetContent(uwr);
+                        assetBundleTemporarilyCaches_[assetPath] = bundle;
                     }
                 }
 
@@ -1068,8 +1141,8 @@ namespace Delta.Core.Asset_Bundle
 
         private bool HasDependenciesAsset(string assetPath)
         {
-            // This reads manifest, so it throws a NullReferenceException if the server manifest
-            // has not been loaded.
+            // This reads manifest, or streamingAssetsManifest when it is null, so it throws a
+            // NullReferenceException if neither manifest has been loaded.
             return GetDependenciesAssetCount(assetPath) != 0;
         }
 
@@ -1078,12 +1151,12 @@ namespace Delta.Core.Asset_Bundle
         /// </summary>
         private int GetDependenciesAssetCount(string assetPath)
         {
-            return manifest.GetAllDependencies(assetPath).Length;
+            return (manifest ?? streamingAssetsManifest).GetAllDependencies(assetPath).Length;
         }
 
         public string[] GetDependencyAssetBundleNames(string assetPath)
         {
-            return manifest.GetAllDependencies(assetPath);
+            return (manifest ?? streamingAssetsManifest).GetAllDependencies(assetPath);
         }
 
         /// <summary>
@@ -1197,7 +1270,15 @@ namespace Delta.Core.Asset_Bundle
                 // Dictionary.Add throws if the path is already present. The entry is only removed
                 // by ClearAssetBundleTemporarilyCache after the caller's callback, so a second
                 // load of the same path before that clear must take the reuse branch above.
-                assetBundleTemporarilyCaches_.Add(assetPath, bundle);
+                if (bundle == null)
+                {
+                    responseInfo.url = bundlePath;
+                    responseInfo.error = "AssetBundle load failed : " + bundlePath;
+                }
+                else
+                {
+                    assetBundleTemporarilyCaches_.Add(assetPath, bundle);
+                }
 
                 webRequestedAssetBundleList_.Remove(assetPath);
             }
@@ -1215,7 +1296,7 @@ namespace Delta.Core.Asset_Bundle
         {
             List<Coroutine> task = new List<Coroutine>();
 
-            string[] depPaths = manifest.GetAllDependencies(assetPath);
+            string[] depPaths = (manifest ?? streamingAssetsManifest).GetAllDependencies(assetPath);
             List<AssetBundle> dependenceBundles = new List<AssetBundle>();
             List<ResponseInfo> responseInfos = new List<ResponseInfo>();
             foreach (var depPath in depPaths)
@@ -1459,11 +1540,11 @@ namespace Delta.Core.Asset_Bundle
             // 依存アセット
             if (HasDependenciesAsset(assetPath))
             {
-                // This loop walks dependenceAssetBundles, so when LoadDependencies has cleared the
-                // array after a failure the loop sees no elements and the check passes.
-                for (int i = 0; i < dependenceAssetBundles.Length; i++)
+                // This loop walks dependenceResponseInfos, which keeps every entry even when
+                // LoadDependencies has cleared the bundle array after a failure.
+                for (int i = 0; i < dependenceResponseInfos.Length; i++)
                 {
-                    if (dependenceAssetBundles[i] == null && dependenceResponseInfos[i].IsError())
+                    if (dependenceResponseInfos[i].IsError())
                     {
                         // エラーになったら読み込んだAssetBundleをUnloadする
                         if (mainResponseInfo.isLoadedFromCache == false)
@@ -1517,9 +1598,9 @@ namespace Delta.Core.Asset_Bundle
                 string assetPath = pair.Key;
                 if (HasDependenciesAsset(assetPath))
                 {
-                    for (int i = 0; i < pair.Value.Length; i++)
+                    for (int i = 0; i < dependenceResponseInfos[assetPath].Length; i++)
                     {
-                        if (pair.Value[i] == null && dependenceResponseInfos[assetPath][i].IsError())
+                        if (dependenceResponseInfos[assetPath][i].IsError())
                         {
                             // エラーになったら読み込んだAssetBundleをUnloadする
                             if (mainResponseInfos[assetPath].isLoadedFromCache == false)
