@@ -100,8 +100,8 @@ namespace Delta.Core.GameTime
         // 時刻を取得
         public string GetNow()
         {
-            // hh is the 12-hour clock with no AM/PM mark, so morning and afternoon print alike.
-            return GetDateTimeByUnixTime(this.GetGameUnixTime()).ToString("yyyy年MM月dd日hh時mm分ss秒");
+            // HH is the 24-hour clock, so morning and afternoon print distinctly.
+            return GetDateTimeByUnixTime(this.GetGameUnixTime()).ToString("yyyy年MM月dd日HH時mm分ss秒");
         }
     }
 }

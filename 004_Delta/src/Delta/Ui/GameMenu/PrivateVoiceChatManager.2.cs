@@ -373,9 +373,8 @@ namespace Delta.Ui.GameMenu
 							int roomId = (int)Delta.Core.Utility.SingletonMonoBehaviour<RoomInfoManager>.Instance.roomInfo.roomId;
 							string roomUUID = cyvevik.MMVVEngineManager.Instance.room_uuid;
 							// The channel id combines the sender uuid with the game time, for
-							// example "abc-PVC-20240102030405". The "hh" format is a 12-hour
-							// clock, so times twelve hours apart give the same text.
-							string time_val = Delta.Core.GameTime.GameTimeManager.GetDateTimeByUnixTime(Delta.Core.Utility.SingletonMonoBehaviour<Delta.Core.GameTime.GameTimeManager>.Instance.GetGameUnixTime()).ToString("yyyyMMddhhmmss");  
+							// example "abc-PVC-20240102030405", the hour on the 24-hour clock.
+							string time_val = Delta.Core.GameTime.GameTimeManager.GetDateTimeByUnixTime(Delta.Core.Utility.SingletonMonoBehaviour<Delta.Core.GameTime.GameTimeManager>.Instance.GetGameUnixTime()).ToString("yyyyMMddHHmmss");  
 							string channelId = string.Format("{0}-PVC-{1}", from_uuid, time_val);     
 
 							// プライベート発言のエリア内であれば
