@@ -148,7 +148,7 @@ namespace Delta.CloudGaming
                 byte[] sendBytes = Encoding.UTF8.GetBytes(jsonStr);
 
                 udpSocket.SendTo(sendBytes, sendBytes.Length, SocketFlags.None, remote);
-                Debug.Log("[TencentCloudGamingUDPController.CustomDataChanelSendMessage] type : " + type + ", message : " + message);
+                Debug.Log("[TencentCloudGamingUDPController.CustomDataChanelSendMessage] type : " + type + ", message : " + (type == "OnFocusInputField_Password" ? "***" : message));
             }
             catch (Exception e)
             {
@@ -199,7 +199,7 @@ namespace Delta.CloudGaming
 
             // 受信した文字列をシリアライズ
             TencentCloudGamingMessage revJson = JsonUtility.FromJson<TencentCloudGamingMessage>(message);
-            Debug.Log("[TencentCloudGamingUDPController.CustomDataChanelReceiveMessage] type : " + revJson.type + ", message : " + revJson.message);
+            Debug.Log("[TencentCloudGamingUDPController.CustomDataChanelReceiveMessage] type : " + revJson.type + ", message : " + (revJson.type == "InputText" ? "***" : revJson.message));
 
             context.Post(_ =>
             {

@@ -85,7 +85,7 @@ namespace Delta.Core
              {
                  inputFieldComponent.text = message;
 
-                Debug.Log("[InputFieldFocusObserve.InputFieldText] message : " + message);
+                Debug.Log("[InputFieldFocusObserve.InputFieldText] message : " + (inputFieldComponent.inputType == InputField.InputType.Password ? "***" : message));
              }
 
             EventSystem.current.SetSelectedGameObject(null);
