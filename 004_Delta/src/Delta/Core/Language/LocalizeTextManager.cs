@@ -201,11 +201,11 @@ namespace Delta.Core.Language
             if (splitData.Length == 0) return text;
             string sendText = splitData[0];
             if (splitData.Length <= 1) return sendText;
-            int from = 0;
+            int from = GetWidthOfMessage(sendText, font, size, fontStyle);
             for (int i = 1; i < splitData.Length; i++)
             {
                 // from counts the width of the current line, each word measured with its leading
-                // space; it is reset to zero after a break.
+                // space; after a break it restarts at the width of the word that begins the line.
                 from += GetWidthOfMessage(" " + splitData[i], font, size, fontStyle);
                 // A word holding any character outside ASCII or full-width alphanumerics is always
                 // joined with a space and never causes a break, though its width still counts.
@@ -216,7 +216,7 @@ namespace Delta.Core.Language
                 else if (from > maxWidth)
                 {
                     sendText += "\n" + splitData[i];
-                    from = 0;
+                    from = GetWidthOfMessage(splitData[i], font, size, fontStyle);
                 }
                 else
                 {
