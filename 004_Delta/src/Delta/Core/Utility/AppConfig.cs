@@ -299,6 +299,9 @@ namespace Delta.Core.Utility
         {
             SingletonMonoBehaviour<MoveManager>.Instance.mouseSpeed = (float)camAngleSpeed / 100f;
             SingletonMonoBehaviour<MoveController>.Instance.MoveTypeLRisRoll = (lrInputOperation == LRInputOperation.Roll);
+            SingletonMonoBehaviour<MoveController>.Instance.IsVRLocomotionTypeHoloPort = (vrLocomotionType == VRLocomotionType.Holoport);
+            SingletonMonoBehaviour<MoveController>.Instance.IsVRParallelMovementTypeWarp = (vrParallelMovementType == VRParallelMovementType.Warp);
+            SingletonMonoBehaviour<MoveController>.Instance.IsVRTurnTypeWarp = (vrTurnType == VRTurnType.Warp);
             // Volumes are 0..100 mapped linearly onto -80..+20 dB, so 0 gives -80, 80 gives 0 dB,
             // 100 gives +20. Mathf.Lerp clamps its factor, so values outside 0..100 stay within
             // that range.
@@ -372,18 +375,6 @@ namespace Delta.Core.Utility
             }
             avatarDisplayPriority = ((AvatarDisplayPriority)SaveDataManager.GetInt_UserData(userUuid, "OptionAvatarDisplayPriority", (int)AvatarDisplayPriority.Staff));
 
-            // On cloud gaming, the "mobile" deep-link parameter overrides input. "2" forces Move
-            // for left/right, "1" shows the mouse-move control, and any other non-empty value
-            // hides it. These setters save to storage, and the per-user reads that follow then
-            // return what they saved.
-            if (IsCloudGaming && UniversalDeepLinkManager.GetParameter("mobile") != "")
-            {
-                if (UniversalDeepLinkManager.GetParameter("mobile") == "2")
-                {
-                    SetLRInputOperation(LRInputOperation.Move);
-                }
-                SetMouseMoveShowHide(UniversalDeepLinkManager.GetParameter("mobile") == "1" ? MouseMoveShowHide.Show : MouseMoveShowHide.Hide);
-            }
             // Enum values are cast straight from stored ints with no range check.
             mouseMoveShowHide = ((MouseMoveShowHide)SaveDataManager.GetInt_UserData(userUuid, "OptionMouseMoveShowhide", (int)MouseMoveShowHide.Hide));
             voiceChatPriority = ((VoiceChatPriority)SaveDataManager.GetInt_UserData(userUuid, "OptionVoiceChatPriority", (int)VoiceChatPriority.Staff));
@@ -397,6 +388,21 @@ namespace Delta.Core.Utility
             {
                 lrInputOperation = ((LRInputOperation)SaveDataManager.GetInt_UserData(userUuid, "OptionLrInputOperation", (int)LRInputOperation.Move));
             }
+            // On cloud gaming, the "mobile" deep-link parameter overrides input. "2" forces Move
+            // for left/right, "1" shows the mouse-move control, and any other non-empty value
+            // hides it. These setters save to storage, so they run after the per-user reads above
+            // and compare against the stored values.
+            if (IsCloudGaming && UniversalDeepLinkManager.GetParameter("mobile") != "")
+            {
+                if (UniversalDeepLinkManager.GetParameter("mobile") == "2")
+                {
+                    SetLRInputOperation(LRInputOperation.Move);
+                }
+                SetMouseMoveShowHide(UniversalDeepLinkManager.GetParameter("mobile") == "1" ? MouseMoveShowHide.Show : MouseMoveShowHide.Hide);
+            }
+            vrLocomotionType = ((VRLocomotionType)SaveDataManager.GetInt_UserData(userUuid, "OptionVRLocomotionType", (int)VRLocomotionType.Holoport));
+            vrParallelMovementType = ((VRParallelMovementType)SaveDataManager.GetInt_UserData(userUuid, "OptionVRParallelMovementType", (int)VRParallelMovementType.Warp));
+            vrTurnType = ((VRTurnType)SaveDataManager.GetInt_UserData(userUuid, "OptionVRTurnType", (int)VRTurnType.Warp));
             voiceChatBroadcast = ((VoiceChatBroadcast)SaveDataManager.GetInt_UserData(userUuid, "OptionVoiceChatBroadcast", (int)VoiceChatBroadcast.Normal3D));
             // Mic3D is never restored and always falls back to Normal3D on load. The stored value
             // is left as it was.
