@@ -300,10 +300,10 @@ namespace Delta.Core.Utility
         {
             if (WebviewControl.HasInstance)
             {
+                // Waits until the web view reports a width of at least the scaled threshold width, meaning it
+                // has been laid out; par is then computed from the screen width.
+                yield return new WaitUntil(() => WebviewControl.Instance.GetWidthHeight().x >= convertValueWidth_);
                 float par = (float)Screen.width / DefaultConvertValueWidth;
-                // Waits until the web view reports a width larger than the base width, meaning it
-                // has been laid out; par is computed from the screen width beforehand.
-                yield return new WaitUntil(() => WebviewControl.Instance.GetWidthHeight().x > DefaultConvertValueWidth);
 
                 Vector2 size = new Vector2(WebviewControl.Instance.GetWidthHeight().x / par, WebviewControl.Instance.GetWidthHeight().y / par);
                 WebviewControl.Instance.ZFBrowserResize(size.x, size.y);
