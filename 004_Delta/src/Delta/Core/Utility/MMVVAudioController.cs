@@ -39,6 +39,17 @@ namespace Delta.Core.Utility
 
         private bool initialized_ = false;
 
+        // 接続種類リストの排他用
+        private readonly object connectionTypesLock_ = new object();
+
+        public object connectionTypesLock
+        {
+            get
+            {
+                return connectionTypesLock_;
+            }
+        }
+
         [SerializeField]
         private AudioSource audioSource;
 
@@ -72,9 +83,12 @@ namespace Delta.Core.Utility
         /// 使用する接続種類を解除(1,2,3の指定をまとめて解除)
         public void ClearConnectionTypes()
         {
-            if (connectionTypes1_ != null) connectionTypes1_.Clear();
-            if (connectionTypes2_ != null) connectionTypes2_.Clear();
-            if (connectionTypes3_ != null) connectionTypes3_.Clear();
+            lock (connectionTypesLock_)
+            {
+                if (connectionTypes1_ != null) connectionTypes1_.Clear();
+                if (connectionTypes2_ != null) connectionTypes2_.Clear();
+                if (connectionTypes3_ != null) connectionTypes3_.Clear();
+            }
         }
 
         // スピーカー音量を設定する
@@ -91,6 +105,7 @@ namespace Delta.Core.Utility
         void OnAudioFilterRead(float[] data, int channels)
         {
             // Runs on the audio thread, so the lists must not be changed while this runs.
+            lock (connectionTypesLock_)
             if (mmvvServiceManager != null)
             {
                 // 接続種類1.(どれか1つ使用可能)

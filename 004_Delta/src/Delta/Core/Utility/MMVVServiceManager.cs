@@ -978,6 +978,7 @@ namespace Delta.Core.Utility
 					{
 						mmvvAudioController.ClearConnectionTypes();
 
+						lock (mmvvAudioController.connectionTypesLock)
 						if (index == (int)MMVVAudioControllerId.Loudspeaker)
 						{
 							mmvvAudioController.connectionTypes1.Add(ConnectionType.LoudspeakerWorld);
