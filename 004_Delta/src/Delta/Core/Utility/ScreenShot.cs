@@ -42,8 +42,8 @@ namespace Delta.Core.Utility
 
             if (renderTexture == null)
             {
-                // The render texture is sized from the first target only and reused for every
-                // later call.
+                // The render texture is sized from the first target and reused, and it is recreated
+                // in CaptureToReadPixels when a later target has a different size.
                 renderTexture = new RenderTexture(target.width, target.height, 16, RenderTextureFormat.ARGB32);
             }
 
@@ -57,6 +57,14 @@ namespace Delta.Core.Utility
         {
             // schreenShotが終わるまで待つ
             while (isSplitReadingPixels) yield return null;
+
+            if (renderTexture.width != target.width || renderTexture.height != target.height)
+            {
+                if (RenderTexture.active == renderTexture) RenderTexture.active = null;
+                renderTexture.Release();
+                Destroy(renderTexture);
+                renderTexture = new RenderTexture(target.width, target.height, 16, RenderTextureFormat.ARGB32);
+            }
 
             // 一時的にターゲットテクスチャをセット
             var targetTexture = cam.targetTexture;
