@@ -291,9 +291,9 @@ namespace Delta.Device
 		/// <returns></returns>
 		protected override bool IsScroll()
 		{
-			// Screen pixels are scaled by 1000, so any movement above 0.02 pixels counts as a
-			// scroll, and only while a UI element is hit.
-			if ((Input.mousePosition - PrevDownPos).magnitude * 1000.0f > 20.0f && nowHitUi)
+			// Movement of 4 pixels or more counts as a scroll, matching the click drag threshold,
+			// and only while a UI element is hit.
+			if ((Input.mousePosition - PrevDownPos).magnitude >= 4f && nowHitUi)
 			{
 				// Requires the hit UI to have a parent; scrollObj stays unchanged when that parent
 				// has no scroll view.
