@@ -532,7 +532,7 @@ namespace Delta.Device
                 }
                 moveMgr = SingletonMonoBehaviour<MoveManager>.Instance;
             }
-            Vector3 camRotation = this.cam.transform.eulerAngles;
+            Vector3 camRotation = this.cam ? this.cam.transform.eulerAngles : fpsCameraPos.transform.eulerAngles;
 
             switch (mode)
             {
