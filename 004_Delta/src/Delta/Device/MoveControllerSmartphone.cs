@@ -388,6 +388,7 @@ namespace Delta.Device
                         }
                     }
                     break;
+                case TouchPhase.Canceled:
                 case TouchPhase.Ended:
                     // Any ending touch clears onGUI, even one that did not start on UI.
                     onGUI = false;
@@ -398,9 +399,8 @@ namespace Delta.Device
                     }
                     int removeIndex = -1;
                     int nextIndex = -1;
-                    // nextIndex becomes the first slot checked, whether occupied or not, so the
-                    // camera finger moves to slot 0 when slot 1 lifts and to slot 1 when slot 0
-                    // lifts.
+                    // nextIndex becomes the other slot, so the camera finger moves to slot 0
+                    // when slot 1 lifts and to slot 1 when slot 0 lifts.
                     for (int i = 0; i < NumFingers; ++i) {
                         if (FingerIDs[i] != touch.fingerId) {
                             if (nextIndex == -1) {
@@ -408,9 +408,7 @@ namespace Delta.Device
                             }
                             continue;
                         }
-                        if (nextIndex == -1) {
-                            nextIndex = i;
-                        }
+                        nextIndex = (i + 1) % NumFingers;
                         removeIndex = i;
                         FingerIDs[removeIndex] = (int)FingerIDInfo.None;
                         if (!singleTouchFinger) {
