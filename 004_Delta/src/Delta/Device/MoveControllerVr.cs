@@ -220,10 +220,9 @@ namespace Delta.Device
             float speed = moveMgr.runSpeed * 4;
 
             RaycastHit hit;
-            var speedDeltaTime = speed * Time.deltaTime;
-            // The probe ray starts rayOffset above the next-frame position, so a floor exactly at
+            // The probe ray starts rayOffset above the move target position, so a floor exactly at
             // foot level is still hit. Up to quickMoveFallOffset of drop is allowed.
-            Vector3 moveNextPos = player.position + dir * speedDeltaTime + Vector3.up * rayOffset;
+            Vector3 moveNextPos = player.position + dir * speed + Vector3.up * rayOffset;
             Ray ray = new Ray(moveNextPos, Vector3.down);
             bool isFloorHit = false;
             {
@@ -234,8 +233,8 @@ namespace Delta.Device
                 }
             }
             if (isFloorHit) {
-                // The step checks only one frame ahead but moves the full speed (4× run speed)
-                // along dir. dir is not normalised after y is zeroed, so looking up or down
+                // The step moves the full speed (4× run speed) along dir to the probed spot.
+                // dir is not normalised after y is zeroed, so looking up or down
                 // shortens it.
                 Vector3 moveTargetPos = player.position + dir * speed;
                 SingletonMonoBehaviour<MoveManager>.Instance.SetTargetAndMove(moveTargetPos, Quaternion.Euler(new Vector3(0, head.eulerAngles.y, 0)), false);
