@@ -1203,7 +1203,7 @@ namespace Delta.Device
                     MoveController.Instance.transform.parent = go.transform;
 
                     // スケールが自動で補正されないため、影響を調整する.
-                    if (Core.Utility.SingletonMonoBehaviour<Network.RealTime.NetworkPlayerManager>.Instance.SelfAvatar.transform.parent == null)
+                    if (Core.Utility.SingletonMonoBehaviour<Network.RealTime.NetworkPlayerManager>.Instance.SelfAvatar.transform.parent != AvatarPosObject.transform)
                     {
                         SelfAvatarParent = Core.Utility.SingletonMonoBehaviour<Network.RealTime.NetworkPlayerManager>.Instance.SelfAvatar.transform.parent;
                     }
