@@ -114,7 +114,8 @@ namespace Delta.Device
                 pickupObject_[idx] = null;
                 if (ui)
                 {
-                    ui.GetComponent<UiColliderHandle>().ButtonAction_remove();
+                    UiColliderHandle handle = ui.GetComponent<UiColliderHandle>();
+                    if (handle) { handle.ButtonAction_remove(); }
                 }
                 else if (vrKey)
                 {
