@@ -398,7 +398,7 @@ namespace Delta.Device
         // スマホ用のレイキャスト
         public bool RaycastTouchScreen(ref CTouchData touch, out List<RaycastHit> hits, out Vector3 rayPos_, float dist = 100.0f, int mask = 0)
         {
-            hits = new List<RaycastHit>( this.RaycastTouchScreen(touch.datRayPos_, dist, mask) );
+            hits = new List<RaycastHit>( this.RaycastTouchScreen(touch.datRayPos_, dist, mask) ?? new RaycastHit[0] );
             rayPos_ = rayLastPos_;
 
             return 0 < hits.Count;
