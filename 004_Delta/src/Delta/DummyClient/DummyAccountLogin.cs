@@ -452,6 +452,7 @@ namespace Delta.DummyClient
             }, null);
 
             yield return new WaitUntil(() => isResponse == true);
+            isResponse = false;
 
             curParam = GetDefaultRequestParameter((int)requestDevice, device_uuid, lData);
             // No binary avatar code is sent; only the slot number selects the avatar.
