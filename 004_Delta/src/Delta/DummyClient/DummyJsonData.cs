@@ -65,6 +65,7 @@ namespace Delta.DummyClient
                 if (JsonLoad() == false)
                 {
                     JsonWrite();
+                    JsonLoad();
                 }
             }
         }
@@ -130,8 +131,8 @@ namespace Delta.DummyClient
 
             Debug.Log(" 読み込みました。 ディレクトリ : " + dummySettingFilePath);
 
-            // The text fields are only refreshed on a successful load; after the first-run write
-            // in Awake they remain null.
+            // The text fields are only refreshed on a successful load; the first-run write in
+            // Awake is followed by a load so that they are filled.
             guiFieldTexts.timeout = settingData.timeout_msec.ToString();
             guiFieldTexts.num = settingData.num.ToString();
             guiFieldTexts.pos_x = settingData.spawnPoint.x.ToString();
@@ -189,8 +190,11 @@ namespace Delta.DummyClient
                     // The button index is converted straight to the enum, so this assumes the enum
                     // values run 0..n-1 in name order.
                     settingData.webType = (WebRequestManager.ConnectURLtype)Enum.ToObject(typeof(WebRequestManager.ConnectURLtype), num);
-                    //URLデータを書き換えて保存
-                    JsonWrite();
+                    if (JsonLoad() == false)
+                    {
+                        //URLデータを書き換えて保存
+                        JsonWrite();
+                    }
 
                     //リロード　再読み込み
                     if (JsonLoad())
