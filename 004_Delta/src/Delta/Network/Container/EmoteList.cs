@@ -33,7 +33,7 @@ namespace Delta.Network.Container
 
         /// <summary>
         /// Only the first call sends a request. Every later call does nothing and its callback is
-        /// never run. This holds even if the first request failed, because once stays true.
+        /// never run, unless that request failed: once is then cleared so a later call sends again.
         /// </summary>
         public static void Request(Action<EmoteListResponse> success = null)
         {
@@ -48,7 +48,7 @@ namespace Delta.Network.Container
                         if (success != null) success(GetResponse(SingletonMonoBehaviour<WebRequestManager>.Instance.JsonText));
                         jsonData = SingletonMonoBehaviour<WebRequestManager>.Instance.JsonText;
                     },
-                    new Action<int, ErrorContainer>(EmoteError.ErrorHandling)
+                    new Action<int, ErrorContainer>((code, error) => { once = false; EmoteError.ErrorHandling(code, error); })
                 );
             }
         }
