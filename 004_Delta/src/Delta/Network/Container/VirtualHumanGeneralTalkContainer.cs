@@ -44,14 +44,14 @@ namespace Delta.Network.Container
             System.Action<int, ErrorContainer> failure)
         {
             // Reads the shared JsonText inside the callback, so it must still belong to this
-            // request. The failure parameter is not passed on to StartRequest.
+            // request. The failure parameter is passed on to StartRequest.
             SingletonMonoBehaviour<WebRequestManager>.Instance.StartRequest(URL,
                 WebRequestManager.ReceiveType.Json, GetRequestData(messages),
                () =>
                {
                    var response = GetResponse(SingletonMonoBehaviour<WebRequestManager>.Instance.JsonText);
                    success?.Invoke(response);
-               }, null);
+               }, failure);
         }
     }
 
