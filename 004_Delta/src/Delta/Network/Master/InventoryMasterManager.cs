@@ -111,7 +111,7 @@ namespace Delta.Network.Master
                 };
 
                 // Item-set names come from the raw record lists, which are not localized yet at
-                // this point. Avatar and item names are localized further down, after this loop.
+                // this point, so they are localized here as they are copied.
                 CategoryRecord matchCategoryData = GetCategoryMatchData(record.category);
                 item.name = string.Empty;
                 if (matchCategoryData != null)
@@ -129,7 +129,7 @@ namespace Delta.Network.Master
                             {
                                 if (avatarRec.id == record.avatarId)
                                 {
-                                    item.name = avatarRec.name;
+                                    item.name = Singleton<ApplicationLanguage>.Instance.Localiz.GetMasterText(avatarRec.name);
                                     break;
                                 }
                             }
@@ -146,7 +146,7 @@ namespace Delta.Network.Master
                             {
                                 if (itemRec.id == record.itemId)
                                 {
-                                    item.name = itemRec.name;
+                                    item.name = Singleton<ApplicationLanguage>.Instance.Localiz.GetMasterText(itemRec.name);
                                     break;
                                 }
                             }
