@@ -209,12 +209,12 @@ namespace Delta.Network.Master
             List<MasterVersionRecord> localVersions = GetLocalVersionRecords();
 
             // The local list is never null here, so the out lists are null only when
-            // serverVersionRecords is null. In that case the loop below never ends.
+            // serverVersionRecords is null. In that case the check ends without a result.
             SeparationMasterInfos(localVersions.ToArray(), serverVersionRecords, out needUpdateVersions, out existVersions);
 
-            while (needUpdateVersions == null)
+            if (needUpdateVersions == null)
             {
-                yield return null;
+                yield break;
             }
         }
 
