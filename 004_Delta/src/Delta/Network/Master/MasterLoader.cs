@@ -120,7 +120,7 @@ namespace Delta.Network.Master {
 			isWaiting = false;
 			isSucceeded = !request.isNetworkError;
 			Result = request.downloadHandler.data;
-			onDoneDelegate?.Invoke(!IsSucceeded, Result);
+			onDoneDelegate?.Invoke(IsSucceeded, Result);
 		}
 	}
 
@@ -169,6 +169,7 @@ namespace Delta.Network.Master {
 		/// <param name="data">圧縮されているバイナリ</param>
 		private async void unzip(byte[] data) {
 			// 別スレで解凍
+			try {
 			await Task.Run(() => {
 				using (var input = new MemoryStream(data))
 				using (var zipStream = new System.IO.Compression.GZipStream(input, System.IO.Compression.CompressionMode.Decompress)) {
@@ -187,6 +188,9 @@ namespace Delta.Network.Master {
 					unzipped = outStream.ToArray();
 				}
 			});
+			} catch (Exception e) {
+				UnityEngine.Debug.LogException(e);
+			}
 
 			// 処理の終了
 			if (unzipped != null) {
@@ -197,6 +201,8 @@ namespace Delta.Network.Master {
 
 		public UnzipTask(byte[] data) {
 			if (data == null) {
+				isWaiting = false;
+				isSucceeded = false;
 				return;
 			}
 
