@@ -634,7 +634,8 @@ namespace Delta.Network.RealTime
 		{
 			if(netObj)
 			{
-				Destroy(netObj);
+				syncObjects.Remove(netObj.EntityID);
+				Destroy(netObj.gameObject);
 				netObj = null;
 			}
 		}
