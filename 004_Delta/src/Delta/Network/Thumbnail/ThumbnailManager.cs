@@ -413,6 +413,7 @@ namespace Delta.Network.Thumbnail
             {
                 // Sprites are destroyed while Images may still reference them. Those Images show
                 // nothing afterwards, and their later RemoveReference calls find no entry.
+                UnityEngine.Object.Destroy(info.sprite.texture);
                 UnityEngine.Object.Destroy(info.sprite);
             }
 
@@ -432,6 +433,7 @@ namespace Delta.Network.Thumbnail
             {
                 if (thumbnailList[key].refCount == 0)
                 {
+                    UnityEngine.Object.Destroy(thumbnailList[key].sprite.texture);
                     UnityEngine.Object.Destroy(thumbnailList[key].sprite);
                     thumbnailList.Remove(key);
                 }
@@ -453,6 +455,7 @@ namespace Delta.Network.Thumbnail
         {
             if (thumbnailList.ContainsKey(binaryCode))
             {
+                UnityEngine.Object.Destroy(thumbnailList[binaryCode].sprite.texture);
                 UnityEngine.Object.Destroy(thumbnailList[binaryCode].sprite);
                 thumbnailList.Remove(binaryCode);
             }
