@@ -873,7 +873,7 @@ namespace Delta.Network.WebRequest
                     if (cryptKey != null)
                     {
                         ((AsyncBundleCallbackContext)context).CryptKey = cryptKey;
-                        WebRequestDelegate(binaryId, versionId, WebRequestManager.URL + "binary/download", byteData, context);
+                        WebRequestDelegate(binaryId, versionId, WebRequestManager.URL + "binary/download", byteData, context, loadSkip);
                     }
                     else
                     {
@@ -1562,10 +1562,9 @@ namespace Delta.Network.WebRequest
                         resultInfo.cryptCode_ = cryptResultCode;
                         if (cryptKey != null)
                         {
-                            // Add would throw if two concurrent loads of the same id both fetched
-                            // a key. The second load would fail after the first one had already
-                            // stored it.
-                            cryptKeyDictionary_.Add(binaryId, cryptKey);
+                            // Two concurrent loads of the same id may both fetch a key, so the
+                            // entry is set rather than added.
+                            cryptKeyDictionary_[binaryId] = cryptKey;
                         }
                     }
 
