@@ -44,6 +44,8 @@ namespace Delta.Network.WebRequest
             var tcs = new TaskCompletionSource<byte[]>();
             operation.completed += (AsyncOperation e) =>
             {
+                try
+                {
                 //dat部分を取り出し復号プレフィックス認証を行う
                 //__dat部分をStruct化する
                 IwSdk.Network.WebRequest.JSON_CryptResponse response = JsonUtility.FromJson<IwSdk.Network.WebRequest.JSON_CryptResponse>(WebRequest.PreParseResponse(req.downloadHandler.data));
@@ -55,6 +57,11 @@ namespace Delta.Network.WebRequest
                 else
                 {
                     tcs.SetResult(null);
+                }
+                }
+                catch (System.Exception)
+                {
+                    tcs.TrySetResult(null);
                 }
             };
 
