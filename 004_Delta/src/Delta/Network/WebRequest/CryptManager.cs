@@ -352,7 +352,13 @@ namespace Delta.Network.WebRequest
                     {
                         using (CryptoStream csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read))
                         {
-                            csDecrypt.Read(decoded, 0, messageBytes.Length);
+                            int total = 0;
+                            int read;
+                            while (total < decoded.Length && (read = csDecrypt.Read(decoded, total, decoded.Length - total)) > 0)
+                            {
+                                total += read;
+                            }
+                            Array.Resize(ref decoded, total);
                         }
                     }
 
