@@ -91,6 +91,10 @@ namespace Delta
         {
             UnloadPdfResources();
             Texture2D texture = MakePDFTexture(doc, page);
+            if (texture == null)
+            {
+                return;
+            }
             // A zero pivot puts the sprite's origin at its bottom-left corner.
             Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), Vector2.zero);
             img.sprite = sprite;
@@ -263,9 +267,18 @@ namespace Delta
 
                 if (www.isDone)
                 {
-                    // No try block here, so invalid bytes throw inside the coroutine and
-                    // isDownload_ stays true.
-                    PDFDocument document = new PDFDocument(www.bytes, "");
+                    // Invalid bytes are logged and end the download with isDownload_ cleared.
+                    PDFDocument document;
+                    try
+                    {
+                        document = new PDFDocument(www.bytes, "");
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogError(e.ToString());
+                        isDownload_ = false;
+                        yield break;
+                    }
                     pdfData_.document = document;
                     pdfData_.bytes = www.bytes;
 
