@@ -50,9 +50,15 @@ namespace Delta.SROptions
         private Coroutine makeCoroutine_;
         private IEnumerator MakeCoroutine(int makeNum)
         {
+            // Wait one frame so Update has stored makeCoroutine_ before it can be cleared below.
+            yield return null;
+
             EventAreaInfo areaInfo = SingletonMonoBehaviour<RoomInfoManager>.Instance?._nowEventAreaInfo ?? null;
             if (areaInfo == null)
+            {
+                makeCoroutine_ = null;
                 yield break;
+            }
 
             if (0 < makeNum)
             {
