@@ -23,6 +23,7 @@ namespace Delta.Sound
         protected RefClipType refClipType;
         private float fadeTimer;
         private bool isFadeOutStopCancel = false;
+        private bool isPaused = false;
 
         /// <summary>再生・終了時呼び出しコールバック</summary>
         public delegate void AudioCallback(AudioSource audioSource);
@@ -100,7 +101,7 @@ namespace Delta.Sound
                 // Polled every fixed step. The first wait is there because isPlaying can still be
                 // false in the same frame Play is called.
                 yield return new WaitForFixedUpdate();
-            } while (audioSource.isPlaying);
+            } while (audioSource.isPlaying || isPaused);
 
             if (audioEnd != null)
             {
@@ -142,6 +143,7 @@ namespace Delta.Sound
                     }
                     yield return null;
                 }
+                audioSource.volume = DefaultVolume;
             }
 
             if (endFadeIn != null)
@@ -166,7 +168,7 @@ namespace Delta.Sound
 
                 fadeTimer = 0;
                 float baseVolume = audioSource.volume;
-                // A later Play clears the cancel flag, but nothing shown here sets it to true.
+                // A later Play sets the cancel flag, which ends this fade without stopping.
                 while (fadeTimer < fadeTime && !isFadeOutStopCancel)
                 {
                     // This fades from the volume at the moment the fade starts, which may be part
@@ -201,7 +203,8 @@ namespace Delta.Sound
                         audioBeforePlaying.Invoke(audioSource);
                     }
                     audioSource.Play();
-                    isFadeOutStopCancel = false;
+                    isPaused = false;
+                    isFadeOutStopCancel = true;
                     StartCoroutine(CheckPlaying(audioPlayEnd));
                     break;
             }
@@ -219,7 +222,7 @@ namespace Delta.Sound
             // sound is already playing at volume 0.
             base.StartCoroutine(FadeIn(fadeTime, fadeWaitTime));
             Play(audioBeforePlaying, audioPlayEnd);
-            isFadeOutStopCancel = false;
+            isFadeOutStopCancel = true;
         }
 
         /// <summary>再生</summary>
@@ -245,6 +248,7 @@ namespace Delta.Sound
         /// <summary>ストップ</summary>
         public void Stop()
         {
+            isPaused = false;
             audioSource.Stop();
         }
 
@@ -253,9 +257,11 @@ namespace Delta.Sound
         /// <param name="fadeWaitTime"></param>
         public void StopWithFadeOut(float fadeTime, float fadeWaitTime = 0)
         {
+            isFadeOutStopCancel = false;
             base.StartCoroutine(FadeOut(fadeTime, fadeWaitTime, (AudioSource aS) =>
             {
                 Stop();
+                audioSource.volume = DefaultVolume;
                 return;
             }));
         }
@@ -263,12 +269,14 @@ namespace Delta.Sound
         /// <summary>ポーズ</summary>
         public void Pause()
         {
+            isPaused = audioSource.isPlaying || isPaused;
             audioSource.Pause();
         }
 
         /// <summary>ポーズ解除</summary>
         public void UnPause()
         {
+            isPaused = false;
             audioSource.UnPause();
         }
 
