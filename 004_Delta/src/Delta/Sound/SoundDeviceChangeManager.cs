@@ -80,6 +80,7 @@ namespace Delta.Sound
             {
                 StopCoroutine(micDeviceChangeCoroutine_);
                 micDeviceChangeCoroutine_ = null;
+                michangeng = false;
             }
             UpdateMicDevice(); //マイクリスト更新
             // Entering a world with no mic shows a notice unless LoadMicSetting returns true; a
