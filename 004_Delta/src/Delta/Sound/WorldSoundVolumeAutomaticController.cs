@@ -305,31 +305,34 @@ namespace Delta.Sound
 					{
 						vc.forceFadeVolume_ = false;
 						vc.muted_ = changeTypes;
+						if (!changeTypes)
+						{
+							switch (currentTransmittingType)
+							{
+								case MMVVServiceManager.ConnectionType.Normal:
+									vc.causeSound = SoundType.ConnectionType_Normal;
+									break;
+								case MMVVServiceManager.ConnectionType.PrivateArea:
+									vc.causeSound = SoundType.ConnectionType_PrivateArea;
+									break;
+								case MMVVServiceManager.ConnectionType.PrivateWorld:
+									vc.causeSound = SoundType.ConnectionType_PrivateWorld;
+									break;
+								case MMVVServiceManager.ConnectionType.LoudspeakerArea:
+									vc.causeSound = SoundType.ConnectionType_LoudspeakerArea;
+									break;
+								case MMVVServiceManager.ConnectionType.LoudspeakerWorld:
+									vc.causeSound = SoundType.ConnectionType_LoudspeakerWorld;
+									break;
+								default:
+									vc.causeSound = SoundType.NONE;
+									break;
+							}
+						}
 						if (vc.defaultMinVolume != 100)
 						{
 							if (!changeTypes)
 							{
-								switch (currentTransmittingType)
-								{
-									case MMVVServiceManager.ConnectionType.Normal:
-										vc.causeSound = SoundType.ConnectionType_Normal;
-										break;
-									case MMVVServiceManager.ConnectionType.PrivateArea:
-										vc.causeSound = SoundType.ConnectionType_PrivateArea;
-										break;
-									case MMVVServiceManager.ConnectionType.PrivateWorld:
-										vc.causeSound = SoundType.ConnectionType_PrivateWorld;
-										break;
-									case MMVVServiceManager.ConnectionType.LoudspeakerArea:
-										vc.causeSound = SoundType.ConnectionType_LoudspeakerArea;
-										break;
-									case MMVVServiceManager.ConnectionType.LoudspeakerWorld:
-										vc.causeSound = SoundType.ConnectionType_LoudspeakerWorld;
-										break;
-									default:
-										vc.causeSound = SoundType.NONE;
-										break;
-								}
 
 								// Each unmute adds one hold. The matching mute below removes it,
 								// and the fade up waits until no StartFade holds remain.
