@@ -76,10 +76,14 @@ namespace Delta.SubScene
         /// <param name="other"></param>
         private void OnTriggerExit(Collider other)
         {
-            // Exit returns early for childless colliders, so unlike Enter it never uses the name
-            // check for them.
+            // For childless colliders, as in Enter, the collider's own name decides whether it is
+            // the local player.
             if (other.transform.childCount == 0)
             {
+                if (other.name == "AvatarPos(Clone)")
+                {
+                    SoundOff();
+                }
                 return;
             }
 
