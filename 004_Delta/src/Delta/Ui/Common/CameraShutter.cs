@@ -224,6 +224,11 @@ namespace Delta.Ui.Common
             // pressed.
             screenShot.TakeScreenShot(photoImage, () =>
             {
+                if (photoPreview == null)
+                {
+                    SavePhoto();
+                    return;
+                }
                 saveWaitTime = photoPreview.PreviewTime;
                 photoPreview.ShowPreviewImage();
             });
@@ -244,6 +249,10 @@ namespace Delta.Ui.Common
         private void SetPhotoImageTexture(Texture2D texture)
         {
             photoImage = texture;
+            if (photoPreview == null)
+            {
+                return;
+            }
             photoPreview.SetPreviewImage(photoImage);
             photoPreview.SetPreviewImageAspect(photoTextureGenerator.TextureAspect);
         }
