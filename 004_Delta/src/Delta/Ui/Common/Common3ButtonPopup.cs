@@ -69,13 +69,12 @@ namespace Delta.Ui.Common
             {
                 if (btn1 != null)
                 {
+                    eventButton1.gameObject.SetActive(true);
                     eventButton1.SetText = btn1.title;
                     SetWidth(eventButton1, btn1.width);
                 }
                 else
                 {
-                    // A hidden button stays hidden; nothing here reactivates it, so a reused
-                    // dialog keeps it off on the next Initialize.
                     eventButton1.gameObject.SetActive(false);
                 }
             }
@@ -84,6 +83,7 @@ namespace Delta.Ui.Common
             {
                 if (btn2 != null)
                 {
+                    eventButton2.gameObject.SetActive(true);
                     eventButton2.SetText = btn2.title;
                     SetWidth(eventButton2, btn2.width);
                 }
@@ -97,6 +97,7 @@ namespace Delta.Ui.Common
             {
                 if (btn3 != null)
                 {
+                    eventButton3.gameObject.SetActive(true);
                     eventButton3.SetText = btn3.title;
                     SetWidth(eventButton3, btn3.width);
                 }

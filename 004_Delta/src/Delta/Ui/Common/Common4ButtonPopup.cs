@@ -61,6 +61,7 @@ namespace Delta.Ui.Common
             }
 			if (btn1 != null && eventButton1)
             {
+                eventButton1.gameObject.SetActive(true);
                 eventButton1.SetText = btn1.title;
             }
             else
@@ -72,6 +73,7 @@ namespace Delta.Ui.Common
 
             if (btn2 != null && eventButton2)
             {
+                eventButton2.gameObject.SetActive(true);
                 eventButton2.SetText = btn2.title;
             }
             else
@@ -81,6 +83,7 @@ namespace Delta.Ui.Common
 
             if (btn3 != null && eventButton3)
             {
+                eventButton3.gameObject.SetActive(true);
                 eventButton3.SetText = btn3.title;
             }
             else
@@ -90,6 +93,7 @@ namespace Delta.Ui.Common
 
             if (btn4 != null && eventButton4)
             {
+                eventButton4.gameObject.SetActive(true);
                 eventButton4.SetText = btn4.title;
             }
             else
