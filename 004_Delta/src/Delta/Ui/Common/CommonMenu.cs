@@ -115,9 +115,10 @@ namespace Delta.Ui.Common
 			{
 				// Only the front entry runs per press. It is the most recently added, because
 				// AddReturnFunc inserts at index 0, so back actions unwind last-in, first-out.
-				returnFuncList[0].Invoke();
-				// 1つ処理を終えたので、実行した要素を削除
+				Action returnFunc = returnFuncList[0];
+				// 実行する要素を先にリストから削除
 				returnFuncList.RemoveAt(0);
+				returnFunc.Invoke();
 				return;
 			}
 
