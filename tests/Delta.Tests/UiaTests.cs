@@ -142,6 +142,15 @@ namespace Delta.Tests
             Assert.False(ErrorPopup.IsShowErrorPopup());
             Assert.True(error == null);
 
+            // Its continue layout: the second button goes back to the title and runs the caller's handler on the way.
+            bool backed = false;
+            UnityEngine.SceneManagement.SceneManager.Scenes["Normerel_StartScene"] = () => { };
+            error = ErrorPopup.CreateTypeAPI("broken", 1234);
+            error.ContinueButtonSetting(_ => { }, _ => backed = true);
+            EngineLoop.RunFrames(3);
+            Click(error.transform.Find("bg1/Button2"));
+            Assert.True(EngineLoop.RunUntil(() => backed, 5));
+
             // Toast: shown, then hidden once its time is up.
             Assert.True(ToastMessageManager.Setup());
             var toast = ToastMessageManager.Instance;

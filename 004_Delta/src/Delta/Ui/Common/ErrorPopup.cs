@@ -303,11 +303,11 @@ namespace Delta.Ui.Common
 
             buttons[0].SetButtonState(UiColliderErrorPopup.State.Continue, continueFunc);
 
-            // backToTitleFunc only decides whether the second slot shows BackToTitle or is hidden;
-            // that slot is given no handler here.
+            // backToTitleFunc decides whether the second slot shows BackToTitle or is hidden;
+            // when given, it becomes that slot's handler.
             if (backToTitleFunc != null)
             {
-                buttons[1].SetButtonState(UiColliderErrorPopup.State.BackToTitle, null);
+                buttons[1].SetButtonState(UiColliderErrorPopup.State.BackToTitle, backToTitleFunc);
             }
             else
             {
