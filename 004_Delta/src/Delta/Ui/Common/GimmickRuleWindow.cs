@@ -123,8 +123,8 @@ namespace Delta.Ui.Common
                     fHeight *= fRespective;
                 }
                 // バナー画像生成
-                var width = fWidth > bannerTex.width ? bannerTex.width : fWidth;
-                var height = fHeight > bannerTex.height ? bannerTex.height : fHeight;
+                var width = bannerTex.width;
+                var height = bannerTex.height;
                 bannerImage.sprite = Sprite.Create((Texture2D)bannerTex, new Rect(0.0f, 0.0f, width, height), Vector2.zero);
                 bannerLayout.preferredWidth = fWidth;
                 bannerLayout.preferredHeight = fHeight;
@@ -150,12 +150,11 @@ namespace Delta.Ui.Common
                 {
                     if (active_)
                     {
-                        // Cleared even when no bridge gimmick exists, so this window then has only
-                        // its close button.
-                        active_ = false;
                         //ギミック情報へ戻る
                         if (SingletonMonoBehaviour<IW_Bridge>.HasInstance && SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick != null)
                         {
+                            // Cleared only when returning, so otherwise the close button still works.
+                            active_ = false;
                             SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.CallMyselfWindow(saveRanking_);
                         }
                     }
