@@ -47,8 +47,8 @@ public class ScreenFade : ScreenBase
             screenImage.color = col;
         }
 
-        // Input is passed through only after fade-in. Fade-out leaves raycastTarget unchanged, and
-        // nothing here sets it back to true.
+        // Input is passed through only after fade-in. Fade-out sets raycastTarget back to true so
+        // the overlay blocks input again.
         screenImage.raycastTarget = false;
         isFading = false;
     }
@@ -61,6 +61,7 @@ public class ScreenFade : ScreenBase
         var elapsedTime = 0f;
         fadeColor.a = 0;
         var col = screenImage.color = fadeColor;
+        screenImage.raycastTarget = true;
         isFading = true;
         while (elapsedTime < fadeTime) {
             yield return new WaitForEndOfFrame();
