@@ -26,6 +26,7 @@ namespace Delta.Ui.Common.NetworkTest
 
         private bool connectSuccessFlag_;
         private int connectFailedCount_;
+        private bool pingPendingFlag_;
 
         private List<int> connectTime = new List<int>();
         private int connectServerTypeNo_ = -1;
@@ -350,8 +351,9 @@ namespace Delta.Ui.Common.NetworkTest
                 }
             }
 
-            if (connectSuccessFlag_)
+            if (connectSuccessFlag_ && !pingPendingFlag_)
             {
+                pingPendingFlag_ = true;
                 StartCoroutine(PingConnect(host));
             }
         }
@@ -711,6 +713,7 @@ namespace Delta.Ui.Common.NetworkTest
             // yielding the reply only delays the rest by one frame.
             var reply = pingSystem.Send(serverData_[currentServerNo_].address, 1000);
             yield return reply;
+            pingPendingFlag_ = false;
 
             // The ping always targets the raw address; when the host was altered by the debug
             // flag, address differs and every attempt counts as a failure.
