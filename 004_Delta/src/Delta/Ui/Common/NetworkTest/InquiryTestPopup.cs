@@ -20,8 +20,7 @@ namespace Delta.Ui.Common.NetworkTest
             public bool isClose;
 
             /// <summary>
-            /// This constructor stores close in a private field and never sets isClose, so Event1
-            /// and Event2 run the action without closing.
+            /// Copy of the close flag given to the three-argument constructor, which also sets isClose.
             /// </summary>
             private bool close;
 
@@ -33,6 +32,7 @@ namespace Delta.Ui.Common.NetworkTest
                 this.title = title;
                 this.action = action;
                 this.close = close;
+                this.isClose = close;
             }
 
             /// <summary>
