@@ -57,6 +57,7 @@ namespace Delta.Ui.Common.NetworkTest
 
             appRTConnectFlag_ = false;
             vcRTConnectFlag_ = false;
+            MRU_WS_ConnectedResult = false;
 
             // With the pivot at the top-left, the content grows downward from the top as rows are
             // added.
