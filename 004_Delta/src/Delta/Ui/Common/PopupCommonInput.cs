@@ -179,8 +179,8 @@ namespace Delta.Ui.Common
 
 		protected override IEnumerator EnterAction()
 		{
-			this.eventButton1.Callback = Event1;
-			this.eventButton2.Callback = Event2;
+			if (this.eventButton1) this.eventButton1.Callback = Event1;
+			if (this.eventButton2) this.eventButton2.Callback = Event2;
 
 			yield return base.EnterAction();
 		}
