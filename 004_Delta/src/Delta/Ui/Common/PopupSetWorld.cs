@@ -155,7 +155,7 @@ namespace Delta.Ui.Common
             {
                 // Empty dates become far bounds so the parse does not throw; the flag then hides
                 // the date line.
-                startDate = "0001/01/01 0:00:00";
+                startDate = "0001/01/02 0:00:00";
                 flag = true;
             }
             if (endDate == "")
