@@ -34,7 +34,7 @@ namespace Delta.Ui.Common
         {
             Singleton<LocalizeTextManager>.Instance.SetUITexts
     (transform, localizeTexts, Enum.GetNames(typeof(LocalizeTextLabel.TEXT_UI_POPUPFULLSCREENMOVIE)));
-            // The player is created and set up but never started here.
+            // The player is created, set up and started here.
             videoPlayer_ = this.gameObject.AddComponent<UnityEngine.Video.VideoPlayer>();
             videoPlayer_.source = UnityEngine.Video.VideoSource.Url;
             videoPlayer_.url = "file://" + "C:/Users/user/AppData/LocalLow/mono/IWDev/WorldAssetsusr_00000000-0000-0000-0000-000000000000/Assets/DelMovie/砂の惑星_144p.mp4";
@@ -47,6 +47,7 @@ namespace Delta.Ui.Common
             videoPlayer_.aspectRatio = UnityEngine.Video.VideoAspectRatio.FitOutside;
             // 再生が終了した際にコールバックで呼ばれるメソッドを登録しておきます
             videoPlayer_.loopPointReached += OnLoopPointReached;
+            videoPlayer_.Play();
 
             onOkFunc = onOk;
             afterCloseAnimationCallback = afterClose;
