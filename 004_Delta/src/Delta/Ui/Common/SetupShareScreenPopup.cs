@@ -246,6 +246,7 @@ namespace Delta.Ui.Common
 				else if (setupPhase_ == 1000)
 				{
 					// 設定フェーズ1000：モニター画像取得
+					bool monitorsDone = false;
 					lock (captureInfos_)
 					{
 						// Capture callbacks add to captureInfos_ from another thread; textures are
@@ -265,12 +266,13 @@ namespace Delta.Ui.Common
 						if (captureInfos_.Count == screenCaptureMonitors_.Length)
 						{
 							captureType_ = CaptureType.None;
+							monitorsDone = true;
 						}
 					}
 					// Checked outside the lock so the manager can be disposed without holding it.
 					// With zero monitors this is true on the first frame and moves straight to
 					// windows.
-					if (captureInfos_.Count == screenCaptureMonitors_.Length)
+					if (monitorsDone)
 					{
 						captureInfos_.Clear();
 						if (screenCaptureManager_ != null)
@@ -286,6 +288,7 @@ namespace Delta.Ui.Common
 				else if (setupPhase_ == 2000)
 				{
 					// 設定フェーズ2000：ウィンドウ画像取得
+					bool windowsDone = false;
 					lock (captureInfos_)
 					{
 						foreach (var info in captureInfos_.Values)
@@ -301,9 +304,10 @@ namespace Delta.Ui.Common
 						if (captureInfos_.Count == screenCaptureWindows_.Length)
 						{
 							captureType_ = CaptureType.None;
+							windowsDone = true;
 						}
 					}
-					if (captureInfos_.Count == screenCaptureWindows_.Length)
+					if (windowsDone)
 					{
 						captureInfos_.Clear();
 						if (screenCaptureManager_ != null)
