@@ -38,6 +38,11 @@ namespace Delta.Ui.Common
         /// </summary>
         private bool isClick_;
 
+        /// <summary>
+        /// クリック中に指を離したかどうか
+        /// </summary>
+        private bool isRelease_;
+
         //---FucOnlyTest---
         /// <summary>
         /// コールバックで実行する関数のクリア
@@ -137,11 +142,12 @@ namespace Delta.Ui.Common
         public override void OnPointerDown(PointerEventData eventData)
         {
             // A second pointer down during the same press is ignored so the lock is not taken
-            // twice.
-            if(isClick_ == true)
+            // twice. A press released without a click is over, so the next one starts afresh.
+            if(isClick_ == true && !isRelease_)
             {
                 return;
             }
+            isRelease_ = false;
             //クリックアクションが可能かどうか
             if (SingletonMonoBehaviour<UiButtonManager>.Instance.IsEnableAction)
             {
@@ -162,10 +168,11 @@ namespace Delta.Ui.Common
         public override void OnPointerUp(PointerEventData eventData)
         {
             // The global lock is released only by the button that took it.
-            if(isClick_)
+            if(isClick_ && !isRelease_)
             {
                 //クリックしていたらクリック可能な状態に戻す
                 SingletonMonoBehaviour<UiButtonManager>.Instance.ResetEnableAction();
+                isRelease_ = true;
             }
         }
 
