@@ -126,11 +126,11 @@ namespace Delta.Ui.Common
                         }
                     }
                     break;
-                // The release after a long press fires OnRelease with mNowData, which Update
-                // already cleared, so handlers get null here.
+                // The release after a long press fires OnRelease with the release event data,
+                // since Update already cleared mNowData.
                 case EventPhase.LongPress:
                     {
-                        OnRelease( this.mNowData );
+                        OnRelease( eventData );
                     }
                     break;
             }
