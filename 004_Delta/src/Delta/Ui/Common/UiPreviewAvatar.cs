@@ -386,6 +386,8 @@ namespace Delta.Ui.Common
         /// <param name="iwAvatarCustom"></param>
         private void SetPrevMenuAvatarCamera(IW_AvatarCustom iwAvatarCustom)
         {
+            if (renderTexCamera == null)
+                return;
             // With no avatar camera, the render camera goes back to the fixed default of (0, 1,
             // 1.7).
             if ( iwAvatarCustom && iwAvatarCustom.CameraTransform)
