@@ -249,6 +249,11 @@ namespace Delta.Ui.Common
 				return;
 			}
 
+			if (focuses_[(int)type] == null)
+			{
+				return;
+			}
+
 			previousType = currentType;
 			currentType = type;
 			isInterpolating = true;
@@ -257,7 +262,7 @@ namespace Delta.Ui.Common
 			// オブジェクトの回転を無効にして値を取れるように
 			Quaternion rotate = obj.transform.rotation;
 			obj.transform.rotation = Quaternion.identity;
-			// Throws if no focus was set for this type, or if it was cleared by ResetCameraFocus.
+			// A focus for this type was checked above to be set.
 			Vector3 lookatPos = focuses_[(int)type].position;
 			obj.transform.rotation = rotate;
 			switch (type)
