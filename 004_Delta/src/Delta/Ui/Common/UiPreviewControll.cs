@@ -212,7 +212,7 @@ namespace Delta.Ui.Common
 			else
 			{
 				// An existing default avatar object is reused, so only its parts are reloaded.
-				if (loadObj == null)
+				if (loadObj == null || wrapper == null)
 				{
 					// プレビュー用データの仮配置
 					CreateEmptyDefaultAvatar();
@@ -510,7 +510,7 @@ namespace Delta.Ui.Common
 				// back to 0 after a success, so later callbacks with numbers of 1 or more are
 				// dropped too. For example, with requests 1 and 2 in flight, only request 2 builds
 				// the object.
-				if (count != loadingCount)
+				if (count != loadingCount || !isSuccess)
 				{
 					return true;
 				}
@@ -559,7 +559,7 @@ namespace Delta.Ui.Common
 					isInstantiated, femaleMotion, obj,
 					context, resultInfo) =>
 					{
-						if (count != loadingCount)
+						if (count != loadingCount || !isSuccess)
 						{
 							return true;
 						}
@@ -622,9 +622,9 @@ namespace Delta.Ui.Common
 		{
 			SetUpParts(mstDataId, saveData.mstAvatarPartsFaceId);
 
-			wrapper.SetHairPartsFileNameByMasterDataId(mstDataId);
+			wrapper.SetFacePartsFileNameByMasterDataId(mstDataId);
 			yield return ReloadAvatar();
-			saveData.mstAvatarPartsHairId = mstDataId;
+			saveData.mstAvatarPartsFaceId = mstDataId;
 		}
 
 		public IEnumerator SetTops(int mstDataId)
