@@ -276,6 +276,14 @@ namespace Delta.Tests
                 ImaginationOverflow.UniversalDeepLinking.DeepLinkManager.Instance.LinkActivated -= listen;
             }
         }
+
+        [Fact]
+        public void ALinksTokenArrivesAsTheSiteEscapedIt()
+        {
+            // A token in the base64 alphabet, its '+', '/' and '=' padding escaped in the link.
+            SingletonMonoBehaviour<UniversalDeepLinkManager>.Instance.LinkActivated(new ImaginationOverflow.UniversalDeepLinking.LinkActivation(UniversalDeepLinkManager.URLScheme + "?token=wt%2Bx%2Fy%3D%3D"));
+            Assert.Equal("wt+x/y==", UniversalDeepLinkManager.GetParameter(UniversalDeepLinkManager.TokenKey));
+        }
     
         /// <summary>An account the server knows, logged in on the client (what a login leaves behind).</summary>
         static WebApiServer.Account LoggedIn(string mail, string password)

@@ -248,7 +248,7 @@ namespace Delta.CloudGaming
         private void LaunchParameter(string parameters)
         {
             Debug.Log("[TencentCloudGamingUDPController.LaunchParameter] parameters : " + parameters);
-            parameters = UnityWebRequest.UnEscapeURL(parameters).TrimEnd('/');
+            parameters = parameters.TrimEnd('/');
             //  改行除去
             parameters = parameters.Replace("\n", "").Replace("\r", "");
 

@@ -149,11 +149,11 @@ namespace Delta.Ui.Common
 
             // Splits on '&' or ';' and each pair on '='. For "a=b=c" the value is rejoined as
             // "b=c"; a bare key maps to "". Repeated keys are joined with commas, so "rm=1&rm=2"
-            // gives rm "1,2". An empty key segment such as "=x" yields parts[0] "x", taking the
-            // value as the key.
+            // gives rm "1,2". An empty key segment such as "=x" yields the key "" with the
+            // value "x". Keys and values are unescaped after splitting.
             return uri.Query.TrimStart('?')
                 .Split(new[] { '&', ';' }, StringSplitOptions.RemoveEmptyEntries)
-                .Select(parameter => parameter.Split(new[] { '=' }, StringSplitOptions.RemoveEmptyEntries))
+                .Select(parameter => parameter.Split(new[] { '=' }, StringSplitOptions.None).Select(part => UnityWebRequest.UnEscapeURL(part)).ToArray())
                 .GroupBy(
                     parts => parts[0],
                     parts => parts.Length > 2 ? string.Join("=", parts, 1, parts.Length - 1) : parts.Length > 1 ? parts[1] : ""
@@ -186,7 +186,7 @@ namespace Delta.Ui.Common
             if (key == TokenKey)
             {
                 // トークン文字列で末尾に/が入っているのが、接続部分の文字列処理的によくないので、末尾の/を削除
-                return UnityWebRequest.UnEscapeURL(parameters[key]).TrimEnd('/');
+                return parameters[key].TrimEnd('/');
             }
             else
             {
@@ -269,15 +269,15 @@ namespace Delta.Ui.Common
         public void LinkActivated(LinkActivation s)
         {
             Debug.Log($"[UniversalDeepLinkingManager.LinkActivated] Uri : {StripQuery(s.Uri)}");
-            // Blank links are dropped before decoding because UnEscapeURL and Uri construction
-            // would have nothing to parse.
+            // Blank links are dropped before parsing because Uri construction would have nothing
+            // to parse.
             if (string.IsNullOrWhiteSpace(s.Uri))
             {
                 return;
             }
 
-            // デコードする
-            string uri = UnityWebRequest.UnEscapeURL(s.Uri).TrimEnd('/').Replace("\n", "").Replace("\r", "");
+            // 改行と末尾の/を除去する
+            string uri = s.Uri.TrimEnd('/').Replace("\n", "").Replace("\r", "");
 
             Debug.Log($"[UniversalDeepLinkingManager.LinkActivated] Uri : {StripQuery(uri)}");
 
