@@ -23,7 +23,7 @@ namespace Delta.Ui
             // Slot order matches the three stored ids; an id of 0 is used for an empty slot when
             // saving.
             var ids = new int[] { shortcut.shortcut1Id, shortcut.shortcut2Id, shortcut.shortcut3Id };
-            EmoteData[] ary = null;
+            EmoteData[] ary = new EmoteData[0];
             if (AppConfig.projectId == AppConfig.ProjectId.VRChat)
             {
                 ary = EmoteMasterData.Load(EmoteMasterData.DataType.Emote);
