@@ -101,6 +101,8 @@ namespace Delta.Ui.GameMenu
 
         private int parallelid = 0;
 
+        private bool joinEnabled_ = true;
+
         private ParallelAreaGridScrollView parallelAreaGridScrollView;
 
         private string binaryCode = "";
@@ -419,9 +421,11 @@ namespace Delta.Ui.GameMenu
         {
             // For parallel areas a failed capacity check stops here before any flag is set or any
             // join request is sent.
+            joinEnabled_ = true;
             if (eventAreaInfo_.isParallel == true)
             {
-                if (ParallelRoomJoinEnabled(joinRoomInfo) == false)
+                joinEnabled_ = ParallelRoomJoinEnabled(joinRoomInfo);
+                if (joinEnabled_ == false)
                 {
                     return;
                 }
@@ -1066,10 +1070,10 @@ namespace Delta.Ui.GameMenu
                     JoinRoom(roomInfo, eventId, password);
                 }
 
-                // After a join has been requested, the parallel capacity check runs again on the
-                // same room; only when it passes is gravity stopped, pending avatar loads dropped
-                // and the chosen avatar applied.
-                if (ParallelRoomJoinEnabled(roomInfo) == true)
+                // After a join has been requested, the result of the parallel capacity check made
+                // in JoinRoom is reused; only when it passed is gravity stopped, pending avatar
+                // loads dropped and the chosen avatar applied.
+                if (joinEnabled_ == true)
                 {
                     // GravityによるUpdateを止める
                     SingletonMonoBehaviour<MoveManager>.Instance.SetGravityUpdate(false);
