@@ -729,8 +729,6 @@ namespace Delta.Ui.GameMenu
                         yield break;
                     }
                 }
-
-                action?.Invoke();
             }
 
             action?.Invoke();
