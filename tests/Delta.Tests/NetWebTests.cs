@@ -152,6 +152,17 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void ALoginAnsweredNgEndsTheStartsLoadingScreen()
+        {
+            WebApiServer.Errors["login"] = new WebApiError(0, "try later", "NG");
+            StartApp();
+            PressStartOnTheTitle();
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "login") && LoadManager.HasInstance, 20), Diag());
+            Assert.True(EngineLoop.RunUntil(() => !LoadManager.HasInstance, 10), Diag());
+            Assert.DoesNotContain(WebApiServer.Received, r => r.Api == "my/profile");
+        }
+
+        [Fact]
         public void MasterDataDownloadsTheListedDbAndItsRowsReadBack()
         {
             var db = ItemDb((7, "lamp"), (9, "chair"));

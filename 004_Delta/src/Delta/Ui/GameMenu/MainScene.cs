@@ -1016,6 +1016,10 @@ namespace Delta.Ui.GameMenu
 
                                     isWait = false;
                                 }
+                                else
+                                {
+                                    StopStart();
+                                }
                             }, ErrorHandling);
                         }
                     }
@@ -1403,8 +1407,8 @@ namespace Delta.Ui.GameMenu
             bool isWaitAvatarUpdate = true;
 
             // Not awaited; completion is seen through the flag, which the success callback of
-            // ChangeDefaultAvatarAsync clears.
-            ChangeDefaultAvatarAsync(() =>
+            // ChangeDefaultAvatarAsync clears, or through the task ending with a fault.
+            Task avatarTask = ChangeDefaultAvatarAsync(() =>
             {
                 isWaitAvatarUpdate = false;
             });
@@ -1412,7 +1416,12 @@ namespace Delta.Ui.GameMenu
             do
             {
                 yield return null;
-            } while (isWaitAvatarUpdate);
+            } while (isWaitAvatarUpdate && !avatarTask.IsCompleted);
+
+            if (avatarTask.IsFaulted)
+            {
+                Debug.LogException(avatarTask.Exception);
+            }
         }
 
         /// <summary>
@@ -1979,7 +1988,7 @@ namespace Delta.Ui.GameMenu
         {
             // Ends the loading display so the loading screen does not stay up after the startup
             // sequence gives up on an error path.
-            StopCoroutine(Start());
+            StopAllCoroutines();
             SingletonMonoBehaviour<LoadManager>.Instance.LoadEnd();
         }
 
