@@ -264,7 +264,7 @@ namespace Delta.Ui.GameMenu
 		/// 所持しているエモートとマスターのエモートをマージ
 		/// </summary>
 		private void EmoteList(EmoteListResponse response) {
-			EmoteData[] mEmotes = null;
+			EmoteData[] mEmotes = new EmoteData[0];
 			if(AppConfig.projectId == AppConfig.ProjectId.Delta) {
 				mEmotes = EmoteMasterData.Load(EmoteMasterData.DataType.Emote);
 			}
