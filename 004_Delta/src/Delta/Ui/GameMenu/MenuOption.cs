@@ -321,8 +321,7 @@ namespace Delta.Ui.GameMenu
                 List<GameObject> system = new List<GameObject>();
                 List<GameObject> camera = new List<GameObject>();
                 List<GameObject> sound = new List<GameObject>();
-                // No child is ever added here, so the PUSH_ group is only registered if this list
-                // gets filled elsewhere.
+                // Children with the PUSH_ prefix are collected here for the push notification tab.
                 List<GameObject> push = new List<GameObject>();
                 List<GameObject> product = new List<GameObject>();
                 List<GameObject> tutorial = new List<GameObject>();
@@ -406,6 +405,10 @@ namespace Delta.Ui.GameMenu
                     else if (oname.Equals(SOUND_))
                     {
                         sound.Add(childObj);
+                    }
+                    else if (oname.Equals(PUSH_))
+                    {
+                        push.Add(childObj);
                     }
                     else if (oname.Equals(PRODUCT_))
                     {
