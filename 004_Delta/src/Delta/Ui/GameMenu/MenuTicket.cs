@@ -282,8 +282,8 @@ namespace Delta.Ui.GameMenu
 			ListReset();
 
 			// Set before the request is sent, so a second call while the list is still loading
-			// returns early. In the success callbacks this flag is cleared again, so a call after
-			// a failed response still returns early.
+			// returns early. The response callbacks clear this flag again, so a call after a
+			// non-OK response requests the list again.
 			isViewComplete = true;
 			isEndInitTicketList_ = false;
 
@@ -305,8 +305,12 @@ namespace Delta.Ui.GameMenu
 						{
 							AddTicketInfos(EventTicketType.Organization, response.__dat.eventTicketOrganizationInfos, dataList);
 							ticketContentInfo.gridScroll.Initialize(dataList, ticketContentInfo.selectIndex, ticketContentInfo.specifiedType);
-							isViewComplete = false;
 						}
+						else
+						{
+							ErrorPopup.CreateTypeAPI(response.__err.errMsg, response.__err.errCode);
+						}
+						isViewComplete = false;
 					});
 			}
 			else
@@ -328,11 +332,15 @@ namespace Delta.Ui.GameMenu
 							AddTicketInfos(EventTicketType.Exam, response.__dat.eventTicketExamInfos, dataList);
 							AddTicketInfos(EventTicketType.Bought, response.__dat.eventTicketBoughtInfos, dataList);
 							ticketContentInfo.gridScroll.Initialize(dataList, ticketContentInfo.selectIndex, ticketContentInfo.specifiedType);
-							isViewComplete = false;
 							// Only the normal list sets isEndInitTicketList_. The debug branch
 							// above leaves it false even when its list has loaded.
 							isEndInitTicketList_ = true;
 						}
+						else
+						{
+							ErrorPopup.CreateTypeAPI(response.__err.errMsg, response.__err.errCode);
+						}
+						isViewComplete = false;
 					});
 			}
 
@@ -405,14 +413,14 @@ namespace Delta.Ui.GameMenu
 						data.mSelectCellDlg = new NodeAreaGridScrollData.SelectCellDlg(OnClickNodeArea);
 						data.eventTicketInfo = eventTicketInfo;
 						//角括弧で囲まれている文字列がフォルダ名辞書のKeyに存在しないとき
-						if (!folderDataDic.ContainsKey(areaName))
+						if (!folderDataDic.ContainsKey(folderName))
 						{
 							//新規の一覧データを格納するリストを作成
-							folderDataDic.Add(areaName, new List<NodeAreaGridScrollData>());
+							folderDataDic.Add(folderName, new List<NodeAreaGridScrollData>());
 						}
 
 						//フォルダ名辞書にデータを追加
-						folderDataDic[areaName].Add(data);
+						folderDataDic[folderName].Add(data);
 					}
 					else
 					{
