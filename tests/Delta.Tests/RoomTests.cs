@@ -275,6 +275,19 @@ namespace Delta.Tests
             Assert.Equal(("pa", "1"), (call["keyword"], call["public_start"]));
         }
 
+        [Fact]
+        public void TheWorldsPageListsAgainOnItsEventTabAfterAListAnsweredNg()
+        {
+            WebApiServer.Errors["room/list"] = new WebApiError(0, "try later", "NG");
+            var page = WorldsPage();
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "room/list"), 5), Diag());
+            EngineLoop.RunFrames(5);
+            WebApiServer.Errors.Clear();
+            // The Event tab pressed asks again and lists the rooms.
+            UiaTests.Click(page.transform.Find("EventTab"));
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Count(r => r.Api == "room/list") == 2 && page.GetComponentsInChildren<NodeRoom>().Length == 1, 5), Diag());
+        }
+
         /// <summary>The ticket flow's main scene as a user logging in by mail reaches it: its ticket page, listing the tickets the user holds.</summary>
         internal static MenuTicket TicketPage(params WebApiServer.Ticket[] held)
         {

@@ -135,16 +135,15 @@ namespace Delta.Ui.GameMenu
         }
         private void EventList()
         {
-            // Guard against overlapping list requests. It is cleared only inside the callback when
-            // the result is "OK", so a response with any other result leaves both list buttons
-            // unresponsive.
+            // Guard against overlapping list requests. It is cleared inside the callback once a
+            // response arrives, whatever its result.
             if (isViewComplete) return;
             isViewComplete = true;
             SearchReset();
             ListReset();
             nowListState = MenuState.Event;
-            // Only the Event tab builds the category tags; each call instantiates another 26 under
-            // tagParent without removing earlier ones.
+            // Only the Event tab builds the category tags; each call replaces the 26 tags under
+            // tagParent.
             TagInitialize();
             var requestData = RoomListContainer.GetRequestData((int)SingletonMonoBehaviour<DeviceTypeManager>.Instance.RequestDevice);
             SingletonMonoBehaviour<WebRequestManager>.Instance.StartRequest("room/list", WebRequestManager.ReceiveType.Json, requestData, async () =>
@@ -176,8 +175,8 @@ namespace Delta.Ui.GameMenu
                         }
                         gridScroll.Initialize(scrollDataList, selectIndex, specifiedType);
                     }
-                    isViewComplete = false;
                 }
+                isViewComplete = false;
             }, null);
         }
         private void WorldList()
@@ -213,8 +212,8 @@ namespace Delta.Ui.GameMenu
                         }
                         gridScroll.Initialize(scrollDataList, selectIndex, specifiedType);
                     }
-                    isViewComplete = false;
                 }
+                isViewComplete = false;
             }, null);
         }
 
@@ -223,6 +222,10 @@ namespace Delta.Ui.GameMenu
         /// </summary>
         private void TagInitialize()
         {
+            foreach (Transform child in tagParent)
+            {
+                Destroy(child.gameObject);
+            }
             // Fixed count of 26, one tag per EventCategory value 0 to 25.
             for (int i = 0; i < 26; i++)
             {
