@@ -95,6 +95,12 @@ namespace Delta.Ui.GameMenu
                         // list.
                         if (!Network.Thumbnail.ThumbnailManager.Instance.IsExistThumbnailList(thumbnailBinaryCode))
                         {
+                            if (avatarNowloading_ != null)
+                            {
+                                StopAllCoroutines();
+                                Destroy(avatarNowloading_);
+                                avatarNowloading_ = null;
+                            }
                             //■ロード中演出
                             avatarNowloading_ = Instantiate(Resources.Load("Prefab/Utility/Loading/AvatarNowloading") as GameObject, gameObject.transform);
                             StartCoroutine(this.WaitDownloadThumbail());
@@ -155,6 +161,17 @@ namespace Delta.Ui.GameMenu
                 case PopupAvatarListView.AvatarType.InvisibleAvatar:
                     avatarName.text = data.avatarInfo.binaryName;
                     gameObject.name = data.avatarInfo.binaryCode;
+                    if (string.IsNullOrEmpty(thumbnailBinaryCode) == false)
+                    {
+                        Network.Thumbnail.ThumbnailManager.Instance.RemoveReference(thumbnailBinaryCode, thumbnailImage);
+                        thumbnailBinaryCode = null;
+                        if (avatarNowloading_ != null)
+                        {
+                            StopAllCoroutines();
+                            Destroy(avatarNowloading_);
+                            avatarNowloading_ = null;
+                        }
+                    }
                     thumbnailImage.sprite = Resources.Load<Sprite>("Avatar_Thumbnail/DefaultAvatarThumbnail");
                     // Unlike the Preset/Area branch, this greys out on guestDisabled regardless of
                     // AutoLoginEnabled.
