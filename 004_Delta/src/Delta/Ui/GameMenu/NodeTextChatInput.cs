@@ -1005,6 +1005,12 @@ namespace Delta.Ui.GameMenu
             // pass the same value.
             if (textChatType == ClientReceiver.ChannelType.C_PERSONAL)
             {
+                if (!userID.HasValue)
+                {
+                    writing = false;
+                    Debug.LogWarning("NodeTextChat.SendChat Not found whisper target user id. ");
+                    return;
+                }
                 IWClient.Instance.Whisper((ulong)userID, send_json);
             }
             else
