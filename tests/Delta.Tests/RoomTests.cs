@@ -382,6 +382,15 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void ATicketGivingOnlyItsEndIsListedWithItsEntry()
+        {
+            // A ticket whose period sets only its end: no start date.
+            var page = TicketPage(new WebApiServer.Ticket { eventId = 5, name = "Live", periodSetting = 1, endDate = "2999-01-01 12:00:00" });
+            var cell = page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0);
+            Assert.True(cell.Find("Entry").gameObject.activeSelf && cell.Find("Entry").GetComponent<Button>().interactable, Diag());
+        }
+
+        [Fact]
         public void ATicketCodeLinksItsTicketToTheUserAndAnUnknownCodeIsRefused()
         {
             WebApiServer.TicketCodes["LIVE2026"] = new WebApiServer.TicketCode { ticket = new WebApiServer.Ticket { eventId = 5, name = "Live", startDate = "2999-01-01 10:00:00", endDate = "2999-01-01 12:00:00" } };

@@ -113,6 +113,11 @@ namespace Delta.Ui.GameMenu
             // literals have to parse in it.
             DateTime dateTime = DateTime.Parse(eventTicketStartDate_LocalT);
             DateTime dateTime2 = DateTime.Parse(eventTicketEndDate_LocalT);
+            // Keeps the min fallback representable once the Japan offset is applied.
+            if (dateTime < DateTime.MinValue.AddDays(1))
+            {
+                dateTime = DateTime.MinValue.AddDays(1);
+            }
             switch (data.eventTicketInfo.periodSetting)
             {
                 case 0:
@@ -157,14 +162,12 @@ namespace Delta.Ui.GameMenu
                         eventTicketStartDate_LocalT = "0001/01/01 0:00:00";
                         eventTicketEndDate_LocalT = "9999/12/31 23:59:59";
                         outPeriodText = false;
+                        endDateUtc = new DateTimeOffset(9999, 12, 30, 23, 59, 59, new TimeSpan(9, 0, 0));
                         date.text = Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_nodeticket_2_1");   //指定なし
                         break;
                     }
             }
-            if (outPeriodText)
-            {
-                date.gameObject.SetActive(false);
-            }
+            date.gameObject.SetActive(!outPeriodText);
             // Hidden by default. Only an Organization ticket before its start turns it back on.
             advanceEntry.SetActive(false);
             bool flag = true;
