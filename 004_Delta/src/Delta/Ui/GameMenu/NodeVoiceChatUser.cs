@@ -261,10 +261,8 @@ namespace Delta.Ui.GameMenu
             if (info_ != null)
             {
                 info_.userBaseInfoDisplayController.Setup(userName, uuid);
-                if (infoId_ == InfoId.WithImage)
+                if (infoId_ == InfoId.WithImage && profileInfo.voiceChatInfo != null)
                 {
-                    // Assumes voiceChatInfo is set when the WithImage layout is used, because
-                    // appUserIntId is read without a null check.
                     WebCamImage webCamImage = SingletonMonoBehaviour<ImageDistributionServiceManager>.Instance.GetWebCamImage(profileInfo.voiceChatInfo.appUserIntId);
                     if (webCamImage != null)
                     {
@@ -274,7 +272,7 @@ namespace Delta.Ui.GameMenu
 
                 if (info_.cameraInactive != null)
                 {
-                    info_.cameraInactive.SetActive(profileInfo.voiceChatInfo.isCamMuted);
+                    info_.cameraInactive.SetActive(profileInfo.voiceChatInfo == null || profileInfo.voiceChatInfo.isCamMuted);
                 }
             }
         }
