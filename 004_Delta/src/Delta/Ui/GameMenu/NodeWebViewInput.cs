@@ -506,12 +506,22 @@ namespace Delta.Ui.GameMenu
                 Off("Backspace");
                 Off("Delete");
             }
+            else
+            {
+                On("Send");
+                On("Backspace");
+                On("Delete");
+            }
             // Pass noscanfield as true to skip copying the page's text into the field.
             if (SingletonMonoBehaviour<DeviceTypeManager>.Instance.device == DeviceTypeManager.Device.Pc && noscanfield == false)
             {
                 // Started by name, so it could be stopped by the same name.
                 StartCoroutine("OpenStart");
             }
+        }
+        private void On(string name)
+        {
+            viewObject.transform.Find(name).gameObject.SetActive(true);
         }
         void Off(string name)
         {
