@@ -165,8 +165,8 @@ namespace Delta.Ui.GameMenu
             this.openText.text = localizer.GetUIText("text_ui_custom_chatbox_4");
             this.chatOpenText.text = localizer.GetUIText("text_ui_custom_chatbox_5");
 
-            // The full pile-up list gets one empty slot whose ui is null, so PileUpFullUiActive
-            // would throw on it until the slot is filled.
+            // The full pile-up list gets one empty slot whose ui is null, which PileUpFullUiActive
+            // skips until the slot is filled.
             this.pileUpFullUis = new PileUpLeftUI[1];
             GameObject privateChatPileUp = MainMenu.Instance.PileUp.GetPileUpLeftUI(Type.UserList, SubType.Private);
             // The parent and then the private chat panel are switched on and back off once, so the
@@ -416,7 +416,7 @@ namespace Delta.Ui.GameMenu
             {
                 PileUpLeftUI pileUpFullUi = this.pileUpFullUis[i];
                 bool isActiveUi = pileUpFullUi.type == type;
-                if (pileUpFullUi.ui.activeSelf != isActiveUi)
+                if ((pileUpFullUi.ui != null) && pileUpFullUi.ui.activeSelf != isActiveUi)
                 {
                     pileUpFullUi.ui.SetActive(isActiveUi);
                 }
