@@ -14,9 +14,8 @@ namespace Delta.Ui.GameMenu
     {
         private List<PrefabData> prefabList = new List<PrefabData>();
         /// <summary>
-        /// A null entry is skipped. An entry whose object was destroyed is removed, and because
-        /// Remove shifts the list while i still advances, the entry after it is skipped on that
-        /// pass.
+        /// A null entry is skipped. An entry whose object was destroyed is removed, and the index
+        /// steps back so the entry after it is still visited on that pass.
         /// </summary>
         public void ListAllActiveON()
         {
@@ -31,7 +30,7 @@ namespace Delta.Ui.GameMenu
                 {
                     // Unity's overloaded == treats a destroyed GameObject as null, so this also
                     // catches objects that were destroyed.
-                    prefabList.Remove(data);
+                    prefabList.RemoveAt(i--);
                     continue;
                 }
                 data.activeObj.SetActive(true);
@@ -49,7 +48,7 @@ namespace Delta.Ui.GameMenu
                 }
                 if (null == data.activeObj)
                 {
-                    prefabList.Remove(data);
+                    prefabList.RemoveAt(i--);
                     continue;
                 }
                 // Entries whose type is in typList are shown and all others are hidden, so passing
@@ -74,7 +73,7 @@ namespace Delta.Ui.GameMenu
                 }
                 if (null == data.activeObj)
                 {
-                    prefabList.Remove(data);
+                    prefabList.RemoveAt(i--);
                     continue;
                 }
                 if (data.logDataType != _nodeType)
