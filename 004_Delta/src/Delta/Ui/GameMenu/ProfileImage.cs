@@ -98,8 +98,9 @@ namespace Delta.Ui.GameMenu
             }
             // The preview is resized to the texture's pixel size, so scale 1.0 shows the picked
             // file at its native resolution.
-            this.imagePreview.GetComponent<RectTransform>().sizeDelta = new Vector2(www.texture.width, www.texture.height);
-            this.imagePreview.sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), Vector2.zero);
+            var loadedTexture = www.texture;
+            this.imagePreview.GetComponent<RectTransform>().sizeDelta = new Vector2(loadedTexture.width, loadedTexture.height);
+            this.imagePreview.sprite = Sprite.Create(loadedTexture, new Rect(0, 0, loadedTexture.width, loadedTexture.height), Vector2.zero);
             SetImageEditActive(true);
             this.buttonToSetParameter.interactable = true;
             this.buttonImageClear.interactable = true;
