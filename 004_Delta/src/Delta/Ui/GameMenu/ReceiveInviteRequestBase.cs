@@ -72,9 +72,9 @@ namespace Delta.Ui.GameMenu
         /// <param name="option"></param>
         public override void Initialize(string option = null)
         {
-            // The text array is typed by TEXT_UI_MAINMENU, but the label names passed here come
-            // from TEXT_UI_USERPOLICYPOPUP.
-            LocalizeTextManager.Instance.SetUITexts(this.transform, localizeTexts, System.Enum.GetNames(typeof(LocalizeTextLabel.TEXT_UI_USERPOLICYPOPUP)));
+            // The text array is typed by TEXT_UI_MAINMENU, and the label names passed here come
+            // from the same set.
+            LocalizeTextManager.Instance.SetUITexts(this.transform, localizeTexts, System.Enum.GetNames(typeof(LocalizeTextLabel.TEXT_UI_MAINMENU)));
 
             //Animatorが設定されていれば、アイドル状態にするために初期化を行う
             //Nullの場合はInナシで表示されるため、問題がないはず
@@ -110,7 +110,10 @@ namespace Delta.Ui.GameMenu
             button.ClearAction();
 
             //メニューのInアニメーションを実行
-            animator.Play("In");
+            if (animator != null)
+            {
+                animator.Play("In");
+            }
         }
 
         /// <summary>
