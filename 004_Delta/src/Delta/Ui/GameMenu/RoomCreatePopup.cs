@@ -216,7 +216,7 @@ namespace Delta.Ui.GameMenu
 
             // Parsing happens before the empty-name check below, so an unset or non-numeric
             // binaryId throws instead of showing the popup.
-            binaryId = int.Parse(this.selectWorldInfo.binaryId);
+            binaryId = this.selectWorldInfo != null ? int.Parse(this.selectWorldInfo.binaryId) : 0;
             roomName = this.roomName.text;
             roomProfile = this.roomProfile.text;
             // The server takes "-1" to mean no password.
@@ -241,7 +241,7 @@ namespace Delta.Ui.GameMenu
             // time in the detailed request.
             lotteryTime = (int)GameTimeManager.GetUnixTimeByDataTime(this.ticketLotteryResultTime.dateTime);
 
-            if (String.IsNullOrEmpty(this.roomName.text) || String.IsNullOrEmpty(this.selectWorldInfo.binaryId))
+            if (String.IsNullOrEmpty(this.roomName.text) || this.selectWorldInfo == null || String.IsNullOrEmpty(this.selectWorldInfo.binaryId))
             {
 				PopupCommonOk popupCommonOk = (PopupCommonOk)PopupManager.Instance.OpenPopup("Prefab/Menu/_Main/PopupCommon_ok", false, false);
 				popupCommonOk.Initialize(
@@ -318,8 +318,8 @@ namespace Delta.Ui.GameMenu
 
         public void CreateRoomForAPI(BaseRequestData requestData, long publicTime)
         {
-            // Guards against double submission. The flag is never cleared on failure, so after a
-            // server error this popup cannot send another create.
+            // Guards against double submission. The flag is cleared when the server returns an
+            // error, so this popup can send another create.
             if (this.isCreatingRoom)
             {
                 return;
@@ -358,6 +358,7 @@ namespace Delta.Ui.GameMenu
                     }
                     else
                     {
+                        this.isCreatingRoom = false;
                         ErrorPopup.CreateTypeAPI(response.__err.errMsg, response.__err.errCode);
                     }
                 });
@@ -581,6 +582,8 @@ namespace Delta.Ui.GameMenu
 
             this.fixedPhraseInfo = info;
             this.roomName.text = this.fixedPhraseInfo.title;
+            this.roomProfile.text = this.fixedPhraseInfo.profile;
+            this.joinMaxNum.text = this.fixedPhraseInfo.maxJoin.ToString();
 
             // A preset id missing from the map leaves the previous world and thumbnail in place.
             foreach (KeyValuePair<int, string> item in this.worldBinaryCodeDict) {
