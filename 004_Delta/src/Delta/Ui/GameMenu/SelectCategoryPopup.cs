@@ -52,18 +52,20 @@ namespace Delta.Ui.GameMenu
 					var data = new SelectCategoryGridScrollData();
 					data.info = tmp;
 					data.selectFunc = new Action<SelectCategoryGridScrollData, NodeSelectCategory>(OnSelect);
-					// Runs when a cell node is created. Nodes made again for the same entry would
-					// call Add with the same id and throw.
+					foreach (var item in selectedCategory)
+					{
+						if (item.id == tmp.id)
+						{
+							selectedCategoryDict[item.id] = item;
+						}
+					}
+					// Runs when a cell node is created; the style follows the current selection.
 					data.onCreate = (node) =>
 					{
 						//予め渡されてきたカテゴリに被っているものはスタイルを変更しておく
-						foreach (var item in selectedCategory)
+						if (selectedCategoryDict.ContainsKey(data.info.id))
 						{
-							if (item.id == data.info.id)
-							{
-								node.ChangeStyle(true);
-								selectedCategoryDict.Add(item.id, item);
-							}
+							node.ChangeStyle(true);
 						}
 					};
 					list.Add(data);
