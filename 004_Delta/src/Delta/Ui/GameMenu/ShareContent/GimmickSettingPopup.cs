@@ -1102,9 +1102,13 @@ namespace Delta.Ui.GameMenu.ShareContent {
             if (prevSettingInfo_.isPrevInfo) {
                 // 前のギミック設定がある場合は保存した情報に戻す
                 curSettingInfo_ = prevSettingInfo_.DeepCopy();
+                selectImageFileText_.text = string.IsNullOrEmpty(prevSettingInfo_.imageInfo.fileName)
+                    ? Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup5_1")
+                    : string.Format(Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup4_1"), prevSettingInfo_.imageInfo.fileName);
             } else {
                 // 前のギミック設定がない場合
                 curSettingInfo_ = new SettingInfo();
+                OnValueChangeShareCameraBitrate(shareCameraBitrateDropdown_.value);
 
                 onDemandSyncMovieUrlInputField_.text = string.Empty;
                 onDemandSyncMoviePlayRangeInputField_.text = string.Empty;
@@ -1698,6 +1702,12 @@ namespace Delta.Ui.GameMenu.ShareContent {
                 case GimmickType.Image:
                     if (string.IsNullOrEmpty(curSettingInfo_.imageInfo.filePath)) {
                         imageFileSelectErrorObj_.SetActive(true);
+                        isError = true;
+                    }
+                    break;
+                case GimmickType.ShareCamera:
+                    if (string.IsNullOrEmpty(curSettingInfo_.shareCameraInfo.playRange)) {
+                        shareCameraPlayRangeErrorObj_.SetActive(true);
                         isError = true;
                     }
                     break;
