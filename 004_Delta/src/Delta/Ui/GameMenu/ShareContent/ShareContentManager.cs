@@ -928,9 +928,9 @@ namespace Delta.Ui.GameMenu.ShareContent
             ulong roomId = RoomInfoManager.Instance.roomInfo.roomId;
             string gimmickName = curSyncPdfGimmickName;
             int pageNumber = pdfParam.pageId;
-            // The scale is sent as a string made with the current culture, so the decimal
-            // separator depends on the device locale (for example 1.5 or 1,5).
-            string pageScale = screenParam.scale.ToString();
+            // The scale is sent as a string made with the invariant culture, so the decimal
+            // separator is always a period (for example 1.5).
+            string pageScale = screenParam.scale.ToString(System.Globalization.CultureInfo.InvariantCulture);
             var requestData = GimmickContentPdfPageRegistContainer.GetRequestData(System.Convert.ToInt32(roomId), gimmickName, pageNumber, pageScale);
             WebRequestManager.Instance.StartRequest(
                 GimmickContentPdfPageRegistContainer.URL,
