@@ -44,6 +44,7 @@ namespace Delta.Ui.GameMenu
                 viewObj.SetNamePlateFrameActive(false);
 
             viewObj = target;
+            viewUserID = target ? target.UserID : (ulong?)null;
             // Null when the target is null or has no child named "NamePlate".
             _avatarNamePlate = viewObj?.transform?.Find("NamePlate")?.GetComponent<NamePlate>();
         }
@@ -121,9 +122,9 @@ namespace Delta.Ui.GameMenu
 
         private void UnexpectedDisConnectPVC()
         {
-            // A nonzero chat user ID means a call is still active; otherwise there is nothing to
-            // end and no popup is shown.
-            if (IWClient.Instance.CurrentChatUserID != 0)
+            // A nonzero chat user ID matching the panel's target means a call with that player is
+            // still active; otherwise there is nothing to end and no popup is shown.
+            if (IWClient.Instance.CurrentChatUserID != 0 && IWClient.Instance.CurrentChatUserID == viewUserID)
             {
                 SetDisConnectPVC();
 
@@ -211,6 +212,7 @@ namespace Delta.Ui.GameMenu
 
         #region "Private Member Varilable"
         private Network.RealTime.MunObjSync viewObj;
+        private ulong? viewUserID;
         private bool   isEnd;
         #endregion
 
