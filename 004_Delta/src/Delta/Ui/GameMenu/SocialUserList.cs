@@ -131,6 +131,10 @@ public class SocialUserList : MenuBase
 							}
 						}
 						
+						if (userListType != UiColliderSideTabButton.Type.Friend)
+						{
+							return;
+						}
 						this.characterInfoList.Clear();
 						this.characterInfoList = new List<CharacterData>(SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.FriendUserDic.Values);
 						if(success != null)
@@ -192,6 +196,10 @@ public class SocialUserList : MenuBase
 							}
 						}
 						
+						if (userListType != UiColliderSideTabButton.Type.Favorite)
+						{
+							return;
+						}
 						this.characterInfoList.Clear();
 						this.characterInfoList = new List<CharacterData>(SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.FavoriteUserDic.Values);
 						if(success != null)
