@@ -184,6 +184,10 @@ namespace Delta.Ui.GameMenu
 
 
                 IsHide = false;
+                foreach (var item in namePlateDict)
+                {
+                    item.Value.SetActive(true);
+                }
                 // The restore loop assumes the lists match hideObjectList index for index. An
                 // object added while hidden would go past the end of the saved lists.
                 if ((objParentList.Count > 0 && objPositionList.Count > 0))
@@ -255,7 +259,7 @@ namespace Delta.Ui.GameMenu
                     hideObjectList[i].gameObject.transform.position = fadePanel.gameObject.transform.position;
                 }
 
-                // Name plates are hidden at once rather than faded, and fade-in never shows them
+                // Name plates are hidden at once rather than faded, and fade-in shows them
                 // again.
                 foreach (var item in namePlateDict)
                 {
