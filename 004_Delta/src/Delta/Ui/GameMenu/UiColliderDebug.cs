@@ -54,8 +54,8 @@ namespace Delta.Ui.GameMenu
                 button.animator.Play(button.animationTriggers.pressedTrigger);
             }
 
-            // menuOption is never assigned, so every branch that checks it does nothing.
-            MenuOption menuOption = null;
+            // Branches that need menuOption do nothing when no MenuOption is present in the scene.
+            MenuOption menuOption = UnityEngine.Object.FindObjectOfType<MenuOption>();
 
             switch (buttonState)
             {
