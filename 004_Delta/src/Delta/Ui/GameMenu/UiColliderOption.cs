@@ -611,6 +611,7 @@ namespace Delta.Ui.GameMenu
 						// PopMuteState on the leave paths can return to the user's own setting.
 						SingletonMonoBehaviour<MMVVServiceManager>.Instance.PushMuteState();            // 現在のミュート状態を退避
 						SingletonMonoBehaviour<MMVVServiceManager>.Instance.SetMicIsMute(false);        // ローカルのマイクを強制的に聞こえる状態にする
+						img.sprite = sprInfo[(int)SPRITE_TYPE.BTN_ENABLE].image;
 						EnableButtonImage();
 						break;
 					}
