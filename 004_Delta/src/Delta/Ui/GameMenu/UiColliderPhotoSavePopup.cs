@@ -113,9 +113,9 @@ namespace Delta.Ui.GameMenu
                         (!string.IsNullOrEmpty(TwitterKit.Unity.Settings.TwitterSettings.AccessTokenSecret)) &&
                         (!string.IsNullOrEmpty(TwitterKit.Unity.Settings.TwitterSettings.PinCode)))
                     {
-                        TwitterKit.Unity.Settings.TwitterSettings.AccessToken = Twity.Oauth.accessToken;
-                        TwitterKit.Unity.Settings.TwitterSettings.AccessTokenSecret = Twity.Oauth.accessTokenSecret;
-                        TwitterKit.Unity.Settings.TwitterSettings.PinCode = Twity.Oauth.oauth_verifier;
+                        Twity.Oauth.accessToken = TwitterKit.Unity.Settings.TwitterSettings.AccessToken;
+                        Twity.Oauth.accessTokenSecret = TwitterKit.Unity.Settings.TwitterSettings.AccessTokenSecret;
+                        Twity.Oauth.oauth_verifier = TwitterKit.Unity.Settings.TwitterSettings.PinCode;
                         TweetMake();
                         break;
                     }
