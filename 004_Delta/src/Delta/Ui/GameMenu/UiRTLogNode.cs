@@ -644,8 +644,8 @@ namespace Delta.Ui.GameMenu
             {
                 // For names of 10 or more characters, a line break is placed after the first 3
                 // characters of the body. For example, with body "abcdef" the line becomes "name
-                // abc\ndef". Substring(0, 3) throws when the body is shorter than 3 characters.
-                if (name.Length >= 10)
+                // abc\ndef". A body shorter than 3 characters is left on one line.
+                if (name.Length >= 10 && _logNodeData.text != null && _logNodeData.text.Length >= 3)
                 {
                     string firstStr = _logNodeData.text.Substring(0, 3);
                     string secondStr = _logNodeData.text.Substring(3);
