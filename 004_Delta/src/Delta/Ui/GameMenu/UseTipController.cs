@@ -98,6 +98,7 @@ namespace Delta.Ui.GameMenu
                 Singleton<ApplicationLanguage>.Instance.Localiz.GetUIText("text_ui_custom_usetipcontroller_1_2"),
                 new Common2ButtonPopup.Param("text_system_common_button_ok", () =>
                 {
+                    RequestUseTip();
                     PopupManager.Instance.CloseAllPopup();
                 }, true, ""),
                 new Common2ButtonPopup.Param("text_system_common_button_cancel")
