@@ -637,8 +637,20 @@ namespace Delta.Ui.GameMenu.VoiceChat
                     }
                 }
             }
+            else
+            {
+                foreach (var info in userInfos_.Values)
+                {
+                    // すべてのフラグを解除
+                    info.voiceChatInfo.isAddedWipeVoiceChatUser = false;
+                }
+            }
 
             userInfos_.Clear();
+            if (currentUserInfo_ != null && currentUserInfo_.webCamImage != null)
+            {
+                currentUserInfo_.webCamImage.gameObject.SetActive(false);
+            }
             currentUserInfo_ = null;
             selfPlayerUserInfo_ = null;
 
@@ -679,6 +691,10 @@ namespace Delta.Ui.GameMenu.VoiceChat
             {
                 if (null != currentUserInfo_ && currentUserInfo_.voiceChatInfo.userBaseInfoDisplayController.uuid == character_uuid)
                 {
+                    if (currentUserInfo_.webCamImage != null)
+                    {
+                        currentUserInfo_.webCamImage.gameObject.SetActive(false);
+                    }
                     currentUserInfo_ = null;
                 }
 
