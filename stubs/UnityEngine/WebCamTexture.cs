@@ -22,6 +22,8 @@ namespace UnityEngine
         public int requestedHeight { get; set; }
         public float requestedFPS { get; set; }
         public bool isPlaying { get; private set; }
+        /// <summary>A played texture has a new frame every frame.</summary>
+        public bool didUpdateThisFrame { get { return isPlaying; } }
         public bool videoVerticallyMirrored { get { return false; } }
         public override int width { get { return isPlaying ? requestedWidth : 16; } set { } }
         public override int height { get { return isPlaying ? requestedHeight : 16; } set { } }

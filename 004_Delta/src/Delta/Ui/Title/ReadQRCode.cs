@@ -104,12 +104,16 @@ namespace Delta.Ui.Title
             int width = 1280;
             int height = 720;
             this.rawImage_.gameObject.SetActive(false);
+            if (webCamTexture_ != null)
+            {
+                webCamTexture_.Stop();
+            }
             webCamTexture_ = new WebCamTexture(width, height);
-            // Width equals the requested 1280 only once the camera has actually started; earlier
+            // Real sizes are available only once the camera has delivered a frame; earlier
             // sizes are placeholders.
             this.webCamTexture_.Play();
             //カメラ起動が完了するまで待つ（再生前にやるとクラッシュする）
-            while (this.webCamTexture_.width != this.webCamTexture_.requestedWidth)
+            while (!this.webCamTexture_.didUpdateThisFrame || this.webCamTexture_.width <= 16)
             {
                 yield return null;
             }
