@@ -268,7 +268,7 @@ namespace Delta.Ui.Title
                 yield break;
             }
             bar.Close();
-            string path = Application.temporaryCachePath + "/setup.exe";
+            string path = Application.temporaryCachePath + "/setup" + ext;
             BinaryWriter writer = new BinaryWriter(new FileStream(path, FileMode.Create, FileAccess.Write));
             writer.Write(www.downloadHandler.data);
             writer.Flush();
