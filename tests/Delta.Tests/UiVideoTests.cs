@@ -141,6 +141,24 @@ namespace Delta.Tests
             VideoSelector.OnStop("mon_b", false);
             Assert.True(EngineLoop.RunUntil(() => VideoSelector.GetUMP("mon_b") == null, 5));
             Assert.True(VideoSelector.GetUMP("mon_a").IsPlaying());
+
+            // The room's word on a monitor no panel shows, or on one whose player is gone, is let be.
+            foreach (var (status, monitor) in new[] { (1, "mon_c"), (2, "mon_c"), (0, "mon_c"), (2, "mon_b") })
+                WorldServer.PushWorldMessage(5, 2, "{\"room_id\": 5, \"status\": " + status + ", \"monitor_name\": \"" + monitor + "\"}");
+
+            // Played and full screen again, the stage goes back to its screen when the room reloads the panel's monitor.
+            VideoSelector.OnPlay("mon_b", false);
+            VideoSelector.LateUpdate();
+            Assert.True(EngineLoop.RunUntil(() => VideoSelector.GetUMP("mon_b")?.IsPlaying() == true, 5));
+            live = VideoSelector.GetUMP("mon_b");
+            Input.SetKey(KeyCode.Mouse0, true);
+            EngineLoop.Tick();
+            Input.SetKey(KeyCode.Mouse0, false);
+            Assert.True(EngineLoop.RunUntil(() => VideoSelector.fullsizeScreen != null, 5));
+            WorldServer.PushWorldMessage(5, 0, "{\"monitor_name\": \"mon_a\", \"stream_type\": 1, \"windows_url\": \"http://127.0.0.1/a.mp4\"}");
+            Assert.True(EngineLoop.RunUntil(() => VideoSelector.fullsizeScreen == null, 5));
+            Assert.Same(live, VideoSelector.PlayersEx["mon_b"].screen.Player);
+            Assert.False(VideoSelector.PlayersEx["mon_b"].FullScreen);
             Application.logMessageReceived -= log;
             Assert.Empty(thrown);
         }

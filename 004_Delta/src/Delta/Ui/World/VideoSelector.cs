@@ -910,7 +910,7 @@ namespace Delta.Ui.World
             //フルスクリーン開放
             if (fullsizeScreen != null)
             {
-                FullScreen(monitor, false, true);
+                ExitFullScreen();
             }
 
             UMP_EX umpex = PlayersEx[monitor];
@@ -1000,14 +1000,13 @@ namespace Delta.Ui.World
         }
 
         /// <summary>
-        /// Server push for a synced pause. The indexer throws for an unknown monitor before the
-        /// null check is reached.
+        /// Server push for a synced pause. An unknown monitor, or one without a player, is ignored.
         /// </summary>
         public static void OnPauseSync(string monitor)
         {
             Debug.Log("ポーズコマンドを受け取りました");
-            UMP_EX umpex = PlayersEx[monitor];
-            if (umpex == null)
+            UMP_EX umpex = GetUMP_EX(monitor);
+            if (umpex == null || umpex.ump == null)
                 return;
             umpex.ump.Control.Pause();
             umpex.RemotePause = true;
@@ -1143,7 +1142,9 @@ namespace Delta.Ui.World
         public static void OnPlaySync(string monitor, float position, long sync_time)
         {
             Debug.Log("PLAYコマンドを受け取りました");
-            UMP_EX umpex = PlayersEx[monitor];
+            UMP_EX umpex = GetUMP_EX(monitor);
+            if (umpex == null)
+                return;
 
             umpex.RemotePause = false;
             umpex.Local = false;
@@ -1516,9 +1517,7 @@ namespace Delta.Ui.World
         public static void OnStopSync(string monitor)
         {
             Debug.Log("STOPコマンドを受け取りました");
-            // The indexer throws for an unknown monitor, so the null check only guards null
-            // entries.
-            UMP_EX umpex = PlayersEx[monitor];
+            UMP_EX umpex = GetUMP_EX(monitor);
             if (umpex != null)
             {
                 umpex.screen.Player = null;
