@@ -29,9 +29,12 @@ namespace Delta.Utility
 
         private bool runAnimation = false;
 
+        private int scrollRequest = 0;
+
         /// <summary>
-        /// async void, so the 2 s delay cannot be awaited or cancelled by callers. A second call
-        /// during the delay still starts its own scroll afterwards.
+        /// async void, so the 2 s delay cannot be awaited by callers. A later StopScroll or
+        /// SetMessage during the delay discards the pending start; a second call during the delay
+        /// still starts its own scroll afterwards.
         /// </summary>
         public async void SetMessage(string message)
         {
@@ -67,8 +70,12 @@ namespace Delta.Utility
                 textOriginal.gameObject.SetActive(true);
                 textDuplicate.gameObject.SetActive(true);
 
+                int request = scrollRequest;
                 await Task.Delay(2000); //2000msec 대기
-                StartScroll();
+                if (request == scrollRequest)
+                {
+                    StartScroll();
+                }
             }
         }
 
@@ -96,6 +103,7 @@ namespace Delta.Utility
         {
             iTween.Stop(this.gameObject);
             runAnimation = false;
+            scrollRequest++;
             textRootRect.localPosition = Vector3.zero;
             textOriginal.rectTransform.localPosition = Vector3.zero;
             textDuplicate.rectTransform.localPosition = Vector3.zero;
