@@ -62,6 +62,7 @@ namespace Delta.VtClient.Gimmick.Chair
 				{
 					boxCollider.enabled = true;
 				}
+				if ( posObject == null ) continue;
 				foreach ( GameObject obj in players )
 				{
 					Vector3 position = posObject.transform.position;
@@ -132,6 +133,7 @@ namespace Delta.VtClient.Gimmick.Chair
 				for ( int i = 0; i < this.chairs.Count; i++ )
 				{
 					GameObject posObject = this.chairs[ i ]?.posGetObject_;
+					if ( posObject == null ) continue;
 					foreach ( MunObjSync sitPlayer in sitPlayers )
 					{
 						Vector3 position = posObject.transform.position;
