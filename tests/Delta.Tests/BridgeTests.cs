@@ -199,6 +199,18 @@ namespace Delta.Tests
             Assert.Equal("open", sign.GetComponent<TextMesh>().text);
             Assert.Equal(0.25f, speaker.setAudioList_[0].volume);
 
+            // A sound operation's buttons play, pause and stop its speaker's list on this client.
+            speaker.gameObject.AddComponent<IW_GimmickSynchronize>();
+            speaker.soundClipList_.Add(AudioClip.Create("chime", 441000, 1, 44100, false));
+            var buttons = new GameObject("buttons", typeof(IW_GimmickSynchronize)).AddComponent<IW_SoundOperation>();
+            buttons.operationTargetSound_ = speaker;
+            buttons.Play();
+            Assert.True(speaker.setAudioList_[0].isPlaying);
+            buttons.Pause();
+            Assert.False(speaker.setAudioList_[0].isPlaying);
+            buttons.Stop();
+            Assert.Equal(-1, speaker.CurrentIndex);
+
             // A gimmick for the room's owner does nothing for a player, and runs for the owner.
             var ownerOnly = Gimmick("owner switch", out var ot, IW_GimmickTriggerType.OnInteract);
             JsonUtility.FromJsonOverwrite("{\"authority\":" + (int)IW_AuthorityType.OWNER + "}", ownerOnly);

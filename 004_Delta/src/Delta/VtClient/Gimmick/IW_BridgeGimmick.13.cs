@@ -584,12 +584,12 @@ namespace Delta.VtClient.Gimmick
                 return;
             }
 
-            // Without casting, the change is applied locally with default volume 1, no single
-            // clip, and no pause.
+            // Without casting, the change is applied locally with default volume 1 and no single
+            // clip; only PAUSE pauses, and STOP clears the index.
             if (!NeedCast(gmk))
             {
                 recieveSoundGimmickTime = 0.0;
-                SetSoundData(gmk, 1.0f, 0, gmk.isLoopSound_, 0.0, gmk.PlaySoundIdx, 0.0f, type, false);
+                SetSoundData(gmk, 1.0f, 0, gmk.isLoopSound_, IWTime.CurrentTime, type == IwSdk.Component.Gimmick.Gadget.IW_Sound.eSET_TYPE.STOP ? -1 : gmk.PlaySoundIdx, type == IwSdk.Component.Gimmick.Gadget.IW_Sound.eSET_TYPE.PAUSE ? 0.0f : -1.0f, type, false);
                 return;
             }
 
@@ -620,9 +620,9 @@ namespace Delta.VtClient.Gimmick
                 var recieveType = (IwSdk.Component.Gimmick.Gadget.IW_Sound.eSET_TYPE)MrsGen.get_i32(data_, 16u);
                 var recieveIndex = MrsGen.get_i32(data_, 20u);
                 recieveSoundGimmickTime = recieveTime;
-                // The elapsed time since sending is passed as the start time, so the receiver
-                // plays relative to how long the packet took to arrive.
-                SetSoundData(gmk, 1.0f, 0, gmk.isLoopSound_, (double)(IWTime.CurrentTime - recieveTime), recieveIndex, 0.0f, recieveType, false);
+                // The send time is passed as the start time, so the receiver plays relative to how
+                // long the packet took to arrive.
+                SetSoundData(gmk, 1.0f, 0, gmk.isLoopSound_, recieveTime, recieveType == IwSdk.Component.Gimmick.Gadget.IW_Sound.eSET_TYPE.STOP ? -1 : recieveIndex, recieveType == IwSdk.Component.Gimmick.Gadget.IW_Sound.eSET_TYPE.PAUSE ? 0.0f : -1.0f, recieveType, false);
             }
         }
 
