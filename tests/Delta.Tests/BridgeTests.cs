@@ -438,6 +438,7 @@ namespace Delta.Tests
             IW_GimmickBase g = null;
             IW_VideoPlayer player = null;
             IW_WebPageDisplay board = null;
+            IW_GimmickAction_WebPageDisplay page = null;
             MeshRenderer mesh = null, sheet = null;
             IW_PDFDisplay pdf = null;
             Application.platform = RuntimePlatform.WindowsPlayer;   // a Windows desktop
@@ -463,7 +464,8 @@ namespace Delta.Tests
                 board.URLList.Add("https://127.0.0.1/news"); board.URLList.Add("https://127.0.0.1/map");
                 mesh = panel.AddComponent<MeshRenderer>();
                 board.GetDisplayTargetList().Add(new IW_WebPageDisplay.WebPageDisplayTargetData { displayMesh_ = mesh });
-                JsonUtility.FromJsonOverwrite("{\"URLAssign_\":1,\"operation_\":2}", Action<IW_GimmickAction_WebPageDisplay>(t, panel));
+                page = Action<IW_GimmickAction_WebPageDisplay>(t, panel);
+                JsonUtility.FromJsonOverwrite("{\"URLAssign_\":1,\"operation_\":2}", page);
                 // A slide display showing the world's first embedded PDF (one page).
                 var bank = new GameObject(IW_BinaryConstant.IW_WORLD_STATIC_OBJECT).AddComponent<IW_PDFBank>();
                 bank.PDFList_.Add(new IW_PDFBank.FileBuffer { fileName_ = "guide.pdf", path_ = "", buff_ = new TextAsset("%PDF-1.4\n1 0 obj<</Type/Catalog/Pages 2 0 R>>endobj\n"
@@ -490,6 +492,13 @@ namespace Delta.Tests
             Assert.Equal(1, board.CurrentAssign());
             Assert.False(mesh.enabled);             // the web view covers the panel
             Assert.Equal("https://127.0.0.1/map", UnityEngine.Object.FindObjectOfType<Vuplex.WebView.WebViewPrefab>().WebView.Url);
+
+            // Paging on while it is shown loads the next page (the first again) in its web view.
+            JsonUtility.FromJsonOverwrite("{\"operation_\":4}", page);
+            g.Interact();
+            EngineLoop.RunFrames(3);
+            Assert.Equal(0, board.CurrentAssign());
+            Assert.Equal("https://127.0.0.1/news", UnityEngine.Object.FindObjectOfType<Vuplex.WebView.WebViewPrefab>().WebView.Url);
             Assert.Empty(EngineLoop.Errors);
         }
 

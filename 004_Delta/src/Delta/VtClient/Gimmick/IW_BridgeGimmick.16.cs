@@ -111,8 +111,8 @@ public partial class IW_BridgeGimmick : MonoBehaviour
 		view.refDisplay_ = display;
 		if (view.VuplexWebviewController == null)
 		{
-			// The controller is created only once per mesh entry. Later calls reuse it, so a new
-			// url passed for an already registered mesh is not loaded here.
+			// The controller is created only once per mesh entry. Later calls reuse it and load
+			// the new url into the existing web view.
 			view.VuplexWebviewController = new VuplexWebviewController();
 			//非同期読み込み設定
 			view.VuplexWebviewController.LoadObjectWebView(url,
@@ -151,6 +151,10 @@ public partial class IW_BridgeGimmick : MonoBehaviour
 				}
 			}
 			view.VuplexWebviewController.VuplexWebviewPrefab.transform.localScale = new Vector3(canvasScale.x, canvasScale.y, 1);
+		}
+		else
+		{
+			view.GetWebView()?.LoadUrl(url);
 		}
 		return view;
 	}
