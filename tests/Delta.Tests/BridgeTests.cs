@@ -189,6 +189,9 @@ namespace Delta.Tests
             Action<IW_GimmickAction_SetText>(t, sign).text_ = "open";
             var volume = Action<IW_GimmickAction_AudioChange>(t);
             volume._soundData = speaker; volume._setType = IW_Sound.eSET_TYPE.VOLUME; volume._setVolume = 0.25f;
+            // A flag for an animator the sign lacks, and an empty receiver slot, are passed over.
+            Action<IW_GimmickAction_AnimatorParamBool>(t, sign.gameObject).setParamName_ = "open";
+            Action<IW_GimmickAction_PostProcess>(t, new GameObject[] { null });
 
             g.Interact();
 

@@ -270,8 +270,9 @@ namespace Delta.VtClient.Gimmick
 
 					// 見つかるまで回す
 					int i = 0;
-					// A receiver without an Animator makes this access throw, because the local
-					// branch below is the only one that checks for null.
+					// A receiver without an Animator has no parameters to search, so it is skipped.
+					if (animator == null)
+						continue;
 					for (; i < animator.parameters.Length; ++i)
 					{
 						AnimatorControllerParameter parameter = animator.parameters[i];
@@ -329,6 +330,8 @@ namespace Delta.VtClient.Gimmick
 					// gives the index that is sent.
 					int parameterIndex = -1;
 					Animator animator = receiver.GetComponent<Animator>();
+					if (animator == null)
+						continue;
 
 					for (int i = 0; i < animator.parameters.Length; ++i)
 					{
@@ -386,6 +389,8 @@ namespace Delta.VtClient.Gimmick
 				bool setValue = false;
 
 				Animator animatorCpt = receiver.GetComponent<Animator>();
+				if (animatorCpt == null)
+					continue;
 
 				for (int i = 0; i < animatorCpt.parameters.Length; ++i)
 				{
@@ -868,6 +873,9 @@ namespace Delta.VtClient.Gimmick
 			// レシーバーを回す
 			foreach (GameObject receiver in processAction.GetReceiver()) 
 			{
+				if (receiver == null)
+					continue;
+
 				// ポストプロセスを取得できたらOK
 				UnityEngine.Rendering.PostProcessing.PostProcessVolume post = receiver.GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>();
 				if (post != null)
