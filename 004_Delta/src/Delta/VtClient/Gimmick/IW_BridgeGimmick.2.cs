@@ -540,7 +540,7 @@ namespace Delta.VtClient.Gimmick{
 					ushort totalByte = (ushort)syncs[ix].TotalByte;
 					// Each requested entity size includes SERVER_ADD_BYTE on top of the sync's own
 					// bytes, so CreateEntityResult matches on the padded length. CreateEntity is
-					// still given the unpadded totalByte.
+					// given the same padded size.
 					ushort dataSize = (ushort)(totalByte + SERVER_ADD_BYTE);
 					if(syncs[ix] != rootSync)
 					{
@@ -558,7 +558,7 @@ namespace Delta.VtClient.Gimmick{
 					// One CreateEntity call is made per synchronizer, root included. Each call has
 					// the same position, and the server is expected to answer each one through
 					// CreateEntityResult.
-					IWClient.Instance.CreateEntity(0.0f, posX, posY, posZ, new byte[1], totalByte, entdel);
+					IWClient.Instance.CreateEntity(0.0f, posX, posY, posZ, new byte[1], dataSize, entdel);
 				}
 				entityRequestList_.Add(request);
 			}
