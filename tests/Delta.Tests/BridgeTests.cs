@@ -467,7 +467,7 @@ namespace Delta.Tests
                 board.URLList.Add("https://127.0.0.1/news"); board.URLList.Add("https://127.0.0.1/map");
                 mesh = panel.AddComponent<MeshRenderer>();
                 board.GetDisplayTargetList().Add(new IW_WebPageDisplay.WebPageDisplayTargetData { displayMesh_ = mesh });
-                page = Action<IW_GimmickAction_WebPageDisplay>(t, panel);
+                page = Action<IW_GimmickAction_WebPageDisplay>(t, null, panel);     // its first receiver slot left empty
                 JsonUtility.FromJsonOverwrite("{\"URLAssign_\":1,\"operation_\":2}", page);
                 // A slide display showing the world's first embedded PDF (one page).
                 var bank = new GameObject(IW_BinaryConstant.IW_WORLD_STATIC_OBJECT).AddComponent<IW_PDFBank>();

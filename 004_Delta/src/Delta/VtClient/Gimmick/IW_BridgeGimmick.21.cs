@@ -627,9 +627,9 @@ namespace Delta.VtClient.Gimmick
 
             foreach (var receiver in webDisplay.GetReceiver())
             {
-                // There is no null check on receiver before TryGetComponent, unlike the other
+                // A null receiver is skipped before TryGetComponent, as in the other
                 // loops.
-                if (receiver.TryGetComponent(out IW_WebPageDisplay webPageDisplay))
+                if (receiver != null && receiver.TryGetComponent(out IW_WebPageDisplay webPageDisplay))
                 {
                     //ディスプレイを取得
                     //見本データを取る
