@@ -615,7 +615,7 @@ namespace Delta.VtClient.Gimmick
                     IW_GimmickTriggerCluster resultCluster;
                     if (trigger.TryGetComponent(out resultCluster))
                     {
-                        cluster = (IW_GimmickAction_LocalNotify)resultCluster.FindActionFirst(IW_GimmickActionType.LOCAL_NOTIFY_MSG);
+                        cluster = (IW_GimmickAction_LocalNotify)resultCluster.FindActionFirst(IW_GimmickActionType.LOCAL_NOTIFY_MSG) ?? cluster;
                     }
                 }
                 if (cluster != null)
