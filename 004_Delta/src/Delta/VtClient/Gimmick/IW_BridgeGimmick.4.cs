@@ -137,10 +137,11 @@ namespace Delta.VtClient.Gimmick
 				// downloads do not stay listed.
 				downloadingPDF_.Remove( newMake );
 
-				// On error or cancel the coroutine exits without closing the bar here. The cancel
-				// button is expected to have dismissed the popup already.
+				// On error the bar is closed here before exiting. On cancel it is not, because the
+				// cancel button is expected to have dismissed the popup already.
 				if ( www == null || string.IsNullOrEmpty( www.error ) == false || !www.isDone || cancel)
 				{
+					if( !cancel )	bar.Close();
 					yield break;
 				}
 
@@ -682,6 +683,7 @@ namespace Delta.VtClient.Gimmick
 				zero.x = pdfWidth / 620;
 			}
 
+			Destroy(tex);
 			return zero;
 		}
 
