@@ -594,7 +594,7 @@ namespace Delta.VtClient.Gimmick
                 // Only the first pickup whose non-holder sync component reports this entity as
                 // holder is handled, because both branches return; an entity ID of zero means
                 // nobody holds the object and is never matched.
-                if (entityId != 0 && syncComponent.HolderID == entityId)
+                if (entityId != 0 && syncComponent != null && syncComponent.HolderID == entityId)
                 {
                     // 渡された分と比較
                     if (entityId == IWClient.Instance.PlayerEntityID)
