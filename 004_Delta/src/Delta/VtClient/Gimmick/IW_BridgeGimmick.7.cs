@@ -87,17 +87,18 @@ namespace Delta.VtClient.Gimmick
 
                 if(chatUi)
                 {
-                    // The reduce and expand callbacks always scale the left-hand pickup by a step
-                    // of 0.1, whichever hand holds the chat item.
+                    // The reduce and expand callbacks scale the pickup in the hand holding the
+                    // chat item by a step of 0.1.
+                    HandControllerBase.HandType chatHand = HandType;
                     chatUi.reduceCallback = () =>
                     {
                         Debug.Log("UiLogMenu.reduceCallback !");
-                        SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.CallPickableChatScale(-0.1f, HandControllerBase.HandType.L);
+                        SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.CallPickableChatScale(-0.1f, chatHand);
                     };
                     chatUi.expandCallback = () =>
                     {
                         Debug.Log("UiLogMenu.expandCallback !");
-                        SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.CallPickableChatScale(0.1f, HandControllerBase.HandType.L);
+                        SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.CallPickableChatScale(0.1f, chatHand);
                     };
                     chatUi.releaseCallback = () =>
                     {
