@@ -332,6 +332,8 @@ namespace Delta.Tests
             IW_GimmickBase g = null;
             GameObject lamp = null, door = null;
             TextMesh sign = null;
+            UnityEngine.Rendering.PostProcessing.Bloom bloom = null;
+            IW_GimmickSynchronize look = null;
             LoadWorld(() =>
             {
                 var world = new GameObject("world");
@@ -345,16 +347,23 @@ namespace Delta.Tests
                 Action<IW_GimmickAction_SetColor>(t, lamp).color = Color.red;
                 Action<IW_GimmickAction_Pos>(t, door);
                 Action<IW_GimmickAction_SetText>(t, sign.gameObject).text_ = "open";
+                // The world's look: a post-process volume with bloom, which another gimmick of the world changes.
+                var volume = new GameObject("volume").AddComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>();
+                volume.transform.parent = world.transform;
+                volume.profile.settings.Add(bloom = ScriptableObject.CreateInstance<UnityEngine.Rendering.PostProcessing.Bloom>());
+                Gimmick("lights", out var lt, IW_GimmickTriggerType.OnInteract).transform.parent = world.transform;
+                Action<IW_GimmickAction_PostProcess>(lt, volume.gameObject);
                 IW_GimmickBase.BuildSynchronize(world);
-                foreach (var (o, uuid) in new[] { (door, 30ul), (lamp, 31ul), (sign.gameObject, 32ul) })
+                foreach (var (o, uuid) in new[] { (door, 30ul), (lamp, 31ul), (sign.gameObject, 32ul), (volume.gameObject, 33ul) })
                     o.GetComponent<IW_GimmickSynchronize>().UUID = uuid;    // the numbers the world's build gave them
+                look = volume.GetComponent<IW_GimmickSynchronize>();
             });
             JoinWorld();
             new GameObject("NetworkPlayerManager").AddComponent<NetworkPlayerManager>();
             EngineLoop.Tick();
             var syncs = new[] { door, lamp, sign.gameObject }.Select(o => o.GetComponent<IW_GimmickSynchronize>()).ToArray();
-            Array.ForEach(syncs, s => IWEntityQuery.QueryEntity(s));   // as the network manager asks for gimmicks in reach
-            Assert.True(EngineLoop.RunUntil(() => syncs.All(s => s.EntityID > 0)));
+            Array.ForEach(syncs.Append(look).ToArray(), s => IWEntityQuery.QueryEntity(s));   // as the network manager asks for gimmicks in reach
+            Assert.True(EngineLoop.RunUntil(() => syncs.All(s => s.EntityID > 0) && look.EntityID > 0));
 
             using (var peer = new Peer())
             {
@@ -374,11 +383,17 @@ namespace Delta.Tests
                 peer.Nearcast(syncs[1].EntityID, syncs[1].GetOffset(IW_GimmickActionType.SetColor), color);
                 var text = new byte[205]; MrsGen.set_bool(text, 0, true); MrsGen.set_str(text, 1, "closed", 204);
                 peer.Nearcast(syncs[2].EntityID, syncs[2].GetOffset(IW_GimmickActionType.SetText), text);
-                Assert.True(EngineLoop.RunUntil(() => sign.text == "closed"));
+                // Its bloom: diffusion 7, anamorphic ratio 0.5.
+                var post = new byte[IW_GimmickActionCluster.GetSynchroDataSize(IW_GimmickActionType.PostProcess)];
+                MrsGen.set_bool(post, 0, true); MrsGen.set_u32(post, 1, 4); MrsGen.set_f32(post, 5, 1); MrsGen.set_bool(post, 13, true);
+                MrsGen.set_bool(post, 34, true); MrsGen.set_f32(post, 35, 7); MrsGen.set_bool(post, 39, true); MrsGen.set_f32(post, 40, 0.5f);
+                peer.Nearcast(look.EntityID, look.GetOffset(IW_GimmickActionType.PostProcess), post);
+                Assert.True(EngineLoop.RunUntil(() => sign.text == "closed" && bloom.enabled.value));
             }
             Assert.False(door.activeSelf);
             Assert.Equal(new Vector3(1, 2, 3), door.transform.position);
             Assert.Equal(Color.green, lamp.GetComponent<MeshRenderer>().material.color);
+            Assert.Equal((7f, 0.5f), (bloom.diffusion.value, bloom.anamorphicRatio.value));
 
             // A late joiner gets the entity's whole record from the server.
             sign.text = "";

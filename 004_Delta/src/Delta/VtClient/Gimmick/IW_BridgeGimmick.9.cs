@@ -316,7 +316,7 @@ namespace Delta.VtClient.Gimmick
                     idx++;
                     bool p = MrsGen.get_bool(data, idx);
                     idx++;
-                    ExecPostProcessBloom(vol, a, b, c, d, e, f, g, h, i, j, m, l, k, n, color, o, p);
+                    ExecPostProcessBloom(vol, a, b, c, d, e, f, g, h, i, j, k, l, m, n, color, o, p);
                 }
 
                 if ((8 & (int)flag) > 0)
