@@ -110,6 +110,7 @@ namespace Delta.VtClient.Gimmick.VideoPlayerAction {
 			this.videoPlayer_.renderMode = VideoRenderMode.RenderTexture;
 			this.videoPlayer_.aspectRatio = VideoAspectRatio.FitInside;
 			this.videoPlayer_.loopPointReached += this.OnLoopPointReached;
+			this.videoPlayer_.errorReceived += this.OnError;
 		}
 
 		/// <summary>
