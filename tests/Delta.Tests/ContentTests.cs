@@ -671,12 +671,18 @@ namespace Delta.Tests
         [Fact]
         public void AWorldsSelfieCameraCastToThePlayerAloneFollowsThePlayersAvatar()
         {
-            // The world's creator set a tap to hang its camera 2 m before the tapper's avatar.
-            EnterOwnRoom(Ahead("{\"type\": \"UnityEngine.Camera\"}, {\"type\": \"IwSdk.Component.Gimmick.Action.IW_GimmickAction_SetSelfieCamera\", \"fields\": {\"actSelfieCamera_\": \"./Trigger/A0\", \"actCameraOffset_\": 2}}"));
+            // The world's creator set a tap to hang its camera 2 m before the tapper's avatar's hips, looking at its head.
+            EnterOwnRoom(Ahead("{\"type\": \"UnityEngine.Camera\"}, {\"type\": \"IwSdk.Component.Gimmick.Action.IW_GimmickAction_SetSelfieCamera\", \"fields\": {\"actSelfieCamera_\": \"./Trigger/A0\", \"actCameraOffset_\": 2, \"actAttachAvatarBone_\": 0, \"actLockAtAvatarBone_\": 10}}"));
+            var avatar = Delta.Device.MoveManager.Instance.Avatar.transform;
+            avatar.GetComponentInChildren<Animator>().avatar = new UnityEngine.Avatar();    // a humanoid rig: its hips at its feet, its head above
+            new GameObject("Hips").transform.SetParent(avatar, false);
+            var head = new GameObject("Head").transform;
+            head.SetParent(avatar, false);
+            head.localPosition = new Vector3(0, 1.5f, 0);
             TapAhead();
             var camera = UnityEngine.Object.FindObjectOfType<IwSdk.Component.Gimmick.Action.IW_GimmickAction_SetSelfieCamera>().transform;
-            var avatar = Delta.Device.MoveManager.Instance.Avatar.transform;
             Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(camera.position, avatar.position + avatar.forward * 2) < 0.01f, 5), Diag());
+            Assert.True(Vector3.Angle(camera.forward, head.position - camera.position) < 0.1f);
             avatar.position += new Vector3(3, 0, 1);
             Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(camera.position, avatar.position + avatar.forward * 2) < 0.01f, 5), Diag());
         }

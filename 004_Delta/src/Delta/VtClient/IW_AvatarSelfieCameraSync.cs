@@ -128,14 +128,14 @@ namespace Delta.VtClient
             }
         }
         /// <summary>
-        /// The attach argument is stored as the lookat bone and lookat as the attach bone.
+        /// The attach argument is stored as the attach bone and lookat as the lookat bone.
         /// </summary>
         public void SetAvatarSelfieCamera(GameObject avatar, HumanBodyBones attach, HumanBodyBones lookat, float offset)
         {
             // 対象アバターのセルフィーを有効化する
             avatarObject_ = avatar;
-            selfieLookatBone_ = attach;
-            selfieAttachBone_ = lookat;
+            selfieAttachBone_ = attach;
+            selfieLookatBone_ = lookat;
             selfieOffset_ = offset;
 
             // セルフィー実行
