@@ -318,6 +318,11 @@ namespace Delta.VtClient
 						if(code == "avt_99999999-9999-9999-9999-999999999999")
 						{
 							isInvisibleAvatarCheck = true;
+							this.objLis.Remove(obj);
+							if (syncObject != null)
+							{
+								syncObject.loadingAvatar = false;
+							}
 						}
 						else
 						{
