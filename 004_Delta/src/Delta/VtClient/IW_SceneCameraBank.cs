@@ -436,9 +436,13 @@ namespace Delta.VtClient
             //Scene camera:  対象のみActive付与(enable true)
             foreach (var scenecam in cameraList)
             {
+                if (scenecam == null)
+                {
+                    continue;
+                }
                 if (scenecam != targetCamera)
                 {
-                    // Entries in cameraList are not null-checked here, unlike in
+                    // Entries in cameraList are null-checked here, as in
                     // DisableWorldCamera.
                     scenecam.enabled = false;
                 }
