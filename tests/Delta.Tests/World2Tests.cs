@@ -172,7 +172,10 @@ namespace Delta.Tests
             NetTests.CreateAvatar(Vector3.zero);
             // A waiting line of the world scene: its entrance, its line area and two places.
             IW_AvatarDetectionArea Area(string name) => new GameObject(name).AddComponent<IW_AvatarDetectionArea>();
+            // Another line placed before it, so this line's ID is its unique ID plus 1.
+            new GameObject("OtherLine").AddComponent<IW_WaitingLineSpindle>();
             var line = new GameObject("WaitingLine").AddComponent<IW_WaitingLineSpindle>();
+            uint lineId = line._uniqueWaitingLineID + 1;
             line._entranceArea = Area("Entrance");
             line._waitingLineArea = Area("Line");
             line._exitColliderObj = new GameObject("Exit");
@@ -184,6 +187,8 @@ namespace Delta.Tests
             }
             var waiting = WaitingLineManager.Instance;
             waiting.WorldJoinSetUp();
+            // A rejoin sets the lines up again (FrontierNetworkManager.OnJoinedRoom): the IDs stay those every client gives them.
+            waiting.WorldJoinSetUp();
 
             // The player, on the layer its avatar puts it on (UserInfoManager.SetupAvatar), walks into the entrance.
             var player = Delta.Device.MoveManager.Instance.AvatarPosTransform;
@@ -193,6 +198,7 @@ namespace Delta.Tests
             Assert.False(line._entranceArea.gameObject.activeSelf);
             Assert.True(line._waitingLineArea._getdetectionFlag);
             ulong ticket = (ulong)typeof(WaitingLineManager).GetField("_naw_referenceID", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(waiting);
+            Assert.Equal(lineId, (uint)typeof(WaitingLineManager).GetField("_nawWaitingMyID", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(waiting));
             using (var peer = new NetTests.Peer(WorldServer.Port))
             {
                 peer.Send(38);

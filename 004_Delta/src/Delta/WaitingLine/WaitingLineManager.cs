@@ -758,8 +758,7 @@ namespace Delta.WaitingLine
                 WaitingLineElement waitelement = new WaitingLineElement();
 
                 //待機列IDは配置順に連番で
-                waitspindle[i]._uniqueWaitingLineID += (uint)i;
-                waitelement._waitingLineID = waitspindle[i]._uniqueWaitingLineID;
+                waitelement._waitingLineID = waitspindle[i]._uniqueWaitingLineID + (uint)i;
                 waitelement._waitLineManageObj = waitspindle[i];
 
                 for (int j = 0; j < waitspindle[i]._playerWaitPosList.Count; j++)
