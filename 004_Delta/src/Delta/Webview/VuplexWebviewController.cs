@@ -43,6 +43,8 @@ namespace Delta.Webview
             // Any existing view is closed first so two prefabs never coexist.
             if (VuplexWebviewPrefab != null)
             {
+                // A view still initializing is closed as well, so it cannot outlive this load.
+                this.isWebviewInitialized = true;
                 Close();
             }
             this.isCanvasMode = true;
@@ -64,6 +66,7 @@ namespace Delta.Webview
         {
             if (VuplexWebviewPrefab != null)
             {
+                this.isWebviewInitialized = true;
                 Close();
             }
             this.isCanvasMode = false;
