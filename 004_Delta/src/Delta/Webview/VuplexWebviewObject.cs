@@ -119,7 +119,7 @@ namespace Delta.Webview
 		//戻る
 		public void GoBack()
 		{
-			if( checkStep_ == CheckStep.None ){
+			if( inited_ && checkStep_ == CheckStep.None ){
 				checkStep_ = CheckStep.CheckBack;
 				webViewPrefab_?.WebView.CanGoBack(GoBackCallback);
 				canvasPrefab_?.WebView.CanGoBack(GoBackCallback);
@@ -129,7 +129,7 @@ namespace Delta.Webview
 		//進む
 		public void GoForward()
 		{
-			if( checkStep_ == CheckStep.None ){
+			if( inited_ && checkStep_ == CheckStep.None ){
 				checkStep_ = CheckStep.CheckForward;
 				webViewPrefab_?.WebView.CanGoForward(GoForwardCallback);
 				canvasPrefab_?.WebView.CanGoForward(GoForwardCallback);
