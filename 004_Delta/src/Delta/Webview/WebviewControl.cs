@@ -722,7 +722,7 @@ namespace Delta.Webview
                 || (SingletonMonoBehaviour<DeviceTypeManager>.Instance.ui3D))
             {
                 rt.localPosition = new Vector3(0, 0, -1);
-                rt.localRotation = new Quaternion(0, 0, 0, 0);
+                rt.localRotation = Quaternion.identity;
             }
         }
 
