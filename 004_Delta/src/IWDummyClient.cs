@@ -225,7 +225,12 @@ public class IWDummyClient : Mrs
         if (unit != null)
         {
             if (unit.inRoom)
+            {
                 Leave(unit);
+                // The old player entity's removal must not be taken as leaving for good.
+                unit.inRoom = false;
+                unit.PlayerEntityID = 0;
+            }
 
             // Set before the reply; join_result resets it to 0 if the join fails.
             unit.UserID = userId;
