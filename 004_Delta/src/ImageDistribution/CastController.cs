@@ -120,7 +120,7 @@ namespace ImageDistribution
             // and later calls cycle 1400, 1280, 1920.
             encodeLimitSizeIndex_ = (encodeLimitSizeIndex_ + 1) % encodeLimitSizes_.Length;
             encodeLimitSize = encodeLimitSizes_[encodeLimitSizeIndex_];
-            // The encoder is rebuilt after every limit change and is not done under locker.
+            // The encoder is rebuilt after every limit change, under locker.
             RecreateEncoder();
         }
 
@@ -218,12 +218,14 @@ namespace ImageDistribution
 
         public void RecreateEncoder()
         {
-            if (encoder_ != System.IntPtr.Zero) {
-                FFmpeg.DeleteEncoder(encoder_);
-                encoder_ = System.IntPtr.Zero;
-            }
-            if (encoder_ == System.IntPtr.Zero) {
-                encoder_ = FFmpeg.CreateEncoder();
+            lock (locker) {
+                if (encoder_ != System.IntPtr.Zero) {
+                    FFmpeg.DeleteEncoder(encoder_);
+                    encoder_ = System.IntPtr.Zero;
+                }
+                if (encoder_ == System.IntPtr.Zero) {
+                    encoder_ = FFmpeg.CreateEncoder();
+                }
             }
         }
 
@@ -278,7 +280,7 @@ namespace ImageDistribution
                         // keep the aspect ratio: 2560x1440 with a limit of 1280 gives 1280x720.
                         // With no viewing size set, the texture's own size is used.
                         if (viewingTextureSize_.x > 0 && viewingTextureSize_.y > 0) {
-                            if (viewingTextureSize_.x > viewingTextureSize_.y && viewingTextureSize_.x > encodeLimitSize) {
+                            if (viewingTextureSize_.x >= viewingTextureSize_.y && viewingTextureSize_.x > encodeLimitSize) {
                                 float ratio = ((float)encodeLimitSize) / ((float)viewingTextureSize_.x);
                                 encoderSrcWidth = (ushort)encodeLimitSize;
                                 encoderSrcHeight = (ushort)((float)viewingTextureSize_.y * ratio);
