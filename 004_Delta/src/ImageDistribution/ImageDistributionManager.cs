@@ -86,7 +86,7 @@ namespace ImageDistribution
         }
 
         /// <summary>
-        /// With no ignore list every controller is dropped from the list without being destroyed;
+        /// With no ignore list every controller is destroyed and dropped from the list;
         /// with a list, those in it are kept and all others are destroyed.
         /// </summary>
         public void RemoveForChatViewingControllers(List<uint> ignoreAppUserIntIds = null)
@@ -111,6 +111,16 @@ namespace ImageDistribution
                                 {
                                     viewingController.Destroy();
                                 }
+                            }
+                        }
+                    }
+                    else
+                    {
+                        foreach (ViewingController viewingController in forChatViewingControllers_)
+                        {
+                            if (viewingController != null)
+                            {
+                                viewingController.Destroy();
                             }
                         }
                     }
@@ -145,34 +155,40 @@ namespace ImageDistribution
         }
 
         /// <summary>
-        /// Not locked, unlike the chat variant, while the worker thread iterates this list under
+        /// Locked like the chat variant, since the worker thread iterates this list under
         /// the lock.
         /// </summary>
         public void RemoveForShareViewingController(uint senderAppUserIntId)
         {
-            if (forShareViewingControllers_ != null)
+            lock (locker)
             {
-                ViewingController viewingController = GetForShareViewingController(senderAppUserIntId);
-                if (viewingController != null)
+                if (forShareViewingControllers_ != null)
                 {
-                    viewingController.Destroy();
-                    forShareViewingControllers_.Remove(viewingController);
+                    ViewingController viewingController = GetForShareViewingController(senderAppUserIntId);
+                    if (viewingController != null)
+                    {
+                        viewingController.Destroy();
+                        forShareViewingControllers_.Remove(viewingController);
+                    }
                 }
             }
         }
 
         /// <summary>
-        /// Also runs without the lock.
+        /// Also runs under the lock.
         /// </summary>
         public void RemoveForShareViewingControllers()
         {
-            if (forShareViewingControllers_ != null)
+            lock (locker)
             {
-                foreach (ViewingController viewingController in forShareViewingControllers_)
+                if (forShareViewingControllers_ != null)
                 {
-                    viewingController.Destroy();
+                    foreach (ViewingController viewingController in forShareViewingControllers_)
+                    {
+                        viewingController.Destroy();
+                    }
+                    forShareViewingControllers_.Clear();
                 }
-                forShareViewingControllers_.Clear();
             }
         }
 
@@ -275,8 +291,8 @@ namespace ImageDistribution
         }
 
         /// <summary>
-        /// Pauses first, then sets threadDone_ so the worker loop exits on its next check; it does
-        /// not wait for the thread to finish before the controllers are reset.
+        /// Pauses first, then sets threadDone_ so the worker loop exits on its next check; it
+        /// waits for the thread to finish before the controllers are reset.
         /// </summary>
         public void Destroy()
         {
@@ -287,6 +303,12 @@ namespace ImageDistribution
                 lock (locker)
                 {
                     threadDone_ = true;
+                }
+
+                if (thread_ != null)
+                {
+                    thread_.Join();
+                    thread_ = null;
                 }
 
                 // The three sender resets each destroy castController_, so it is destroyed up to
