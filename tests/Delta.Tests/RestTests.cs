@@ -480,6 +480,14 @@ namespace Delta.Tests
                 Color32 left = texture.GetPixel(16, 18), right = texture.GetPixel(48, 18);
                 Assert.All(new[] { (left.r, 200), (left.g, 40), (left.b, 60), (right.r, 30), (right.g, 60), (right.b, 210) }, c => Assert.InRange(c.Item1, c.Item2 - 16, c.Item2 + 16));
                 Assert.Empty(EngineLoop.Errors);
+
+                // in a room, the viewer's connection to the relay is lost: the periodic check joins it again, still as the screen share
+                RoomInfoManager.Instance.roomInfo = new RoomInfo();
+                string alias = ((uint)"c-2".GetHashCode()).GetHashCode().ToString("X8");
+                service.Disconnect(MMVVServiceManager.ConnectionType.WebCameraForShare, alias);
+                Assert.False(service.IsConnected(MMVVServiceManager.ConnectionType.WebCameraForShare, alias));
+                Assert.True(EngineLoop.RunUntil(() => service.IsConnected(MMVVServiceManager.ConnectionType.WebCameraForShare, alias) && VoiceServer.Joined.Count(j => j.room == room) == 2, 10));
+                Assert.True(sharing.IsShareMonitorScreenReceiverEnabled(screen));
                 cast.Destroy();
             }
             finally

@@ -645,8 +645,16 @@ namespace ImageDistribution
                                     // A copy is taken before Finish, because Finish resets the
                                     // entry and clears shareWebCameraInfo.
                                     ImageDistributionManager.ShareWebCameraInfo swci = new ImageDistributionManager.ShareWebCameraInfo(sendAndReceiveInfo.shareWebCameraInfo);
-                                    FinishWebCameraForShareReceiver(sendAndReceiveInfo);        //ここでshareWebCameraInfoを破棄します．
-                                    SetupWebCameraForShareReceiver(swci);
+                                    if (sendAndReceiveInfo.imageSourceType == SendAndReceiveInfo.ImageSourceType.MonitorScreen)
+                                    {
+                                        FinishMonitorScreenReceiver(sendAndReceiveInfo);        //ここでshareWebCameraInfoを破棄します．
+                                        SetupMonitorScreenReceiver(swci);
+                                    }
+                                    else
+                                    {
+                                        FinishWebCameraForShareReceiver(sendAndReceiveInfo);        //ここでshareWebCameraInfoを破棄します．
+                                        SetupWebCameraForShareReceiver(swci);
+                                    }
                                 }
                             }
                         }
@@ -753,9 +761,9 @@ namespace ImageDistribution
                     
                     GameObject webCamImageObject = Instantiate(webCamImagePrefab, stack.transform, false);
                     WebCamImage webCamImage = webCamImageObject.GetComponent<WebCamImage>();
-                    // selectedWebCameraInfo is dereferenced here even though the parameter
-                    // defaults to null.
-                    webCamImage.Initialize(selectedWebCameraInfo.textureWidth, selectedWebCameraInfo.textureHeight, SingletonMonoBehaviour<VoiceChatInfoManager>.Instance.selfPlayerVoiceChatInfo, false);
+                    // With no selectedWebCameraInfo given, the camera controller's own info gives the size.
+                    WebCameraController.SelectedWebCameraInfo sizeInfo = selectedWebCameraInfo ?? imageDistributionManager_.webCameraController.selectedWebCameraInfo;
+                    webCamImage.Initialize(sizeInfo.textureWidth, sizeInfo.textureHeight, SingletonMonoBehaviour<VoiceChatInfoManager>.Instance.selfPlayerVoiceChatInfo, false);
                     webCamImageObject.SetActive(true);
                     SingletonMonoBehaviour<ImageDistributionManager>.Instance.webCameraController.SetSrcViewObject(webCamImageObject);        // 外部Rawimageに画像設定し生成
                     SingletonMonoBehaviour<ImageDistributionManager>.Instance.webCameraController.CreateTexture();
