@@ -167,22 +167,23 @@ namespace ImageDistribution
                 {
                     // The capture library calls this to get the monitors to capture. Returning an
                     // empty array once the selection is cleared leaves it nothing to capture.
-                    if (selectedScreenCaptureInfo_ != null)
+                    var selectedInfo = selectedScreenCaptureInfo_;
+                    if (selectedInfo != null)
                     {
                         // Looks up the monitor again by Id, so its size and offset are current
                         // values rather than the ones stored when it was selected.
                         var monitors = GetMonitors();
                         for (int i = 0; i < monitors.Length; i++)
                         {
-                            if (monitors[i].Id == selectedScreenCaptureInfo_.monitor.Id)
+                            if (monitors[i].Id == selectedInfo.monitor.Id)
                             {
-                                selectedScreenCaptureInfo_.monitor = monitors[i];
+                                selectedInfo.monitor = monitors[i];
                                 break;
                             }
                         }
 
-                        var nMonitors = new Monitor[] { selectedScreenCaptureInfo_.monitor };
-                        Debug.Log(string.Format("Monitors Name={0} : Size={1},{2}", selectedScreenCaptureInfo_.monitor.Name, selectedScreenCaptureInfo_.monitor.Width, selectedScreenCaptureInfo_.monitor.Height));
+                        var nMonitors = new Monitor[] { selectedInfo.monitor };
+                        Debug.Log(string.Format("Monitors Name={0} : Size={1},{2}", selectedInfo.monitor.Name, selectedInfo.monitor.Width, selectedInfo.monitor.Height));
 
                         return (nMonitors);
                     }
@@ -214,20 +215,21 @@ namespace ImageDistribution
                 {
                     // Works like the monitor callback, but matches the window by its Handle
                     // instead of an Id.
-                    if (selectedScreenCaptureInfo_ != null)
+                    var selectedInfo = selectedScreenCaptureInfo_;
+                    if (selectedInfo != null)
                     {
                         var windows = GetWindows();
                         for (int i = 0; i < windows.Length; i++)
                         {
-                            if (windows[i].Handle == selectedScreenCaptureInfo_.window.Handle)
+                            if (windows[i].Handle == selectedInfo.window.Handle)
                             {
-                                selectedScreenCaptureInfo_.window = windows[i];
+                                selectedInfo.window = windows[i];
                                 break;
                             }
                         }
 
-                        var nWindow = new Window[] { selectedScreenCaptureInfo_.window };
-                        Debug.Log(string.Format("Window Name={0} : Size={1},{2}", selectedScreenCaptureInfo_.window.Name, selectedScreenCaptureInfo_.window.Size.x, selectedScreenCaptureInfo_.window.Size.y));
+                        var nWindow = new Window[] { selectedInfo.window };
+                        Debug.Log(string.Format("Window Name={0} : Size={1},{2}", selectedInfo.window.Name, selectedInfo.window.Size.x, selectedInfo.window.Size.y));
 
                         return (nWindow);
                     }
@@ -880,21 +882,20 @@ namespace ImageDistribution
 
         public static void Rotate90R(Texture2D texture)
         {
-            Color32[] pxs = texture.GetPixels32();
-            int width = texture.width;
-            int height = texture.height;
+            Color32[] src = texture.GetPixels32();
+            int width = texture.height;
+            int height = texture.width;
+            Color32[] pxs = new Color32[src.Length];
 
-            // The first pass swaps pixels across the main diagonal, and the second pass reverses
+            // The first pass transposes the pixels into a new array, and the second pass reverses
             // each row. Together they turn the pixels a quarter turn clockwise.
-            for (int y = 1; y < height; y++)
+            for (int y = 0; y < height; y++)
             {
                 int rowBegin = y * width;
 
-                for (int x = y; x < width; x++)
+                for (int x = 0; x < width; x++)
                 {
-                    Color32 c = pxs[rowBegin + x];
-                    pxs[rowBegin + x] = pxs[x * width + y];
-                    pxs[x * width + y] = c;
+                    pxs[rowBegin + x] = src[x * height + y];
                 }
             }
             for (int y = 0; y < height; y++)
@@ -908,6 +909,10 @@ namespace ImageDistribution
                     pxs[rowBegin + x] = pxs[rowEnd - x];
                     pxs[rowEnd - x] = c;
                 }
+            }
+            if (texture.width != width)
+            {
+                texture.Reinitialize(width, height);
             }
             texture.SetPixels32(pxs);
             texture.Apply();
