@@ -90,6 +90,7 @@ public class WebCameraController : MonoBehaviour
                 }
 
                 webCamTexture.Play();
+                pendingWebCamTexture_ = webCamTexture;
 
                 int texWidth = 0;
                 int texHeight = 0;
@@ -101,11 +102,16 @@ public class WebCameraController : MonoBehaviour
 
                     yield return null;
                 }
-                while (texWidth <= 16 || texHeight <= 16);
+                while ((texWidth <= 16 || texHeight <= 16) && webCamTexture.isPlaying);
 
-                // This check cannot fire after the loop above, because the loop only exits with
-                // both sizes above 16.
-                if (texWidth <= 16 || texHeight <= 16) continue;
+                pendingWebCamTexture_ = null;
+
+                // This check fires when the device stopped playing before reporting a size above 16.
+                if (texWidth <= 16 || texHeight <= 16)
+                {
+                    webCamTexture.Stop();
+                    continue;
+                }
 
                 webCamTexture.requestedFPS = 15f;
 
@@ -142,6 +148,7 @@ public class WebCameraController : MonoBehaviour
         if(coroutineSetupWebCamera_ != null)
         {
             StopCoroutine(coroutineSetupWebCamera_);
+            StopPendingWebCamTexture();
         }
         coroutineSetupWebCamera_ = StartCoroutine(this.SetupWebCamera(webCameraDeviceName, requestedWidth, requestedHeight, flip));
     }
@@ -287,6 +294,7 @@ public class WebCameraController : MonoBehaviour
         {
             StopCoroutine(coroutineSetupWebCamera_);
             coroutineSetupWebCamera_ = null;
+            StopPendingWebCamTexture();
         }
 
         // Teardown is done under the shared manager lock so it does not interleave with other
@@ -312,6 +320,18 @@ public class WebCameraController : MonoBehaviour
 	        }
         }
 	}
+
+    private void StopPendingWebCamTexture()
+    {
+        if (pendingWebCamTexture_ != null)
+        {
+            if (pendingWebCamTexture_.isPlaying)
+            {
+                pendingWebCamTexture_.Stop();
+            }
+            pendingWebCamTexture_ = null;
+        }
+    }
 
     private void OnApplicationQuit()
 	{
@@ -618,6 +638,7 @@ public class WebCameraController : MonoBehaviour
 
     private SetupWebCameraPhase setupWebCameraPhase_ = SetupWebCameraPhase.None;
     private Coroutine coroutineSetupWebCamera_;
+    private WebCamTexture pendingWebCamTexture_;
 
     private TimeMeasurer updateTimeMeasurer_ = new TimeMeasurer(false);
     int seed;
