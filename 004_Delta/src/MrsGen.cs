@@ -269,7 +269,7 @@ public class MrsGen
 		}
 		uint length = get_u32(inbuf, ofs);
 		// Example: a length of 5 needs avail of at least 9, and the return value is also 9.
-		if (4 + length > avail)
+		if (length > avail - 4)
 		{
 			s = "";
 			return 0;
