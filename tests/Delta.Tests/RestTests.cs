@@ -170,6 +170,18 @@ namespace Delta.Tests
             grid.SetSelected(11, true);
             Assert.Equal(new[] { 11 }, moved.Where(c => c.data.selected).Select(c => c.index));
 
+            // the same grid with a top padding of 200: down 480 the rows 1-3 (470-1280) are in view, and still at 560
+            popup = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/Popup/SetupShareScreenPopup"));
+            grid = popup.transform.Find("Grid").GetComponent<ShareScreenGridScrollView>();
+            scroll = grid.GetComponent<ScrollRect>();
+            Start.Program.SceneValue(grid, "mPadding", new RectOffset(0, 0, 200, 0));
+            grid.Initialize(Enumerable.Range(0, 20).Select(i => new NodeShareScreenGridScrollData { id = (uint)i }).ToList());
+            foreach (var down in new[] { 480f, 560f })
+            {
+                scroll.verticalNormalizedPosition = 1f - down / 2360f;
+                Assert.Equal(Enumerable.Range(2, 6), scroll.content.GetComponentsInChildren<NodeShareScreen>().Select(c => c.index).OrderBy(i => i));
+            }
+
             // the variable list: rows 200 wide of the heights their data give
             var row = Ui("row", null, typeof(VariableScrollCell<VariableScrollData>));
             Start.Program.SceneValue(row.GetComponent<VariableScrollCell<VariableScrollData>>(), "mRectTransform", row.GetComponent<RectTransform>());

@@ -329,9 +329,9 @@ namespace NORMEREL.ReuseScroll
 			else if (mScrollRect.vertical)
 			{
 				shiftSize = mShiftSize.y;
-				// In vertical mode topPosition grows downward from the content top, so the top
-				// padding is subtracted here where it is added to the left in horizontal mode.
-				padding = -mPadding.top;
+				// In vertical mode the cell topPosition already includes the top padding, so no
+				// further offset is applied here.
+				padding = 0;
 			}
 
 			float vec = topPosition() - mPrevScrollPosition;
