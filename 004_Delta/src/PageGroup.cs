@@ -390,6 +390,10 @@ public class PageGroup : MonoBehaviour
                 yield return StartCoroutine(group.OpenCoroutine(keyName, false, param));
             }
         }
+        else
+        {
+            yield return StartCoroutine(group.OpenCoroutine(keyName, false, param));
+        }
     }
 
     [Serializable]
