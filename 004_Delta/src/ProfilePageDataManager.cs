@@ -134,7 +134,7 @@ public class ProfilePageDataManager : Singleton<ProfilePageDataManager>
     {
         // A UUID that is not in the pending list sends no request; FriendRequestList stays null
         // until UpdateFriendRequest succeeds.
-        var freind = FriendRequestList.FirstOrDefault((CharacterData f) => f.characterUuid == character_uuid);
+        var freind = FriendRequestList?.FirstOrDefault((CharacterData f) => f.characterUuid == character_uuid);
         if (freind == null)
         {
             return;
@@ -157,7 +157,7 @@ public class ProfilePageDataManager : Singleton<ProfilePageDataManager>
 
     public void FriendRequestReject(string character_uuid)
     {
-        var freind = FriendRequestList.FirstOrDefault((CharacterData f) => f.characterUuid == character_uuid);
+        var freind = FriendRequestList?.FirstOrDefault((CharacterData f) => f.characterUuid == character_uuid);
         if (freind == null)
         {
             return;
