@@ -54,6 +54,9 @@ public class RoomExitCountDown : MonoBehaviour
     /// <summary> 終演チェック間隔(10分ごとに終演チェシクを行う) </summary>
     private System.Timers.Timer timer = new System.Timers.Timer(10 * 60 * 1000);
 
+    /// <summary>Set by the timer thread; Update runs the end check on the main thread.</summary>
+    private volatile bool timerElapsed_ = false;
+
     /// <summary>
     /// 初回登録
     /// </summary>
@@ -61,11 +64,11 @@ public class RoomExitCountDown : MonoBehaviour
     {
         gameObject.SetActive(true);
 
-        // Each call adds another handler to the same timer, so calling Initialize twice runs
-        // EndTimeCheck twice per tick.
+        // Each call adds another handler to the same timer; each handler only sets the flag
+        // that Update reads.
         timer.Elapsed += new ElapsedEventHandler((object sender, ElapsedEventArgs e) =>
         {
-            EndTimeCheck();
+            timerElapsed_ = true;
         });
         timer.Start();
     }
@@ -78,6 +81,12 @@ public class RoomExitCountDown : MonoBehaviour
         // Cleared every frame; only CountDown sets it back, so the banner is hidden on any frame
         // that does not count down.
         requestShow_ = false;
+
+        if (timerElapsed_)
+        {
+            timerElapsed_ = false;
+            EndTimeCheck();
+        }
 
         //ロールバック済みか
         if (!RoomInfoManager.Instance.IsEnteredRoom)
