@@ -376,12 +376,12 @@ public class ShareCameraPlayerMenu : MonoBehaviour
     private bool CheckOperationPermissionOfShareCameraMenu()
     {
         bool isPermission;
-        // This assumes share info exists; with none, info.senderEnabled is read on null.
+        // With no share info, only staff have permission.
         var info = SingletonMonoBehaviour<ImageDistributionServiceManager>.Instance.GetSendAndReceiveInfo(shareTargetObj);
         // キャラクターuuid
         string myCharacterUuid = SingletonMonoBehaviour<UserInfoManager>.Instance.UserInfo.LoginInfo.characterUuid;
         // 該当キャラはカメラの所有権を持っているかどうか
-        if (SingletonMonoBehaviour<RoomInfoManager>.Instance.IsPlayerMenuControlStaff(myCharacterUuid) || info.senderEnabled )
+        if (SingletonMonoBehaviour<RoomInfoManager>.Instance.IsPlayerMenuControlStaff(myCharacterUuid) || (info != null && info.senderEnabled) )
         {
             isPermission = true;
         }
