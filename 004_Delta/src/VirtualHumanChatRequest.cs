@@ -282,7 +282,8 @@ Q&A💼:
         string tmp = ConvertQueueToString(chatHistoryTmp);
         // Drops the leading bracket of the history array so it joins the system entry opened in
         // strSystemContent.
-        return strSystemContent + tmp.Remove(0, 1);
+        string systemContent = strSystemContent ?? "[{\"role\": \"system\", \"content\": " + ReplaceMessage(CHARACTER_PROMPT) + "},";
+        return systemContent + tmp.Remove(0, 1);
     }
 
     private string ConvertQueueToString(Queue<IDictionary<string, string>> queue)

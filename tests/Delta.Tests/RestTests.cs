@@ -259,6 +259,15 @@ namespace Delta.Tests
             var asked = WebApiServer.Received.Single(r => r.Api == "morika_talk/get_text")["messages"];
             Assert.Contains("You are the hall's guide.", asked);
 
+            // Asked before its prompt has come: the conversation sent opens with the chat's own persona.
+            var early = new GameObject("early").AddComponent<VirtualHumanChatRequest>();
+            early.GetChatResponse += text => { };
+            early.Initialize("[guide]");
+            early.RequestChat("Where am I?");
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Count(r => r.Api == "morika_talk/get_text") == 2, 10));
+            var sent = System.Text.Json.JsonDocument.Parse(WebApiServer.Received.Last(r => r.Api == "morika_talk/get_text")["messages"]).RootElement;
+            Assert.Equal("system", sent[0].GetProperty("role").GetString());
+
             string talked = null;
             var talker = bot.AddComponent<ClientGeneralTalker>();
             talker.GetRespGT = text => talked = text;
