@@ -382,6 +382,15 @@ namespace Delta.Tests
                 foreach (var l in listeners)
                     Assert.True(HearsATone(l));
 
+                // the virtual human's voice input records what c-1 says (as its push-to-talk turns recognition on, then reads it): the tone, without silent gaps
+                MMVVEngineManager.Instance.voiceRecognitionEnabled = true;
+                float until = Time.time + 0.5f;
+                EngineLoop.RunUntil(() => Time.time >= until);
+                MMVVEngineManager.Instance.voiceRecognitionEnabled = false;
+                var recorded = MMVVEngineManager.Instance.GetVoiceRecognitionBuffer();
+                var pcm = Enumerable.Range(0, recorded.Length / 2).Select(i => BitConverter.ToInt16(recorded, i * 2)).ToArray();
+                Assert.True(pcm.Length > 0 && pcm.Count(s => s == 0) < pcm.Length / 10, pcm.Count(s => s == 0) + " of " + pcm.Length + " silent");
+
                 // the options' microphone test button (the options page from its prefab; no room entered): its engine names the
                 // code's own server, and its connection reaches the voice server stand-in
                 var option = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefab/Menu/PileUp/Option"));

@@ -959,7 +959,7 @@ namespace cyvevik {
         public void PushVoiceRecognitionSamples(int unit, short[] tmp48k) {
             float[] fA = new float[unit];
             for (int i = 0; i < unit; ++i) {
-                if (i * 2 < unit) {
+                if (i * 2 < tmp48k.Length) {
                     fA[i] = Util.S16ToFloat(tmp48k[(int)(i * 2)]);
                 }
             }
@@ -987,8 +987,8 @@ namespace cyvevik {
                     arr = voiceRecognitionBuffer_.ToArray();
                     voiceRecognitionBuffer_.Clear();
                 }
+                ClearVoiceRecognitionBuffer();
             }
-            ClearVoiceRecognitionBuffer();
             return arr;
         }
 
