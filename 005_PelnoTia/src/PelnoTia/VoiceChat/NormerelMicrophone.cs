@@ -413,7 +413,7 @@ namespace PelnoTia.VoiceChat
                 {
                     this.Version,
                     this.m_indexOfSequence,
-                    this.SamplingRate,
+                    this.m_captureSamplingRate,
                     (byte)(this.Channels & 255)
                 };
                 this.onSendRPC(this.DebugModeProp, h2, array3, array3.Length);
