@@ -132,6 +132,10 @@ public class VoiceChatTests
         var f = Capture(v, 1)[0];
         Assert.Equal(NormerelTargets.LimitedPlayer, f.To);
         Assert.Equal(new[] { 2 }, f.Ids);
+        v.Microphone.DebugModeProp = true; // debug mode sends to the target player too, on that send alone
+        Assert.Equal(new[] { 2, 1 }, Capture(v, 1)[0].Ids);
+        v.Microphone.DebugModeProp = false;
+        Assert.Equal(new[] { 2 }, Capture(v, 1)[0].Ids);
         v.SetMulticastTarget(new[] { 4, 5 });
         Assert.Equal(new[] { 4, 5 }, Capture(v, 1)[0].Ids);
         v.ClearMulticastTarget();

@@ -252,9 +252,9 @@ namespace PelnoTia.VoiceChat
                     onSendVoice(m_VoiceTarget, e, new int[0], ReliableMode, Encrypt, header, voice, voice_size);
                 break;
             case StreamType.MULTICAST:
-                // This is the live target list; adding the target player below changes it
-                // permanently.
-                List<int> playerIds = GetMulticastTarget();
+                // This is a copy of the target list; adding the target player below affects
+                // only this send.
+                List<int> playerIds = new List<int>(GetMulticastTarget());
                 if (m_VoiceTarget != null)
                 {
                     // 送りたいキャラクターにTarget対象のキャラクターがいる場合はデバッグモードをTrue
