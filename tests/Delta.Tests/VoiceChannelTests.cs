@@ -83,7 +83,8 @@ namespace Delta.Tests
 
         static T Showing<T>() where T : PopupBase
         {
-            Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<T>() is T p && p.phase == PopupBase.Phase.View, 20), typeof(T).Name + ": " + PopupManager.Instance.GetPopup() + PopupManager.Instance.GetPopup()?.transform.Find("Body")?.GetComponent<Text>().text + string.Join("\n", logs.Where(l => l.StartsWith("Exception") && !l.Contains("AttentionManager") && !l.Contains("NetworkAntenna") && !l.Contains("LoadManager")).Distinct().TakeLast(3)));
+            bool shown = EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<T>() is T p && p.phase == PopupBase.Phase.View, 20);
+            lock (logs) Assert.True(shown, typeof(T).Name + ": " + PopupManager.Instance.GetPopup() + PopupManager.Instance.GetPopup()?.transform.Find("Body")?.GetComponent<Text>().text + string.Join("\n", logs.Where(l => l.StartsWith("Exception") && !l.Contains("AttentionManager") && !l.Contains("NetworkAntenna") && !l.Contains("LoadManager")).Distinct().TakeLast(3)));
             return UnityEngine.Object.FindObjectOfType<T>();
         }
 
@@ -126,7 +127,7 @@ namespace Delta.Tests
             EngineLoop.RunFrames(1);
             UiaTests.Click(inquiry.transform.Find("Button1"));
             var sent = Showing<PopupCommonOk>();
-            Assert.True("お問い合わせを送信しました。" == sent.transform.Find("Body").GetComponent<Text>().text, string.Join("\n", EngineLoop.Errors) + string.Join("\n", logs.Where(l => l.StartsWith("Exc") || l.StartsWith("Err"))));
+            lock (logs) Assert.True("お問い合わせを送信しました。" == sent.transform.Find("Body").GetComponent<Text>().text, string.Join("\n", EngineLoop.Errors) + string.Join("\n", logs.Where(l => l.StartsWith("Exc") || l.StartsWith("Err"))));
             var (mail, log) = Assert.Single(WebApiServer.Inquiries);
             Assert.Equal("me@example.com", mail);
             Assert.Contains("Api", log);
