@@ -22,9 +22,8 @@ using UnityEngine.Playables;
 namespace Delta.VtClient.Gimmick
 {
     // The bridge's lists and the handlers of the plain actions (colour, position, rotation, slide,
-    // light, force, particles, components, materials, timers, chair), written from their callers
-    // in the other pieces. Each handler sends its state when the gimmick casts, and the receiver
-    // reads it back at the same offsets.
+    // light, force, particles, components, materials, timers, chair). Each handler sends its state
+    // when the gimmick casts, and the receiver reads it back at the same offsets.
     public partial class IW_BridgeGimmick : MonoBehaviour
     {
         public static IW_BridgeGimmick instance;

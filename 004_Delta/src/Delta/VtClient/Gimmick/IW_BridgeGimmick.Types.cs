@@ -11,7 +11,7 @@ using UnityEngine;
 
 namespace Delta.VtClient.Gimmick
 {
-    // The bridge's own record types, written from their callers in the other pieces.
+    // The bridge's own record types.
     public partial class IW_BridgeGimmick : MonoBehaviour
     {
         public enum ViewerType { None, OldViewer, FullScreen }
