@@ -90,7 +90,7 @@ namespace Audio
         /// <summary>
         /// Floats in one captured frame (all channels).
         /// </summary>
-        public int F()
+        public int GetCaptureFrameLength()
         {
             return this.m_captureFrameSize * this.ChannelCount;
         }
@@ -98,7 +98,7 @@ namespace Audio
         /// <summary>
         /// Floats in one frame at the encode rate (all channels), the resampler's output size.
         /// </summary>
-        public int D()
+        public int GetEncodeFrameLength()
         {
             return this.FrameSize * this.ChannelCount;
         }
@@ -106,7 +106,7 @@ namespace Audio
         /// <summary>
         /// Samples per channel in one captured frame, the step of the clip read position.
         /// </summary>
-        public int e()
+        public int GetCaptureFrameSize()
         {
             return this.m_captureFrameSize;
         }

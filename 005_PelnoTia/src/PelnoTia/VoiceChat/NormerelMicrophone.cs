@@ -247,16 +247,16 @@ namespace PelnoTia.VoiceChat
                 Debug.LogError(PrivateClass.GetString2());
                 return false;
             }
-            int size = this.m_encoder.F();
+            int size = this.m_encoder.GetCaptureFrameLength();
             // Frame buffers come from a ring of 10, so one array is reused every tenth frame and
             // callbacks must not keep it.
             this.m_RingBuf = new RingBuffer<float>(size, 10);
             if (this.SamplingRate != this.m_captureSamplingRate)
             {
-                int size2 = this.m_encoder.D();
+                int size2 = this.m_encoder.GetEncodeFrameLength();
                 this.m_ConvertRingBuf = new RingBuffer<float>(size2, 10);
             }
-            this.m_frameSize = this.m_encoder.e();
+            this.m_frameSize = this.m_encoder.GetCaptureFrameSize();
             this.m_oldOffsetPos = 0;
             this.m_audioClip = new AudioClipWrapper();
             try
@@ -288,14 +288,14 @@ namespace PelnoTia.VoiceChat
                     Debug.LogError(PrivateClass.GetString2());
                     return false;
                 }
-                size = this.m_encoder.F();
+                size = this.m_encoder.GetCaptureFrameLength();
                 this.m_RingBuf = new RingBuffer<float>(size, 10);
                 if (this.SamplingRate != this.m_captureSamplingRate)
                 {
-                    int size3 = this.m_encoder.D();
+                    int size3 = this.m_encoder.GetEncodeFrameLength();
                     this.m_ConvertRingBuf = new RingBuffer<float>(size3, 10);
                 }
-                this.m_frameSize = this.m_encoder.e();
+                this.m_frameSize = this.m_encoder.GetCaptureFrameSize();
                 this.m_audioClip.Clip = Microphone.Start(NormerelMicrophone.m_deviceName, true, 5, this.m_captureSamplingRate);
                 if (this.m_audioClip.Clip == null)
                 {
@@ -463,7 +463,7 @@ namespace PelnoTia.VoiceChat
             // still present.
             if (this.m_RingBuf == null)
             {
-                int size = this.m_encoder.F();
+                int size = this.m_encoder.GetCaptureFrameLength();
                 this.m_RingBuf = new RingBuffer<float>(size, 10);
             }
             int position = Microphone.GetPosition(NormerelMicrophone.m_deviceName);
