@@ -1,3 +1,5 @@
+using MrsFoundationLibrary.RPC;
+
 namespace MrsFoundationLibrary.Serialize
 {
 	internal sealed class MrsObjectPortalFactory : IMrsTypeProvider
@@ -523,7 +525,7 @@ namespace MrsFoundationLibrary.Serialize
 			{
 				if( write_count == 0 ){
 					MrsBufferCheck.CheckWriteBuffer( ref buffer, offset, 1 );
-					buffer[ offset ] = (byte)0x80;
+					buffer[ offset ] = MrsRpcTypeCode.ObjArrayLen4;
 					return 1;
 				}else if( write_count <= 15 ){
 					MrsBufferCheck.CheckWriteBuffer( ref buffer, offset, 1 );

@@ -254,7 +254,7 @@ namespace IwSdk.Common
                             }
                             catch (System.Exception ex)
                             {
-                                IWLog.Warning("Exception in LOAD " + ex.ToString(), 2UL);
+                                IWLog.Warning("Exception in LOAD " + ex.ToString(), (ulong)IWLog.Access.FILE);
                                 if (mFileStream != null)
                                 {
                                     mFileStream.Close();

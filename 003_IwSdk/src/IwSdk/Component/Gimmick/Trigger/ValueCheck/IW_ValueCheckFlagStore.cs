@@ -508,7 +508,7 @@ namespace IwSdk.Component.Gimmick.Trigger.ValueCheck
         public void SetImmidiateString( string val, int assign ) {
             if( 0 <= assign && assign < stringFlag_.Count ) {
                 if( val != null && Encoding.UTF8.GetByteCount( val ) > stringFlag_[ assign ].maxLength_ ) {
-                    IWLog.Error( "SetImmidiateString range error " + val + " maxLength=" + stringFlag_[ assign ].maxLength_, 1ul );
+                    IWLog.Error( "SetImmidiateString range error " + val + " maxLength=" + stringFlag_[ assign ].maxLength_, (ulong)IWLog.Access.DEFAULT );
                     return;
                 }
                 stringFlag_[ assign ].flag_ = val;
@@ -519,7 +519,7 @@ namespace IwSdk.Component.Gimmick.Trigger.ValueCheck
             for( int i = 0; i < stringFlag_.Count; ++i ) {
                 if( stringFlag_[ i ].flagName_ == flagName ) {
                     if( val != null && Encoding.UTF8.GetByteCount( val ) > stringFlag_[ i ].maxLength_ ) {
-                        IWLog.Error( "SetImmidiateStringByName range error " + val + " maxLength=" + stringFlag_[ i ].maxLength_, 1ul );
+                        IWLog.Error( "SetImmidiateStringByName range error " + val + " maxLength=" + stringFlag_[ i ].maxLength_, (ulong)IWLog.Access.DEFAULT );
                         continue;
                     }
                     stringFlag_[ i ].flag_ = val;
