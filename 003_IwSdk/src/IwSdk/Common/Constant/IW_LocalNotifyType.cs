@@ -51,7 +51,7 @@ namespace IwSdk.Common.Constant
 		WildCard_OpenNftItem = 17,
 		// WildCard 低遅延配信表示
 		WildCard_OpenLowLatencyStreaming = 18,
-		// The same values under the names the app uses.
+		// The same values under the names the app uses, and a further value (OpenBrowser).
 		WildCard_OpenPdf = WildCard_OpenPDF, WildCard_ShareCamera = WildCard_OpenShareCamera, OpenBrowser = 19, OpenWebView = WildCard_OpenADVPro,   // OpenWebView: the bridge opens a movie monitor's player menu on it
 	}
 }

@@ -12,7 +12,7 @@ namespace IwSdk.Common.Constant
 		OverrideHigher,         // より高い得点なら加算
 		Sub,                    // 減算
 		Count,                  // 参加回数カウント
-		// The same values under the names the app uses.
+		// Further values the app uses.
 		Clear, Fail,
 	}
 }

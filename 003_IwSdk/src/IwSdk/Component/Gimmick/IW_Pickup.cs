@@ -105,7 +105,7 @@ namespace IwSdk.Component.Gimmick
             Not,
             Hide,
             Attach,
-            // The same values under the names the app uses.
+            // The same values under the names the app uses, then a further value (RIGOR).
             PLACED = Not, PICKUP_OTHER = Attach, PICKUP_OTHER_NONRENDER = Hide, RIGOR = Attach + 1,
         }
 

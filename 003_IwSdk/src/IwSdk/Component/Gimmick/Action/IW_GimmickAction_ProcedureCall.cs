@@ -22,7 +22,7 @@ namespace IwSdk.Component.Gimmick.Action
 			Timeline_Stop,
 			Timeline_Pause,
 			Timeline_Resume,
-			// The same values under the names the app uses.
+			// A further value the app uses.
 			TRIGGER_ACTION,
 		}
 

@@ -18,7 +18,7 @@ namespace IwSdk.Component.Gimmick.Action
 		{
 			Data,
 			Open,
-			// The same values under the names the app uses.
+			// The same values under the names the app uses, then a further value (ASync).
 			Self = Data, All = Open, ASync,
 		}
 

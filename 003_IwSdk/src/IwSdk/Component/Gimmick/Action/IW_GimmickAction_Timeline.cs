@@ -41,7 +41,7 @@ namespace IwSdk.Component.Gimmick.Action
             Pause,
             Resume,
             SetCurrent,
-            // The same values under the names the app uses.
+            // The same values under the names the app uses, then a further value (OPERATION_A).
             PLAY = Play, STOP = Stop, PAUSE = Pause, RESUME = Resume, SETCURRENTTIME = SetCurrent, OPERATION_A,
         }
 

@@ -16,7 +16,7 @@ namespace IwSdk.Component.Gimmick.Action
             Stop,
             Pause,
             Reload,
-            // The same values under the names the app uses.
+            // The same values under the names the app uses, then a further value (URLSet).
             PLAY = Play, STOP = Pause, END = Stop, RELOAD = Reload, URLSet = Reload + 1,
         }
 

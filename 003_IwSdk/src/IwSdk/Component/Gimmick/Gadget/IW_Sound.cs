@@ -24,7 +24,7 @@ namespace IwSdk.Component.Gimmick.Gadget
 			PREV,
 			ONESHOT,
 			NONE,
-			// The same values under the names the app uses.
+			// A further value the app uses.
 			VIDEO_PLAYER,
 		}
 
