@@ -4,7 +4,7 @@ namespace IwSdk.Common.Constant
 	public enum PlatformId
 	{
 		/// <summary>
-		/// These are sequential ids, not bits; 5 is unused and Max is 7.
+		/// These are sequential ids, not bits; 5 is VIVEPORT, named below, and Max is 7.
 		/// </summary>
 		None = 0,
 		///<summary>Windows</summary>
