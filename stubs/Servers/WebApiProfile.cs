@@ -1,5 +1,5 @@
 // Stands in for the game web API's social endpoints that another player's profile reaches: friend requests, accepts,
-// removals and lists, blocks, mutes and kick reports; profile/detail (WebApiUiA.cs) answers each side's friend status,
+// removals and lists, blocks, mutes and kick reports; profile/detail (WebApiProfileOption.cs) answers each side's friend status,
 // block and mute from this state; the room owner's staff (room answers carry the creator as owner and its staff, WebApiNet.cs); room invitations; the registration fields the user saves.
 // State lives in memory for the run.
 using System.Collections.Generic;
