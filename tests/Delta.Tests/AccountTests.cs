@@ -51,7 +51,7 @@ namespace Delta.Tests
         static void TicketTitleUp()
         {
             Assert.True(EngineLoop.RunUntil(() => Popup is Common3ButtonPopup p && p.phase == PopupBase.Phase.View || Start.Program.TitleScreenUp(), 20), Diag());
-            if (Popup is Common3ButtonPopup warning) UiaTests.Click(warning.transform.Find("Button1"));
+            if (Popup is Common3ButtonPopup warning) UiAccountTests.Click(warning.transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(Start.Program.TitleScreenUp, 20), Diag());
         }
 
@@ -71,7 +71,7 @@ namespace Delta.Tests
             var login = Showing<PopupLoginAccount>();
             if (mail != null) Type(login, "Mail/Address", mail);
             Type(login, "Mail/Password", password);
-            UiaTests.Click(login.transform.Find("Mail/Login"));
+            UiAccountTests.Click(login.transform.Find("Mail/Login"));
         }
 
         /// <summary>The sign-up popup filled in and sent; the mail check popup it leads to.</summary>
@@ -81,7 +81,7 @@ namespace Delta.Tests
             Type(entry, "Address", mail);
             Type(entry, "Password", password);
             Type(entry, "Confirmation", password);
-            UiaTests.Click(entry.transform.Find("Entry"));
+            UiAccountTests.Click(entry.transform.Find("Entry"));
             return Showing<T>();
         }
 
@@ -91,7 +91,7 @@ namespace Delta.Tests
             NetWebTests.StartApp(AppConfig.FlowType.Ticket);
             TicketTitleUp();
             NetWebTests.PressStartOnTheTitle();
-            UiaTests.Click(Showing<PopupLoginAccount>().transform.Find("Mail/Guest/Login"));
+            UiAccountTests.Click(Showing<PopupLoginAccount>().transform.Find("Mail/Guest/Login"));
             Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(NetWebTests.Login?.characterUuid), 20), Diag());
         }
 
@@ -101,7 +101,7 @@ namespace Delta.Tests
             GuestLogin();
             var name = Showing<PopupFirstStartNameSet>();
             Type(name, "Input", "Mika");
-            UiaTests.Click(name.transform.Find("Ok"));
+            UiAccountTests.Click(name.transform.Find("Ok"));
             Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance?.GameMenu?.menuTicketIns?.isEndInitTicketList_ == true, 20), Diag());
         }
 
@@ -109,10 +109,10 @@ namespace Delta.Tests
         static Transform OptionsProductPage()
         {
             GuestInTheMenu();
-            UiaTests.Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/Option"));
+            UiAccountTests.Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/Option"));
             var option = UnityEngine.Object.FindObjectOfType<MenuOption>().transform;
             EngineLoop.RunFrames(2);
-            UiaTests.Click(option.Find("OptionMenu/Tabs/Product"));
+            UiAccountTests.Click(option.Find("OptionMenu/Tabs/Product"));
             return option.GetComponentsInChildren<Transform>().First(t => t.name == "prd_TermsOfService").parent;
         }
 
@@ -121,7 +121,7 @@ namespace Delta.Tests
         {
             Assert.True(EngineLoop.RunUntil(() => WebviewControl.Instance.IndicateAreaObj != null, 5), Diag());
             Assert.Equal(url, WebviewControl.Instance.IndicateAreaObj.GetComponentInChildren<Browser>().Url);
-            UiaTests.Click(WebviewControl.Instance.IndicateAreaObj.transform.Find("Head/Title/ButtonArea/Close"));
+            UiAccountTests.Click(WebviewControl.Instance.IndicateAreaObj.transform.Find("Head/Title/ButtonArea/Close"));
             Assert.Null(WebviewControl.Instance.IndicateAreaObj);
         }
 
@@ -133,7 +133,7 @@ namespace Delta.Tests
             var terms = Popup;
             Assert.Contains(WebApiServer.Terms.Values, t => t.title == Text(terms, "Title") && t.body.Replace("¥n", "\n") == Text(terms, "Body"));
 
-            UiaTests.Click(terms.transform.Find("Policy"));
+            UiAccountTests.Click(terms.transform.Find("Policy"));
             Assert.False(PopupManager.Instance.gameObject.activeSelf);
             CloseTheWebPage(ProductURL.Instance.TermsOfService);
             Assert.True(PopupManager.Instance.gameObject.activeSelf);
@@ -144,15 +144,15 @@ namespace Delta.Tests
         public void SignUpCreatesAnAccountWithItsMailNotValidatedAndAfterItsValidationLogsInAsItsCharacter()
         {
             TicketTitle();
-            UiaTests.Click(TitleUi.Instance.signinButton.transform);
+            UiAccountTests.Click(TitleUi.Instance.signinButton.transform);
             string mail = NewMail();
             var check = SignUp<PopupEntryIWMailCheck>(mail, "secret1");
             var account = WebApiServer.Accounts.Single(a => a.mail == mail);
             Assert.Equal(("secret1", false), (account.password, account.mailValidated));
 
-            UiaTests.Click(check.transform.Find("Resend"));
+            UiAccountTests.Click(check.transform.Find("Resend"));
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "account/create_link_retry" && r["mail"] == mail), 5), Diag());
-            UiaTests.Click(check.transform.Find("Ok"));
+            UiAccountTests.Click(check.transform.Find("Ok"));
             // The address validated (its mail's link opened), its login is the new account's character.
             new System.Net.Http.HttpClient().GetStringAsync(WebApiServer.BaseUrl + "account/validate?account_name=" + mail).Wait();
             MailLogin("secret1", mail);
@@ -169,17 +169,17 @@ namespace Delta.Tests
             TicketTitleUp();
             NetWebTests.PressStartOnTheTitle();
             // Saved (its check), the address not yet validated: the main scene's login is refused and its notice shown; cancel goes back to the title.
-            UiaTests.Click(Showing<PopupLoginAccount>().transform.Find("Mail/Save"));
+            UiAccountTests.Click(Showing<PopupLoginAccount>().transform.Find("Mail/Save"));
             MailLogin("secret1", account.mail);
             var notice = Showing<Common2ButtonPopup>();
             Assert.True(EngineLoop.RunUntil(() => !Delta.Ui.Common.Loading.LoadManager.HasInstance, 10), Diag());
-            UiaTests.Click(notice.transform.Find("Button2"));
+            UiAccountTests.Click(notice.transform.Find("Button2"));
             Assert.Contains(WebApiServer.Received, r => r.Api == "login_pc" && r["account_name"] == account.mail);
             TicketTitleUp();
 
             // The mail's validation link opened; the login popup keeps the saved address.
             new System.Net.Http.HttpClient().GetStringAsync(WebApiServer.BaseUrl + "account/validate?account_name=" + account.mail).Wait();
-            UiaTests.Click(TitleUi.Instance.startLoginButton.transform);
+            UiAccountTests.Click(TitleUi.Instance.startLoginButton.transform);
             MailLogin("secret1");
             Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == account.characterUuid, 20), Diag());
         }
@@ -190,7 +190,7 @@ namespace Delta.Tests
             NetWebTests.StartApp(AppConfig.FlowType.Ticket);
             TicketTitleUp();
             NetWebTests.PressStartOnTheTitle();
-            UiaTests.Click(Showing<PopupLoginAccount>().transform.Find("Social/Google"));
+            UiAccountTests.Click(Showing<PopupLoginAccount>().transform.Find("Social/Google"));
             var ok = Showing<PopupCommonOk>();
             Assert.StartsWith("https://signin.example/google?state=", Application.OpenedUrls.Last());
             return ok;
@@ -202,8 +202,8 @@ namespace Delta.Tests
             // The user signs in on the service's page; back in the app its OK, then the link's OK.
             var ok = GoogleSignInPageOpen();
             WebApiServer.SignInAtTheService(Application.OpenedUrls.Last(), "g-1001");
-            UiaTests.Click(ok.transform.Find("Ok"));
-            UiaTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
+            UiAccountTests.Click(ok.transform.Find("Ok"));
+            UiAccountTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(NetWebTests.Login?.characterUuid), 20), Diag());
             Assert.Equal("g-1001", WebApiServer.Received.Single(r => r.Api == "login_social")["social_id"]);
             Assert.Equal(NetWebTests.Login.characterUuid, WebApiServer.SocialLinks["google/g-1001"].characterUuid);
@@ -212,11 +212,11 @@ namespace Delta.Tests
         [Fact]
         public void BackFromASocialSignInPageWhereNobodySignedInLogsNobodyInAndItsErrorGoesBackToTheTitle()
         {
-            UiaTests.Click(GoogleSignInPageOpen().transform.Find("Ok"));
+            UiAccountTests.Click(GoogleSignInPageOpen().transform.Find("Ok"));
             Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<ErrorPopup>() != null, 10), Diag());
             var error = UnityEngine.Object.FindObjectOfType<ErrorPopup>();
             Assert.Equal("nobody has signed in at the service", Text(error, "bg1/Body"));
-            UiaTests.Click(error.transform.Find("bg1/Button1"));
+            UiAccountTests.Click(error.transform.Find("bg1/Button1"));
             TicketTitleUp();
             Assert.Equal("", NetWebTests.Login?.characterUuid ?? "");
             Assert.DoesNotContain(WebApiServer.Received, r => r.Api.StartsWith("social/create_link") || r.Api == "login_social");
@@ -227,19 +227,19 @@ namespace Delta.Tests
         {
             // Sign-up from the title: refused with the server's notice; no account has the address.
             TicketTitle();
-            UiaTests.Click(TitleUi.Instance.signinButton.transform);
+            UiAccountTests.Click(TitleUi.Instance.signinButton.transform);
             var error = SignUp<PopupCommonOk>("nao.ito-at-mail", "secret1");
             Assert.Equal("the mail address is badly formed", Text(error, "Body"));
             Assert.DoesNotContain(WebApiServer.Accounts, a => a.mail == "nao.ito-at-mail");
-            UiaTests.Click(error.transform.Find("Ok"));
+            UiAccountTests.Click(error.transform.Find("Ok"));
             Assert.Equal("nao.ito-at-mail", Showing<PopupEntryIW>().transform.Find("Address").GetComponent<InputField>().text);
 
             // A guest's mail link from the main menu: refused the same; the guest keeps no address.
             EngineLoop.Reset();
             Setup.NewProcess();
             GuestInTheMenu();
-            UiaTests.Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/LinkTicketCode"));
-            UiaTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
+            UiAccountTests.Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/LinkTicketCode"));
+            UiAccountTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
             Assert.Equal("the mail address is badly formed", Text(SignUp<PopupCommonOk>("nao.ito-at-mail", "secret1"), "Body"));
             Assert.Null(WebApiServer.Accounts.Single(a => a.characterUuid == NetWebTests.Login.characterUuid).mail);
         }
@@ -257,7 +257,7 @@ namespace Delta.Tests
             NetWebTests.StartApp(AppConfig.FlowType.Ticket);
             TicketTitleUp();
             Assert.True(EngineLoop.RunUntil(() => TitleUi.Instance.startLoginButton.activeInHierarchy, 10), Diag());
-            UiaTests.Click(TitleUi.Instance.startLoginButton.transform);
+            UiAccountTests.Click(TitleUi.Instance.startLoginButton.transform);
             Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == character, 20), Diag());
             var call = WebApiServer.Received.Single(r => r.Api == "login_account_token");
             Assert.Equal(character, call["character_uuid"]);
@@ -270,22 +270,22 @@ namespace Delta.Tests
             var account = WebApiServer.Accounts.Single(a => a.characterUuid == NetWebTests.Login.characterUuid);
             // The main menu's ticket link (a guest: the mail link first) opens the link's entry popup; its mail check's OK logs in, refused
             // until the address is validated (the notice's OK logs in again).
-            UiaTests.Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/LinkTicketCode"));
-            UiaTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
+            UiAccountTests.Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/LinkTicketCode"));
+            UiAccountTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
             string mail = NewMail();
-            UiaTests.Click(SignUp<PopupLinkAccountEntryMailCheck>(mail, "secret1").transform.Find("Ok"));
+            UiAccountTests.Click(SignUp<PopupLinkAccountEntryMailCheck>(mail, "secret1").transform.Find("Ok"));
             var notice = Showing<Common3ButtonPopup>();
             Assert.Equal("PopupCommon_3Button2", notice.keyName);
             Assert.Equal((mail, false), (account.mail, account.mailValidated));
             new System.Net.Http.HttpClient().GetStringAsync(WebApiServer.BaseUrl + "account/validate?account_name=" + mail).Wait();
-            UiaTests.Click(notice.transform.Find("Button1"));
-            UiaTests.Click(Showing<PopupCommonOk>().transform.Find("Ok"));
+            UiAccountTests.Click(notice.transform.Find("Button1"));
+            UiAccountTests.Click(Showing<PopupCommonOk>().transform.Find("Ok"));
             Assert.Equal(account.characterUuid, NetWebTests.Login.characterUuid);
             Assert.Equal(2, WebApiServer.Received.Count(r => r.Api == "login_pc" && r["account_name"] == mail));
             Assert.True(account.mailValidated);
             // Linked: the menu's ticket link no longer asks for a mail, it asks the ticket code.
             Assert.True(EngineLoop.RunUntil(() => Popup == null, 5), Diag());
-            UiaTests.Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/LinkTicketCode"));
+            UiAccountTests.Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/LinkTicketCode"));
             Showing<PopupInputTicketCode>();
         }
 
@@ -294,15 +294,15 @@ namespace Delta.Tests
         {
             var product = OptionsProductPage();
             var account = WebApiServer.Accounts.Single(a => a.characterUuid == NetWebTests.Login.characterUuid);
-            UiaTests.Click(product.Find("prd_Delete"));
+            UiAccountTests.Click(product.Find("prd_Delete"));
             var delete = Showing<PopupDeleteAccount>();
             Type(delete, "Pass1", account.devicePassword);
             Type(delete, "Pass2", account.devicePassword);
             EngineLoop.RunFrames(1);
-            UiaTests.Click(delete.transform.Find("Delete"));
-            UiaTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
+            UiAccountTests.Click(delete.transform.Find("Delete"));
+            UiAccountTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
             // Deleted: its OK goes back to the title; the account is gone and the device keeps no saved login.
-            UiaTests.Click(Showing<PopupCommonOk>().transform.Find("Ok"));
+            UiAccountTests.Click(Showing<PopupCommonOk>().transform.Find("Ok"));
             TicketTitleUp();
             Assert.DoesNotContain(account, WebApiServer.Accounts);
             Assert.Equal("", Delta.SaveData.SaveDataManager.GetString_Environment("AccountToken", ""));
@@ -312,19 +312,19 @@ namespace Delta.Tests
         public void TheNoticeAndTheOptionsTermsOpenTheWebPageWhoseButtonsGoBackAndForthAndClose()
         {
             var product = OptionsProductPage();
-            UiaTests.Click(product.Find("prd_TermsOfService"));
+            UiAccountTests.Click(product.Find("prd_TermsOfService"));
             CloseTheWebPage(ProductURL.Instance.TermsOfService);
 
-            UiaTests.Click(MainMenu.Instance.Top.transform.Find("Notice"));
+            UiAccountTests.Click(MainMenu.Instance.Top.transform.Find("Notice"));
             Assert.True(EngineLoop.RunUntil(() => WebviewControl.Instance.IndicateAreaObj != null, 5), Diag());
             var page = WebviewControl.Instance.IndicateAreaObj.transform;
             var browser = page.GetComponentInChildren<Browser>();
             browser.Url = "https://news.example/1";   // a link of the notice page followed
-            UiaTests.Click(page.Find("Head/Title/ButtonArea/Left"));
+            UiAccountTests.Click(page.Find("Head/Title/ButtonArea/Left"));
             Assert.Equal(WebviewControl.Instance.NoticeURL, browser.Url);
-            UiaTests.Click(page.Find("Head/Title/ButtonArea/Right"));
+            UiAccountTests.Click(page.Find("Head/Title/ButtonArea/Right"));
             Assert.Equal("https://news.example/1", browser.Url);
-            UiaTests.Click(page.Find("Head/Title/ButtonArea/Left"));
+            UiAccountTests.Click(page.Find("Head/Title/ButtonArea/Left"));
             CloseTheWebPage(WebviewControl.Instance.NoticeURL);
         }
 
@@ -334,13 +334,13 @@ namespace Delta.Tests
             NetWebTests.LogIn();
             UiListTests.Click(Showing<PopupTutrial>().transform.Find("Close"));   // the first room's own tutorial
             // The top bar's Tutorial opens the options on the tutorial tab: its rows shown, the second tab's hidden.
-            UiaTests.Click(MainMenu.Instance.Top.transform.Find("Tutorial"));
+            UiAccountTests.Click(MainMenu.Instance.Top.transform.Find("Tutorial"));
             var content = UnityEngine.Object.FindObjectOfType<MenuOption>().transform.Find("OptionMenu/Content");
             string[] Rows() => content.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name).ToArray();
             Assert.True(EngineLoop.RunUntil(() => Rows().Length == 13, 5), string.Join(",", Rows()));
             Assert.All(Rows(), r => Assert.StartsWith("tut_1_", r));
             EngineLoop.RunFrames(2);
-            UiaTests.Click(content.parent.Find("Tabs/Tutorial2"));
+            UiAccountTests.Click(content.parent.Find("Tabs/Tutorial2"));
             Assert.Equal(new[] { "tut_2_1page", "tut_2_2page", "tut_2_3page", "tut_2_4page" }, Rows());
 
             // A row opens the tutorial on its page; Next and Previous turn it, Close closes it.
@@ -374,17 +374,17 @@ namespace Delta.Tests
                 TicketTitleUp();
                 var update = Showing<PopupCommonOk>();
                 Assert.Equal(texts.Localiz.GetUIText("text_ui_custom_titlescene_1_3"), Text(update, "Body"));
-                UiaTests.Click(update.transform.Find("Ok"));
+                UiAccountTests.Click(update.transform.Find("Ok"));
                 Assert.True(EngineLoop.RunUntil(() => Popup is PopupCommonOk p && p != update && p.phase == PopupBase.Phase.View, 10), Diag());
                 Assert.Equal(texts.Localiz.GetSystemText("text_system_error_download_app"), Text(Popup, "Body"));
-                UiaTests.Click(Popup.transform.Find("Ok"));
+                UiAccountTests.Click(Popup.transform.Find("Ok"));
                 update = Showing<PopupCommonOk>();
                 Assert.Equal(texts.Localiz.GetUIText("text_ui_custom_titlescene_1_3"), Text(update, "Body"));
 
                 // In the store: OK downloads it, its progress shown to the end, writes it to the cache and hands it to the
                 // process start (the installer is not run here: the file written is not executable).
                 WebApiServer.StoreFiles["Delta_9.9.9.exe"] = System.Text.Encoding.ASCII.GetBytes("MZ setup");
-                UiaTests.Click(update.transform.Find("Ok"));
+                UiAccountTests.Click(update.transform.Find("Ok"));
                 var bar = PopupManager.Instance.GetPage<PopupCommonProgress>("PopupCommon_Progress");
                 var fill = bar.transform.Find("Bar").GetComponent<Image>();
                 string path = Path.Combine(Application.temporaryCachePath, "setup.exe");

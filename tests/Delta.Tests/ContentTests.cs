@@ -121,21 +121,21 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => bottom.Find("GimmickEdit").gameObject.activeInHierarchy, 10), Diag());
 
             // The edit button shows the mark and the edit menu; its voice area list names the world's area, checked (on).
-            UiaTests.Click(bottom.Find("GimmickEdit"));
+            UiAccountTests.Click(bottom.Find("GimmickEdit"));
             var mark = MainMenu.Instance.transform.Find("VoiceChatInfoManager/GimmickEditMark");
             Assert.True(mark.gameObject.activeSelf && mark.Find("Icon").gameObject.activeSelf);
             var edit = EditModeManager.Instance.getEditUI.transform;
             Assert.True(edit.gameObject.activeInHierarchy);
-            UiaTests.Click(edit.Find("NotSpeakerAreaEditOn"));
+            UiAccountTests.Click(edit.Find("NotSpeakerAreaEditOn"));
             var element = edit.Find("NotSpeakerAreaEdit/Content").GetComponentInChildren<NotSpeakerAreaElement>();
             Assert.Equal("Quiet", element.transform.Find("Area/Name").GetComponent<Text>().text);
             Assert.True(element.getCheckMarkObjActive);
 
             // Unchecked and sent: the server keeps it off and tells the room, whose area goes off.
-            UiaTests.Click(element.transform.Find("CheckBox"));
-            UiaTests.Click(edit.Find("SendApplication"));
+            UiAccountTests.Click(element.transform.Find("CheckBox"));
+            UiAccountTests.Click(edit.Find("SendApplication"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            UiAccountTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
             var area = UnityEngine.Object.FindObjectsOfType<IW_NotSpeakerArea>(true).Single();
             Assert.True(EngineLoop.RunUntil(() => !area.gameObject.activeSelf, 10), Diag());
             var kept = Assert.Single(WebApiServer.GimmickVoiceChatAreas);
@@ -163,7 +163,7 @@ namespace Delta.Tests
             Assert.True(EngineLoop.RunUntil(() => Delta.Device.MoveManager.Instance.GetAvatarIsGround(), 5), Diag());
             var ground = player.position.y;
 
-            UiaTests.Click(MainMenu.Instance.Bottom.transform.Find("Jump"));
+            UiAccountTests.Click(MainMenu.Instance.Bottom.transform.Find("Jump"));
             Assert.True(Delta.Device.MoveManager.Instance.IsJumping, Diag());
             EngineLoop.RunFrames(3);
             Assert.True(player.position.y > ground + 0.1f, player.position.y + " from " + ground);
@@ -192,7 +192,7 @@ namespace Delta.Tests
             EnterOwnRoom(Board);
             var bottom = MainMenu.Instance.Bottom.transform;
             Assert.True(EngineLoop.RunUntil(() => bottom.Find("GimmickEdit").gameObject.activeInHierarchy, 10), Diag());
-            UiaTests.Click(bottom.Find("GimmickEdit"));
+            UiAccountTests.Click(bottom.Find("GimmickEdit"));
 
             // In edit mode a tap on the thumbnail asks the server's leave (the owner has it) and opens its settings.
             var popup = OpenSettings("Toggle_Webview", "news.png", new Texture2D(4, 3).EncodeToPNG());
@@ -201,9 +201,9 @@ namespace Delta.Tests
             popup.Find("Parent/Webview/Url").GetComponent<InputField>().text = "https://example.com/news";
 
             // Applied and confirmed: the server keeps the page and its image and tells the room, whose thumbnail now opens it.
-            UiaTests.Click(popup.Find("Parent/Apply"));
+            UiAccountTests.Click(popup.Find("Parent/Apply"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            UiAccountTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(() => IW_BridgeGimmick.instance.GetTargetThumbnailLocalNotify("board")?.GetWebViewURL() == "https://example.com/news", 10), Diag());
             // The room's content list, which the message had the client ask again, answers it too.
             Assert.True(EngineLoop.RunUntil(() => ShareContentManager.Instance.gimmickContentListResponseCache?.__dat?.gimmickWebview?.SingleOrDefault()?.gimmickWebviewContentList[0].path == "https://example.com/news", 10), Diag());
@@ -220,18 +220,18 @@ namespace Delta.Tests
             EnterOwnRoom(Board);
             var bottom = MainMenu.Instance.Bottom.transform;
             Assert.True(EngineLoop.RunUntil(() => bottom.Find("GimmickEdit").gameObject.activeInHierarchy, 10), Diag());
-            UiaTests.Click(bottom.Find("GimmickEdit"));
+            UiAccountTests.Click(bottom.Find("GimmickEdit"));
             var popup = OpenSettings("Toggle_Webview", "news.png", new Texture2D(4, 3).EncodeToPNG());
             popup.Find("Parent/Webview/Url").GetComponent<InputField>().text = "www.example.org/menu";
 
             // Applied: the error notice shows its text; its OK goes back to the settings; nothing was uploaded.
-            UiaTests.Click(popup.Find("Parent/Apply"));
+            UiAccountTests.Click(popup.Find("Parent/Apply"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk o && o.phase == PopupBase.Phase.View && o.gameObject.activeInHierarchy, 5), Diag());
             var notice = PopupManager.Instance.GetPopup().transform;
             Assert.Contains(notice.GetComponentsInChildren<Text>(), t => t.text == Delta.Core.Language.ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup7_1"));
             Assert.Equal(Delta.Core.Language.ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup9_1"), popup.Find("Parent/Webview/Error/Text").GetComponent<Text>().text);
             Assert.True(popup.Find("Parent/Webview/Error").gameObject.activeSelf);
-            UiaTests.Click(notice.Find("Ok"));
+            UiAccountTests.Click(notice.Find("Ok"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is GimmickSettingPopup p && p.phase == PopupBase.Phase.View && p.gameObject.activeInHierarchy, 5), Diag());
             Assert.Empty(WebApiServer.GimmickContents);
             Assert.DoesNotContain(WebApiServer.Received, r => r.Api == "gimmick_content/upload");
@@ -243,11 +243,11 @@ namespace Delta.Tests
             TapAhead();
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is GimmickSettingPopup p && p.phase == PopupBase.Phase.View, 10), Diag());
             var popup = PopupManager.Instance.GetPopup().transform;
-            UiaTests.Click(popup.Find("Parent/Types/" + type));
+            UiAccountTests.Click(popup.Find("Parent/Types/" + type));
             string path = System.IO.Path.Combine(Application.persistentDataPath, file);
             System.IO.File.WriteAllBytes(path, bytes);
             SFB.StandaloneFileBrowser.Answer = new[] { path };
-            UiaTests.Click(popup.Find(type == "Toggle_PdfSync" ? "Parent/Pdf/Select" : "Parent/Thumbnail/Select"));
+            UiAccountTests.Click(popup.Find(type == "Toggle_PdfSync" ? "Parent/Pdf/Select" : "Parent/Thumbnail/Select"));
             SFB.StandaloneFileBrowser.Answer = new string[0];
             return popup;
         }
@@ -255,9 +255,9 @@ namespace Delta.Tests
         /// <summary>The settings applied and confirmed, until the upload's completion notice shows.</summary>
         static void Apply(Transform settings)
         {
-            UiaTests.Click(settings.Find("Parent/Apply"));
+            UiAccountTests.Click(settings.Find("Parent/Apply"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            UiAccountTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCommonOk o && o.phase == PopupBase.Phase.View, 10), Diag());
         }
 
@@ -268,7 +268,7 @@ namespace Delta.Tests
             EnterOwnRoom(Board + ", {\"name\": \"IW_StaticObject\", \"components\": [{\"type\": \"IwSdk.Component.Gimmick.World.IW_PDFBank\"}]}");   // and the world's PDF bank
             var bottom = MainMenu.Instance.Bottom.transform;
             Assert.True(EngineLoop.RunUntil(() => bottom.Find("GimmickEdit").gameObject.activeInHierarchy, 10), Diag());
-            UiaTests.Click(bottom.Find("GimmickEdit"));
+            UiAccountTests.Click(bottom.Find("GimmickEdit"));
             var popup = OpenSettings("Toggle_PdfSync", "talk.pdf", UiShareTests.Pdf(3));
             // The chosen file's line names it (its size under the limit, its hidden error's text set first).
             Assert.Equal(string.Format(Delta.Core.Language.ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_gimmicksettingpopup4_1"), "talk.pdf"), popup.Find("Parent/Pdf/FileText").GetComponent<Text>().text);
@@ -313,15 +313,15 @@ namespace Delta.Tests
             Assert.True(viewer.Find("Menu/ShareStart").gameObject.activeSelf);
 
             // Shared, confirmed: the server holds the room's one share, and the viewer shows it shared.
-            UiaTests.Click(viewer.Find("Menu/ShareStart"));
+            UiAccountTests.Click(viewer.Find("Menu/ShareStart"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            UiAccountTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.PdfShares.Count == 1, 5), Diag());
             var share = Assert.Single(WebApiServer.PdfShares);
             Assert.Equal((40, "doc", UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid, 2), (share.roomId, share.gimmickName, share.hostUuid, share.shareType));
 
             // The page turned: the room gets the share on page 2 (index 1), which another player's viewer follows.
-            UiaTests.Click(viewer.Find("Menu/Next"));
+            UiAccountTests.Click(viewer.Find("Menu/Next"));
             Assert.Equal("2", viewer.Find("Menu/CurPage").GetComponent<Text>().text);
             int page = -1;
             for (int i = 0; i < 300 && page != 1; i++)
@@ -380,18 +380,18 @@ namespace Delta.Tests
             Application.platform = RuntimePlatform.WindowsPlayer;   // a Windows desktop, where a chosen image is sized for upload
             var bottom = MainMenu.Instance.Bottom.transform;
             Assert.True(EngineLoop.RunUntil(() => bottom.Find("GimmickEdit").gameObject.activeInHierarchy, 10), Diag());
-            UiaTests.Click(bottom.Find("GimmickEdit"));
+            UiAccountTests.Click(bottom.Find("GimmickEdit"));
             var settings = OpenSettings("Toggle_ShareCamera", "cam.png", new Texture2D(4, 3).EncodeToPNG());
             settings.Find("Parent/ShareCamera/Range").GetComponent<InputField>().text = "20";
             Apply(settings);
             // Its OK goes back to the settings, their Reset now on; closed, and edit mode left.
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
+            UiAccountTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is GimmickSettingPopup p && p.phase == PopupBase.Phase.View, 5), Diag());
             Assert.True(settings.Find("Parent/Reset").GetComponent<Button>().interactable);
-            UiaTests.Click(settings.Find("Parent/Close"));
+            UiAccountTests.Click(settings.Find("Parent/Close"));
             Assert.Equal(7, Assert.Single(WebApiServer.GimmickContents).gimmickType);
             Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<ShareCameraPlayerMenu>(true) != null && !PopupManager.Instance.GetPopup(), 10), Diag());
-            UiaTests.Click(EditModeManager.Instance.getEditUI.transform.Find("GimmickEdit"));   // the edit menu's own edit button leaves edit mode
+            UiAccountTests.Click(EditModeManager.Instance.getEditUI.transform.Find("GimmickEdit"));   // the edit menu's own edit button leaves edit mode
             Assert.False(ShareContentManager.Instance.isGimmickEditMode);
 
             // Out of edit mode, with a camera attached, a tap on the monitor (none shares on it: the server's status) offers the
@@ -400,14 +400,14 @@ namespace Delta.Tests
             TapAhead();
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is SelectShareContentPopup s && s.phase == PopupBase.Phase.View, 20), Diag());
             Assert.Equal("board", WebApiServer.Received.Last(r => r.Api == "gimmick_content/share_camera/status")["gimmick_name"]);
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            UiAccountTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is SetupShareCameraPopup s && s.phase == PopupBase.Phase.View && s.transform.Find("Button1").GetComponent<Button>().interactable, 10), Diag());
             Assert.Equal(new[] { "Desk camera" }, PopupManager.Instance.GetPopup().transform.Find("Devices").GetComponent<Dropdown>().options.Select(o => o.text));
             Assert.Equal("1280x720", PopupManager.Instance.GetPopup().transform.Find("ImageSize/Text").GetComponent<Text>().text);
 
             // Its OK shares it: the server holds the share (which a status asks), the owner's monitor shows the camera, and the
             // player in range is told to show the owner's camera, at its size, on the board.
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            UiAccountTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.CameraShares.Count == 1, 10), Diag());
             var share = WebApiServer.CameraShares[0];
             Assert.Equal((40, "board", "usr_mika", 1280, 720, 2), (share.roomId, share.gimmickName, share.hostUuid, share.resolutionWidth, share.resolutionHeight, share.sourceType));
@@ -424,9 +424,9 @@ namespace Delta.Tests
             TapAhead();
             var menu = board.GetComponentInChildren<ShareCameraPlayerMenu>(true).transform;
             Assert.True(EngineLoop.RunUntil(() => menu.Find("Menu").gameObject.activeSelf, 10), Diag());
-            UiaTests.Click(menu.Find("Menu/Stop"));
+            UiAccountTests.Click(menu.Find("Menu/Stop"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common2ButtonPopup c && c.phase == PopupBase.Phase.View, 5), Diag());
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            UiAccountTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.CameraShares.Count == 0, 10), Diag());
             Assert.Equal("usr_mika", Told(peer, 994).Item1);
             Assert.False(ImageDistribution.ImageDistributionServiceManager.Instance.IsShareWebCamEnabled(board));
@@ -456,22 +456,22 @@ namespace Delta.Tests
             EnterOwnRoom(Board.Replace("{\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_Thumbnail\"", "{\"type\": \"UnityEngine.MeshRenderer\"}, {\"type\": \"IwSdk.Component.Gimmick.Gadget.IW_Thumbnail\""));
             var bottom = MainMenu.Instance.Bottom.transform;
             Assert.True(EngineLoop.RunUntil(() => bottom.Find("GimmickEdit").gameObject.activeInHierarchy, 10), Diag());
-            UiaTests.Click(bottom.Find("GimmickEdit"));
+            UiAccountTests.Click(bottom.Find("GimmickEdit"));
             var settings = OpenSettings("Toggle_MovieOnDemandLocal", "movie.png", new Texture2D(4, 3).EncodeToPNG());
             settings.Find("Parent/OnDemandNoSync/Url").GetComponent<InputField>().text = "https://example.com/talk.mp4";
             settings.Find("Parent/OnDemandNoSync/Circle/Range").GetComponent<InputField>().text = "20";
 
             // Its range check shows the play range around the board, and returns.
-            UiaTests.Click(settings.Find("Parent/OnDemandNoSync/Circle/Check"));
+            UiAccountTests.Click(settings.Find("Parent/OnDemandNoSync/Circle/Check"));
             var range = UnityEngine.Object.FindObjectOfType<PlayVideoRange>();
             Assert.NotNull(range);
             Assert.Equal((0f, 5f), (range.transform.position.x, range.transform.position.z));
-            UiaTests.Click(settings.Find("Return"));
+            UiAccountTests.Click(settings.Find("Return"));
 
             Apply(settings);
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
+            UiAccountTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is GimmickSettingPopup p && p.phase == PopupBase.Phase.View, 5), Diag());
-            UiaTests.Click(settings.Find("Parent/Close"));
+            UiAccountTests.Click(settings.Find("Parent/Close"));
             var kept = Assert.Single(WebApiServer.GimmickContents);
             Assert.Equal((2, "https://example.com/talk.mp4", 20f), (kept.gimmickType, kept.path, kept.playMovieRange));
 
@@ -482,7 +482,7 @@ namespace Delta.Tests
             var monitor = VideoSelector.GetUMP_EX("board");
             Assert.Equal(("https://example.com/talk.mp4", true), (monitor.Path, monitor.OnDemand));
             Assert.Same(UnityEngine.Object.FindObjectOfType<WebVideoScreen>(true).gameObject, monitor.screen.gameObject);
-            UiaTests.Click(EditModeManager.Instance.getEditUI.transform.Find("GimmickEdit"));
+            UiAccountTests.Click(EditModeManager.Instance.getEditUI.transform.Find("GimmickEdit"));
 
             // Out of edit mode a tap opens the board's player menu, its Play offered, which plays on the board's monitor. (It plays
             // once the player's range check has seen the player at the board.)
@@ -490,7 +490,7 @@ namespace Delta.Tests
             var menu = UnityEngine.Object.FindObjectOfType<WebVideoPlayerMenu>(true).transform;
             Assert.True(EngineLoop.RunUntil(() => menu.Find("Menu").gameObject.activeSelf, 10), Diag());
             Assert.True(menu.Find("Menu/Play").gameObject.activeSelf && !menu.Find("Menu/Pause").gameObject.activeSelf);
-            UiaTests.Click(menu.Find("Menu/Play"));
+            UiAccountTests.Click(menu.Find("Menu/Play"));
             EngineLoop.RunFrames(5);
             lock (log) Assert.DoesNotContain(log, l => l.Contains("KeyNotFoundException"));
         }
@@ -529,7 +529,7 @@ namespace Delta.Tests
                 Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is ShareContentPopup p && p.phase == PopupBase.Phase.View, 10), Diag());
                 var viewer = PopupManager.Instance.GetPopup().transform.Find("Pdf");
                 Assert.Equal(("3", 1), (viewer.Find("Menu/MaxPage").GetComponent<Text>().text, WebApiServer.Received.Count(r => r.Api == pdf)));
-                UiaTests.Click(viewer.Find("Menu/Close"));
+                UiAccountTests.Click(viewer.Find("Menu/Close"));
                 Assert.True(EngineLoop.RunUntil(() => !PopupManager.Instance.GetPopup(), 5), Diag());
             }
             Assert.Equal("talk.pdf", ShareContentManager.Instance.GetTargetPDFDisplay("board").GetOverrideName(0));   // the file name its download offers
@@ -543,7 +543,7 @@ namespace Delta.Tests
             var menu = UnityEngine.Object.FindObjectOfType<WebVideoPlayerMenu>(true).transform;
             Assert.True(EngineLoop.RunUntil(() => menu.Find("Menu").gameObject.activeSelf, 10), Diag());
             Assert.True(menu.Find("Menu/Play").gameObject.activeSelf);
-            UiaTests.Click(menu.Find("Menu/Play"));
+            UiAccountTests.Click(menu.Find("Menu/Play"));
             Assert.True(EngineLoop.RunUntil(() => VideoSelector.GetUMP("board")?.IsPlaying() == true, 10), Diag());
             Assert.Empty(EngineLoop.Errors);
         }
@@ -567,7 +567,7 @@ namespace Delta.Tests
                 Assert.IsType<Delta.Device.ViewProductCameraMode>(Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance);
 
                 // Its close returns to the camera (back where it was) and the menu the player had; the next tap opens it again.
-                UiaTests.Click(Ui3DView.instance.button1);
+                UiAccountTests.Click(Ui3DView.instance.button1);
                 Assert.True(EngineLoop.RunUntil(() => Delta.Device.CameraModeManager.CurrentCameraMode != Delta.Device.CameraMode.ViewProduct && MainMenu.Instance.gameObject.activeSelf, 5), Diag());
                 Assert.True(EngineLoop.RunUntil(() => Vector3.Distance(at, camera.position) < 0.01f, 5), at + " " + camera.position);
             }
@@ -599,7 +599,7 @@ namespace Delta.Tests
             // A URL typed and sent goes to the room through the world server: the monitor streams it once the update comes
             // back, and another player gets the same update.
             window.Find("Url/Input").GetComponent<InputField>().text = "https://live.example.com/encore";
-            UiaTests.Click(window.Find("Url/Send"));
+            UiAccountTests.Click(window.Find("Url/Send"));
             Assert.True(EngineLoop.RunUntil(() => monitor.obsSyncURL_ == "https://live.example.com/encore", 10), Diag());
             Assert.True(monitor.objViewMesh_.activeSelf && !monitor.objViewCamera_.activeSelf);
             string url = "";

@@ -64,7 +64,7 @@ namespace Delta.Tests
             var line = window.content.GetComponentInChildren<GimmickPointIcon>();
             const string shown = "<color=#3286DC>3</color><color=#104172> / 10</color>";
             Assert.Equal(("Stamp tour", shown, "Stamp", shown), (window.titleText.text, window.pointText.text, line.infoText.text, line.pointText.text));
-            UiaTests.Click(window.ruleButton.transform);
+            UiAccountTests.Click(window.ruleButton.transform);
             Assert.True(EngineLoop.RunUntil(() => Viewed<GimmickRuleWindow>(), 5), RoomTests.Diag());
             Assert.Equal("Stamp tour", Popup<GimmickRuleWindow>().titleText.text);
         }

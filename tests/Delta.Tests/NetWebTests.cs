@@ -83,7 +83,7 @@ namespace Delta.Tests
         {
             Setup.AgreeToTheTerms();
             WebApiServer.Received.Clear();
-            UiaTests.Click(TitleUi.Instance.startLoginButton.transform);
+            UiAccountTests.Click(TitleUi.Instance.startLoginButton.transform);
         }
 
         /// <summary>
@@ -260,19 +260,19 @@ namespace Delta.Tests
             StartApp(AppConfig.FlowType.Ticket);
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common3ButtonPopup, 20), Diag());
             EngineLoop.RunFrames(10);
-            UiaTests.Click(Assert.IsType<Common3ButtonPopup>(PopupManager.Instance.GetPopup()).transform.Find("Button1"));
+            UiAccountTests.Click(Assert.IsType<Common3ButtonPopup>(PopupManager.Instance.GetPopup()).transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(Start.Program.TitleScreenUp, 20), Diag());
             Assert.Contains(WebApiServer.Received, r => r.Api == "check_version");
             PressStartOnTheTitle();
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupLoginAccount p && p.isActiveAndEnabled, 20), Diag());
             Assert.Equal("account/token_check", WebApiServer.Received.First().Api);
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Mail/Guest/Login"));
+            UiAccountTests.Click(PopupManager.Instance.GetPopup().transform.Find("Mail/Guest/Login"));
             // It logs in and, the name not yet set, opens the first-start name popup; the name given is saved by profile/edit.
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupFirstStartNameSet p && p.isActiveAndEnabled, 20), Diag());
             Assert.Equal("account/create", WebApiServer.Received.Skip(1).First().Api);
             var popup = PopupManager.Instance.GetPopup();
             popup.transform.Find("Input").GetComponent<InputField>().text = "Mika";
-            UiaTests.Click(popup.transform.Find("Ok"));
+            UiAccountTests.Click(popup.transform.Find("Ok"));
             WebApiServer.Tickets.AddRange(new[]
             {
                 new WebApiServer.Ticket { owner = Login.characterUuid, kind = 0, eventId = 1, name = "Concert" },

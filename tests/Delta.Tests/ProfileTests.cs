@@ -587,14 +587,14 @@ namespace Delta.Tests
             var page = RoomTests.TicketPage(ticket);
             using var peer = new NetTests.Peer(WorldServer.Port, 90, 9);
             // The ticket's area entered through the ticket page as the avatar it offers; Aki stands near.
-            UiaTests.Click(page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0).Find("Entry"));
+            UiAccountTests.Click(page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0).Find("Entry"));
             Assert.True(EngineLoop.RunUntil(() => page.isEndInitAreaList_ && page.areaContentInfo.root.activeInHierarchy, 10), RoomTests.Diag());
-            UiaTests.Click(page.areaContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0));
+            UiAccountTests.Click(page.areaContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is AreaDetail d && d.phase == PopupBase.Phase.View, 5), RoomTests.Diag());
             Press(PopupManager.Instance.GetPopup().transform.Find("Go"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupAvatarListView v && v.phase == PopupBase.Phase.View && v.GetComponentInChildren<NodeAvatar>() != null, 5), RoomTests.Diag());
             var avatars = PopupManager.Instance.GetPopup().transform;
-            UiaTests.Click(avatars.GetComponentInChildren<NodeAvatar>().transform);
+            UiAccountTests.Click(avatars.GetComponentInChildren<NodeAvatar>().transform);
             Press(avatars.Find("Ok"));
             Assert.True(EngineLoop.RunUntil(() => RoomTests.InRoom(hall.roomUuid), 30), RoomTests.Diag());
             // Aki's avatar record: the user's, with Aki's uuid and name (its length and text) put in.

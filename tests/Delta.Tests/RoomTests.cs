@@ -261,14 +261,14 @@ namespace Delta.Tests
             string[] Names() => page.GetComponentsInChildren<NodeRoom>().OrderBy(c => c.index).Select(c => c.transform.Find("Name").GetComponent<Text>().text).ToArray();
             Assert.True(EngineLoop.RunUntil(() => Names().Length == 4, 5), Diag());
             // The Event tab lists the rooms under its category tags.
-            UiaTests.Click(page.transform.Find("EventTab"));
+            UiAccountTests.Click(page.transform.Find("EventTab"));
             Assert.True(EngineLoop.RunUntil(() => page.transform.Find("Tags").childCount == 26 && WebApiServer.Received.Count(r => r.Api == "room/list") == 2, 5), Diag());
             EngineLoop.RunFrames(30);
             Click(page.transform.Find("Search"));
             Assert.True(EngineLoop.RunUntil(() => Viewed<RoomSearchPopup>(), 5), Diag());
             var sort = Popup<RoomSearchPopup>().transform;
             sort.Find("Keyword").GetComponent<InputField>().text = "pa";
-            UiaTests.Click(sort.Find("EventOpen/Opened"));
+            UiAccountTests.Click(sort.Find("EventOpen/Opened"));
             Click(sort.Find("Search"));
             Assert.True(EngineLoop.RunUntil(() => Names().SequenceEqual(new[] { "Party" }), 5), string.Join(",", Names()) + Diag());
             var call = WebApiServer.Received.Last(r => r.Api == "room/search/event_rooms");
@@ -284,7 +284,7 @@ namespace Delta.Tests
             EngineLoop.RunFrames(5);
             WebApiServer.Errors.Clear();
             // The Event tab pressed asks again and lists the rooms.
-            UiaTests.Click(page.transform.Find("EventTab"));
+            UiAccountTests.Click(page.transform.Find("EventTab"));
             Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Count(r => r.Api == "room/list") == 2 && page.GetComponentsInChildren<NodeRoom>().Length == 1, 5), Diag());
         }
 
@@ -305,14 +305,14 @@ namespace Delta.Tests
             UnityEngine.SceneManagement.SceneManager.LoadScene(Start.Program.FirstScene);
             Assert.True(EngineLoop.RunUntil(() => PopupManager.HasInstance && PopupManager.Instance.GetPopup() is Common3ButtonPopup, 20), Diag());
             EngineLoop.RunFrames(10);
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
+            UiAccountTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(Start.Program.TitleScreenUp, 20), Diag());
             NetWebTests.PressStartOnTheTitle();
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupLoginAccount p && p.isActiveAndEnabled, 20), Diag());
             var login = PopupManager.Instance.GetPopup().transform;
             login.Find("Mail/Address").GetComponent<InputField>().text = "mika@example.com";
             login.Find("Mail/Password").GetComponent<InputField>().text = "secret1";
-            UiaTests.Click(login.Find("Mail/Login"));
+            UiAccountTests.Click(login.Find("Mail/Login"));
             // Listed, and the main scene's loading screen gone (a room's join asked while it fades in is dropped).
             Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance?.GameMenu?.menuTicketIns?.isEndInitTicketList_ == true && !LoadManager.HasInstance, 20), Diag());
             return MainMenu.Instance.GameMenu.menuTicketIns;
@@ -321,14 +321,14 @@ namespace Delta.Tests
         /// <summary>On the ticket page, the first held ticket's first area entered as the first avatar it offers (its room's uuid given).</summary>
         internal static void EnterArea(MenuTicket page, string roomUuid)
         {
-            UiaTests.Click(page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0).Find("Entry"));
+            UiAccountTests.Click(page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0).Find("Entry"));
             Assert.True(EngineLoop.RunUntil(() => page.isEndInitAreaList_ && page.areaContentInfo.root.activeInHierarchy, 10), Diag());
-            UiaTests.Click(page.areaContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0));
+            UiAccountTests.Click(page.areaContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0));
             Assert.True(EngineLoop.RunUntil(() => Viewed<AreaDetail>(), 5), Diag());
             Click(Popup<AreaDetail>().transform.Find("Go"));
             Assert.True(EngineLoop.RunUntil(() => Viewed<PopupAvatarListView>() && Popup<PopupAvatarListView>().GetComponentsInChildren<NodeAvatar>().Length == 1, 5), Diag());
             var avatars = Popup<PopupAvatarListView>().transform;
-            UiaTests.Click(avatars.GetComponentInChildren<NodeAvatar>().transform);
+            UiAccountTests.Click(avatars.GetComponentInChildren<NodeAvatar>().transform);
             Click(avatars.Find("Ok"));
             Assert.True(EngineLoop.RunUntil(() => InRoom(roomUuid), 30), Diag());
         }
@@ -351,10 +351,10 @@ namespace Delta.Tests
             live.areas.Add(new WebApiServer.Area { roomUuid = hall.roomUuid, name = "Stage", description = "The main stage", avatars = { WebApiServer.PlainAvatarCode } });
             WebApiServer.EventPeriods[5] = ("2000-01-01 00:00:00", Jst(5));
             var page = TicketPage(live, fair);
-            UiaTests.Click(page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0).Find("Entry"));
+            UiAccountTests.Click(page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0).Find("Entry"));
             Assert.True(EngineLoop.RunUntil(() => page.isEndInitAreaList_ && page.areaContentInfo.root.activeInHierarchy, 10), Diag());
             Assert.Equal(new[] { "Stage" }, Shown<NodeArea>(page.areaContentInfo.gridScroll));
-            UiaTests.Click(page.areaContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0));
+            UiAccountTests.Click(page.areaContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0));
             Assert.True(EngineLoop.RunUntil(() => Viewed<AreaDetail>(), 5), Diag());
             var detail = Popup<AreaDetail>().transform;
             Assert.Equal(("Stage", "The main stage", "0/30"), (detail.Find("RoomName").GetComponent<Text>().text, detail.Find("Detail").GetComponent<Text>().text, detail.Find("Member/JoinMember").GetComponent<Text>().text));
@@ -362,7 +362,7 @@ namespace Delta.Tests
             Click(detail.Find("Go"));
             Assert.True(EngineLoop.RunUntil(() => Viewed<PopupAvatarListView>() && Popup<PopupAvatarListView>().GetComponentsInChildren<NodeAvatar>().Length == 1, 5), Diag());
             var avatars = Popup<PopupAvatarListView>().transform;
-            UiaTests.Click(avatars.GetComponentInChildren<NodeAvatar>().transform);
+            UiAccountTests.Click(avatars.GetComponentInChildren<NodeAvatar>().transform);
             Click(avatars.Find("Ok"));
             Assert.True(EngineLoop.RunUntil(() => InRoom(hall.roomUuid), 30), Diag());
             Assert.Equal("5", WebApiServer.Received.Last(r => r.Api == "room/allow")["event_id"]);
@@ -400,13 +400,13 @@ namespace Delta.Tests
                 Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/LinkTicketCode"));
                 Assert.True(EngineLoop.RunUntil(() => Viewed<PopupInputTicketCode>(), 5), Diag());
                 Popup<PopupInputTicketCode>().transform.Find("Input").GetComponent<InputField>().text = code;
-                UiaTests.Click(Popup<PopupInputTicketCode>().transform.Find("Button1"));
+                UiAccountTests.Click(Popup<PopupInputTicketCode>().transform.Find("Button1"));
                 if (code != "NOPE") break;
                 // The unknown code's notice.
                 Assert.True(EngineLoop.RunUntil(() => Viewed<PopupCommonOk>(), 5), Diag());
                 Assert.Equal(Delta.Core.Language.ApplicationLanguage.Instance.Localiz.GetUIText("text_ui_custom_register_ticket_code_error_2"), Popup<PopupCommonOk>().transform.Find("Body").GetComponent<Text>().text);
                 var notice = Popup<PopupCommonOk>();
-                UiaTests.Click(notice.transform.Find("Ok"));
+                UiAccountTests.Click(notice.transform.Find("Ok"));
                 Assert.True(EngineLoop.RunUntil(() => notice == null, 5), Diag());
             }
             // The code's ticket, its event not yet begun, is the user's now: the ticket page lists it (from ticket/bought_list) and a notice tells its time.
@@ -432,7 +432,7 @@ namespace Delta.Tests
 
             // The camera button: photo mode, the HUD hidden, the camera UI shown.
             int errors = EngineLoop.Errors.Count;
-            UiaTests.Click(camera);
+            UiAccountTests.Click(camera);
             EngineLoop.RunFrames(2);
             var ui = CameraUIManager.Instance.transform;
             Assert.IsType<Delta.Device.PhotoCameraMode>(Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance);
@@ -443,9 +443,9 @@ namespace Delta.Tests
             // once they have passed.
             EngineLoop.TimeStep = 0.25f;
             EngineLoop.RunFrames(1);
-            UiaTests.Click(ui.Find("Panel/Offset/ButtonList/Timer"));
+            UiAccountTests.Click(ui.Find("Panel/Offset/ButtonList/Timer"));
             Assert.Equal("3", ui.Find("Panel/Offset/TimerSec/Sec").GetComponent<Text>().text);
-            UiaTests.Click(ui.Find("Panel/Offset/Shutter"));
+            UiAccountTests.Click(ui.Find("Panel/Offset/Shutter"));
             float pressed = Time.time;
             var preview = ui.Find("Panel/PhotoPreview/Window");
             Assert.True(EngineLoop.RunUntil(() => preview.gameObject.activeSelf, 10), Diag());
@@ -465,7 +465,7 @@ namespace Delta.Tests
             System.IO.Directory.Delete(videos);
 
             // The camera UI's exit: the normal camera and the HUD again.
-            UiaTests.Click(ui.Find("Panel/Offset/ButtonList/Close"));
+            UiAccountTests.Click(ui.Find("Panel/Offset/ButtonList/Close"));
             EngineLoop.RunFrames(2);
             Assert.IsType<Delta.Device.NormalCameraMode>(Delta.Device.CameraModeManager.Instance.CurrentCameraModeInstance);
             Assert.True(bottom.activeInHierarchy);

@@ -161,8 +161,8 @@ namespace Delta.Tests
         {
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCheckTermsOfService p && p.isActiveAndEnabled, 10), string.Join("\n", EngineLoop.Errors));
             var terms = PopupManager.Instance.GetPopup();
-            UiaTests.Click(terms.transform.Find("ServiceCheck"));
-            UiaTests.Click(terms.transform.Find("Ok"));
+            UiAccountTests.Click(terms.transform.Find("ServiceCheck"));
+            UiAccountTests.Click(terms.transform.Find("Ok"));
             Assert.True(EngineLoop.RunUntil(() => TitleUi.Instance.startLoginButton.activeInHierarchy, 10), string.Join("\n", EngineLoop.Errors));
         }
 

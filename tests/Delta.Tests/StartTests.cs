@@ -131,7 +131,7 @@ namespace Delta.Tests
             PressOk();
             Assert.Same(terms, PopupManager.Instance.GetPopup());
             Assert.False(TitleUi.Instance.startLoginButton.activeInHierarchy);
-            UiaTests.Click(terms.transform.Find("ServiceCheck"));
+            UiAccountTests.Click(terms.transform.Find("ServiceCheck"));
             PressOk();
             Assert.True(EngineLoop.RunUntil(() => TitleUi.Instance.startLoginButton.activeInHierarchy, 10), string.Join("\n", EngineLoop.Errors));
         }
@@ -143,7 +143,7 @@ namespace Delta.Tests
             RunStart(Start.Program.TitleScreenUp);
             Assert.False(AppConfig.debugModeEnabled);
             Setup.AgreeToTheTerms();
-            UiaTests.Click(TitleUi.Instance.transform.Find("LoginMode"));
+            UiAccountTests.Click(TitleUi.Instance.transform.Find("LoginMode"));
             SaveDataManager.SetBool_Environment("DeltaDebugModeEnabled", true);
             SaveDataManager.Save_Environment();
 
@@ -161,7 +161,7 @@ namespace Delta.Tests
             WebApiServer.Errors["check_version"] = new WebApiError(0, "version too old", "NG");
             RunStart(() => Popup() != null);
             EngineLoop.RunFrames(10);
-            UiaTests.Click(Popup().transform.Find("bg1/Button1"));
+            UiAccountTests.Click(Popup().transform.Find("bg1/Button1"));
             EngineLoop.RunFrames(10);
             Assert.Null(Popup());
             Assert.DoesNotContain(EngineLoop.Errors, e => e.StackTrace.Contains("MoveControllerPc"));

@@ -84,12 +84,12 @@ namespace Delta.Tests
             // The HUD's my-info button opens the my-info page on its profile tab, showing the account's profile/detail; its
             // item tab button turns it to the items.
             var menu = MenuInstance.Instance;
-            UiaTests.Click(menu.transform.Find("HUD/MyInfo"));
+            UiAccountTests.Click(menu.transform.Find("HUD/MyInfo"));
             Assert.True(EngineLoop.RunUntil(() => menu.MyInfo.gameObject.activeInHierarchy, 5));
             string Shown(string child) => menu.MyInfo.GetComponentInChildren<ProfileContentPage>()?.transform.Find(child).GetComponent<Text>().text;
             Assert.True(EngineLoop.RunUntil(() => Shown("UserID") == me, 5), string.Join("\n", EngineLoop.Errors));
             Assert.Equal(WebApiServer.Accounts.Single(a => a.characterUuid == me).name, Shown("UserName"));
-            UiaTests.Click(menu.MyInfo.transform.Find("Tabs/MyItemTab"));
+            UiAccountTests.Click(menu.MyInfo.transform.Find("Tabs/MyItemTab"));
             InventoryScrollCell[] Cells() => menu.GetComponentsInChildren<InventoryScrollCell>().OrderBy(c => c.index).ToArray();
             Assert.True(EngineLoop.RunUntil(() => Cells().Length == 3, 5));
             Assert.Empty(pageErrors);

@@ -76,8 +76,8 @@ namespace Delta.Tests
             UnityEngine.SceneManagement.SceneManager.LoadScene(Start.Program.FirstScene);
             Assert.True(EngineLoop.RunUntil(() => TitleUi.HasInstance, 20));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCheckTermsOfService p && p.isActiveAndEnabled, 10));
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("ServiceCheck"));
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
+            UiAccountTests.Click(PopupManager.Instance.GetPopup().transform.Find("ServiceCheck"));
+            UiAccountTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
             return TitleUi.Instance;
         }
 
@@ -106,26 +106,26 @@ namespace Delta.Tests
             Assert.True(serverTest.activeSelf && !title.startLoginButton.activeSelf && !connect.gameObject.activeSelf);
 
             // Closed, the title's ServerTest runs it again; failed again, its accept lets the user go on.
-            UiaTests.Click(failed.transform.Find("Button2"));
+            UiAccountTests.Click(failed.transform.Find("Button2"));
             Assert.True(EngineLoop.RunUntil(() => !failed, 5));
-            UiaTests.Click(serverTest.transform);
+            UiAccountTests.Click(serverTest.transform);
             Assert.True(connect.gameObject.activeSelf && !serverTest.activeSelf);
-            UiaTests.Click(Showing<AutoTestFailedPopup>().transform.Find("Button3"));
+            UiAccountTests.Click(Showing<AutoTestFailedPopup>().transform.Find("Button3"));
             Assert.True(EngineLoop.RunUntil(() => title.startLoginButton.activeSelf && !connect.gameObject.activeSelf && !serverTest.activeSelf, 5));
 
             // The title's network test: its result offers the mail inquiry, which sends the test's log with the address typed.
-            UiaTests.Click(title.transform.Find("NetworkTest"));
-            UiaTests.Click(Showing<TestStartPopup>().transform.Find("Button1"));
+            UiAccountTests.Click(title.transform.Find("NetworkTest"));
+            UiAccountTests.Click(Showing<TestStartPopup>().transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<NetworkTestPopup>() != null, 5));
             var content = UnityEngine.Object.FindObjectOfType<NetworkTestPopup>().transform.Find("Scroll/Viewport/Content");
             Button Mail() => content.GetComponentsInChildren<Button>().FirstOrDefault(b => b.GetComponentInChildren<Text>().text == "メールでのお問い合わせ");
             Assert.True(EngineLoop.RunUntil(() => Mail() != null, 30));
-            UiaTests.Click(Mail());
+            UiAccountTests.Click(Mail());
             var inquiry = Showing<InquiryTestPopup>();
             Assert.Contains("Api", inquiry.transform.Find("Log").GetComponent<Text>().text);
             inquiry.mailAddress.text = "me@example.com";
             EngineLoop.RunFrames(1);
-            UiaTests.Click(inquiry.transform.Find("Button1"));
+            UiAccountTests.Click(inquiry.transform.Find("Button1"));
             var sent = Showing<PopupCommonOk>();
             lock (logs) Assert.True("お問い合わせを送信しました。" == sent.transform.Find("Body").GetComponent<Text>().text, string.Join("\n", EngineLoop.Errors) + string.Join("\n", logs.Where(l => l.StartsWith("Exc") || l.StartsWith("Err"))));
             var (mail, log) = Assert.Single(WebApiServer.Inquiries);

@@ -272,12 +272,12 @@ namespace Delta.Tests
                 Assert.False(AssetBundleCache.Contains("avatar/hat"));   // unloaded once handed over
 
                 // A bundle the server does not have yet: its error popup, and Retry loads it anew once it is there.
-                UiaTests.Popups();
+                UiAccountTests.Popups();
                 TextAsset cap = null;
                 manager.StartLoadAssetBundle<TextAsset>("avatar/cap", asset => cap = asset);
                 Assert.True(EngineLoop.RunUntil(Delta.Ui.Common.ErrorPopup.IsShowErrorPopup));
                 WebApiServer.AddAssetBundle("Windows", "avatar/cap", Setup.Zip("cap.txt", "a blue cap"));
-                UiaTests.Click(UnityEngine.Object.FindObjectOfType<Delta.Ui.Common.ErrorPopup>().transform.Find("bg1/Button2"));
+                UiAccountTests.Click(UnityEngine.Object.FindObjectOfType<Delta.Ui.Common.ErrorPopup>().transform.Find("bg1/Button2"));
                 Assert.True(EngineLoop.RunUntil(() => cap != null));
                 Assert.Equal("a blue cap", cap.text);
             }

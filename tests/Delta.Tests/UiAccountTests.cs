@@ -17,11 +17,11 @@ using Xunit;
 namespace Delta.Tests
 {
     /// <summary>
-    /// 004's screens, first half: popups, title, account and login popups, profile, options; driven through
+    /// 004's popups and account screens: title, account and login popups, profile, options; driven through
     /// the screens' own controllers against the web API stand-in on 127.0.0.1.
     /// </summary>
     [Collection("engine")]
-    public class UiaTests : IDisposable
+    public class UiAccountTests : IDisposable
     {
         readonly System.Collections.Generic.List<string> logs = new System.Collections.Generic.List<string>();
         string Log => string.Join("\n", logs);
@@ -31,7 +31,7 @@ namespace Delta.Tests
         readonly AppConfig.FlowType flowType = AppConfig.flowType;
         readonly bool osChecked = OSVersionChecker.versionChecked;
 
-        public UiaTests()
+        public UiAccountTests()
         {
             Application.logMessageReceived += OnLog;
             EngineLoop.Reset();
