@@ -97,7 +97,7 @@ namespace Delta.Tests
             AppStarter.device = DeviceTypeManager.Device.Pc;
             DeviceTypeManager.Instance.Camera_ = new GameObject("Camera").AddComponent<Camera>();
             DeviceTypeManager.Instance.Camera_.transform.SetParent(MoveController.Instance.transform);
-            Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "uia-" + Guid.NewGuid().ToString("N"));
+            Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ui-account-" + Guid.NewGuid().ToString("N"));
             SaveDataManager.Initialize();
             Singleton<ApplicationLanguage>.Instance.LanguageSetup(SystemLanguage.Japanese);
             Singleton<LocalizeTextManager>.Instance.Initialize();
