@@ -343,7 +343,7 @@ namespace Delta.Tests
             EnterOwnRoomWithAPdf(() => peer = new NetTests.Peer(WorldServer.Port, 901, 40));
             using var _ = peer;
             string me = UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid, aki = "usr_" + Guid.NewGuid();
-            World2Tests.Stand(peer, World2Tests.OtherAvatar(peer, out ushort offset, me), offset, aki, 2f, me);
+            WorldPlayersTests.Stand(peer, WorldPlayersTests.OtherAvatar(peer, out ushort offset, me), offset, aki, 2f, me);
             Assert.True(EngineLoop.RunUntil(() => OtherAvatarManager.Instance.GetAvatarObject(aki) != null, 10), Diag());
 
             // Aki's client shares the document on its page 1 and turns to pages 2, 3 and 2, each as the host's broadcast sends it (the
@@ -620,8 +620,8 @@ namespace Delta.Tests
             NetWebTests.LogIn();
             using var peer = new NetTests.Peer(WorldServer.Port);
             string me = UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid;
-            var avatar = World2Tests.OtherAvatar(peer, out ushort offset, me);
-            World2Tests.Stand(peer, avatar, offset, "usr_" + Guid.NewGuid(), 0f, me, 5f);
+            var avatar = WorldPlayersTests.OtherAvatar(peer, out ushort offset, me);
+            WorldPlayersTests.Stand(peer, avatar, offset, "usr_" + Guid.NewGuid(), 0f, me, 5f);
             Assert.True(EngineLoop.RunUntil(() => DistantSymbolManager.HasInstance && DistantSymbolManager.Instance.HasSymbol(peer.EntityId), 10), Diag());
             var marker = DistantSymbolManager.Instance.FindSymbol(peer.EntityId).transform;
             Assert.True(marker.gameObject.activeInHierarchy && marker.Find("Marker") != null);

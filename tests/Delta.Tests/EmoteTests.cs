@@ -83,8 +83,8 @@ namespace Delta.Tests
             {
                 NetTests.CreateAvatar(Vector3.zero);
                 // The other client's user, standing near with the model OtherAvatarManager gives it.
-                var record = World2Tests.OtherAvatar(peer, out ushort offset);
-                World2Tests.Stand(peer, record, offset, "usr_90", 2f);
+                var record = WorldPlayersTests.OtherAvatar(peer, out ushort offset);
+                WorldPlayersTests.Stand(peer, record, offset, "usr_90", 2f);
                 Assert.True(EngineLoop.RunUntil(() => OtherAvatarManager.Instance.GetAvatarObject("usr_90") != null));
                 var other = OtherAvatarManager.Instance.OtherList.UserDic["usr_90"];
                 other.AvatarObj = new GameObject("Model", typeof(Animator));

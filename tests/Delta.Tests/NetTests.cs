@@ -311,7 +311,7 @@ namespace Delta.Tests
                 Assert.Equal(2.5f, BitConverter.ToSingle(transform, 8));
                 var uuid = System.Text.Encoding.UTF8.GetBytes("usr_77");
                 // Who it is comes in a later update of its own.
-                var avatar = World2Tests.AvatarRecord(peer, u);
+                var avatar = WorldPlayersTests.AvatarRecord(peer, u);
                 int at = avatar.AsSpan().IndexOf(uuid);
 
                 // The peer's avatar in the same layout, as user usr_90, comes to the app as

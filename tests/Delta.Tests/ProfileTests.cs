@@ -109,8 +109,8 @@ namespace Delta.Tests
         {
             WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 90, characterUuid = "usr_90", name = "Aki" });
             NetTests.CreateAvatar(Vector3.zero);
-            var record = World2Tests.OtherAvatar(peer, out ushort offset);
-            World2Tests.Stand(peer, record, offset, "usr_90", 2f);
+            var record = WorldPlayersTests.OtherAvatar(peer, out ushort offset);
+            WorldPlayersTests.Stand(peer, record, offset, "usr_90", 2f);
             Assert.True(EngineLoop.RunUntil(() => OtherAvatarManager.Instance.GetAvatarObject("usr_90") != null));
             var other = OtherAvatarManager.Instance.OtherList.UserDic["usr_90"];
             other.AvatarObj = new GameObject("Model", typeof(Animator));
@@ -234,9 +234,9 @@ namespace Delta.Tests
             NetTests.Peer peer = null;
             ContentTests.EnterOwnRoom("{\"name\": \"Ground\"}", out _, () => peer = new NetTests.Peer(WorldServer.Port, 90, 40));
             string me = UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid;
-            var record = World2Tests.OtherAvatar(peer, out ushort offset, me);
+            var record = WorldPlayersTests.OtherAvatar(peer, out ushort offset, me);
             NamedAki(record, WebApiServer.Accounts.Single(a => a.characterUuid == me).name);
-            World2Tests.Stand(peer, record, offset, aki, 2f, me);
+            WorldPlayersTests.Stand(peer, record, offset, aki, 2f, me);
             Assert.True(EngineLoop.RunUntil(() => OtherAvatarManager.Instance.GetAvatarObject(aki) != null, 5), RoomTests.Diag());
             return peer;
         }
@@ -598,9 +598,9 @@ namespace Delta.Tests
             Press(avatars.Find("Ok"));
             Assert.True(EngineLoop.RunUntil(() => RoomTests.InRoom(hall.roomUuid), 30), RoomTests.Diag());
             // Aki's avatar record: the user's, with Aki's uuid and name (its length and text) put in.
-            var record = World2Tests.OtherAvatar(peer, out ushort offset, "usr_mika");
+            var record = WorldPlayersTests.OtherAvatar(peer, out ushort offset, "usr_mika");
             NamedAki(record, "Mika");
-            World2Tests.Stand(peer, record, offset, "usr_9090", 2f, "usr_mika");
+            WorldPlayersTests.Stand(peer, record, offset, "usr_9090", 2f, "usr_mika");
             Assert.True(EngineLoop.RunUntil(() => OtherAvatarManager.Instance.GetAvatarObject("usr_9090") != null, 5), RoomTests.Diag());
             CommonNameTradeButtonPopup TradePopup()
             {

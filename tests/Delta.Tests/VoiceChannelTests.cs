@@ -236,10 +236,10 @@ namespace Delta.Tests
             WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 90, characterUuid = "usr_90", name = "Aki", accountToken = "tok90" });
             var aki = new NetTests.Peer(WorldServer.Port, 90);
             Setup.EnterRoomOne(network, login);   // the join makes the player's avatar
-            var record = World2Tests.OtherAvatar(aki, out ushort offset);
+            var record = WorldPlayersTests.OtherAvatar(aki, out ushort offset);
             int at = record.AsSpan().IndexOf("usr_77"u8);
             BitConverter.GetBytes(90UL).CopyTo(record, at + 192);   // the record's user id (after its uuid, name and comment): Aki's
-            World2Tests.Stand(aki, record, offset, "usr_90", 2f);
+            WorldPlayersTests.Stand(aki, record, offset, "usr_90", 2f);
             Assert.True(EngineLoop.RunUntil(() => OtherAvatarManager.Instance.GetAvatarObject("usr_90") != null));
             var other = OtherAvatarManager.Instance.OtherList.UserDic["usr_90"];
             other.AvatarObj = new GameObject("Model", typeof(Animator));

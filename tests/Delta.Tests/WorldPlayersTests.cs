@@ -14,15 +14,15 @@ using Xunit;
 namespace Delta.Tests
 {
     /// <summary>
-    /// The in-world jobs of 004 that run on the room's state: movement from the keyboard, other
+    /// 004's players in the world, on the room's state: movement from the keyboard, other
     /// players' avatars, the waiting line.
     /// </summary>
     [Collection("engine")]
-    public class World2Tests : IDisposable
+    public class WorldPlayersTests : IDisposable
     {
         readonly DeviceTypeManager.Device startDevice = AppStarter.device;
 
-        public World2Tests()
+        public WorldPlayersTests()
         {
             EngineLoop.Reset();
         }
