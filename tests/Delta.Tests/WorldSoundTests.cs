@@ -9,11 +9,11 @@ using Xunit;
 
 namespace Delta.Tests
 {
-    /// <summary>004's in-world sound job: the world and SE volumes duck while the microphone is live in a room.</summary>
+    /// <summary>004's in-world sound: the world and SE volumes duck while the microphone is live in a room.</summary>
     [Collection("engine")]
-    public class World3Tests : IDisposable
+    public class WorldSoundTests : IDisposable
     {
-        public World3Tests() { EngineLoop.Reset(); }
+        public WorldSoundTests() { EngineLoop.Reset(); }
 
         public void Dispose()
         {
@@ -31,7 +31,7 @@ namespace Delta.Tests
             EngineLoop.TimeStep = 0.05f;
             _ = UserInfoManager.Instance;
             EngineLoop.Tick();
-            UserInfoManager.Instance.UserInfo.SetLoginData(new LoginInfomation { characterUuid = "c-world3", accountToken = "t-1" });
+            UserInfoManager.Instance.UserInfo.SetLoginData(new LoginInfomation { characterUuid = "c-sound", accountToken = "t-1" });
             AppConfig.Instance.RestoreEnvSetting();
             IWSound.SetMixerVolume(AudioType.WORLD, -30f);
             IWSound.SetMixerVolume(AudioType.SE, -30f);
