@@ -351,9 +351,9 @@ namespace Delta.Tests
             UiListTests.Click(shown.Find("Plus"));
             Assert.True(EngineLoop.RunUntil(() => PrivateList().SequenceEqual(new[] { "usr_77", "usr_90" }), 10), string.Join(",", PrivateList()));
             // The user's microphone turned on speaks a tone, which Aki's voice engine plays.
-            Assert.True(EngineLoop.RunUntil(RestTests.MicOn(MMVVServiceManager.Instance), 5));
-            RestTests.SpeakATone();
-            Assert.True(RestTests.HearsATone(akiVoice), akiVoice.totalCastReceived + " casts heard");
+            Assert.True(EngineLoop.RunUntil(ComponentTests.MicOn(MMVVServiceManager.Instance), 5));
+            ComponentTests.SpeakATone();
+            Assert.True(ComponentTests.HearsATone(akiVoice), akiVoice.totalCastReceived + " casts heard");
         }
 
         static string Logged() { lock (logs) return string.Join("\n", logs.Where(l => l.StartsWith("Exc") || l.StartsWith("Err")).Distinct().Take(8)); }

@@ -27,13 +27,13 @@ using Xunit;
 namespace Delta.Tests
 {
     /// <summary>
-    /// 004's remaining jobs: timeline playables, scroll views, VR keyboard, virtual human, voice wrapper and voice chat,
+    /// 004's components driven on their own: timeline playables, scroll views, VR keyboard, virtual human, voice wrapper and voice chat,
     /// ranking, shared screen viewing, AES.
     /// </summary>
     [Collection("engine")]
-    public class RestTests : IDisposable
+    public class ComponentTests : IDisposable
     {
-        public RestTests() { EngineLoop.Reset(); }
+        public ComponentTests() { EngineLoop.Reset(); }
         public void Dispose()
         {
             EngineLoop.Reset();
