@@ -35,7 +35,7 @@ namespace Delta.Tests
             run.Dispose();
         }
 
-        static string Diag() => NetWebTests.Diag();
+        static string Diag() => WebApiTests.Diag();
         static PopupBase Popup => PopupManager.Instance.GetPopup();
         static string Text(Component c, string path) => c.transform.Find(path).GetComponent<Text>().text;
 
@@ -58,7 +58,7 @@ namespace Delta.Tests
         /// <summary>A ticket-flow build's start on a new device, the terms agreed to on its title.</summary>
         static void TicketTitle()
         {
-            NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+            WebApiTests.StartApp(AppConfig.FlowType.Ticket);
             TicketTitleUp();
             Setup.AgreeToTheTerms();
         }
@@ -88,11 +88,11 @@ namespace Delta.Tests
         /// <summary>A ticket-flow build's guest login from its title's login popup: logged in (the main scene then asks the name).</summary>
         static void GuestLogin()
         {
-            NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+            WebApiTests.StartApp(AppConfig.FlowType.Ticket);
             TicketTitleUp();
-            NetWebTests.PressStartOnTheTitle();
+            WebApiTests.PressStartOnTheTitle();
             UiAccountTests.Click(Showing<PopupLoginAccount>().transform.Find("Mail/Guest/Login"));
-            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(NetWebTests.Login?.characterUuid), 20), Diag());
+            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(WebApiTests.Login?.characterUuid), 20), Diag());
         }
 
         /// <summary>A guest logged in, its name given: the main scene's game menu on its ticket page.</summary>
@@ -128,7 +128,7 @@ namespace Delta.Tests
         [Fact]
         public void TermsPopupShowsTheServedTermsAndItsPolicyButtonOpensTheTermsPage()
         {
-            NetWebTests.StartApp();
+            WebApiTests.StartApp();
             Assert.True(EngineLoop.RunUntil(() => Popup is PopupCheckTermsOfService p && Text(p, "Title") != "", 10), Diag());
             var terms = Popup;
             Assert.Contains(WebApiServer.Terms.Values, t => t.title == Text(terms, "Title") && t.body.Replace("¥n", "\n") == Text(terms, "Body"));
@@ -156,7 +156,7 @@ namespace Delta.Tests
             // The address validated (its mail's link opened), its login is the new account's character.
             new System.Net.Http.HttpClient().GetStringAsync(WebApiServer.BaseUrl + "account/validate?account_name=" + mail).Wait();
             MailLogin("secret1", mail);
-            Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == account.characterUuid, 20), Diag());
+            Assert.True(EngineLoop.RunUntil(() => WebApiTests.Login?.characterUuid == account.characterUuid, 20), Diag());
         }
 
         [Fact]
@@ -165,9 +165,9 @@ namespace Delta.Tests
             var account = new WebApiServer.Account { characterId = 9100, characterUuid = "usr_" + Guid.NewGuid(), accountToken = "tok", mail = NewMail(), password = "secret1" };
             WebApiServer.Accounts.Add(account);
             WorldServer.Start(0);
-            NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+            WebApiTests.StartApp(AppConfig.FlowType.Ticket);
             TicketTitleUp();
-            NetWebTests.PressStartOnTheTitle();
+            WebApiTests.PressStartOnTheTitle();
             // Saved (its check), the address not yet validated: the main scene's login is refused and its notice shown; cancel goes back to the title.
             UiAccountTests.Click(Showing<PopupLoginAccount>().transform.Find("Mail/Save"));
             MailLogin("secret1", account.mail);
@@ -181,15 +181,15 @@ namespace Delta.Tests
             new System.Net.Http.HttpClient().GetStringAsync(WebApiServer.BaseUrl + "account/validate?account_name=" + account.mail).Wait();
             UiAccountTests.Click(TitleUi.Instance.startLoginButton.transform);
             MailLogin("secret1");
-            Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == account.characterUuid, 20), Diag());
+            Assert.True(EngineLoop.RunUntil(() => WebApiTests.Login?.characterUuid == account.characterUuid, 20), Diag());
         }
 
         /// <summary>A ticket-flow build's login popup, its Google button pressed: the service's sign-in page open in the browser; the app's OK popup.</summary>
         static PopupCommonOk GoogleSignInPageOpen()
         {
-            NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+            WebApiTests.StartApp(AppConfig.FlowType.Ticket);
             TicketTitleUp();
-            NetWebTests.PressStartOnTheTitle();
+            WebApiTests.PressStartOnTheTitle();
             UiAccountTests.Click(Showing<PopupLoginAccount>().transform.Find("Social/Google"));
             var ok = Showing<PopupCommonOk>();
             Assert.StartsWith("https://signin.example/google?state=", Application.OpenedUrls.Last());
@@ -204,9 +204,9 @@ namespace Delta.Tests
             WebApiServer.SignInAtTheService(Application.OpenedUrls.Last(), "g-1001");
             UiAccountTests.Click(ok.transform.Find("Ok"));
             UiAccountTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
-            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(NetWebTests.Login?.characterUuid), 20), Diag());
+            Assert.True(EngineLoop.RunUntil(() => !string.IsNullOrEmpty(WebApiTests.Login?.characterUuid), 20), Diag());
             Assert.Equal("g-1001", WebApiServer.Received.Single(r => r.Api == "login_social")["social_id"]);
-            Assert.Equal(NetWebTests.Login.characterUuid, WebApiServer.SocialLinks["google/g-1001"].characterUuid);
+            Assert.Equal(WebApiTests.Login.characterUuid, WebApiServer.SocialLinks["google/g-1001"].characterUuid);
         }
 
         [Fact]
@@ -218,7 +218,7 @@ namespace Delta.Tests
             Assert.Equal("nobody has signed in at the service", Text(error, "bg1/Body"));
             UiAccountTests.Click(error.transform.Find("bg1/Button1"));
             TicketTitleUp();
-            Assert.Equal("", NetWebTests.Login?.characterUuid ?? "");
+            Assert.Equal("", WebApiTests.Login?.characterUuid ?? "");
             Assert.DoesNotContain(WebApiServer.Received, r => r.Api.StartsWith("social/create_link") || r.Api == "login_social");
         }
 
@@ -241,7 +241,7 @@ namespace Delta.Tests
             UiAccountTests.Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/LinkTicketCode"));
             UiAccountTests.Click(Showing<Common2ButtonPopup>().transform.Find("Button1"));
             Assert.Equal("the mail address is badly formed", Text(SignUp<PopupCommonOk>("nao.ito-at-mail", "secret1"), "Body"));
-            Assert.Null(WebApiServer.Accounts.Single(a => a.characterUuid == NetWebTests.Login.characterUuid).mail);
+            Assert.Null(WebApiServer.Accounts.Single(a => a.characterUuid == WebApiTests.Login.characterUuid).mail);
         }
 
         [Fact]
@@ -249,16 +249,16 @@ namespace Delta.Tests
         {
             // A guest login of a ticket-flow build saves its character and account token.
             GuestLogin();
-            string character = NetWebTests.Login.characterUuid;
+            string character = WebApiTests.Login.characterUuid;
 
             // Started again on the device: the title's token check passes and the main scene logs in with the saved pair.
             EngineLoop.Reset();
             Setup.NewProcess();
-            NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+            WebApiTests.StartApp(AppConfig.FlowType.Ticket);
             TicketTitleUp();
             Assert.True(EngineLoop.RunUntil(() => TitleUi.Instance.startLoginButton.activeInHierarchy, 10), Diag());
             UiAccountTests.Click(TitleUi.Instance.startLoginButton.transform);
-            Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == character, 20), Diag());
+            Assert.True(EngineLoop.RunUntil(() => WebApiTests.Login?.characterUuid == character, 20), Diag());
             var call = WebApiServer.Received.Single(r => r.Api == "login_account_token");
             Assert.Equal(character, call["character_uuid"]);
         }
@@ -267,7 +267,7 @@ namespace Delta.Tests
         public void AGuestLinksAMailFromTheMainMenuAndAfterItsValidationLogsInWithItAsTheSameCharacter()
         {
             GuestInTheMenu();
-            var account = WebApiServer.Accounts.Single(a => a.characterUuid == NetWebTests.Login.characterUuid);
+            var account = WebApiServer.Accounts.Single(a => a.characterUuid == WebApiTests.Login.characterUuid);
             // The main menu's ticket link (a guest: the mail link first) opens the link's entry popup; its mail check's OK logs in, refused
             // until the address is validated (the notice's OK logs in again).
             UiAccountTests.Click(MainMenu.Instance.GameMenu.transform.Find("MenuList/LinkTicketCode"));
@@ -280,7 +280,7 @@ namespace Delta.Tests
             new System.Net.Http.HttpClient().GetStringAsync(WebApiServer.BaseUrl + "account/validate?account_name=" + mail).Wait();
             UiAccountTests.Click(notice.transform.Find("Button1"));
             UiAccountTests.Click(Showing<PopupCommonOk>().transform.Find("Ok"));
-            Assert.Equal(account.characterUuid, NetWebTests.Login.characterUuid);
+            Assert.Equal(account.characterUuid, WebApiTests.Login.characterUuid);
             Assert.Equal(2, WebApiServer.Received.Count(r => r.Api == "login_pc" && r["account_name"] == mail));
             Assert.True(account.mailValidated);
             // Linked: the menu's ticket link no longer asks for a mail, it asks the ticket code.
@@ -293,7 +293,7 @@ namespace Delta.Tests
         public void DeleteOnTheOptionsProductPageRemovesTheAccountAndTheSavedLogin()
         {
             var product = OptionsProductPage();
-            var account = WebApiServer.Accounts.Single(a => a.characterUuid == NetWebTests.Login.characterUuid);
+            var account = WebApiServer.Accounts.Single(a => a.characterUuid == WebApiTests.Login.characterUuid);
             UiAccountTests.Click(product.Find("prd_Delete"));
             var delete = Showing<PopupDeleteAccount>();
             Type(delete, "Pass1", account.devicePassword);
@@ -331,7 +331,7 @@ namespace Delta.Tests
         [Fact]
         public void TheHudsTutorialButtonListsTheTabsPagesWhoseRowOpensTheTutorialOnItsPage()
         {
-            NetWebTests.LogIn();
+            WebApiTests.LogIn();
             UiListTests.Click(Showing<PopupTutrial>().transform.Find("Close"));   // the first room's own tutorial
             // The top bar's Tutorial opens the options on the tutorial tab: its rows shown, the second tab's hidden.
             UiAccountTests.Click(MainMenu.Instance.Top.transform.Find("Tutorial"));
@@ -370,7 +370,7 @@ namespace Delta.Tests
             {
                 // A ticket-flow build's title finds the server's version newer and urges the update; its OK downloads the app,
                 // not yet in the store: the download's error, whose OK asks again.
-                NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+                WebApiTests.StartApp(AppConfig.FlowType.Ticket);
                 TicketTitleUp();
                 var update = Showing<PopupCommonOk>();
                 Assert.Equal(texts.Localiz.GetUIText("text_ui_custom_titlescene_1_3"), Text(update, "Body"));
@@ -417,10 +417,10 @@ namespace Delta.Tests
             try
             {
                 // The link the ticket site opens (the system hands it to the app) while a ticket-flow build's title is up: the title logs in by itself.
-                NetWebTests.StartApp(AppConfig.FlowType.Ticket);
+                WebApiTests.StartApp(AppConfig.FlowType.Ticket);
                 TicketTitleUp();
                 ImaginationOverflow.UniversalDeepLinking.DeepLinkManager.Instance.ManuallyTriggerDeepLink(UniversalDeepLinkManager.URLScheme + "?ec=EV-93&token=wt-" + me.characterUuid);
-                Assert.True(EngineLoop.RunUntil(() => NetWebTests.Login?.characterUuid == me.characterUuid, 20), Diag());
+                Assert.True(EngineLoop.RunUntil(() => WebApiTests.Login?.characterUuid == me.characterUuid, 20), Diag());
                 Assert.Contains(WebApiServer.Received, r => r.Api == "direct_link/allow" && r["event_code"] == "EV-93");
                 // The event's room is entered: its name on the top bar, the player joined in the world server.
                 Assert.True(EngineLoop.RunUntil(() => WorldServer.Joined(stage.roomId).Contains((ulong)me.characterId), 30), Diag());

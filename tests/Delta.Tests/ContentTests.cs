@@ -74,7 +74,7 @@ namespace Delta.Tests
         internal static void EnterOwnRoom(string roots, out WebApiServer.Room room, Action loggedIn = null)
         {
             string code = World(roots);
-            NetWebTests.LogIn();
+            WebApiTests.LogIn();
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupTutrial t && t.phase == PopupBase.Phase.View, 30), Diag());
             UiListTests.Click(PopupManager.Instance.GetPopup().transform.Find("Close"));
             var (me, uuid) = (WebApiServer.Accounts.Last(), "room_" + Guid.NewGuid());
@@ -617,7 +617,7 @@ namespace Delta.Tests
         {
             // In the lobby another player, there as the player comes in, stands 5 m ahead; its avatar is not asked for
             // (as for a far player, whose position alone the room sends): a marker shows at its feet instead.
-            NetWebTests.LogIn();
+            WebApiTests.LogIn();
             using var peer = new NetTests.Peer(WorldServer.Port);
             string me = UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid;
             var avatar = WorldPlayersTests.OtherAvatar(peer, out ushort offset, me);

@@ -462,8 +462,8 @@ namespace Delta.Tests
             Setup.StartTheWebApi();
             WorldServer.Start(0);
             using var peer = new NetTests.Peer(WorldServer.Port, 90);
-            NetWebTests.StartApp();
-            NetWebTests.PressStartOnTheTitle();
+            WebApiTests.StartApp();
+            WebApiTests.PressStartOnTheTitle();
             Assert.True(EngineLoop.RunUntil(() => RoomTests.InRoom("room_0001") && PopupManager.Instance.GetPopup() is PopupTutrial t && t.phase == PopupBase.Phase.View, 30), RoomTests.Diag());
             Press(PopupManager.Instance.GetPopup().transform.Find("Close"));
             // Aki's row of the HUD's member list opens Aki's profile; its room button, the room's detail; its join, confirmed.

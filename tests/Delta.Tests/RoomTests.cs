@@ -57,7 +57,7 @@ namespace Delta.Tests
         /// <summary>The main scene logged in and in its default room, the first world's tutorial closed; the worlds page opened by its menu button.</summary>
         static MenuWorlds WorldsPage()
         {
-            NetWebTests.LogIn();
+            WebApiTests.LogIn();
             Assert.True(EngineLoop.RunUntil(() => InRoom("room_0001"), 30), Diag());
             Assert.True(EngineLoop.RunUntil(() => Viewed<PopupTutrial>(), 5), Diag());
             Click(PopupManager.Instance.GetPopup().transform.Find("Close"));
@@ -307,7 +307,7 @@ namespace Delta.Tests
             EngineLoop.RunFrames(10);
             UiAccountTests.Click(PopupManager.Instance.GetPopup().transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(Start.Program.TitleScreenUp, 20), Diag());
-            NetWebTests.PressStartOnTheTitle();
+            WebApiTests.PressStartOnTheTitle();
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupLoginAccount p && p.isActiveAndEnabled, 20), Diag());
             var login = PopupManager.Instance.GetPopup().transform;
             login.Find("Mail/Address").GetComponent<InputField>().text = "mika@example.com";

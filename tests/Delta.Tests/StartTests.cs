@@ -172,8 +172,8 @@ namespace Delta.Tests
             WebApiServer.Errors.Clear();
             WorldServer.Start(0);
             RunStart(Start.Program.TitleScreenUp);
-            NetWebTests.PressStartOnTheTitle();
-            Assert.True(EngineLoop.RunUntil(() => IWClient.Instance.inRoom && Delta.VtClient.IW_Bridge.Instance.isFadeinFinishedEvent, 30), NetWebTests.Diag());
+            WebApiTests.PressStartOnTheTitle();
+            Assert.True(EngineLoop.RunUntil(() => IWClient.Instance.inRoom && Delta.VtClient.IW_Bridge.Instance.isFadeinFinishedEvent, 30), WebApiTests.Diag());
             var player = MoveManager.Instance.AvatarPosTransform;
             var start = player.position;
             Input.SetKey(KeyCode.W, true);

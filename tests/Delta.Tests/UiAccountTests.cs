@@ -434,7 +434,7 @@ namespace Delta.Tests
             // The main scene after the app's start, logged in, its menu up; the game menu opened on its options page by the app's call.
             using var run = new Setup.NewRun();
             StartWebApi();
-            NetWebTests.LogIn();
+            WebApiTests.LogIn();
             Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.IsInitialized, 20), Log);
             var account = WebApiServer.Accounts.Single(a => a.characterUuid == Delta.Avatar.UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid);
             MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Option);

@@ -49,14 +49,14 @@ namespace Delta.Tests
         }
 
         /// <summary>
-        /// A first start of the main scene after the app's start (NetWebTests.LogIn), which logs in, takes the held items
+        /// A first start of the main scene after the app's start (WebApiTests.LogIn), which logs in, takes the held items
         /// of inventory/list/all into InventoryManager, sets up its menus (the scene's my-info menu with them) and joins its
         /// default room; then the masters in and joined as the main scene does once they are, and the my-info menu opened by
         /// the HUD's my-info button and turned to its item tab.
         /// </summary>
         InventoryScrollCell[] OpenInventory()
         {
-            NetWebTests.LogIn();
+            WebApiTests.LogIn();
             string me = UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid;
             WebApiServer.Inventory.AddRange(new[]
             {

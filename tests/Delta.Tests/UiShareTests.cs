@@ -122,7 +122,7 @@ namespace Delta.Tests
             // The main scene after the app's start, logged in, its menu up; its emote page waits for the emote master.
             using var run = new Setup.NewRun();
             EngineLoop.Reset();     // none of this class's own setup: the app makes its objects
-            NetWebTests.LogIn();
+            WebApiTests.LogIn();
             Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.IsInitialized, 20));
             string me = UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid;
             WebApiServer.Emotes.AddRange(new[] { 1, 2, 10001 }.Select(id => new WebApiServer.HeldEmote { owner = me, emoteId = id }));

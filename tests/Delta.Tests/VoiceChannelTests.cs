@@ -61,7 +61,7 @@ namespace Delta.Tests
         [Fact]
         public void TheClickBlockersFrontScreenIsUpWhileTheRoomJoinLoadsAndDownAfter()
         {
-            NetWebTests.LogIn();
+            WebApiTests.LogIn();
             var front = ClickBlocker.Instance.transform.Find("ScreenFront").gameObject;
             Assert.True(EngineLoop.RunUntil(() => RoomManager.NowRequestJoin() && front.activeSelf, 20));
             Assert.True(EngineLoop.RunUntil(() => !RoomManager.NowRequestJoin() && IWClient.Instance.inRoom, 30));
@@ -137,7 +137,7 @@ namespace Delta.Tests
         [Fact]
         public void APickedUpChatItemOpensTheLogMenuWhoseReleaseDropsIt()
         {
-            NetWebTests.LogIn();
+            WebApiTests.LogIn();
             Assert.True(EngineLoop.RunUntil(() => !RoomManager.NowRequestJoin() && IWClient.Instance.inRoom && IW_Bridge.Instance.isFadeinFinishedEvent, 30));
             // A pickable chat item as a world's creator places it: picked up by its interact.
             var item = new GameObject("chat item");

@@ -26,15 +26,15 @@ using Xunit;
 namespace Delta.Tests
 {
     /// <summary>
-    /// The web API jobs of 004's networking against the web API stand-in, which the client reaches as its HTTP proxy:
+    /// 004's networking against the web API stand-in, which the client reaches as its HTTP proxy:
     /// login, master data, the world list, thumbnails and direct messages.
     /// </summary>
     [Collection("engine")]
-    public class NetWebTests : IDisposable
+    public class WebApiTests : IDisposable
     {
         readonly Setup.NewRun run = new Setup.NewRun();
 
-        public NetWebTests()
+        public WebApiTests()
         {
             EngineLoop.Reset();
             Setup.StartTheWebApi();
@@ -71,7 +71,7 @@ namespace Delta.Tests
         }
 
         static readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
-        static NetWebTests() { Application.logMessageReceived += (m, st, t) => { lock (log) log.Add(t + ": " + m); }; }
+        static WebApiTests() { Application.logMessageReceived += (m, st, t) => { lock (log) log.Add(t + ": " + m); }; }
         /// <summary>What a failed wait shows: the calls the server got and the warnings and errors logged.</summary>
         internal static string Diag() => "calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Where(l => !l.StartsWith("Log")).Distinct().Take(40));
 
