@@ -21,14 +21,14 @@ namespace Delta.Tests
     /// masters, listed and shown in detail.
     /// </summary>
     [Collection("engine")]
-    public class UiInvTests : IDisposable
+    public class UiInventoryTests : IDisposable
     {
         readonly Setup.NewRun run = new Setup.NewRun();
         /// <summary>What a page group logs when asked to open a page it does not hold.</summary>
         readonly System.Collections.Generic.List<string> pageErrors = new System.Collections.Generic.List<string>();
         void OnLog(string message, string stack, LogType type) { if (message.Contains("ERROR OpenCroutine")) pageErrors.Add(message); }
 
-        public UiInvTests()
+        public UiInventoryTests()
         {
             Application.logMessageReceived += OnLog;
             EngineLoop.Reset();
