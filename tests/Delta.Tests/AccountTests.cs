@@ -15,7 +15,7 @@ using ZenFulcrum.EmbeddedBrowser;
 
 namespace Delta.Tests
 {
-    /// <summary>Accounts, title, options and web pages (issue 26), from the title and main scene start/ builds.</summary>
+    /// <summary>Accounts, title, options and web pages, from the title and main scene start/ builds.</summary>
     [Collection("engine")]
     public class AccountTests : IDisposable
     {

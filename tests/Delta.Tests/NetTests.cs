@@ -14,7 +14,7 @@ using State = Delta.Network.RealTime.RealtimeConst.CONNECTION_STATE;
 namespace Delta.Tests
 {
     /// <summary>
-    /// The networking jobs of 004 against the world server and web API stand-ins on free ports.
+    /// 004's networking against the world server and web API stand-ins on free ports.
     /// </summary>
     [Collection("engine")]
     public class NetTests : IDisposable

@@ -23,7 +23,7 @@ using Xunit;
 
 namespace Delta.Tests
 {
-    /// <summary>Issue 28's screens: the click blocker, the network test inquiry, the log menu, the virtual human by voice, private voice chat.</summary>
+    /// <summary>The click blocker, the network test inquiry, the log menu, the virtual human by voice, private voice chat.</summary>
     [Collection("engine")]
     public class VoiceChannelTests : IDisposable
     {

@@ -22,7 +22,7 @@ using Xunit;
 namespace Delta.Tests
 {
     /// <summary>
-    /// The in-world jobs of 004 whose classes build today: game time, the software keyboard of the
+    /// 004's in-world parts: game time, the software keyboard of the
     /// webview, language texts and codes, the asset bundle cache.
     /// </summary>
     [Collection("engine")]
