@@ -55,7 +55,7 @@ namespace Delta.Tests
             Application.persistentDataPath = persistentDataPath;
             AppConfig.flowType = flowType;
             OSVersionChecker.versionChecked = osChecked;
-            UnityEngine.SceneManagement.SceneManager.Scenes.Remove("Normerel_StartScene");
+            UnityEngine.SceneManagement.SceneManager.Scenes.Remove(Start.Program.FirstScene);
             Singleton<ApplicationLanguage>.Instance.LanguageSetup();
         }
 
@@ -144,7 +144,7 @@ namespace Delta.Tests
 
             // Its continue layout: the second button goes back to the title and runs the caller's handler on the way.
             bool backed = false;
-            UnityEngine.SceneManagement.SceneManager.Scenes["Normerel_StartScene"] = () => { };
+            UnityEngine.SceneManagement.SceneManager.Scenes[Start.Program.FirstScene] = () => { };
             error = ErrorPopup.CreateTypeAPI("broken", 1234);
             error.ContinueButtonSetting(_ => { }, _ => backed = true);
             EngineLoop.RunFrames(3);
@@ -227,7 +227,7 @@ namespace Delta.Tests
             Assert.Equal("Error (-1234)", TextAt(error, "bg1/Title").text);
             Assert.Equal("Back to title", TextAt(error, "bg1/Button1/Text").text);
             bool backToStart = false;
-            UnityEngine.SceneManagement.SceneManager.Scenes["Normerel_StartScene"] = () => backToStart = true;
+            UnityEngine.SceneManagement.SceneManager.Scenes[Start.Program.FirstScene] = () => backToStart = true;
             Click(error.transform.Find("bg1/Button1"));
             Assert.True(EngineLoop.RunUntil(() => backToStart, 5), Log);
             Assert.Empty(EngineLoop.Errors);
