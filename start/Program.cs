@@ -31,7 +31,7 @@ namespace Start
 
         /// <summary>Starts the web API and voice server stand-ins on free ports, sends the client's HTTP to the one and the voice
         /// engine's connections to the other (the Mrs3 stand-in's redirect setting); returns the web API's port.</summary>
-        public static int StartWebApi()
+        public static int StartServers()
         {
             int port = Servers.WebApiServer.Start(0);
             Proxy.Address = new Uri(Servers.WebApiServer.BaseUrl);
@@ -128,7 +128,7 @@ namespace Start
         public static int Main(string[] args)
         {
             int frames = args.Length > 0 ? int.Parse(args[0]) : 2000;
-            Console.WriteLine("[start] web API stand-in on 127.0.0.1:" + StartWebApi());
+            Console.WriteLine("[start] web API stand-in on 127.0.0.1:" + StartServers());
             RegisterScenes();
             bool quit = false;
             SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("[start] scene loaded: " + scene.name);

@@ -38,7 +38,7 @@ namespace Delta.Tests
             EngineLoop.TimeStep = 0.1f;
             Application.persistentDataPath = dataDir;
             Setup.NewProcess();
-            Start.Program.StartWebApi();
+            Start.Program.StartServers();
             Start.Program.RegisterScenes();
         }
 

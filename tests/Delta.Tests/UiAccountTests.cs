@@ -62,7 +62,7 @@ namespace Delta.Tests
         /// <summary>The web API stand-in on a free port, reached as the client's HTTP proxy (the start's own), and the start's connection settings.</summary>
         static void StartWebApi()
         {
-            Start.Program.StartWebApi();
+            Start.Program.StartServers();
             WebRequestManager.URLtype = WebRequestManager.ConnectURLtype.Dev;
             WebRequestManager.SSLEnabled = false;
             AppConfig.projectId = AppConfig.ProjectId.Delta;
