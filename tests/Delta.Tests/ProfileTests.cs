@@ -109,8 +109,8 @@ namespace Delta.Tests
         {
             WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 90, characterUuid = "usr_90", name = "Aki" });
             NetTests.CreateAvatar(Vector3.zero);
-            var record = World2Tests.OtherAvatar(peer, out ushort offset);
-            World2Tests.Stand(peer, record, offset, "usr_90", 2f);
+            var record = WorldPlayersTests.OtherAvatar(peer, out ushort offset);
+            WorldPlayersTests.Stand(peer, record, offset, "usr_90", 2f);
             Assert.True(EngineLoop.RunUntil(() => OtherAvatarManager.Instance.GetAvatarObject("usr_90") != null));
             var other = OtherAvatarManager.Instance.OtherList.UserDic["usr_90"];
             other.AvatarObj = new GameObject("Model", typeof(Animator));
@@ -234,9 +234,9 @@ namespace Delta.Tests
             NetTests.Peer peer = null;
             ContentTests.EnterOwnRoom("{\"name\": \"Ground\"}", out _, () => peer = new NetTests.Peer(WorldServer.Port, 90, 40));
             string me = UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid;
-            var record = World2Tests.OtherAvatar(peer, out ushort offset, me);
+            var record = WorldPlayersTests.OtherAvatar(peer, out ushort offset, me);
             NamedAki(record, WebApiServer.Accounts.Single(a => a.characterUuid == me).name);
-            World2Tests.Stand(peer, record, offset, aki, 2f, me);
+            WorldPlayersTests.Stand(peer, record, offset, aki, 2f, me);
             Assert.True(EngineLoop.RunUntil(() => OtherAvatarManager.Instance.GetAvatarObject(aki) != null, 5), RoomTests.Diag());
             return peer;
         }
@@ -462,8 +462,8 @@ namespace Delta.Tests
             Setup.StartTheWebApi();
             WorldServer.Start(0);
             using var peer = new NetTests.Peer(WorldServer.Port, 90);
-            NetWebTests.StartApp();
-            NetWebTests.PressStartOnTheTitle();
+            WebApiTests.StartApp();
+            WebApiTests.PressStartOnTheTitle();
             Assert.True(EngineLoop.RunUntil(() => RoomTests.InRoom("room_0001") && PopupManager.Instance.GetPopup() is PopupTutrial t && t.phase == PopupBase.Phase.View, 30), RoomTests.Diag());
             Press(PopupManager.Instance.GetPopup().transform.Find("Close"));
             // Aki's row of the HUD's member list opens Aki's profile; its room button, the room's detail; its join, confirmed.
@@ -587,20 +587,20 @@ namespace Delta.Tests
             var page = RoomTests.TicketPage(ticket);
             using var peer = new NetTests.Peer(WorldServer.Port, 90, 9);
             // The ticket's area entered through the ticket page as the avatar it offers; Aki stands near.
-            UiaTests.Click(page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0).Find("Entry"));
+            UiAccountTests.Click(page.ticketContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0).Find("Entry"));
             Assert.True(EngineLoop.RunUntil(() => page.isEndInitAreaList_ && page.areaContentInfo.root.activeInHierarchy, 10), RoomTests.Diag());
-            UiaTests.Click(page.areaContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0));
+            UiAccountTests.Click(page.areaContentInfo.gridScroll.GetComponent<ScrollRect>().content.GetChild(0));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is AreaDetail d && d.phase == PopupBase.Phase.View, 5), RoomTests.Diag());
             Press(PopupManager.Instance.GetPopup().transform.Find("Go"));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupAvatarListView v && v.phase == PopupBase.Phase.View && v.GetComponentInChildren<NodeAvatar>() != null, 5), RoomTests.Diag());
             var avatars = PopupManager.Instance.GetPopup().transform;
-            UiaTests.Click(avatars.GetComponentInChildren<NodeAvatar>().transform);
+            UiAccountTests.Click(avatars.GetComponentInChildren<NodeAvatar>().transform);
             Press(avatars.Find("Ok"));
             Assert.True(EngineLoop.RunUntil(() => RoomTests.InRoom(hall.roomUuid), 30), RoomTests.Diag());
             // Aki's avatar record: the user's, with Aki's uuid and name (its length and text) put in.
-            var record = World2Tests.OtherAvatar(peer, out ushort offset, "usr_mika");
+            var record = WorldPlayersTests.OtherAvatar(peer, out ushort offset, "usr_mika");
             NamedAki(record, "Mika");
-            World2Tests.Stand(peer, record, offset, "usr_9090", 2f, "usr_mika");
+            WorldPlayersTests.Stand(peer, record, offset, "usr_9090", 2f, "usr_mika");
             Assert.True(EngineLoop.RunUntil(() => OtherAvatarManager.Instance.GetAvatarObject("usr_9090") != null, 5), RoomTests.Diag());
             CommonNameTradeButtonPopup TradePopup()
             {

@@ -23,7 +23,7 @@ using Xunit;
 
 namespace Delta.Tests
 {
-    /// <summary>Issue 28's screens: the click blocker, the network test inquiry, the log menu, the virtual human by voice, private voice chat.</summary>
+    /// <summary>The click blocker, the network test inquiry, the log menu, the virtual human by voice, private voice chat.</summary>
     [Collection("engine")]
     public class VoiceChannelTests : IDisposable
     {
@@ -61,7 +61,7 @@ namespace Delta.Tests
         [Fact]
         public void TheClickBlockersFrontScreenIsUpWhileTheRoomJoinLoadsAndDownAfter()
         {
-            NetWebTests.LogIn();
+            WebApiTests.LogIn();
             var front = ClickBlocker.Instance.transform.Find("ScreenFront").gameObject;
             Assert.True(EngineLoop.RunUntil(() => RoomManager.NowRequestJoin() && front.activeSelf, 20));
             Assert.True(EngineLoop.RunUntil(() => !RoomManager.NowRequestJoin() && IWClient.Instance.inRoom, 30));
@@ -76,8 +76,8 @@ namespace Delta.Tests
             UnityEngine.SceneManagement.SceneManager.LoadScene(Start.Program.FirstScene);
             Assert.True(EngineLoop.RunUntil(() => TitleUi.HasInstance, 20));
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupCheckTermsOfService p && p.isActiveAndEnabled, 10));
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("ServiceCheck"));
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
+            UiAccountTests.Click(PopupManager.Instance.GetPopup().transform.Find("ServiceCheck"));
+            UiAccountTests.Click(PopupManager.Instance.GetPopup().transform.Find("Ok"));
             return TitleUi.Instance;
         }
 
@@ -106,26 +106,26 @@ namespace Delta.Tests
             Assert.True(serverTest.activeSelf && !title.startLoginButton.activeSelf && !connect.gameObject.activeSelf);
 
             // Closed, the title's ServerTest runs it again; failed again, its accept lets the user go on.
-            UiaTests.Click(failed.transform.Find("Button2"));
+            UiAccountTests.Click(failed.transform.Find("Button2"));
             Assert.True(EngineLoop.RunUntil(() => !failed, 5));
-            UiaTests.Click(serverTest.transform);
+            UiAccountTests.Click(serverTest.transform);
             Assert.True(connect.gameObject.activeSelf && !serverTest.activeSelf);
-            UiaTests.Click(Showing<AutoTestFailedPopup>().transform.Find("Button3"));
+            UiAccountTests.Click(Showing<AutoTestFailedPopup>().transform.Find("Button3"));
             Assert.True(EngineLoop.RunUntil(() => title.startLoginButton.activeSelf && !connect.gameObject.activeSelf && !serverTest.activeSelf, 5));
 
             // The title's network test: its result offers the mail inquiry, which sends the test's log with the address typed.
-            UiaTests.Click(title.transform.Find("NetworkTest"));
-            UiaTests.Click(Showing<TestStartPopup>().transform.Find("Button1"));
+            UiAccountTests.Click(title.transform.Find("NetworkTest"));
+            UiAccountTests.Click(Showing<TestStartPopup>().transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<NetworkTestPopup>() != null, 5));
             var content = UnityEngine.Object.FindObjectOfType<NetworkTestPopup>().transform.Find("Scroll/Viewport/Content");
             Button Mail() => content.GetComponentsInChildren<Button>().FirstOrDefault(b => b.GetComponentInChildren<Text>().text == "メールでのお問い合わせ");
             Assert.True(EngineLoop.RunUntil(() => Mail() != null, 30));
-            UiaTests.Click(Mail());
+            UiAccountTests.Click(Mail());
             var inquiry = Showing<InquiryTestPopup>();
             Assert.Contains("Api", inquiry.transform.Find("Log").GetComponent<Text>().text);
             inquiry.mailAddress.text = "me@example.com";
             EngineLoop.RunFrames(1);
-            UiaTests.Click(inquiry.transform.Find("Button1"));
+            UiAccountTests.Click(inquiry.transform.Find("Button1"));
             var sent = Showing<PopupCommonOk>();
             lock (logs) Assert.True("お問い合わせを送信しました。" == sent.transform.Find("Body").GetComponent<Text>().text, string.Join("\n", EngineLoop.Errors) + string.Join("\n", logs.Where(l => l.StartsWith("Exc") || l.StartsWith("Err"))));
             var (mail, log) = Assert.Single(WebApiServer.Inquiries);
@@ -137,7 +137,7 @@ namespace Delta.Tests
         [Fact]
         public void APickedUpChatItemOpensTheLogMenuWhoseReleaseDropsIt()
         {
-            NetWebTests.LogIn();
+            WebApiTests.LogIn();
             Assert.True(EngineLoop.RunUntil(() => !RoomManager.NowRequestJoin() && IWClient.Instance.inRoom && IW_Bridge.Instance.isFadeinFinishedEvent, 30));
             // A pickable chat item as a world's creator places it: picked up by its interact.
             var item = new GameObject("chat item");
@@ -236,10 +236,10 @@ namespace Delta.Tests
             WebApiServer.Accounts.Add(new WebApiServer.Account { characterId = 90, characterUuid = "usr_90", name = "Aki", accountToken = "tok90" });
             var aki = new NetTests.Peer(WorldServer.Port, 90);
             Setup.EnterRoomOne(network, login);   // the join makes the player's avatar
-            var record = World2Tests.OtherAvatar(aki, out ushort offset);
+            var record = WorldPlayersTests.OtherAvatar(aki, out ushort offset);
             int at = record.AsSpan().IndexOf("usr_77"u8);
             BitConverter.GetBytes(90UL).CopyTo(record, at + 192);   // the record's user id (after its uuid, name and comment): Aki's
-            World2Tests.Stand(aki, record, offset, "usr_90", 2f);
+            WorldPlayersTests.Stand(aki, record, offset, "usr_90", 2f);
             Assert.True(EngineLoop.RunUntil(() => OtherAvatarManager.Instance.GetAvatarObject("usr_90") != null));
             var other = OtherAvatarManager.Instance.OtherList.UserDic["usr_90"];
             other.AvatarObj = new GameObject("Model", typeof(Animator));
@@ -351,9 +351,9 @@ namespace Delta.Tests
             UiListTests.Click(shown.Find("Plus"));
             Assert.True(EngineLoop.RunUntil(() => PrivateList().SequenceEqual(new[] { "usr_77", "usr_90" }), 10), string.Join(",", PrivateList()));
             // The user's microphone turned on speaks a tone, which Aki's voice engine plays.
-            Assert.True(EngineLoop.RunUntil(RestTests.MicOn(MMVVServiceManager.Instance), 5));
-            RestTests.SpeakATone();
-            Assert.True(RestTests.HearsATone(akiVoice), akiVoice.totalCastReceived + " casts heard");
+            Assert.True(EngineLoop.RunUntil(ComponentTests.MicOn(MMVVServiceManager.Instance), 5));
+            ComponentTests.SpeakATone();
+            Assert.True(ComponentTests.HearsATone(akiVoice), akiVoice.totalCastReceived + " casts heard");
         }
 
         static string Logged() { lock (logs) return string.Join("\n", logs.Where(l => l.StartsWith("Exc") || l.StartsWith("Err")).Distinct().Take(8)); }

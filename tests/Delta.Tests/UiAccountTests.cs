@@ -17,11 +17,11 @@ using Xunit;
 namespace Delta.Tests
 {
     /// <summary>
-    /// 004's screens, first half: popups, title, account and login popups, profile, options; driven through
+    /// 004's popups and account screens: title, account and login popups, profile, options; driven through
     /// the screens' own controllers against the web API stand-in on 127.0.0.1.
     /// </summary>
     [Collection("engine")]
-    public class UiaTests : IDisposable
+    public class UiAccountTests : IDisposable
     {
         readonly System.Collections.Generic.List<string> logs = new System.Collections.Generic.List<string>();
         string Log => string.Join("\n", logs);
@@ -31,7 +31,7 @@ namespace Delta.Tests
         readonly AppConfig.FlowType flowType = AppConfig.flowType;
         readonly bool osChecked = OSVersionChecker.versionChecked;
 
-        public UiaTests()
+        public UiAccountTests()
         {
             Application.logMessageReceived += OnLog;
             EngineLoop.Reset();
@@ -55,14 +55,14 @@ namespace Delta.Tests
             Application.persistentDataPath = persistentDataPath;
             AppConfig.flowType = flowType;
             OSVersionChecker.versionChecked = osChecked;
-            UnityEngine.SceneManagement.SceneManager.Scenes.Remove("Normerel_StartScene");
+            UnityEngine.SceneManagement.SceneManager.Scenes.Remove(Start.Program.FirstScene);
             Singleton<ApplicationLanguage>.Instance.LanguageSetup();
         }
 
         /// <summary>The web API stand-in on a free port, reached as the client's HTTP proxy (the start's own), and the start's connection settings.</summary>
         static void StartWebApi()
         {
-            Start.Program.StartWebApi();
+            Start.Program.StartServers();
             WebRequestManager.URLtype = WebRequestManager.ConnectURLtype.Dev;
             WebRequestManager.SSLEnabled = false;
             AppConfig.projectId = AppConfig.ProjectId.Delta;
@@ -97,7 +97,7 @@ namespace Delta.Tests
             AppStarter.device = DeviceTypeManager.Device.Pc;
             DeviceTypeManager.Instance.Camera_ = new GameObject("Camera").AddComponent<Camera>();
             DeviceTypeManager.Instance.Camera_.transform.SetParent(MoveController.Instance.transform);
-            Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "uia-" + Guid.NewGuid().ToString("N"));
+            Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ui-account-" + Guid.NewGuid().ToString("N"));
             SaveDataManager.Initialize();
             Singleton<ApplicationLanguage>.Instance.LanguageSetup(SystemLanguage.Japanese);
             Singleton<LocalizeTextManager>.Instance.Initialize();
@@ -144,7 +144,7 @@ namespace Delta.Tests
 
             // Its continue layout: the second button goes back to the title and runs the caller's handler on the way.
             bool backed = false;
-            UnityEngine.SceneManagement.SceneManager.Scenes["Normerel_StartScene"] = () => { };
+            UnityEngine.SceneManagement.SceneManager.Scenes[Start.Program.FirstScene] = () => { };
             error = ErrorPopup.CreateTypeAPI("broken", 1234);
             error.ContinueButtonSetting(_ => { }, _ => backed = true);
             EngineLoop.RunFrames(3);
@@ -227,7 +227,7 @@ namespace Delta.Tests
             Assert.Equal("Error (-1234)", TextAt(error, "bg1/Title").text);
             Assert.Equal("Back to title", TextAt(error, "bg1/Button1/Text").text);
             bool backToStart = false;
-            UnityEngine.SceneManagement.SceneManager.Scenes["Normerel_StartScene"] = () => backToStart = true;
+            UnityEngine.SceneManagement.SceneManager.Scenes[Start.Program.FirstScene] = () => backToStart = true;
             Click(error.transform.Find("bg1/Button1"));
             Assert.True(EngineLoop.RunUntil(() => backToStart, 5), Log);
             Assert.Empty(EngineLoop.Errors);
@@ -434,7 +434,7 @@ namespace Delta.Tests
             // The main scene after the app's start, logged in, its menu up; the game menu opened on its options page by the app's call.
             using var run = new Setup.NewRun();
             StartWebApi();
-            NetWebTests.LogIn();
+            WebApiTests.LogIn();
             Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.IsInitialized, 20), Log);
             var account = WebApiServer.Accounts.Single(a => a.characterUuid == Delta.Avatar.UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid);
             MainMenu.Instance.GameMenu.OpenMenu(UiColliderMenu.MenuObjectType.Option);

@@ -26,15 +26,15 @@ using Xunit;
 namespace Delta.Tests
 {
     /// <summary>
-    /// The web API jobs of 004's networking against the web API stand-in, which the client reaches as its HTTP proxy:
+    /// 004's networking against the web API stand-in, which the client reaches as its HTTP proxy:
     /// login, master data, the world list, thumbnails and direct messages.
     /// </summary>
     [Collection("engine")]
-    public class NetWebTests : IDisposable
+    public class WebApiTests : IDisposable
     {
         readonly Setup.NewRun run = new Setup.NewRun();
 
-        public NetWebTests()
+        public WebApiTests()
         {
             EngineLoop.Reset();
             Setup.StartTheWebApi();
@@ -71,7 +71,7 @@ namespace Delta.Tests
         }
 
         static readonly System.Collections.Generic.List<string> log = new System.Collections.Generic.List<string>();
-        static NetWebTests() { Application.logMessageReceived += (m, st, t) => { lock (log) log.Add(t + ": " + m); }; }
+        static WebApiTests() { Application.logMessageReceived += (m, st, t) => { lock (log) log.Add(t + ": " + m); }; }
         /// <summary>What a failed wait shows: the calls the server got and the warnings and errors logged.</summary>
         internal static string Diag() => "calls: " + string.Join(",", WebApiServer.Received.Select(r => r.Api)) + "\n" + string.Join("\n", log.Where(l => !l.StartsWith("Log")).Distinct().Take(40));
 
@@ -83,7 +83,7 @@ namespace Delta.Tests
         {
             Setup.AgreeToTheTerms();
             WebApiServer.Received.Clear();
-            UiaTests.Click(TitleUi.Instance.startLoginButton.transform);
+            UiAccountTests.Click(TitleUi.Instance.startLoginButton.transform);
         }
 
         /// <summary>
@@ -260,19 +260,19 @@ namespace Delta.Tests
             StartApp(AppConfig.FlowType.Ticket);
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is Common3ButtonPopup, 20), Diag());
             EngineLoop.RunFrames(10);
-            UiaTests.Click(Assert.IsType<Common3ButtonPopup>(PopupManager.Instance.GetPopup()).transform.Find("Button1"));
+            UiAccountTests.Click(Assert.IsType<Common3ButtonPopup>(PopupManager.Instance.GetPopup()).transform.Find("Button1"));
             Assert.True(EngineLoop.RunUntil(Start.Program.TitleScreenUp, 20), Diag());
             Assert.Contains(WebApiServer.Received, r => r.Api == "check_version");
             PressStartOnTheTitle();
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupLoginAccount p && p.isActiveAndEnabled, 20), Diag());
             Assert.Equal("account/token_check", WebApiServer.Received.First().Api);
-            UiaTests.Click(PopupManager.Instance.GetPopup().transform.Find("Mail/Guest/Login"));
+            UiAccountTests.Click(PopupManager.Instance.GetPopup().transform.Find("Mail/Guest/Login"));
             // It logs in and, the name not yet set, opens the first-start name popup; the name given is saved by profile/edit.
             Assert.True(EngineLoop.RunUntil(() => PopupManager.Instance.GetPopup() is PopupFirstStartNameSet p && p.isActiveAndEnabled, 20), Diag());
             Assert.Equal("account/create", WebApiServer.Received.Skip(1).First().Api);
             var popup = PopupManager.Instance.GetPopup();
             popup.transform.Find("Input").GetComponent<InputField>().text = "Mika";
-            UiaTests.Click(popup.transform.Find("Ok"));
+            UiAccountTests.Click(popup.transform.Find("Ok"));
             WebApiServer.Tickets.AddRange(new[]
             {
                 new WebApiServer.Ticket { owner = Login.characterUuid, kind = 0, eventId = 1, name = "Concert" },

@@ -21,14 +21,14 @@ namespace Delta.Tests
     /// masters, listed and shown in detail.
     /// </summary>
     [Collection("engine")]
-    public class UiInvTests : IDisposable
+    public class UiInventoryTests : IDisposable
     {
         readonly Setup.NewRun run = new Setup.NewRun();
         /// <summary>What a page group logs when asked to open a page it does not hold.</summary>
         readonly System.Collections.Generic.List<string> pageErrors = new System.Collections.Generic.List<string>();
         void OnLog(string message, string stack, LogType type) { if (message.Contains("ERROR OpenCroutine")) pageErrors.Add(message); }
 
-        public UiInvTests()
+        public UiInventoryTests()
         {
             Application.logMessageReceived += OnLog;
             EngineLoop.Reset();
@@ -49,14 +49,14 @@ namespace Delta.Tests
         }
 
         /// <summary>
-        /// A first start of the main scene after the app's start (NetWebTests.LogIn), which logs in, takes the held items
+        /// A first start of the main scene after the app's start (WebApiTests.LogIn), which logs in, takes the held items
         /// of inventory/list/all into InventoryManager, sets up its menus (the scene's my-info menu with them) and joins its
         /// default room; then the masters in and joined as the main scene does once they are, and the my-info menu opened by
         /// the HUD's my-info button and turned to its item tab.
         /// </summary>
         InventoryScrollCell[] OpenInventory()
         {
-            NetWebTests.LogIn();
+            WebApiTests.LogIn();
             string me = UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid;
             WebApiServer.Inventory.AddRange(new[]
             {
@@ -84,12 +84,12 @@ namespace Delta.Tests
             // The HUD's my-info button opens the my-info page on its profile tab, showing the account's profile/detail; its
             // item tab button turns it to the items.
             var menu = MenuInstance.Instance;
-            UiaTests.Click(menu.transform.Find("HUD/MyInfo"));
+            UiAccountTests.Click(menu.transform.Find("HUD/MyInfo"));
             Assert.True(EngineLoop.RunUntil(() => menu.MyInfo.gameObject.activeInHierarchy, 5));
             string Shown(string child) => menu.MyInfo.GetComponentInChildren<ProfileContentPage>()?.transform.Find(child).GetComponent<Text>().text;
             Assert.True(EngineLoop.RunUntil(() => Shown("UserID") == me, 5), string.Join("\n", EngineLoop.Errors));
             Assert.Equal(WebApiServer.Accounts.Single(a => a.characterUuid == me).name, Shown("UserName"));
-            UiaTests.Click(menu.MyInfo.transform.Find("Tabs/MyItemTab"));
+            UiAccountTests.Click(menu.MyInfo.transform.Find("Tabs/MyItemTab"));
             InventoryScrollCell[] Cells() => menu.GetComponentsInChildren<InventoryScrollCell>().OrderBy(c => c.index).ToArray();
             Assert.True(EngineLoop.RunUntil(() => Cells().Length == 3, 5));
             Assert.Empty(pageErrors);
