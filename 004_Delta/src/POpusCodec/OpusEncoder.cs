@@ -15,7 +15,7 @@ namespace POpusCodec
         public OpusEncoder(SamplingRate samplingRate, Channels channels, int bitrate, OpusApplicationType applicationType, Delay encoderDelay)
         {
             this.channels = (int)channels;
-            encoder = OpusCodecFactory.CreateEncoder((int)samplingRate, this.channels, (OpusApplication)(int)applicationType);
+            encoder = OpusCodecFactory.CreateEncoder((int)samplingRate, this.channels, (OpusApplication)applicationType);
             encoder.Bitrate = bitrate;
         }
 

@@ -30,7 +30,7 @@ namespace Delta.Device {
 			SetVRAvatarRotation(0);
 			// Only VR device types, which sit below NonVR in the enum, copy the move marker's
 			// rotation onto the avatar.
-			if ((int)DeviceTypeManager.Instance.device < (int)DeviceTypeManager.Device.Pc)
+			if (DeviceTypeManager.Instance.device < DeviceTypeManager.Device.Pc)
 			{
 				if (!moveMgr || !moveMgr.AvatarPosObject)
 				{

@@ -34,7 +34,7 @@ namespace Delta.Ui.World
 				// every other avatar present at start.
 				if (!UIViewAndHideManager.Instance.SearchNamePlateDict(munObjSync.CharacterID))
 				{
-					UIViewAndHideManager.Instance.AddNamePlateDict(munObjSync.CharacterID, munObjSync.getBillboard() as GameObject);
+					UIViewAndHideManager.Instance.AddNamePlateDict(munObjSync.CharacterID, munObjSync.getBillboard());
 				}
 			}
 
