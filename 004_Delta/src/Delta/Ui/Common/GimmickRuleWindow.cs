@@ -123,9 +123,7 @@ namespace Delta.Ui.Common
                     fHeight *= fRespective;
                 }
                 // バナー画像生成
-                var width = bannerTex.width;
-                var height = bannerTex.height;
-                bannerImage.sprite = Sprite.Create((Texture2D)bannerTex, new Rect(0.0f, 0.0f, width, height), Vector2.zero);
+                bannerImage.sprite = Sprite.Create((Texture2D)bannerTex, new Rect(0.0f, 0.0f, bannerTex.width, bannerTex.height), Vector2.zero);
                 bannerLayout.preferredWidth = fWidth;
                 bannerLayout.preferredHeight = fHeight;
             }
