@@ -157,8 +157,8 @@ namespace Delta.Ui.GameMenu
             Behavior,   // ビヘイビア
             ItemEffect, // アイテム能力
             // Name card trade logs, numbered as their nearcast types, which the log reads them by.
-            UI_AVATAR_PROFILETRADE_SEND = 977,
-            MUNOBJSYNC_AVATAR_PROFILETRADE_RECV = 978,
+            UI_AVATAR_PROFILETRADE_SEND = MunObjSync.NearcastType.PROFILE_TRADE_APP_SEND,
+            MUNOBJSYNC_AVATAR_PROFILETRADE_RECV = MunObjSync.NearcastType.PROFILE_TRADE_APP_RECV,
         }
 
         // コメント欄から送られて居る名前(Twitterからの名前？)とuuidとで引っ張って帰ってきた名前
