@@ -28,7 +28,7 @@ namespace Delta.Device {
 		protected override void OnUpdate()
 		{
 			SetVRAvatarRotation(0);
-			// Only VR device types, which sit below NonVR in the enum, copy the move marker's
+			// Only VR device types, which sit below Pc in the enum, copy the move marker's
 			// rotation onto the avatar.
 			if (DeviceTypeManager.Instance.device < DeviceTypeManager.Device.Pc)
 			{

@@ -94,13 +94,6 @@ namespace Delta.Ui.GameMenu
         /// <summary>
         /// The values are fixed numbers, so they stay stable if they are stored or sent elsewhere.
         /// </summary>
-        /// <summary>The authority icons of a profile, by their index.</summary>
-        public enum Authority
-        {
-            HOST,
-            STAFF,
-        }
-
         public enum CheckType
         {
             None = 0,
@@ -109,6 +102,13 @@ namespace Delta.Ui.GameMenu
             AddResult = 3,
             DeleteResult = 4,
             Error = 5,
+        }
+
+        /// <summary>The authority icons of a profile, by their index.</summary>
+        public enum Authority
+        {
+            HOST,
+            STAFF,
         }
 
         public struct TextInfo
