@@ -32,7 +32,7 @@ namespace Delta.Avatar
         /// <summary>
         /// アバター制御の処理
         /// </summary>
-        public void Processing(ref Vector3 velocity, object isFalling, IKController iKController = null, bool isControllerHit = false)
+        public void Processing(ref Vector3 velocity, object isFalling)
         {
             // The state argument must be a boxed bool, or the cast throws.
             velocity.y += CalcGravity( ( bool )isFalling ) * Time.deltaTime;
