@@ -44,7 +44,7 @@ namespace Delta.Ui.World
 
 				if (!UIViewAndHideManager.Instance.SearchNamePlateDict(munObjSync.CharacterID))
 				{
-					UIViewAndHideManager.Instance.AddNamePlateDict(munObjSync.CharacterID, munObjSync.getBillboard() as GameObject);
+					UIViewAndHideManager.Instance.AddNamePlateDict(munObjSync.CharacterID, munObjSync.getBillboard());
 				}
 			}
 		}
