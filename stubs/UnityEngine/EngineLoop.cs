@@ -192,7 +192,7 @@ namespace UnityEngine
             coroutines.Remove(c);
             if (c.stopped) return;
             foreach (var w in coroutines.ToArray())
-                if (w.wait == (object)c && !w.done && !w.owner.dead && w.owner.go.activeInHierarchy && !w.Step()) Finished(w);
+                if (w.wait == c && !w.done && !w.owner.dead && w.owner.go.activeInHierarchy && !w.Step()) Finished(w);
         }
 
         internal static void StopCoroutines(MonoBehaviour m, Func<Coroutine, bool> match)

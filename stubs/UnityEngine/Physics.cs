@@ -55,7 +55,7 @@ namespace UnityEngine
         private static void Deliver(Collider self, Collider other, bool trigger, string phase)
         {
             if (self == null || other == null) return;
-            object arg = trigger ? (object)other : new Collision
+            object arg = trigger ? other : new Collision
             {
                 collider = other, relativeVelocity = (other.attachedRigidbody?.velocity ?? Vector3.zero) - (self.attachedRigidbody?.velocity ?? Vector3.zero),
                 contacts = new[] { new ContactPoint { point = other.ClosestPoint(self.bounds.center), thisCollider = self, otherCollider = other } }

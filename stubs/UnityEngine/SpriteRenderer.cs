@@ -10,7 +10,7 @@ namespace UnityEngine
         {
             get
             {
-                Vector3 s = sprite != null ? (Vector3)(sprite.bounds.size) : Vector3.zero;
+                Vector3 s = sprite != null ? sprite.bounds.size : Vector3.zero;
                 return new Bounds(transform.position, Vector3.Scale(s, transform.lossyScale));
             }
         }

@@ -68,7 +68,7 @@ namespace UnityEngine.Video
                 if (!HasMedia) { errorReceived?.Invoke(this, "No video source"); return; }
                 prepared = true;
                 int w = width > 0 ? (int)width : 16, h = height > 0 ? (int)height : 16;
-                texture = renderMode == VideoRenderMode.RenderTexture && targetTexture != null ? (Texture)targetTexture : new RenderTexture(w, h, 0);
+                texture = renderMode == VideoRenderMode.RenderTexture && targetTexture != null ? targetTexture : new RenderTexture(w, h, 0);
                 prepareCompleted?.Invoke(this);
                 return;
             }
