@@ -33,8 +33,7 @@ namespace UnityEngine.UI
         private void Set(int input, bool sendCallback)
         {
             if (m_Options.Count == 0 || input == v) return;
-            int n = Mathf.Clamp(input, 0, m_Options.Count - 1);
-            v = n;
+            v = Mathf.Clamp(input, 0, m_Options.Count - 1);
             RefreshShownValue();
             if (sendCallback) onValueChanged.Invoke(v);
         }

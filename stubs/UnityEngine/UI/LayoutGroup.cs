@@ -181,7 +181,7 @@ namespace UnityEngine.UI
         {
             var ch = rectChildren;
             int cols = Columns(ch.Count), rows = Mathf.Max(1, Mathf.CeilToInt(ch.Count / (float)cols));
-            if (startAxis == Axis.Vertical) { int r = constraint == Constraint.FixedRowCount ? Mathf.Max(1, constraintCount) : rows; rows = r; cols = Mathf.CeilToInt(ch.Count / (float)r); }
+            if (startAxis == Axis.Vertical) { rows = constraint == Constraint.FixedRowCount ? Mathf.Max(1, constraintCount) : rows; cols = Mathf.CeilToInt(ch.Count / (float)rows); }
             float start = GetStartOffset(axis, axis == 0 ? cols * (cellSize.x + spacing.x) - spacing.x : rows * (cellSize.y + spacing.y) - spacing.y);
             for (int i = 0; i < ch.Count; i++)
             {
