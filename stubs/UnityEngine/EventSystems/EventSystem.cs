@@ -43,7 +43,7 @@ namespace UnityEngine.EventSystems
             raycastResults.Clear();
             raycastResults.AddRange(sorted);
         }
-        public bool IsPointerOverGameObject() { return IsPointerOverGameObject(-1); }
+        public bool IsPointerOverGameObject() { return IsPointerOverGameObject(PointerInputModule.kMouseLeftId); }
         public bool IsPointerOverGameObject(int pointerId)
         {
             var m = currentInputModule;
