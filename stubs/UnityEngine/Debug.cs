@@ -14,24 +14,24 @@ namespace UnityEngine
             (type == LogType.Log ? Console.Out : Console.Error).WriteLine(type == LogType.Log ? message : $"{type}: {message}");
             Application.RaiseLog(message, stack, type);
         }
-        static void W(LogType type, object message) => Write(type, message?.ToString() ?? "Null", Environment.StackTrace);
+        static void Write(LogType type, object message) => Write(type, message?.ToString() ?? "Null", Environment.StackTrace);
 
-        public static void Log(object message) => W(LogType.Log, message);
-        public static void Log(object message, Object context) => W(LogType.Log, message);
-        public static void LogWarning(object message) => W(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => W(LogType.Warning, message);
-        public static void LogError(object message) => W(LogType.Error, message);
-        public static void LogError(object message, Object context) => W(LogType.Error, message);
+        public static void Log(object message) => Write(LogType.Log, message);
+        public static void Log(object message, Object context) => Write(LogType.Log, message);
+        public static void LogWarning(object message) => Write(LogType.Warning, message);
+        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
+        public static void LogError(object message) => Write(LogType.Error, message);
+        public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogException(Exception exception) => Write(LogType.Exception, exception?.ToString(), exception?.StackTrace);
         public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void LogFormat(string format, params object[] args) => W(LogType.Log, string.Format(format, args));
-        public static void LogFormat(Object context, string format, params object[] args) => W(LogType.Log, string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => W(LogType.Warning, string.Format(format, args));
-        public static void LogWarningFormat(Object context, string format, params object[] args) => W(LogType.Warning, string.Format(format, args));
-        public static void LogErrorFormat(string format, params object[] args) => W(LogType.Error, string.Format(format, args));
-        public static void LogErrorFormat(Object context, string format, params object[] args) => W(LogType.Error, string.Format(format, args));
-        public static void Assert(bool condition) { if (!condition) W(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) W(LogType.Assert, message); }
+        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
+        public static void LogFormat(Object context, string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
+        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
+        public static void LogWarningFormat(Object context, string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
+        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
+        public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
+        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
+        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
         public static void Assert(bool condition, object message, Object context) => Assert(condition, message);
         public static void Break() { }
     }
