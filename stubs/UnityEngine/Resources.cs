@@ -156,7 +156,7 @@ namespace UnityEngine
             return o;
         }
 
-        static readonly JsonSerializerOptions json = new JsonSerializerOptions { IncludeFields = true };
+        static readonly JsonSerializerOptions jsonOptions = new JsonSerializerOptions { IncludeFields = true };
         // The element type of a field holding a plain [Serializable] class (not an engine object, string or value type), an array or a List of them, or null.
         static Type Nested(Type t)
         {
@@ -192,7 +192,7 @@ namespace UnityEngine
                 else if (et is not null && typeof(Object).IsAssignableFrom(et) && v.ValueKind == JsonValueKind.Array)
                     set = root =>
                     {
-                        var items = v.EnumerateArray().Select(i => i.ValueKind == JsonValueKind.String ? Ref(i.GetString(), et, root) : i.ValueKind == JsonValueKind.Object ? i.Deserialize(et, json) : null).ToArray();
+                        var items = v.EnumerateArray().Select(i => i.ValueKind == JsonValueKind.String ? Ref(i.GetString(), et, root) : i.ValueKind == JsonValueKind.Object ? i.Deserialize(et, jsonOptions) : null).ToArray();
                         var arr = Array.CreateInstance(et, items.Length);
                         for (int i = 0; i < items.Length; i++) arr.SetValue(items[i], i);
                         f.SetValue(target, f.FieldType.IsArray ? arr : Activator.CreateInstance(f.FieldType, arr));
@@ -216,7 +216,7 @@ namespace UnityEngine
                         f.SetValue(target, f.FieldType.IsArray ? arr : boxes[0]);
                     };
                 }
-                else f.SetValue(target, v.Deserialize(f.FieldType, json));
+                else f.SetValue(target, v.Deserialize(f.FieldType, jsonOptions));
                 if (set is null) continue;
                 if (pendingRefs is not null) pendingRefs.Add(set); else set(null);
             }
