@@ -50,14 +50,14 @@ public sealed class MrsLink
                 if (!connect.Wait(timeoutMsec == 0 ? Timeout.Infinite : (int)timeoutMsec))
                 {
                     s.Dispose();
-                    link.Fail(1);
+                    link.Fail((ushort)Mrs.MrsConnectionError.CONNECTION_TIMEOUT);
                     return;
                 }
             }
             catch (Exception)
             {
                 s.Dispose();
-                link.Fail(2);
+                link.Fail((ushort)Mrs.MrsConnectionError.CONNECT_ERROR);
                 return;
             }
             if (link.closed != 0) { s.Dispose(); return; }
