@@ -421,7 +421,7 @@ namespace Delta.Device
                 // attach id every frame.
                 if (parentAttachId_ != 0)
                 {
-                    Core.Utility.SingletonMonoBehaviour<Network.RealTime.NetworkPlayerManager>.Instance.SendLocalMode(Core.Utility.SingletonMonoBehaviour<MoveManager>.Instance.AvatarPosTransform, IsRun, true, parentAttachId_, false);
+                    Core.Utility.SingletonMonoBehaviour<Network.RealTime.NetworkPlayerManager>.Instance.SendLocalMode(Core.Utility.SingletonMonoBehaviour<MoveManager>.Instance.AvatarPosTransform, IsRun, true, parentAttachId_);
                 }
             }
 
@@ -1870,7 +1870,7 @@ namespace Delta.Device
 
                 if (HeadObj != null && Core.Utility.SingletonMonoBehaviour<Network.RealTime.NetworkPlayerManager>.Instance != null)
                 {
-                    Core.Utility.SingletonMonoBehaviour<Network.RealTime.NetworkPlayerManager>.Instance.SetStandardPos(avatarPos.transform, NetworkHeight, Network.RealTime.MunObjSync.MoveType.Walk, false, false);
+                    Core.Utility.SingletonMonoBehaviour<Network.RealTime.NetworkPlayerManager>.Instance.SetStandardPos(avatarPos.transform, NetworkHeight);
                 }
             }
         }
