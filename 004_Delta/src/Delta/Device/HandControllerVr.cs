@@ -469,7 +469,7 @@ namespace Delta.Device
             }
 
             if (SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick != null)
-                SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.PostGimmickHit(GetHandType(), false, Vector3.zero, false, false);
+                SingletonMonoBehaviour<IW_Bridge>.Instance.BridgeGimmick.PostGimmickHit(GetHandType());
 
         }
 
