@@ -140,7 +140,7 @@ namespace Delta.Ui.Common
 			DefaultAvatarContainer.List.Request(responseData => 
 			{
 				propertyParts = responseData;
-			}, null);
+			});
 
 			// スロット情報とデフォルトアバター情報を同期
 			DefaultAvatarContainer.Load.Request(loadSlots =>
@@ -164,7 +164,7 @@ namespace Delta.Ui.Common
 					// worked out again.
 					genderIndex = DefaultAvatar.GetGenderInnerIndex((DefaultAvatar.Gender)saveData.gender);
 				}
-			}, null);
+			});
 			return true;
 		}
 
@@ -401,7 +401,7 @@ namespace Delta.Ui.Common
 
 						onCompleteSave?.Invoke();
 					});
-				}, null);
+				});
 				//--デフォルトアバター保存
 			}
 		}
