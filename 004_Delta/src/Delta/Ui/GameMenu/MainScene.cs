@@ -2306,7 +2306,7 @@ namespace Delta.Ui.GameMenu
                 // Runs in every case, including when the customization menu was opened, so the
                 // caller's wait always ends.
                 success?.Invoke();
-            }, null);
+            });
         }
 
         public void CheckDirectLinkDefaultAvatarCustomRequest(System.Action success, bool isAutoJoin = false)
@@ -2346,7 +2346,7 @@ namespace Delta.Ui.GameMenu
                     isSaveData = true;
                 }
 
-            }, null);
+            });
             // Waits until the avatar menu reports completion. With a saved avatar the flag is set
             // above, so this loop exits at once.
             while (!MenuSingleton<DefaultAvatarMenu>.Instance.IsUpdateCompleteAvatar)
