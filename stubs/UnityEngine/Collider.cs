@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Collider: keeps its settings; no physics runs.
+// Stand-in for UnityEngine.Collider: keeps its settings; Physics.Step, hooked to the fixed step, sends its contact messages.
 namespace UnityEngine
 {
     public class Collider : Component

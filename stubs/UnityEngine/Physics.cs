@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Physics: queries test rays and boxes against the colliders' bounds; nothing simulates.
+// Stand-in for UnityEngine.Physics: queries test rays and boxes against the colliders' bounds; each fixed step sends the
+// trigger and collision messages of overlapping bounds. No bodies are moved.
 using System.Collections.Generic;
 using System.Linq;
 
