@@ -1,4 +1,4 @@
-// Stands in for the game web API's endpoints of the network test's mail inquiry
+// Stands in for the game web API's endpoints for the network test's mail inquiry
 // (benchmark/send/inquiry, kept as received) and its server list as a test build's server type (Test01) asks it;
 // the virtual human's speech recognition (virtual_human/speech_to_text: an outside service, so a plain stand-in
 // answering the text a caller sets); the voice channels a room's players join (voice/channel/join, voice/channel/leave:
