@@ -199,7 +199,7 @@ public class IW_WorldBuffer : MonoBehaviour
                 // http:もしくは、httpsがない場合
                 if (0 > scanPath.IndexOf("http://") && 0 > scanPath.IndexOf("https://"))
                 {
-                    if (scanPath.Length >= 1 && File.Exists(scanPath))
+                    if (scanPath.Length >= 1 && File.Exists(0 <= scanPath.IndexOf(schema_file) ? scanPath.Substring(schema_file.Length) : scanPath))
                     {
                         UrlLocalVideo scanSetClip = new UrlLocalVideo();
                         urlVideoList_.Add(scanSetClip);

@@ -154,6 +154,21 @@ namespace IwSdk.Tests
         }
 
         [Fact]
+        public void WorldBufferCopiesAFileSchemeVideoForUpload()
+        {
+            EngineLoop.Reset();
+            string root = Path.Combine(Path.GetTempPath(), "iwsdk-upload-" + System.Guid.NewGuid());
+            Application.dataPath = root;
+            Directory.CreateDirectory(IW_WorldBuffer.UnityFileUploadTempPath);
+            string video = Path.Combine(root, "clip.mp4");
+            File.WriteAllBytes(video, new byte[] { 1, 2, 3 });
+            var buffer = new GameObject("buffer").AddComponent<IW_WorldBuffer>();
+            buffer.SetVideoPlayerData(new[] { "file://" + video, "https://example.com/a.mp4" }, null);
+            Assert.Equal(video, buffer.urlVideoList_.Single().fullpath_);
+            Assert.True(File.Exists(IW_WorldBuffer.UnityFileUploadTempPath + "clip.mp4" + IW_WorldBuffer.INPORT_FILE_EXE));
+        }
+
+        [Fact]
         public void CryptWorkersRoundTripThroughBundleHeader()
         {
             EngineLoop.Reset();
