@@ -6,6 +6,7 @@ using IwSdk.Common;
 using IwSdk.Common.Constant;
 using IwSdk.Component.Gimmick;
 using IwSdk.Component.Gimmick.Action;
+using IwSdk.Component.Gimmick.Gadget;
 using IwSdk.Component.Gimmick.Trigger;
 using IwSdk.Component.Gimmick.Trigger.ValueCheck;
 using UnityEngine;
@@ -151,6 +152,19 @@ namespace IwSdk.Tests
             Assert.Equal(6ul, next);
             Assert.Equal(5ul, holder.UUID);
             Assert.Equal("ball", list.ReceiverSize.Single().objectName);
+        }
+
+        [Fact]
+        public void VideoOperationSendsEachButtonsOwnControl()
+        {
+            EngineLoop.Reset();
+            var op = new GameObject("remote").AddComponent<IW_VideoOperation>();
+            op.operationTargetVideo_ = new GameObject("screen").AddComponent<IW_VideoPlayer>();
+            var sent = new List<IW_VideoPlayer.ControlType>();
+            IW_VideoOperation.OperationFunc = (sync, player, type) => sent.Add(type);
+            op.Play(); op.Stop(); op.Pause(); op.Next();
+            IW_VideoOperation.OperationFunc = null;
+            Assert.Equal(new[] { IW_VideoPlayer.ControlType.Play, IW_VideoPlayer.ControlType.Stop, IW_VideoPlayer.ControlType.Pause, IW_VideoPlayer.ControlType.Next }, sent);
         }
 
         [Fact]

@@ -88,7 +88,7 @@ namespace IwSdk.Component.Gimmick.Gadget
         {
             if (IsOperation)
             {
-                videoOperationFunc(GetComponent<IW_GimmickSynchronize>(), operationTargetVideo_, IW_VideoPlayer.ControlType.Prev);
+                videoOperationFunc(GetComponent<IW_GimmickSynchronize>(), operationTargetVideo_, IW_VideoPlayer.ControlType.Pause);
             }
         }
         /// <summary>ひとつ先の動画を流す</summary>
