@@ -162,9 +162,9 @@ namespace IwSdk.Tests
             op.operationTargetVideo_ = new GameObject("screen").AddComponent<IW_VideoPlayer>();
             var sent = new List<IW_VideoPlayer.ControlType>();
             IW_VideoOperation.OperationFunc = (sync, player, type) => sent.Add(type);
-            op.Play(); op.Stop(); op.Pause(); op.Next();
+            op.Play(); op.Stop(); op.Pause(); op.Next(); op.Prev();
             IW_VideoOperation.OperationFunc = null;
-            Assert.Equal(new[] { IW_VideoPlayer.ControlType.Play, IW_VideoPlayer.ControlType.Stop, IW_VideoPlayer.ControlType.Pause, IW_VideoPlayer.ControlType.Next }, sent);
+            Assert.Equal(new[] { IW_VideoPlayer.ControlType.Play, IW_VideoPlayer.ControlType.Stop, IW_VideoPlayer.ControlType.Pause, IW_VideoPlayer.ControlType.Next, IW_VideoPlayer.ControlType.Prev }, sent);
         }
 
         [Fact]

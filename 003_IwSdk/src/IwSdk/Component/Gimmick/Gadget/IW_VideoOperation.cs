@@ -104,7 +104,7 @@ namespace IwSdk.Component.Gimmick.Gadget
         {
             if (IsOperation)
             {
-                videoOperationFunc(GetComponent<IW_GimmickSynchronize>(), operationTargetVideo_, IW_VideoPlayer.ControlType.Pause);
+                videoOperationFunc(GetComponent<IW_GimmickSynchronize>(), operationTargetVideo_, IW_VideoPlayer.ControlType.Prev);
             }
         }
 
