@@ -9,6 +9,7 @@ using IwSdk.Component.Gimmick.Action;
 using IwSdk.Component.Gimmick.Gadget;
 using IwSdk.Component.Gimmick.Trigger;
 using IwSdk.Component.Gimmick.Trigger.ValueCheck;
+using IwSdk.Component.Gimmick.World.Housing;
 using UnityEngine;
 using Xunit;
 
@@ -165,6 +166,20 @@ namespace IwSdk.Tests
             op.Play(); op.Stop(); op.Pause(); op.Next(); op.Prev();
             IW_VideoOperation.OperationFunc = null;
             Assert.Equal(new[] { IW_VideoPlayer.ControlType.Play, IW_VideoPlayer.ControlType.Stop, IW_VideoPlayer.ControlType.Pause, IW_VideoPlayer.ControlType.Next, IW_VideoPlayer.ControlType.Prev }, sent);
+        }
+
+        [Fact]
+        public void InteriorPlacesOnAPlainFloorButNotUnderAPlainCeiling()
+        {
+            EngineLoop.Reset();
+            var lamp = new GameObject("lamp").AddComponent<IW_HousingInteriorBase>();
+            lamp.PlaceInteriorData.SetInteriorFlag(IW_HousingInteriorBase.InteriorPlaceFlag.Dangle_Hang);
+            lamp.PlaceInteriorData.SetSelfTerrainFlag(IW_HousingInteriorBase.InteriorPlaceFlag.Dangle_Hang);
+            lamp.PlaceInteriorData.SetOtherObjectFlag(IW_HousingInteriorBase.InteriorPlaceFlag.Place_Floor);
+            var slab = new GameObject("slab").AddComponent<BoxCollider>();
+            Assert.True(lamp.IsInteriorPlaceEnable(new RaycastHit { collider = slab, normal = Vector3.up }, out bool moved, IW_HousingInteriorBase.eInteriorCollType.Body));
+            Assert.False(lamp.IsInteriorPlaceEnable(new RaycastHit { collider = slab, normal = Vector3.down }, out moved, IW_HousingInteriorBase.eInteriorCollType.Body));
+            Assert.False(moved);
         }
 
         [Fact]

@@ -868,7 +868,7 @@ namespace IwSdk.Component.Gimmick.World.Housing
                     }
                 }
 
-                return IsFaceDirToInteriorPlaceCheck(this, floorType, interiorType, colliderType);
+                return IsFaceDirToInteriorPlaceCheck(PlaceInteriorData, null, floorType, interiorType, colliderType);
             }
 
             // Placing onto furniture needs a non-None ToInterior flag, even for the join rules
