@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.Loader;
 using System.Threading;
+using mrs;
 using Servers;
 using Xunit;
 
@@ -218,6 +219,17 @@ namespace Theater.Tests
             {
                 Console.SetError(stderr);
             }
+        }
+
+        [Fact]
+        public void ReadingAnArrayMovesTheBufferPastIt()
+        {
+            var buffer = new SpanBuffer(new byte[1024]);
+            buffer.WriteInt32(1);
+            buffer.WriteInt32(2);
+            buffer.WriteInt32(3);
+            Assert.Equal(new[] { 1, 2 }, buffer.ReadInt32Array(2));
+            Assert.Equal(3, buffer.ReadInt32());
         }
     }
 }

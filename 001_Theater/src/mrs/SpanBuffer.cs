@@ -306,9 +306,9 @@ namespace mrs
 
     public static class SpanBufferExtensions
     {
-        public static bool[] ReadBoolArray(this SpanBuffer myself, uint count)
+        public static bool[] ReadBoolArray(this ref SpanBuffer myself, uint count)
         {
-            return ReadArray<bool>(myself, count, 1, (array) =>
+            return ReadArray<bool>(ref myself, count, 1, (array, myself) =>
             {
                 for (int xI = 0; xI < array.Length; xI++)
                 {
@@ -316,9 +316,9 @@ namespace mrs
                 }
             });
         }
-        public static sbyte[] ReadInt8Array(this SpanBuffer myself, uint count)
+        public static sbyte[] ReadInt8Array(this ref SpanBuffer myself, uint count)
         {
-            return ReadArray<sbyte>(myself, count, 1, (array) =>
+            return ReadArray<sbyte>(ref myself, count, 1, (array, myself) =>
             {
                 for (int xI = 0; xI < array.Length; xI++)
                 {
@@ -326,9 +326,9 @@ namespace mrs
                 }
             });
         }
-        public static Int16[] ReadInt16Array(this SpanBuffer myself, uint count)
+        public static Int16[] ReadInt16Array(this ref SpanBuffer myself, uint count)
         {
-            return ReadArray<Int16>(myself, count, 2, (array) =>
+            return ReadArray<Int16>(ref myself, count, 2, (array, myself) =>
             {
                 for (int xI = 0; xI < array.Length; xI++)
                 {
@@ -336,9 +336,9 @@ namespace mrs
                 }
             });
         }
-        public static Int32[] ReadInt32Array(this SpanBuffer myself, uint count)
+        public static Int32[] ReadInt32Array(this ref SpanBuffer myself, uint count)
         {
-            return ReadArray<Int32>(myself, count, 4, (array) =>
+            return ReadArray<Int32>(ref myself, count, 4, (array, myself) =>
             {
                 for (int xI = 0; xI < array.Length; xI++)
                 {
@@ -346,9 +346,9 @@ namespace mrs
                 }
             });
         }
-        public static Int64[] ReadInt64Array(this SpanBuffer myself, uint count)
+        public static Int64[] ReadInt64Array(this ref SpanBuffer myself, uint count)
         {
-            return ReadArray<Int64>(myself, count, 8, (array) =>
+            return ReadArray<Int64>(ref myself, count, 8, (array, myself) =>
             {
                 for (int xI = 0; xI < array.Length; xI++)
                 {
@@ -356,16 +356,16 @@ namespace mrs
                 }
             });
         }
-        public static byte[] ReadUInt8Array(this SpanBuffer myself, uint count)
+        public static byte[] ReadUInt8Array(this ref SpanBuffer myself, uint count)
         {
-            return ReadArray<byte>(myself, count, 1, (array) =>
+            return ReadArray<byte>(ref myself, count, 1, (array, myself) =>
             {
                 myself.Read(array, count);
             });
         }
-         public static ushort[] ReadUInt16Array(this SpanBuffer myself, uint count)
+         public static ushort[] ReadUInt16Array(this ref SpanBuffer myself, uint count)
         {
-            return ReadArray<ushort>(myself, count, 2, (array) =>
+            return ReadArray<ushort>(ref myself, count, 2, (array, myself) =>
             {
                 for (int xI = 0; xI < array.Length; xI++)
                 {
@@ -373,9 +373,9 @@ namespace mrs
                 }
             });
         }
-        public static uint[] ReadUInt32Array(this SpanBuffer myself, uint count)
+        public static uint[] ReadUInt32Array(this ref SpanBuffer myself, uint count)
         {
-            return ReadArray<uint>(myself, count, 4, (array) =>
+            return ReadArray<uint>(ref myself, count, 4, (array, myself) =>
             {
                 for (int xI = 0; xI < array.Length; xI++)
                 {
@@ -383,9 +383,9 @@ namespace mrs
                 }
             });
         }
-        public static ulong[] ReadUInt64Array(this SpanBuffer myself, uint count)
+        public static ulong[] ReadUInt64Array(this ref SpanBuffer myself, uint count)
         {
-            return ReadArray<ulong>(myself, count, 8, (array) =>
+            return ReadArray<ulong>(ref myself, count, 8, (array, myself) =>
             {
                 for (int xI = 0; xI < array.Length; xI++)
                 {
@@ -393,9 +393,9 @@ namespace mrs
                 }
             });
         }
-        public static float[] ReadFloatArray(this SpanBuffer myself, uint count)
+        public static float[] ReadFloatArray(this ref SpanBuffer myself, uint count)
         {
-            return ReadArray<float>(myself, count, 4, (array) =>
+            return ReadArray<float>(ref myself, count, 4, (array, myself) =>
             {
                 for (int xI = 0; xI < array.Length; xI++)
                 {
@@ -403,9 +403,9 @@ namespace mrs
                 }
             });
         }
-        public static double[] ReadDoubleArray(this SpanBuffer myself, uint count)
+        public static double[] ReadDoubleArray(this ref SpanBuffer myself, uint count)
         {
-            return ReadArray<double>(myself, count, 8, (array) =>
+            return ReadArray<double>(ref myself, count, 8, (array, myself) =>
             {
                 for (int xI = 0; xI < array.Length; xI++)
                 {
@@ -413,7 +413,7 @@ namespace mrs
                 }
             });
         }
-        private static T[] ReadArray<T>(this SpanBuffer myself, uint count, uint value_size, Action<T[]> reader)
+        private static T[] ReadArray<T>(this ref SpanBuffer myself, uint count, uint value_size, Action<T[], SpanBuffer> reader)
             where T : struct
         {
             if (myself.GetDataLen() < ((long)count * value_size))
@@ -421,7 +421,8 @@ namespace mrs
                 throw new ArgumentOutOfRangeException();
             }
             T[] data = new T[count];
-            reader(data);
+            reader(data, myself);
+            myself.ReadNext((int)(count * value_size));
             return data;
         }
     }
