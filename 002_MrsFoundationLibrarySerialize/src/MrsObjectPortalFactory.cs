@@ -456,6 +456,15 @@ namespace MrsFoundationLibrary.Serialize
 						offset += size;
 						value = factory.Deserialize( provider, buffer, offset, out size );
 						offset += size;
+						// An entry whose types differ from the first entry's turns the map into Dictionary<object, object>.
+						if( !keytype.IsInstanceOfType( key ) || !valuetype.IsInstanceOfType( value ) ){
+							var widened = new System.Collections.Generic.Dictionary<object, object>();
+							foreach( System.Collections.DictionaryEntry entry in dict ){
+								widened.Add( entry.Key, entry.Value );
+							}
+							dict = widened;
+							keytype = valuetype = typeof(object);
+						}
 						dict.Add( key, value );
 					}
 

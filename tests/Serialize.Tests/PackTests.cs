@@ -66,6 +66,13 @@ public class PackTests
         var back = RoundTrip(h);
         Assert.Equal(5, back["k"]);
         Assert.Equal("seven", back[7]);
+
+        // Read as object, entries of differing types still come back.
+        var mixed = Assert.IsAssignableFrom<IDictionary>(RoundTrip<object>(new Hashtable { ["k"] = 5, [7] = "seven", ["n"] = null }));
+        Assert.Equal(5, mixed["k"]);
+        Assert.Equal("seven", mixed[7]);
+        Assert.Equal(Null.Self, mixed["n"]);
+        Assert.Equal(d, Assert.IsType<Dictionary<string, int>>(RoundTrip<object>(d)));
     }
 
     [Fact]
