@@ -112,6 +112,42 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void SongTrackPreloadedBeforeItsSongWaitsToStartIt()
+        {
+            // A live 10 s into its show (its director and start time as its Awake sets them), whose timeline's song track
+            // (named for its sub-scene's director, "Song") runs from 0 to 100 s; the sub-scene's bundle served as the SDK
+            // uploads it, loaded through the bridge's loader. Preloaded as the live does for a show under way, the song waits to start.
+            Setup.StartTheWebApi();
+            _ = UserInfoManager.Instance;
+            EngineLoop.Tick();
+            Setup.LogInAFreshAccount();
+            WebRequestManager.SetResourceURL(WebApiServer.BaseUrl + "res/");
+            WebApiServer.Binaries["bin_song"] = WebApiServer.SealedBundle("bin_song", 0, "Song.unity", "[{\"name\": \"Song\", \"components\": [{\"type\": \"UnityEngine.Playables.PlayableDirector\"}]}]");
+            try
+            {
+                UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(new RoomInfo(), null);
+                EngineLoop.RunFrames(1);
+                SingletonMonoBehaviour<IW_Bridge>.Instance.Initialize();
+                var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+                timeline.CreateTrack<LightControlTrack>("Song").CreateClip<LightControlClip>().duration = 100;
+                var live = new GameObject("Live", typeof(PlayableDirector), typeof(Delta.SubScene.LiveManager));
+                live.GetComponent<PlayableDirector>().playableAsset = timeline;
+                var now = Delta.Core.GameTime.GameTimeManager.GetDateTimeByUnixTime(SingletonMonoBehaviour<Delta.Core.GameTime.GameTimeManager>.Instance.GetGameUnixTime());
+                Start.Program.SceneValue(live.GetComponent<Delta.SubScene.LiveManager>(), "director", live.GetComponent<PlayableDirector>());
+                Start.Program.SceneValue(live.GetComponent<Delta.SubScene.LiveManager>(), "startTime", now.AddSeconds(-10));
+                var track = new GameObject("Track").AddComponent<Delta.SubScene.SongTrack>();
+                track.transform.SetParent(live.transform);
+                Start.Program.SceneValue(track, "sceneId", "bin_song");
+                EngineLoop.RunFrames(1);
+
+                var preload = track.Preload(null);
+                Assert.True(EngineLoop.RunUntil(() => preload.IsCompleted, 10), string.Join("\n", EngineLoop.Errors));
+                Assert.Equal(Delta.SubScene.SongTrack.Phases.StartWait, track.Phase);
+            }
+            finally { WebApiServer.Binaries.Remove("bin_song"); }
+        }
+
+        [Fact]
         public void AesManagerRoundTrip()
         {
             string secret = "{\"volume\":0.5,\"name\":\"テスト\"}";

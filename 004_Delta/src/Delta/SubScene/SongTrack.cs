@@ -139,6 +139,7 @@ namespace Delta.SubScene
 
         public async Task Preload(Action<Scene> loaded)
         {
+            phase = Phases.Loading;
             await SubSceneManager.Instance.Load(sceneId, (Scene sc) =>
             {
                 scene = sc;
@@ -171,7 +172,6 @@ namespace Delta.SubScene
                 }
                 loaded?.Invoke(sc);
             });
-            phase = Phases.Loading;
         }
 
         public void Evaluate()
