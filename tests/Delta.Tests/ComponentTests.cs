@@ -232,6 +232,20 @@ namespace Delta.Tests
             Assert.Equal((2, new Vector2(200, 50), new Vector3(100, -375, 0)), (rows[0].index, rows[0].rectTransform.sizeDelta, rows[0].position));
         }
 
+        [Fact]
+        public void AvatarPartCellMarksASelectedPartWithTheMarkOfItsSide()
+        {
+            // A cell of the avatar parts grid with its three marks: normal, left, right.
+            var cell = new GameObject("cell").AddComponent<DefaultAvatarScrollCell>();
+            var marks = new[] { "uiEquipNormal", "uiEquipLeft", "uiEquipRight" }.Select(f => { var m = new GameObject(f); Start.Program.SceneValue(cell, f, m); return m; }).ToArray();
+            bool[] Shown() => marks.Select(m => m.activeSelf).ToArray();
+
+            cell.ChangeMask(new DefaultAvatarScrollData { isSelect = true, name = "Hair A" });
+            Assert.Equal(new[] { true, false, false }, Shown());
+            cell.ChangeMask(new DefaultAvatarScrollData { isSelect = true, name = "Earring A", isLeftEquipment = true });
+            Assert.Equal(new[] { false, true, false }, Shown());
+        }
+
         static void Press(Key key)
         {
             UiColliderBase ui = null;

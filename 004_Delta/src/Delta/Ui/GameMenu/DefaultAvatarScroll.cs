@@ -256,16 +256,15 @@ namespace Delta.Ui.GameMenu
             // 装着位置を調整
             if (!data.isRightEquipment && !data.isLeftEquipment)
             {
-                // Marks are shown only when the part is neither left nor right equipment;
-                // isAttached has no effect on them.
+                // A part that is neither left nor right equipment shows the normal mark;
+                // isAttached has no effect on the marks.
                 uiEquipNormal.SetActive(data.isSelect);
-
-                if (data.name != null)
-                {
-                    // With a non-null name, the left mark also follows isSelect, alongside the
-                    // normal mark.
-                    uiEquipLeft.SetActive(data.isSelect);
-                }
+            }
+            else if (data.name != null)
+            {
+                // With a non-null name, left or right equipment shows the mark of its side.
+                uiEquipLeft.SetActive(data.isSelect && data.isLeftEquipment);
+                uiEquipRight.SetActive(data.isSelect && data.isRightEquipment);
             }
         }
     }
