@@ -112,6 +112,42 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void SongTrackPreloadedBeforeItsSongWaitsToStartIt()
+        {
+            // A live 10 s into its show (its director and start time as its Awake sets them), whose timeline's song track
+            // (named for its sub-scene's director, "Song") runs from 0 to 100 s; the sub-scene's bundle served as the SDK
+            // uploads it, loaded through the bridge's loader. Preloaded as the live does for a show under way, the song waits to start.
+            Setup.StartTheWebApi();
+            _ = UserInfoManager.Instance;
+            EngineLoop.Tick();
+            Setup.LogInAFreshAccount();
+            WebRequestManager.SetResourceURL(WebApiServer.BaseUrl + "res/");
+            WebApiServer.Binaries["bin_song"] = WebApiServer.SealedBundle("bin_song", 0, "Song.unity", "[{\"name\": \"Song\", \"components\": [{\"type\": \"UnityEngine.Playables.PlayableDirector\"}]}]");
+            try
+            {
+                UserInfoManager.Instance.UserInfo.SetJoinRoomInfo(new RoomInfo(), null);
+                EngineLoop.RunFrames(1);
+                SingletonMonoBehaviour<IW_Bridge>.Instance.Initialize();
+                var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+                timeline.CreateTrack<LightControlTrack>("Song").CreateClip<LightControlClip>().duration = 100;
+                var live = new GameObject("Live", typeof(PlayableDirector), typeof(Delta.SubScene.LiveManager));
+                live.GetComponent<PlayableDirector>().playableAsset = timeline;
+                var now = Delta.Core.GameTime.GameTimeManager.GetDateTimeByUnixTime(SingletonMonoBehaviour<Delta.Core.GameTime.GameTimeManager>.Instance.GetGameUnixTime());
+                Start.Program.SceneValue(live.GetComponent<Delta.SubScene.LiveManager>(), "director", live.GetComponent<PlayableDirector>());
+                Start.Program.SceneValue(live.GetComponent<Delta.SubScene.LiveManager>(), "startTime", now.AddSeconds(-10));
+                var track = new GameObject("Track").AddComponent<Delta.SubScene.SongTrack>();
+                track.transform.SetParent(live.transform);
+                Start.Program.SceneValue(track, "sceneId", "bin_song");
+                EngineLoop.RunFrames(1);
+
+                var preload = track.Preload(null);
+                Assert.True(EngineLoop.RunUntil(() => preload.IsCompleted, 10), string.Join("\n", EngineLoop.Errors));
+                Assert.Equal(Delta.SubScene.SongTrack.Phases.StartWait, track.Phase);
+            }
+            finally { WebApiServer.Binaries.Remove("bin_song"); }
+        }
+
+        [Fact]
         public void AesManagerRoundTrip()
         {
             string secret = "{\"volume\":0.5,\"name\":\"テスト\"}";
@@ -194,6 +230,20 @@ namespace Delta.Tests
             var shown = scroll.content.GetComponentsInChildren<VariableScrollCell<VariableScrollData>>();
             Assert.Equal(new[] { 2, 3, 4 }, shown.Select(r => r.index).OrderBy(i => i));
             Assert.Equal((2, new Vector2(200, 50), new Vector3(100, -375, 0)), (rows[0].index, rows[0].rectTransform.sizeDelta, rows[0].position));
+        }
+
+        [Fact]
+        public void AvatarPartCellMarksASelectedPartWithTheMarkOfItsSide()
+        {
+            // A cell of the avatar parts grid with its three marks: normal, left, right.
+            var cell = new GameObject("cell").AddComponent<DefaultAvatarScrollCell>();
+            var marks = new[] { "uiEquipNormal", "uiEquipLeft", "uiEquipRight" }.Select(f => { var m = new GameObject(f); Start.Program.SceneValue(cell, f, m); return m; }).ToArray();
+            bool[] Shown() => marks.Select(m => m.activeSelf).ToArray();
+
+            cell.ChangeMask(new DefaultAvatarScrollData { isSelect = true, name = "Hair A" });
+            Assert.Equal(new[] { true, false, false }, Shown());
+            cell.ChangeMask(new DefaultAvatarScrollData { isSelect = true, name = "Earring A", isLeftEquipment = true });
+            Assert.Equal(new[] { false, true, false }, Shown());
         }
 
         static void Press(Key key)
