@@ -117,5 +117,16 @@ namespace Delta.Tests
             UiListTests.Click(detail.transform.Find("Cancel"));
             Assert.True(EngineLoop.RunUntil(() => right.GetCurrent() is InventoryScrollPage && !detail.gameObject.activeSelf, 5));
         }
+
+        [Fact]
+        public void AnInventoryListErrorContinuedPastLetsTheMainSceneGoOnToItsMenu()
+        {
+            // inventory/list/all refused with -19700 (an item that is gone): its error popup's Continue, then the start goes on.
+            WebApiServer.Errors["inventory/list/all"] = new WebApiError(-19700, "gone");
+            WebApiTests.LogIn();
+            Assert.True(EngineLoop.RunUntil(() => UnityEngine.Object.FindObjectOfType<ErrorPopup>() != null, 20), WebApiTests.Diag());
+            UiAccountTests.Click(UnityEngine.Object.FindObjectOfType<ErrorPopup>().transform.Find("bg1/Button1"));
+            Assert.True(EngineLoop.RunUntil(() => MainMenu.Instance != null && MainMenu.Instance.IsInitialized, 20), WebApiTests.Diag());
+        }
     }
 }

@@ -28,8 +28,8 @@ namespace Delta.Network.Container
 
             /// <summary>
             /// On success, the JSON is read from the manager's JsonText after the request finishes.
-            /// Any failure callback passed in goes unused, because ErrorHandling is always the
-            /// handler.
+            /// ErrorHandling is always the handler; a failure callback passed in runs only when the
+            /// user continues past a -19700 error.
             /// </summary>
             public static void Request(System.Action<InventoryListResponse> success, System.Action<int, ErrorContainer> failure = null)
             {
@@ -41,7 +41,7 @@ namespace Delta.Network.Container
                     {
                         success?.Invoke(ListAll.GetResponse(Core.Utility.SingletonMonoBehaviour<WebRequest.WebRequestManager>.Instance.JsonText));
                     }
-                    , ErrorHandling
+                    , (errCode, err) => ErrorHandling(errCode, err, failure)
                 );
             }
         }
@@ -50,12 +50,12 @@ namespace Delta.Network.Container
         /// Only -19700 offers a continue option; all other codes go to the manager's default
         /// handling.
         /// </summary>
-        private static void ErrorHandling(int errCode, ErrorContainer err)
+        private static void ErrorHandling(int errCode, ErrorContainer err, System.Action<int, ErrorContainer> failure)
         {
             switch (errCode)
             {
                 case -19700:
-                    ErrorContinue(errCode, err);
+                    ErrorContinue(errCode, err, failure);
                     break;
                 default:
                     WebRequest.WebRequestManager.DefaultFailureHandling(errCode, err);
@@ -64,17 +64,18 @@ namespace Delta.Network.Container
         }
 
         /// <summary>
-        /// The api parameter is not read; the popup text and code come from err.
+        /// The api parameter is only handed to failure; the popup text and code come from err.
         /// </summary>
-        private static void ErrorContinue(int api, ErrorContainer err)
+        private static void ErrorContinue(int api, ErrorContainer err, System.Action<int, ErrorContainer> failure)
         {
             var popup = Ui.Common.ErrorPopup.CreateTypeAPI(err.errMsg, err.errCode);
-            // Continue moves on to the next queued request, while closing by the title button
-            // drops the whole queue.
+            // Continue moves on to the next queued request and tells the caller, while closing by
+            // the title button drops the whole queue.
             popup.ContinueButtonSetting(
                 (_continue) =>
                 {
                     Core.Utility.SingletonMonoBehaviour<WebRequest.WebRequestManager>.Instance.FailedNextRequest();
+                    failure?.Invoke(api, err);
                     popup.Close();
                 }, (title) =>
                 {

@@ -97,8 +97,7 @@ namespace Delta.Network.Inventory
         /// <param name="inventoryDatas"></param>
         public void SetResponseData(InventoryListResponse inventoryDatas = null)
         {
-            // isApiWait is set only after a non-null response. With a null response,
-            // GetInventoryData keeps waiting.
+            // A null response stores nothing; GetInventoryData's callback still ends its wait.
             if (inventoryDatas == null)
             {
                 return;
@@ -280,11 +279,13 @@ namespace Delta.Network.Inventory
             // answers.
             isApiWait = false;
 
-            // The callback stores the response and then sets isApiWait.
+            // The callback stores the response and then sets isApiWait; a null response, or a
+            // -19700 error the user continues past, also ends the wait.
             Container.InventoryContainer.ListAll.Request(response =>
             {
                 SetResponseData(response);
-            }, null);
+                isApiWait = true;
+            }, (errorCode, container) => { isApiWait = true; });
 
             // Yields at least one frame, even if the callback has already run.
             do
@@ -541,7 +542,8 @@ namespace Delta.Network.Inventory
             return null;
         }
         /// <summary>
-        /// Set by SetResponseData and polled by GetInventoryData to end its wait.
+        /// Set by SetResponseData and GetInventoryData's callbacks, and polled by GetInventoryData to
+        /// end its wait.
         /// </summary>
         private bool isApiWait = false;
     }
