@@ -462,6 +462,29 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void ADefaultAvatarSaveSendsTheDataIdsTheOwnedPartsListGivesItsParts()
+        {
+            // The parts the player owns (default_avatar/list): hair mst 3 as data 103, tops mst 7 as data 107, a left ear
+            // accessory mst 12 as data 112; a slot wearing them saved with that list.
+            Setup.StartTheWebApi();
+            LogIn();
+            DefaultAvatarContainer.List.PartsData[] Owned(int data, int mst) => new[] { new DefaultAvatarContainer.List.PartsData { dataAvatarPartsId = data, mstAvatarPartsId = mst } };
+            var none = new DefaultAvatarContainer.List.PartsData[0];
+            var list = new DefaultAvatarContainer.List.PartsList
+            {
+                hairList = Owned(103, 3), faceList = none, topsList = Owned(107, 7), bottomsList = none, socksList = none, shoesList = none, accessoryHeadList = none,
+                accessoryFaceList = none, accessoryChestList = none, accessoryBackList = none, accessoryArmList = none, accessoryEarList = Owned(112, 12), facePaintList = none,
+            };
+            var avatar = new DefaultAvatarContainer.Data { mstAvatarPartsHairId = 3, mstAvatarPartsTopsId = 7, mstAvatarPartsAccessoryLeftEarId = 12 };
+            DefaultAvatarContainer.Save.Request(new[] { new DefaultAvatarContainer.SlotInfo { slotNo = 1, defaultAvatar = avatar } }, list, () => { });
+            Assert.True(EngineLoop.RunUntil(() => WebApiServer.Received.Any(r => r.Api == "default_avatar/save"), 10));
+
+            var sent = System.Text.Json.JsonDocument.Parse(WebApiServer.Received.Single(r => r.Api == "default_avatar/save")["slot_info"]).RootElement[0].GetProperty("defaultAvatar");
+            int Sent(string name) => sent.GetProperty(name).GetInt32();
+            Assert.Equal((103, 107, 112), (Sent("dataAvatarPartsHairId"), Sent("dataAvatarPartsTopsId"), Sent("dataAvatarPartsAccessoryLeftEarId")));
+        }
+
+        [Fact]
         public void SharedScreenViewerJoinsTheShareRoomAndReceivesTheSharersFrames()
         {
             int port = Setup.StartTheVoiceServer();

@@ -59,8 +59,8 @@ namespace Delta.Network.Container
                 public SaveAvatar defaultAvatar;
 
                 /// <summary>
-                /// The list argument is passed down to SaveAvatar, but SetData never reads it, so
-                /// passing null gives the same result.
+                /// The list argument is passed down to SaveAvatar, whose SetData looks up the parts'
+                /// data IDs in it; with null the mst IDs are sent in their place.
                 /// </summary>
                 public SaveSlotInfo(SlotInfo slot, List.PartsList list = null)
                 {
@@ -268,40 +268,41 @@ namespace Delta.Network.Container
                     // Hair
                     mstAvatarPartsHairColorPaletteId = data.mstAvatarPartsHairColorPaletteId;
 
-                    // The mst IDs from Data are written unchanged into the dataAvatarParts fields.
-                    // No lookup through PartsList.GetDataId happens here.
-                    dataAvatarPartsFaceId = data.mstAvatarPartsFaceId;
-                    dataAvatarPartsFacePaintId = data.mstAvatarPartsFacePaintId;
-                    dataAvatarPartsHairId = data.mstAvatarPartsHairId;
+                    // A dataAvatarParts field takes the data ID the parts list gives the mst ID
+                    // (-1 when the list holds no such part); without a list the mst ID is sent.
+                    int DataId(List.PartsData[] parts, int mstId) { return list != null ? List.PartsList.GetDataId(parts, mstId) : mstId; }
+                    dataAvatarPartsFaceId = DataId(list?.faceList, data.mstAvatarPartsFaceId);
+                    dataAvatarPartsFacePaintId = DataId(list?.facePaintList, data.mstAvatarPartsFacePaintId);
+                    dataAvatarPartsHairId = DataId(list?.hairList, data.mstAvatarPartsHairId);
                     // This repeats the hair colour palette assignment made above. Both take the
                     // same source value, so the order does not matter.
                     mstAvatarPartsHairColorPaletteId = data.mstAvatarPartsHairColorPaletteId;
 
                     // Tops
-                    dataAvatarPartsTopsId = data.mstAvatarPartsTopsId;
+                    dataAvatarPartsTopsId = DataId(list?.topsList, data.mstAvatarPartsTopsId);
                     mstAvatarPartsTopsColorPaletteId = data.mstAvatarPartsTopsColorPaletteId;
 
                     // Bottoms
-                    dataAvatarPartsBottomsId = data.mstAvatarPartsBottomsId;
+                    dataAvatarPartsBottomsId = DataId(list?.bottomsList, data.mstAvatarPartsBottomsId);
                     mstAvatarPartsBottomsColorPaletteId = data.mstAvatarPartsBottomsColorPaletteId;
 
                     // Socks
-                    dataAvatarPartsSocksId = data.mstAvatarPartsSocksId;
+                    dataAvatarPartsSocksId = DataId(list?.socksList, data.mstAvatarPartsSocksId);
 
                     // Shoes
-                    dataAvatarPartsShoesId = data.mstAvatarPartsShoesId;
+                    dataAvatarPartsShoesId = DataId(list?.shoesList, data.mstAvatarPartsShoesId);
                     mstAvatarPartsShoesColorPaletteId = data.mstAvatarPartsShoesColorPaletteId;
 
                     // Accessory
-                    dataAvatarPartsAccessoryHeadId = data.mstAvatarPartsAccessoryHeadId;
-                    dataAvatarPartsAccessoryFaceId = data.mstAvatarPartsAccessoryFaceId;
+                    dataAvatarPartsAccessoryHeadId = DataId(list?.accessoryHeadList, data.mstAvatarPartsAccessoryHeadId);
+                    dataAvatarPartsAccessoryFaceId = DataId(list?.accessoryFaceList, data.mstAvatarPartsAccessoryFaceId);
                     mstAvatarPartsAccessoryFaceColorPaletteId = data.mstAvatarPartsAccessoryFaceColorPaletteId;
-                    dataAvatarPartsAccessoryChestId = data.mstAvatarPartsAccessoryChestId;
-                    dataAvatarPartsAccessoryBackId = data.mstAvatarPartsAccessoryBackId;
-                    dataAvatarPartsAccessoryRightArmId = data.mstAvatarPartsAccessoryRightArmId;
-                    dataAvatarPartsAccessoryLeftArmId = data.mstAvatarPartsAccessoryLeftArmId;
-                    dataAvatarPartsAccessoryRightEarId = data.mstAvatarPartsAccessoryRightEarId;
-                    dataAvatarPartsAccessoryLeftEarId = data.mstAvatarPartsAccessoryLeftEarId;
+                    dataAvatarPartsAccessoryChestId = DataId(list?.accessoryChestList, data.mstAvatarPartsAccessoryChestId);
+                    dataAvatarPartsAccessoryBackId = DataId(list?.accessoryBackList, data.mstAvatarPartsAccessoryBackId);
+                    dataAvatarPartsAccessoryRightArmId = DataId(list?.accessoryArmList, data.mstAvatarPartsAccessoryRightArmId);
+                    dataAvatarPartsAccessoryLeftArmId = DataId(list?.accessoryArmList, data.mstAvatarPartsAccessoryLeftArmId);
+                    dataAvatarPartsAccessoryRightEarId = DataId(list?.accessoryEarList, data.mstAvatarPartsAccessoryRightEarId);
+                    dataAvatarPartsAccessoryLeftEarId = DataId(list?.accessoryEarList, data.mstAvatarPartsAccessoryLeftEarId);
                 }
             }
 
