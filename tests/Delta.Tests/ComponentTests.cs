@@ -482,6 +482,8 @@ namespace Delta.Tests
             var sent = System.Text.Json.JsonDocument.Parse(WebApiServer.Received.Single(r => r.Api == "default_avatar/save")["slot_info"]).RootElement[0].GetProperty("defaultAvatar");
             int Sent(string name) => sent.GetProperty(name).GetInt32();
             Assert.Equal((103, 107, 112), (Sent("dataAvatarPartsHairId"), Sent("dataAvatarPartsTopsId"), Sent("dataAvatarPartsAccessoryLeftEarId")));
+            // and the stock fields carry the worn parts' mst IDs
+            Assert.Equal((7, 12), (Sent("mstAvatarPartsTopsId"), Sent("mstAvatarPartsAccessoryLeftEarId")));
         }
 
         [Fact]

@@ -303,6 +303,20 @@ namespace Delta.Network.Container
                     dataAvatarPartsAccessoryLeftArmId = DataId(list?.accessoryArmList, data.mstAvatarPartsAccessoryLeftArmId);
                     dataAvatarPartsAccessoryRightEarId = DataId(list?.accessoryEarList, data.mstAvatarPartsAccessoryRightEarId);
                     dataAvatarPartsAccessoryLeftEarId = DataId(list?.accessoryEarList, data.mstAvatarPartsAccessoryLeftEarId);
+
+                    // Stock
+                    mstAvatarPartsTopsId = data.mstAvatarPartsTopsId;
+                    mstAvatarPartsBottomsId = data.mstAvatarPartsBottomsId;
+                    mstAvatarPartsSocksId = data.mstAvatarPartsSocksId;
+                    mstAvatarPartsShoesId = data.mstAvatarPartsShoesId;
+                    mstAvatarPartsAccessoryHeadId = data.mstAvatarPartsAccessoryHeadId;
+                    mstAvatarPartsAccessoryFaceId = data.mstAvatarPartsAccessoryFaceId;
+                    mstAvatarPartsAccessoryChestId = data.mstAvatarPartsAccessoryChestId;
+                    mstAvatarPartsAccessoryBackId = data.mstAvatarPartsAccessoryBackId;
+                    mstAvatarPartsAccessoryRightArmId = data.mstAvatarPartsAccessoryRightArmId;
+                    mstAvatarPartsAccessoryLeftArmId = data.mstAvatarPartsAccessoryLeftArmId;
+                    mstAvatarPartsAccessoryRightEarId = data.mstAvatarPartsAccessoryRightEarId;
+                    mstAvatarPartsAccessoryLeftEarId = data.mstAvatarPartsAccessoryLeftEarId;
                 }
             }
 
