@@ -119,6 +119,28 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void ALaterStartOfTheMainSceneCountsTheHeldItemsOnce()
+        {
+            WebApiTests.LogIn();
+            string me = UserInfoManager.Instance.UserInfo.LoginInfo.characterUuid;
+            WebApiServer.Inventory.AddRange(new[] { new WebApiServer.HeldItem { owner = me, instanceId = 1, mstId = 7 }, new WebApiServer.HeldItem { owner = me, instanceId = 3, mstId = 7 } });
+            Assert.True(EngineLoop.RunUntil(() => RoomTests.InRoom("room_0001"), 20), WebApiTests.Diag());
+            Assert.Equal(2, InventoryManager.Instance.GetItemCount(7));
+
+            // A later start of the main scene (after going back to the title) takes its inventory step again.
+            bool done = false;
+            MainScene.Instance.StartCoroutine(Then(InventoryManager.Instance.GetInventoryData(), () => done = true));
+            Assert.True(EngineLoop.RunUntil(() => done, 20), WebApiTests.Diag());
+            Assert.Equal(2, InventoryManager.Instance.GetItemCount(7));
+        }
+
+        static System.Collections.IEnumerator Then(System.Collections.IEnumerator routine, Action after)
+        {
+            yield return routine;
+            after();
+        }
+
+        [Fact]
         public void AnInventoryListErrorContinuedPastLetsTheMainSceneGoOnToItsMenu()
         {
             // inventory/list/all refused with -19700 (an item that is gone): its error popup's Continue, then the start goes on.

@@ -279,10 +279,12 @@ namespace Delta.Network.Inventory
             // answers.
             isApiWait = false;
 
-            // The callback stores the response and then sets isApiWait; a null response, or a
-            // -19700 error the user continues past, also ends the wait.
+            // The callback replaces what an earlier start stored with the response and then sets
+            // isApiWait; a null response, or a -19700 error the user continues past, also ends
+            // the wait.
             Container.InventoryContainer.ListAll.Request(response =>
             {
+                Clear();
                 SetResponseData(response);
                 isApiWait = true;
             }, (errorCode, container) => { isApiWait = true; });
