@@ -432,6 +432,25 @@ namespace Delta.Tests
             Assert.False(ImageDistribution.ImageDistributionServiceManager.Instance.IsShareWebCamEnabled(board));
         }
 
+        [Fact]
+        public void AScreenSharedOnTheShareCameraBoardPlaysInItsRangeAndStopsWhenThePlayerWalksOut()
+        {
+            EnterOwnRoom(Board);
+            IW_BridgeGimmick.instance.SetThumbnailShareCameraAction("board", 20, 500, true);   // the board a share camera with a 20 m range, as the room's content sets it
+
+            // Another user shares a screen on the board; the player, in its range, receives it.
+            WebApiServer.CameraShares.Add(new WebApiServer.CameraShare { roomId = 40, gimmickName = "board", hostUuid = "usr_aki", resolutionWidth = 64, resolutionHeight = 36, sourceType = 3 });
+            var board = GameObject.Find("Board");
+            var sharing = ImageDistribution.ImageDistributionServiceManager.Instance;
+            IW_BridgeGimmick.instance.CheckPlayShareCameraArea();
+            Assert.True(EngineLoop.RunUntil(() => sharing.IsShareMonitorScreenReceiverEnabled(board), 10), Diag());
+
+            // Walked out of the range, the player stops receiving it.
+            Delta.Device.MoveManager.Instance.AvatarPosTransform.position = new Vector3(0, 0, 60);
+            IW_BridgeGimmick.instance.CheckPlayShareCameraArea();
+            Assert.False(sharing.IsShareMonitorScreenReceiverEnabled(board));
+        }
+
         /// <summary>The next share camera message (play 993, stop 994) the room relays to the peer: its sharer, monitor and, for a play, its size and source.</summary>
         static (string, string, int, int, int) Told(NetTests.Peer peer, ushort type)
         {

@@ -719,6 +719,12 @@ namespace Delta.VtClient.Gimmick
                             //停止
                             imageDistribution.StopShareWebCam(shareCamObj, false);
                         }
+
+                        //モニター画面共有再生中なら停止する
+                        if ((false == imageDistribution.IsShareMonitorScreenSenderEnabled(shareCamObj)) && imageDistribution.IsShareMonitorScreenReceiverEnabled(shareCamObj))
+                        {
+                            imageDistribution.StopShareMonitorScreen(shareCamObj, false);
+                        }
                     }
                 }
             }
