@@ -521,6 +521,26 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void PlayOnAwakeVideosLeaveTheJoinEventOnceTheRoomIsJoined()
+        {
+            Bridge();
+            // Two screens whose videos play on awake, as a world holds them.
+            for (int i = 0; i < 2; i++)
+            {
+                var player = new GameObject("screen" + i).AddComponent<IW_VideoPlayer>();
+                JsonUtility.FromJsonOverwrite("{\"isPlayOnAwake_\":true}", player);
+                player.videoType = IW_VideoPlayer.VideoType.Url;
+                player.videoUrlArray = new[] { "https://127.0.0.1/a.mp4" };
+                player.gameObject.AddComponent<IW_VideoController>();
+            }
+            EngineLoop.RunFrames(1);
+            Assert.Equal(2, IWClient.OnJoinRoom.GetInvocationList().Count(d => d.Target is IW_VideoController));
+            JoinWorld();
+            Assert.DoesNotContain(IWClient.OnJoinRoom?.GetInvocationList() ?? new Delegate[0], d => d.Target is IW_VideoController);
+            Assert.DoesNotContain(IWClient.OnJoinRoomFailed?.GetInvocationList() ?? new Delegate[0], d => d.Target is IW_VideoController);
+        }
+
+        [Fact]
         public void InARoomAHolderActionRunsOnceTheServerMakesThePlayerItsHolder()
         {
             Bridge();

@@ -170,10 +170,9 @@ namespace Delta.VtClient.Gimmick.VideoPlayerAction
 
         public void StopPlayAwake()
         {
-            // The delegate is removed only when it is the sole subscriber, so this does nothing if
-            // other handlers share the event.
-            if (IWClient.OnJoinRoom == new IWClient.MrsDelegate(PlayAwakeVideo)) IWClient.OnJoinRoom -= PlayAwakeVideo;
-            if (IWClient.OnJoinRoomFailed == new IWClient.JoinFailDelegate(JoinFailDelegate)) IWClient.OnJoinRoomFailed -= JoinFailDelegate;
+            // Removes only this controller's handlers; other handlers on the events stay subscribed.
+            IWClient.OnJoinRoom -= PlayAwakeVideo;
+            IWClient.OnJoinRoomFailed -= JoinFailDelegate;
 
             if (waitAwakePlay_ != null)
             {
