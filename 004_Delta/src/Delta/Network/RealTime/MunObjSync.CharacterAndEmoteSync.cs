@@ -559,6 +559,7 @@ namespace Delta.Network.RealTime
             // Reads the 9-byte layout that RpcSend_EmoteMotion writes. The color is always
             // consumed, so the offset stays aligned even without an AnimationManager.
             int emoteID = MrsGen.get_i32(_data, ofs); ofs += 4;
+            SetAvatarParam(gObj);
             AnimationManager animationManager = avatarParam?.AnimationManager ?? null;
             if (animationManager != null)
             {
@@ -584,7 +585,6 @@ namespace Delta.Network.RealTime
                     animationManager.AvatarAnimator.SetFloat("EmoteSpeed", 1);
                 }
             }
-            SetAvatarParam(gObj);
             // Only a changed ID is played, so a repeated packet does not restart the motion.
             if (last_emote_id != emoteID)
             {
