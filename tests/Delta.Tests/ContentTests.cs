@@ -442,13 +442,11 @@ namespace Delta.Tests
             WebApiServer.CameraShares.Add(new WebApiServer.CameraShare { roomId = 40, gimmickName = "board", hostUuid = "usr_aki", resolutionWidth = 64, resolutionHeight = 36, sourceType = 3 });
             var board = GameObject.Find("Board");
             var sharing = ImageDistribution.ImageDistributionServiceManager.Instance;
-            IW_BridgeGimmick.instance.CheckPlayShareCameraArea();
             Assert.True(EngineLoop.RunUntil(() => sharing.IsShareMonitorScreenReceiverEnabled(board), 10), Diag());
 
             // Walked out of the range, the player stops receiving it.
             Delta.Device.MoveManager.Instance.AvatarPosTransform.position = new Vector3(0, 0, 60);
-            IW_BridgeGimmick.instance.CheckPlayShareCameraArea();
-            Assert.False(sharing.IsShareMonitorScreenReceiverEnabled(board));
+            Assert.True(EngineLoop.RunUntil(() => !sharing.IsShareMonitorScreenReceiverEnabled(board), 10), Diag());
         }
 
         /// <summary>The next share camera message (play 993, stop 994) the room relays to the peer: its sharer, monitor and, for a play, its size and source.</summary>

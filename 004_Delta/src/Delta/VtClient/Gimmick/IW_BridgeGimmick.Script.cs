@@ -481,6 +481,7 @@ namespace Delta.VtClient.Gimmick
             CheckPickup();
             CheckPDFFullScreen();
             CheckPlayVideoArea();
+            CheckPlayShareCameraArea();
             CheckSaveDataUpdate();
 
             //初期化していた場合、取得が完了していたらフラグを落とす
