@@ -264,8 +264,7 @@ namespace MrsFoundationLibrary.Serialize
         }
 
         /// <summary>
-        /// True when obj is null. Otherwise true only for generic types that are not
-        /// Nullable&lt;&gt;.
+        /// True when obj is null. Otherwise true only for Nullable&lt;&gt; types.
         /// </summary>
         public static bool IsNullable<T>(T obj)
         {
@@ -274,7 +273,7 @@ namespace MrsFoundationLibrary.Serialize
 
             var type = typeof(T);
 
-            return type.IsGenericType && !type.GetGenericTypeDefinition().Equals(typeof(Nullable<>));
+            return type.IsGenericType && type.GetGenericTypeDefinition().Equals(typeof(Nullable<>));
         }
     }
 }

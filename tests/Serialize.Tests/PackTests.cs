@@ -85,6 +85,16 @@ public class PackTests
     }
 
     [Fact]
+    public void IsNullableTellsNullableValueTypes()
+    {
+        Assert.True(MrsPacketFactory.IsNullable<int?>(5));
+        Assert.True(MrsPacketFactory.IsNullable<int?>(null));
+        Assert.True(MrsPacketFactory.IsNullable<string>(null));
+        Assert.False(MrsPacketFactory.IsNullable(5));
+        Assert.False(MrsPacketFactory.IsNullable(new List<int> { 1 }));
+    }
+
+    [Fact]
     public void Enums()
     {
         Assert.Equal(Mood.Angry, RoundTrip(Mood.Angry));
