@@ -63,6 +63,28 @@ namespace Delta.Tests
             Assert.DoesNotContain(EngineLoop.Errors, e => e.StackTrace.Contains("Delta.Device."));
         }
 
+        [Fact]
+        public void WithDefaultAvatarsOnAPlayerWhoSavedNoneIsStillGivenOne()
+        {
+            // The world entered on a PC by a new account of a build with default avatars on, which has saved no default avatar yet.
+            var settings = new Setup.AppSettings();
+            try
+            {
+                var move = Setup.EnterTheWorldOn(DeviceTypeManager.Device.Pc);
+                Setup.StartTheWebApi();
+                Setup.LogInAFreshAccount();
+                AppConfig.DefaultAvatarEnabled = true;
+                // Its avatar asked for with no code, as the default avatar menu does: the player is given its default avatar.
+                _ = IW_Bridge.Instance.RequestAvatarAsync(IWClient.Instance.PlayerEntityID, "");
+                Assert.True(EngineLoop.RunUntil(() => move.Avatar != null && move.Avatar.name == "DefaultAvatar", 5));
+                // Asked for a menu's preview: its callback gets it.
+                GameObject preview = null;
+                _ = IW_Bridge.Instance.RequestAvatarAsync(IWClient.Instance.PlayerEntityID, "", -1, IW_Bridge.CONFIG.MENU, null, a => preview = a);
+                Assert.True(EngineLoop.RunUntil(() => preview != null, 5));
+            }
+            finally { settings.Restore(); }
+        }
+
         /// <summary>
         /// The app's avatar record as another client of the world gets it (its transform's first
         /// update, then the whole record by query), made into another user's standing elsewhere.

@@ -548,7 +548,7 @@ namespace Delta.VtClient
 			{
 				yield return null;
 			}
-			//! サーバー情報が返却されなかった場合処理終了
+			//! Without the server's data no outfit is loaded: the bare avatar is handed back, so the caller still finishes
 			if (defaultAvatarContainerData != null)
 			{
 				//! 足パーツ
@@ -572,7 +572,7 @@ namespace Delta.VtClient
 			}
 			else
 			{
-				Destroy(avatar);
+				callback?.Invoke(avatar);
 			}
 		}
 
