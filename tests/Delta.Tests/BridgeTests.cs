@@ -524,17 +524,23 @@ namespace Delta.Tests
         public void PlayOnAwakeVideosLeaveTheJoinEventOnceTheRoomIsJoined()
         {
             Bridge();
-            // Two screens whose videos play on awake, as a world holds them.
-            for (int i = 0; i < 2; i++)
+            // Three screens whose videos play on awake, as a world holds them; the third is taken away before the room is joined.
+            var screens = new List<GameObject>();
+            for (int i = 0; i < 3; i++)
             {
                 var player = new GameObject("screen" + i).AddComponent<IW_VideoPlayer>();
                 JsonUtility.FromJsonOverwrite("{\"isPlayOnAwake_\":true}", player);
                 player.videoType = IW_VideoPlayer.VideoType.Url;
                 player.videoUrlArray = new[] { "https://127.0.0.1/a.mp4" };
                 player.gameObject.AddComponent<IW_VideoController>();
+                screens.Add(player.gameObject);
             }
             EngineLoop.RunFrames(1);
+            Assert.Equal(3, IWClient.OnJoinRoom.GetInvocationList().Count(d => d.Target is IW_VideoController));
+            UnityEngine.Object.Destroy(screens[2]);
+            EngineLoop.RunFrames(1);
             Assert.Equal(2, IWClient.OnJoinRoom.GetInvocationList().Count(d => d.Target is IW_VideoController));
+            Assert.Equal(2, IWClient.OnJoinRoomFailed.GetInvocationList().Count(d => d.Target is IW_VideoController));
             JoinWorld();
             Assert.DoesNotContain(IWClient.OnJoinRoom?.GetInvocationList() ?? new Delegate[0], d => d.Target is IW_VideoController);
             Assert.DoesNotContain(IWClient.OnJoinRoomFailed?.GetInvocationList() ?? new Delegate[0], d => d.Target is IW_VideoController);

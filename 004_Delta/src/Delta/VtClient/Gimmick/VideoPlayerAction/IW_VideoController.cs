@@ -213,6 +213,7 @@ namespace Delta.VtClient.Gimmick.VideoPlayerAction
 
         private void OnDestroy()
         {
+            StopPlayAwake();
         }
 
 
