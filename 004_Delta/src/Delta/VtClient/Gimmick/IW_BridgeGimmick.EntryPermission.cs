@@ -173,10 +173,10 @@ namespace Delta.VtClient.Gimmick
 			{
 				IWLog.Log(">. user Idx: " + playerId.ToString() + " / " + IWClient.Instance.PlayerEntityID.ToString(), 4294967296ul); // デバッグログ書き出し
 
-				// The velocity is written before isKinematic is cleared. The body becomes dynamic
-				// here, so the velocity takes effect even if it was kinematic before.
-				rigidbody.velocity = velocity;                     // 速度を反映
+				// isKinematic is cleared before the velocity is written, as a kinematic body ignores
+				// velocity; the body becomes dynamic here, so the velocity takes effect even if it was kinematic before.
 				rigidbody.isKinematic = false;
+				rigidbody.velocity = velocity;                     // 速度を反映
 			}
 		}
 		#endregion
