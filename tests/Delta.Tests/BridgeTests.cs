@@ -547,6 +547,46 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void InARoomAMoveSentAfterAShotKeepsToItsOwnPartOfTheRecord()
+        {
+            Bridge();
+            JoinWorld();
+            new GameObject("NetworkPlayerManager").AddComponent<NetworkPlayerManager>();
+            EngineLoop.Tick();
+            // A world with a cannon shooting its ball, a lever moving a door and a wheel turning it.
+            var world = new GameObject("world");
+            var cannon = Gimmick("cannon", out var ct, IW_GimmickTriggerType.OnInteract);
+            var lever = Gimmick("lever", out var lt, IW_GimmickTriggerType.OnInteract);
+            var wheel = Gimmick("wheel", out var wt, IW_GimmickTriggerType.OnInteract);
+            var ball = new GameObject("ball", typeof(Rigidbody));
+            ball.transform.position = new Vector3(1, 2, 3);
+            var door = new GameObject("door");
+            foreach (var o in new[] { cannon.gameObject, lever.gameObject, wheel.gameObject, ball, door }) o.transform.parent = world.transform;
+            var shot = Action<IW_GimmickAction_SetVelocity>(ct, ball);
+            shot.setVelocityDir_ = Vector3.forward; shot.setVelocityForce_ = 5;
+            Action<IW_GimmickAction_AddPos>(lt, door).addPosValue_ = Vector3.forward;
+            Action<IW_GimmickAction_AddRotation>(wt, door).addRotateValue_ = new Vector3(0, 90, 0);
+            IW_GimmickBase.BuildSynchronize(world);
+            var syncs = new[] { ball, door }.Select(o => o.GetComponent<IW_GimmickSynchronize>()).ToArray();
+            syncs[0].UUID = 43; syncs[1].UUID = 44;     // the numbers the world's build gave them
+            Array.ForEach(syncs, s => IWEntityQuery.QueryEntity(s));
+            Assert.True(EngineLoop.RunUntil(() => syncs.All(s => s.EntityID > 0)));
+
+            // The ball shot, then the door turned and moved: each goes to the room in its part of its object's record.
+            cannon.Interact();
+            wheel.Interact();
+            lever.Interact();
+            var turned = door.transform.rotation;
+            Assert.True(EngineLoop.RunUntil(() => syncs[1].IsSet));     // the room's updates came back
+            // The door's record, asked for again as a late joiner asks, holds the turn the player sent (its own, not replayed).
+            syncs[1].IsSet = false;
+            IWEntityQuery.QueryEntity(syncs[1]);
+            Assert.True(EngineLoop.RunUntil(() => syncs[1].IsSet));
+            Assert.Equal(turned, door.transform.rotation);
+            Assert.Empty(EngineLoop.Errors);
+        }
+
+        [Fact]
         public void InARoomAHolderActionRunsOnceTheServerMakesThePlayerItsHolder()
         {
             Bridge();

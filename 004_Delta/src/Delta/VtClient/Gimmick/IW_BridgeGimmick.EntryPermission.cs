@@ -111,22 +111,22 @@ namespace Delta.VtClient.Gimmick
 
 			if (addVelosityBuff_ == null)
 			{
-				addPosBuffer_ = new byte[IW_GimmickActionCluster.GetSynchroDataSize(IW_GimmickActionType.Add)];
+				addVelosityBuff_ = new byte[IW_GimmickActionCluster.GetSynchroDataSize(IW_GimmickActionType.Add)];
 			}
 			
 			//*****パケットに加速度データをセットする*****
-			MrsGen.set_u64(addPosBuffer_, (uint)0, playerId);
+			MrsGen.set_u64(addVelosityBuff_, (uint)0, playerId);
 			// 加速度
-			MrsGen.set_f32(addPosBuffer_, (uint)8, velocity.x);
-			MrsGen.set_f32(addPosBuffer_, (uint)12, velocity.y);
-			MrsGen.set_f32(addPosBuffer_, (uint)16, velocity.z);
+			MrsGen.set_f32(addVelosityBuff_, (uint)8, velocity.x);
+			MrsGen.set_f32(addVelosityBuff_, (uint)12, velocity.y);
+			MrsGen.set_f32(addVelosityBuff_, (uint)16, velocity.z);
 			// 場所
-			MrsGen.set_f32(addPosBuffer_, (uint)20, pos.x);
-			MrsGen.set_f32(addPosBuffer_, (uint)24, pos.y);
-			MrsGen.set_f32(addPosBuffer_, (uint)28, pos.z);
+			MrsGen.set_f32(addVelosityBuff_, (uint)20, pos.x);
+			MrsGen.set_f32(addVelosityBuff_, (uint)24, pos.y);
+			MrsGen.set_f32(addVelosityBuff_, (uint)28, pos.z);
 
 			//*****値をサーバーに送る*****
-			SendSynchronize(gimSync, IW_GimmickActionType.Add, addPosBuffer_, isBroadCast);
+			SendSynchronize(gimSync, IW_GimmickActionType.Add, addVelosityBuff_, isBroadCast);
 		}
 
 		/// <summary>
