@@ -10,6 +10,7 @@ using Delta.Core.UploadLog;
 using Delta.Core.Utility;
 using Delta.Device;
 using Delta.DummyClient;
+using Delta.Network.Container;
 using Delta.Network.WebRequest;
 using Delta.SaveData;
 using Delta.Sound;
@@ -280,6 +281,37 @@ namespace Delta.Tests
                 UiAccountTests.Click(UnityEngine.Object.FindObjectOfType<Delta.Ui.Common.ErrorPopup>().transform.Find("bg1/Button2"));
                 Assert.True(EngineLoop.RunUntil(() => cap != null));
                 Assert.Equal("a blue cap", cap.text);
+            }
+            finally
+            {
+                foreach (var api in WebApiServer.Handlers.Keys.Where(k => k.StartsWith("assetbundle/"))) WebApiServer.Handlers.TryRemove(api, out _);
+                WebApiServer.Stop();
+                Application.persistentDataPath = dataPath;
+            }
+        }
+
+        [Fact]
+        public void TheRoomsCastsAreRegisteredOnceTheirStylesBundleIsGivenUp()
+        {
+            string dataPath = Application.persistentDataPath;
+            StartWebApi();
+            try
+            {
+                var manager = AssetBundleManager.Instance;
+                manager.URL = WebApiServer.BaseUrl + "assetbundle/";
+                WebApiServer.AddAssetBundle("Windows", "Windows", Setup.Zip("AssetBundleManifest.json", "{\"bundles\": {\"cast_effect/idol\": {}}}"));
+                bool? ready = null;
+                manager.StartCoroutine(manager.Initialize(ok => ready = ok));
+                Assert.True(EngineLoop.RunUntil(() => ready == true));
+                UiAccountTests.Popups();
+
+                // room/allow's casts: usr_7 in the style Idol, whose effect bundle the server does not have; its error popup cancelled.
+                Delta.Ui.World.CastManager.Instance.Initialize(new[] { new CastInfo { characterUuid = "usr_7", mstTipEquipmentId = 3, tipValue = 10, level = 1 } },
+                    new[] { new CastStyleData { mstTipEquipmentId = 3, name = "Idol", assetBundlePath = "idol" } }, new CastLevelData[0]);
+                Assert.True(EngineLoop.RunUntil(Delta.Ui.Common.ErrorPopup.IsShowErrorPopup));
+                UiAccountTests.Click(UnityEngine.Object.FindObjectOfType<Delta.Ui.Common.ErrorPopup>().transform.Find("bg1/Button1"));
+                // The cast is registered in its style all the same, without its effects.
+                Assert.True(EngineLoop.RunUntil(() => Delta.Ui.World.CastManager.Instance.GetCastStyleName("usr_7") == "Idol", 5));
             }
             finally
             {

@@ -76,6 +76,15 @@ namespace Delta.Core.Asset_Bundle
 		}
 
 		/// <summary>
+		/// Whether a load of this path is waiting or running. A load whose error popup was
+		/// cancelled is neither, and its callbacks are never called.
+		/// </summary>
+		public bool IsLoading(string bundlePath)
+		{
+			return GetLoadCoroutine(bundlePath) != null;
+		}
+
+		/// <summary>
 		/// Needs URL set first. Wires the loader's request hooks to the progress bar, empties both
 		/// load queues, then loads the manifest. onFinished(false) is reported when the URL is
 		/// empty or no manifest results.

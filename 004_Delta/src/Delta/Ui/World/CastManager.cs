@@ -181,7 +181,9 @@ namespace Delta.Ui.World
 				activeFlg = false;
 				for (int i = 0; i < length; i++)
 				{
-					if (addStyleEndDic[styleList[i].assetBundlePath] == false)
+					// A load given up on (its error popup cancelled) never calls back, so only a
+					// load still held by the manager is waited for.
+					if (addStyleEndDic[styleList[i].assetBundlePath] == false && SingletonMonoBehaviour<AssetBundleManager>.getInstance.IsLoading(CastEffectFolder + styleList[i].assetBundlePath))
 					{
 						yield return null;
 						activeFlg = true;
