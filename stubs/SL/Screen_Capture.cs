@@ -1,6 +1,9 @@
 // Stands in for screen_capture_lite's SL.Screen_Capture (a device: plain). This machine has no
-// display, so it lists no monitors or windows, and a capture of none delivers no frames.
+// display, so it lists no monitors or windows, and a capture of none delivers no frames; a test may
+// set the monitors and windows open (Monitors, Windows), and a capture started then delivers one
+// black frame of each source it asks for that is still open.
 using System;
+using System.Runtime.InteropServices;
 
 namespace SL
 {
@@ -71,8 +74,11 @@ namespace SL
             public void Dispose() { Disposed = true; }
         }
 
-        public static Monitor[] GetMonitors() { return new Monitor[0]; }
-        public static Window[] GetWindows() { return new Window[0]; }
+        public static Monitor[] Monitors = new Monitor[0];
+        public static Window[] Windows = new Window[0];
+
+        public static Monitor[] GetMonitors() { return Monitors; }
+        public static Window[] GetWindows() { return Windows; }
 
         public static void onNewFrame(CaptureConfiguration config, Action<Image, Monitor> callback) { config.OnFrame = callback; }
         public static void onNewFrame(CaptureConfiguration config, Action<Image, Window> callback) { config.OnFrame = callback; }
@@ -80,6 +86,15 @@ namespace SL
 
         public static ScreenCaptureManager start_capturing(CaptureConfiguration config)
         {
+            foreach (object source in config.Sources())
+            {
+                var bounds = source is Monitor m ? new ImageRect { width = m.Width, height = m.Height } : new ImageRect { width = ((Window)source).Size.x, height = ((Window)source).Size.y };
+                if (Array.IndexOf(Monitors, source) < 0 && Array.IndexOf(Windows, source) < 0) continue;
+                IntPtr data = Marshal.AllocHGlobal(bounds.width * bounds.height * 4);
+                Marshal.Copy(new byte[bounds.width * bounds.height * 4], 0, data, bounds.width * bounds.height * 4);
+                try { config.OnFrame?.DynamicInvoke(new Image { Bounds = bounds, Data = data }, source); }
+                finally { Marshal.FreeHGlobal(data); }
+            }
             return new ScreenCaptureManager { Configuration = config };
         }
     }

@@ -50,6 +50,7 @@ namespace Delta.Tests
             WebApiServer.VideoMonitors.Clear();
             VideoSelector.PlayersEx.Clear();
             (VideoSelector.vmp, VideoSelector.tmpScreen, VideoSelector.fullsizeScreen, VideoSelector.daemon) = (null, null, null, null);
+            (SL.Screen_Capture.Monitors, SL.Screen_Capture.Windows) = (new SL.Screen_Capture.Monitor[0], new SL.Screen_Capture.Window[0]);
             EngineLoop.Reset();
             WebApiServer.Stop();
             WorldServer.Stop();
@@ -164,7 +165,7 @@ namespace Delta.Tests
         }
 
         [Fact]
-        public void ScreenShareSetupOffersNoScreenWithoutADisplayAndKeepsOkOffUntilCancelled()
+        public void ScreenShareSetupOffersNoScreenWithoutADisplayAndPreviewsTheScreensAndWindowsStillOpenWithOne()
         {
             // The share picker's screen share opens the setup, which captures the monitors, then the windows, for its
             // previews; this machine has none, so nothing can be picked and OK stays off.
@@ -181,6 +182,33 @@ namespace Delta.Tests
 
             UiListTests.Click(setup.transform.Find("Button2"));
             Assert.False(MoveController.Instance.EnableControlStacker.Contains("SetupShareScreenPopup"));
+            Assert.True(EngineLoop.RunUntil(() => !setup, 5));
+            Assert.Empty(EngineLoop.Errors);
+
+            // Two monitors and two windows, the second of each gone (unplugged, closed) once the setup has listed them:
+            // the previews end with the screen and the window still there, and a cell picked while they load gets OK on;
+            // a gone one's cell, with no preview, does not.
+            var editor = new SL.Screen_Capture.Window { Handle = 11, Name = "Editor", Size = new SL.Screen_Capture.Point { x = 32, y = 24 } };
+            var display = new SL.Screen_Capture.Monitor { Id = 1, Name = "DISPLAY1", Width = 64, Height = 36 };
+            SL.Screen_Capture.Monitors = new[] { display, new SL.Screen_Capture.Monitor { Id = 2, Index = 1, Name = "DISPLAY2", Width = 64, Height = 36 } };
+            SL.Screen_Capture.Windows = new[] { editor, new SL.Screen_Capture.Window { Handle = 12, Name = "Player", Size = new SL.Screen_Capture.Point { x = 32, y = 24 } } };
+            ImageDistributionServiceManager.Instance.PlayShareWebCamSender(new GameObject("Viewing"), 500);
+            picker = (SelectShareContentPopup)PopupManager.Instance.GetPopup();
+            Assert.True(EngineLoop.RunUntil(() => picker.phase == PopupBase.Phase.View, 5));
+            UiListTests.Click(picker.transform.Find("Button2"));
+            (SL.Screen_Capture.Monitors, SL.Screen_Capture.Windows) = (new[] { display }, new[] { editor });
+            setup = (SetupShareScreenPopup)PopupManager.Instance.GetPopup();
+            var cells = setup.transform.Find("Grid/Content").GetComponentsInChildren<NodeShareScreen>().OrderBy(c => c.index).ToArray();
+            Assert.Equal(4, cells.Length);
+            UiAccountTests.Click(cells[1]);
+            var ok = setup.transform.Find("Button1").GetComponent<Button>();
+            Assert.True(EngineLoop.RunUntil(() => ok.interactable, 5));
+            Assert.Equal(new[] { "画面 1", "Editor", "", "" }, cells.Select(c => c.transform.Find("Title").GetComponent<Text>().text));
+            UiAccountTests.Click(cells[2]);
+            Assert.False(ok.interactable);
+            UiAccountTests.Click(cells[1]);
+            Assert.True(ok.interactable);
+            UiListTests.Click(setup.transform.Find("Button2"));
             Assert.True(EngineLoop.RunUntil(() => !setup, 5));
             Assert.Empty(EngineLoop.Errors);
         }

@@ -262,8 +262,10 @@ namespace Delta.Ui.Common
 							}
 						}
 						// Once each monitor has one entry, further callbacks are ignored, so each
-						// monitor is captured only once.
-						if (captureInfos_.Count == screenCaptureMonitors_.Length)
+						// monitor is captured only once. A listed monitor no longer connected never
+						// delivers a frame, so it is not waited for.
+						var monitors = SL.Screen_Capture.GetMonitors();
+						if (screenCaptureMonitors_.All(m => captureInfos_.ContainsKey(m.Name) || !monitors.Any(o => o.Name == m.Name)))
 						{
 							captureType_ = CaptureType.None;
 							monitorsDone = true;
@@ -301,7 +303,9 @@ namespace Delta.Ui.Common
 								screenIndex_++;
 							}
 						}
-						if (captureInfos_.Count == screenCaptureWindows_.Length)
+						// A listed window closed since never delivers a frame, so it is not waited for.
+						var windows = SL.Screen_Capture.GetWindows();
+						if (screenCaptureWindows_.All(w => captureInfos_.ContainsKey(w.Handle.GetHashCode().ToString()) || !windows.Any(o => o.Handle == w.Handle)))
 						{
 							captureType_ = CaptureType.None;
 							windowsDone = true;
@@ -317,7 +321,8 @@ namespace Delta.Ui.Common
 						// The manager is disposed but not set to null; Destroy will dispose it
 						// again later.
 						setupPhase_ = -1;
-						if (isSelcted_)
+						// The cell of a source that delivered no frame has no preview to share.
+						if (isSelcted_ && selectedData_.id < keepCaptureInfos_.Count)
 						{
 							eventButton1.ColliderButton.interactable = true;
 						}
@@ -538,7 +543,7 @@ namespace Delta.Ui.Common
 			}
 			else
 			{
-				eventButton1.ColliderButton.interactable = true;
+				eventButton1.ColliderButton.interactable = data.id < keepCaptureInfos_.Count;
 			}
 			selectedData_ = data;
 			gridScroll.SetSelected(data.id, true);
