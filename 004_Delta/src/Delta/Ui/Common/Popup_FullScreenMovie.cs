@@ -37,7 +37,7 @@ namespace Delta.Ui.Common
             // The player is created, set up and started here.
             videoPlayer_ = this.gameObject.AddComponent<UnityEngine.Video.VideoPlayer>();
             videoPlayer_.source = UnityEngine.Video.VideoSource.Url;
-            videoPlayer_.url = "file://" + "C:/Users/user/AppData/LocalLow/mono/IWDev/WorldAssetsusr_00000000-0000-0000-0000-000000000000/Assets/DelMovie/砂の惑星_144p.mp4";
+            videoPlayer_.url = "file://" + IW_WorldBuffer.GetDeployWorldDataFilePath(SingletonMonoBehaviour<Delta.VtClient.IW_Bridge>.getInstance.CharacterUUID) + "Assets/DelMovie/砂の惑星_144p.mp4";
             videoPlayer_.playOnAwake = false;
             videoPlayer_.isLooping = false;
             videoPlayer_.waitForFirstFrame = true;
