@@ -117,6 +117,7 @@ namespace Delta.Tests
             // A live 10 s into its show (its director and start time as its Awake sets them), whose timeline's song track
             // (named for its sub-scene's director, "Song") runs from 0 to 100 s; the sub-scene's bundle served as the SDK
             // uploads it, loaded through the bridge's loader. Preloaded as the live does for a show under way, the song waits to start.
+            using var run = new Setup.NewRun();   // a fresh data folder: no bundle of an earlier run cached under the code
             Setup.StartTheWebApi();
             _ = UserInfoManager.Instance;
             EngineLoop.Tick();
@@ -141,7 +142,13 @@ namespace Delta.Tests
                 EngineLoop.RunFrames(1);
 
                 var preload = track.Preload(null);
-                Assert.True(EngineLoop.RunUntil(() => preload.IsCompleted, 10), string.Join("\n", EngineLoop.Errors));
+                // the same sub-scene asked for again before the preload has loaded it: both loads end with their callbacks
+                UnityEngine.SceneManagement.Scene? again = null;
+                var load = Delta.SubScene.SubSceneManager.Instance.Load("bin_song", scene => again = scene);
+                Assert.True(EngineLoop.RunUntil(() => preload.IsCompleted && load.IsCompleted, 10), string.Join("\n", EngineLoop.Errors));
+                Assert.True(preload.IsCompletedSuccessfully && load.IsCompletedSuccessfully, string.Join("\n", EngineLoop.Errors));
+                Assert.True(again?.isLoaded);
+                Assert.False(Delta.SubScene.SubSceneManager.Instance.IsLoading);
                 Assert.Equal(Delta.SubScene.SongTrack.Phases.StartWait, track.Phase);
             }
             finally { WebApiServer.Binaries.Remove("bin_song"); }

@@ -144,8 +144,8 @@ namespace Delta.SubScene
                     Scene scene = SceneManager.GetSceneByPath(assetName);
                     Debug.LogFormat("LOAD END : {0}", id);
 
-                    // Dictionary.Add throws if the id was added by another load in flight.
-                    subScenes.Add(id, scene);
+                    // Set, not added: another load of the id in flight may have stored it first.
+                    subScenes[id] = scene;
 
                     var ret = IW_Bridge.Instance.WorldRequestDelegate_SubScene(isSuccess, requestName, assetName, isInstantiated, femaleMotion, obj, context);
                     // The callback runs before isLoading is cleared, so work it starts still sees
