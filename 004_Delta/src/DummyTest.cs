@@ -269,8 +269,8 @@ public class DummyTest : MonoBehaviour
 
     void Update()
     {
-        // The tool counts as in-room only when every requested dummy has joined. A partial
-        // disconnect does not lower joinCount, so this can stay true afterwards.
+        // The tool counts as in-room only when every requested dummy has joined or been refused.
+        // A partial disconnect does not lower joinCount, so this can stay true afterwards.
         inRoom = dummyJson ? joinCount == dummyJson.settingData.num : false;
 
         if (!Application.isBatchMode && dummyJson && accountLogins)
@@ -404,8 +404,8 @@ public class DummyTest : MonoBehaviour
                         break;
                     }
             }
-            // OnConnect reads joinCount, which only advances in OnJoinedRoom. IDs stay unique
-            // because ServerConnect never has more than one connection pending.
+            // OnConnect reads joinCount, which advances in OnJoinedRoom or OnJoinRoomFailed. IDs
+            // stay unique because ServerConnect never has more than one connection pending.
             userID = batchSetting.startUserID + (ulong)joinCount;
             authenticity = userID;
         }
@@ -545,6 +545,8 @@ public class DummyTest : MonoBehaviour
     void OnJoinRoomFailed(IWDummyClient.DummyUnit unit, ResultCode code)
     {
         Debug.Log("OnJoinRoomFailed: " + unit.conn + " code: " + code);
+        joinCount++;
+        movestart = joinCount == dummyJson.settingData.num;
     }
 
     IEnumerator ServerConnect()
@@ -576,8 +578,7 @@ public class DummyTest : MonoBehaviour
             }
 
             // Connections are strictly one at a time: the loop only moves on once OnJoinedRoom
-            // bumps joinCount. If a join fails, joinCount never changes and this coroutine waits
-            // forever.
+            // or OnJoinRoomFailed bumps joinCount.
             yield return new WaitUntil(() => check != joinCount);
         }
 

@@ -174,12 +174,14 @@ namespace Delta.Tests
             Application.isBatchMode = true;
             try
             {
+                _ = IWClient.Instance;   // the app's world client (its device manager asks for it each frame) before the dummies' own, which hooks the same receivers after it
                 var dummy = new GameObject("Dummy");
-                var test = dummy.AddComponent<DummyTest>();
-                test.enabled = false;   // its room part needs the world server's settings
                 var gui = dummy.AddComponent<DummyGUI>();
                 dummy.AddComponent<DummyJsonData>();
                 var login = dummy.AddComponent<DummyAccountLogin>();
+                dummy.AddComponent<IWDummyClient>();
+                var test = dummy.AddComponent<DummyTest>();
+                test.enabled = false;   // its room part after the login, against the world server stand-in
                 Start.Program.SceneValue(gui, "dummyTest", test);
                 Start.Program.SceneValue(gui, "loginIndo", login);
                 login.requestDevice = Delta.Device.DeviceTypeManager.RequestDeviceType.Mac;
@@ -192,11 +194,32 @@ namespace Delta.Tests
                 var sent = WebApiServer.Received.Last();
                 Assert.Equal("2", sent["device_platform"]);
                 Assert.Contains(WebApiServer.Accounts, a => a.deviceUuid == sent["device_uuid"] && a.devicePassword == sent["device_password"]);
+
+                // its room part: four dummies (users 100000000 on, each its own key) join world 1 one after another; the world
+                // server refuses the second and the last, the third still connects and joins, and once all are through the joined
+                // ones move along their routes
+                dummy.GetComponent<DummyJsonData>().settingData.num = 4;
+                var batch = typeof(DummyTest).GetField("batchSetting", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(test);
+                var server = batch.GetType().GetField("Server").GetValue(batch);
+                Start.Program.SceneValue(server, "IP", "127.0.0.1");
+                Start.Program.SceneValue(server, "Port", WorldServer.Start(0));
+                WorldServer.Allow(1, 100000000, 100000000);
+                WorldServer.Allow(1, 100000002, 100000002);
+                _ = UserInfoManager.Instance;   // whose user the dummies' character packets read
+                test.enabled = true;
+                Assert.True(EngineLoop.RunUntil(() => test.isConnection, 10), string.Join("\n", EngineLoop.Errors));
+                Assert.Equal(new ulong[] { 100000000, 100000002 }, WorldServer.Joined(1).OrderBy(u => u));
+                var dummies = UnityEngine.Object.FindObjectsOfType<Delta.Network.RealTime.MunObjSync>(true);
+                var at = dummies.Select(d => d.transform.position).ToArray();
+                EngineLoop.RunFrames(2);
+                Assert.Equal(2, dummies.Length);
+                Assert.All(dummies.Zip(at), d => Assert.NotEqual(d.Second, d.First.transform.position));
             }
             finally
             {
                 Application.isBatchMode = false;
                 WebApiServer.Stop();
+                WorldServer.Stop();
             }
         }
 
