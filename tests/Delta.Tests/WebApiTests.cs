@@ -319,6 +319,22 @@ namespace Delta.Tests
         }
 
         [Fact]
+        public void AnAvatarsBinaryDownloadsAsTheServerHoldsIt()
+        {
+            // a logged-in player's download of an avatar's binary by its code (binary/download): the download ends with the file as uploaded
+            StartApp();
+            Setup.LogInAFreshAccount();
+            var robe = WebApiServer.Binaries["bin_robe"] = WebApiServer.SealedBundle("bin_robe", 1, "Robe.prefab.json", "{\"name\": \"Robe\", \"components\": [{\"type\": \"UnityEngine.Animator\"}, {\"type\": \"IW_AvatarParameter\"}]}");
+            try
+            {
+                var download = AvatarBinaryDownloadManager.StartRequest(BinaryDownloadContainer.GetRequestData(1, (int)DeviceTypeManager.Instance.RequestDevice, "bin_robe", 1), null);
+                Assert.True(EngineLoop.RunUntil(() => download.IsCompleted), Diag());
+                Assert.Equal(robe.file, download.Result);
+            }
+            finally { WebApiServer.Binaries.Remove("bin_robe"); }
+        }
+
+        [Fact]
         public void DirectMessagesAreSentListedPerConversationAndDeletedAndAnUnknownRecipientIsRefused()
         {
             UnityEngine.Object.Destroy(LogIn().gameObject);

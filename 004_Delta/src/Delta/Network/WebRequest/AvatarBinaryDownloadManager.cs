@@ -8,9 +8,10 @@ namespace Delta.Network.WebRequest
 {
     public class AvatarBinaryDownloadManager : MonoBehaviour
     {
-        public async static Task StartRequest(WWWForm data ,byte[] bytedata)
+        public async static Task<byte[]> StartRequest(WWWForm data ,byte[] bytedata)
         {
             var context = SynchronizationContext.Current;
+            var tcs = new TaskCompletionSource<byte[]>();
 
             await Task.Run(() =>
             {
@@ -18,9 +19,11 @@ namespace Delta.Network.WebRequest
                 {
                     var ret = BinaryDownloadContainer.GetResponse(await Post<byte[]>(data));
 
+                    tcs.SetResult(ret);
                     return;
                 },null);
             });
+            return await tcs.Task;
         }
 
         static Task<byte[]> Post<Bytes>(WWWForm data)
