@@ -321,7 +321,8 @@ namespace Delta.Tests
         [Fact]
         public void AnAvatarsBinaryDownloadsAsTheServerHoldsIt()
         {
-            // a logged-in player's download of an avatar's binary by its code (binary/download): the download ends with the file as uploaded
+            // a logged-in player's download of an avatar's binary by its code (binary/download): the download ends with the file as uploaded,
+            // or with nothing for a code the server does not hold
             StartApp();
             Setup.LogInAFreshAccount();
             var robe = WebApiServer.Binaries["bin_robe"] = WebApiServer.SealedBundle("bin_robe", 1, "Robe.prefab.json", "{\"name\": \"Robe\", \"components\": [{\"type\": \"UnityEngine.Animator\"}, {\"type\": \"IW_AvatarParameter\"}]}");
@@ -330,6 +331,11 @@ namespace Delta.Tests
                 var download = AvatarBinaryDownloadManager.StartRequest(BinaryDownloadContainer.GetRequestData(1, (int)DeviceTypeManager.Instance.RequestDevice, "bin_robe", 1), null);
                 Assert.True(EngineLoop.RunUntil(() => download.IsCompleted), Diag());
                 Assert.Equal(robe.file, download.Result);
+
+                // one the server does not hold (its answer a server error) gives no bytes
+                var missing = AvatarBinaryDownloadManager.StartRequest(BinaryDownloadContainer.GetRequestData(1, (int)DeviceTypeManager.Instance.RequestDevice, "bin_none", 1), null);
+                Assert.True(EngineLoop.RunUntil(() => missing.IsCompleted), Diag());
+                Assert.Null(missing.Result);
             }
             finally { WebApiServer.Binaries.Remove("bin_robe"); }
         }

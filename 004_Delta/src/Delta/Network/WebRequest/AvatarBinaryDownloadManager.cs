@@ -43,7 +43,7 @@ namespace Delta.Network.WebRequest
             var tcs = new TaskCompletionSource<byte[]>();
             operation.completed += (AsyncOperation e) =>
             {
-                tcs.SetResult(req.downloadHandler.data);
+                tcs.SetResult(req.result == UnityWebRequest.Result.Success ? req.downloadHandler.data : null);
             };
 
             return tcs.Task;
